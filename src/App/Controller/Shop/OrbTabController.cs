@@ -1,0 +1,37 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+using Sollevik;
+using App.View;
+using App.Util;
+using App.View.Common;
+using App.View.Shop;
+using App.View.Status;
+using App.NGUI;
+using App.Model.Shop;
+
+namespace App.Controller.Shop
+{
+    /// <summary>
+    /// Shows the orb list kept in the dispatcher under "orblist".
+    /// </summary>
+    public class OrbTabController : TabController
+    {
+        [SerializeField]private ScrollView scrollView;
+
+        public override System.Collections.IEnumerator OnLoad(ControllerRequest request)
+        {
+            (Global.SceneManager.FindDialog(Prefabs.ShopDialog) as ShopDialogController).InitializeTabFlag(ShopDialogFlag.orb);
+            
+            this.ShowOrbList();
+            scrollView.GetComponentInParent<NGUIUIScrollView>().ResetPosition();
+            yield break;
+        }
+
+        public void ShowOrbList()
+        {
+            scrollView.UpdateView(dispatcher.Get<List<ShopItem>>("orblist"));
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using App.Model.Master;
+
+namespace App.Model.MasterAssets
+{
+    /// <summary>
+    /// Paired with ChestJson through the Master attribute.
+    /// </summary>
+    [Master("/master/chest", typeof(ChestJson))]
+    class ChestAsset : MasterAssetBase
+    {
+        public Chest[] chests = new Chest[] { };
+    }
+
+    class ChestJson
+    {
+        public Chest[] chests = new Chest[] { };
+    }
+}

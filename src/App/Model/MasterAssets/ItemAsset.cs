@@ -1,0 +1,20 @@
+using App.Model.Master;
+
+namespace App.Model.MasterAssets
+{
+    /// <summary>
+    /// Items and item bundles come from a single master file.
+    /// </summary>
+    [Master("/master/item", typeof(ItemJson))]
+    class ItemAsset : MasterAssetBase
+    {
+        public Item[] items = new Item[] { };
+        public ItemBundle[] item_bundles = new ItemBundle[] { };
+    }
+
+    class ItemJson
+    {
+        public Item[] items = new Item[] { };
+        public ItemBundle[] item_bundles = new ItemBundle[] { };
+    }
+}

@@ -1,0 +1,11 @@
+namespace App.View.Audio
+{
+    public class PlaySubmitSE : PlaySEBase
+    {
+        public override string GetSEName()
+        {
+            // SE name for submit.
+            return "SE_001";
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using UnityEngine;
+using BattleServer.Shared.UnityWrap;
+
+namespace App.View.Common.Bind
+{
+    /// <summary>
+    /// bind path で取得した、数値、文字列、Localizeされした文字列を表示する
+    /// </summary>
+    public class BindTextView : BindSingleView
+    {
+        /// <summary>
+        /// Zero turns the clamp off; only values above max are capped.
+        /// </summary>
+        public float max;
+        public string Format = "{0}";
+        protected TextView textView;
+        public override void Awake()
+        {
+            base.Awake();
+            this.textView = base.GetComponent<TextView>();
+            // Clears the text at start so nothing stale shows before the first bind.
+            this.textView.SetText(string.Empty);
+        }
+
+        public override void UpdateView ()
+        {
+            var value = this.GetByPath (this.BindPath);
+            if(value != null) {
+                // Primitive types are formatted directly; strings and other objects are used as
+                // localization keys.
+                if(value.GetType().IsPrimitive)  {
+                    var switcher = 0f;
+                    // When max is 100 and the value is 150, the value 100 is shown instead.
+                    if (this.max != 0
+                        && float.TryParse (value.ToString (), out switcher)
+                        && switcher > this.max)
+                        value = this.max;
+                    this.textView.SetText(string.Format (this.Format, value));
+                } else {
+                    this.textView.SetText(string.Format (this.Format, Localization.Get(value.ToString())));
+                }
+            }
+        }
+    }
+}

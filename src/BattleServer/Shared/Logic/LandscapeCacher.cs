@@ -1,0 +1,11 @@
+using App.Model.Master;
+
+namespace BattleServer.Shared.Logic
+{
+	/// <summary>
+	/// Cacher for Landscape master data.
+	/// </summary>
+	public class LandscapeCacher : MasterCacher<LandscapeCacher, Landscape>
+	{
+	}
+}

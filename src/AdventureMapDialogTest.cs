@@ -1,9 +1,7 @@
 using System.Linq;
-using BattleServer.Model;
 using BattleServer.Shared.Logic;
 using BattleServer.Shared.UnityWrap;
 using BattleServer.Shared.Util;
-using BattleServer.Unity;
 using App.Controller;
 using App.Util;
 using App.View;

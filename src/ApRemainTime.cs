@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using App.Global;
+using static App.Global;
 using BattleServer.Shared.Logic;
 using BattleServer.Shared.UnityWrap;
 using App.View.Common;

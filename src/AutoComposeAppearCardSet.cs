@@ -1,8 +1,6 @@
 using System.Text;
-using Sy.Extension;
 using UnityEngine;
 using App.Util;
-using SecuredPlayerPrefs;
 
 public class AutoComposeAppearCardSet : MonoBehaviour
 {

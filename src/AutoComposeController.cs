@@ -1,8 +1,6 @@
 using System.Text;
-using Sy.Extension;
 using UnityEngine;
 using App.Util;
-using SecuredPlayerPrefs;
 
 /// <summary>
 /// 自動合成画面のテクスチャを管理するクラス。

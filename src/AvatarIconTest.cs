@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Collections;
-using SecuredPlayerPrefs;
 using App.Model;
 using App.Model.Master;
 using App.View.Common;

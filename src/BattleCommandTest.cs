@@ -1,6 +1,6 @@
 using UnityEngine;
 using App.Util;
-using App.Global;
+using static App.Global;
 using App.Controller.BattleCommand;
 
 /// <summary>

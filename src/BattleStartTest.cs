@@ -1,6 +1,6 @@
 using UnityEngine;
 using App.Controller;
-using App.Global;
+using static App.Global;
 
 /// <summary>
 /// Test screen that shows the battle start effect by activating its object.

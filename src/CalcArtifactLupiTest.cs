@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using App.Controller;
-using App.View.Room;
 using App.Util;
 using App.Model.Master;
 

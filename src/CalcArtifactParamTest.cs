@@ -5,11 +5,9 @@ using System.Collections.Generic;
 using System.IO;
 using BattleServer.Shared.Logic;
 using App.Controller;
-using App.Global;
+using static App.Global;
 using App.Model.Artifact;
 using App.Model.Master;
-using App.Model.Master.Storage;
-using App.UI;
 using App.Util;
 using UnityEngine;
 

@@ -1,8 +1,7 @@
 using System.Collections;
 using App.Controller;
-using App.Global;
+using static App.Global;
 using App.Model.Master;
-using App.PlayerData;
 using App.Util;
 using App.View.Common;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using App.Controller;
-using App.Global;
+using static App.Global;
 using App.Model.Chat;
 using App.Util;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using App.Controller;
 using App.Controller.Chat;
-using App.Global;
+using static App.Global;
 using App.Model.Chat;
 using App.Util;
 using UnityEngine;

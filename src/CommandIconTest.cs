@@ -3,7 +3,6 @@ using System.Collections;
 
 using App.View.Quest;
 using BattleServer.Shared.Logic;
-using App.AssetBundles;
 
 public class CommandIconTest : MonoBehaviour {
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using App.View.Quest;
-using App.AssetBundles;
 using BattleServer.Shared.Logic;
 
 public class CommandSlotTest : MonoBehaviour {

@@ -2,7 +2,7 @@ using System.Security;
 using UnityEngine;
 using Sy;
 using App;
-using App.Global;
+using static App.Global;
 using App.Util;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using App.Util;
 using UnityEngine;
-using BattleServer.Model;
 
 /// <summary>
 /// 呪文により発射される魔法弾のスクリプト。魔法弾の挙動は次の通り。

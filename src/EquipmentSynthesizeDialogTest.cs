@@ -5,7 +5,6 @@ using App.Controller;
 using App.Model;
 using App.Model.Artifact;
 using App.Service;
-using App.View.Artifact;
 using App.View.Common;
 using App;
 using BattleServer.Shared.Logic;

@@ -7,7 +7,6 @@ using App.View.Quest;
 using App.Controller;
 using App;
 using App.Service;
-using App.Model.Unlock;
 
 /// <summary>
 /// Replays the win effect and then reopens the first clear reward dialog, both on load and from a

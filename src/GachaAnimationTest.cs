@@ -1,6 +1,5 @@
 using UnityEngine;
 using App.Model;
-using App.Model.Log;
 using App.Controller;
 using App.Model.Artifact;
 using App.Model.Master;

@@ -1,8 +1,7 @@
 using System.Collections;
 using App.Model.Feature;
-using App.Model.Feature.Gacha;
-using Extensions;
-using App.Global;
+using static App.Model.Feature.Gacha;
+using static App.Global;
 using App.Model.Master;
 using App.Service;
 using App.Util;

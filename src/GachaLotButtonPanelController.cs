@@ -2,7 +2,6 @@ using UnityEngine;
 using App.Model.Feature;
 using System.Linq;
 
-using Debug = App.Util.Deg;
 
 public class GachaLotButtonPanelController : MonoBehaviour
 {

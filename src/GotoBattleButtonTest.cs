@@ -1,5 +1,4 @@
 using System.Linq;
-using App.Controller.GotoBattle;
 using App.View.Quest;
 using UnityEngine;
 

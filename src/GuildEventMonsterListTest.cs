@@ -5,7 +5,6 @@ using App;
 using App.Controller;
 using Sy.Util;
 using App.Util;
-using App.Util.Migration;
 using App.NGUI;
 using App.View.Common;
 using UnityEngine.UI;

@@ -6,7 +6,6 @@ using Sollevik;
 using BattleServer.Shared.Logic;
 using UnityEngine;
 using App.Controller;
-using Sy.Sample;
 using App.Service;
 using System.Security.Cryptography;
 using App.Util;

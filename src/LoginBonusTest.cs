@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using App.Controller.LoginBonus;
 using Sy.Util;
 
 public class LoginBonusTest : App.Controller.PanelController

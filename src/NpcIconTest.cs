@@ -7,7 +7,6 @@ using App.Model.Master;
 using BattleServer.Shared.Model;
 using System.Collections.Generic;
 using BattleServer.Shared.Logic;
-using Gaia = BattleServer.Shared.Model.Gaia;
 
 /// <summary>
 /// Debug screen that lists every NPC avatar from the master cache as a button and pushes the chosen

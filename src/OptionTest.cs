@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using App;
-using App.Global;
+using static App.Global;
 using App.Controller.Option;
 
 /// <summary>

@@ -1,6 +1,6 @@
 using UnityEngine;
 using App.Controller;
-using App.Global;
+using static App.Global;
 using App.Service;
 using App.Util;
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using App;
 using App.Controller.Present;
-using App.Global;
+using static App.Global;
 
 /// <summary>
 /// Debug panel with one button that opens the present box dialog.

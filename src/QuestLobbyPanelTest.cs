@@ -1,7 +1,7 @@
 using UnityEngine;
 using App.Controller.Quest;
 using App.Service;
-using App.Global;
+using static App.Global;
 using System.Collections;
 using BattleServer.Shared.Model;
 using BattleClient.Logic;

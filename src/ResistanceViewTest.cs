@@ -1,8 +1,6 @@
 using App.View.Quest;
 using App.Model;
 using BattleServer.Shared.Model;
-using Gaia;
-using Gaia.Message;
 using UnityEngine;
 
 /// <summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 using App;
 using App.Controller;
 using System;
-using App.Global;
+using static App.Global;
 using BattleServer.Shared.Model;
 using System.Linq;
 using App.Model.Master;

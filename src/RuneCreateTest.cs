@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using App.Controller;
-using App.Global;
+using static App.Global;
 using System;
 using BattleServer.Shared.Logic;
 

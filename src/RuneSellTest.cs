@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using App.Controller;
 using App.Controller.Status;
-using App.Global;
+using static App.Global;
 using UTJ.FakeDataGenerator;
 using BattleServer.Shared.Logic;
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using App.Controller;
 using App.Util;
-using App.Global;
+using static App.Global;
 using App.Model.Chat;
 using System;
 using App.Service;

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using App.Controller;
-using App.Global;
+using static App.Global;
 using App.Util;
 
 /// <summary>

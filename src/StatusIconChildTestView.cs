@@ -1,15 +1,13 @@
 using UnityEngine;
 using App;
 using App.Controller;
-using App.Global;
+using static App.Global;
 using App.Model;
-using App.Model.Notify;
 using App.Service;
 using BattleServer.Shared.Model;
 using App.Model.Users;
 using App.Util;
 using App.View.Battle;
-using App.View.Notify;
 using BattleServer.Shared.Message;
 
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using App.Global;
+using static App.Global;
 using App.Controller;
 using App.Model.Master;
 

@@ -6,7 +6,7 @@ using App.Controller;
 using App.Util;
 using Sy.Util;
 using UnityEngine;
-using App.Global;
+using static App.Global;
 using App.Controller.Event;
 using Sy;
 using BattleServer.Shared.UnityWrap;

@@ -5,7 +5,7 @@ using System.Text;
 using System.Security.Cryptography;
 using Prime31;
 using System;
-using App.Global;
+using static App.Global;
 using App.Util;
 using UnityEngine.Networking;
 using System.Collections.Generic;

@@ -8,7 +8,7 @@ namespace PhotonClient
 	using Sollevik.ChatSdk;
 	using JsonFx;
 	using BattleServer.Shared.Util;
-	using App.Global;
+	using static App.Global;
 	using App.Controller.Chat;
 	using App.Service;
 	using App.Model.Chat;

@@ -1,15 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using App.Communicator;
-using App.Communicator.Request;
 using App.Controller;
 using App.Model;
 using App.Model.Master;
 using App.Service;
 using App.Util;
 using Sy.Util;
-using Cute;
 using BattleServer.Shared.Logic;
 using App.View.Common.Button;
 using App.View.Common;

@@ -1,9 +1,7 @@
 using App.Util;
 using System.Collections;
 using Sy.Util;
-using Sy.Model;
 using UnityEngine;
-using Ks;
 
 namespace App.Controller
 {

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using Sy.Data.Json;
 using App.Util;
 using App.Model;
-using UI.Common;
 
 using BulletinBoard = App.Model.BulletinBoard;
 using BulletinBoardCount = App.Model.BulletinBoardCount;

@@ -5,7 +5,6 @@ namespace App.Service
 	using System.Linq;
 	using System.Text;
 
-	using UI.Common;
 
 	using UnityEngine;
 

@@ -5,7 +5,6 @@ namespace App.Service
 	using System.Collections.Generic;
 
 	using App.Model.Chat;
-	using UI.Common;
 
 	using UnityEngine;
 

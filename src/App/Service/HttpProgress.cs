@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using BattleServer.Shared.Logic;
-using BattleServer.Shared.Logic.TinyFSM;
 using BattleServer.Shared.UnityWrap;
 using UnityEngine;
 

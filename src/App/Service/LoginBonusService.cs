@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using App.Model;
-using Sy.Extension;
-using Sy.DebugLib;
 
 namespace App.Service
 {

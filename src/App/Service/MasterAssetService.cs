@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using App.Model.MasterAssets;
 using UnityEngine;
-using App.Controller.Util;
 using App.Util;
 using Sy;
-using Sy.Extension;
 using Sy.Util;
 
 namespace App.Service

@@ -1,5 +1,4 @@
 using App.Controller.Quest;
-using App.Controller.Quest.Model;
 using App.Model.Master;
 using App.View;
 using App.View.Common;

@@ -6,7 +6,6 @@ using BattleServer.Shared.UnityWrap;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BattleClient.Logic.Message;
 using BattleServer.Shared.Logic;
 
 namespace App.Util

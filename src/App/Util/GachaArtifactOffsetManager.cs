@@ -1,5 +1,4 @@
 using UnityEngine;
-using Sollevik.Internal;
 using App;
 using App.Model.Master;
 using App.Model;

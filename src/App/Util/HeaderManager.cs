@@ -7,7 +7,6 @@ using BattleServer.Shared.Util;
 namespace App.Util
 {
 using Model.Master;
-using Common;
 using Controller;
 using Model;
 

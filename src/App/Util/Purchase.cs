@@ -5,7 +5,6 @@ using App.Model.Shop;
 using App.View.Common.Animation;
 using BattleServer.Shared.UnityWrap;
 using Sollevik;
-using Global;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -4,7 +4,7 @@ using UnityEngine;
 using App.View.Common;
 using App.Model;
 using Sy.Util;
-using App.Model.Master.Artifact;
+using static App.Model.Master.Artifact;
 using BattleServer.Shared.UnityWrap;
 
 namespace App.Util

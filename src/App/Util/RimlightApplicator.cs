@@ -1,14 +1,9 @@
 using App.Controller;
-using App.Facade;
 using App.Model;
 using App.Service;
 using App.View.Common;
 using BattleServer.Shared.Util;
-using BattleServer.Shared.BattleLogic;
-using Global;
 using Sy;
-using Sy.Battle;
-using Sy.Defs;
 using Sy.Util;
 using System;
 using System.Collections;

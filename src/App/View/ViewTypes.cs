@@ -22,19 +22,6 @@ namespace App.View
     }
 }
 
-namespace App.View.Animation
-{
-    /// <summary>
-    /// Show and Hide end by calling the given callback, and the caller goes on from there.
-    /// </summary>
-    public interface IControllerAnimation
-    {
-        void Show(Action complete);
-
-        void Hide(Action complete);
-    }
-}
-
 namespace App.View.Battle
 {
     /// <summary>

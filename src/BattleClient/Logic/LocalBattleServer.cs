@@ -1,17 +1,14 @@
 using BattleClient.Connection;
 using BattleServer.Logic;
-using BattleServer.Logic.Room;
+using static BattleServer.Logic.Room;
 using BattleServer.Shared.Message;
 using BattleServer.Shared.Model;
 using UnityEngine;
 using BattleServer.Shared;
 using BattleServer.Shared.UnityWrap;
-using Framework.Asyncawaiter;
 using Sy;
 using App.Util;
-using App.Global;
-using App.Battle;
-using App.Battle.RPG;
+using static App.Global;
 
 namespace BattleClient.Logic
 {

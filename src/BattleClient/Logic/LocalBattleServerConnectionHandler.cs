@@ -1,6 +1,6 @@
 using System;
 using BattleClient.Connection;
-using BattleServer.Logic.Room;
+using static BattleServer.Logic.Room;
 using BattleServer.Shared.Message;
 using BattleServer.Shared.UnityWrap;
 

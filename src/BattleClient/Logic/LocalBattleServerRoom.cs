@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using BattleServer.Logic;
-using BattleServer.Logic.Room;
+using static BattleServer.Logic.Room;
 using BattleServer.Shared.Message;
 using BattleServer.Shared.Model;
 using System.Linq;
-using App.Global;
+using static App.Global;
 
 namespace BattleClient.Logic
 {

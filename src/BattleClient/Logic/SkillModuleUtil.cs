@@ -11,17 +11,14 @@ using App.Util;
 using App.Model.Users;
 using StatusType = BattleServer.Shared.Model.StatusType;
 using App.Controller.Quest;
-using App.Controller.Quest.Base;
 using BattleServer.Shared.UnityWrap;
 using BattleClient.Logic.Event;
 using App.Model.Master;
 using App.View.Quest;
 using App.View.Battle;
-using App.Model.Master.Dual;
 using BattleServer.Shared.Logic;
 using BattleServer.Shared.Model;
 using BattleServer.Shared.Message.SkillModule;
-using App.View.Quest.SpawnEffect;
 using App.View.Actor;
 
 namespace BattleClient.Logic

@@ -1,13 +1,9 @@
 using App.Model;
 using App.Model.Master;
-using BattleServer.Shared.ConstClass;
-using BattleServer.Shared.Exception;
 using BattleServer.Shared.Logic;
 using BattleServer.Shared.Message;
 using BattleServer.Shared.Message.SkillModule;
 using BattleServer.Shared.Model;
-using BattleServer.Shared.Model.AbilityContainer;
-using BattleServer.Shared.Model.StateModule;
 using BattleServer.Shared.UnityWrap;
 using BattleServer.Shared.Util;
 using System;

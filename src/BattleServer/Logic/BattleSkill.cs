@@ -1,5 +1,4 @@
 using App.Model.Master;
-using App.Model.Master.IF;
 using BattleServer.Shared.Model;
 using BattleServer.Shared.Util;
 using System;

@@ -10,9 +10,6 @@ using System.Diagnostics;
 using System.Linq;
 using BattleServer.Shared.Message.SkillModule;
 using BattleServer.Shared.Logic;
-using BattleServer.Shared.Tool;
-using BattleServer.Logic.Effect;
-using BattleServer.Shared.Message.Effect;
 using App.Model.Master;
 
 namespace BattleServer.Logic

@@ -1,14 +1,9 @@
 using System;
 using System.Linq;
-using Bases;
 using BattleServer.Shared.Logic;
 using App.Model;
-using App.Model.Gacha;
 using App.Model.Users;
 using App.Model.Quest;
-using App.Model.Sound;
-using App.Model.Equipment;
-using App.Model.Enhancement;
 using BattleServer.Shared.Message;
 using BattleServer.Shared.Model;
 using BattleServer.Shared.UnityWrap;

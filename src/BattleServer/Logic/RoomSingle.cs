@@ -1,13 +1,8 @@
 using System;
-using Bases;
 using BattleServer.Shared.Logic;
 using App.Model;
-using App.Model.Gacha;
 using App.Model.Users;
 using App.Model.Quest;
-using App.Model.Sound;
-using App.Model.Equipment;
-using App.Model.Enhancement;
 using BattleServer.Shared.Model;
 using BattleServer.Shared.Message;
 

@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Bases;
 using App.Model;
-using App.Model.Gacha;
 using App.Model.Users;
 using App.Model.Quest;
-using App.Model.Sound;
-using App.Model.Equipment;
-using App.Model.Enhancement;
 using BattleServer.Shared.Model;
 using BattleServer.Shared.Message;
 

@@ -5,8 +5,6 @@ using BattleServer.Shared;
 using BattleServer.Shared.Model;
 using BattleServer.Shared.Util;
 using BattleServer.Shared.Message;
-using BattleServer.Shared.Message.Request;
-using BattleServer.Shared.Message.Response;
 using BattleServer.Shared.UnityWrap;
 
 namespace BattleServer.Logic

@@ -19,46 +19,8 @@ namespace Sollevik.ChatSdk {
 	/// Implemented by ChatService. Every send path encodes the message as Base64 JSON before it
 	/// goes out, and incoming payloads pass through the filter service.
 	/// </summary>
-	public interface IChatService {
-		void setNgwordCheck (string key);
-		void connect (Action<Model> onConnect,
-						   Action<Model> onDisconnect,
-						   Action<ChatMessage> onPrivateMessage,
-						   Action<string, int, string> onUpdateOnlineStatus,
-						   Action<Error> onError);
-
-		void disconnect ();
-		void subscribe (string channelId,
-						int history,
-						Action<Model> onSubscribe, 
-						Action<Model> onUnsubscribe, 
-						Action<ChatMessage> onMessage);
-
-		void unsubscribe (string channelId);
-		void resubscribe (int history);
-		void sendMessage (string channelId,
-						  Hashtable message,
-						  Action<ChatMessage> onSend,
-						  Action<Error> onError);
-
-		void sendPrivate (string guid,
-						  Hashtable message,
-						  Action<ChatMessage> onSend,
-						  Action<Error> onError);
-
-		void sendSystemMessage (string channelId,
-						  		Hashtable message,
-						  		Action<ChatMessage> onSend,
-						  		Action<Error> onError);
-
-		void sendPrivateSystemMessage (string guid,
-						  			   Hashtable message,
-						  			   Action<ChatMessage> onSend,
-						  			   Action<Error> onError);
-
-		void setOnlineStatus (int status, string message);
+	public partial interface IChatService {
 		List<string> getSubscribeChannels ();
-		void filterMessages (object[] messages, string[] senders, Action<ChatMessage> onMessage);
 	}
 
 	/// <summary>

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 namespace Sollevik.ChatSdk{
-	public interface IChatService{
+	public partial interface IChatService{
 		ChatRegion Region{get;set;}
 		string keyForNgword{get;set;}
 		bool isConnected{get;}

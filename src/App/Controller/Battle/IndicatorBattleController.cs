@@ -8,10 +8,7 @@ using App.Util;
 using App.View;
 using App.View.Common;
 using App.View.Tips;
-using App.Delegate;
-using App.Controller.Class;
 using App.Controller.Quest;
-using App.View.Battle.Process;
 
 namespace App.Controller.Battle
 {

@@ -2,12 +2,9 @@ using UnityEngine;
 using App.View.Quest;
 using Sy.Util;
 using App.Model;
-using App.Debug;
 using App.Service;
 using App.Util;
-using App.Delegate;
 using App.Controller.Quest; 
-using App.View.Battle.Process;
 
 namespace App.Controller.Battle
 {

@@ -12,7 +12,6 @@ using App.Model;
 using App.Service;
 using App.Util;
 using App.View;
-using App.View.Environment;
 using App.View.Common;
 using App.View.BattleCommand;
 using App.Controller.Quest;

@@ -3,7 +3,6 @@ using System.Collections;
 using BattleServer.Shared.Message;
 using App.View.Common;
 using App.Model;
-using BattleServer.Shared.Entity;
 
 namespace App.Controller.Event {
 		public class BusterQuestEventController : FeatureQuestEventController {

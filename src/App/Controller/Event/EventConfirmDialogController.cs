@@ -3,7 +3,6 @@ using UnityEngine;
 using App.View.Common;
 using BattleServer.Shared.Message;
 using App.View;
-using BattleServer.Shared.Data;
 using App.Util;
 
 namespace App.Controller.Event

@@ -1,12 +1,9 @@
 using System.Collections;
 using UnityEngine;
 using App.Controller;
-using App.Drawer;
-using App.Lib.ResourceManager;
 using App.Util;
 using App.View.Common.Button;
 using UnityEngine.SceneManagement;
-using App.Master;
 using App.Service;
 using App.View.Common;
 using App.Model;

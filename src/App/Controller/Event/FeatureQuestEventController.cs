@@ -3,7 +3,6 @@ using BattleServer.Shared.Message;
 using App.Util;
 using App.View.Common;
 using App.Model;
-using BattleServer.Shared.Entity;
 using Sy;
 
 namespace App.Controller.Event

@@ -9,7 +9,6 @@ namespace App.Controller.Friend
     using App.Util;
     using App.View.Common;
     using BattleServer.Shared.Util;
-    using Sy.Resource;
     using Sy.Util;
     using UnityEngine;
 

@@ -6,17 +6,14 @@ using System.Collections.Generic;
 using Sy.Util;
 using BattleServer.Shared.Logic;
 using App.Util;
-using App.Model.Api;
 using App.Model;
 using App.Model.Feature;
 using App.View.Common;
 using App.View.Gacha;
 using App.Model.Master;
 using App.Model.Artifact;
-using App.Model.Character;
 using App.View.Common.Button;
 using Object = UnityEngine.Object;
-using App.Controller.Home;
 
 namespace App.Controller.Gacha
 {

@@ -5,13 +5,11 @@ using System.Collections.Generic;
 using BattleServer.Shared.Logic;
 using Sy.Util;
 
-using App.Binder;
 using App.Service;
 using App.Model;
 using App.Model.Shop;
 using App.Util;
 using App.View.Common;
-using App.Service.Setting;
 
 namespace App.Controller.Gacha
 {

@@ -1,5 +1,3 @@
-using Ks;
-using Ks.Model.QuestModel;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -2,21 +2,16 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Paracraft.Driver;
 
 using BattleServer.Shared.Logic;
-using BattleServer.Shared.Presentation;
 using Sy;
 using Sy.Util;
 
-using App.Binder;
 using App.Model;
-using App.Net;
 using App.Service;
 using App.Util;
 using App.View.Common;
 using App.View.Common.Button;
-using App.View.Forms;
 using App.View.Mission;
 
 using N = App.Util.ConfirmDialogManager;

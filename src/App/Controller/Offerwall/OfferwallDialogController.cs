@@ -7,20 +7,15 @@ using Sy;
 using Sy.Util;
 
 using BattleServer.Shared.Logic;
-using Paracraft.Driver;
 
-using App.Binder;
 using App.Model;
 using App.Model.Shop;
-using App.Net;
-using App.Diagnostics;
 using App.Service;
 using App.Util;
 using App.View.Common.Button;
 using App.Controller;
 using App.Controller.Quest;
 using App.Controller.Shop;
-using App.Service.Setting;
 using App.View.Common;
 using App.View.Common.Animation;
 

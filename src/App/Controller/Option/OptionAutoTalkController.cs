@@ -2,16 +2,12 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Paracraft.Driver;
 
 using BattleServer.Shared.Logic;
-using BattleServer.Shared.Presentation;
 
-using App.Binder;
 using App.Model;
 using App.View.Common;
 using App.View.Common.Button;
-using App.View.Forms;
 using App.Service;
 using App.View.Option;
 using N = App.Util.ConfirmDialogManager;

@@ -2,7 +2,6 @@ using UnityEngine;
 using App.Util;
 using System.Collections;
 
-using BattleServer.Shared.Util.Sdk;
 
 using Sy.Util;
 

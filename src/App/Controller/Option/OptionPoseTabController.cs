@@ -11,7 +11,6 @@ using App.Model.Master;
 using App.View.Option;
 using App.Util;
 using Sy.Util;
-using Sy.CriManaPlayer.NGUIVideoTex;
 using App.View.Actor;
 
 namespace App.Controller.Option

@@ -14,7 +14,6 @@ using App.Model;
 using App.Model.Artifact;
 using App.Model.Users;
 using App.Model.Present;
-using App.View.Artifact;
 using App.View.Present;
 using BattleServer.Shared.Logic;
 

@@ -5,7 +5,6 @@ using App.Util;
 using App.View;
 using App.View.Common;
 using App.Service;
-using App.Service.Entity;
 using App.Controller.Quest;
 
 namespace App.Controller.Quest

@@ -5,7 +5,7 @@ using App.View.Common;
 using BattleServer.Shared.Logic;
 using UnityEngine;
 using Sy.Util;
-using Global = App.Util.Global;
+using Global = App.Global;
 using CoroutineWrapper = App.Util.CoroutineWrapper;
 using App.Util;
 using App.View.Common.Button;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using BattleServer.Shared.Logic;
-using Global = App.Util.Global;
+using Global = App.Global;
 using CoroutineWrapper = App.Util.CoroutineWrapper;
 using SceneManager = App.Util.SceneManager;
 using App.Util;

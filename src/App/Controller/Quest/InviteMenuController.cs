@@ -13,7 +13,8 @@ using App.Service;
 using App.Util;
 using App.View;
 using SimpleJSON;
-using App.Model.Guild;
+using static App.Model.Guild;
+using GlobalRoot = App;
 using App.View.Common.Button;
 namespace App.Controller.Quest
 {

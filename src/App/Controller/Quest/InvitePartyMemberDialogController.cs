@@ -13,7 +13,6 @@ using App.View;
 using App.View.Quest.SelectHelper;
 using BattleClient.Logic;
 using BattleServer.Shared.Logic;
-using GlobalRoot;
 using UnityEngine;
 
 namespace App.Controller.Quest

@@ -15,17 +15,13 @@ using System;
 using System.Collections;
 using Sy.Util;
 using System.Linq;
-using App.Model.Master.Cacher;
 using App.View.Common;
 using App.View.Quest;
 using PreviewLabs;
-using HyperText.Extensions;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using App.Model.Master.Enum;
 using BattleServer.Shared.UnityWrap;
 using BattleServer.Shared.Util;
-using Sy.AWSKinesis;
 
 namespace App.Controller.Quest
 {

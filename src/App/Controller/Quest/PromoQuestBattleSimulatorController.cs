@@ -5,7 +5,7 @@ using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
 using App.Controller;
-using App.Global;
+using static App.Global;
 using App.Model;
 using App.Model.Master;
 using App.Util;

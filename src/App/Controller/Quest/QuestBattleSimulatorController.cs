@@ -18,7 +18,6 @@ namespace App.Controller.Quest
 	using App.Util;
 	using BattleClient.Logic;
 	using App.View.Quest;
-	using App.Model.UserItem;
 	using System.IO;
 
 	public class QuestBattleSimulatorController : QuestProcessController

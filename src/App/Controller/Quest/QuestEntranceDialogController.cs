@@ -7,7 +7,6 @@ using App.Util;
 using App.Model.Master;
 using App.View;
 using App.View.Common.Button;
-using Sy.Data.Text;
 using App.Service;
 
 namespace App.Controller.Quest

@@ -5,17 +5,13 @@ using System.Linq;
 using UnityEngine;
 using Holoville.HOTween;
 using Sy.Util;
-using App.BattleClient.Logic;
-using Sy.UnityWrap;
 using App.Util;
 using App.Model;
 using App.Model.Master;
 using App.Model.Quest;
 using App.Model.Friend;
-using App.View.Share;
 using App.View.Quest;
 using App.View.Common;
-using App.View.Common.Event;
 using App.View.Common.Bind;
 using App.View.Actor;
 using App.View.Common.Animation;
@@ -31,7 +27,6 @@ using Color = UnityEngine.Color;
 using JsonFx;
 using App.Service;
 
-using BattleUser = BattleServer.Shared.Model.User;
 using ModelFeature = App.Model.Master.Feature;
 
 namespace App.Controller.Quest

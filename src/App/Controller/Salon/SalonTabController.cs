@@ -9,7 +9,7 @@ using App.View;
 using App.View.Common;
 using App.View.Salon;
 using App.Model.Master;
-using App.Part;
+using Prefabs = App.Util.SceneManager.Prefabs;
 using BattleServer.Shared.Logic;
 
 

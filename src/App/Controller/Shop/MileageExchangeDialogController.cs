@@ -5,12 +5,11 @@ using System.Collections.Generic;
 using System.Linq;
 
 using App.Util;
-using App.Part;
+using Prefabs = App.Util.SceneManager.Prefabs;
 using App.Model.Master;
-using App.Service.GachaService;
+using static App.Service.GachaService;
 using App.View;
 using App.View.Common;
-using App.View.Enemy;
 using App.View.Gacha;
 using App.View.Status;
 using BattleServer.Shared.Logic;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 using Sollevik;
 using App.Util;
-using App.Part;
+using Prefabs = App.Util.SceneManager.Prefabs;
 using App.Controller.Gacha;
 using App.Model;
 using App.Model.Master;

@@ -10,7 +10,7 @@ using App.View.Shop;
 using App.View.Status;
 using App.NGUI;
 using App.Model.Shop;
-using App.Part;
+using Prefabs = App.Util.SceneManager.Prefabs;
 
 namespace App.Controller.Shop
 {

@@ -1,5 +1,4 @@
 using App.Model.Shop;
-using App.Serialize;
 using App.Util;
 using BattleServer.Shared.Logic;
 using System.Collections;

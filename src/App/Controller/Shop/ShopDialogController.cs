@@ -1,7 +1,5 @@
 using App.Model.Shop;
-using App.Serialize;
 using App.Util;
-using BLPacket;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

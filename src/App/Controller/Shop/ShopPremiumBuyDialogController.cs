@@ -1,9 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Cute;
-using App.Communicator;
-using App.Communicator.Request;
 using App.Util;
 using App.NGUI;
 using App.Model;

@@ -1,13 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
-using App.Communicator;
-using App.Communicator.Request;
-using App.Communicator.Parser;
 using App.NGUI;
 using App.Model;
 using App.Util;
 using App.View.Common;
-using Cute;
 using App.Model.Shop;
 using UnityEngine;
 namespace App.Controller.Shop

@@ -7,7 +7,6 @@ using App.Model.Artifact;
 using App.NGUI;
 using App.Util;
 using App.View.Actor;
-using App.View.Character;
 using App.View.Common;
 using App.View.Status;
 using BattleServer.Shared.Logic;

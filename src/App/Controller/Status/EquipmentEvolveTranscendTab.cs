@@ -1,5 +1,4 @@
 using App.Model.Artifact;
-using App.Model.Autonomy;
 using App.Model.Master;
 using App.Model.Users;
 using App.NGUI;

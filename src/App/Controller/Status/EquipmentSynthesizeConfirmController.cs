@@ -8,7 +8,6 @@ using App.View;
 using App.View.Common;
 using App.View.Common.Button;
 using App.View.Status;
-using BattleServer.Shared.Defines;
 using BattleServer.Shared.Logic;
 using UnityEngine;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System.Collections;
 using App.Model;
 using App.Util;
 using Sy.Util;
-using Sy.Util.SollevikDataFixes;
 
 namespace App.Controller.Status
 {

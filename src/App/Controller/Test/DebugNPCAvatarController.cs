@@ -6,10 +6,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using BattleServer.Shared.Logic;
 using App.Controller;
-using App.Model.Master.AvatarParts;
+using static App.Model.Master.AvatarParts;
 using App.Util;
 using App.View.Common;
-using App.View.Development;
 
 namespace App.Controller.Test
 {

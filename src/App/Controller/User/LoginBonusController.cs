@@ -7,7 +7,7 @@ using App.Model;
 using App.Controller.Common;
 using App.View.Common;
 using App.View.LoginBonus;
-using App.Service.LoginBonusService;
+using static App.Service.LoginBonusService;
 using Sy.Util;
 using Sy;
 using App.View.Common.Button;

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using App.Model;
 using Sy.Util;
 using App.View.LoginBonus;
-using App.Service.LoginBonusService;
+using static App.Service.LoginBonusService;
 
 namespace App.Controller.User
 {

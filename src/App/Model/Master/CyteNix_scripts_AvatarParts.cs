@@ -7,8 +7,6 @@ using BattleServer.Shared.Logic;
 using UniRx;
 using BattleServer.Shared.Util;
 using BattleServer.Shared.UnityWrap;
-using UEBurstEffectModel = Directory.ResourceObjects.BurstEffectModel;
-using Directory.ResourceObjects;
 
 namespace App.Model.Master
 {

@@ -5,12 +5,7 @@ using JsonFx;
 using BattleServer.Shared.Util;
 using App.Util;
 using App.Model.Master;
-using App.Model.Util;
-using App.Model.Manager;
-using App.Net.Packet;
 using UniRx;
-using Directory.ResourceObjects;
-using UEBurstEffectModel = Directory.ResourceObjects.BurstEffectModel;
 using BattleServer.Shared.Logic;
 
 namespace App.Model.Master

@@ -1,6 +1,5 @@
 using System;
 using App.Util;
-using App.Model.Battle;
 using BattleServer.Shared.UnityWrap;
 
 namespace App.Model.Master

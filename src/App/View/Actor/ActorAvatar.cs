@@ -1,6 +1,5 @@
 using UnityEngine;
 using App.View.Skill;
-using App.View.Game;
 using App.Util;
 using App.View.Common;
 

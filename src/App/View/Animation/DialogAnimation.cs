@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using App.Util;
-using Global;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
 

@@ -2,7 +2,6 @@ using System;
 using App.View.Common.Animation;
 using Sy.Util;
 using App.View.Common;
-using App.View.Main;
 using App.Util;
 
 namespace App.View.Animation

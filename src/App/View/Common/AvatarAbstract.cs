@@ -6,8 +6,8 @@ using UnityEngine;
 using BattleServer.Shared.UnityWrap;
 using BattleServer.Shared.Logic;
 using App.Model.Master;
-using App.Model.Master.AvatarParts;
-using App.Model.Master.AvatarColor;
+using static App.Model.Master.AvatarParts;
+using static App.Model.Master.AvatarColor;
 using App.View.Actor;
 using App.Util;
 

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 
 using App.Util;
-using BattleServer.Shared.UI.AvatarTexture;
 
 using BattleServer.Shared.UnityWrap;
 

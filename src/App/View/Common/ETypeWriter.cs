@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.Util;
-using App.Controller.Sublayer;
 using App.View.Actor;
 using Holoville.HOTween;
-using Sy.Anim.Playable;
 
 using UnityEngine;
-using Sy.Anim;
 using Sy.Util;
 
 namespace App.View.Common

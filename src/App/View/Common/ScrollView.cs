@@ -2,7 +2,6 @@ using App.Controller;
 using App.Model;
 using App.NGUI;
 using App.Util;
-using Serializer;
 using System;
 using System.Collections;
 using System.Collections.Generic;

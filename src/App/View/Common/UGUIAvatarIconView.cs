@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using App.Controller.Arena;
 using App.Model;
 using App.Util;
-using BattleServer.Shared.Model.Definition;
 using UnityEngine;
 using UnityEngine.UI;
 

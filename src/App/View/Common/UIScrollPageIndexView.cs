@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using App.Controller;
-using App.Controller.Arena;
 using App.Util;
 using App.View.Common.Bind;
 

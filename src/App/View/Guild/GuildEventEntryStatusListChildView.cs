@@ -1,6 +1,6 @@
 namespace App.View.Guild
 {
-	using App.Global;
+	using static App.Global;
 	using App.Model;
 	using App.Model.Friend;
 	using App.Model.Master;

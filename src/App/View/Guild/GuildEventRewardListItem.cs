@@ -1,6 +1,6 @@
 namespace App.View.Guild
 {
-	using App.Global;
+	using static App.Global;
 	using App.Model;
 	using App.View.Common;
 	using BattleServer.Shared.Logic;

@@ -1,5 +1,5 @@
 using System;
-using App.Global;
+using static App.Global;
 using App.Model.Artifact;
 using App.View.Common;
 

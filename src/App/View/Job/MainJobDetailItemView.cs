@@ -9,7 +9,6 @@ using App.View.Common;
 using App.Controller.Job;
 using BattleServer.Shared.Logic;
 using App.Model.Master;
-using App.Model.Converter;
 
 namespace App.View.Job
 {

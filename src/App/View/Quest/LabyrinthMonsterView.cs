@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Sy.Util;
-using Sy.Controller.View;
-using UI.Custom;
 using BattleServer.Shared.Logic;
 using App.Model.Master;
 using App.Util;

@@ -1,6 +1,4 @@
 using UnityEngine;
-using UI.Custom;
-using Sy.Controller.View;
 using App.Model;
 using App.View.Common;
 

@@ -8,7 +8,6 @@ using App.Model.Master;
 using App.View;
 using App.View.Battle;
 using App.View.Common;
-using App.View.EventUI;
 using BattleServer.Shared.Logic;
 using BattleServer.Shared.Model;
 using UnityEngine;

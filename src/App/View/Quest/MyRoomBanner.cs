@@ -3,11 +3,8 @@ using System.Linq;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using UI.Custom;
 using App.Util;
 using App.Model.Master;
-using Sy.Controller.View;
-using UI.CommonDialog;
 
 namespace App.View.Quest
 {

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using Sy.HTTP.DownLoaders;
 using App.Model.Master;
-using Sy.Controller.View;
-using UI.CommonDialog;
 using App.Util;
 
 namespace App.View.Quest

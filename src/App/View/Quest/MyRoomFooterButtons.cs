@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Sy.Controller.View;
 using Sy.Util;
 using App.Util;
 using App.Controller;

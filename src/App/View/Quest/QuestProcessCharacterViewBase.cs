@@ -5,7 +5,6 @@ using System;
 using App.View.Common;
 using App.Controller.Quest;
 using BattleClient.Logic;
-using BattleServer.Shared.Consts;
 using BattleServer.Shared.Message;
 using BattleServer.Shared.Model;
 using BattleServer.Shared.UnityWrap;

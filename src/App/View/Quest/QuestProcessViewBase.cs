@@ -15,7 +15,6 @@ using Sy.Util;
 using PreviewLabs;
 using UnityEngine;
 using System;
-using App.View.Effect;
 using App.View.Common;
 using App.View.Battle;
 

@@ -2,7 +2,7 @@ using App.Controller;
 using App.Controller.Shop;
 using App.Model;
 using App.Model.Master;
-using App.Service.GachaService;
+using static App.Service.GachaService;
 using App.Util;
 using App.View.Common;
 using App.View.Status;

@@ -4,7 +4,6 @@ namespace App.View.Stain
     using App.Controller.Stain;
     using App.Model.Master;
     using App.Util;
-    using App.View.Card;
     using App.View.Common;
     using App.View.Common.Button;
     using App.View.Status;

@@ -1,4 +1,4 @@
-using App.Global;
+using static App.Global;
 using App.Model;
 using App.Model.Artifact;
 using App.Util;

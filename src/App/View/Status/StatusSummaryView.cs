@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using App.Util;
 using UnityEngine;
 using Sy.Util;
-using Sy.Data.Text;
-using Sy.Data.Serialize;
 using App.View.Actor;
 using App.View.Common;
 using App.Controller;
@@ -13,8 +11,6 @@ using App.Controller.Quest;
 using App.Controller.Chat;
 using App.Controller.Status;
 using UnityEngine.Serialization;
-using SkillArgument = App.Controller.Status.SkillArgument;
-using StatusState = App.Controller.BaseDialogController.State;
 using App.Model.Users;
 using App.Model;
 

@@ -1,6 +1,5 @@
 using Sy.Util;
 using App.View.Common;
-using App.View.Common.Loader;
 using UnityEngine;
 
 namespace App.View.Status {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using Sy.Util;
-using Sy.Data.Text;
-using Sy.Data.Serialize;
 using App;
 using App.Util;
 using App.Model;
@@ -12,16 +10,10 @@ using App.Model.Users;
 using App.View;
 using App.View.Actor;
 using App.View.Common;
-using App.View.Common.Loader;
-using App.View.Game.Scenario;
 using App.Controller;
 using App.Controller.Gacha;
-using App.Controller.BuildUp;
 using App.Controller.Quest;
-using App.Controller.Party;
 using UnityEngine.Serialization;
-using StatusState = App.Controller.BaseDialogController.State;
-using App.View.Common.Texture;
 
 namespace App.View.Tips {
     public class TipsListChildView : ListViewBase {

@@ -6,7 +6,6 @@ using App.Model.Master;
 using App.Model.Users;
 using App.View.Common;
 using App.Controller;
-using App.View.Common.Loader;
 
 namespace App.View.Tips
 {

@@ -5,14 +5,10 @@ using App;
 using App.Util;
 using App.Model;
 using App.Model.Master;
-using App.Model.Network.Request;
-using App.Model.Network.Response;
 using App.View;
 using App.View.Common;
 using App.View.Actor;
 using App.Controller;
-using App.Network.Api;
-using App.View.Common.Loader;
 using App.Controller.Quest;
 
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using App.Controller;
 using App.View.Scenario;
-using App.Controller.Game.Scenario;
 using Sy.Util;
 
 namespace App.View.Tutorial

@@ -1,7 +1,7 @@
 using App.Controller.Quest;
 using App.Controller.WorldMap;
 using App.Model;
-using App.Model.BulletinBoard;
+using static App.Model.BulletinBoard;
 using App.Model.Master;
 using App.Model.Quest;
 using App.Util;

@@ -1,8 +1,6 @@
 using System.Collections;
-using App.Common;
 using App.Controller.WorldMap;
 using App.Model.Master;
-using App.Model.Operational;
 using App.Util;
 using App.View.Common;
 using Holoville.HOTween;

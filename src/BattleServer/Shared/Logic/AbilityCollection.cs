@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using BattleServer.Shared.Model;
 using BattleServer.Shared.Util;
 using BattleServer.Shared.Message;
-using BattleServer.Shared.Message.Request;
-using BattleServer.Shared.Message.Response;
 using BattleServer.Logic;
 using BattleServer.Shared.UnityWrap;
 

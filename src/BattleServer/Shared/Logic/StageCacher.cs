@@ -1,5 +1,5 @@
 using System.Linq;
-using App.Global;
+using static App.Global;
 using App.Model.Master;
 
 namespace BattleServer.Shared.Logic

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using App.Global;
+using static App.Global;
 using App.Model.Master;
 using BattleServer.Shared.UnityWrap;
 

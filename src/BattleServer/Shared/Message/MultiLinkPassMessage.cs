@@ -1,8 +1,7 @@
 using JsonFx;
-using App.Service.Logic.QuestLogic;
 using BattleServer.Shared.Model;
 using BattleServer.Shared.Message;
-using App.Global;
+using static App.Global;
 
 namespace BattleServer.Shared.Message
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using BattleServer.Logic;
 using BattleServer.Shared.Message.SkillModule;
 using BattleServer.Shared.Model;
-using App.Model.Models;
 
 namespace BattleServer.Shared.Message
 {

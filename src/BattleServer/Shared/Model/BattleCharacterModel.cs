@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using App.Model.Master;
 using BattleServer.Shared.Logic;
 using BattleServer.Shared.Util;
-using EnemyScene;
 using Random = BattleServer.Shared.Util.Random;
 
 namespace BattleServer.Shared.Model

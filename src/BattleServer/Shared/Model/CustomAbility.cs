@@ -5,7 +5,7 @@ using JsonFx;
 using BattleServer.Logic;
 using BattleServer.Shared.Util;
 using BattleServer.Shared.UnityWrap;
-using App.Model.Master.Skill;
+using static App.Model.Master.Skill;
 using App.Model.Master;
 using BattleServer.Shared.Message.SkillModule;
 

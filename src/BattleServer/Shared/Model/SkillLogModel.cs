@@ -2,7 +2,6 @@ namespace BattleServer.Shared.Model
 {
     using System;
     using System.Collections.Generic;
-    using BattleServer.Shared.Battle;
 
     public class SkillLog
     {

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Holoville.HOTween;
 using System.Collections.Generic;
-using App.Global;
+using static App.Global;
 using BattleClient.Logic;
 using BattleServer.Shared.Message;
 using BattleServer.Shared.Logic;

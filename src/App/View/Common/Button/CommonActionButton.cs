@@ -4,7 +4,6 @@ using UnityEngine;
 using App.Util;
 using App.Controller;
 using BattleServer.Shared.UnityWrap;
-using App.Util.SdkSimulator;
 
 namespace App.View.Common.Button {
 	/// <summary>

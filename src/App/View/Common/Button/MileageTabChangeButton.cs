@@ -1,13 +1,12 @@
 using UnityEngine;
 
 using Sy.Util;
-using App.Part;
+using Prefabs = App.Util.SceneManager.Prefabs;
 using App.Util;
 using App.NGUI;
 using App.View.Common;
 using App.View.Common.Button;
 using App.View.Status;
-using App.View.Party;
 using App.Controller.Gacha;
 
 namespace App.View.Common.Button

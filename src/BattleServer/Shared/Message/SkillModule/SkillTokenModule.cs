@@ -1,6 +1,5 @@
 using System;
 using BattleServer.Shared.Model;
-using App.Model.Models;
 using BattleServer.Logic;
 
 

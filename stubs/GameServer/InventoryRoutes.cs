@@ -1,0 +1,406 @@
+// Stands in for the game's server: the player's artifacts (equip, enhance, evolve, sell, runes,
+// synthesis, sets, dyeing), items, jobs and skills, changed in the stored player.
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public partial class Server
+	{
+		/// <summary>
+		/// Artifact.Position names, as the client's equip requests name slots, to the short keys of
+		/// EquipmentStatus.
+		/// </summary>
+		static readonly Dictionary<string, string> Slots = new Dictionary<string, string>
+		{
+			{ "mainweapon", "m" }, { "subweapon", "s" }, { "head", "h" }, { "body", "b" }, { "arm", "a" }, { "waist", "w" },
+			{ "leggings", "l" }, { "foot", "ft" }, { "face", "fe" }, { "ring_1", "r1" }, { "ring_2", "r2" }, { "bracelet_1", "bt1" },
+			{ "bracelet_2", "bt2" }, { "special", "sp" }, { "anima", "an" }, { "anima_1", "an1" }, { "anima_2", "an2" }, { "jobanima", "jan" },
+		};
+
+		void AddInventoryRoutes()
+		{
+			Route("/artifact/list", request => new JObject { ["artifacts"] = data["artifacts"].DeepClone() });
+			Route("/artifact/equip", request =>
+			{
+				var job = CurrentJob();
+				Stealth(request["stealth"]);
+				job["eq"] = Equipment(request["equips"]);
+				job["dr"] = Equipment(request["dress"]);
+				return new JObject();
+			});
+			Route("/artifact/enhance", request =>
+			{
+				var artifact = NeedArtifact(request.Int("id"));
+				int levels = request.Int("diff_level");
+				Spend("lupi", levels * (int)data["prices"]["enhance_lupi"]);
+				artifact["l"] = (int)artifact["l"] + levels;
+				Reequip(artifact);
+				return new JObject();
+			});
+			Route("/artifact/evolve", request => new JObject { ["after_id"] = Evolve(NeedArtifact(request.Int("id"))) });
+			Route("/artifact/evolvebysynthesize", request =>
+			{
+				var artifact = NeedArtifact(request.Int("id"));
+				foreach (var id in request.Ints("material_ids"))
+				{
+					RemoveArtifact(id);
+				}
+				return new JObject { ["after_id"] = Evolve(artifact) };
+			});
+			Route("/artifact/bulkevolvebysynthesize", request =>
+			{
+				var after = new JArray();
+				foreach (var id in request.Ints("ids"))
+				{
+					after.Add(Evolve(NeedArtifact(id)));
+				}
+				return new JObject { ["after_ids"] = after };
+			});
+			Route("/artifact/transcend", request =>
+			{
+				var artifact = NeedArtifact(request.Int("id"));
+				RemoveArtifact(request.Int("material_id"));
+				artifact["tc"] = (int)artifact["tc"] + 1;
+				Reequip(artifact);
+				return new JObject { ["id"] = artifact["i"], ["tc"] = artifact["tc"] };
+			});
+			Route("/artifact/sell", request =>
+			{
+				foreach (var id in request.Ints("ids"))
+				{
+					RemoveArtifact(id);
+					Add("lupi", (int)data["prices"]["artifact_sell_lupi"]);
+				}
+				return null;
+			});
+			Route("/artifact/lock", request =>
+			{
+				var artifact = NeedArtifact(request.Int("id"));
+				artifact["lk"] = string.Equals(request["lock"], "true", StringComparison.OrdinalIgnoreCase);
+				Reequip(artifact);
+				return null;
+			});
+			Route("/artifact/expand", request => Expand("max_af_num", request["type"]));
+			Route("/artifact/allsynthesizes", request => new JObject { ["skill_ids"] = data["synthesize_skill_ids"].DeepClone() });
+			Route("/artifact/synthesize", request =>
+			{
+				NeedArtifact(request.Int("id"));
+				var item = Find((JArray)Status["items"], "i", request.Int("material_id"));
+				if (item == null || (int)item["q"] < 1)
+				{
+					throw new Refusal(2, "material " + request["material_id"] + " not held");
+				}
+				item["q"] = (int)item["q"] - 1;
+				var skills = (JArray)data["synthesize_skill_ids"];
+				return new JObject { ["passive_skill_id"] = skills[random.Next(skills.Count)] };
+			});
+			Route("/artifact/selectsynthesize", request =>
+			{
+				var artifact = NeedArtifact(request.Int("id"));
+				SetSlot((JArray)artifact["sy"], request.Int("slot_index"), request.Int("skill_id"));
+				Reequip(artifact);
+				return new JObject { ["passive_skill_id"] = request.Int("skill_id") };
+			});
+			Route("/artifact/removesynthesis", request =>
+			{
+				var artifact = NeedArtifact(request.Int("id"));
+				SetSlot((JArray)artifact["sy"], request.Int("slot_index"), 0);
+				Reequip(artifact);
+				return null;
+			});
+			Route("/artifact/equiprune", request =>
+			{
+				var artifact = NeedArtifact(request.Int("id"));
+				SetSlot((JArray)artifact["r"], request.Int("slot_index"), request.Int("rune_id"));
+				Reequip(artifact);
+				return new JObject { ["rune_id"] = request.Int("rune_id"), ["status"] = "success" };
+			});
+			Route("/artifact/removerune", request =>
+			{
+				var artifact = NeedArtifact(request.Int("id"));
+				SetSlot((JArray)artifact["r"], request.Int("slot_index"), 0);
+				Reequip(artifact);
+				return null;
+			});
+			Route("/artifact/convertrune", request =>
+			{
+				var runes = new JArray();
+				foreach (var id in request.Ints("ids"))
+				{
+					RemoveArtifact(id);
+					runes.Add(id);
+				}
+				return new JObject { ["rune_id"] = runes };
+			});
+			Route("/artifact/setlist", request => new JObject { ["artifactsets"] = data["artifact_sets"].DeepClone() });
+			Route("/artifact/saveset", request =>
+			{
+				var sets = Section("artifact_sets");
+				var set = Find(sets, "id", request.Int("id"));
+				if (set == null)
+				{
+					set = new JObject { ["id"] = request.Int("id") };
+					sets.Add(set);
+				}
+				set["name"] = request["name"];
+				set["equips"] = Equipment(request["equips"]);
+				set["dress"] = Equipment(request["dress"]);
+				set["stealth"] = string.IsNullOrEmpty(request["stealth"]) ? new JObject() : JObject.Parse(request["stealth"]);
+				return new JObject();
+			});
+			Route("/artifact/dying", request =>
+			{
+				foreach (JObject dye in JArray.Parse(request["dyings"] ?? "[]"))
+				{
+					var artifact = NeedArtifact(int.Parse((string)dye["aid"]));
+					var colors = (JArray)artifact["c"];
+					foreach (JObject color in (JArray)dye["color"])
+					{
+						if (request["type"] == "orb")
+						{
+							Spend("orb", (int)data["prices"]["dye_orb"]);
+						}
+						else
+						{
+							UseItem((int)color["id"], (int)color["qty"]);
+						}
+						while (colors.Count <= (int)color["idx"])
+						{
+							colors.Add(null);
+						}
+						colors[(int)color["idx"]] = ((int)color["id"]).ToString();
+					}
+					Reequip(artifact);
+				}
+				return new JObject { ["items"] = Status["items"].DeepClone() };
+			});
+			Route("/items/list", request => new JObject { ["items"] = Status["items"].DeepClone() });
+			Route("/items/sell", request =>
+			{
+				UseItem(request.Int("item_id"), request.Int("quantity"));
+				Add("lupi", request.Int("quantity") * (int)data["prices"]["item_sell_lupi"]);
+				return null;
+			});
+			Route("/items/expand", request => Expand("max_item_num", request["type"]));
+			Route("/items/exchange", request =>
+			{
+				var rule = Need(Section("item_exchanges"), "from", request.Int("item_id"), "exchange");
+				int quantity = request.Int("quantity");
+				UseItem((int)rule["from"], quantity * (int)rule["rate"]);
+				Grant(new JObject { ["type"] = "item", ["id"] = rule["to"], ["quantity"] = quantity });
+				var items = (JArray)Status["items"];
+				return new JObject { ["from"] = Find(items, "i", (int)rule["from"]).DeepClone(), ["to"] = Find(items, "i", (int)rule["to"]).DeepClone(), ["items"] = items.DeepClone() };
+			});
+			Route("/job/change", request =>
+			{
+				int jobId = request.Int("job_id");
+				var jobs = (JArray)Status["jobs"];
+				if (Find(jobs, "ji", jobId) == null)
+				{
+					var job = (JObject)CurrentJob().DeepClone();
+					job["ji"] = jobId;
+					job["jl"] = 1;
+					job["jx"] = 0;
+					job["sp"] = 0;
+					job["jr"] = 0;
+					job["sl"] = new JArray();
+					jobs.Add(job);
+				}
+				Status["job_id"] = jobId;
+				Status["sub_job_id"] = request.Int("sub_job_id");
+				return null;
+			});
+			Route("/job/setcommand", request =>
+			{
+				CurrentJob()["command"] = JArray.Parse(request["command"] ?? "[]");
+				return null;
+			});
+			Route("/skill/list", request => SkillList());
+			Route("/skill/learn", request =>
+			{
+				var job = Need((JArray)Status["jobs"], "ji", request.Int("job_id"), "job");
+				var skill = Need(Section("skill_costs"), "id", request.Int("skill_id"), "skill");
+				int points = (int)job["sp"];
+				if (points < (int)skill["sp"])
+				{
+					throw new Refusal(2, "not enough skill points");
+				}
+				job["sp"] = points - (int)skill["sp"];
+				var skills = (JArray)job["sl"];
+				if (Find(skills, "id", (int)skill["id"]) == null)
+				{
+					skills.Add(new JObject { ["id"] = skill["id"] });
+				}
+				return new JObject { ["jobs"] = Status["jobs"].DeepClone(), ["skills"] = skills.DeepClone() };
+			});
+			Route("/skill/reset", request =>
+			{
+				var job = Need((JArray)Status["jobs"], "ji", request.Int("job_id"), "job");
+				UseItem(request.Int("item_id"), 1);
+				int points = (int)job["sp"];
+				var skills = (JArray)job["sl"];
+				for (int i = skills.Count - 1; i >= 0; i--)
+				{
+					var cost = Find(Section("skill_costs"), "id", (int)skills[i]["id"]);
+					if (cost != null)
+					{
+						points += (int)cost["sp"];
+						skills.RemoveAt(i);
+					}
+				}
+				job["sp"] = points;
+				return null;
+			});
+		}
+
+		JObject NeedArtifact(int id)
+		{
+			return Need(Section("artifacts"), "i", id, "artifact");
+		}
+
+		/// <summary>
+		/// An EquipmentStatus from the slot-name to artifact-id map the client sends.
+		/// </summary>
+		JObject Equipment(string json)
+		{
+			var equipment = new JObject();
+			if (string.IsNullOrEmpty(json))
+			{
+				return equipment;
+			}
+			foreach (var pair in JObject.Parse(json))
+			{
+				string key;
+				if (!Slots.TryGetValue(pair.Key, out key))
+				{
+					throw new Refusal(1, "unknown slot " + pair.Key);
+				}
+				equipment[key] = NeedArtifact((int)pair.Value).DeepClone();
+			}
+			return equipment;
+		}
+
+		void Stealth(string json)
+		{
+			if (string.IsNullOrEmpty(json))
+			{
+				return;
+			}
+			foreach (var pair in JObject.Parse(json))
+			{
+				NeedArtifact(int.Parse(pair.Key))["st"] = (bool)pair.Value;
+			}
+		}
+
+		/// <summary>
+		/// Copies a changed artifact into every job slot that holds it.
+		/// </summary>
+		void Reequip(JObject artifact)
+		{
+			foreach (JObject job in (JArray)Status["jobs"])
+			{
+				foreach (var part in new[] { "eq", "dr" })
+				{
+					var equipment = job[part] as JObject;
+					if (equipment == null)
+					{
+						continue;
+					}
+					foreach (var pair in new List<KeyValuePair<string, JToken>>(equipment))
+					{
+						if (pair.Value is JObject && (int?)pair.Value["i"] == (int)artifact["i"])
+						{
+							equipment[pair.Key] = artifact.DeepClone();
+						}
+					}
+				}
+			}
+		}
+
+		void RemoveArtifact(int id)
+		{
+			var artifact = NeedArtifact(id);
+			foreach (JObject job in (JArray)Status["jobs"])
+			{
+				foreach (var part in new[] { "eq", "dr" })
+				{
+					foreach (var pair in (JObject)job[part] ?? new JObject())
+					{
+						if ((int?)pair.Value["i"] == id)
+						{
+							throw new Refusal(6, "artifact " + id + " is equipped");
+						}
+					}
+				}
+			}
+			if ((bool)artifact["lk"])
+			{
+				throw new Refusal(6, "artifact " + id + " is locked");
+			}
+			artifact.Remove();
+		}
+
+		/// <summary>
+		/// Turns the artifact into the master its evolution row names; returns its id.
+		/// </summary>
+		int Evolve(JObject artifact)
+		{
+			var evolution = Need(Section("evolutions"), "from", (int)artifact["a"], "evolution");
+			Spend("lupi", (int)evolution["lupi"]);
+			artifact["a"] = evolution["to"];
+			artifact["l"] = 1;
+			Reequip(artifact);
+			return (int)artifact["i"];
+		}
+
+		void UseItem(int itemId, int quantity)
+		{
+			var item = Find((JArray)Status["items"], "i", itemId);
+			if (item == null || (int)item["q"] < quantity)
+			{
+				throw new Refusal(2, "not enough of item " + itemId);
+			}
+			item["q"] = (int)item["q"] - quantity;
+		}
+
+		/// <summary>
+		/// Raises a holding limit by the stored step, paid with orbs or, with type "lupi"
+		/// (ConsumeType), with lupi.
+		/// </summary>
+		JToken Expand(string field, string type)
+		{
+			var prices = data["prices"];
+			if (type == "lupi")
+			{
+				Spend("lupi", (int)prices["expand_lupi"]);
+			}
+			else
+			{
+				Spend("orb", (int)prices["expand_orb"]);
+			}
+			Add(field, (int)prices["expand_step"]);
+			return null;
+		}
+
+		static void SetSlot(JArray slots, int index, int value)
+		{
+			while (slots.Count <= index)
+			{
+				slots.Add(0);
+			}
+			slots[index] = value;
+		}
+
+		JObject SkillList()
+		{
+			var active = new JArray();
+			foreach (var skill in (JArray)CurrentJob()["sl"])
+			{
+				active.Add(skill.DeepClone());
+			}
+			return new JObject { ["active_skills"] = active, ["passive_skills"] = Status["passive_skills"].DeepClone() };
+		}
+	}
+}

@@ -1,0 +1,318 @@
+// Stands in for the game's server (the client's API host; not rebuilt here): an HttpListener on
+// 127.0.0.1 that answers the client's API paths in the JSON shapes its model classes read. It
+// starts from server-data.json beside it (the player, guild, worlds, stages with waves, chests,
+// presents, gacha lists ...) and keeps the changes that requests make in memory.
+// Command line: GameServer [port] [data file]; the port defaults to 18080.
+// Tests start it in-process with Server.Start(port) and end it with Stop().
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Web;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	/// <summary>
+	/// One API call: the path without the version prefix and query, and the parameters of the
+	/// query and the form together.
+	/// </summary>
+	public class Request
+	{
+		public string Path;
+		public NameValueCollection Params = new NameValueCollection();
+
+		public string this[string key]
+		{
+			get { return Params[key]; }
+		}
+
+		public int Int(string key, int fallback = 0)
+		{
+			int value;
+			return int.TryParse(Params[key], out value) ? value : fallback;
+		}
+
+		/// <summary>
+		/// A list sent as csv ("1,2"), as a JSON array ("[1,2]") or as listed keys (ids[0]=1&amp;ids[1]=2).
+		/// </summary>
+		public int[] Ints(string key)
+		{
+			var list = new List<int>();
+			var text = Params[key] ?? string.Empty;
+			for (int i = 0; Params[key + "[" + i + "]"] != null; i++)
+			{
+				text += "," + Params[key + "[" + i + "]"];
+			}
+			foreach (var part in text.Trim('[', ']').Split(','))
+			{
+				int value;
+				if (int.TryParse(part.Trim(' ', '[', ']'), out value))
+				{
+					list.Add(value);
+				}
+			}
+			return list.ToArray();
+		}
+	}
+
+	/// <summary>
+	/// A refusal: answered with 200 and meta.errcode/meta.message, which the client reads as an
+	/// error.
+	/// </summary>
+	public class Refusal : Exception
+	{
+		public int Code;
+
+		public Refusal(int code, string message) : base(message)
+		{
+			Code = code;
+		}
+	}
+
+	public partial class Server : IDisposable
+	{
+		public const int DefaultPort = 18080;
+		const string DataFileName = "server-data.json";
+		static readonly Regex VersionPrefix = new Regex(@"^/v\d+_\d+_\d+");
+
+		readonly HttpListener listener = new HttpListener();
+		readonly Dictionary<string, Func<Request, JToken>> routes = new Dictionary<string, Func<Request, JToken>>();
+		readonly object gate = new object();
+		JObject data;
+		Task loop;
+
+		public int Port { get; private set; }
+
+		/// <summary>
+		/// Starts a server on 127.0.0.1:port with the data file (by default server-data.json beside
+		/// this assembly) and returns it; Stop ends it.
+		/// </summary>
+		public static Server Start(int port = DefaultPort, string dataFile = null)
+		{
+			var server = new Server();
+			server.Port = port;
+			server.data = Load(dataFile ?? Path.Combine(AppContext.BaseDirectory, DataFileName));
+			server.AddRoutes();
+			server.listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+			server.listener.Start();
+			server.loop = Task.Run(server.Serve);
+			return server;
+		}
+
+		public void Stop()
+		{
+			if (listener.IsListening)
+			{
+				listener.Stop();
+				listener.Close();
+			}
+		}
+
+		public void Dispose()
+		{
+			Stop();
+		}
+
+		public static int Main(string[] args)
+		{
+			int port = args.Length > 0 ? int.Parse(args[0]) : DefaultPort;
+			var server = Start(port, args.Length > 1 ? args[1] : null);
+			Console.WriteLine("Stand-in game server on http://127.0.0.1:" + port + "/ (Ctrl+C to stop)");
+			var done = new ManualResetEvent(false);
+			Console.CancelKeyPress += (sender, e) => { e.Cancel = true; done.Set(); };
+			done.WaitOne();
+			server.Stop();
+			return 0;
+		}
+
+		static JObject Load(string file)
+		{
+			using (var reader = new JsonTextReader(new StreamReader(file)) { DateParseHandling = DateParseHandling.None })
+			{
+				return JObject.Load(reader);
+			}
+		}
+
+		async Task Serve()
+		{
+			while (listener.IsListening)
+			{
+				HttpListenerContext context;
+				try
+				{
+					context = await listener.GetContextAsync();
+				}
+				catch (Exception)
+				{
+					return;
+				}
+				try
+				{
+					Answer(context);
+				}
+				catch (Exception e)
+				{
+					Console.Error.WriteLine("GameServer: " + e);
+				}
+			}
+		}
+
+		void Answer(HttpListenerContext context)
+		{
+			var request = Read(context.Request);
+			int status = 200;
+			JToken body;
+			Func<Request, JToken> handler;
+			if (!routes.TryGetValue(request.Path, out handler) && !routes.TryGetValue(Prefix(request.Path), out handler))
+			{
+				Console.WriteLine("GameServer: 404 " + context.Request.HttpMethod + " " + request.Path);
+				status = 404;
+				body = new JObject();
+			}
+			else
+			{
+				try
+				{
+					lock (gate)
+					{
+						body = handler(request) ?? new JObject();
+					}
+				}
+				catch (Refusal refusal)
+				{
+					Console.WriteLine("GameServer: refused " + request.Path + ": " + refusal.Message);
+					body = new JObject { ["meta"] = new JObject { ["errcode"] = refusal.Code, ["message"] = refusal.Message } };
+				}
+			}
+			var bytes = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
+			context.Response.StatusCode = status;
+			context.Response.ContentType = "application/json; charset=utf-8";
+			context.Response.ContentLength64 = bytes.Length;
+			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+			context.Response.Close();
+		}
+
+		static Request Read(HttpListenerRequest http)
+		{
+			var request = new Request();
+			request.Path = VersionPrefix.Replace(http.Url.AbsolutePath, string.Empty);
+			request.Params.Add(HttpUtility.ParseQueryString(http.Url.Query));
+			if (http.HasEntityBody)
+			{
+				using (var reader = new StreamReader(http.InputStream, Encoding.UTF8))
+				{
+					request.Params.Add(HttpUtility.ParseQueryString(reader.ReadToEnd()));
+				}
+			}
+			return request;
+		}
+
+		/// <summary>
+		/// Paths that carry an id as their last part (/maze/world/3) are routed by what comes
+		/// before it.
+		/// </summary>
+		static string Prefix(string path)
+		{
+			int slash = path.LastIndexOf('/');
+			return slash > 0 ? path.Substring(0, slash + 1) : path;
+		}
+
+		void AddRoutes()
+		{
+			AddStartRoutes();
+			AddQuestRoutes();
+			AddRewardRoutes();
+			AddInventoryRoutes();
+			AddSocialRoutes();
+		}
+
+		void Route(string path, Func<Request, JToken> handler)
+		{
+			routes[path] = handler;
+		}
+
+		/// <summary>
+		/// Answers the path with the stored section of the data file.
+		/// </summary>
+		void Stored(string path, string section)
+		{
+			routes[path] = request => data[section].DeepClone();
+		}
+
+		// ---- the stored state ----
+
+		JObject Player { get { return (JObject)data["player"]; } }
+		JObject Status { get { return (JObject)Player["status"]; } }
+		JObject Privacy { get { return (JObject)Player["privacy"]; } }
+
+		JArray Section(string name)
+		{
+			return (JArray)data[name];
+		}
+
+		int NextId(string kind)
+		{
+			var ids = (JObject)data["next_ids"];
+			int id = (int)ids[kind];
+			ids[kind] = id + 1;
+			return id;
+		}
+
+		static string Now()
+		{
+			return DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+		}
+
+		JObject CurrentJob()
+		{
+			int jobId = (int)Status["job_id"];
+			foreach (JObject job in (JArray)Status["jobs"])
+			{
+				if ((int)job["ji"] == jobId)
+				{
+					return job;
+				}
+			}
+			throw new Refusal(1, "job " + jobId + " not held");
+		}
+
+		static JObject Find(JArray list, string key, int id)
+		{
+			foreach (JObject item in list)
+			{
+				if ((int?)item[key] == id)
+				{
+					return item;
+				}
+			}
+			return null;
+		}
+
+		static JObject Need(JArray list, string key, int id, string what)
+		{
+			var item = Find(list, key, id);
+			if (item == null)
+			{
+				throw new Refusal(1, what + " " + id + " not found");
+			}
+			return item;
+		}
+
+		void Spend(string field, int amount)
+		{
+			int held = (int)Privacy[field];
+			if (held < amount)
+			{
+				throw new Refusal(2, "not enough " + field);
+			}
+			Privacy[field] = held - amount;
+		}
+	}
+}

@@ -1,0 +1,298 @@
+// Stands in for the game's server: chat channels, phrases, friends, the guild, SNS sharing and the
+// AP shop, kept in the stored data. Real-time chat goes through Photon, not here.
+using System;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public partial class Server
+	{
+		void AddSocialRoutes()
+		{
+			Route("/channel/list", request => new JObject { ["channels"] = data["channels"].DeepClone(), ["group_max_num"] = data["group_max_num"], ["open_max_id"] = data["open_max_id"] });
+			Route("/channel/switch", request => new JObject { ["channel_id"] = request.Int("open_id") });
+			Route("/channel/subscribe", request => new JObject { ["channel_id"] = request.Int("request_id") });
+			Route("/channel/unsubscribe", request =>
+			{
+				var channel = NeedChannel(request["channel_id"]);
+				int cid = request.Int("cid", (int)Status["cid"]);
+				((JArray)channel["cids"]).Remove(((JArray)channel["cids"]).FirstOrNull(cid));
+				return null;
+			});
+			Route("/channel/create", request =>
+			{
+				var channel = new JObject
+				{
+					["id"] = NextId("channel").ToString(), ["name"] = request["name"], ["type"] = request["type"] ?? "group",
+					["owner"] = Status["cid"], ["cids"] = new JArray(Status["cid"]),
+				};
+				Section("channels").Add(channel);
+				return new JObject { ["channel"] = channel.DeepClone() };
+			});
+			Route("/channel/delete", request =>
+			{
+				var channel = NeedChannel(request["channel_id"]);
+				channel.Remove();
+				return new JObject { ["channel"] = channel };
+			});
+			Route("/channel/change", request =>
+			{
+				var channel = NeedChannel(request["channel_id"]);
+				channel["name"] = request["name"];
+				return new JObject { ["channel"] = channel.DeepClone() };
+			});
+			Route("/channel/invite", request =>
+			{
+				var cids = (JArray)NeedChannel(request["channel_id"])["cids"];
+				if (cids.FirstOrNull(request.Int("cid")) == null)
+				{
+					cids.Add(request.Int("cid"));
+				}
+				return null;
+			});
+			Route("/channel/message", request => Chat("channel:" + request["channel_id"], request["message"]));
+			Route("/channel/chatsend", request => Chat("channel:" + request["channel_id"], request["chat"]));
+			Route("/channel/chathistory", request => new JObject { ["chat"] = History("channel:" + request["channel_id"]) });
+			Route("/channel/chatstatus", request => new JObject { ["status"] = true });
+			Route("/guild/chatsend", request => Chat("guild", request["chat"]));
+			Route("/guild/chathistory", request => new JObject { ["chat"] = History("guild") });
+			Route("/phrase/list", request => new JObject { ["phrases"] = data["phrases"].DeepClone(), ["auto_talk"] = data["auto_talk"].DeepClone() });
+			Route("/phrase/edit", request =>
+			{
+				data["phrases"] = JArray.Parse(request["phrases"] ?? "[]");
+				return new JObject { ["phrases"] = data["phrases"].DeepClone() };
+			});
+			Route("/phrase/autoedit", request =>
+			{
+				data["auto_talk"] = JArray.Parse(request["phrases"] ?? "[]");
+				return new JObject { ["phrases"] = data["auto_talk"].DeepClone() };
+			});
+			Route("/phrase/reset", request =>
+			{
+				data["phrases"] = data["default_phrases"].DeepClone();
+				return new JObject { ["phrases"] = data["phrases"].DeepClone() };
+			});
+			Route("/phrase/autoreset", request =>
+			{
+				data["auto_talk"] = data["default_auto_talk"].DeepClone();
+				return new JObject { ["phrases"] = data["auto_talk"].DeepClone() };
+			});
+			Route("/friend/alllist", request => Friends());
+			Route("/friend/request", request => Befriend(request.Int("cid"), "waitfor"));
+			Route("/friend/accept", request => Befriend(request.Int("cid"), "friend"));
+			Route("/friend/cancel", request => Befriend(request.Int("cid"), "none"));
+			Route("/friend/remove", request => Befriend(request.Int("cid"), "none"));
+			Route("/friend/block", request => Befriend(request.Int("cid"), "blacklistmine"));
+			Route("/friend/unblock", request => Befriend(request.Int("cid"), "none"));
+			Route("/friend/report", request =>
+			{
+				Console.WriteLine("GameServer: user " + request["cid"] + " reported");
+				return null;
+			});
+			Route("/guild/get", request => new JObject { ["guild"] = data["guild"].DeepClone() });
+			Route("/guild/profile", request => new JObject { ["guild"] = data["guild"].DeepClone() });
+			Route("/guild/other", request => new JObject { ["guild"] = Need(Section("guilds"), "id", request.Int("guild_id"), "guild").DeepClone() });
+			Func<Request, JToken> search = request =>
+			{
+				var list = new JArray();
+				foreach (JObject guild in Section("guilds"))
+				{
+					if (string.IsNullOrEmpty(request["keyword"]) || ((string)guild["name"]).Contains(request["keyword"]))
+					{
+						list.Add(new JObject { ["guild"] = guild.DeepClone() });
+					}
+				}
+				return new JObject { ["list"] = list };
+			};
+			Route("/guild/search", search);
+			Route("/guild/keywordsearch", search);
+			Route("/guild/recommend", search);
+			Route("/guild/createcondition", request => new JObject { ["status"] = (int)data["guild"]["id"] == 0 ? "ok" : "joined", ["lupi"] = data["prices"]["guild_lupi"], ["description"] = "" });
+			Route("/guild/initialize", request =>
+			{
+				Spend("lupi", (int)data["prices"]["guild_lupi"]);
+				var guild = (JObject)data["guild_template"].DeepClone();
+				guild["id"] = NextId("guild");
+				guild["leader_cid"] = Status["cid"];
+				guild["leader_name"] = Status["nickname"];
+				guild["member_cids"] = new JArray(Status["cid"]);
+				guild["open_date"] = Now();
+				data["guild"] = guild;
+				Section("guilds").Add(guild.DeepClone());
+				return GuildSetting(request);
+			});
+			Route("/guild/setting", request => GuildSetting(request));
+			Route("/guild/changename", request =>
+			{
+				data["guild"]["name"] = request["name"];
+				return new JObject { ["guild"] = data["guild"].DeepClone() };
+			});
+			Func<Request, JToken> join = request =>
+			{
+				var guild = (JObject)Need(Section("guilds"), "id", request.Int("guild_id"), "guild").DeepClone();
+				((JArray)guild["member_cids"]).Add(Status["cid"]);
+				guild["member_count"] = ((JArray)guild["member_cids"]).Count;
+				data["guild"] = guild;
+				return new JObject { ["guild"] = guild.DeepClone() };
+			};
+			Route("/guild/join", join);
+			Route("/guild/inviteaccept", join);
+			Func<Request, JToken> leave = request =>
+			{
+				data["guild"] = new JObject { ["id"] = 0, ["sub_leader_cids"] = new JArray(), ["member_cids"] = new JArray() };
+				return new JObject { ["guild"] = data["guild"].DeepClone() };
+			};
+			Route("/guild/quit", leave);
+			Route("/guild/dismiss", leave);
+			Route("/guild/member", request => new JObject { ["list"] = GuildMembers(true) });
+			Route("/guild/ownmember", request => new JObject { ["members"] = GuildMembers(false), ["requesting"] = new JArray(), ["pending"] = new JArray() });
+			Route("/guild/fire", request =>
+			{
+				((JArray)data["guild"]["member_cids"]).Remove(((JArray)data["guild"]["member_cids"]).FirstOrNull(request.Int("cid")));
+				return new JObject { ["guild"] = data["guild"].DeepClone() };
+			});
+			Route("/guild/transfer", request =>
+			{
+				data["guild"]["leader_cid"] = request.Int("cid");
+				return new JObject { ["guild"] = data["guild"].DeepClone() };
+			});
+			Route("/guild/subleader", request =>
+			{
+				var subs = (JArray)data["guild"]["sub_leader_cids"];
+				subs.Remove(subs.FirstOrNull(request.Int("cid")));
+				if (request["type"] != "remove")
+				{
+					subs.Add(request.Int("cid"));
+				}
+				return new JObject { ["guild"] = data["guild"].DeepClone() };
+			});
+			Route("/sns/sharelist", request => data["sns"].DeepClone());
+			Route("/sns/sharereward", request =>
+			{
+				Player["arrival_counts"]["has_sns_reward"] = false;
+				foreach (JObject content in (JArray)data["sns"]["rewards"])
+				{
+					Grant(content);
+				}
+				return null;
+			});
+			Route("/shop/restore", request =>
+			{
+				Spend("orb", (int)data["prices"]["ap_orb"]);
+				Privacy["ap"] = Math.Max((int)Privacy["ap"], (int)Privacy["ap_max"]);
+				return null;
+			});
+		}
+
+		JObject NeedChannel(string id)
+		{
+			foreach (JObject channel in Section("channels"))
+			{
+				if ((string)channel["id"] == id)
+				{
+					return channel;
+				}
+			}
+			throw new Refusal(1, "channel " + id + " not found");
+		}
+
+		JToken Chat(string room, string message)
+		{
+			var history = (JObject)data["chat"];
+			if (history[room] == null)
+			{
+				history[room] = new JArray();
+			}
+			((JArray)history[room]).Add(message);
+			return null;
+		}
+
+		JArray History(string room)
+		{
+			return (JArray)data["chat"][room]?.DeepClone() ?? new JArray();
+		}
+
+		/// <summary>
+		/// The friend lists, from each other user's friend_status as the player sees it.
+		/// </summary>
+		JObject Friends()
+		{
+			var friends = new JArray();
+			var requesting = new JArray();
+			var blacklist = new JArray();
+			foreach (JObject other in Section("others"))
+			{
+				switch ((string)other["friend_status"])
+				{
+				case "friend": friends.Add(Profile(other)); break;
+				case "waitfor": requesting.Add(Profile(other)); break;
+				case "blacklistmine": blacklist.Add(Profile(other)); break;
+				}
+			}
+			return new JObject { ["friends"] = friends, ["requesting"] = requesting, ["blacklist"] = blacklist, ["news"] = requesting.Count > 0 };
+		}
+
+		JObject Befriend(int cid, string status)
+		{
+			Need(Section("others"), "cid", cid, "user", "status")["friend_status"] = status;
+			return Friends();
+		}
+
+		JObject GuildSetting(Request request)
+		{
+			var guild = (JObject)data["guild"];
+			foreach (var key in new[] { "name", "description", "slogan" })
+			{
+				if (request[key] != null)
+				{
+					guild[key] = request[key];
+				}
+			}
+			foreach (var key in new[] { "active_day", "active_time", "join_condition" })
+			{
+				if (request[key] != null)
+				{
+					guild[key] = request.Int(key);
+				}
+			}
+			if (request["member_type"] != null)
+			{
+				guild["member_type"] = new JArray(request.Ints("member_type"));
+				guild["characteristic"] = new JArray(request.Ints("characteristic"));
+				guild["recommend"] = request["recommend"] == "True" || request["recommend"] == "1";
+			}
+			return new JObject { ["guild"] = guild.DeepClone() };
+		}
+
+		JArray GuildMembers(bool withStatus)
+		{
+			var list = new JArray();
+			foreach (var user in AllUsers())
+			{
+				if (((JArray)data["guild"]["member_cids"]).FirstOrNull((int)user["status"]["cid"]) != null)
+				{
+					list.Add(withStatus ? new JObject { ["user"] = Profile(user), ["friend_status"] = user["friend_status"] ?? "none" } : Profile(user));
+				}
+			}
+			return list;
+		}
+	}
+
+	static class JArrayExtensions
+	{
+		/// <summary>
+		/// The entry equal to the int, or null.
+		/// </summary>
+		public static JToken FirstOrNull(this JArray array, int value)
+		{
+			foreach (var token in array)
+			{
+				if ((int)token == value)
+				{
+					return token;
+				}
+			}
+			return null;
+		}
+	}
+}

@@ -1,0 +1,206 @@
+// Stands in for the game's server: the paths of the start and the main screen (assets, session,
+// the player and others, worlds, chat lists, options, login bonus ...).
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public partial class Server
+	{
+		readonly HashSet<string> sessions = new HashSet<string>();
+
+		void AddStartRoutes()
+		{
+			Route("/asset/list", request => new JObject { ["assets"] = data["assets"].DeepClone(), ["battle_information"] = data["battle_information"].DeepClone() });
+			Route("/cert/index", request =>
+			{
+				var session = Guid.NewGuid().ToString("N");
+				sessions.Add(session);
+				return new JObject { ["api_session_id"] = session, ["oauth_token"] = "token-" + session, ["oauth_token_secret"] = "secret-" + session };
+			});
+			Route("/user/get", request =>
+			{
+				int cid = request.Int("cid");
+				var user = cid == 0 || cid == (int)Status["cid"] ? Player : Need(Section("others"), "cid", cid, "user", "status");
+				return new JObject { ["user"] = user.DeepClone(), ["quest_id"] = data["quest_id"], ["room_id"] = data["room_id"], ["guild"] = data["guild"].DeepClone() };
+			});
+			Route("/user/list", request =>
+			{
+				var users = new JArray();
+				var cids = request.Ints("cids");
+				foreach (JObject user in AllUsers())
+				{
+					if (cids.Length == 0 || Array.IndexOf(cids, (int)user["status"]["cid"]) >= 0)
+					{
+						users.Add(request["type"] == "profile" ? Profile(user) : user.DeepClone());
+					}
+				}
+				return new JObject { ["users"] = users };
+			});
+			Route("/user/changeavatar", request =>
+			{
+				Status["nickname"] = request["nickname"];
+				Status["comment"] = request["comment"];
+				Status["guild_comment"] = request["guild_comment"];
+				Status["enable_invite"] = request["enable_invite"] == "1";
+				ChangeAvatar(request["avatar"]);
+				return null;
+			});
+			Route("/user/orbbalance", request => new JObject { ["paid"] = Privacy["pay_orb"], ["free"] = Privacy["orb"] });
+			Route("/user/reset", request =>
+			{
+				data = Load(System.IO.Path.Combine(AppContext.BaseDirectory, DataFileName));
+				return null;
+			});
+			Route("/start/login", request =>
+			{
+				// The first login of a day counts the day and gives its continue bonus.
+				var login = (JObject)data["login"];
+				string today = DateTime.Now.ToString("yyyy-MM-dd");
+				var answer = (JObject)login.DeepClone();
+				if ((string)data["last_login_day"] != today)
+				{
+					data["last_login_day"] = today;
+					Privacy["total_login_num"] = (int)Privacy["total_login_num"] + 1;
+					login["total_sequence"] = (int)login["total_sequence"] + 1;
+					login["continue_sequence"] = (int)login["continue_sequence"] + 1;
+					answer = (JObject)login.DeepClone();
+					foreach (JObject content in (JArray)login["continue_bonus"])
+					{
+						Grant(content);
+					}
+				}
+				else
+				{
+					answer["continue_bonus"] = new JArray();
+					answer["total_bonus"] = new JArray();
+					answer["stamp"] = new JArray();
+				}
+				Status["last_access_date"] = Now();
+				Status["is_login"] = true;
+				return answer;
+			});
+			Stored("/offerwall/list", "offerwall");
+			Route("/offerwall/disable", request => null);
+			Stored("/feed/list", "feed");
+			Route("/feed/read", request =>
+			{
+				// Read feeds are dropped: those named by ids, or every feed of the list named by type.
+				var ids = request.Ints("ids");
+				foreach (var list in new[] { "notices", "news" })
+				{
+					var feeds = (JArray)data["feed"][list];
+					for (int i = feeds.Count - 1; i >= 0; i--)
+					{
+						if (request["type"] == list || Array.IndexOf(ids, (int)feeds[i]["id"]) >= 0)
+						{
+							feeds.RemoveAt(i);
+						}
+					}
+				}
+				return null;
+			});
+			Stored("/footprint/alllist", "footprint");
+			Stored("/option/get", "option");
+			Route("/option/set", request =>
+			{
+				var option = (JObject)data["option"]["option"];
+				foreach (string key in request.Params.AllKeys)
+				{
+					if (key != null && option[key] != null)
+					{
+						option[key] = request.Int(key);
+					}
+				}
+				return data["option"].DeepClone();
+			});
+			Route("/feature/list", request => new JObject { ["features"] = data["features"].DeepClone(), ["boosts"] = data["boosts"].DeepClone() });
+			Route("/feature/info", request => new JObject { ["features"] = data["features"].DeepClone() });
+			Stored("/popup/list", "popup");
+			Route("/popup/disable", request => null);
+			Stored("/update/list", "updates");
+			Route("/ticker/helper", request => new JObject { ["tickers"] = new JArray() });
+			Route("/pose/list", request => new JObject { ["list"] = data["poses"].DeepClone(), ["selected"] = Status["poses"].DeepClone() });
+			Route("/pose/set", request =>
+			{
+				Status["poses"] = new JArray(request.Ints("ids"));
+				return null;
+			});
+		}
+
+		IEnumerable<JObject> AllUsers()
+		{
+			yield return Player;
+			foreach (JObject other in Section("others"))
+			{
+				yield return other;
+			}
+		}
+
+		static JObject Need(JArray list, string key, int id, string what, string inner)
+		{
+			foreach (JObject item in list)
+			{
+				if ((int?)item[inner][key] == id)
+				{
+					return item;
+				}
+			}
+			throw new Refusal(1, what + " " + id + " not found");
+		}
+
+		/// <summary>
+		/// The Friend.Profile view of a stored user: the current job's level, and the sum of all
+		/// job levels.
+		/// </summary>
+		static JObject Profile(JObject user)
+		{
+			var status = (JObject)user["status"];
+			int level = 0, sum = 0;
+			foreach (var job in (JArray)status["jobs"])
+			{
+				sum += (int)job["jl"];
+				if ((int)job["ji"] == (int)status["job_id"])
+				{
+					level = (int)job["jl"];
+				}
+			}
+			return new JObject
+			{
+				["muid"] = status["muid"], ["cid"] = status["cid"], ["job_id"] = status["job_id"], ["level"] = level,
+				["job_sum_level"] = sum, ["name"] = status["nickname"], ["avatar"] = status["avatar"].DeepClone(),
+				["comment"] = status["comment"], ["guild_comment"] = status["guild_comment"], ["enable_invite"] = status["enable_invite"],
+				["last_access_date"] = status["last_access_date"], ["friendStatus"] = user["friend_status"] ?? "none", ["chatUserStatus"] = 0,
+			};
+		}
+
+		/// <summary>
+		/// The avatar comes as the JSON object Avatar.ToString writes, or as the 13 hex digits of
+		/// ConvertAvatarInfo.
+		/// </summary>
+		void ChangeAvatar(string text)
+		{
+			if (string.IsNullOrEmpty(text))
+			{
+				return;
+			}
+			var avatar = (JObject)Status["avatar"];
+			if (text.StartsWith("{"))
+			{
+				foreach (var pair in JObject.Parse(text))
+				{
+					int value;
+					avatar[pair.Key] = pair.Key != "voice" && int.TryParse((string)pair.Value, out value) ? value : pair.Value;
+				}
+				return;
+			}
+			string[] keys = { "gender", "eye", "eye_color", "mouth", "skin_color", "hair", "hair_color" };
+			avatar["gender"] = Convert.ToInt32(text.Substring(0, 1), 16);
+			for (int i = 1; i < keys.Length; i++)
+			{
+				avatar[keys[i]] = Convert.ToInt32(text.Substring(i * 2 - 1, 2), 16);
+			}
+		}
+	}
+}

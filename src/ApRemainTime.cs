@@ -31,20 +31,20 @@ public class ApRemainTime : App.View.ViewBase
 		yield return new WaitForSeconds(1);
 		// Without a logged-in user the loop ends and starts again only when the view is next
 		// enabled.
-		if (UserService.OwnUser == null)
+		if (App.Global.UserService.OwnUser == null)
 		{
 			yield break;
 		}
 
 		var dateTimeNow = HttpClient.ServerTimeNow;
-		var ap = UserService.OwnUser.GetCurrentAp(dateTimeNow);
+		var ap = App.Global.UserService.OwnUser.GetCurrentAp(dateTimeNow);
 		if (txtAp != null)
 		{
 			// txtAp may be unset, yet SetApColor below uses it without a check.
 			txtAp.text = ap.ToString(); 
 		}
-		SetApColor(ap, UserService.OwnUser.ap_max);
-		if (ap < UserService.OwnUser.ap_max)
+		SetApColor(ap, App.Global.UserService.OwnUser.ap_max);
+		if (ap < App.Global.UserService.OwnUser.ap_max)
 		{
 			StaminaUpdate();
 		}
@@ -64,7 +64,7 @@ public class ApRemainTime : App.View.ViewBase
 			return;
 		}
 		remain.gameObject.SetActive(true);
-		var last_ap_date = UserService.OwnUser.privacyData.last_ap_date;
+		var last_ap_date = App.Global.UserService.OwnUser.privacyData.last_ap_date;
 		var timeSpan = HttpClient.ServerTimeNow - last_ap_date;
 		int sec = (int) timeSpan.TotalSeconds;
 		// Time to the next point is the remainder of the recovery period, e.g. a 300 second period

@@ -8,6 +8,7 @@ using App.Model.Master;
 using App.View.Common;
 using BattleServer.Shared.Logic;
 using App.Util;
+using Avatar = App.Model.Avatar;
 
 /// <summary>
 /// Test screen that previews avatar part and color combinations; every selection change rebuilds

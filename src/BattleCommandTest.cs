@@ -15,7 +15,7 @@ public class BattleCommandTest : App.Controller.PanelController
 	{
 		if (GUI.Button(new Rect(10, 10, 300, 30), "load battleCommandDialog"))
 		{
-			SceneManager.LoadDialog(battleCommandDialog);
+			App.Global.SceneManager.LoadDialog(battleCommandDialog);
 		}
 	}
 }

@@ -49,12 +49,12 @@ public class CharacterLevelDialogTest : ControllerBase
 		// opens a fresh dialog instead of hitting the one still closing.
 		if(dialog.gameObject.activeSelf)
 		{
-			SceneManager.CloseDialog(dialog);
+			App.Global.SceneManager.CloseDialog(dialog);
 		}
 		while(dialog.gameObject.activeSelf)
 		{
 			yield return 0;
 		}
-		SceneManager.LoadDialog(dialog, req);
+		App.Global.SceneManager.LoadDialog(dialog, req);
 	}
 }

@@ -49,7 +49,7 @@ public class ChatDialogTest : MonoBehaviour
 	void LoadDefaultTab()
 	{
 		// A null request leaves the tab choice to the dialog.
-		SceneManager.LoadDialog( controller, null );
+		App.Global.SceneManager.LoadDialog( controller, null );
 	}
 
 	void LoadOpenChat()
@@ -57,33 +57,33 @@ public class ChatDialogTest : MonoBehaviour
 		var request = new ControllerRequest();
 		// The "channel" key selects which tab the dialog opens on.
 		request.Set( "channel", ChannelType.open );
-		SceneManager.LoadDialog( controller, request );
+		App.Global.SceneManager.LoadDialog( controller, request );
 	}
 
 	void LoadGroupChat()
 	{
 		var request = new ControllerRequest();
 		request.Set( "channel", ChannelType.group );
-		SceneManager.LoadDialog( controller, request );
+		App.Global.SceneManager.LoadDialog( controller, request );
 	}
 
 	void LoadFriendChat()
 	{
 		var request = new ControllerRequest();
 		request.Set( "channel", ChannelType.personal );
-		SceneManager.LoadDialog( controller, request );
+		App.Global.SceneManager.LoadDialog( controller, request );
 	}
 
 	void LoadFeed()
 	{
 		var request = new ControllerRequest();
 		request.Set( "channel", ChannelType.feed );
-		SceneManager.LoadDialog( controller, request );
+		App.Global.SceneManager.LoadDialog( controller, request );
 	}
 
 	void Unload()
 	{
-		SceneManager.CloseDialog( controller );
+		App.Global.SceneManager.CloseDialog( controller );
 	}
 
 	void OnReceiveMessages(Channel channel, ChannelMessage[] messages)

@@ -10,6 +10,7 @@ using App.View.Common;
 using App;
 using App.Util;
 using App.Model.Master;
+using Rune = App.Model.Artifact.Rune;
 
 /// <summary>
 /// Opens the expansion dialog for artifacts, runes or items with the current stock and limit filled

@@ -47,7 +47,7 @@ public class GachaLotButtonPanel : MonoBehaviour {
 
 	public void InitializeContentToPayOrb(PayInfo info) {
 		if (payOrbAmount != null) {
-			payOrbAmount.text = UserService.OwnUser.privacyData.pay_orb.ToString();
+			payOrbAmount.text = App.Global.UserService.OwnUser.privacyData.pay_orb.ToString();
 		}
 
 		// With no remaining paid draws the button is disabled and the reopen time is shown

@@ -75,7 +75,7 @@ public class GuildEventRewardView : ControllerBase
 	public void OnClickGuildEventAreaPopup(GuildEventArea area, bool isButton)
 	{
 		// Does nothing while a dialog is open, so the popup cannot open on top of it.
-		if (SceneManager.DialogIsActive())
+		if (App.Global.SceneManager.DialogIsActive())
 		{
 			return;
 		}

@@ -20,7 +20,7 @@ public class PlayerInfoDialogTest : SceneController {
         {
             // A cid of zero means "use the signed-in user's own cid", so the field can be left at
             // its default.
-            var request = ControllerRequest.Create("cid", cid == 0 ? UserService.OwnUser.cid : cid);
+            var request = ControllerRequest.Create("cid", cid == 0 ? App.Global.UserService.OwnUser.cid : cid);
             App.Global.SceneManager.LoadDialog(dialog, request);
         }
     }

@@ -19,13 +19,13 @@ public class SelectGroupChatDialogTest : SceneController
 
     public override IEnumerator OnLoad(ControllerRequest request)
     {
-        yield return CoroutineWrapper.BeginCoroutine(ChatService.RequestChatList(true));
-        var channels = ChatService.channels;
+        yield return CoroutineWrapper.BeginCoroutine(App.Global.ChatService.RequestChatList(true));
+        var channels = App.Global.ChatService.channels;
         var groupChat = Array.FindAll(channels, a => a.type == ChannelType.group);
         // Creates a group named "test" only when none exists, so reloads do not pile up channels.
         if(groupChat.Length == 0)
         {
-            yield return CoroutineWrapper.BeginCoroutine(ChatService.RequestCreate("test", ChannelType.group));
+            yield return CoroutineWrapper.BeginCoroutine(App.Global.ChatService.RequestCreate("test", ChannelType.group));
         }
     }
 
@@ -35,7 +35,7 @@ public class SelectGroupChatDialogTest : SceneController
         {
             // The request uses the own cid minus one, so the dialog gets a cid other than the
             // user's own.
-            App.Global.SceneManager.LoadDialog(this.controller, ControllerRequest.Create("cid", UserService.OwnUser.cid - 1));
+            App.Global.SceneManager.LoadDialog(this.controller, ControllerRequest.Create("cid", App.Global.UserService.OwnUser.cid - 1));
         }
     }
 }

@@ -185,7 +185,7 @@ public class sdkpellarel : MonoBehaviour {
     }
     public void RunupLoginReceiver(string pellarelId)
     {
-        SceneManager.LoadScene(1);
+        App.Global.SceneManager.LoadScene(1);
         int ios_sid = GetIOS_Server_index();
         string sid = ios_sid.ToString();
         AndroidJavaClass jc1 = new AndroidJavaClass("com.unity3d.player.UnityPlayer");

@@ -4,7 +4,7 @@ using System.Diagnostics;
 
 using UnityEngine;
 
-namespace Lanriren
+namespace Sy
 {
     /// <summary>
     /// APIアクセス用の基底クラス

@@ -136,8 +136,8 @@ namespace PhotonClient
 		{
 			var channel = new Channel();
 			// The id is built from the guild id, so guild 7 becomes "guild_7".
-			channel.id = "guild_" + UserService.OwnGuild.id.ToString();
-			channel.name = UserService.OwnGuild.name;
+			channel.id = "guild_" + App.Global.UserService.OwnGuild.id.ToString();
+			channel.name = App.Global.UserService.OwnGuild.name;
 			channel.type = ChannelType.guild;
 			channel.cids = null;
 			channel.profile = null;
@@ -187,7 +187,7 @@ namespace PhotonClient
 
 			// A guild id of 0 means the user has no guild, so no guild channel or history is
 			// created.
-			if (UserService.OwnGuild.id != 0) {
+			if (App.Global.UserService.OwnGuild.id != 0) {
 				guildChannel = CreateGuildChannle();
 				allChannels = allChannels.Concat(new[] { guildChannel }).ToArray();
 			}
@@ -203,7 +203,7 @@ namespace PhotonClient
 			};
 
 
-			if (UserService.OwnGuild.id != 0) {
+			if (App.Global.UserService.OwnGuild.id != 0) {
 				CoroutineWrapper.BeginCoroutine(GetGuildChatHistory(guildChannel));
 			}
 
@@ -232,12 +232,12 @@ namespace PhotonClient
 		{
 			if (!HasChannel(channel) || (channel.type != ChannelType.open && channel.type != ChannelType.invite && channel.type != ChannelType.group))
 				yield break;
-			yield return CoroutineWrapper.BeginCoroutine(ChatService.RequestChatHistory(channel.id));
+			yield return CoroutineWrapper.BeginCoroutine(App.Global.ChatService.RequestChatHistory(channel.id));
 			// The list is cleared only after the request finishes, so earlier messages stay
 			// visible while it loads.
 			ChatInChannelType[channel.type][channel].Clear();
-			if (ChatService.responseChannelMessage != null) {
-				foreach (string str in ChatService.responseChannelMessage) {
+			if (App.Global.ChatService.responseChannelMessage != null) {
+				foreach (string str in App.Global.ChatService.responseChannelMessage) {
 					var message = JsonReader.Deserialize<ChannelMessage>(str);
 					message.read = true;
 					ChatInChannelType[channel.type][channel].Add(message);
@@ -325,7 +325,7 @@ namespace PhotonClient
 
 		IEnumerator GetGuildChatHistory(Channel guildChannel)
 		{
-			yield return CoroutineWrapper.BeginCoroutine(ChatService.RequestGuildChatHistory());
+			yield return CoroutineWrapper.BeginCoroutine(App.Global.ChatService.RequestGuildChatHistory());
 
 			// The guild channel may be missing if the dictionary was rebuilt during the request,
 			// so it is added back.
@@ -336,7 +336,7 @@ namespace PhotonClient
 				ChatInChannelType[ChannelType.guild].Add(guildChannel, new List<ChannelMessage>());
 			}
 
-			foreach (string str in ChatService.responseGuildChatMessage) {
+			foreach (string str in App.Global.ChatService.responseGuildChatMessage) {
 				var message = JsonReader.Deserialize<ChannelMessage>(str);
 				message.read = true;
 				ChatInChannelType[ChannelType.guild][guildChannel].Add(message);
@@ -494,13 +494,13 @@ namespace PhotonClient
 			// chat send succeeds. Guild messages go through the guild endpoint.
 			if (message.command == ChannelMessageCommand.P || message.command == ChannelMessageCommand.Publish) {
 				if (message.channel.type == ChannelType.guild) {
-					CoroutineWrapper.BeginCoroutine(ChatService.RequestGuildChatSend(new GuildChatProfile {
-						guild_id = UserService.OwnGuild.id.ToString(),
+					CoroutineWrapper.BeginCoroutine(App.Global.ChatService.RequestGuildChatSend(new GuildChatProfile {
+						guild_id = App.Global.UserService.OwnGuild.id.ToString(),
 						param = message
 					}, isQuestInvite));
 				}
 				else {
-					CoroutineWrapper.BeginCoroutine(ChatService.RequestChatSend(new ChatProfile {
+					CoroutineWrapper.BeginCoroutine(App.Global.ChatService.RequestChatSend(new ChatProfile {
 						channel_id = message.channel.id,
 						param = message
 					}));
@@ -653,7 +653,7 @@ namespace PhotonClient
 
 			// Invite messages are stored even when the invite tab cannot open. Only the event is
 			// suppressed.
-			if (channel.type == ChannelType.invite && !UserService.OwnUser.CanOpenInviteTab()) {
+			if (channel.type == ChannelType.invite && !App.Global.UserService.OwnUser.CanOpenInviteTab()) {
 				return;
 			}
 
@@ -696,7 +696,7 @@ namespace PhotonClient
 			if (!Enable) return;
 			if (OnGuildEventUpdate == null) return;
 			// Guild event updates are forwarded only while the guild event top panel is shown.
-			if (!SceneManager.CurrentPanelIs<App.Controller.Guild.GuildEventTopPanelController>()) {
+			if (!App.Global.SceneManager.CurrentPanelIs<App.Controller.Guild.GuildEventTopPanelController>()) {
 				return;
 			}
 			OnGuildEventUpdate(message);

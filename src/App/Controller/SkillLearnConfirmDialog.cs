@@ -14,6 +14,7 @@ using UnityEngine;
 
 namespace App.Controller
 {
+    using Skill = App.Model.Master.Skill;
 /// <summary>
 /// Confirms learning a skill for skill points and runs onSkillLearn after the dialog closes.
 /// </summary>

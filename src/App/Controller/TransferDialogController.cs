@@ -40,7 +40,7 @@ namespace App.Controller
       // Certification runs only if no login exists yet, using the bridge session id.
       if (!Sy.SyCert.IsLogined())
       {
-        yield return App.Controller.AppInitialize.Cert(Global.bridgeSession.SessionId).AsCoroutine(this);
+        yield return AppInitialize.Cert(Global.bridgeSession.SessionId).AsCoroutine(this);
       }
       yield return Global.UserService.RequestOwnUser().AsCoroutine(this);
       // The event is logged only when the own user loaded.

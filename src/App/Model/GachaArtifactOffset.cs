@@ -14,15 +14,15 @@ namespace App.Model
         [Serializable]
         public class OffsetBySubType
         {
-            public Artifact.SubType subType;
+            public Master.Artifact.SubType subType;
             public Offset offset;
         }
 
         [Serializable]
         public class OffsetByPosition
         {
-            public Artifact.Position position;
-            public Artifact.ArtifactSize size;
+            public Master.Artifact.Position position;
+            public Master.Artifact.ArtifactSize size;
             public Offset offset;
         }
 

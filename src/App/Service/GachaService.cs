@@ -6,6 +6,7 @@ using App.Model.Feature;
 
 namespace App.Service
 {
+	using Gacha = App.Model.Feature.Gacha;
 	/// <summary>
 	/// ガチャSVC
 	/// </summary>

@@ -5,6 +5,7 @@ using App.Model.Master;
 
 namespace App.Service
 {
+	using Item = App.Model.Item;
 	public class ItemService : ServiceBase
 	{
 		public Item[] items { get; private set; }

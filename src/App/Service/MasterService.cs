@@ -10,6 +10,7 @@ using App.Util;
 
 namespace App.Service
 {
+	using Rune = App.Model.Master.Rune;
 	/// <summary>
 	/// マスタ情報を取得するサービスクラスです。
 	/// </summary>

@@ -22,7 +22,7 @@ namespace App.Service
 		}
 
 		protected UserApp[] userList;
-		protected Friend.Profile[] userProfileList;
+		protected Model.Friend.Profile[] userProfileList;
 		protected UserApp ownUser;
 		protected Guild ownGuild;
 		protected Guild otherGuild;
@@ -30,7 +30,7 @@ namespace App.Service
 		public Dictionary<int, int> SelectedGrade = new Dictionary<int, int>();
 
 		public UserApp[] UserList { get { return userList; } }
-		public Friend.Profile[] UserProfileList { get { return userProfileList; } }
+		public Model.Friend.Profile[] UserProfileList { get { return userProfileList; } }
 		public UserApp OwnUser { get { return ownUser; } }
 		public Guild OwnGuild { get { return ownGuild; } set { this.ownGuild = value; } }
 		public Guild OtherGuild { get { return otherGuild; } set { this.otherGuild = value; } }
@@ -244,7 +244,7 @@ namespace App.Service
 
 		private class ResponseUserProfileList
 		{
-			public Friend.Profile[] users;
+			public Model.Friend.Profile[] users;
 		}
 
 		private class ResponseRequestOrbBalance

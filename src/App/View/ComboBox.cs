@@ -38,7 +38,7 @@ namespace App.View
         private UIGrid uiGrid;
         private ComboBoxChildView titleItem;
         private ScrollView scrollView;
-        private Button.ButtonBase labelButton;
+        private Common.Button.ButtonBase labelButton;
 
         private List<ComboBoxItem> items = new List<ComboBoxItem>();
         private float durations = 0.3f;
@@ -55,7 +55,7 @@ namespace App.View
             // Both lookups read the same title object, so the title acts as the selected-item view
             // and as the button that opens the list.
             titleItem = this.titleObj.GetComponent<ComboBoxChildView>();
-            labelButton = this.titleObj.GetComponent<Button.ButtonBase>();
+            labelButton = this.titleObj.GetComponent<Common.Button.ButtonBase>();
 
             dropList.SetActive(false);
             // Takes the first grid and scroll view found, including inactive ones; the drop list
@@ -378,7 +378,7 @@ namespace App.View
             foreach (var childView in childList)
             {
                 childView.SetType(ComboBoxType.None);
-                var button = childView.GetComponentInChildren<Button.ButtonBase>();
+                var button = childView.GetComponentInChildren<Common.Button.ButtonBase>();
                 // The selected row shows its disabled art and every other row shows its enabled
                 // art.
                 if (childView.item.value == value)

@@ -13,6 +13,7 @@ using SkillAiType = BattleServer.Shared.Model.SkillAi.AiType;
 
 namespace BattleServer.Logic
 {
+	using Skill = App.Model.Master.Skill;
 	/// <summary>
 	/// バトル進行計算マネージャクラス.
 	/// 

@@ -12,6 +12,7 @@ using BattleServer.Shared.Logic;
 
 namespace App.Controller.Gacha
 {
+	using Item = App.Model.Master.Item;
 	public class GachaResultDialogController : DialogController
 	{
 		[SerializeField]

@@ -17,6 +17,7 @@ using Object = UnityEngine.Object;
 
 namespace App.Controller.Gacha
 {
+	using Item = App.Model.Master.Item;
 	using Gacha = App.Model.Feature.Gacha;
 
 	public class GachaTopPanelController : PanelController

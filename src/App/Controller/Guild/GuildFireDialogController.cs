@@ -10,7 +10,7 @@ using UnityEngine;
 namespace App.Controller.Guild
 {
     //ギルド追放
-    public class GuildFireDialogController : App.Controller.Common.DialogController
+    public class GuildFireDialogController : App.Controller.DialogController
     {
         /// <summary>
         /// Dialog that lists guild members who can be expelled; the caller and the guild leader are

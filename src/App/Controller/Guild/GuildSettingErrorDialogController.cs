@@ -7,7 +7,7 @@ using UnityEngine;
 namespace App.Controller.Guild
 {
     //ギルド設定エラーダイアログ
-    public class GuildSettingErrorDialogController : App.Controller.Common.DialogController
+    public class GuildSettingErrorDialogController : App.Controller.DialogController
     {
         [SerializeField] private TextView textView;
 

@@ -23,6 +23,7 @@ using BattleServer.Shared.Util;
 
 namespace App.Controller.Offerwall
 {
+	using Offerwall = App.Model.Offerwall;
 	/// <summary>
 	/// Shows the service's offerwall entries one after another and closes after the last one. An
 	/// evolution_5 entry is shown as a premium card. Any other entry is a texture with an optional

@@ -10,6 +10,7 @@ using Sy.Util;
 
 namespace App.Controller.Option
 {
+    using Item = App.Model.Item;
     public class OptionExpansionController : BaseExpansionController
     {
         private int runeNum;

@@ -19,6 +19,8 @@ using BattleServer.Shared.Logic;
 
 namespace App.Controller.Present
 {
+	using Item = App.Model.Master.Item;
+	using Job = App.Model.Master.Job;
 	/// <summary>
 	/// Gift box dialog: loads the gift list, splits it into five tabs, and claims one gift or every
 	/// claimable gift in the current tab, then refreshes the user and reports the result.

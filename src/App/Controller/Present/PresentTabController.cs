@@ -14,6 +14,7 @@ using BattleServer.Shared.Logic;
 
 namespace App.Controller.Present
 {
+	using Item = App.Model.Master.Item;
 	public class PresentTabController : TabIndexController
 	{
 		[SerializeField]

@@ -12,6 +12,7 @@ using App.View.Common.Button;
 
 namespace App.Controller.Quest
 {
+	using Item = App.Model.Master.Item;
 	/**	
 	*	バトルメニューのコントローラです。
 	*/

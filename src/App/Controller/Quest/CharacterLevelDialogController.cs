@@ -14,6 +14,7 @@ using Holoville.HOTween;
 
 namespace App.Controller.Quest
 {
+	using Job = App.Model.Master.Job;
 	public class CharacterLevelDialogController : DialogController
 	{
 		/// <summary>

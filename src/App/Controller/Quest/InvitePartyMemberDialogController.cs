@@ -17,6 +17,7 @@ using UnityEngine;
 
 namespace App.Controller.Quest
 {
+    using Stage = App.Model.Master.Stage;
     /// <summary>
     /// Dialog for picking friends, guild members or group-chat members to invite; the combo box
     /// picks the list and the submit button is enabled only while at least one member is selected.

@@ -11,6 +11,7 @@ using App.View.Common;
 
 namespace App.Controller.Quest
 {
+    using User = App.Model.User;
     public class MyRoomAvatarPopUpController : ControllerBase
     {
         [SerializeField]

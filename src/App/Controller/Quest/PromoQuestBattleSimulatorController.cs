@@ -12,6 +12,7 @@ using App.Util;
 using BattleClient.Logic;
 using BattleServer.Shared.Logic;
 namespace App.Controller.Quest {
+    using Skill = App.Model.Master.Skill;
     /// <summary>
     /// Helpers for promotional footage that act on the first enemy and on party members by index.
     /// </summary>

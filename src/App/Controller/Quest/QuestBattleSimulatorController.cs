@@ -1,5 +1,7 @@
 namespace App.Controller.Quest
 {
+	using Room = BattleClient.Logic.Room;
+	using Component = UnityEngine.Component;
 	using UnityEngine;
 	using System;
 	using System.Collections;

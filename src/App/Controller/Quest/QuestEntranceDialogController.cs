@@ -11,6 +11,9 @@ using App.Service;
 
 namespace App.Controller.Quest
 {
+	using Area = App.Model.Quest.Area;
+	using Stage = App.Model.Master.Stage;
+	using World = App.Model.Quest.World;
 	public class QuestEntranceDialogController : EntranceDialogController
 	{
 		[UnityEngine.SerializeField]

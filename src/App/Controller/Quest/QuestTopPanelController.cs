@@ -31,6 +31,8 @@ using ModelFeature = App.Model.Master.Feature;
 
 namespace App.Controller.Quest
 {
+    using Npc = App.View.Common.Npc;
+    using World = App.Model.Quest.World;
     public class QuestTopPanelController : PanelController, IQuestProvider
     {
         [SerializeField]

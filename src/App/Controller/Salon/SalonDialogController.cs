@@ -22,6 +22,7 @@ using System.Linq;
 
 namespace App.Controller.Salon
 {
+    using Artifact = App.Model.Artifact.Artifact;
     public class SalonDialogController : AvatarDialogController
     {
         [SerializeField]

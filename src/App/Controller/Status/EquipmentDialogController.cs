@@ -28,6 +28,7 @@ using MasterArtifact = App.Model.Master.Artifact;
 
 namespace App.Controller.Status
 {
+	using World = App.Model.Quest.World;
 	/// <summary>
 	/// Equipment screen: the player drags artifacts from a sorted, filtered list into equipment
 	/// slots, or into outfit slots when dress mode is on, and the chosen setup is sent to the

@@ -12,6 +12,8 @@ using App.View.Status;
 
 namespace App.Controller.Status
 {
+	using Artifact = App.Model.Artifact.Artifact;
+	using Rune = App.Model.Master.Rune;
 	/// <summary>おまかせ一括売却画面</summary>
 	public class EquipmentPackageSaleController : BaseExpansionController
 	{

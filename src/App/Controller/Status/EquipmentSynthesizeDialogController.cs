@@ -1,5 +1,6 @@
 namespace App.Controller.Status
 {
+	using Skill = App.Model.Master.Skill;
 	using App.Model;
 	using App.Model.Artifact;
 	using App.Model.Master;

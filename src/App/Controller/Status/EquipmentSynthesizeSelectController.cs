@@ -1,5 +1,6 @@
 namespace App.Controller.Status
 {
+	using Skill = App.Model.Master.Skill;
 	using System.Collections;
 	using System.Collections.Generic;
 	using UnityEngine;

@@ -1,5 +1,6 @@
 namespace App.Controller.Status
 {
+	using Item = App.Model.Master.Item;
 	using UnityEngine;
 	using System.Collections;
 	using App.Util;

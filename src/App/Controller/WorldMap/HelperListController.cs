@@ -18,6 +18,7 @@ using App.Model.Users;
 
 namespace App.Controller.WorldMap
 {
+	using Job = App.Model.Master.Job;
 	/// <summary>
 	/// This dialog fills the free party slots with helpers. The own player takes slot 0 and NPCs
 	/// take the next npcNum slots. Helpers fill the rest up to participantLimit.

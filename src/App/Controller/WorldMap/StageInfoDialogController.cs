@@ -8,6 +8,7 @@ using UnityEngine;
 
 namespace App.Controller.WorldMap
 {
+	using Stage = App.Model.Master.Stage;
 	public class StageInfoDialogController : DialogController
 	{
 		[SerializeField]

@@ -10,6 +10,7 @@ using App.Util;
 
 namespace App.Model.Artifact
 {
+    using Skill = App.Model.Master.Skill;
     /// <summary>
     /// Equipment instance as sent by the server; the short JsonName keys must match the payload, so
     /// renaming a key breaks deserialization.

@@ -3,6 +3,7 @@ using App.Model.Master;
 
 namespace App.Model.Artifact
 {
+    using Skill = App.Model.Master.Skill;
     public class ArtifactSkill : ModelBase
     {
         public ArtifactSkillType type;

@@ -6,6 +6,7 @@ using App.Model.Master;
 
 namespace App.Model.Artifact
 {
+    using Skill = App.Model.Master.Skill;
     /// <summary>
     /// Equipped items per slot; JsonName keys must match the server payload.
     /// </summary>

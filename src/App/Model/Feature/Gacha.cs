@@ -7,6 +7,7 @@ using BattleServer.Shared.Logic;
 #pragma warning disable 0414
 namespace App.Model.Feature
 {
+    using Artifact = App.Model.Master.Artifact;
     /// <summary>
     /// Gacha banner. currentIndex selects the active entry of payInfos.
     /// </summary>

@@ -46,7 +46,7 @@ namespace App.Model.Master
             get
             {
                 return string.IsNullOrEmpty(area_text) ? 
-                    string.Format(App.Localization.Get("SelectStageDialog_AreaNo"), number)
+                    string.Format(Localization.Get("SelectStageDialog_AreaNo"), number)
                     : area_text;
             }
         }

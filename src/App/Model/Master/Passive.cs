@@ -375,7 +375,7 @@ namespace App.Model.Master
 		/// 攻撃属性
 		/// </summary>
 		[JsonName("damage_type")]
-		public BattleServer.Shared.Logic.Skill.SkillDamageType damageType;
+		public Skill.SkillDamageType damageType;
 
 		/// <summary>
 		/// 倍率

@@ -2,6 +2,7 @@ using App.Model.Master;
 
 namespace App.Model.MasterAssets
 {
+    using Artifact = App.Model.Master.Artifact;
     /// <summary>
     /// Each array here must match a field in ArtifactJson with the same name and type.
     /// </summary>

@@ -2,6 +2,7 @@ using App.Model.Master;
 
 namespace App.Model.MasterAssets
 {
+    using Chest = App.Model.Master.Chest;
     /// <summary>
     /// Paired with ChestJson through the Master attribute.
     /// </summary>

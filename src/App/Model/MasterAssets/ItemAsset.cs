@@ -2,6 +2,7 @@ using App.Model.Master;
 
 namespace App.Model.MasterAssets
 {
+    using Item = App.Model.Master.Item;
     /// <summary>
     /// Items and item bundles come from a single master file.
     /// </summary>

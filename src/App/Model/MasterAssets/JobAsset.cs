@@ -2,6 +2,7 @@ using App.Model.Master;
 
 namespace App.Model.MasterAssets
 {
+    using Job = App.Model.Master.Job;
     /// <summary>
     /// Jobs and job levels are loaded together from the job path.
     /// </summary>

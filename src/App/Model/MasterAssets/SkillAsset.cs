@@ -6,6 +6,7 @@ using UnityEngine;
 
 namespace App.Model.MasterAssets
 {
+    using Skill = App.Model.Master.Skill;
     /// <summary>
     /// Loaded from the "/master/skill" endpoint and parsed through SkillJson; field names must line
     /// up with that JSON shape.

@@ -220,7 +220,7 @@ namespace App.View.Actor
 		protected virtual float stepInJumpHeightP3 { get { return 0.0f; } }
 		
 		private bool isWeakness;
-		private ActionState idleAction;
+		private ActorState idleAction;
 		
 		private Vector3 stepInPosition, stepBasePosition;
 		private int stepInActionId;
@@ -496,122 +496,122 @@ namespace App.View.Actor
 		{
 			// スタンド状態
 			this.idleAction = new Idle(this, 
-			                            global::ActorState.MODE.SYNC_MOTION, 
+			                            ActorState.MODE.SYNC_MOTION, 
 			                            (int)ActionType.Idle);
 
-			this.AddAction((int)ActionType.Init, new global::ActorState( 
+			this.AddAction((int)ActionType.Init, new ActorState( 
 			                                                    this,
-			                                                    global::ActorState.MODE.CUSTOM,
+			                                                    ActorState.MODE.CUSTOM,
 			                                                    (int)ActionType.Init ));
 			this.AddAction((int)ActionType.Idle, this.idleAction);
-			this.AddAction((int)ActionType.Illness, new global::ActorState(
+			this.AddAction((int)ActionType.Illness, new ActorState(
 			                                                        this,
-			                                                        global::ActorState.MODE.SYNC_MOTION,
+			                                                        ActorState.MODE.SYNC_MOTION,
 			                                                        (int)ActionType.Illness ));
-			this.AddAction((int)ActionType.Freeze, new global::ActorState(
+			this.AddAction((int)ActionType.Freeze, new ActorState(
 			                                                        this,
-			                                                        global::ActorState.MODE.SYNC_MOTION,
+			                                                        ActorState.MODE.SYNC_MOTION,
 			                                                        (int)ActionType.Freeze ));
 			// ActionIn is built with Attack as its motion argument, but Start replaces that with
 			// the id passed to StepIn.
 			this.AddAction((int)ActionType.ActionIn, new ActionIn( 
 			                                                      this, 
-			                                                      global::ActorState.MODE.SYNC_MOTION,
+			                                                      ActorState.MODE.SYNC_MOTION,
 			                                                      (int)ActionType.Attack ));
-			this.AddAction((int)ActionType.MagicIdle, new global::ActorState( 
+			this.AddAction((int)ActionType.MagicIdle, new ActorState( 
 			                                                        this,
-			                                                        global::ActorState.MODE.SYNC_MOTION,
+			                                                        ActorState.MODE.SYNC_MOTION,
 			                                                        (int)ActionType.MagicIdle ));
-			this.AddAction((int)ActionType.MenuIdle, new global::ActorState(
+			this.AddAction((int)ActionType.MenuIdle, new ActorState(
 			                                                        this,
-			                                                        global::ActorState.MODE.SYNC_MOTION,
+			                                                        ActorState.MODE.SYNC_MOTION,
 			                                                        (int)ActionType.MenuIdle ));
  
-			this.AddAction((int)ActionType.Attack, new global::ActorState( 
+			this.AddAction((int)ActionType.Attack, new ActorState( 
 			                                                        this,
-			                                                        global::ActorState.MODE.SYNC_MOTION,
+			                                                        ActorState.MODE.SYNC_MOTION,
 			                                                        (int)ActionType.Attack ));
-			this.AddAction((int)ActionType.Cleave, new global::ActorState( 
+			this.AddAction((int)ActionType.Cleave, new ActorState( 
 			                                                        this,
-			                                                        global::ActorState.MODE.SYNC_MOTION,
+			                                                        ActorState.MODE.SYNC_MOTION,
 			                                                        (int)ActionType.Cleave ));
-			this.AddAction((int)ActionType.Magic1, new global::ActorState( 
+			this.AddAction((int)ActionType.Magic1, new ActorState( 
 			                                                        this,
-			                                                        global::ActorState.MODE.SYNC_MOTION,
+			                                                        ActorState.MODE.SYNC_MOTION,
 			                                                        (int)ActionType.Magic1 ));
-			this.AddAction((int)ActionType.Magic2, new global::ActorState( 
+			this.AddAction((int)ActionType.Magic2, new ActorState( 
 			                                                        this,
-			                                                        global::ActorState.MODE.SYNC_MOTION,
+			                                                        ActorState.MODE.SYNC_MOTION,
 			                                                        (int)ActionType.Magic2 ));
-			this.AddAction((int)ActionType.AttackJumpV, new global::ActorState( 
+			this.AddAction((int)ActionType.AttackJumpV, new ActorState( 
 			                                                             this,
-			                                                             global::ActorState.MODE.SYNC_MOTION,
+			                                                             ActorState.MODE.SYNC_MOTION,
 			                                                             (int)ActionType.AttackJumpV ));
-			this.AddAction((int)ActionType.AttackJumpH, new global::ActorState( 
+			this.AddAction((int)ActionType.AttackJumpH, new ActorState( 
 			                                                             this,
-			                                                             global::ActorState.MODE.SYNC_MOTION,
+			                                                             ActorState.MODE.SYNC_MOTION,
 			                                                             (int)ActionType.AttackJumpH ));
-			this.AddAction((int)ActionType.AttackJumpS, new global::ActorState( 
+			this.AddAction((int)ActionType.AttackJumpS, new ActorState( 
 			                                                             this,
-			                                                             global::ActorState.MODE.SYNC_MOTION,
+			                                                             ActorState.MODE.SYNC_MOTION,
 			                                                             (int)ActionType.AttackJumpS ));
-			this.AddAction((int)ActionType.AttackDashV, new global::ActorState( 
+			this.AddAction((int)ActionType.AttackDashV, new ActorState( 
 			                                                             this,
-			                                                             global::ActorState.MODE.SYNC_MOTION,
+			                                                             ActorState.MODE.SYNC_MOTION,
 			                                                             (int)ActionType.AttackDashV ));
-			this.AddAction((int)ActionType.AttackDashH, new global::ActorState( 
+			this.AddAction((int)ActionType.AttackDashH, new ActorState( 
 			                                                             this,
-			                                                             global::ActorState.MODE.SYNC_MOTION,
+			                                                             ActorState.MODE.SYNC_MOTION,
 			                                                             (int)ActionType.AttackDashH ));
-			this.AddAction((int)ActionType.AttackDashS, new global::ActorState( 
+			this.AddAction((int)ActionType.AttackDashS, new ActorState( 
 			                                                             this,
-			                                                             global::ActorState.MODE.SYNC_MOTION,
+			                                                             ActorState.MODE.SYNC_MOTION,
 			                                                             (int)ActionType.AttackDashS ));
-			this.AddAction((int)ActionType.AttackStayV, new global::ActorState( 
+			this.AddAction((int)ActionType.AttackStayV, new ActorState( 
 			                                                             this,
-			                                                             global::ActorState.MODE.SYNC_MOTION,
+			                                                             ActorState.MODE.SYNC_MOTION,
 			                                                             (int)ActionType.AttackStayV ));
-			this.AddAction((int)ActionType.AttackStayH, new global::ActorState( 
+			this.AddAction((int)ActionType.AttackStayH, new ActorState( 
 			                                                             this,
-			                                                             global::ActorState.MODE.SYNC_MOTION,
+			                                                             ActorState.MODE.SYNC_MOTION,
 			                                                             (int)ActionType.AttackStayH ));
-			this.AddAction((int)ActionType.AttackStayS, new global::ActorState( 
+			this.AddAction((int)ActionType.AttackStayS, new ActorState( 
 			                                                             this,
-			                                                             global::ActorState.MODE.SYNC_MOTION,
+			                                                             ActorState.MODE.SYNC_MOTION,
 			                                                             (int)ActionType.AttackStayS ));
-			this.AddAction((int)ActionType.Attack2Hit, new global::ActorState( 
+			this.AddAction((int)ActionType.Attack2Hit, new ActorState( 
 			                                                             this,
-			                                                             global::ActorState.MODE.SYNC_MOTION,
+			                                                             ActorState.MODE.SYNC_MOTION,
 			                                                             (int)ActionType.Attack2Hit ));
-			this.AddAction((int)ActionType.AttackMulti, new global::ActorState( 
+			this.AddAction((int)ActionType.AttackMulti, new ActorState( 
 			                                                             this,
-			                                                             global::ActorState.MODE.SYNC_MOTION,
+			                                                             ActorState.MODE.SYNC_MOTION,
 			                                                             (int)ActionType.AttackMulti ));
-			this.AddAction((int)ActionType.Damage, new global::ActorState( 
+			this.AddAction((int)ActionType.Damage, new ActorState( 
 			                                                        this,
-			                                                        global::ActorState.MODE.SYNC_MOTION,
+			                                                        ActorState.MODE.SYNC_MOTION,
 			                                                        (int)ActionType.Damage ));			                                                        
-			this.AddAction((int)ActionType.Impossible, new global::ActorState( 
+			this.AddAction((int)ActionType.Impossible, new ActorState( 
 			                                                        this,
-			                                                        global::ActorState.MODE.SYNC_MOTION,
+			                                                        ActorState.MODE.SYNC_MOTION,
 			                                                        (int)ActionType.Impossible ));
-			this.AddAction((int)ActionType.Pose, new global::ActorState( 
+			this.AddAction((int)ActionType.Pose, new ActorState( 
 														            this,
-														            global::ActorState.MODE.SYNC_MOTION,
+														            ActorState.MODE.SYNC_MOTION,
 														            (int)ActionType.Pose ));
 
 
 			// 戦闘ウェーブ移動モーション(踏みしめるだけのモーション)
 			this.AddAction((int)ActionType.BattleNextWave, new BattleWaveMove( 
 																							this,
-																							global::ActorState.MODE.SYNC_MOTION,
+																							ActorState.MODE.SYNC_MOTION,
 																							(int)ActionType.Run ));
 			// A time-length state of 0.5 seconds. Start places the actor 0.5 × 30 = 15 units
 			// behind its origin, and Run covers those 15 units at 30 per second to arrive back at
 			// the origin.
 			this.AddAction((int)ActionType.BattleStartMove, new BattleStartMove( 
 																							this,
-																							global::ActorState.MODE.TIME_LENGTH,
+																							ActorState.MODE.TIME_LENGTH,
 																							0.5f ));
 
 			// Freeze, Init, Impossible and the wave move have no next action set here, so they

@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 namespace App.View.Actor {
+    using Npc = App.Model.Master.Npc;
     /// <summary>
     /// Monster view actor: registers its appear, disappear, damage, escape and anima states on
     /// Start and enters initialActionType, so SetAnima and SetInitialActionType must be called

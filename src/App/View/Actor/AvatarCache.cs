@@ -19,6 +19,7 @@ using Avatar = App.View.Common.Avatar;
 
 namespace App.View.Actor
 {
+	using Npc = App.Model.Master.Npc;
 	//--------------------------------------------------------------------------------
 	public class AvatarCache:SySingleton<AvatarCache>
 	{

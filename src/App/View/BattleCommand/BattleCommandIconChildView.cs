@@ -5,6 +5,7 @@ using App.Model.Master;
 
 namespace App.View.BattleCommand
 {
+	using Skill = App.Model.Master.Skill;
 	/// <summary>
 	/// 戦闘コマンド子ビュー
 	/// </summary>

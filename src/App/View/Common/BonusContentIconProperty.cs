@@ -8,6 +8,8 @@ using BattleServer.Shared.Logic;
 
 namespace App.View.Common
 {
+    using Item = App.Model.Master.Item;
+    using Job = App.Model.Master.Job;
     /// <summary>
     /// Icon name, atlas and display name for one reward, chosen by reward kind.
     /// </summary>

@@ -6,6 +6,7 @@ using UnityEngine;
 
 namespace App.View.Common
 {
+    using Skill = App.Model.Master.Skill;
     public class SkillObject : ScriptableObject
     {
         public const string ObjectPath = "skill";

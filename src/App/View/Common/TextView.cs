@@ -1,10 +1,10 @@
 using App.NGUI;
 using App.Service;
 using UnityEngine;
-using Localization = I2.Loc.Localization;
 
 namespace App.View.Common
 {
+    using Localization = I2.Loc.Localization;
     public class TextView : NGUIUILabel
     {
         public TextViewSetting.FontName fontName;

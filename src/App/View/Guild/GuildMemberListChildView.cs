@@ -6,7 +6,6 @@ using App.Controller.Guild;
 using App.Model;
 using App.Util;
 using App.View.Common;
-using Friend = App.Model.Friend;
 using Guild = App.Model.Guild;
 using BattleServer.Shared.Logic;
 
@@ -17,6 +16,7 @@ using SceneManager = App.Util.SceneManager;
 
 namespace App.View.Guild
 {
+    using Friend = App.Model.Friend;
     /// <summary>
     /// One row of a guild member list: shows a player's profile, a leader or deputy badge, and at
     /// most the action buttons chosen by the row model's type.

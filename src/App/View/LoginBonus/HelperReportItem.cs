@@ -1,5 +1,6 @@
 namespace App.View.LoginBonus
 {
+	using Job = App.Model.Master.Job;
 	using App.Controller;
 	using App.Model;
 	using App.Model.Friend;

@@ -7,6 +7,7 @@ using BattleServer.Shared.Logic;
 
 namespace App.View.Quest
 {
+	using Skill = App.Model.Master.Skill;
 	/// <summary>
 	/// Skill command button showing cost or item count, a radial recharge gauge and a lock state.
 	/// </summary>

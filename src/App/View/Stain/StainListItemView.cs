@@ -1,5 +1,6 @@
 namespace App.View.Stain
 {
+    using Artifact = App.Model.Artifact.Artifact;
     using App.Model.Artifact;
     using App.Model.Master;
     using App.Service;

@@ -4,6 +4,7 @@ using App.View.Common;
 using UnityEngine;
 
 namespace App.View.Status {
+    using Skill = App.Model.Master.Skill;
     public class SynthesizeDetailItemView : ListViewBase {
 
         /// <summary>

@@ -7,6 +7,7 @@ using UnityEngine;
 
 namespace App.View.WorldMap
 {
+	using Artifact = App.Model.Master.Artifact;
 	public class HelperEquipmentChild : ListViewBase
 	{
 		

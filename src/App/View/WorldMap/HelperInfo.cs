@@ -12,6 +12,8 @@ using UnityEngine;
 
 namespace App.View.WorldMap
 {
+	using Job = App.Model.Master.Job;
+	using Skill = App.Model.Master.Skill;
 
 	/// <summary>
 	/// List item for a candidate helper player. It can switch between speech, status, skill and

@@ -1,6 +1,7 @@
 namespace BattleServer.Shared.Model
 {
     using App.Model;
+    using Master = App.Model.Master;
     using App.Model.Master;
 	using JsonFx;
 

@@ -42,7 +42,7 @@ namespace BattleServer.Shared.Model{
         
         public RaceType Race = RaceType.NONE;       // 種族 
 
-        public Job.Role Role = Job.Role.NONE; // キャラクター属性
+        public App.Model.Master.Job.Role Role = App.Model.Master.Job.Role.NONE; // キャラクター属性
 
 
         // 表示関連

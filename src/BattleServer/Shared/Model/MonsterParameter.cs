@@ -2,6 +2,7 @@ namespace BattleServer.Shared.Model
 {
     using System;
     using App.Model;
+    using Master = App.Model.Master;
     using App.Model.Master;
     using BattleServer.Shared.Logic;
     using JsonFx;

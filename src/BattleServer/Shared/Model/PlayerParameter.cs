@@ -3,6 +3,7 @@ namespace BattleServer.Shared.Model
     using System;
     using System.Linq;
     using App.Model;
+    using Master = App.Model.Master;
     using BattleServer.Shared.Logic;
     using BattleServer.Shared.Message.Phase;
     using JsonFx;

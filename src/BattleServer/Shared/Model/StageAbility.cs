@@ -208,7 +208,7 @@ namespace BattleServer.Shared.Model
         /// Each skill cast costs the caster a share of max HP, at least 1, before the base cast
         /// logic runs.
         /// </summary>
-        public override SkillModule.SkillModuleErrorType OnSkillCast(BattleCharacter character, BattleSkill skill)
+        public override Message.SkillModule.SkillModuleErrorType OnSkillCast(BattleCharacter character, BattleSkill skill)
         {
             float damageRate = ConfigCacher.Instance().Config.stageCondition.thicket;
 

@@ -18,6 +18,8 @@ using App.Controller;
 
 namespace App.View.Common.Animation
 {
+	using World = App.Model.Quest.World;
+	using Tips = App.Model.Master.Tips;
 	public class IndicatorAnimation : LoadingAnimationBase
 	{
 		const string npc_guren = "icon_npc_guren_001";

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using App.View.Quest;
 using BattleServer.Shared.Logic;
+using App.Util;
 
 public class CommandSlotTest : MonoBehaviour {
 

@@ -3,6 +3,7 @@ using System.Collections;
 using App.View.Common;
 using Sy.Util;
 using App.Util;
+using App;
 
 /// <summary>
 /// 画像読込テスト。

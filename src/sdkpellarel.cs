@@ -5,7 +5,7 @@ using System.Text;
 using System.Security.Cryptography;
 using Prime31;
 using System;
-using static App.Global;
+using Global = App.Global;
 using App.Util;
 using UnityEngine.Networking;
 using System.Collections.Generic;
@@ -185,7 +185,7 @@ public class sdkpellarel : MonoBehaviour {
     }
     public void RunupLoginReceiver(string pellarelId)
     {
-        App.Global.SceneManager.LoadScene(1);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(1);
         int ios_sid = GetIOS_Server_index();
         string sid = ios_sid.ToString();
         AndroidJavaClass jc1 = new AndroidJavaClass("com.unity3d.player.UnityPlayer");

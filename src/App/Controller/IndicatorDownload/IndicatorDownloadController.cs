@@ -8,6 +8,7 @@ namespace App.Controller.IndicatorDownload {
 	using Model;
 	using View;
 	using View.Common;
+	using App.View.Common.Animation;
 
 	/// <summary>
 	/// Pages through tips while content downloads, fading a mask between pages and showing a skip

@@ -10,6 +10,7 @@ using App.Util;
 using App.Model;
 using App.Model.Master;
 using App.View.Quest;
+using App.View.Common;
 using Holoville.HOTween;
 
 namespace App.Controller.Quest

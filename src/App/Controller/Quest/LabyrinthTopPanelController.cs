@@ -25,6 +25,7 @@ using BattleServer.Shared.Util;
 
 namespace App.Controller.Quest
 {
+	using BulletinBoard = App.Model.BulletinBoard;
 	using Stage = App.Model.Master.Stage;
 	public class LabyrinthTopPanelController : PanelController, IQuestProvider
 	{

@@ -9,6 +9,8 @@ namespace App.Controller.Quest
 	using App.Util;
 	
 	using EffectManager = App.Util.EffectManager;
+	using App.View.Common.Animation;
+	using BattleServer.Logic;
 
 	public class QuestProcessController : PanelController
 	{

@@ -5,6 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Holoville.HOTween;
 using Sy.Util;
+using BattleClient.Logic;
 using App.Util;
 using App.Model;
 using App.Model.Master;

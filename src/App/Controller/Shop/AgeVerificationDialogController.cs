@@ -59,7 +59,7 @@ namespace App.Controller.Shop
 
         public void Close()
         {
-            var shopDialog = Global.SceneManager.FindDialog(Prefabs.ShopDialog) as ShopDialogController;
+            var shopDialog = Global.SceneManager.FindDialog(SceneManager.Prefabs.ShopDialog) as ShopDialogController;
             this.Close(true);
         }
     }

@@ -22,7 +22,7 @@ namespace App.Controller.Shop
 
         public override System.Collections.IEnumerator OnLoad(ControllerRequest request)
         {
-            (Global.SceneManager.FindDialog(Prefabs.ShopDialog) as ShopDialogController).InitializeTabFlag(ShopDialogFlag.orb);
+            (Global.SceneManager.FindDialog(SceneManager.Prefabs.ShopDialog) as ShopDialogController).InitializeTabFlag(ShopDialogFlag.orb);
             
             this.ShowOrbList();
             scrollView.GetComponentInParent<NGUIUIScrollView>().ResetPosition();

@@ -188,7 +188,7 @@ namespace App.Controller.Status
 			if (enableTab)
 			{
 				prefab = SceneManager.Prefabs.EquipDetail;
-				OnCloseStart onCloseStart = delegate
+				DialogController.OnCloseStart onCloseStart = delegate
 				{
 					InitListView(addEvent: true);
 				};
@@ -199,7 +199,7 @@ namespace App.Controller.Status
 			else
 			{
 				prefab = (isEnhance ? SceneManager.Prefabs.EquipmentEnhance : SceneManager.Prefabs.EquipmentEvolve);
-				OnCloseStart onCloseStart2 = delegate
+				DialogController.OnCloseStart onCloseStart2 = delegate
 				{
 					InitListView(addEvent: true);
 				};

@@ -18,6 +18,7 @@ using BattleServer.Shared.Logic;
 
 using Artifact = App.Model.Artifact.Artifact;
 using MasterArtifact = App.Model.Master.Artifact;
+using App.View;
 
 namespace App.Controller.Status
 {

@@ -1,6 +1,7 @@
 using System.Collections;
 using App.Model.Artifact;
 using App.Util;
+using BattleServer.Shared.Logic;
 
 namespace App.Controller.Status
 {

@@ -8,6 +8,7 @@ using App.View.Actor;
 using App.View.Common;
 using App.View.Common.Button;
 using UnityEngine;
+using App.View.ItemList;
 
 namespace App.Controller.Status
 {

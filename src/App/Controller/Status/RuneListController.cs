@@ -78,7 +78,7 @@ namespace App.Controller.Status
 				return;
 			}
 
-			var closeEvent = new OnCloseStart(this.InitListView);
+			var closeEvent = new DialogController.OnCloseStart(this.InitListView);
 			sellRune = icon;
 			App.Util.CoroutineWrapper.BeginCoroutine(Global.SceneManager.ShowDialog(App.Util.SceneManager.Prefabs.RuneSellDialog, ControllerRequest.Create ("rune", icon.rune, "closeEvent", closeEvent), true), this);
 		}

@@ -16,6 +16,7 @@ using App.View;
 using App.View.Common;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using App.View.ItemList;
 
 namespace App.Controller.Status
 {

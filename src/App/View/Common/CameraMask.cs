@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using App.Util;
+using App.View.Common.Animation;
 
 namespace App.View.Common{
 	/// <summary>

@@ -42,7 +42,7 @@ namespace App.View.Common
         public NGUIUIDragDropItem.OnContainerOut onContainerOut;
         public NGUIUIDragDropItem.SetAnimation onDropSetAnimation;
         public NGUIUIDragDropItem.RemoveAnimation onDropRemoveAnimation;
-        public NGUIUIDragDropItem.aa onDragStart;
+        public NGUIUIDragDropItem.OnDragStart onDragStart;
         public NGUIUIDragDropItem.OnDropSuccess onDropSuccess;
         public NGUIUIDragDropItem.OnDropFailure onDropFailure;
         public NGUIUIDragDropItem.ValidateSurface validateSurface;

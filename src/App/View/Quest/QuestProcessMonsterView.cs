@@ -15,6 +15,7 @@ using BattleServer.Shared.UnityWrap;
 using BattleClient.Logic;
 using UnityEngine;
 using Feature = App.Model.Master.Feature;
+using BattleServer.Shared.Message;
 
 namespace App.View.Quest
 {

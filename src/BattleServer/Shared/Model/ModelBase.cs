@@ -1,5 +1,6 @@
 using UnityEngine;
 using App.Model.Master;
+using BattleServer.Shared.Logic;
 
 // ----------------------------------------------------------------
 // パラメータクラスは付与するアビリティによって変わるため、モデルのキャッシュと分けて設計

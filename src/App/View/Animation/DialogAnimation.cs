@@ -227,7 +227,7 @@ namespace App.View.Animation
 
             // Fades the backdrop only when exactly one dialog background is counted, so a backdrop
             // shared with other dialogs stays visible.
-            if (hasBackground() && SceneManager.DialogBackGroundCount == 1)
+            if (hasBackground() && Global.SceneManager.DialogBackGroundCount == 1)
             {
                 backgroundTarget.alpha = 1f;
                 HOTween.To(backgroundTarget, HIDE_SPEED,

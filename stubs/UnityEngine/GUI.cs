@@ -1,0 +1,151 @@
+// Stands in for the Unity engine's immediate-mode GUI (GUI, GUILayout, GUIStyle): OnGUI is never called here;
+// buttons answer false and fields give back what they were handed.
+using System;
+
+namespace UnityEngine
+{
+	public sealed class GUILayoutOption { }
+
+	public class GUIContent
+	{
+		public string text { get; set; }
+		public Texture image { get; set; }
+		public GUIContent() { }
+		public GUIContent(string text) { this.text = text; }
+		public GUIContent(Texture image) { this.image = image; }
+	}
+
+	public class GUIStyle
+	{
+		public GUIStyle() { }
+		public GUIStyle(GUIStyle other) { if (other != null) { fontSize = other.fontSize; wordWrap = other.wordWrap; alignment = other.alignment; fontStyle = other.fontStyle; } }
+		public int fontSize { get; set; }
+		public bool wordWrap { get; set; }
+		public bool richText { get; set; }
+		public TextAnchor alignment { get; set; }
+		public FontStyle fontStyle { get; set; }
+		public GUIStyleState normal { get; set; } = new GUIStyleState();
+		public float fixedWidth { get; set; }
+		public float fixedHeight { get; set; }
+		public static GUIStyle none { get { return new GUIStyle(); } }
+		public string name { get; set; } = "";
+		public static implicit operator GUIStyle(string str) { return new GUIStyle { name = str }; }
+	}
+
+	public class GUIStyleState
+	{
+		public Color textColor { get; set; } = Color.black;
+		public Texture2D background { get; set; }
+	}
+
+	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+
+	public sealed class GUISkin : Object
+	{
+		public GUIStyle label { get; set; } = new GUIStyle();
+		public GUIStyle button { get; set; } = new GUIStyle();
+		public GUIStyle box { get; set; } = new GUIStyle();
+		public GUIStyle textField { get; set; } = new GUIStyle();
+		public GUIStyle textArea { get; set; } = new GUIStyle();
+	}
+
+	public static class GUI
+	{
+		public static Color color { get; set; } = Color.white;
+		public static Color backgroundColor { get; set; } = Color.white;
+		public static Color contentColor { get; set; } = Color.white;
+		public static bool enabled { get; set; } = true;
+		public static int depth { get; set; }
+		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+		public static GUISkin skin { get; set; } = new GUISkin();
+		public static void Label(Rect position, string text) { }
+		public static void Label(Rect position, string text, GUIStyle style) { }
+		public static void Label(Rect position, Texture image) { }
+		public static void Label(Rect position, GUIContent content) { }
+		public static void Label(Rect position, GUIContent content, GUIStyle style) { }
+		public static bool Button(Rect position, string text) { return false; }
+		public static bool Button(Rect position, string text, GUIStyle style) { return false; }
+		public static bool Button(Rect position, Texture image) { return false; }
+		public static bool Button(Rect position, GUIContent content) { return false; }
+		public static void Box(Rect position, string text) { }
+		public static void Box(Rect position, string text, GUIStyle style) { }
+		public static void Box(Rect position, Texture image) { }
+		public static void Box(Rect position, GUIContent content) { }
+		public static void DrawTexture(Rect position, Texture image) { }
+		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
+		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
+		public static string TextArea(Rect position, string text) { return text; }
+		public static string TextArea(Rect position, string text, GUIStyle style) { return text; }
+		public static string TextField(Rect position, string text) { return text; }
+		public static bool Toggle(Rect position, bool value, string text) { return value; }
+		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount) { return selected; }
+		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount, GUIStyle style) { return selected; }
+		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return value; }
+		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) { return scrollPosition; }
+		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical) { return scrollPosition; }
+		public static void EndScrollView() { }
+		public static void EndScrollView(bool handleScrollWheel) { }
+		public static void BeginGroup(Rect position) { }
+		public static void BeginGroup(Rect position, string text) { }
+		public static void BeginGroup(Rect position, GUIStyle style) { }
+		public static void EndGroup() { }
+		public static void Window(int id, Rect clientRect, GUI.WindowFunction func, string text) { }
+		public delegate void WindowFunction(int id);
+	}
+
+	public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
+
+	public static class GUILayout
+	{
+		static readonly GUILayoutOption option = new GUILayoutOption();
+		public static GUILayoutOption Width(float width) { return option; }
+		public static GUILayoutOption Height(float height) { return option; }
+		public static GUILayoutOption MinWidth(float minWidth) { return option; }
+		public static GUILayoutOption MinHeight(float minHeight) { return option; }
+		public static GUILayoutOption MaxWidth(float maxWidth) { return option; }
+		public static GUILayoutOption MaxHeight(float maxHeight) { return option; }
+		public static GUILayoutOption ExpandWidth(bool expand) { return option; }
+		public static GUILayoutOption ExpandHeight(bool expand) { return option; }
+		public static void Label(string text, params GUILayoutOption[] options) { }
+		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
+		public static void Label(Texture image, params GUILayoutOption[] options) { }
+		public static void Label(GUIContent content, params GUILayoutOption[] options) { }
+		public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
+		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
+		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
+		public static bool Button(Texture image, params GUILayoutOption[] options) { return false; }
+		public static bool Button(GUIContent content, params GUILayoutOption[] options) { return false; }
+		public static void Box(string text, params GUILayoutOption[] options) { }
+		public static string TextField(string text, params GUILayoutOption[] options) { return text; }
+		public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return text; }
+		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
+		public static string TextArea(string text, params GUILayoutOption[] options) { return text; }
+		public static string TextArea(string text, int maxLength, params GUILayoutOption[] options) { return text; }
+		public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
+		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
+		public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) { return value; }
+		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) { return selected; }
+		public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] options) { return selected; }
+		public static int Toolbar(int selected, string[] texts, params GUILayoutOption[] options) { return selected; }
+		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }
+		public static float HorizontalScrollbar(float value, float size, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }
+		public static void Space(float pixels) { }
+		public static void FlexibleSpace() { }
+		public static void BeginArea(Rect screenRect) { }
+		public static void BeginArea(Rect screenRect, string text) { }
+		public static void BeginArea(Rect screenRect, GUIStyle style) { }
+		public static void EndArea() { }
+		public static void BeginHorizontal(params GUILayoutOption[] options) { }
+		public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { }
+		public static void BeginHorizontal(string text, GUIStyle style, params GUILayoutOption[] options) { }
+		public static void EndHorizontal() { }
+		public static void BeginVertical(params GUILayoutOption[] options) { }
+		public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
+		public static void BeginVertical(string text, GUIStyle style, params GUILayoutOption[] options) { }
+		public static void EndVertical() { }
+		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }
+		public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options) { return scrollPosition; }
+		public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) { return scrollPosition; }
+		public static void EndScrollView() { }
+	}
+}

@@ -3,12 +3,12 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Collections;
-using SecuredPlayerPrefs;
 using App.Model;
 using App.Model.Master;
 using App.View.Common;
 using BattleServer.Shared.Logic;
 using App.Util;
+using Avatar = App.Model.Avatar;
 
 /// <summary>
 /// Test screen that previews avatar part and color combinations; every selection change rebuilds

@@ -1,8 +1,8 @@
 using UnityEngine;
 using System.Collections;
 using App.View.Quest;
-using App.AssetBundles;
 using BattleServer.Shared.Logic;
+using App.Util;
 
 public class CommandSlotTest : MonoBehaviour {
 

@@ -3,17 +3,19 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using BattleServer.Shared.Logic;
-using Global = App.Util.Global;
+using Global = App.Global;
 using CoroutineWrapper = App.Util.CoroutineWrapper;
 using SceneManager = App.Util.SceneManager;
 using App.Util;
 using App.Model;
 using App.Model.Master;
 using App.View.Quest;
+using App.View.Common;
 using Holoville.HOTween;
 
 namespace App.Controller.Quest
 {
+	using Job = App.Model.Master.Job;
 	public class CharacterLevelDialogController : DialogController
 	{
 		/// <summary>

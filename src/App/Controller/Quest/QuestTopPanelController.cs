@@ -5,17 +5,14 @@ using System.Linq;
 using UnityEngine;
 using Holoville.HOTween;
 using Sy.Util;
-using App.BattleClient.Logic;
-using Sy.UnityWrap;
+using BattleClient.Logic;
 using App.Util;
 using App.Model;
 using App.Model.Master;
 using App.Model.Quest;
 using App.Model.Friend;
-using App.View.Share;
 using App.View.Quest;
 using App.View.Common;
-using App.View.Common.Event;
 using App.View.Common.Bind;
 using App.View.Actor;
 using App.View.Common.Animation;
@@ -31,11 +28,12 @@ using Color = UnityEngine.Color;
 using JsonFx;
 using App.Service;
 
-using BattleUser = BattleServer.Shared.Model.User;
 using ModelFeature = App.Model.Master.Feature;
 
 namespace App.Controller.Quest
 {
+    using Npc = App.View.Common.Npc;
+    using World = App.Model.Quest.World;
     public class QuestTopPanelController : PanelController, IQuestProvider
     {
         [SerializeField]

@@ -5,9 +5,7 @@ using System.Linq;
 using Holoville.HOTween;
 using JsonFx;
 using UnityEngine;
-using GameWebAPI.Response;
 using BattleServer.Shared.Logic;
-using LunchBox.Bridge;
 using App.Controller.Quest;
 using App.Controller.Common;
 using App.Controller.ItemList;
@@ -16,7 +14,6 @@ using App.Model.Artifact;
 using App.Model.Master;
 using App.Model.Quest;
 using App.Util;
-using App.Util.Extensions;
 using App.View;
 using App.View.Actor;
 using App.View.Common;
@@ -31,6 +28,7 @@ using MasterArtifact = App.Model.Master.Artifact;
 
 namespace App.Controller.Status
 {
+	using World = App.Model.Quest.World;
 	/// <summary>
 	/// Equipment screen: the player drags artifacts from a sorted, filtered list into equipment
 	/// slots, or into outfit slots when dress mode is on, and the chosen setup is sent to the

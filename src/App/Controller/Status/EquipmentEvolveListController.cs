@@ -7,7 +7,6 @@ using App.Model.Artifact;
 using App.NGUI;
 using App.Util;
 using App.View.Actor;
-using App.View.Character;
 using App.View.Common;
 using App.View.Status;
 using BattleServer.Shared.Logic;
@@ -189,7 +188,7 @@ namespace App.Controller.Status
 			if (enableTab)
 			{
 				prefab = SceneManager.Prefabs.EquipDetail;
-				OnCloseStart onCloseStart = delegate
+				DialogController.OnCloseStart onCloseStart = delegate
 				{
 					InitListView(addEvent: true);
 				};
@@ -200,7 +199,7 @@ namespace App.Controller.Status
 			else
 			{
 				prefab = (isEnhance ? SceneManager.Prefabs.EquipmentEnhance : SceneManager.Prefabs.EquipmentEvolve);
-				OnCloseStart onCloseStart2 = delegate
+				DialogController.OnCloseStart onCloseStart2 = delegate
 				{
 					InitListView(addEvent: true);
 				};

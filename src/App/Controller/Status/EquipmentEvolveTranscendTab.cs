@@ -1,5 +1,4 @@
 using App.Model.Artifact;
-using App.Model.Autonomy;
 using App.Model.Master;
 using App.Model.Users;
 using App.NGUI;
@@ -19,6 +18,7 @@ using BattleServer.Shared.Logic;
 
 using Artifact = App.Model.Artifact.Artifact;
 using MasterArtifact = App.Model.Master.Artifact;
+using App.View;
 
 namespace App.Controller.Status
 {

@@ -9,15 +9,14 @@ using App.Service;
 using App.Util;
 using App.View.Status;
 using Sy.Util;
-using Sy.Util.SollevikDataFixes;
 using Skill = App.Model.Master.Skill;
-using App.Explore;
 using App.Model;
 using App.Model.Users;
 using App.View;
 using App.View.Common;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using App.View.ItemList;
 
 namespace App.Controller.Status
 {

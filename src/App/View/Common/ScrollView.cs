@@ -2,7 +2,6 @@ using App.Controller;
 using App.Model;
 using App.NGUI;
 using App.Util;
-using Serializer;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -43,7 +42,7 @@ namespace App.View.Common
         public NGUIUIDragDropItem.OnContainerOut onContainerOut;
         public NGUIUIDragDropItem.SetAnimation onDropSetAnimation;
         public NGUIUIDragDropItem.RemoveAnimation onDropRemoveAnimation;
-        public NGUIUIDragDropItem.aa onDragStart;
+        public NGUIUIDragDropItem.OnDragStart onDragStart;
         public NGUIUIDragDropItem.OnDropSuccess onDropSuccess;
         public NGUIUIDragDropItem.OnDropFailure onDropFailure;
         public NGUIUIDragDropItem.ValidateSurface validateSurface;

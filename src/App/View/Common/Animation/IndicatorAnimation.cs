@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Holoville.HOTween;
 using System.Collections.Generic;
-using App.Global;
+using static App.Global;
 using BattleClient.Logic;
 using BattleServer.Shared.Message;
 using BattleServer.Shared.Logic;
@@ -18,6 +18,8 @@ using App.Controller;
 
 namespace App.View.Common.Animation
 {
+	using World = App.Model.Quest.World;
+	using Tips = App.Model.Master.Tips;
 	public class IndicatorAnimation : LoadingAnimationBase
 	{
 		const string npc_guren = "icon_npc_guren_001";

@@ -104,7 +104,7 @@ public class SyResourcesSlot : SySingleton<SyResourcesSlot>
             return _cache.GetPathName(path, name);
         }
 
-        public bool Request(string aname, bool onbuild, string tag = null)
+        public bool Request(string aname, bool onbuild = false, string tag = null)
         {
             // A name already in any slot counts as success without a second load.
             if (_list.Any(s => s == aname)) return true;
@@ -153,6 +153,26 @@ public class SyResourcesSlot : SySingleton<SyResourcesSlot>
                 }
             }
 
+            return result;
+        }
+
+        /// <summary>
+        /// Requests path/name into the given slot, or the first free one when slot is negative,
+        /// and hands the loaded path to callback.
+        /// </summary>
+        public bool Reserve(string path, string name, int slot, System.Action<Sy.Util.SyResources.Handle> callback)
+        {
+            string aname = BattleServer.Shared.Util.Util.PathCombine(path, name);
+            bool result = slot < 0 ? this.Request(aname, false) : this.Request((uint) slot, aname, false);
+            if (result)
+            {
+                // The slot's own handle keeps the path loaded; this one only carries the callback.
+                Sy.Util.SyResources.LoadRequest(aname, false, h =>
+                {
+                    callback(h);
+                    h.Dispose();
+                });
+            }
             return result;
         }
 

@@ -577,7 +577,7 @@ namespace App
 		{
 			AuthorizationService.ClearResetToken();
 			yield return Initialize();
-			var panel = (TutorialManager.Instance.IsCharaMaked) ? SceneManager.Panel.DormitoryPanel : SceneManager.Panel.TutorialPanel;
+			var panel = (TutorialManager.Instance.IsCharaMaked) ? SceneManager.Panel.QuestTopPanel : SceneManager.Panel.CharaMakeTopPanel;
 			yield return CoroutineWrapper.BeginCoroutine(Global.SceneManager.LoadPanel(panel, null));
 		}
 

@@ -194,7 +194,7 @@ namespace App.Controller
 			// Goes to QuestTop once a character exists, otherwise to Prologue.
 			if (AppInitialize.Initialized) {
 				SceneManager.Panel panel = TutorialManager.Instance.IsCharaMaked ?
-					SceneManager.Panel.QuestTop : SceneManager.Panel.Prologue;
+					SceneManager.Panel.QuestTopPanel : SceneManager.Panel.CharaMakeTopPanel;
 				yield return CoroutineWrapper.BeginCoroutine(
 					Global.SceneManager.LoadPanel(panel));
 			}

@@ -1,8 +1,7 @@
 using System.Collections;
 using App.Model.Feature;
-using App.Model.Feature.Gacha;
-using Extensions;
-using App.Global;
+using static App.Model.Feature.Gacha;
+using static App.Global;
 using App.Model.Master;
 using App.Service;
 using App.Util;
@@ -48,7 +47,7 @@ public class GachaLotButtonPanel : MonoBehaviour {
 
 	public void InitializeContentToPayOrb(PayInfo info) {
 		if (payOrbAmount != null) {
-			payOrbAmount.text = UserService.OwnUser.privacyData.pay_orb.ToString();
+			payOrbAmount.text = App.Global.UserService.OwnUser.privacyData.pay_orb.ToString();
 		}
 
 		// With no remaining paid draws the button is disabled and the reopen time is shown

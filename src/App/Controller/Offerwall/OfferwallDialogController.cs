@@ -7,20 +7,15 @@ using Sy;
 using Sy.Util;
 
 using BattleServer.Shared.Logic;
-using Paracraft.Driver;
 
-using App.Binder;
 using App.Model;
 using App.Model.Shop;
-using App.Net;
-using App.Diagnostics;
 using App.Service;
 using App.Util;
 using App.View.Common.Button;
 using App.Controller;
 using App.Controller.Quest;
 using App.Controller.Shop;
-using App.Service.Setting;
 using App.View.Common;
 using App.View.Common.Animation;
 
@@ -28,6 +23,7 @@ using BattleServer.Shared.Util;
 
 namespace App.Controller.Offerwall
 {
+	using Offerwall = App.Model.Offerwall;
 	/// <summary>
 	/// Shows the service's offerwall entries one after another and closes after the last one. An
 	/// evolution_5 entry is shown as a premium card. Any other entry is a texture with an optional

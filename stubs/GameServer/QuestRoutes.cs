@@ -28,7 +28,6 @@ namespace GameServer
 		void AddQuestRoutes()
 		{
 			Route("/quest/world", request => new JObject { ["world"] = data["worlds"].DeepClone() });
-			Route("/quest/stagelist", request => new JObject { ["stages"] = FindArea(request.Int("area_id"))["stages"].DeepClone() });
 			Route("/quest/helperlist", request =>
 			{
 				var helpers = new JArray();

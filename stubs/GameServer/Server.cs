@@ -231,6 +231,7 @@ namespace GameServer
 			AddRewardRoutes();
 			AddInventoryRoutes();
 			AddSocialRoutes();
+			AddBoardRoutes();
 		}
 
 		void Route(string path, Func<Request, JToken> handler)

@@ -145,7 +145,39 @@ namespace GameServer
 			Route("/guild/quit", leave);
 			Route("/guild/dismiss", leave);
 			Route("/guild/member", request => new JObject { ["list"] = GuildMembers(true) });
-			Route("/guild/ownmember", request => new JObject { ["members"] = GuildMembers(false), ["requesting"] = new JArray(), ["pending"] = new JArray() });
+			Route("/guild/ownmember", request => new JObject { ["members"] = GuildMembers(false), ["requesting"] = Requests("join"), ["pending"] = Requests("invite") });
+			Route("/guild/create", request => null);
+			// Join requests to a guild and its invitations are kept as guild_requests rows.
+			Route("/guild/joinrequest", request => AddRequest("join", request.Int("guild_id"), (int)Status["cid"], request["message"]));
+			Route("/guild/inviterequest", request => AddRequest("invite", (int)data["guild"]["id"], request.Int("cid"), request["message"]));
+			Route("/guild/invitecancel", request => DropRequest("invite", (int)data["guild"]["id"], request.Int("cid")));
+			Route("/guild/invitereject", request => DropRequest("invite", request.Int("guild_id"), (int)Status["cid"]));
+			Route("/guild/requestcancel", request => DropRequest("join", request.Int("guild_id"), (int)Status["cid"]));
+			Route("/guild/requestreject", request => DropRequest("join", (int)data["guild"]["id"], request.Int("cid")));
+			Route("/guild/requestaccept", request =>
+			{
+				DropRequest("join", (int)data["guild"]["id"], request.Int("cid"));
+				var members = (JArray)data["guild"]["member_cids"];
+				members.Add(request.Int("cid"));
+				data["guild"]["member_count"] = members.Count;
+				return new JObject { ["guild"] = data["guild"].DeepClone() };
+			});
+			Route("/guild/mission", request => new JObject { ["mission"] = data["guild_missions"].DeepClone() });
+			Route("/guild/missionreward", request =>
+			{
+				var mission = Need(Section("guild_missions"), "id", request.Int("mission_id"), "guild mission");
+				if ((int)mission["current_quantity"] < (int)mission["arrival_quantity"])
+				{
+					throw new Refusal(5, "guild mission " + mission["id"] + " is not cleared");
+				}
+				foreach (JObject content in (JArray)mission["rewards"])
+				{
+					Grant(content);
+				}
+				mission.Remove();
+				return new JObject { ["mission"] = data["guild_missions"].DeepClone() };
+			});
+			Route("/guild/achievement", request => new JObject { ["achievements"] = data["guild_achievements"].DeepClone() });
 			Route("/guild/fire", request =>
 			{
 				((JArray)data["guild"]["member_cids"]).Remove(((JArray)data["guild"]["member_cids"]).FirstOrNull(request.Int("cid")));
@@ -169,12 +201,15 @@ namespace GameServer
 			Route("/sns/sharelist", request => data["sns"].DeepClone());
 			Route("/sns/sharereward", request =>
 			{
-				Player["arrival_counts"]["has_sns_reward"] = false;
-				foreach (JObject content in (JArray)data["sns"]["rewards"])
+				// The share reward is given once: while has_sns_reward is set.
+				var counts = Player["arrival_counts"];
+				if (!(bool)counts["has_sns_reward"])
 				{
-					Grant(content);
+					return new JObject { ["content"] = null, ["status"] = "received" };
 				}
-				return null;
+				counts["has_sns_reward"] = false;
+				Grant((JObject)data["sns_reward"]);
+				return new JObject { ["content"] = data["sns_reward"].DeepClone(), ["status"] = "success" };
 			});
 			Route("/shop/restore", request =>
 			{
@@ -236,6 +271,42 @@ namespace GameServer
 		{
 			Need(Section("others"), "cid", cid, "user", "status")["friend_status"] = status;
 			return Friends();
+		}
+
+		JToken AddRequest(string kind, int guildId, int cid, string message)
+		{
+			Need(Section("guilds"), "id", guildId, "guild");
+			Section("guild_requests").Add(new JObject { ["kind"] = kind, ["guild_id"] = guildId, ["cid"] = cid, ["message"] = message });
+			return new JObject { ["guild"] = data["guild"].DeepClone() };
+		}
+
+		JToken DropRequest(string kind, int guildId, int cid)
+		{
+			foreach (JObject row in Section("guild_requests"))
+			{
+				if ((string)row["kind"] == kind && (int)row["guild_id"] == guildId && (int)row["cid"] == cid)
+				{
+					row.Remove();
+					return new JObject { ["guild"] = data["guild"].DeepClone() };
+				}
+			}
+			throw new Refusal(1, kind + " of " + cid + " to guild " + guildId + " not found");
+		}
+
+		/// <summary>
+		/// The profiles of the users with a request of that kind to the player's guild.
+		/// </summary>
+		JArray Requests(string kind)
+		{
+			var list = new JArray();
+			foreach (JObject row in Section("guild_requests"))
+			{
+				if ((string)row["kind"] == kind && (int)row["guild_id"] == (int)data["guild"]["id"])
+				{
+					list.Add(Profile(Need(Section("others"), "cid", (int)row["cid"], "user", "status")));
+				}
+			}
+			return list;
 		}
 
 		JObject GuildSetting(Request request)

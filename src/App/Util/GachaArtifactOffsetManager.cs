@@ -6,6 +6,7 @@ using BattleServer.Shared;
 
 namespace App.Util
 {
+using Avatar = UnityEngine.Avatar;
 /// <summary>
 /// Loads offset data, the shared avatar and the arm/body animator controllers from Resources on
 /// first use and keeps them for later calls.

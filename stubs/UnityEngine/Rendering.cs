@@ -342,6 +342,8 @@ namespace UnityEngine
 		public Vector3 size { get; set; } = Vector3.one;
 	}
 
+	public class Collider2D : Behaviour { }
+
 	public class SphereCollider : Collider
 	{
 		public Vector3 center { get; set; }

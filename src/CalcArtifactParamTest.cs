@@ -323,8 +323,8 @@ public class CalcArtifactParamTest : SceneController
 		cellStyle.BorderLeft = BorderStyle.THIN;
 		cellStyle.BorderBottom = BorderStyle.THIN;
 		cellStyle.BorderRight = BorderStyle.THIN;
-		cellStyle.FillForegroundColor = IndexedColors.LIGHT_GREEN.Index;
-		cellStyle.FillPattern = FillPatternType.SOLID_FOREGROUND;
+		cellStyle.FillForegroundColor = IndexedColors.LightGreen.Index;
+		cellStyle.FillPattern = FillPattern.SolidForeground;
 		AddCell(sheet, cellStyle, 4, 1, paramNames.ToArray());
 	}
 

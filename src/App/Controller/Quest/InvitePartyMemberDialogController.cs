@@ -13,11 +13,11 @@ using App.View;
 using App.View.Quest.SelectHelper;
 using BattleClient.Logic;
 using BattleServer.Shared.Logic;
-using GlobalRoot;
 using UnityEngine;
 
 namespace App.Controller.Quest
 {
+    using Stage = App.Model.Master.Stage;
     /// <summary>
     /// Dialog for picking friends, guild members or group-chat members to invite; the combo box
     /// picks the list and the submit button is enabled only while at least one member is selected.

@@ -5,13 +5,14 @@ using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
 using App.Controller;
-using App.Global;
+using static App.Global;
 using App.Model;
 using App.Model.Master;
 using App.Util;
 using BattleClient.Logic;
 using BattleServer.Shared.Logic;
 namespace App.Controller.Quest {
+    using Skill = App.Model.Master.Skill;
     /// <summary>
     /// Helpers for promotional footage that act on the first enemy and on party members by index.
     /// </summary>

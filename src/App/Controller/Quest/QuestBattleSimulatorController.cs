@@ -1,5 +1,7 @@
 namespace App.Controller.Quest
 {
+	using Room = BattleClient.Logic.Room;
+	using Component = UnityEngine.Component;
 	using UnityEngine;
 	using System;
 	using System.Collections;
@@ -18,7 +20,6 @@ namespace App.Controller.Quest
 	using App.Util;
 	using BattleClient.Logic;
 	using App.View.Quest;
-	using App.Model.UserItem;
 	using System.IO;
 
 	public class QuestBattleSimulatorController : QuestProcessController

@@ -7,11 +7,13 @@ using App.Util;
 using App.Model.Master;
 using App.View;
 using App.View.Common.Button;
-using Sy.Data.Text;
 using App.Service;
 
 namespace App.Controller.Quest
 {
+	using Area = App.Model.Quest.Area;
+	using Stage = App.Model.Master.Stage;
+	using World = App.Model.Quest.World;
 	public class QuestEntranceDialogController : EntranceDialogController
 	{
 		[UnityEngine.SerializeField]

@@ -1,5 +1,4 @@
 using Holoville.HOTween;
-using Holoville.HOTween.Core;
 using App.Util;
 
 using UnityEngine;

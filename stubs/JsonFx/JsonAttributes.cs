@@ -5,7 +5,7 @@ using System.Reflection;
 
 namespace JsonFx
 {
-	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Parameter, AllowMultiple = false)]
+	[AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
 	public class JsonNameAttribute : Attribute
 	{
 		public JsonNameAttribute()
@@ -37,7 +37,7 @@ namespace JsonFx
 		}
 	}
 
-	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false)]
+	[AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
 	public class JsonIgnoreAttribute : Attribute
 	{
 		/// <summary>True when the member (or enum value) carries [JsonIgnore].</summary>

@@ -1,5 +1,6 @@
 // Stand-in for the UniWebView plug-in (a native web view over the game): there is no browser here, so
-// a page never loads and none of the events fire. The enums are in src/UniWebViewEnums.cs.
+// a page never loads and none of the events fire. It names the enums in src/UniWebViewEnums.cs, so it
+// compiles with the game (src/Game.csproj).
 using System;
 using System.Collections.Generic;
 using UnityEngine;

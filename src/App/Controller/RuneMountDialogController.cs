@@ -10,7 +10,6 @@ namespace App.Controller
 	using App.Model.Artifact;
 	using App.Model.Master;
 	using Xft;
-	using Holoville.HOTween.Core;
 	using Holoville.HOTween;
 	using App.Controller.ItemList;
 

@@ -16,7 +16,6 @@ using App.View.Common.Button;
 using App.View.Quest;
 using App.View.Salon;
 using Holoville.HOTween;
-using Holoville.HOTween.Core;
 using JsonFx;
 using System.Linq;
 

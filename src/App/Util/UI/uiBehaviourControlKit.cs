@@ -5,7 +5,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 
 using System.Collections.Generic;
-using Holoville.HOTween.Core;
 
 namespace App.Util.UI
 {

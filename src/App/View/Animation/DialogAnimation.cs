@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using App.Util;
 using Holoville.HOTween;
-using Holoville.HOTween.Core;
 
 namespace App.View.Animation
 {

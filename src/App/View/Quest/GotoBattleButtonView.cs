@@ -6,7 +6,6 @@ namespace App.View.Quest
     using App.View.Common;
     using App.View.Common.Button;
     using Holoville.HOTween;
-    using Holoville.HOTween.Core;
     using UnityEngine;
 
     public class GotoBattleButtonView : ButtonBase

@@ -4,7 +4,6 @@ using App.Model.Master;
 using App.Util;
 using App.View.Common;
 using Holoville.HOTween;
-using Holoville.HOTween.Plugins;
 using UnityEngine;
 using World = App.Model.Quest.World;
 

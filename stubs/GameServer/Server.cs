@@ -86,7 +86,7 @@ namespace GameServer
 		readonly Dictionary<string, Func<Request, JToken>> routes = new Dictionary<string, Func<Request, JToken>>();
 		readonly object gate = new object();
 		JObject data;
-		Task loop;
+		string dataFile;
 
 		public int Port { get; private set; }
 
@@ -98,11 +98,12 @@ namespace GameServer
 		{
 			var server = new Server();
 			server.Port = port;
-			server.data = Load(dataFile ?? Path.Combine(AppContext.BaseDirectory, DataFileName));
+			server.dataFile = dataFile ?? Path.Combine(AppContext.BaseDirectory, DataFileName);
+			server.data = Load(server.dataFile);
 			server.AddRoutes();
 			server.listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			server.listener.Start();
-			server.loop = Task.Run(server.Serve);
+			Task.Run(server.Serve);
 			return server;
 		}
 

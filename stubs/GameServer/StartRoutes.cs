@@ -50,7 +50,8 @@ namespace GameServer
 			Route("/user/orbbalance", request => new JObject { ["paid"] = Privacy["pay_orb"], ["free"] = Privacy["orb"] });
 			Route("/user/reset", request =>
 			{
-				data = Load(System.IO.Path.Combine(AppContext.BaseDirectory, DataFileName));
+				// The player starts over from the data file.
+				data = Load(dataFile);
 				return null;
 			});
 			Route("/start/login", request =>

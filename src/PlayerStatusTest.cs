@@ -7,7 +7,6 @@ using App.Model;
 using BattleServer.Shared.Model;
 using UnityEngine;
 using App.View.Battle;
-using Utage;
 /// <summary>
 /// Debug panel for the battle player status view: HP and MP changes, status icons, and the AI and
 /// leader markers.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utage;
 using Sy.Util;
 using App.Util;
 using App.View.Quest;

@@ -3,7 +3,6 @@ using System.Collections;
 using App.Controller;
 using App.Controller.Status;
 using static App.Global;
-using UTJ.FakeDataGenerator;
 using BattleServer.Shared.Logic;
 
 /// <summary>

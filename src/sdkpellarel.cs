@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine.SceneManagement;
 using System.Text;
 using System.Security.Cryptography;
-using Prime31;
 using System;
 using Global = App.Global;
 using App.Util;

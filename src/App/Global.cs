@@ -11,10 +11,8 @@ using static App.Model.Guild;
 using App.Service;
 using App.Util;
 using App.View;
-using MiniJSON;
 using BattleServer.Shared.Logic;
 using PhotonClient;
-using SimpleJson;
 using App.View.Scenario;
 
 

@@ -1,5 +1,4 @@
 using BattleServer.Shared.UnityWrap;
-using SimpleJSON;
 
 using com.adjust.sdk;
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Fabric;
 using Holoville.HOTween;
 using BattleServer.Shared.Logic;
 using BattleServer.Shared.UnityWrap;

@@ -12,7 +12,6 @@ using App.Model.Chat;
 using App.Service;
 using App.Util;
 using App.View;
-using SimpleJSON;
 using static App.Model.Guild;
 using GlobalRoot = App;
 using App.View.Common.Button;

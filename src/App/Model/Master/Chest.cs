@@ -1,4 +1,3 @@
-using UniRx;
 using JsonFx;
 
 namespace App.Model.Master

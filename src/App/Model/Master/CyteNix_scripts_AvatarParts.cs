@@ -4,7 +4,6 @@ using App;
 using App.Util;
 using JsonFx;
 using BattleServer.Shared.Logic;
-using UniRx;
 using BattleServer.Shared.Util;
 using BattleServer.Shared.UnityWrap;
 

@@ -5,7 +5,6 @@ using JsonFx;
 using BattleServer.Shared.Util;
 using App.Util;
 using App.Model.Master;
-using UniRx;
 using BattleServer.Shared.Logic;
 
 namespace App.Model.Master

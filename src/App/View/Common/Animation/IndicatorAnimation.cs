@@ -10,7 +10,6 @@ using BattleServer.Shared.Util;
 using Sy.Util;
 using System.Linq;
 using App.Controller.Battle;
-using Gpm.Ui;
 using App.Model.Master;
 using App.Model.Quest;
 using App.Controller.IndicatorDownload;

@@ -1,4 +1,3 @@
-using SmartLocalization;
 using App.Util;
 using App.Model;
 

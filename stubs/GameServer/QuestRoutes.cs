@@ -40,7 +40,7 @@ namespace GameServer
 			Func<Request, JToken> match = request =>
 			{
 				Need(Section("stages"), "stage_id", request.Int("stage_id"), "stage");
-				return new JObject { ["completed"] = "done", ["room_id"] = Guid.NewGuid().ToString(), ["stage_id"] = request.Int("stage_id"), ["mode"] = request.Int("mode"), ["room_count"] = 1 };
+				return new JObject { ["completed"] = "done", ["room_id"] = Guid.NewGuid().ToString(), ["stage_id"] = request.Int("stage_id"), ["mode"] = request["mode"], ["room_count"] = 1 };
 			};
 			Route("/quest/match", match);
 			Route("/quest/quickmatch", match);

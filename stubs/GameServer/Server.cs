@@ -231,6 +231,7 @@ namespace GameServer
 			AddRewardRoutes();
 			AddInventoryRoutes();
 			AddSocialRoutes();
+			AddChatSdkRoutes();
 		}
 
 		void Route(string path, Func<Request, JToken> handler)

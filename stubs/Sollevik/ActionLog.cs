@@ -1,6 +1,7 @@
 // Stand-in for the platform SDK's parts of the action log (namespace Sollevik.Services): the timer
 // that sends the log, and the identity token that the log's cloud account needs. There is no identity
-// provider on this machine, so no token is had and the log keeps nothing.
+// provider on this machine, so no token is had and the log keeps nothing. The sender is in
+// Sollevik.Services, the token service in Sollevik, where their callers look.
 using System;
 using UnityEngine;
 
@@ -23,6 +24,10 @@ namespace Sollevik.Services
 		}
 	}
 
+}
+
+namespace Sollevik
+{
 	public class IdentityToken
 	{
 		public string Token;

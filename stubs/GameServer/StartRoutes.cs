@@ -50,7 +50,8 @@ namespace GameServer
 			Route("/user/orbbalance", request => new JObject { ["paid"] = Privacy["pay_orb"], ["free"] = Privacy["orb"] });
 			Route("/user/reset", request =>
 			{
-				data = Load(System.IO.Path.Combine(AppContext.BaseDirectory, DataFileName));
+				// The player starts over from the data file.
+				data = Load(dataFile);
 				return null;
 			});
 			Route("/start/login", request =>
@@ -116,7 +117,7 @@ namespace GameServer
 				return data["option"].DeepClone();
 			});
 			Route("/feature/list", request => new JObject { ["features"] = data["features"].DeepClone(), ["boosts"] = data["boosts"].DeepClone() });
-			Route("/feature/info", request => new JObject { ["features"] = data["features"].DeepClone() });
+			Route("/feature/info", request => new JObject { ["feature_info"] = Find(Section("features"), "id", request.Int("feature_id"))?.DeepClone() });
 			Stored("/popup/list", "popup");
 			Route("/popup/disable", request => null);
 			Stored("/update/list", "updates");

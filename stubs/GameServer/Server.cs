@@ -233,6 +233,7 @@ namespace GameServer
 			AddInventoryRoutes();
 			AddSocialRoutes();
 			AddBoardRoutes();
+			AddChatSdkRoutes();
 		}
 
 		void Route(string path, Func<Request, JToken> handler)

@@ -44,6 +44,22 @@ public static class NGUITools
 			t.GetChild(i).gameObject.SetActive(state);
 	}
 
+	// A new empty object under the parent, on the parent's layer.
+	public static GameObject AddChild (GameObject parent)
+	{
+		GameObject go = new GameObject();
+		if (parent != null)
+		{
+			Transform t = go.transform;
+			t.parent = parent.transform;
+			t.localPosition = Vector3.zero;
+			t.localRotation = Quaternion.identity;
+			t.localScale = Vector3.one;
+			go.layer = parent.layer;
+		}
+		return go;
+	}
+
 	// A copy of the prefab under the parent, at the parent's origin, on the parent's layer.
 	public static GameObject AddChild (GameObject parent, GameObject prefab)
 	{

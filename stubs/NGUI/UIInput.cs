@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class UIInput : MonoBehaviour
 {
-	public static UIInput selection;
+	static UIInput selection;
 
 	public UILabel label;
 	public int characterLimit = 0;

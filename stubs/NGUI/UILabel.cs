@@ -24,7 +24,9 @@ public class UILabel : UIWidget
 	[SerializeField] Font mTrueTypeFont;
 	[SerializeField] string mText = "";
 	[SerializeField] int mFontSize = 16;
+	[SerializeField] int mMaxLineCount = 0;
 	[SerializeField] Effect mEffectStyle = Effect.None;
+	[SerializeField] Color mEffectColor = Color.black;
 	[SerializeField] Vector2 mShadowDistance = Vector2.one;
 	[SerializeField] Vector2 mOutlineDistance = Vector2.one;
 	[SerializeField] Overflow mOverflow = Overflow.ShrinkContent;
@@ -41,6 +43,13 @@ public class UILabel : UIWidget
 		set { mFontSize = value; }
 	}
 
+	// Lines the label may show; 0 for any number.
+	public int maxLineCount
+	{
+		get { return mMaxLineCount; }
+		set { mMaxLineCount = value; }
+	}
+
 	public Font trueTypeFont
 	{
 		get { return mTrueTypeFont; }
@@ -51,6 +60,12 @@ public class UILabel : UIWidget
 	{
 		get { return mEffectStyle; }
 		set { mEffectStyle = value; }
+	}
+
+	public Color effectColor
+	{
+		get { return mEffectColor; }
+		set { mEffectColor = value; }
 	}
 
 	public Vector2 shadowDistance
@@ -76,6 +91,9 @@ public class UILabel : UIWidget
 
 	// Nothing is printed, so the printed size is the label's own.
 	public Vector2 printedSize { get { return new Vector2(width, height); } }
+
+	// Nothing is printed, so there is nothing to work out again.
+	public void ProcessText () { }
 
 	protected UIFont MFont { get { return mFont; } }
 

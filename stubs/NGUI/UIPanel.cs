@@ -39,8 +39,6 @@ public class UIPanel : UIRect
 		get { return new Vector4(mClipRange.x + mClipOffset.x, mClipRange.y + mClipOffset.y, mClipRange.z, mClipRange.w); }
 	}
 
-	public float width { get { return GetViewSize().x; } }
-
 	public float height { get { return GetViewSize().y; } }
 
 	// The clip size, or the screen's when the panel does not clip.

@@ -38,6 +38,9 @@ public abstract class UIRect : MonoBehaviour
 		topAnchor.target = t;
 	}
 
+	// Anchors are not followed here, so a frame has nothing to update.
+	public void Update () { }
+
 	public void ResetAnchors () { }
 
 	public void UpdateAnchors () { }

@@ -59,6 +59,7 @@ public class UITexture : UIBasicSprite
 {
 	[SerializeField] Texture mTexture;
 	[SerializeField] Shader mShader;
+	[SerializeField] Material mMat;
 
 	public Texture mainTexture
 	{
@@ -70,6 +71,12 @@ public class UITexture : UIBasicSprite
 	{
 		get { return mShader; }
 		set { mShader = value; }
+	}
+
+	public Material material
+	{
+		get { return mMat; }
+		set { mMat = value; }
 	}
 
 	// Takes the size of the texture.

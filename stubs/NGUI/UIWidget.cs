@@ -44,9 +44,8 @@ public class UIWidget : UIRect
 	{
 		get
 		{
-			float a = mColor.a;
-			UIPanel p = NGUITools.FindInParents<UIPanel>(gameObject);
-			return p != null ? a * p.alpha : a;
+			UIPanel p = panel;
+			return p != null ? mColor.a * p.alpha : mColor.a;
 		}
 	}
 
@@ -72,6 +71,29 @@ public class UIWidget : UIRect
 	{
 		get { return mDepth; }
 		set { mDepth = value; }
+	}
+
+	UIPanel mPanel;
+
+	// The panel above the widget, found on first use.
+	public UIPanel panel
+	{
+		get
+		{
+			if (mPanel == null) mPanel = NGUITools.FindInParents<UIPanel>(gameObject);
+			return mPanel;
+		}
+		set { mPanel = value; }
+	}
+
+	public UIPanel CreatePanel ()
+	{
+		return panel;
+	}
+
+	public void RemoveFromPanel ()
+	{
+		mPanel = null;
 	}
 
 	// No draw calls are made here.

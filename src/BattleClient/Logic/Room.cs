@@ -1038,7 +1038,7 @@ namespace BattleClient.Logic {
 
                 // Use count and plasma changes apply only when the skill is found and the module
                 // reports no error.
-                if( skill != null && msg.ErrorType == BattleServer.Shared.Model.ModuleErrorType.NONE )
+                if( skill != null && msg.ErrorType == BattleServer.Shared.Message.SkillModule.SkillModuleErrorType.Success )
                 {
                     skill.Model.UseCount++;
                     if (msg.BirthPlasma != PlasmaType.None)

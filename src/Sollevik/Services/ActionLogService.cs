@@ -14,6 +14,7 @@ using Sollevik.ChatSdk;
 
 namespace Sollevik.Services
 {
+	using NetworkReachability = Amazon.Util.Internal.PlatformServices.NetworkReachability;
 	/// <summary>
 	/// Buffers action events and ships them to a Kinesis stream as one record per send; chat
 	/// messages go to a separate chat stream, one record each.

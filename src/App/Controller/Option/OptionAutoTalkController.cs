@@ -11,6 +11,7 @@ using App.View.Common.Button;
 using App.Service;
 using App.View.Option;
 using N = App.Util.ConfirmDialogManager;
+using App.Util;
 
 namespace App.Controller.Option
 {

@@ -128,7 +128,7 @@ namespace App.Controller.Option
 
 			//名前のvalidate
 			string errorMessage;
-			if (!User.ValidateNickname(nickNameField.value, out errorMessage))
+			if (!Model.User.ValidateNickname(nickNameField.value, out errorMessage))
 			{
 				CoroutineWrapper.BeginCoroutine(SySingleton<ConfirmDialogManager>.Instance.ShowDialog(errorMessage, "Close"));
 				return;

@@ -57,7 +57,7 @@ namespace App.Controller.Quest
 		{
 			base.Awake();
 
-			AddPanelsMuti(App.Util.QuestProcessWrap.GetChatWindowPanels());
+			AddPanelsMuti(QuestProcessWrap.GetChatWindowPanels());
 		}
 
 		private Transform titleText { get { return base.transform.FindChild("TitleBar"); } }

@@ -2449,7 +2449,7 @@ namespace App.Controller.Quest
 				var view = character != null ? owner.FindUIFromCharacter(character) : null;
 				if (character == null || skill == null || view == null) { return; }
 
-				if (message.ErrorType != BattleServer.Shared.Message.SkillUseErrorType.None)
+				if (message.ErrorType != BattleServer.Shared.Message.SkillModule.SkillModuleErrorType.Success)
 				{
 					character.SendEvent(skill, BattleClient.Logic.Event.CharacterEvent.OnStepIn, message);
 					character.SendEvent(skill, BattleClient.Logic.Event.CharacterEvent.OnActionEnd);
@@ -2481,7 +2481,7 @@ namespace App.Controller.Quest
 					}
 				}
 
-				if (message.ErrorType == BattleServer.Shared.Message.SkillUseErrorType.None)
+				if (message.ErrorType == BattleServer.Shared.Message.SkillModule.SkillModuleErrorType.Success)
 				{
 					if(message.IsThrift){
 						// Show Thrift SE

@@ -127,7 +127,7 @@ namespace App.View.Common
                     iconProperty.iconName = feature.ticketImage;
                     // The name comes from the gacha feature instead of a field on the master
                     // entry.
-                    iconProperty.name = Gacha.GetTicketName (feature);
+                    iconProperty.name = App.Gacha.GetTicketName (feature);
                     iconProperty.atlas = Item.iconAtlasList.GetAtlas(feature.ticketImage);
                 }
                 break;

@@ -80,7 +80,22 @@ namespace GameServer
 			Route("/friend/alllist", request => Friends());
 			Route("/friend/request", request => Befriend(request.Int("cid"), "waitfor"));
 			Route("/friend/accept", request => Befriend(request.Int("cid"), "friend"));
+			Route("/friend/reject", request => Befriend(request.Int("cid"), "none"));
 			Route("/friend/cancel", request => Befriend(request.Int("cid"), "none"));
+			Route("/friend/search", request =>
+			{
+				// By cid, or by a part of the nickname.
+				var list = new JArray();
+				string keyword = request["keyword"] ?? request["cid"] ?? string.Empty;
+				foreach (JObject other in Section("others"))
+				{
+					if (((string)other["status"]["cid"]) == keyword || ((string)other["status"]["nickname"]).Contains(keyword))
+					{
+						list.Add(Profile(other));
+					}
+				}
+				return new JObject { ["list"] = list };
+			});
 			Route("/friend/remove", request => Befriend(request.Int("cid"), "none"));
 			Route("/friend/block", request => Befriend(request.Int("cid"), "blacklistmine"));
 			Route("/friend/unblock", request => Befriend(request.Int("cid"), "none"));
@@ -213,8 +228,10 @@ namespace GameServer
 			});
 			Route("/shop/restore", request =>
 			{
+				// ap points come back for orbs; 0 fills AP up to its maximum.
 				Spend("orb", (int)data["prices"]["ap_orb"]);
-				Privacy["ap"] = Math.Max((int)Privacy["ap"], (int)Privacy["ap_max"]);
+				int points = request.Int("ap");
+				Privacy["ap"] = points > 0 ? (int)Privacy["ap"] + points : Math.Max((int)Privacy["ap"], (int)Privacy["ap_max"]);
 				return null;
 			});
 		}
@@ -248,12 +265,14 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The friend lists, from each other user's friend_status as the player sees it.
+		/// The friend lists, from each other user's friend_status as the player sees it: waitfor
+		/// is a request the player sent, waiting one the player has not answered.
 		/// </summary>
 		JObject Friends()
 		{
 			var friends = new JArray();
 			var requesting = new JArray();
+			var pending = new JArray();
 			var blacklist = new JArray();
 			foreach (JObject other in Section("others"))
 			{
@@ -261,10 +280,12 @@ namespace GameServer
 				{
 				case "friend": friends.Add(Profile(other)); break;
 				case "waitfor": requesting.Add(Profile(other)); break;
+				case "waiting": pending.Add(Profile(other)); break;
 				case "blacklistmine": blacklist.Add(Profile(other)); break;
 				}
 			}
-			return new JObject { ["friends"] = friends, ["requesting"] = requesting, ["blacklist"] = blacklist, ["news"] = requesting.Count > 0 };
+			Status["friend_num"] = friends.Count;
+			return new JObject { ["friends"] = friends, ["requesting"] = requesting, ["pending"] = pending, ["blacklist"] = blacklist, ["news"] = pending.Count > 0 };
 		}
 
 		JObject Befriend(int cid, string status)

@@ -16,7 +16,6 @@ namespace UnityEngine
 		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
 		LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
 	}
-	public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
 	public enum SystemLanguage { Chinese = 6, English = 10, French = 14, German = 15, Japanese = 22, Korean = 23, Spanish = 34, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42 }
 	public enum ColorSpace { Uninitialized = -1, Gamma = 0, Linear = 1 }
 
@@ -125,7 +124,6 @@ namespace UnityEngine
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool runInBackground { get; set; }
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.Japanese;
-		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static string loadedLevelName { get { return SceneManagement.SceneManager.GetActiveScene().name; } }
 		public static int loadedLevel { get { return SceneManagement.SceneManager.GetActiveScene().buildIndex; } }
 		/// <summary>URLs handed to OpenURL (nothing is opened here).</summary>

@@ -1,5 +1,6 @@
 // Stand-in for the platform SDK's data types (namespace Sollevik): the results and errors that the
 // services of src/Sollevik/I*.cs hand to their callbacks. Plain holders with the members src/ reads.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -32,6 +33,10 @@ namespace Sollevik
 		{
 		}
 
+		public Error(Exception exception) : this(-1, exception.Message)
+		{
+		}
+
 		public Error(int code, string message) : this(code, message, null)
 		{
 		}
@@ -47,7 +52,7 @@ namespace Sollevik
 		{
 			int code;
 			string status;
-			if (www.responseHeaders != null && www.responseHeaders.TryGetValue("STATUS", out status)
+			if (www.responseHeaders.TryGetValue("STATUS", out status)
 				&& status.Split(' ').Length > 1 && int.TryParse(status.Split(' ')[1], out code))
 				return code;
 			return -1;

@@ -7,7 +7,6 @@ using BattleServer.Shared.Model;
 using App.Model;
 using BattleServer.Shared.Message;
 using Sy.Util;
-using BattleServer.Logic;
 
 /// <summary>
 /// Debug panel that loads the quest result controller with made-up rewards and a chosen level

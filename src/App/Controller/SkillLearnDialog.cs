@@ -469,7 +469,7 @@ namespace App.Controller
 				"jobId", Int32.Parse(comboBox.value),
 			});
 			CoroutineWrapper.BeginCoroutine(Global.SceneManager.ShowDialog(
-				Global.SceneManager.Prefabs.SkillResetConfirmDialog
+				SceneManager.Prefabs.SkillResetConfirmDialog
 				, req
 				, true),
 			                                this);

@@ -64,7 +64,7 @@ namespace App.Controller
 
 			// ^ ゴミ処理・・・
 			yield return CoroutineWrapper.BeginCoroutine(Global.UserService.RequestOwnUser(true), this);
-			var status = Global.SceneManager.FindDialog(Global.SceneManager.Prefabs.StatusSummaryDialog) as Controller.Status.StatusSummaryDialogController;
+			var status = Global.SceneManager.FindDialog(SceneManager.Prefabs.StatusSummaryDialog) as Controller.Status.StatusSummaryDialogController;
 			if (status != null)
 			{
 				var view = status.GetComponentInChildren<View.Status.StatusSummaryView>();
@@ -101,7 +101,7 @@ namespace App.Controller
 						// can be used without reopening.
 						CoroutineWrapper.BeginCoroutine(QuantityUpdate(), this);
 					};
-					return Global.SceneManager.ShowDialog(Global.SceneManager.Prefabs.ShopDialog, ControllerRequest.Create(new object[]
+					return Global.SceneManager.ShowDialog(SceneManager.Prefabs.ShopDialog, ControllerRequest.Create(new object[]
 					{
 						"showItem", true,
 						"closeEvent", closeEvent
@@ -110,7 +110,7 @@ namespace App.Controller
 				, this);
 			// Runs after the confirm dialog coroutine returns, then makes its yes button text
 			// medium size.
-			var confirmDialog = Global.SceneManager.FindDialog(Global.SceneManager.Prefabs.MiniConfirmDialog) as ConfirmDialogController;
+			var confirmDialog = Global.SceneManager.FindDialog(SceneManager.Prefabs.MiniConfirmDialog) as ConfirmDialogController;
 			confirmDialog.yesButtonText.SetFont(confirmDialog.yesButtonText.fontName, View.Common.TextViewSetting.FontSize.Medium);
 		}
 		#endregion

@@ -10,7 +10,6 @@ namespace App.Controller.Quest
 	
 	using EffectManager = App.Util.EffectManager;
 	using App.View.Common.Animation;
-	using BattleServer.Logic;
 
 	public class QuestProcessController : PanelController
 	{

@@ -171,8 +171,8 @@ namespace App.View.Common
 
         protected Dictionary<ModelType, EquipArtifact> equipArtifacts = new Dictionary<ModelType, EquipArtifact>();
 
-        private Avatar battleAvatar;
-        private Avatar scenarioAvatar;
+        private UnityEngine.Avatar battleAvatar;
+        private UnityEngine.Avatar scenarioAvatar;
 
         protected Texture eyeTexture = null;
         protected Texture eyeMask = null;

@@ -1,0 +1,9 @@
+namespace App.Service
+{
+	/// <summary>
+	/// サービスの基底クラス
+	/// </summary>
+	public class ServiceBase
+	{
+	}
+}

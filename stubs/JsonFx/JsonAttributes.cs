@@ -37,7 +37,7 @@ namespace JsonFx
 		}
 	}
 
-	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false)]
+	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Method | AttributeTargets.Enum, AllowMultiple = false)]
 	public class JsonIgnoreAttribute : Attribute
 	{
 		/// <summary>True when the member (or enum value) carries [JsonIgnore].</summary>

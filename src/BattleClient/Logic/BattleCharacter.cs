@@ -567,7 +567,7 @@ namespace BattleClient.Logic {
                     var removeAbility = this.AbilityCollection.RemoveAbility(statusType);
                     if (removeAbility != null) {
                         // 状態異常解除
-                        this.SendEvent(null, CharacterEvent.OnRemoveStatus, new StatusParam(sourceUserID, Ability.Create(statusType, value), resultValue, timeLimit));
+                        this.SendEvent(null, CharacterEvent.OnRemoveStatus, new StatusParam(sourceUserID, Ability.Create(statusType, value, null), resultValue, timeLimit));
                     }
                 }
                 else if (statusType == StatusType.SkillRelease) {   // スキル解放
@@ -587,7 +587,7 @@ namespace BattleClient.Logic {
                 if (statusType != StatusType.Custom && statusType != StatusType.SkillRelease) {
                     this.AbilityCollection.AddFixedValueAbility(statusType, null, resultValue);
                     // 状態異常付与
-                    this.SendEvent(null, CharacterEvent.OnStatus, new StatusParam(sourceUserID, Ability.Create(statusType, value), resultValue, timeLimit));
+                    this.SendEvent(null, CharacterEvent.OnStatus, new StatusParam(sourceUserID, Ability.Create(statusType, value, null), resultValue, timeLimit));
                 }
                 else if (skill != null) {
                     var character = Room.Instance.FindFromUserID(sourceUserID);

@@ -85,7 +85,7 @@ namespace BattleClient.Logic {
             foreach (BattleCharacter target in characters) {
                 // Only single-target skills collect targets here, and only non-enemies, which
                 // includes the user. Auto-target skills always return an empty list.
-                if (Model.Data.target_type == (int)SkillTargetType.one &&
+                if (Model.Data.target_type == (int)TargetType.ONE_PLAYER_OR_SELF &&
                     user.Model.IsEnemy(target.Model) == false) {
                     ret.Add(target);
                 }

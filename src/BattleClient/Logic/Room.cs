@@ -1038,7 +1038,7 @@ namespace BattleClient.Logic {
 
                 // Use count and plasma changes apply only when the skill is found and the module
                 // reports no error.
-                if( skill != null && msg.ErrorType == BattleServer.Shared.Model.ModuleErrorType.NONE )
+                if( skill != null && msg.ErrorType == BattleServer.Shared.Message.SkillModule.SkillModuleErrorType.Success )
                 {
                     skill.Model.UseCount++;
                     if (msg.BirthPlasma != PlasmaType.None)
@@ -1091,7 +1091,7 @@ namespace BattleClient.Logic {
                 // new HP value.
                 if (character.Model.Param.Hp <= 0)
                 {
-                    character.AbilityCollection.AddAbility(StatusType.Death);
+                    character.AbilityCollection.AddAbility(StatusType.Death, null);
 					character.SendEvent(null, CharacterEvent.OnDead, null);
                     PlayerBattleCharacter.CheckTargetAiming(AllBattleMembers);
                 }
@@ -1125,7 +1125,7 @@ namespace BattleClient.Logic {
             var character = FindFromUserID(msg.UserID);
             if (character != null)
             {
-                character.ChangeStatus(OwnUserId, msg.Type, msg.groupId, msg.UpdateTicks, msg.value == 0, msg.value, msg.value);
+                character.ChangeStatus(OwnUserId, msg.Type, msg.groupId, msg.UpdateTicks, msg.value == 0, msg.value, msg.value, 0f, null);
             }
         }
 

@@ -141,7 +141,7 @@ namespace BattleClient.Logic
         {
             // A failed message applies nothing at all, not even its events. In Execute, modules
             // are scheduled whatever the error type is, and only the motion depends on it.
-            if (smm.ErrorType != BattleServer.Shared.Message.SkillModuleMessage.ErrorType.None)
+            if (smm.ErrorType != SkillModuleErrorType.Success)
             {
                 // 実行失敗
                 return;
@@ -384,7 +384,7 @@ namespace BattleClient.Logic
             // goes straight on to removal and reflection.
             handle.debugPhase = "Action Start";
             //実行モードが成功のとき
-            if (  smm.ErrorType == BattleServer.Shared.Message.SkillModuleMessage.ErrorType.None
+            if (  smm.ErrorType == SkillModuleErrorType.Success
                && smm.SkillID != SingleMasterCacher<ConfigCacher, App.Model.Master.ClientConfig>.Instance().Config.continueConfig.skillID)
             {
                 handle.debugPhase = "Step In";

@@ -39,7 +39,7 @@ namespace BattleServer.Logic {
                         continue;
                     }
                     foreach (SkillAi ai in skill.Model.Data.ai) {
-                        if (ai.Type != SkillAi.AiType.DEFAULT) {
+                        if (ai.Type != SkillAi.AiType.SkillUse) {
                             continue;
                         }
                         list.Add(new AiCondition(skill, ai));

@@ -30,6 +30,10 @@ namespace BattleServer.Logic
 			public SkillAi[] ai;
 		}
 
+		public const int GROUP_PLAYER = Const.PlayerGroupID;
+
+		public const int GROUP_ENEMY = Const.MonsterGroupID;
+
 		private const float plasmaAiInterval = 3f;
 
 		public BattleCharacterModel Model;
@@ -324,7 +328,7 @@ namespace BattleServer.Logic
 			{
 				return 0;
 			}
-			value = AbilityCollection.OnDamage(value, this);
+			value = AbilityCollection.OnDamage(value, this, null);
 			if (DevNoDamage)
 			{
 				value = 0;
@@ -344,7 +348,7 @@ namespace BattleServer.Logic
 			}
 			else
 			{
-				AbilityCollection.OnDamageEnd(value, this);
+				AbilityCollection.OnDamageEnd(value, this, null);
 				// Armor is worn down by damage taken during a cast. When it reaches zero, the cast
 				// is cancelled and reported as ArmorBreak.
 				if (actionWaitArmor > 0)
@@ -942,7 +946,7 @@ namespace BattleServer.Logic
 		public void Update(float deltaTime, bool isBattled)
 		{
 			Model.Update(deltaTime);
-			Model.SkillTokens.Update(deltaTime);
+			Model.SkillTokens.Update(deltaTime, null);
 			Model.SkillTokens.CleanDeadSkillToken(delegate(int index, SkillTokenParam skillToken)
 			{
 				if (OnDeathSkillToken != null)

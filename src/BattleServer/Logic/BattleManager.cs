@@ -239,7 +239,7 @@ namespace BattleServer.Logic
 
 			foreach (BattleCharacter character in Characters)
 			{
-				character.SetAI(Characters, isTutorial ? AiType.Tutorial : AiType.Default); //AIのセットだけ行い、タゲ未設定
+				character.SetAI(Characters, isTutorial ? AiType.Tutrial : AiType.Default); //AIのセットだけ行い、タゲ未設定
 				character.ResetTimeCounter(maxSpeed);  //時間カウンタリセット
 				character.HateClear();
 				foreach (BattleCharacter target in Characters)

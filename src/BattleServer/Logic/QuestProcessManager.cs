@@ -199,7 +199,7 @@ namespace BattleServer.Logic
 				foreach (var npc in npcs) {
 					var npcMaster = MasterCacher<NpcCacher, NpcBase>.Instance().FindFromIDAndLevel(npc.npcId, npc.level);
 					// NPCs take indexes after all players.
-					var npcCharacter = new BattleCharacter(npcMaster, BattleCharacter.GROUP_PLAYER, idx, npc.userId);
+					var npcCharacter = new BattleCharacter(npcMaster, BattleCharacter.GROUP_PLAYER, idx, npc.userId, RarityType.none);
 					if (stage != null && stage.plasma_mode == 1) npcCharacter.Model.IsCriticalPlasmaOnly = true;
 
 					npcCharacter.Logger = Logger;
@@ -749,7 +749,7 @@ namespace BattleServer.Logic
 			// After the quest finishes, the battle keeps updating but no phase transitions happen.
 			if (questFinished) return;
 
-			if (Phase == QuestStatePhase.None || Phase == QuestStatePhase.Depart) {
+			if (Phase == QuestStatePhase.Lobby || Phase == QuestStatePhase.Depart) {
 				return;
 			}
 			else if (Phase == QuestStatePhase.Wave && battleManager.IsEnd) {
@@ -809,7 +809,7 @@ namespace BattleServer.Logic
 								{ "stage_name", s.name },
 								{ "stage_difficulty", ((int)s.grade).ToString() },
 								{ "wave_id", waves[WaveIndex].wave_id.ToString() },
-								{ "start_ts", this.startTime.ToUnixTimestamp().ToString() },
+								{ "start_ts", Util.ToUnixTimestamp(this.startTime).ToString() },
 								{ "name", user.CurrentJob.Master.name },
 								{ "elapsed_time", (DateTime.Now - this.startTime).TotalSeconds.ToString() },
 								{ "is_ai", (!partyMembers.Find(member=> member.UserID == user.uid).IsOnline).ToString().ToLower() },

@@ -410,7 +410,7 @@ namespace BattleServer.Logic
                     }
                 }
 
-                if(this.questProcess.IsInQuest && motivation == JoinMotivation.normal)
+                if(this.questProcess.IsInQuest && motivation == JoinMotivation.create)
                 {
                     if(this.dictUserSession.ContainsKey(int.Parse(userId)))
                     {
@@ -1470,7 +1470,7 @@ namespace BattleServer.Logic
                 && userStatus != null 
                 && userStatus.status != null)
             {
-                newMessage = this.chatCommandManager.ParseAndExecute(userStatus.status.is_gm ? ChatCommandManager.AdminLevel.Gm : ChatCommandManager.AdminLevel.Normal, newMessage);
+                newMessage = this.chatCommandManager.ParseAndExecute(userStatus.status.is_gm ? ChatCommandManager.AdminLevel.GM : ChatCommandManager.AdminLevel.User, newMessage);
                 DebugWrap.Log("ChatCommand new message :" + newMessage);
             }
 

@@ -112,7 +112,7 @@ namespace BattleServer.Logic
 
             // This must run before the leader check, so the state is already Ready when departure
             // starts.
-            ChangePlayerState(msg.UserID, msg.Completed ? PartySyncState.Ready : PartySyncState.Select);
+            ChangePlayerState(msg.UserID, msg.Completed ? PartySyncState.ReadyToDepart : PartySyncState.None);
 
             // Only a leader who confirms starts the quest. Everyone else, and a leader who
             // cancels, just relays their ready flag.

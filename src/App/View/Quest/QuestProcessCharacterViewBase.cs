@@ -299,7 +299,7 @@ namespace App.View.Quest
 			SkillModuleMessage message = arg as SkillModuleMessage;
 			// MP is only redrawn when the skill step succeeded, since a failed step spends
 			// nothing.
-			if (message.ErrorType == BattleErrorType.None)
+			if (message.ErrorType == BattleServer.Shared.Message.SkillModule.SkillModuleErrorType.Success)
 			{
 				if (playerStatus != null)
 					playerStatus.ChangeMagic(character.Model.Param.Mp);

@@ -608,7 +608,7 @@ namespace App.View.Quest
 
             SyAudio.PlaySystemSE("sys_enemy_down_d");
 
-            if ((character.Model.Param.DropRarity) != DropRarity.None)
+            if ((character.Model.Param.DropRarity) != RarityType.none)
             {
                 QuestProcessWrap.AddTreasureChestList(character.Model.Param.DropRarity);
             }
@@ -755,7 +755,7 @@ namespace App.View.Quest
 			}
 
 			string text = string.Format("Hp:{0}/:{1}\nMp:{2}/{3}\n", monsterParam.Hp, monsterParam.MaxHp, monsterParam.Mp, monsterParam.MaxMp);
-			if (BattleDebug.MonsterDebugType == MonsterDebugType.BattleParam)
+			if (BattleDebug.MonsterDebugType == BattleDebug.MonsterParamDebugType.All)
 			{
 				text += string.Format("{2}:{0}, {3}:{1}\n", monsterParam.Atk, monsterParam.MAtk, Localization.Get("App_Status_BattleParams_Ap"), Localization.Get("App_Status_BattleParams_Am"));
 				text += string.Format("{2}:{0}, {3}:{1}\n", monsterParam.Def, monsterParam.MDef, Localization.Get("App_Status_BattleParams_Dp"), Localization.Get("App_Status_BattleParams_Dm"));

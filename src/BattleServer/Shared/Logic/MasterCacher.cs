@@ -52,7 +52,7 @@ namespace BattleServer.Shared.Logic
         }
         public virtual IEnumerator<TValue> GetEnumerator() { return ((IEnumerable<TValue>)array).GetEnumerator(); }
         
-        public abstract TValue FindFromID(int id);
+        public virtual TValue FindFromID(int id) { return default(TValue); }
     }
 
     /// <summary>

@@ -442,7 +442,7 @@ namespace BattleServer.Shared.Model
                             {
                                 // A stone resistance change also applies to hard stone.
                                 CalcActionWaitParam(ref Param.StatusResist[(int)StatusType.ResStone], param);
-                                CalcActionWaitParam(ref Param.StatusResist[(int)StatusType.ResHardStone], param);
+                                CalcActionWaitParam(ref Param.StatusResist[(int)StatusType.Petrification], param);
 
                                 break;
                             }
@@ -456,8 +456,8 @@ namespace BattleServer.Shared.Model
                             {
                                 // A poison resistance change also applies to corrosion and burn.
                                 CalcActionWaitParam(ref Param.StatusResist[(int)StatusType.ResPoison], param);
-                                CalcActionWaitParam(ref Param.StatusResist[(int)StatusType.ResCorrosion], param);
-                                CalcActionWaitParam(ref Param.StatusResist[(int)StatusType.ResBurn], param);
+                                CalcActionWaitParam(ref Param.StatusResist[(int)StatusType.ResVirus], param);
+                                CalcActionWaitParam(ref Param.StatusResist[(int)StatusType.Venom], param);
 
                                 break;
                             }

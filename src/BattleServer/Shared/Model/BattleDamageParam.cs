@@ -26,7 +26,7 @@ namespace BattleServer.Shared.Model
             {
                 // A dodge involving the own side shows as an own dodge; otherwise it shows as an
                 // enemy dodge.
-                this.type = ownAttack || ownDamage ? DamageCommandType.NAME_dodge_own : DamageCommandType.NAME_dodge_enemy;
+                this.type = ownAttack || ownDamage ? DamageCommandType.MissOwner : DamageCommandType.MissOther;
             }
             else
             {

@@ -619,7 +619,7 @@ namespace BattleServer.Shared.Model
     /// <summary>
     /// Used by deserialization and data setup; all settings come from the public fields.
     /// </summary>
-    public CustomAbility() : base(StatusType.Custom, 1)
+    public CustomAbility() : base(StatusType.Custom, 1, null)
     {
     }
     #endregion

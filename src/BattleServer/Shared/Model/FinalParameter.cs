@@ -667,7 +667,7 @@ namespace BattleServer.Shared.Model
 				var raceTypes = races
 					.Where(r => (r & this.Race) != RaceType.None)                          // 自身が持っている種族を抽出
 					.Select(r => GetStatusTypeByRaceType(r))                               // 種族耐性の StatusType を取得
-					.Where(t => t != StatusType.none && (int)t < defParam.StatusResist.Length).ToArray();
+					.Where(t => t != StatusType.None && (int)t < defParam.StatusResist.Length).ToArray();
 
 				foreach (var rt in raceTypes)
 				{
@@ -1148,7 +1148,7 @@ namespace BattleServer.Shared.Model
 
 				// Pysical skill
 				if (cast_time.target == CastTimeTargetType.phy &&
-				    skill.damage_type != Skill.SkillDamageType.none)
+				    skill.damage_type != Skill.SkillDamageType.phy)
 				{
 					continue;
 				}

@@ -129,6 +129,7 @@ namespace BattleServer.Shared.Model
     /// </summary>
     public enum RaceType
     {
+        None = 0,
         Humanoid = 1,
         Beast = 2,
         Plant = 4,

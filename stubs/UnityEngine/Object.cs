@@ -149,7 +149,7 @@ namespace UnityEngine
 				if (name.Contains("/"))
 				{
 					string path = name.TrimStart('/');
-					if (go.transform.parent != null) continue;
+					if (name.StartsWith("/") && go.transform.parent != null) continue;
 					int slash = path.IndexOf('/');
 					if (go.name != path.Substring(0, slash)) continue;
 					Transform t = go.transform.Find(path.Substring(slash + 1));
@@ -168,14 +168,33 @@ namespace UnityEngine
 		public Component AddComponent(Type componentType)
 		{
 			if (componentType == typeof(Transform)) return transformValue;
+			if (componentType == typeof(RectTransform)) return transformValue as RectTransform ?? UseRectTransform();
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (t != null && GetComponent(t) == null && t != typeof(RectTransform)) AddComponent(t);
+					if (t != null && GetComponent(t) == null) AddComponent(t);
 			var c = (Component)Activator.CreateInstance(componentType, true);
 			c.gameObjectValue = this;
 			components.Add(c);
 			if (!isAsset) Engine.ComponentAdded(c);
 			return c;
+		}
+
+		// A UI component turns the Transform into a RectTransform, keeping its place, values and children.
+		RectTransform UseRectTransform()
+		{
+			Transform old = transformValue;
+			var rect = new RectTransform { gameObjectValue = this };
+			rect.parentValue = old.parentValue;
+			if (old.parentValue != null) old.parentValue.children[old.parentValue.children.IndexOf(old)] = rect;
+			rect.localPosition = old.localPosition;
+			rect.localRotation = old.localRotation;
+			rect.localScale = old.localScale;
+			foreach (Transform c in old.children) { c.parentValue = rect; rect.children.Add(c); }
+			old.children.Clear();
+			old.destroyed = true;
+			components[0] = rect;
+			transformValue = rect;
+			return rect;
 		}
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }

@@ -361,6 +361,7 @@ namespace UnityEngine
 	{
 		public Flare flare { get; set; }
 		public float brightness { get; set; } = 1f;
+		public float fadeSpeed { get; set; } = 3f;
 		public Color color { get; set; } = Color.white;
 	}
 

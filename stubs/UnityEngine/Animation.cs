@@ -7,9 +7,6 @@ using System.Linq;
 namespace UnityEngine
 {
 	public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
-	public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
-	public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
-	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
 	[Serializable]
 	public struct Keyframe
@@ -26,8 +23,6 @@ namespace UnityEngine
 	public class AnimationCurve
 	{
 		public Keyframe[] keys { get; set; }
-		public WrapMode preWrapMode { get; set; }
-		public WrapMode postWrapMode { get; set; }
 		public AnimationCurve() { keys = new Keyframe[0]; }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys.OrderBy(k => k.time).ToArray(); }
 		public int length { get { return keys.Length; } }
@@ -105,19 +100,6 @@ namespace UnityEngine
 	{
 		public float length { get; set; }
 		public float frameRate { get; set; } = 60f;
-		public WrapMode wrapMode { get; set; }
-		public bool legacy { get; set; }
-		public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
-		public void AddEvent(AnimationEvent evt) { events = events.Concat(new[] { evt }).ToArray(); }
-	}
-
-	public sealed class AnimationEvent
-	{
-		public string functionName { get; set; }
-		public float time { get; set; }
-		public string stringParameter { get; set; }
-		public int intParameter { get; set; }
-		public float floatParameter { get; set; }
 	}
 
 	public class RuntimeAnimatorController : Object
@@ -188,7 +170,6 @@ namespace UnityEngine
 		public Avatar avatar { get; set; }
 		public float speed { get; set; } = 1f;
 		public AnimatorCullingMode cullingMode { get; set; }
-		public AnimatorUpdateMode updateMode { get; set; }
 		public bool applyRootMotion { get; set; }
 		public bool isInitialized { get { return runtimeAnimatorController != null; } }
 		public int layerCount { get { return 1; } }
@@ -244,7 +225,6 @@ namespace UnityEngine
 		public float weight { get; set; }
 		public bool enabled { get; set; }
 		public float length { get { return clip != null ? clip.length : 0f; } }
-		public WrapMode wrapMode { get; set; }
 	}
 
 	public sealed class Animation : Behaviour, System.Collections.IEnumerable
@@ -252,7 +232,6 @@ namespace UnityEngine
 		readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
 		public AnimationClip clip { get; set; }
 		public bool playAutomatically { get; set; } = true;
-		public WrapMode wrapMode { get; set; }
 		public bool isPlaying { get; private set; }
 		public AnimationState this[string name]
 		{
@@ -266,9 +245,7 @@ namespace UnityEngine
 		public AnimationClip GetClip(string name) { return this[name]?.clip; }
 		public int GetClipCount() { return states.Count; }
 		public bool Play() { isPlaying = clip != null; return isPlaying; }
-		public bool Play(PlayMode mode) { return Play(); }
 		public bool Play(string animation) { isPlaying = this[animation] != null; return isPlaying; }
-		public bool Play(string animation, PlayMode mode) { return Play(animation); }
 		public void CrossFade(string animation) { Play(animation); }
 		public void CrossFade(string animation, float fadeLength) { Play(animation); }
 		public bool IsPlaying(string name) { return isPlaying; }

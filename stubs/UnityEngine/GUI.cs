@@ -6,47 +6,14 @@ namespace UnityEngine
 {
 	public sealed class GUILayoutOption { }
 
-	public class GUIContent
-	{
-		public string text { get; set; }
-		public Texture image { get; set; }
-		public GUIContent() { }
-		public GUIContent(string text) { this.text = text; }
-		public GUIContent(Texture image) { this.image = image; }
-	}
-
 	public class GUIStyle
 	{
 		public GUIStyle() { }
-		public GUIStyle(GUIStyle other) { if (other != null) { fontSize = other.fontSize; wordWrap = other.wordWrap; alignment = other.alignment; fontStyle = other.fontStyle; } }
+		public GUIStyle(GUIStyle other) { if (other != null) { fontSize = other.fontSize; wordWrap = other.wordWrap; } }
 		public int fontSize { get; set; }
 		public bool wordWrap { get; set; }
-		public bool richText { get; set; }
-		public TextAnchor alignment { get; set; }
-		public FontStyle fontStyle { get; set; }
-		public GUIStyleState normal { get; set; } = new GUIStyleState();
-		public float fixedWidth { get; set; }
-		public float fixedHeight { get; set; }
-		public static GUIStyle none { get { return new GUIStyle(); } }
 		public string name { get; set; } = "";
 		public static implicit operator GUIStyle(string str) { return new GUIStyle { name = str }; }
-	}
-
-	public class GUIStyleState
-	{
-		public Color textColor { get; set; } = Color.black;
-		public Texture2D background { get; set; }
-	}
-
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-
-	public sealed class GUISkin : Object
-	{
-		public GUIStyle label { get; set; } = new GUIStyle();
-		public GUIStyle button { get; set; } = new GUIStyle();
-		public GUIStyle box { get; set; } = new GUIStyle();
-		public GUIStyle textField { get; set; } = new GUIStyle();
-		public GUIStyle textArea { get; set; } = new GUIStyle();
 	}
 
 	public static class GUI
@@ -57,23 +24,16 @@ namespace UnityEngine
 		public static bool enabled { get; set; } = true;
 		public static int depth { get; set; }
 		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
-		public static GUISkin skin { get; set; } = new GUISkin();
 		public static void Label(Rect position, string text) { }
 		public static void Label(Rect position, string text, GUIStyle style) { }
 		public static void Label(Rect position, Texture image) { }
-		public static void Label(Rect position, GUIContent content) { }
-		public static void Label(Rect position, GUIContent content, GUIStyle style) { }
 		public static bool Button(Rect position, string text) { return false; }
 		public static bool Button(Rect position, string text, GUIStyle style) { return false; }
 		public static bool Button(Rect position, Texture image) { return false; }
-		public static bool Button(Rect position, GUIContent content) { return false; }
 		public static void Box(Rect position, string text) { }
 		public static void Box(Rect position, string text, GUIStyle style) { }
 		public static void Box(Rect position, Texture image) { }
-		public static void Box(Rect position, GUIContent content) { }
 		public static void DrawTexture(Rect position, Texture image) { }
-		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
-		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
 		public static string TextArea(Rect position, string text) { return text; }
 		public static string TextArea(Rect position, string text, GUIStyle style) { return text; }
 		public static string TextField(Rect position, string text) { return text; }
@@ -89,11 +49,8 @@ namespace UnityEngine
 		public static void BeginGroup(Rect position, string text) { }
 		public static void BeginGroup(Rect position, GUIStyle style) { }
 		public static void EndGroup() { }
-		public static void Window(int id, Rect clientRect, GUI.WindowFunction func, string text) { }
-		public delegate void WindowFunction(int id);
 	}
 
-	public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
 
 	public static class GUILayout
 	{
@@ -109,12 +66,9 @@ namespace UnityEngine
 		public static void Label(string text, params GUILayoutOption[] options) { }
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
 		public static void Label(Texture image, params GUILayoutOption[] options) { }
-		public static void Label(GUIContent content, params GUILayoutOption[] options) { }
-		public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
 		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
 		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
 		public static bool Button(Texture image, params GUILayoutOption[] options) { return false; }
-		public static bool Button(GUIContent content, params GUILayoutOption[] options) { return false; }
 		public static void Box(string text, params GUILayoutOption[] options) { }
 		public static string TextField(string text, params GUILayoutOption[] options) { return text; }
 		public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return text; }
@@ -123,7 +77,6 @@ namespace UnityEngine
 		public static string TextArea(string text, int maxLength, params GUILayoutOption[] options) { return text; }
 		public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
-		public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) { return value; }
 		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) { return selected; }
 		public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] options) { return selected; }
 		public static int Toolbar(int selected, string[] texts, params GUILayoutOption[] options) { return selected; }

@@ -228,95 +228,50 @@ namespace UnityEngine
 
 namespace UnityEngine.Networking
 {
-	public class DownloadHandler : IDisposable
+	public class DownloadHandler
 	{
 		internal byte[] bytes = new byte[0];
 		public byte[] data { get { return bytes; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
 		public bool isDone { get; internal set; }
-		public void Dispose() { }
-	}
-
-	public class DownloadHandlerBuffer : DownloadHandler { }
-
-	public class UploadHandler : IDisposable
-	{
-		internal byte[] bytes;
-		public byte[] data { get { return bytes; } }
-		public string contentType { get; set; }
-		public void Dispose() { }
-	}
-
-	public class UploadHandlerRaw : UploadHandler
-	{
-		public UploadHandlerRaw(byte[] data) { bytes = data; }
-	}
-
-	public class UnityWebRequestAsyncOperation : AsyncOperation
-	{
-		public UnityWebRequest webRequest { get; internal set; }
 	}
 
 	public class UnityWebRequest : IDisposable
 	{
 		readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>();
+		byte[] body;
 		HttpAnswer answer;
 
-		public UnityWebRequest() { }
-		public UnityWebRequest(string url) { this.url = url; }
 		public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
-		public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
-		{
-			this.url = url;
-			this.method = method;
-			this.downloadHandler = downloadHandler;
-			this.uploadHandler = uploadHandler;
-		}
 
-		public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer(), null); }
-		public static UnityWebRequest Post(string uri, string postData)
-		{
-			var r = new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(WWWFormEscape(postData))));
-			r.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
-			return r;
-		}
+		public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET"); }
 		public static UnityWebRequest Post(string uri, WWWForm formData)
 		{
-			var r = new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(formData.data));
+			var r = new UnityWebRequest(uri, "POST") { body = formData.data };
 			foreach (var h in formData.headers) r.SetRequestHeader(h.Key, h.Value);
 			return r;
 		}
-		static string WWWFormEscape(string s) { return s ?? ""; }
-		public static string EscapeURL(string s) { return Http.EscapeURL(s, Encoding.UTF8); }
-		public static string UnEscapeURL(string s) { return Http.UnEscapeURL(s, Encoding.UTF8); }
 
 		public string url { get; set; }
-		public string method { get; set; } = "GET";
-		public DownloadHandler downloadHandler { get; set; }
-		public UploadHandler uploadHandler { get; set; }
-		public int timeout { get; set; }
-		public bool chunkedTransfer { get; set; }
+		public string method { get; set; }
+		public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
 		public bool isDone { get; private set; }
 		public bool isNetworkError { get { return answer != null && answer.status == 0; } }
 		public bool isHttpError { get { return answer != null && answer.status >= 400; } }
+		// As in Unity 5, isError is a failure to get an answer at all; an HTTP error status is an answer.
 		public bool isError { get { return isNetworkError; } }
 		public string error { get { return answer?.error; } }
 		public long responseCode { get { return answer?.status ?? -1; } }
-		public float downloadProgress { get { return isDone ? 1f : 0f; } }
-		public float uploadProgress { get { return isDone ? 1f : 0f; } }
-		public ulong downloadedBytes { get { return (ulong)(answer?.body.Length ?? 0); } }
 
 		public void SetRequestHeader(string name, string value) { requestHeaders[name] = value; }
-		public string GetRequestHeader(string name) { requestHeaders.TryGetValue(name, out string v); return v; }
 		public string GetResponseHeader(string name) { string v = null; answer?.headers.TryGetValue(name, out v); return v; }
 		public Dictionary<string, string> GetResponseHeaders() { return answer?.headers; }
 
-		public AsyncOperation Send() { return SendWebRequest(); }
-		public UnityWebRequestAsyncOperation SendWebRequest()
+		// Done (and the yielded operation resumes) when the answer has arrived.
+		public AsyncOperation Send()
 		{
-			var op = new UnityWebRequestAsyncOperation { webRequest = this, done = false };
-			if (uploadHandler?.contentType != null && !requestHeaders.ContainsKey("Content-Type")) requestHeaders["Content-Type"] = uploadHandler.contentType;
-			Http.Send(method, url, uploadHandler?.bytes, requestHeaders).ContinueWith(t =>
+			var op = new AsyncOperation { done = false };
+			Http.Send(method, url, body, requestHeaders).ContinueWith(t =>
 			{
 				answer = t.Result;
 				if (downloadHandler != null) { downloadHandler.bytes = answer.body; downloadHandler.isDone = true; }
@@ -325,7 +280,7 @@ namespace UnityEngine.Networking
 			});
 			return op;
 		}
-		public void Abort() { }
+		public AsyncOperation SendWebRequest() { return Send(); }
 		public void Dispose() { }
 	}
 }

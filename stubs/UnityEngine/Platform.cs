@@ -1,5 +1,5 @@
 // Stands in for the Unity engine's platform bridges: Android JNI (AndroidJavaClass/Object), Social and
-// SocialPlatforms (Game Center), CrashLog.CrashReporting, Handheld and Input's location service. Off this device
+// SocialPlatforms (Game Center), CrashLog.CrashReporting and Input's location service. Off this device
 // they answer as an unsigned-in, feature-less platform: JNI calls return defaults, sign-in fails.
 using System;
 
@@ -25,19 +25,12 @@ namespace UnityEngine
 		public AndroidJavaClass(string className) : base(className) { }
 	}
 
-	public class AndroidJavaProxy
-	{
-		public readonly string javaInterfaceName;
-		public AndroidJavaProxy(string javaInterface) { javaInterfaceName = javaInterface; }
-	}
-
+	// No platform is signed in here: authentication fails, there are no achievements, nothing is reported.
 	public static class Social
 	{
-		public static SocialPlatforms.ISocialPlatform Active { get; set; } = new SocialPlatforms.Local();
-		public static SocialPlatforms.ILocalUser localUser { get { return Active.localUser; } }
-		public static void LoadAchievements(Action<SocialPlatforms.IAchievement[]> callback) { Active.LoadAchievements(callback); }
-		public static void ReportProgress(string achievementID, double progress, Action<bool> callback) { Active.ReportProgress(achievementID, progress, callback); }
-		public static void ShowAchievementsUI() { }
+		public static SocialPlatforms.ILocalUser localUser { get; } = new SocialPlatforms.Local();
+		public static void LoadAchievements(Action<SocialPlatforms.IAchievement[]> callback) { callback?.Invoke(new SocialPlatforms.IAchievement[0]); }
+		public static void ReportProgress(string achievementID, double progress, Action<bool> callback) { callback?.Invoke(false); }
 	}
 
 	public enum LocationServiceStatus { Stopped = 0, Initializing = 1, Running = 2, Failed = 3 }
@@ -61,21 +54,11 @@ namespace UnityEngine
 		public void Stop() { status = LocationServiceStatus.Stopped; }
 	}
 
-	public static class Handheld
-	{
-		public static void Vibrate() { }
-	}
 }
 
 namespace UnityEngine.SocialPlatforms
 {
-	public interface IUserProfile
-	{
-		string userName { get; }
-		string id { get; }
-	}
-
-	public interface ILocalUser : IUserProfile
+	public interface ILocalUser
 	{
 		void Authenticate(Action<bool> callback);
 		bool authenticated { get; }
@@ -86,28 +69,13 @@ namespace UnityEngine.SocialPlatforms
 		string id { get; set; }
 		double percentCompleted { get; set; }
 		bool completed { get; }
-		bool hidden { get; }
 		DateTime lastReportedDate { get; }
-		void ReportProgress(Action<bool> callback);
 	}
 
-	public interface ISocialPlatform
+	internal sealed class Local : ILocalUser
 	{
-		ILocalUser localUser { get; }
-		void LoadAchievements(Action<IAchievement[]> callback);
-		void ReportProgress(string achievementID, double progress, Action<bool> callback);
-	}
-
-	// The platform when none is signed in: authentication fails, nothing is reported.
-	public class Local : ISocialPlatform, ILocalUser
-	{
-		public ILocalUser localUser { get { return this; } }
-		public string userName { get { return ""; } }
-		public string id { get { return ""; } }
 		public bool authenticated { get { return false; } }
 		public void Authenticate(Action<bool> callback) { callback?.Invoke(false); }
-		public void LoadAchievements(Action<IAchievement[]> callback) { callback?.Invoke(new IAchievement[0]); }
-		public void ReportProgress(string achievementID, double progress, Action<bool> callback) { callback?.Invoke(false); }
 	}
 
 	public static class GKAchievementReporter

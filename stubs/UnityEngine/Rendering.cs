@@ -11,8 +11,6 @@ namespace UnityEngine
 	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, RGB565 = 4, ARGB4444 = 5 }
 	public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
 	public enum SpriteMeshType { FullRect = 0, Tight = 1 }
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
 	public class Texture : Object
 	{
 		public virtual int width { get; set; }
@@ -180,7 +178,6 @@ namespace UnityEngine
 		public float aspect { get; set; } = (float)Screen.width / Screen.height;
 		public int cullingMask { get; set; } = -1;
 		public Color backgroundColor { get; set; }
-		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public RenderTexture targetTexture { get; set; }
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 		public Rect pixelRect { get { return new Rect(0f, 0f, pixelWidth, pixelHeight); } set { } }
@@ -218,15 +215,6 @@ namespace UnityEngine
 		public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z)); }
 		public Vector3 ScreenToViewportPoint(Vector3 position) { return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z); }
 		public Vector3 ViewportToScreenPoint(Vector3 position) { return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z); }
-		public Ray ScreenPointToRay(Vector3 position) { return new Ray(transform.position, ScreenToWorldPoint(new Vector3(position.x, position.y, 1f)) - transform.position); }
-	}
-
-	public struct Ray
-	{
-		public Vector3 origin { get; set; }
-		public Vector3 direction { get; set; }
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-		public Vector3 GetPoint(float distance) { return origin + direction * distance; }
 	}
 
 	public class Renderer : Component
@@ -342,19 +330,6 @@ namespace UnityEngine
 		public Vector3 size { get; set; } = Vector3.one;
 	}
 
-	public class SphereCollider : Collider
-	{
-		public Vector3 center { get; set; }
-		public float radius { get; set; } = 0.5f;
-	}
-
-	public class Rigidbody : Component
-	{
-		public bool isKinematic { get; set; }
-		public bool useGravity { get; set; } = true;
-		public Vector3 velocity { get; set; }
-	}
-
 	public sealed class Flare : Object { }
 
 	public sealed class LensFlare : Behaviour
@@ -363,13 +338,6 @@ namespace UnityEngine
 		public float brightness { get; set; } = 1f;
 		public float fadeSpeed { get; set; } = 3f;
 		public Color color { get; set; } = Color.white;
-	}
-
-	public sealed class Light : Behaviour
-	{
-		public Color color { get; set; } = Color.white;
-		public float intensity { get; set; } = 1f;
-		public float range { get; set; } = 10f;
 	}
 
 	public sealed class AudioListener : Behaviour
@@ -381,24 +349,6 @@ namespace UnityEngine
 	public sealed class AudioClip : Object
 	{
 		public float length { get; set; }
-	}
-
-	public sealed class AudioSource : Behaviour
-	{
-		public AudioClip clip { get; set; }
-		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
-		public bool loop { get; set; }
-		public bool mute { get; set; }
-		public bool playOnAwake { get; set; } = true;
-		public bool isPlaying { get; private set; }
-		public float time { get; set; }
-		public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
-		public void Play() { isPlaying = clip != null; }
-		public void Stop() { isPlaying = false; }
-		public void Pause() { isPlaying = false; }
-		public void PlayOneShot(AudioClip c) { }
-		public void PlayOneShot(AudioClip c, float volumeScale) { }
 	}
 
 	public sealed class ParticleSystem : Component

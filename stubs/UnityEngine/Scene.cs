@@ -28,8 +28,6 @@ namespace UnityEngine.SceneManagement
 		public override int GetHashCode() { return name.GetHashCode(); }
 	}
 
-	public enum LoadSceneMode { Single = 0, Additive = 1 }
-
 	public static class SceneManager
 	{
 		static readonly List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
@@ -40,18 +38,12 @@ namespace UnityEngine.SceneManagement
 		public static int sceneCount { get { return active.isLoaded ? 1 : 0; } }
 		public static int sceneCountInBuildSettings { get { return scenes.Count; } }
 
-		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-		public static event Action<Scene> sceneUnloaded;
-		public static event Action<Scene, Scene> activeSceneChanged;
-
 		public static Scene GetActiveScene() { return active; }
 		public static Scene GetSceneAt(int index) { return active; }
 		public static Scene GetSceneByName(string name) { return active.name == name ? active : new Scene(); }
 
-		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-		public static void LoadScene(string sceneName, LoadSceneMode mode) { Request(sceneName); }
-		public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
-		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
+		public static void LoadScene(string sceneName) { Request(sceneName); }
+		public static void LoadScene(int sceneBuildIndex)
 		{
 			if (sceneBuildIndex < 0 || sceneBuildIndex >= scenes.Count)
 			{
@@ -60,13 +52,7 @@ namespace UnityEngine.SceneManagement
 			}
 			Request(scenes[sceneBuildIndex].Key);
 		}
-		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Request(sceneName); }
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-		{
-			if (sceneBuildIndex < 0 || sceneBuildIndex >= scenes.Count) { LoadScene(sceneBuildIndex); return null; }
-			return Request(scenes[sceneBuildIndex].Key);
-		}
+		public static AsyncOperation LoadSceneAsync(string sceneName) { return Request(sceneName); }
 
 		static AsyncOperation Request(string sceneName)
 		{
@@ -102,14 +88,10 @@ namespace UnityEngine.SceneManagement
 		{
 			int index = scenes.FindIndex(s => s.Key == name);
 			if (index < 0) { Request(name); return; }
-			Scene old = active;
 			foreach (GameObject go in active.GetRootGameObjects()) go.DestroyNow();
-			if (old.isLoaded) sceneUnloaded?.Invoke(old);
 			active = new Scene { sceneName = name, index = index };
 			Time.levelLoadTime = Time.time;
-			activeSceneChanged?.Invoke(old, active);
 			scenes[index].Value?.Invoke();
-			sceneLoaded?.Invoke(active, LoadSceneMode.Single);
 		}
 
 		internal static void Clear()

@@ -200,15 +200,6 @@ namespace UnityEngine
 		public const int SystemSetting = -2;
 	}
 
-	public sealed class Resolution
-	{
-		public int width { get; set; }
-		public int height { get; set; }
-		public int refreshRate { get; set; }
-	}
-
-	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
-
 	public static class Screen
 	{
 		public static int width { get; set; } = 640;
@@ -216,7 +207,6 @@ namespace UnityEngine
 		public static float dpi { get; set; } = 326f;
 		public static bool fullScreen { get; set; }
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
 		public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
 		public static void SetResolution(int w, int h, bool fullscreen, int preferredRefreshRate) { SetResolution(w, h, fullscreen); }
 	}

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
 	public sealed class RectTransform : Transform
 	{
 		public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
@@ -17,7 +15,6 @@ namespace UnityEngine
 		public Vector2 offsetMin { get { return anchoredPosition - Vector2.Scale(sizeDelta, pivot); } set { } }
 		public Vector2 offsetMax { get { return anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); } set { } }
 		public Rect rect { get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); } }
-		public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size) { sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size); }
 		public void GetWorldCorners(Vector3[] corners)
 		{
 			Rect r = rect;
@@ -26,13 +23,11 @@ namespace UnityEngine
 			corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
 			corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
 		}
-		public enum Axis { Horizontal = 0, Vertical = 1 }
 	}
 
 	public sealed class Canvas : Behaviour
 	{
 		public Camera worldCamera { get; set; }
-		public RenderMode renderMode { get; set; }
 		public int sortingOrder { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
 		public float planeDistance { get; set; } = 100f;
@@ -54,7 +49,6 @@ namespace UnityEngine
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
-	public delegate void UnityAction<T0>(T0 arg0);
 
 	[Serializable]
 	public class UnityEvent
@@ -66,15 +60,6 @@ namespace UnityEngine.Events
 		public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
 	}
 
-	[Serializable]
-	public class UnityEvent<T0>
-	{
-		readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
-		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
-		public void RemoveAllListeners() { listeners.Clear(); }
-		public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in listeners.ToArray()) a(arg0); }
-	}
 }
 
 namespace UnityEngine.EventSystems
@@ -82,20 +67,11 @@ namespace UnityEngine.EventSystems
 	public interface IEventSystemHandler { }
 	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
 	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
 	public class UIBehaviour : MonoBehaviour { }
 
-	public class BaseEventData
-	{
-		public bool used { get; private set; }
-		public void Use() { used = true; }
-	}
-
-	public class PointerEventData : BaseEventData
+	public class PointerEventData
 	{
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
@@ -106,13 +82,6 @@ namespace UnityEngine.EventSystems
 		public GameObject pointerEnter { get; set; }
 	}
 
-	public class EventSystem : UIBehaviour
-	{
-		public static EventSystem current { get; set; }
-		public GameObject currentSelectedGameObject { get; private set; }
-		public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
-		public bool IsPointerOverGameObject() { return false; }
-	}
 }
 
 namespace UnityEngine.UI
@@ -135,28 +104,20 @@ namespace UnityEngine.UI
 		public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { color = targetColor; }
 	}
 
-	public abstract class MaskableGraphic : Graphic { public bool maskable { get; set; } = true; }
-
-	public class Text : MaskableGraphic
+	public class Text : Graphic
 	{
 		public virtual string text { get; set; } = "";
 		public Font font { get; set; }
 		public int fontSize { get; set; } = 14;
 		public FontStyle fontStyle { get; set; }
-		public TextAnchor alignment { get; set; }
 		public bool supportRichText { get; set; } = true;
 		public float lineSpacing { get; set; } = 1f;
 		public bool resizeTextForBestFit { get; set; }
-		public HorizontalWrapMode horizontalOverflow { get; set; }
-		public VerticalWrapMode verticalOverflow { get; set; }
 		public float preferredWidth { get { return (text ?? "").Length * fontSize * 0.6f; } }
 		public float preferredHeight { get { return ((text ?? "").Split('\n').Length) * fontSize * lineSpacing; } }
 	}
 
-	public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
-	public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }
-
-	public class RawImage : MaskableGraphic
+	public class RawImage : Graphic
 	{
 		public Texture texture { get; set; }
 		public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
@@ -165,39 +126,19 @@ namespace UnityEngine.UI
 	public class Selectable : UIBehaviour
 	{
 		public bool interactable { get; set; } = true;
-		public Graphic targetGraphic { get; set; }
 	}
 
-	public class Button : Selectable
-	{
-		public class ButtonClickedEvent : UnityEvent { }
-		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-	}
+	public class Button : Selectable { }
 
 	public class Toggle : Selectable
 	{
-		public class ToggleEvent : UnityEvent<bool> { }
-		bool isOnValue;
-		public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-		public bool isOn
-		{
-			get { return isOnValue; }
-			set { if (isOnValue == value) return; isOnValue = value; onValueChanged.Invoke(value); }
-		}
+		public bool isOn { get; set; }
 	}
 
-	public abstract class BaseRaycaster : UIBehaviour { }
-
-	public class GraphicRaycaster : BaseRaycaster
+	public class GraphicRaycaster : UIBehaviour
 	{
 		public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
 		public BlockingObjects blockingObjects { get; set; }
 		public bool ignoreReversedGraphics { get; set; } = true;
-	}
-
-	public class CanvasScaler : UIBehaviour
-	{
-		public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
-		public float matchWidthOrHeight { get; set; }
 	}
 }

@@ -1,6 +1,8 @@
 // Stands in for the Unity engine's Object.Instantiate: a deep copy of a GameObject subtree with its components and
 // their serialized field values (public and [SerializeField] fields), references inside the copied tree re-pointed
 // into the copy, the copy's root named "<name>(Clone)"; Awake/OnEnable run on the copy as on any new object.
+// The engine's own component holders copy all their fields; the other stand-ins (assembly Plugins) also copy the
+// values of their auto-properties, which hold what their libraries keep in serialized fields.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -91,6 +93,7 @@ namespace UnityEngine
 				if (t == typeof(Component) || t == typeof(MonoBehaviour) || t == typeof(ScriptableObject)) continue;
 				if (t == typeof(Behaviour)) { ((Behaviour)target).enabledValue = ((Behaviour)source).enabledValue; continue; }
 				bool engine = t.Assembly == typeof(Object).Assembly;
+				bool standIn = t.Assembly.GetName().Name == "Plugins";
 				foreach (FieldInfo f in t.GetFields(Fields))
 				{
 					if (f.IsInitOnly || f.IsLiteral) continue;
@@ -99,7 +102,7 @@ namespace UnityEngine
 						if (t == typeof(Transform) && (f.Name == "parentValue" || f.Name == "children")) continue;
 						f.SetValue(target, CopyValue(f.GetValue(source), map, 0, true));
 					}
-					else if (IsSerialized(f))
+					else if (IsSerialized(f) || (standIn && f.Name.EndsWith(">k__BackingField")))
 					{
 						object v = CopyValue(f.GetValue(source), map, 0, false);
 						if (v != Skip) f.SetValue(target, v);

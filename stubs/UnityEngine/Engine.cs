@@ -11,6 +11,8 @@
 //                                                    // end of frame (WaitForEndOfFrame, destroys, scene loads)
 //   Engine.RunUntil(() => done, 30f);                // frames of 1/30 s until done() or 30 s of wall clock pass
 //   Engine.Pause(true); Engine.Quit();               // OnApplicationPause(bool) / OnApplicationQuit to every behaviour
+//   Engine.QuitRequested                             // true once the game called Application.Quit (the host stops)
+//   Engine.OpenedUrls                                // the URLs the game handed to Application.OpenURL
 //   Engine.Reset();                                  // destroys every object and coroutine, clears time (between tests)
 // Time.deltaTime is the host's frame time times Time.timeScale; Time.realtimeSinceStartup is the wall clock.
 // Debug.Log* write to the console (Log to stdout, warnings and errors to stderr).
@@ -32,6 +34,11 @@ namespace UnityEngine
 		public static string DataPath { get { return dataPath; } set { dataPath = value; Resources.ClearCache(); } }
 		/// <summary>Application.persistentDataPath: PlayerPrefs are kept in PlayerPrefs.json there.</summary>
 		public static string PersistentDataPath { get { return persistentDataPath; } set { persistentDataPath = value; PlayerPrefs.Reload(); } }
+
+		/// <summary>True once the game has called Application.Quit: the host stops its frame loop.</summary>
+		public static bool QuitRequested { get; set; }
+		/// <summary>The URLs the game handed to Application.OpenURL, in order (nothing is opened here).</summary>
+		public static readonly List<string> OpenedUrls = new List<string>();
 
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		static readonly List<Object> destroyQueue = new List<Object>();
@@ -110,6 +117,8 @@ namespace UnityEngine
 			SceneManager.Clear();
 			Resources.ClearCache();
 			Time.Reset();
+			QuitRequested = false;
+			OpenedUrls.Clear();
 		}
 
 		static void Broadcast(string message, object arg)

@@ -128,11 +128,8 @@ namespace UnityEngine
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static string loadedLevelName { get { return SceneManagement.SceneManager.GetActiveScene().name; } }
 		public static int loadedLevel { get { return SceneManagement.SceneManager.GetActiveScene().buildIndex; } }
-		/// <summary>URLs handed to OpenURL (nothing is opened here).</summary>
-		public static readonly List<string> openedUrls = new List<string>();
-		public static void OpenURL(string url) { openedUrls.Add(url); Debug.Log("Application.OpenURL: " + url); }
-		public static bool isQuitting { get; private set; }
-		public static void Quit() { isQuitting = true; Engine.Quit(); }
+		public static void OpenURL(string url) { Engine.OpenedUrls.Add(url); Debug.Log("Application.OpenURL: " + url); }
+		public static void Quit() { Engine.QuitRequested = true; Engine.Quit(); }
 		public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
 		public static void LoadLevel(int index) { SceneManagement.SceneManager.LoadScene(index); }
 		public static AsyncOperation LoadLevelAsync(string name) { return SceneManagement.SceneManager.LoadSceneAsync(name); }

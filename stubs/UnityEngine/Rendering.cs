@@ -330,6 +330,8 @@ namespace UnityEngine
 		public Vector3 size { get; set; } = Vector3.one;
 	}
 
+	public class Collider2D : Behaviour { }
+
 	public sealed class Flare : Object { }
 
 	public sealed class LensFlare : Behaviour

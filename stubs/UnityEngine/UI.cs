@@ -104,7 +104,9 @@ namespace UnityEngine.UI
 		public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { color = targetColor; }
 	}
 
-	public class Text : Graphic
+	public abstract class MaskableGraphic : Graphic { }
+
+	public class Text : MaskableGraphic
 	{
 		public virtual string text { get; set; } = "";
 		public Font font { get; set; }
@@ -117,7 +119,7 @@ namespace UnityEngine.UI
 		public float preferredHeight { get { return ((text ?? "").Split('\n').Length) * fontSize * lineSpacing; } }
 	}
 
-	public class RawImage : Graphic
+	public class RawImage : MaskableGraphic
 	{
 		public Texture texture { get; set; }
 		public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);

@@ -13,7 +13,6 @@ namespace UnityEngine
 	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 	public enum Space { World = 0, Self = 1 }
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
 	public class Object
 	{
@@ -149,7 +148,7 @@ namespace UnityEngine
 				if (name.Contains("/"))
 				{
 					string path = name.TrimStart('/');
-					if (go.transform.parent != null) continue;
+					if (name.StartsWith("/") && go.transform.parent != null) continue;
 					int slash = path.IndexOf('/');
 					if (go.name != path.Substring(0, slash)) continue;
 					Transform t = go.transform.Find(path.Substring(slash + 1));
@@ -162,20 +161,38 @@ namespace UnityEngine
 		public static GameObject FindWithTag(string tag) { return live.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.tag == tag); }
 		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return live.Where(g => !g.destroyed && g.activeInHierarchy && g.tag == tag).ToArray(); }
-		public static GameObject CreatePrimitive(PrimitiveType type) { return new GameObject(type.ToString()); }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type componentType)
 		{
 			if (componentType == typeof(Transform)) return transformValue;
+			if (componentType == typeof(RectTransform)) return transformValue as RectTransform ?? UseRectTransform();
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (t != null && GetComponent(t) == null && t != typeof(RectTransform)) AddComponent(t);
+					if (t != null && GetComponent(t) == null) AddComponent(t);
 			var c = (Component)Activator.CreateInstance(componentType, true);
 			c.gameObjectValue = this;
 			components.Add(c);
 			if (!isAsset) Engine.ComponentAdded(c);
 			return c;
+		}
+
+		// A UI component turns the Transform into a RectTransform, keeping its place, values and children.
+		RectTransform UseRectTransform()
+		{
+			Transform old = transformValue;
+			var rect = new RectTransform { gameObjectValue = this };
+			rect.parentValue = old.parentValue;
+			if (old.parentValue != null) old.parentValue.children[old.parentValue.children.IndexOf(old)] = rect;
+			rect.localPosition = old.localPosition;
+			rect.localRotation = old.localRotation;
+			rect.localScale = old.localScale;
+			foreach (Transform c in old.children) { c.parentValue = rect; rect.children.Add(c); }
+			old.children.Clear();
+			old.destroyed = true;
+			components[0] = rect;
+			transformValue = rect;
+			return rect;
 		}
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }

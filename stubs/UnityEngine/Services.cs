@@ -126,11 +126,8 @@ namespace UnityEngine
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.Japanese;
 		public static string loadedLevelName { get { return SceneManagement.SceneManager.GetActiveScene().name; } }
 		public static int loadedLevel { get { return SceneManagement.SceneManager.GetActiveScene().buildIndex; } }
-		/// <summary>URLs handed to OpenURL (nothing is opened here).</summary>
-		public static readonly List<string> openedUrls = new List<string>();
-		public static void OpenURL(string url) { openedUrls.Add(url); Debug.Log("Application.OpenURL: " + url); }
-		public static bool isQuitting { get; private set; }
-		public static void Quit() { isQuitting = true; Engine.Quit(); }
+		public static void OpenURL(string url) { Engine.OpenedUrls.Add(url); Debug.Log("Application.OpenURL: " + url); }
+		public static void Quit() { Engine.QuitRequested = true; Engine.Quit(); }
 		public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
 		public static void LoadLevel(int index) { SceneManagement.SceneManager.LoadScene(index); }
 		public static AsyncOperation LoadLevelAsync(string name) { return SceneManagement.SceneManager.LoadSceneAsync(name); }
@@ -198,15 +195,6 @@ namespace UnityEngine
 		public const int SystemSetting = -2;
 	}
 
-	public sealed class Resolution
-	{
-		public int width { get; set; }
-		public int height { get; set; }
-		public int refreshRate { get; set; }
-	}
-
-	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
-
 	public static class Screen
 	{
 		public static int width { get; set; } = 640;
@@ -214,7 +202,6 @@ namespace UnityEngine
 		public static float dpi { get; set; } = 326f;
 		public static bool fullScreen { get; set; }
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
 		public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
 		public static void SetResolution(int w, int h, bool fullscreen, int preferredRefreshRate) { SetResolution(w, h, fullscreen); }
 	}

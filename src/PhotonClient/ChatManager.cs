@@ -484,7 +484,7 @@ namespace PhotonClient
 			// The group quest invite starts immediately and does not wait for the chat send to
 			// succeed.
 			if (message.channel != null && message.channel.type == App.Model.Chat.ChannelType.group && isQuestInvite) {
-				CoroutineWrapper.BeginCoroutine(QuestService.InviteGroup(channelId));
+				CoroutineWrapper.BeginCoroutine(App.Global.QuestService.InviteGroup(channelId));
 			}
 		}
 
@@ -677,7 +677,7 @@ namespace PhotonClient
 			if (!Enable) return;
 
 			// フレンドじゃないと無理
-			if(!FriendService.responseFriendAllList.friends.Any(a => a.cid == message.sender.cid))return;
+			if(!App.Global.FriendService.responseFriendAllList.friends.Any(a => a.cid == message.sender.cid))return;
 
 			AddPersonalMessageToDictionary(message, message.sender.cid);
 			if (OnGetFriendMessage == null) return;
@@ -809,7 +809,7 @@ namespace PhotonClient
 
 		public void OnUpdateOnlineStatus(string guid, int onlineStatus, string message)
 		{
-			if (FriendService.photonFriendList.ContainsKey(guid)) FriendService.photonFriendList[guid] = onlineStatus;
+			if (App.Global.FriendService.photonFriendList.ContainsKey(guid)) App.Global.FriendService.photonFriendList[guid] = onlineStatus;
 		}
 
 		public void OnError(Sollevik.Error error)

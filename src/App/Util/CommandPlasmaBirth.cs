@@ -50,7 +50,7 @@ namespace App.Util
 			// LifeTime is set to float.MaxValue on both the server and client copies so the orb
 			// never expires while the tutorial explains it.
 			serverParam.LifeTime = param.LifeTime = float.MaxValue;
-			baseObject.GetBattleCharacter().SendEvent(null, Event.CharacterEvent.OnPlasmaBirth, param);
+			baseObject.GetBattleCharacter().SendEvent(null, BattleClient.Logic.Event.CharacterEvent.OnPlasmaBirth, param);
 		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stands in for the Unity engine's platform bridges: Android JNI (AndroidJavaClass/Object), Social and
-// SocialPlatforms (Game Center), CrashLog.CrashReporting and Input's location service. Off this device
+// SocialPlatforms (Game Center) and Input's location service. Off this device
 // they answer as an unsigned-in, feature-less platform: JNI calls return defaults, sign-in fails.
 using System;
 
@@ -81,14 +81,5 @@ namespace UnityEngine.SocialPlatforms
 	public static class GKAchievementReporter
 	{
 		public static void ReportAchievement(string id, float percent, bool showsCompletionBanner) { }
-	}
-}
-
-namespace UnityEngine.CrashLog
-{
-	public static class CrashReporting
-	{
-		public static string appId { get; private set; }
-		public static void Init(string appID, string version, string id) { appId = appID; }
 	}
 }

@@ -1,6 +1,5 @@
 using App.Model;
 using App.Model.Artifact;
-using App.Model.Master;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -91,7 +90,7 @@ namespace App.Service
 			disassemblyItems = client.GetResult().items;
 		}
 
-		public IEnumerator ExpandRuneList(ConsumeType type)
+		public IEnumerator ExpandRuneList(App.Model.Master.ConsumeType type)
 		{
 			var postData = new Dictionary<string, string>();
 			postData.Add("type", type.ToString());

@@ -234,6 +234,7 @@ namespace GameServer
 			AddSocialRoutes();
 			AddBoardRoutes();
 			AddChatSdkRoutes();
+			AddServiceRoutes();
 		}
 
 		void Route(string path, Func<Request, JToken> handler)

@@ -79,7 +79,15 @@ namespace GameServer
 			});
 			Route("/friend/alllist", request => Friends());
 			Route("/friend/request", request => Befriend(request.Int("cid"), "waitfor"));
-			Route("/friend/accept", request => Befriend(request.Int("cid"), "friend"));
+			Route("/friend/accept", request =>
+			{
+				// One cid, or several comma-separated.
+				foreach (var cid in request.Ints("cid"))
+				{
+					Befriend(cid, "friend");
+				}
+				return Friends();
+			});
 			Route("/friend/reject", request => Befriend(request.Int("cid"), "none"));
 			Route("/friend/cancel", request => Befriend(request.Int("cid"), "none"));
 			Route("/friend/search", request =>
@@ -91,7 +99,7 @@ namespace GameServer
 				{
 					if (((string)other["status"]["cid"]) == keyword || ((string)other["status"]["nickname"]).Contains(keyword))
 					{
-						list.Add(Profile(other));
+						list.Add(new JObject { ["user"] = Profile(other), ["friendStatus"] = other["friend_status"] ?? "none" });
 					}
 				}
 				return new JObject { ["list"] = list };

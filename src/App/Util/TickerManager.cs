@@ -2,10 +2,8 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using App.Controller;
-using App.Controller.Guild;
-using App.Controller.Quest;
-using App.Controller.WorldMap;
 using App.Service;
 
 namespace App.Util
@@ -34,17 +32,20 @@ namespace App.Util
 		}
 
 		/// <summary>
-		/// The screens that show the ticker. In battle its buttons stay hidden.
+		/// The screens that show the ticker, named so that this manager builds without them; a screen
+		/// left out of the build is left out here. In battle the buttons stay hidden.
 		/// </summary>
-		public static Dictionary<Type, Parameter> PanelTypeToParameter = new Dictionary<Type, Parameter>()
+		public static Dictionary<Type, Parameter> PanelTypeToParameter = new Dictionary<string, Parameter>()
 		{
-			{ typeof(QuestTopPanelController), new Parameter("QuestTop", true) },
-			{ typeof(WorldMapDialogController), new Parameter("WorldMap", true) },
-			{ typeof(QuestLobbyPanelController), new Parameter("QuestLobby", true) },
-			{ typeof(LabyrinthTopPanelController), new Parameter("Labyrinth", true) },
-			{ typeof(GuildTopDialogController), new Parameter("GuildTop", true) },
-			{ typeof(QuestProcessController), new Parameter("QuestProcess", false) },
-		};
+			{ "App.Controller.Quest.QuestTopPanelController", new Parameter("QuestTop", true) },
+			{ "App.Controller.WorldMap.WorldMapDialogController", new Parameter("WorldMap", true) },
+			{ "App.Controller.Quest.QuestLobbyPanelController", new Parameter("QuestLobby", true) },
+			{ "App.Controller.Quest.LabyrinthTopPanelController", new Parameter("Labyrinth", true) },
+			{ "App.Controller.Guild.GuildTopDialogController", new Parameter("GuildTop", true) },
+			{ "App.Controller.Quest.QuestProcessController", new Parameter("QuestProcess", false) },
+		}
+		.Where(pair => typeof(TickerManager).Assembly.GetType(pair.Key) != null)
+		.ToDictionary(pair => typeof(TickerManager).Assembly.GetType(pair.Key), pair => pair.Value);
 
 		private TickerController ticker;
 

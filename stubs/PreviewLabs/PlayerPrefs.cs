@@ -67,17 +67,6 @@ namespace PreviewLabs
 			return Values.TryGetValue(key, out value) && value is long ? (int)(long)value : defaultValue;
 		}
 
-		public static void SetFloat(string key, float value)
-		{
-			Values[key] = (double)value;
-		}
-
-		public static float GetFloat(string key, float defaultValue = 0f)
-		{
-			object value;
-			return Values.TryGetValue(key, out value) && value is double ? (float)(double)value : defaultValue;
-		}
-
 		public static void SetString(string key, string value)
 		{
 			Values[key] = value;

@@ -12,7 +12,7 @@ namespace GooglePlayGames
 
 	public class PlayGamesUserProfile
 	{
-		internal PlayGamesUserProfile(string displayName, string playerId, string avatarUrl)
+		public PlayGamesUserProfile(string displayName, string playerId, string avatarUrl)
 		{
 		}
 	}

@@ -432,7 +432,7 @@ namespace App.Controller.Salon
             // Drops the render texture back under the mask; the mask is deactivated only after its
             // fade-out ends.
             renderTexture.GetComponent<UITexture>().depth = -200;
-            HOTween.To(mask, 0.1f, new TweenParms().Prop("alpha", 0).Ease(EaseType.EaseOutCubic).OnComplete(delegate
+            HOTween.To(mask, 0.1f, new TweenParms().Prop("alpha", 0).Ease(EaseType.EaseOutCubic).OnComplete(delegate()
             {
                 mask.gameObject.SetActive(false);
             }));

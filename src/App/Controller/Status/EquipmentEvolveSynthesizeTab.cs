@@ -124,7 +124,7 @@ namespace App.Controller.Status
 			
 			// The consumed icon fades out over 0.8 s and is destroyed at the end, if it still
 			// exists.
-			HOTween.To(iconWidget, 0.8f, new TweenParms().Prop("alpha", 0).OnComplete(delegate {
+			HOTween.To(iconWidget, 0.8f, new TweenParms().Prop("alpha", 0).OnComplete(delegate() {
 				if(icon != null)
 					Destroy(icon.gameObject);
 			}));

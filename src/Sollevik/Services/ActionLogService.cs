@@ -114,7 +114,7 @@ namespace Sollevik.Services
 			//...KeyValuePair`2<String,Object> System.Collections.Generic.Dictionary`2<System.String,System.Object>::get_Item(System.String), Mono JIT can generate code on the fly.
 			if (data.Count == int.MaxValue)
 			{
-				new Amazon.Util.Internal.PlatformServices.NetworkReachability();
+				new NetworkReachability();
 				new ApplicationInfo();
 				new ApplicationSettings();
 				new EnvironmentInfo();

@@ -18,7 +18,8 @@ namespace App.Util
         PurchaseOrb,
         PurchaseItem,
         PurchasePremium,
-        PurchaseGuild
+        PurchaseGuild,
+        None
     }
 
     public enum PushTag
@@ -35,6 +36,7 @@ namespace App.Util
         ArtifactNum,
         GuildPosition,
         EventEntry,
-        EventRank
+        EventRank,
+        None
     }
 }

@@ -31,6 +31,11 @@ namespace UnityEngine
 		public AndroidJavaProxy(string javaInterface) { javaInterfaceName = javaInterface; }
 	}
 
+	/// <summary>A Java exception surfaced by a JNI call (none is thrown off the device).</summary>
+	public class AndroidJavaException : Exception
+	{
+	}
+
 	public static class Social
 	{
 		public static SocialPlatforms.ISocialPlatform Active { get; set; } = new SocialPlatforms.Local();

@@ -258,10 +258,10 @@ public class CalcArtifactParamTest : SceneController
 		font.FontName = FONT_NAME;
 		var cellStyle = book.CreateCellStyle();
 		cellStyle.SetFont(font);
-		cellStyle.BorderTop = BorderStyle.THIN;
-		cellStyle.BorderLeft = BorderStyle.THIN;
-		cellStyle.BorderBottom = BorderStyle.THIN;
-		cellStyle.BorderRight = BorderStyle.THIN;
+		cellStyle.BorderTop = BorderStyle.Thin;
+		cellStyle.BorderLeft = BorderStyle.Thin;
+		cellStyle.BorderBottom = BorderStyle.Thin;
+		cellStyle.BorderRight = BorderStyle.Thin;
 
 		// Header goes in rows 1, 2 and 4, so the level rows must start at 5 to avoid overwriting
 		// it; CreateRow replaces any existing row at that index.
@@ -317,10 +317,10 @@ public class CalcArtifactParamTest : SceneController
 
 		cellStyle = book.CreateCellStyle();
 		cellStyle.SetFont(font);
-		cellStyle.BorderTop = BorderStyle.THIN;
-		cellStyle.BorderLeft = BorderStyle.THIN;
-		cellStyle.BorderBottom = BorderStyle.THIN;
-		cellStyle.BorderRight = BorderStyle.THIN;
+		cellStyle.BorderTop = BorderStyle.Thin;
+		cellStyle.BorderLeft = BorderStyle.Thin;
+		cellStyle.BorderBottom = BorderStyle.Thin;
+		cellStyle.BorderRight = BorderStyle.Thin;
 		cellStyle.FillForegroundColor = IndexedColors.LightGreen.Index;
 		cellStyle.FillPattern = FillPattern.SolidForeground;
 		AddCell(sheet, cellStyle, 4, 1, paramNames.ToArray());

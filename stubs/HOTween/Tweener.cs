@@ -228,6 +228,10 @@ namespace Holoville.HOTween
 			{
 				parms.onStart();
 			}
+			if (parms.onStartWithParms != null)
+			{
+				parms.onStartWithParms(new TweenEvent(parms.onStartParms));
+			}
 		}
 
 		void Finish()
@@ -420,6 +424,8 @@ namespace Holoville.HOTween
 		internal LoopType loopType;
 		internal string id;
 		internal Action onStart;
+		internal Action<TweenEvent> onStartWithParms;
+		internal object[] onStartParms;
 		internal Action<TweenEvent> onUpdate;
 		internal object[] onUpdateParms;
 		internal Action onComplete;
@@ -466,6 +472,13 @@ namespace Holoville.HOTween
 		public TweenParms OnStart(Action function)
 		{
 			onStart = function;
+			return this;
+		}
+
+		public TweenParms OnStart(Action<TweenEvent> function, params object[] parms)
+		{
+			onStartWithParms = function;
+			onStartParms = parms;
 			return this;
 		}
 

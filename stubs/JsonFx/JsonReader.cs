@@ -116,6 +116,11 @@ namespace JsonFx
 			var property = base.CreateProperty(member, memberSerialization);
 			property.PropertyName = JsonNameAttribute.GetJsonName(member) ?? member.Name;
 			property.Ignored = JsonIgnoreAttribute.IsJsonIgnore(member);
+			if (!property.Writable)
+			{
+				// A read-only member is written out but never read into (its getter is not called).
+				property.ShouldDeserialize = target => false;
+			}
 			if (property.PropertyType != null && property.PropertyType.IsValueType && Nullable.GetUnderlyingType(property.PropertyType) == null)
 			{
 				// A null (or empty string) for a number, flag, enum or date leaves the member as it was.

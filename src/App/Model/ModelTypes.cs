@@ -66,7 +66,9 @@ namespace App.Model.Artifact
         mystery,
         skill,
         passive,
-        autoattack
+        autoattack,
+        npcactive,
+        mainactive
     }
 }
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using static App.Global;
 using App.Model.Master;
 
 namespace BattleServer.Shared.Logic

@@ -1,7 +1,6 @@
 using JsonFx;
 using BattleServer.Shared.Model;
 using BattleServer.Shared.Message;
-using static App.Global;
 
 namespace BattleServer.Shared.Message
 {

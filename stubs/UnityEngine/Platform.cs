@@ -25,6 +25,11 @@ namespace UnityEngine
 		public AndroidJavaClass(string className) : base(className) { }
 	}
 
+	/// <summary>A Java exception surfaced by a JNI call (none is thrown off the device).</summary>
+	public class AndroidJavaException : Exception
+	{
+	}
+
 	// No platform is signed in here: authentication fails, there are no achievements, nothing is reported.
 	public static class Social
 	{

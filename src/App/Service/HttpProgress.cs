@@ -9,6 +9,9 @@ namespace App.Service
 	// Progress API 簡易化
 	public static class HttpProgress
 	{
+		// 進捗ID: the first step of the tutorial is creating the player.
+		public static class ProgressName { public const int PLAYER_CREATE = 1; }
+
 		/// <summary>
 		/// Maps a progress id to whether it is complete. An empty map means no tutorial is in
 		/// progress.

@@ -14,6 +14,8 @@
 //   Engine.QuitRequested                             // true once the game called Application.Quit (the host stops)
 //   Engine.OpenedUrls                                // the URLs the game handed to Application.OpenURL
 //   Engine.Reset();                                  // destroys every object and coroutine, clears time (between tests)
+// The host may also set Application.platform (default LinuxPlayer), Application.version, Screen.width/height
+// (default 640x1136) and Input.location's fields; everything else is read-only as in Unity.
 // Time.deltaTime is the host's frame time times Time.timeScale; Time.realtimeSinceStartup is the wall clock.
 // Debug.Log* write to the console (Log to stdout, warnings and errors to stderr).
 using System;
@@ -40,6 +42,9 @@ namespace UnityEngine
 		/// <summary>The URLs the game handed to Application.OpenURL, in order (nothing is opened here).</summary>
 		public static readonly List<string> OpenedUrls = new List<string>();
 
+		static int mainThread;
+		internal static bool OnMainThread { get { return mainThread == 0 || mainThread == Environment.CurrentManagedThreadId; } }
+
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		static readonly List<Object> destroyQueue = new List<Object>();
 		static readonly List<KeyValuePair<float, Object>> timedDestroys = new List<KeyValuePair<float, Object>>();
@@ -63,6 +68,7 @@ namespace UnityEngine
 		/// <summary>Runs one frame of deltaTime seconds (before Time.timeScale).</summary>
 		public static void Frame(float deltaTime)
 		{
+			mainThread = Environment.CurrentManagedThreadId;
 			Time.Advance(deltaTime);
 			foreach (MonoBehaviour mb in behaviours.ToArray())
 			{

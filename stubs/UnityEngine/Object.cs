@@ -79,7 +79,7 @@ namespace UnityEngine
 				if (go.destroyed || !go.activeInHierarchy) continue;
 				if (type.IsInstanceOfType(go)) result.Add(go);
 				foreach (Component c in go.components)
-					if (type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)) result.Add(c);
+					if (type.IsInstanceOfType(c)) result.Add(c);
 			}
 			if (typeof(ScriptableObject).IsAssignableFrom(type))
 				result.AddRange(ScriptableObject.live.Where(s => !s.destroyed && type.IsInstanceOfType(s)));

@@ -163,7 +163,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				foreach (Camera c in Object.FindObjectsOfType<Camera>()) if (c.tag == "MainCamera") return c;
+				foreach (Camera c in Object.FindObjectsOfType<Camera>()) if (c.enabled && c.tag == "MainCamera") return c;
 				return null;
 			}
 		}

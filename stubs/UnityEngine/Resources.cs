@@ -4,10 +4,12 @@
 //                     "localScale":[x,y,z], "localEulerAngles":[x,y,z], "components":[{"$type":"Full.Type.Name",
 //                     field: value ...}], "children":[ same shape ]}. A field naming a GameObject or Component inside
 //                     the prefab is {"$ref":"Child/Grandchild"} ("" is the root; "Path:Full.Type.Name" picks a
-//                     component there); {"$resource":"A/B"} names another Resources asset.
+//                     component there; a component's "$id":"x" lets {"$ref":"x"} name it); {"$resource":"A/B"}
+//                     names another Resources asset.
 //   Name.asset.json   a ScriptableObject: {"$type":"Full.Type.Name", field: value ...}, same value rules.
 //   any other file    a TextAsset (text and bytes).
-// Serialized fields are public fields and [SerializeField] non-public ones. Values: numbers, strings, bools, enums by
+// Serialized fields are public fields and [SerializeField] non-public ones (the stand-ins' components, in
+// assemblies UnityEngine and Plugins, also take their public properties). Values: numbers, strings, bools, enums by
 // name or number, Vector2/3/4 and Quaternion as arrays, Color as [r,g,b,a] (Color32 as 0-255), Rect as [x,y,w,h],
 // arrays and List<T> as arrays, [Serializable] classes as objects. Loaded assets are kept: a second Load returns the
 // same object. A path with no file gives null. Prefabs are assets: no Awake until Instantiate copies them.
@@ -76,9 +78,9 @@ namespace UnityEngine
 			var result = new List<Object>();
 			foreach (string root in Roots())
 			{
-				string dir = Path.Combine(root, path.Replace('/', Path.DirectorySeparatorChar));
+				string dir = FindDirectory(root, path);
 				var files = new List<string>();
-				if (Directory.Exists(dir)) files.AddRange(Directory.GetFiles(dir, "*", SearchOption.AllDirectories));
+				if (dir != null) files.AddRange(Directory.GetFiles(dir, "*", SearchOption.AllDirectories));
 				files.AddRange(Candidates(path).Where(f => f.StartsWith(root)));
 				foreach (string file in files.Distinct().OrderBy(f => f, StringComparer.Ordinal))
 				{
@@ -117,21 +119,35 @@ namespace UnityEngine
 			return Directory.GetDirectories(dataPath, "Resources", SearchOption.AllDirectories).OrderBy(d => d, StringComparer.Ordinal);
 		}
 
+		// Asset paths ignore case, as in Unity.
+		static string FindDirectory(string root, string relative)
+		{
+			string dir = root;
+			foreach (string part in relative.Split('/'))
+			{
+				if (part.Length == 0) continue;
+				dir = Directory.GetDirectories(dir).OrderBy(d => d, StringComparer.Ordinal)
+					.FirstOrDefault(d => string.Equals(Path.GetFileName(d), part, StringComparison.OrdinalIgnoreCase));
+				if (dir == null) return null;
+			}
+			return dir;
+		}
+
 		static IEnumerable<string> Candidates(string path)
 		{
-			string rel = path.Replace('/', Path.DirectorySeparatorChar);
-			string name = Path.GetFileName(rel);
+			int slash = path.LastIndexOf('/');
+			string name = path.Substring(slash + 1);
 			foreach (string root in Roots())
 			{
-				string dir = Path.GetDirectoryName(Path.Combine(root, rel));
-				if (!Directory.Exists(dir)) continue;
+				string dir = FindDirectory(root, slash < 0 ? "" : path.Substring(0, slash));
+				if (dir == null) continue;
 				foreach (string file in Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal))
 				{
 					string fileName = Path.GetFileName(file);
 					if (fileName.EndsWith(".meta")) continue;
 					string stem = known.Where(k => fileName.EndsWith(k)).Select(k => fileName.Substring(0, fileName.Length - k.Length)).FirstOrDefault()
 						?? Path.GetFileNameWithoutExtension(fileName);
-					if (stem == name) yield return file;
+					if (string.Equals(stem, name, StringComparison.OrdinalIgnoreCase)) yield return file;
 				}
 			}
 		}
@@ -168,6 +184,7 @@ namespace UnityEngine
 	internal static class ContentReader
 	{
 		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+		[ThreadStatic] static Dictionary<string, Component> ids;
 
 		internal static GameObject ReadPrefab(string json, string name)
 		{
@@ -175,7 +192,15 @@ namespace UnityEngine
 			var pending = new List<(Component component, JsonElement data)>();
 			GameObject root = BuildObject(doc.RootElement, null, pending);
 			if (!doc.RootElement.TryGetProperty("name", out _)) root.name = name;
-			foreach (var (component, data) in pending) Fill(component, data, root);
+			Dictionary<string, Component> outer = ids;
+			ids = new Dictionary<string, Component>();
+			try
+			{
+				foreach (var (component, data) in pending)
+					if (data.TryGetProperty("$id", out JsonElement id)) ids[id.GetString()] = component;
+				foreach (var (component, data) in pending) Fill(component, data, root);
+			}
+			finally { ids = outer; }
 			return root;
 		}
 
@@ -227,7 +252,8 @@ namespace UnityEngine
 				FieldInfo f = FindField(target.GetType(), p.Name);
 				if (f != null) { f.SetValue(target, Value(p.Value, f.FieldType, root)); continue; }
 				PropertyInfo prop = target.GetType().GetProperty(p.Name, BindingFlags.Instance | BindingFlags.Public);
-				if (prop != null && prop.CanWrite && target.GetType().Assembly == typeof(Object).Assembly) prop.SetValue(target, Value(p.Value, prop.PropertyType, root));
+				Assembly owner = target.GetType().Assembly;
+				if (prop != null && prop.CanWrite && (owner == typeof(Object).Assembly || owner.GetName().Name == "Plugins")) prop.SetValue(target, Value(p.Value, prop.PropertyType, root));
 				else throw new InvalidOperationException("no serialized field " + p.Name + " in " + target.GetType().FullName);
 			}
 		}
@@ -292,6 +318,8 @@ namespace UnityEngine
 
 		static object Reference(GameObject root, string path, Type type)
 		{
+			if (ids != null && ids.TryGetValue(path, out Component byId))
+				return type == typeof(GameObject) ? (object)byId.gameObject : byId;
 			string typeName = null;
 			int colon = path.IndexOf(':');
 			if (colon >= 0) { typeName = path.Substring(colon + 1); path = path.Substring(0, colon); }

@@ -99,9 +99,10 @@ namespace UnityEngine
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		public static event LogCallback logMessageReceived;
 		public static event LogCallback logMessageReceivedThreaded;
+		// As in Unity, logMessageReceived hears the main thread's logs only; the threaded event hears all.
 		internal static void Raise(string condition, string stackTrace, LogType type)
 		{
-			logMessageReceived?.Invoke(condition, stackTrace, type);
+			if (Engine.OnMainThread) logMessageReceived?.Invoke(condition, stackTrace, type);
 			logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
 		}
 

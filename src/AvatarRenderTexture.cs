@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public class AvatarRenderTexture : MonoBehaviour
 {
-	public Avatar avatar;
+	public App.View.Common.Avatar avatar;
 
 	[SerializeField] Transform cameraTransform;
 	[SerializeField] Vector3 bodyCameraPosition;

@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace App.View.Battle
 {
+	using Skill = App.Model.Master.Skill;
 	/// <summary>
 	/// キャラクターの吹き出し: shows one chat or action message for its duration. An action
 	/// message replaces the one shown only when its priority is not lower; a chat message always

@@ -4,6 +4,7 @@ using BattleServer.Shared.UnityWrap;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using BattleServer.Shared.Util;
 
 

@@ -11,7 +11,7 @@ using UnityEngine.UI;
 
 namespace App.Util
 {
-	public class UnityUtil
+	public static class UnityUtil
 	{
 		/// <summary>
 		/// 発言の最大文字数
@@ -46,7 +46,7 @@ namespace App.Util
 		/// <summary>
 		/// 再帰的にレイヤー変更を行う
 		/// </summary>
-		public static void ChangeLayersRecursively(Transform transform, int layer)
+		public static void ChangeLayersRecursively(this Transform transform, int layer)
 		{
 			transform.gameObject.layer = layer;
 			// Visits every descendant depth first, setting the same layer on each.

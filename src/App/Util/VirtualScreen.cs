@@ -33,7 +33,7 @@ namespace App.Util {
 		}
 
 		// 縦でサイズを固定する場合
-		public Vector2 SetScreenHeight(float height, Camera camera) {
+		public Vector2 SetScreenHeight(float height, Camera camera = null) {
 			_screenSize.y = height;
 			_screenRate = SafeScreen.aspectInverse;
 			_screenSize.x = _screenSize.y * (1 / _screenRate);

@@ -4,6 +4,7 @@ using App.View.Common;
 using App.Util;
 using App.Model.Master;
 using UnityEngine;
+using System.Linq;
 
 namespace App.Controller.Guild
 {

@@ -4,7 +4,7 @@ using System.Reflection;
 
 namespace BattleServer.Shared.Util
 {
-    public class Util
+    public static class Util
     {
         private const int SURROGATE_BYTE_LENGTH = 4;
         private const int UTF_FULLWIDTH_BYTE_LENGTH = 3;
@@ -64,7 +64,7 @@ namespace BattleServer.Shared.Util
         /// <summary>
         /// Scans from the end but returns on any high or low surrogate.
         /// </summary>
-        public static bool IsSurrogate(string text)
+        public static bool IsSurrogate(this string text)
         {
             for (int i = text.Length - 1; 0 <= i; i--)
             {
@@ -90,7 +90,7 @@ namespace BattleServer.Shared.Util
             return false;
         }
 
-        public static bool HasNewLine(string text)
+        public static bool HasNewLine(this string text)
         {
             return 0 <= text.IndexOf("\n") || 0 <= text.IndexOf("\r");
         }

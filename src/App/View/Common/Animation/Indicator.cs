@@ -17,7 +17,8 @@ namespace App.View.Common.Animation
 			Tips,
 			TipsBattle,
 			InitialDataDownload,
-			None
+			None,
+			Toryo
 		}
 		private static IndicatorAnimation indicatorAnimation;
 		private static readonly Dictionary<Type, string> loadingPaths = new Dictionary<Type, string> {
@@ -26,7 +27,8 @@ namespace App.View.Common.Animation
 			{ Type.TransitionMiddle, "Prefabs/IndicatorMiddle" },
 			{ Type.Tips, "Prefabs/IndicatorWithTips" },
 			{ Type.TipsBattle, "Prefabs/IndicatorWithTips" },
-			{ Type.InitialDataDownload, "Prefabs/IndicatorDownload" }
+			{ Type.InitialDataDownload, "Prefabs/IndicatorDownload" },
+			{ Type.Toryo, "Prefabs/IndicatorToryo" }
 		};
 		
 		private static readonly Dictionary<string, IndicatorAnimation> loadingAnimations = new Dictionary<string, IndicatorAnimation>();

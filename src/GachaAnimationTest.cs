@@ -15,7 +15,7 @@ using App.Controller.Gacha;
 /// </summary>
 public class GachaAnimationTest : SceneController 
 {
-    const int gender = (int)User.Gender.male;
+    const int gender = (int)App.Model.Master.Artifact.GenderString.male;
 
     [SerializeField]
     App.Controller.Gacha.GachaAnimationView animationView;

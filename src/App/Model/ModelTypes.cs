@@ -148,7 +148,8 @@ namespace App.Model.Information
         friend_accept,
         chat_accept,
         guild_invite,
-        guild_requesting
+        guild_requesting,
+        console_invite
     }
 }
 

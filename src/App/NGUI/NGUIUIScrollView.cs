@@ -125,13 +125,13 @@ namespace App.NGUI
         /// マイアイテムを選択した時に-105から（？）選択したアイテムを出現させるために使用
         /// </summary>
         /// <param name="value"></param>
-        public void ForceUpdateVerticalScrollBar(float value)
+        public void ForceUpdateVerticalScrollBar(float value = 0)
         {
             verticalScrollBar.value = value;
             verticalScrollBar.ForceUpdate();
         }
 
-        public void ForceUpdateHorizontalScrollBar(float value)
+        public void ForceUpdateHorizontalScrollBar(float value = 0)
         {
             horizontalScrollBar.value = value;
             horizontalScrollBar.ForceUpdate();

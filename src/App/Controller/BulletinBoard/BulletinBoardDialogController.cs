@@ -24,7 +24,7 @@ namespace App.Controller.BulletinBoard
 		[SerializeField] App.NGUI.NGUIUIScrollView nguiScrollView;
 		
 		public int target_id = 0;
-		public App.Model.BulletinBoard.Type type = App.Model.BulletinBoard.Type.ArtifactBoard;
+		public App.Model.BulletinBoard.Type type = App.Model.BulletinBoard.Type.artifact;
 		
 		/// <summary>
 		/// The request must carry "type" and "target_id"; "closeEvent" is optional and is cleared

@@ -40,8 +40,8 @@ namespace App.Controller.CharaMake
 			fadeMask.alpha = 1;
 
 			// キャラ作成に必要なデータをマスターから取る
-			List<AvatarSet> male_list = MasterCacher<AvatarSetCacher, App.Model.Master.AvatarSet>.Instance().GetList((int)App.Model.Friend.Profile.Gender.Male);
-			List<AvatarSet> female_list = MasterCacher<AvatarSetCacher, App.Model.Master.AvatarSet>.Instance().GetList((int)App.Model.Friend.Profile.Gender.Female);
+			List<AvatarSet> male_list = MasterCacher<AvatarSetCacher, App.Model.Master.AvatarSet>.Instance().GetList((int)App.Model.Master.Artifact.GenderString.male);
+			List<AvatarSet> female_list = MasterCacher<AvatarSetCacher, App.Model.Master.AvatarSet>.Instance().GetList((int)App.Model.Master.Artifact.GenderString.female);
 			avatar_set["male"] = male_list;
 			avatar_set["female"] = female_list;
 			avatars["male"] = male;

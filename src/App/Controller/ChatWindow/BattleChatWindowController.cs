@@ -116,7 +116,7 @@ namespace App.Controller.ChatWindow
       if (user != null) {
           // Chat commands are parsed from every message, even when the window is disabled. GM
           // users get the Admin level.
-          Global.chatCommandManager.ParseAndExecute(user.status.is_gm ? BattleServer.Shared.Logic.ChatCommandManager.AdminLevel.Admin : BattleServer.Shared.Logic.ChatCommandManager.AdminLevel.None, message);
+          Global.chatCommandManager.ParseAndExecute(user.status.is_gm ? BattleServer.Shared.Logic.ChatCommandManager.AdminLevel.Admin : BattleServer.Shared.Logic.ChatCommandManager.AdminLevel.User, message);
       }
 
       if (enabled) {

@@ -54,7 +54,7 @@ namespace App.Controller.Event
 			this.nextRewardIconView.content = content;
 
 			// These types show the name only. Other types add the quantity, for example "Name×3".
-			if (content.type == BonusContentType.none
+			if (content.type == BonusContentType.lupi
 				|| content.type == BonusContentType.orb
 				|| content.type == BonusContentType.orb_additional
 				|| content.type == BonusContentType.random)

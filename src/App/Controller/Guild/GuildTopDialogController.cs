@@ -274,7 +274,7 @@ namespace App.Controller.Guild{
 			// the read-only list.
 			yield return CoroutineWrapper.BeginCoroutine(
 				Global.SceneManager.ShowDialog(
-					(guild.id == Global.UserService.OwnGuild.id)?Util.SceneManager.Prefabs.GuildMemberListDialog:Util.SceneManager.Prefabs.GuildOtherMemberListDialog,
+					(guild.id == Global.UserService.OwnGuild.id)?Util.SceneManager.Prefabs.GuildOwnMemberDialog:Util.SceneManager.Prefabs.GuildMemberDialog,
 					ControllerRequest.Create("guild", this.guild)
 				),
 				null

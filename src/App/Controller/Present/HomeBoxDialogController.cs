@@ -109,7 +109,7 @@ namespace App.Controller.Present
 
 			// Locked chests and chests still counting down go to the confirm dialog; only finished
 			// ones go straight to their rewards.
-			if (target.chest.status == Chest.Status.LOCKED || HttpClient.ServerTimeNow < target.chest.endDate)
+			if (target.chest.status == Chest.ChestStatus.init || HttpClient.ServerTimeNow < target.chest.endDate)
 			{
 				closeDialogButton.buttonEnabled = false;
 				DialogController.OnCloseStart closeEvent = DialogCloseEvent;

@@ -34,7 +34,7 @@ namespace App.Controller.Present
 			 * オーブ消費を用いて”時間を進める”か新たに設置(ロック)するかのダイアログを表示する処理
 			 */
 			// 箱をロック(設置)する時
-			if (chestModel.status == Chest.Status.LOCKED)
+			if (chestModel.status == Chest.ChestStatus.init)
 			{
 				title.text = Localization.Get("OpenChestConfirmTitle");
 				initBox.SetActive(true);

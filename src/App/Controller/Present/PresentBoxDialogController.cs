@@ -209,7 +209,7 @@ namespace App.Controller.Present
 			if (item.Length == 1) {
 				string name = BonusContentIconProperty.CreateProperty (item[0].content, Global.UserService.OwnUser.avatar.gender).name;
 				string message = string.Format (Localization.Get ("PresentBoxDialogSingleAcceptText"), name, item[0].content.quantity + Localization.Get ("ItemUnit"));
-				if (item[0].content.type == BonusContentType.game_money || item[0].content.type == BonusContentType.orb) {
+				if (item[0].content.type == BonusContentType.lupi || item[0].content.type == BonusContentType.orb) {
 					// Currency shows the amount in front of the name with no unit.
 					message = string.Format (Localization.Get ("PresentBoxDialogSingleAcceptText"), item[0].content.quantity + name, string.Empty);
 				}
@@ -339,10 +339,10 @@ namespace App.Controller.Present
 				}
 				switch(tabIndex) {
 				case 0:
-					return type == BonusContentType.orb || type == BonusContentType.game_money || type == BonusContentType.mileage;
+					return type == BonusContentType.orb || type == BonusContentType.lupi || type == BonusContentType.mileage;
 				case 1:	// アイテム
 					// Tab 1 takes everything that no other tab claims.
-					bool isInvalid = (type == BonusContentType.orb || type == BonusContentType.game_money || type == BonusContentType.mileage);
+					bool isInvalid = (type == BonusContentType.orb || type == BonusContentType.lupi || type == BonusContentType.mileage);
 					bool isApItem = (type == BonusContentType.item && master.type == Item.Type.ap_recovery);
 					bool isArtifact = (type == BonusContentType.artifact);
 					bool isMap = (type == BonusContentType.map);

@@ -454,7 +454,7 @@ namespace App.Controller.Quest
 
 			var motivation = JoinMotivation.create;
 			if (invited)
-				motivation = isGPS ? JoinMotivation.quick : JoinMotivation.invite;
+				motivation = isGPS ? JoinMotivation.gps : JoinMotivation.invite;
 
 			var uid = Global.UserService.OwnUser.uid;
 			var cid = Global.UserService.OwnUser.cid;

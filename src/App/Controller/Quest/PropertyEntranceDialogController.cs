@@ -130,7 +130,7 @@ namespace App.Controller.Quest
 				Global.QuestService.worlds,
 				(App.Model.Quest.World a) => a.world_id == id);
 
-			if (world == null || world.status == App.Model.Quest.World.Status.NotOpen) {
+			if (world == null || world.status == App.Model.Quest.World.WorldStatusType.closed) {
 				return false;
 			} else {
 				return true;

@@ -49,7 +49,7 @@ namespace App.Controller.Shop
 			description.text = item.description;
 
 			// 個数
-			if(item.type == ShopItem.Type.Orb) {
+			if(item.type == ShopItem.ShopItemType.orb) {
 				quantity.gameObject.SetActive(false);
 			} else {
 				quantity.gameObject.SetActive(true);

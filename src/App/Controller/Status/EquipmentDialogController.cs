@@ -1144,12 +1144,12 @@ namespace App.Controller.Status
 			}
 
 			title.GetComponent<UIButtonAnimation>().defaultSpriteName = this.isDressMode ? "dress_01" : "equip_01";
-			Global.SceneManager.GetCurrentDialog().dispatcher.Set("Title", Title);
-			Global.SceneManager.GetCurrentDialog().dispatcher.Notify();
+			Global.SceneManager.CurrentDialog.dispatcher.Set("Title", Title);
+			Global.SceneManager.CurrentDialog.dispatcher.Notify();
 
 			// IsDress is the inverse of the current mode.
-			Global.SceneManager.GetCurrentDialog().dispatcher.Set("IsDress", !this.isDressMode);
-			Global.SceneManager.GetCurrentDialog().dispatcher.Notify();
+			Global.SceneManager.CurrentDialog.dispatcher.Set("IsDress", !this.isDressMode);
+			Global.SceneManager.CurrentDialog.dispatcher.Notify();
 
 			ListViewBase[] views = listView.GetViews();
 			for (int i=0; i<views.Length; i++)
@@ -1552,7 +1552,7 @@ namespace App.Controller.Status
 		
 			World isFreedWorld = Array.Find(Global.QuestService.worlds, a => a.world_id == id);
 			//noneは未開放
-			if (isFreedWorld == null || isFreedWorld.status == World.Status.none)
+			if (isFreedWorld == null || isFreedWorld.status == World.WorldStatusType.closed)
 				return false;
 			else
 				return true;

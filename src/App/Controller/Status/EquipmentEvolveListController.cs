@@ -198,7 +198,7 @@ namespace App.Controller.Status
 			}
 			else
 			{
-				prefab = (isEnhance ? SceneManager.Prefabs.EquipmentEnhance : SceneManager.Prefabs.EquipmentEvolve);
+				prefab = (isEnhance ? SceneManager.Prefabs.EquipmentEnhanceDialog : SceneManager.Prefabs.EquipmentEvolveDialog);
 				DialogController.OnCloseStart onCloseStart2 = delegate
 				{
 					InitListView(addEvent: true);

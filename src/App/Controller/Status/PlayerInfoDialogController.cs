@@ -392,7 +392,7 @@ namespace App.Controller.Status
         {
             yield return CoroutineWrapper.BeginCoroutine(Global.GuildService.RequestOtherGuild(Global.UserService.OtherGuild.id));
             // The own guild opens the member dialog; any other guild opens the public info dialog.
-            var prefab = (Global.UserService.OtherGuild.id != Global.UserService.OwnGuild.id) ? SceneManager.Prefabs.GuildInfoDialog : SceneManager.Prefabs.OwnGuildInfoDialog;
+            var prefab = (Global.UserService.OtherGuild.id != Global.UserService.OwnGuild.id) ? SceneManager.Prefabs.GuildOtherUserTopDialog : SceneManager.Prefabs.GuildTopDialog;
             CoroutineWrapper.BeginCoroutine(Global.SceneManager.ShowDialog(prefab, ControllerRequest.Create("guild", Global.UserService.OtherGuild)));
         }
 

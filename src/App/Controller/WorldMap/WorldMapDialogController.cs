@@ -351,7 +351,7 @@ namespace App.Controller.WorldMap
                 return false;
             }
             var target = Array.Find(Global.QuestService.worlds, w => w.world_id == id);
-            if (target == null || target.status == World.Status.LOCKED)
+            if (target == null || target.status == World.WorldStatusType.closed)
             {
                 return false;
             }

@@ -57,6 +57,7 @@ namespace App.Model.Master
 			salon,
 			pose,
 			guild,
+			material,
 		}
 
 		public static string iconPath = "Item";

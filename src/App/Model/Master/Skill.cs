@@ -165,6 +165,7 @@ namespace App.Model.Master
             npc,
             item,
             artifact,
+            normalAttack,
         };
         public SkillUseType use_type;
 

@@ -49,6 +49,7 @@ namespace App.Model.Shop
             guild,
             token,
             direct,
+            gada,
         }
 
         /// <summary>

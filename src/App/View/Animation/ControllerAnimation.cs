@@ -16,7 +16,7 @@ namespace App.View.Animation
     /// </summary>
     public abstract class ControllerAnimation : MonoBehaviour ,IControllerAnimation
     {
-        public virtual void Show(System.Action complete)
+        public virtual void Show(System.Action complete = null)
         {
             if (complete != null)
             {
@@ -24,7 +24,7 @@ namespace App.View.Animation
             }
         }
 
-        public virtual void Hide(System.Action complete)
+        public virtual void Hide(System.Action complete = null)
         {
             if (complete != null)
             {

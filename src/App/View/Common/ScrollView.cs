@@ -371,7 +371,7 @@ namespace App.View.Common
             draggablePanel.GetComponent<UIPanel>().clipOffset = panelSetting.clipOffset;
         }
 
-        public void Insert(ModelBase model, int index, bool createObject, bool resetPosition, float offset = 0)
+        public void Insert(ModelBase model, int index, bool createObject = true, bool resetPosition = true, float offset = 0)
         {
             float scrollBarOffset = 0;
             UIProgressBar progressBar = null;
@@ -612,9 +612,9 @@ namespace App.View.Common
 
             // Down pages from the last visible view toward the last model, and Up pages from the
             // first toward model 0.
-            int beginViewIndex = (pulldownType == NGUIUIScrollView.PulldownType.Down) ? (views.Length) - 1 : 0;
+            int beginViewIndex = (pulldownType == NGUIUIScrollView.PulldownType.Next) ? (views.Length) - 1 : 0;
 
-            int end = (pulldownType == NGUIUIScrollView.PulldownType.Down) ? (models.Count - 1) : 0;
+            int end = (pulldownType == NGUIUIScrollView.PulldownType.Next) ? (models.Count - 1) : 0;
 
             ListViewBase beginView = views[beginViewIndex];
             if (beginView == null)
@@ -645,9 +645,9 @@ namespace App.View.Common
 
                 // Down adds the page after the edge and trims the head; Up adds the page before it
                 // and trims the tail.
-                int next = (pulldownType == NGUIUIScrollView.PulldownType.Down) ? (beginIndex + 1) : (beginIndex - 1);
+                int next = (pulldownType == NGUIUIScrollView.PulldownType.Next) ? (beginIndex + 1) : (beginIndex - 1);
 
-                if (pulldownType == NGUIUIScrollView.PulldownType.Down)
+                if (pulldownType == NGUIUIScrollView.PulldownType.Next)
                 {
                     ShowNextList(next);
                     DestroyListObject(true);

@@ -194,6 +194,14 @@ namespace App.View.Common
 			GaugeOrange2,
 			// ダンジョンマップ.
 			MediumPurple,
+			Red2,
+			DarkPink,
+			Black,
+			LightRed,
+			BrownDark,
+			BlackDisabled,
+			DarkBlue,
+			Orange,
 		}
 
 		public enum EffectColor

@@ -62,7 +62,7 @@ namespace App.View.Guild
 			BonusContentType type = bonusContent.type;
 			// Currency-like types show just a number with a suffix or colour; all other types show
 			// "name×quantity".
-			if (type == BonusContentType.none || type == BonusContentType.orb || type == BonusContentType.exp || type == BonusContentType.guild_exp || type == BonusContentType.guild_coin)
+			if (type == BonusContentType.lupi || type == BonusContentType.orb || type == BonusContentType.exp || type == BonusContentType.guild_exp || type == BonusContentType.guild_coin)
 			{
 				this.text.text = bonusContent.quantity.ToString();
 				if (bonusContent.type == BonusContentType.guild_coin && bonusContent.id == 2)
@@ -87,7 +87,7 @@ namespace App.View.Guild
 				{
 					this.text.text += Localization.Get("Orb");
 				}
-				else if (bonusContent.type == BonusContentType.none)
+				else if (bonusContent.type == BonusContentType.lupi)
 				{
 					this.text.text += Localization.Get("Lupi");
 				}

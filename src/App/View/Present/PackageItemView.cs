@@ -36,7 +36,7 @@ namespace App.View.Present
         this.name.text = bonusContent.name;
         this.txtQuantity.text = string.Empty;
       }
-      else if (bonusContent.type == BonusContentType.coin)
+      else if (bonusContent.type == BonusContentType.lupi)
       {
         // Coins put the amount into the name, e.g. 500 gives "500" followed by the localized
         // currency word.

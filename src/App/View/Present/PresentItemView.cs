@@ -33,7 +33,7 @@ namespace App.View.Present {
 			if (presentContent.type == BonusContentType.orb) {
 				name.text = string.Format("{0}{1}", presentContent.quantity, Localization.Get("Orb"));
 				txtQuantity.text = string.Empty;
-			} else if (presentContent.type == BonusContentType.Zel) {
+			} else if (presentContent.type == BonusContentType.lupi) {
 				name.text = string.Format("{0}{1}", presentContent.quantity, Localization.Get("Lupi"));
 				txtQuantity.text = string.Empty;
 			} else {

@@ -82,7 +82,7 @@ namespace App.View.Quest {
 				var chest = salary as Model.Chest.Chest;
 				// A chest that has not been opened has no running timer, so the label stays
 				// hidden.
-				if (chest.status == Model.Chest.Chest.ChestStatus.close) {
+				if (chest.status == Model.Chest.Chest.ChestStatus.init) {
 					// 未開封であれば表示から外す。アニメーションを待ってくださいというのも手だが...
 					timeLabel.gameObject.SetActive( false );
 					return;

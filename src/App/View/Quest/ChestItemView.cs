@@ -24,7 +24,7 @@ namespace App.View.Quest {
 			// A null or non-BonusContent model reaches the type check below and throws there.
 			BonusContent bonusContent = model as BonusContent;	// null でも続行
 			view.content = bonusContent;
-			if (bonusContent.type == BonusContentType.Zel) {
+			if (bonusContent.type == BonusContentType.lupi) {
 				quantity.gameObject.SetActive( false );
 				name.text = string.Format( "{0}{1}", bonusContent.quantity, Localization.Get( "Lupi" ) );
 			} else if (bonusContent.type == BonusContentType.orb) {

@@ -65,7 +65,7 @@ namespace App.View.Quest {
 			icon.spriteName = chest.Master.resourceId;
 			icon.atlas = new Model.Master.Item().GetAtlas( chest.Master.resourceId );
 
-			if (chest.status == Chest.ChestStatus.close) {
+			if (chest.status == Chest.ChestStatus.init) {
 				lockObject.SetActive( true );
 				TextView textView = lockObject.GetComponentInChildren<TextView>();
 				// A closed chest shows its unlock time in hours and does not start the countdown.

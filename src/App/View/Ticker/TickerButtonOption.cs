@@ -8,7 +8,7 @@ namespace App.View.Ticker
         public string action;
         public string args;
 
-        public TickerButtonOption(string textKey, string action, string args)
+        public TickerButtonOption(string textKey, string action, string args = null)
         {
             // The text key is resolved when the option is built, so later language changes do not
             // reach it.

@@ -96,7 +96,7 @@ namespace App.View.WorldMap
                 BattleServer.Shared.UnityWrap.DebugWrap.Log(world.world_id + ": " + world.status);
             }
 
-            if (world == null || world.status == World.WorldStatusType.locked)
+            if (world == null || world.status == World.WorldStatusType.closed)
             {
                 Lock();
             }
@@ -137,7 +137,7 @@ namespace App.View.WorldMap
         /// </summary>
         private void setStarsFromStatus(World.WorldStatusType status)
         {
-            star1.spriteName = (int)status >= (int)World.WorldStatusType.clear ? "star_001" : "star_002";
+            star1.spriteName = (int)status >= (int)World.WorldStatusType.normal ? "star_001" : "star_002";
             star2.spriteName = (int)status >= (int)World.WorldStatusType.hard ? "star_001" : "star_002";
             star3.spriteName = (int)status >= (int)World.WorldStatusType.expert ? "star_001" : "star_002";
         }

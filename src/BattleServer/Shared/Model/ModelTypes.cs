@@ -88,7 +88,8 @@ namespace BattleServer.Shared.Model
     {
         create,
         invite,
-        gps
+        gps,
+        qr
     }
 
     public enum MatchingState
@@ -121,7 +122,8 @@ namespace BattleServer.Shared.Model
         single,
         opened,
         closed,
-        scenario
+        scenario,
+        story
     }
 
     /// <summary>

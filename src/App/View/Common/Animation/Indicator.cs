@@ -51,7 +51,7 @@ namespace App.View.Common.Animation
 			currentAnimation = type;
 		}
 		
-		public static void Hide(Type type, bool hideDisplay = true, Action complete = null)
+		public static void Hide(Type type = Type.Transition, bool hideDisplay = true, Action complete = null)
 		{
 			// Hiding a type other than the one currently shown does nothing, so a stray Hide
 			// cannot close someone else's indicator.

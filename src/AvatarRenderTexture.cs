@@ -1,5 +1,4 @@
 using App.Model.Users;
-using App.View.Common;
 using UnityEngine;
 
 /// <summary>
@@ -8,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class AvatarRenderTexture : MonoBehaviour
 {
-	public Avatar avatar;
+	public App.View.Common.Avatar avatar;
 
 	[SerializeField] Transform cameraTransform;
 	[SerializeField] Vector3 bodyCameraPosition;

@@ -1,4 +1,3 @@
-using App.Model.Master;
 using UnityEngine;
 
 namespace App.View.Battle
@@ -54,20 +53,20 @@ namespace App.View.Battle
 		/// Skills from an artifact (装備スキル) get their own balloon colour by category when a
 		/// player or friend uses them; any other source or skill gets Normal.
 		/// </summary>
-		public static BalloonSubType GetBalloonSubType(BalloonSourceType sourceType, Skill.SkillUseType useType, Skill.Category category)
+		public static BalloonSubType GetBalloonSubType(BalloonSourceType sourceType, App.Model.Master.Skill.SkillUseType useType, App.Model.Master.Skill.Category category)
 		{
-			if (useType != Skill.SkillUseType.artifact
+			if (useType != App.Model.Master.Skill.SkillUseType.artifact
 				|| (sourceType != BalloonSourceType.Player && sourceType != BalloonSourceType.Friend))
 			{
 				return BalloonSubType.Normal;
 			}
 			switch (category)
 			{
-			case Skill.Category.damage:
+			case App.Model.Master.Skill.Category.damage:
 				return BalloonSubType.ArtifactSkillDamage;
-			case Skill.Category.heal:
+			case App.Model.Master.Skill.Category.heal:
 				return BalloonSubType.ArtifactSkillHeal;
-			case Skill.Category.debuff:
+			case App.Model.Master.Skill.Category.debuff:
 				return BalloonSubType.ArtifactSkillDebuff;
 			default:
 				return BalloonSubType.Normal;

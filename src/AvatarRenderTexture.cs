@@ -1,5 +1,4 @@
 using App.Model.Users;
-using App.View.Common;
 using UnityEngine;
 
 /// <summary>

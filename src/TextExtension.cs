@@ -22,6 +22,11 @@ public static class TextExtension
         view.color = TextViewSetting.GetFontColor(fontColor);
     }
 
+    public static void SetTextColor(this UILabel label, TextViewSetting.FontColor fontColor)
+    {
+        label.color = TextViewSetting.GetFontColor(fontColor);
+    }
+
     public static void SetFont(this TextView view, TextViewSetting.FontName fontName, TextViewSetting.FontSize fontSize)
     {
         view.fontName = fontName;

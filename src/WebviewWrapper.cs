@@ -175,7 +175,7 @@ public class WebviewWrapper : App.View.Animation.ControllerAnimation
 		return request;
 	}
 
-	public override void Show(Action complete)
+	public override void Show(Action complete = null)
 	{
 		if (WebView == null)
 		{
@@ -286,7 +286,7 @@ public class WebviewWrapper : App.View.Animation.ControllerAnimation
 		}
 	}
 
-	public override void Hide(Action complete)
+	public override void Hide(Action complete = null)
 	{
 		Destroy(UniWebView);
 		if (complete != null)

@@ -156,6 +156,65 @@ namespace App.Model
         }
 
         /// <summary>
+        /// Elements the resistance is below zero for (the weaknesses), in StatusType order.
+        /// </summary>
+        public StatusType[] GetWeaknessElemType()
+        {
+            var types = new List<StatusType>();
+            foreach (var pair in GetValues())
+            {
+                if (IsElement(pair.Key) && pair.Value < 0)
+                {
+                    types.Add(pair.Key);
+                }
+            }
+            return types.ToArray();
+        }
+
+        /// <summary>
+        /// Types the resistance is above zero for, in StatusType order.
+        /// </summary>
+        public StatusType[] GetStrongType()
+        {
+            var types = new List<StatusType>();
+            foreach (var pair in GetValues())
+            {
+                if (pair.Value > 0)
+                {
+                    types.Add(pair.Key);
+                }
+            }
+            return types.ToArray();
+        }
+
+        private List<KeyValuePair<StatusType, float>> GetValues()
+        {
+            return new List<KeyValuePair<StatusType, float>>
+            {
+                new KeyValuePair<StatusType, float>(StatusType.ResDeath, resistance_death),
+                new KeyValuePair<StatusType, float>(StatusType.ResStone, resistance_stone),
+                new KeyValuePair<StatusType, float>(StatusType.ResSleep, resistance_sleep),
+                new KeyValuePair<StatusType, float>(StatusType.ResPoison, resistance_poison),
+                new KeyValuePair<StatusType, float>(StatusType.ResConfusion, resistance_confusion),
+                new KeyValuePair<StatusType, float>(StatusType.ResParalysis, resistance_paralyses),
+                new KeyValuePair<StatusType, float>(StatusType.ResBlind, resistance_blind),
+                new KeyValuePair<StatusType, float>(StatusType.ResSeal, resistance_seal),
+                new KeyValuePair<StatusType, float>(StatusType.ResStun, resistance_stun),
+                new KeyValuePair<StatusType, float>(StatusType.ResDelusion, resistance_delusion),
+                new KeyValuePair<StatusType, float>(StatusType.ResFire, resistance_elem_fire),
+                new KeyValuePair<StatusType, float>(StatusType.ResWater, resistance_elem_water),
+                new KeyValuePair<StatusType, float>(StatusType.ResEarth, resistance_elem_earth),
+                new KeyValuePair<StatusType, float>(StatusType.ResWind, resistance_elem_wind),
+                new KeyValuePair<StatusType, float>(StatusType.ResCold, resistance_elem_cold),
+                new KeyValuePair<StatusType, float>(StatusType.ResThunder, resistance_elem_thunder),
+                new KeyValuePair<StatusType, float>(StatusType.ResLight, resistance_elem_light),
+                new KeyValuePair<StatusType, float>(StatusType.ResDark, resistance_elem_dark),
+                new KeyValuePair<StatusType, float>(StatusType.ResPhy, resistance_phy),
+                new KeyValuePair<StatusType, float>(StatusType.ResMag, resistance_mag),
+            };
+        }
+
+        /// <summary>
         /// 耐性のローカライズキー
         /// </summary>
         public static string GetLocalizationKey(StatusType type)

@@ -348,7 +348,7 @@ namespace App.NGUI
         /// 親を入れ替えた後に、目的地に追随して行かせる
         /// </summary>
         /// <param name="parent"></param>
-        public void BackToParent(Transform parent, UIDragDropContainer container, bool play = false)
+        public void BackToParent(Transform parent, UIDragDropContainer container = null, bool play = false)
         {
             if (play)
             {

@@ -43,11 +43,11 @@ namespace App.Util
 		}
 
 		/// <summary>
-		/// Runs the routine on the hidden object, so a caller can wait on it with yield return.
+		/// Runs the routine on the owner given, else on the hidden object, so a caller can wait on it with yield return.
 		/// </summary>
-		public static Coroutine AsCoroutine(this IEnumerator routine)
+		public static Coroutine AsCoroutine(this IEnumerator routine, MonoBehaviour owner = null)
 		{
-			return BeginCoroutine(routine, null);
+			return BeginCoroutine(routine, owner);
 		}
 
 		/// <summary>

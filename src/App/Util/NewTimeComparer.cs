@@ -4,7 +4,6 @@ using BattleServer.Shared.UnityWrap;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using BattleServer.Shared.Util;
 
 

@@ -359,7 +359,7 @@ namespace App.Util
 		///<param name="label">表示テキスト</param>
 		///<param name="endTime">クエスト終了時刻</param>
 		///<returns>更新間隔</returns>
-		public static float RunningTime(UILabel label, DateTime endTime)
+		public static float RunningTime(this UILabel label, DateTime endTime)
 		{
 			TimeSpan end = endTime - App.Service.HttpClient.ServerTimeNow;
 			// Above 60 minutes it shows hours and minutes and asks for an update after 60 s;
@@ -466,7 +466,7 @@ namespace App.Util
 		///		念のため子オブジェクトの参照を外すようにしました
 		/// </summary>
 		/// <param name="go">清掃したいゲームオブジェクト</param>
-		public static void ClearChild(GameObject go)
+		public static void ClearChild(this GameObject go)
 		{
 			Transform t = go.transform;
 

@@ -294,7 +294,7 @@ namespace BattleServer.Logic
 			}
 		}
 
-		public void SetAI(List<BattleCharacter> allCharacters, AiType aiType)
+		public void SetAI(List<BattleCharacter> allCharacters, AiType aiType = AiType.Default)
 		{
 			Ai = BattleAiBase.Create(this, allCharacters, aiType);
 		}

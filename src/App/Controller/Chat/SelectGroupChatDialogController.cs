@@ -34,7 +34,7 @@ namespace App.Controller.Chat
     {
       cid = request.Get<int>("cid");
       // The chat list is refreshed first so the filter below works on current membership.
-      yield return Global.ChatService.RequestChatList(init: true).AsCoroutine();
+      yield return Global.ChatService.RequestChatList(useCache: false).AsCoroutine();
 
       maxGroupChatNum = Global.ChatService.maxGroupChatMemberNum;
       

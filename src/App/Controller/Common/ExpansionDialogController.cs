@@ -102,7 +102,7 @@ namespace App.Controller.Common
           break;
       }
       // The own user is reloaded so the new balances reach the current panel.
-      yield return Global.UserService.RequestOwnUser(modify: true).AsCoroutine();
+      yield return Global.UserService.RequestOwnUser(useCache: false).AsCoroutine();
       Global.UserService.SetOrbPushTags();
 
       Global.SceneManager.GetCurrentPanel().Dispatcher.Set("user", Global.UserService.OwnUser);

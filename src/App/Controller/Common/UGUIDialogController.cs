@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using App.Util;
 using UnityEngine.UI;
 using App.View.Animation;
 using Sy.Util;

@@ -44,7 +44,7 @@ namespace App.Controller.Event
             // one point reward.
             if (Global.FeatureService.featureInfo.epReward != null && Global.FeatureService.featureInfo.epReward.Count > 0)
 			{
-				yield return CoroutineWrapper.BeginCoroutine(Global.UserService.RequestOwnUser(useCache_ : true), this);
+				yield return CoroutineWrapper.BeginCoroutine(Global.UserService.RequestOwnUser(useCache : true), this);
 			}
             
             // The background image is sized to the widget's current width and height.

@@ -100,7 +100,7 @@ namespace App.Controller.Gacha
 			}
 		}
 
-		public void Play(App.Model.Master.Artifact artifact, App.Model.Master.Rune[] runes, int gender, System.Action callback)
+		public void Play(App.Model.Master.Artifact artifact, App.Model.Master.Rune[] runes, int gender, System.Action callback = null)
 		{
 			// Skipping is blocked until PlayCoroutine has finished its timed waits.
 			this.skippedGachaButton.enabled = false;

@@ -4,7 +4,6 @@ using App.View.Common;
 using App.Util;
 using App.Model.Master;
 using UnityEngine;
-using System.Linq;
 
 namespace App.Controller.Guild
 {

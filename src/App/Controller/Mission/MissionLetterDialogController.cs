@@ -126,7 +126,7 @@ namespace App.Controller.Mission
 		/// <summary>
 		/// 選択したマップの情報を表示
 		/// </summary>
-		public void ShowDetailed(App.View.Mission.LetterListItem letter)
+		public void ShowDetailed(App.View.Mission.LetterListItem letter = null)
 		{
 			message.text = Localization.Get(GetMessageKey());
 			dispatcher.Set("letterItem", letter == null ? (LetterMission)null : letter.item);

@@ -833,7 +833,7 @@ namespace App.Controller.Quest
 			}
 			if (usedCache)
 			{
-				avatar.Build(user.status.dress, user.status.avatar, user.status.job_id, null, mosaic: false, blind: false);
+				avatar.Build(user.status.dress, user.status.avatar, user.status.job_id, null);
 			}
 			else
 			{
@@ -853,7 +853,7 @@ namespace App.Controller.Quest
 			App.View.Common.Avatar component = avatarGameObject.GetComponent<App.View.Common.Avatar>();
 			if (!(component == null))
 			{
-				component.SetAvatarActive(isActive: true);
+				component.SetAvatarActive(active: true);
 			}
 		}
 
@@ -879,7 +879,7 @@ namespace App.Controller.Quest
 			{
 				SyAudio.PlaySystemSE("sys_lobby_in_c");
 			}
-			avatar.SetAvatarActive(isActive: true);
+			avatar.SetAvatarActive(active: true);
 		}
 
 		private void OnSendChatMessage(Message chatMessage)
@@ -1330,7 +1330,7 @@ namespace App.Controller.Quest
 		private IEnumerator OnOkDepartToReady()
 		{
 			DepartToReadyFlag = true;
-			Room.DepartPreparation(isReady: true);
+			Room.DepartPreparation(completed: true);
 			yield return 0;
 		}
 
@@ -1338,7 +1338,7 @@ namespace App.Controller.Quest
 		{
 			GotoBattleButton.buttonEnabled = CanDepart;
 			DepartToReadyFlag = false;
-			Room.DepartPreparation(isReady: false);
+			Room.DepartPreparation(completed: false);
 			yield return 0;
 		}
 
@@ -1371,7 +1371,7 @@ namespace App.Controller.Quest
 			{
 				canInviteJoin = false;
 				GPSMatchingButton.buttonEnabled = false;
-				Room.SendCanInviteJoin(can: false);
+				Room.SendCanInviteJoin(enabled: false);
 				CoroutineWrapper.BeginCoroutine(GPSMatchingProcess(), this);
 			}
 		}
@@ -1382,7 +1382,7 @@ namespace App.Controller.Quest
 			{
 				canInviteJoin = true;
 				GPSMatchingButton.buttonEnabled = Room.IsLeader;
-				Room.SendCanInviteJoin(can: true);
+				Room.SendCanInviteJoin(enabled: true);
 			}
 		}
 

@@ -2095,7 +2095,7 @@ namespace App.Controller.Quest
 			if (this.playerViews[0].GetActor() != null)
 			{
 				this.playerViews[0].GetActor().Revive();
-				this.playerViews[0].GetActor().ChangeAction(App.View.Actor.ActorCommon.ActionType.Idle);
+				this.playerViews[0].GetActor().ChangeAction((int)App.View.Actor.ActorCommon.ActionType.Idle);
 			}
 
 			// In closed mode a retire goes home and a normal end returns to the lobby. Other modes

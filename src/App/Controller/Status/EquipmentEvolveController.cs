@@ -42,7 +42,7 @@ namespace App.Controller.Status
 			tabManager.gameObject.SetActive(value: true);
 			artifactId = request.Get<int>("artifactId");
 			Artifact artifact = Array.Find(Global.ArtifactService.artifacts, (Artifact a) => a.artifactId == artifactId);
-			string type = artifact.Master.type;
+			var type = artifact.Master.type;
 			bool isAnima = type == App.Model.Master.Artifact.Type.anima;
 			List<GameObject> tabButtons = tabManager.GetTabs();
 			TabChangeButton tabChangeButton = tabButtons[isAnima ? 2 : 0].GetComponent<TabChangeButton>();

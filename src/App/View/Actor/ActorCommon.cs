@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using App.Util;
 
 namespace App.View.Actor
 {

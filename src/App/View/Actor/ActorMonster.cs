@@ -134,7 +134,7 @@ namespace App.View.Actor {
         /// Motion settings and the animator controller load on separate paths; the controller is
         /// applied only once the animator exists, and callback runs after that.
         /// </summary>
-        public void LoadMotionAndSettings(string name, Action callback) {
+        public void LoadMotionAndSettings(string name, Action callback = null) {
             var path = BattleServer.Shared.Util.Util.PathCombine("Monster/Motion", name);
             SySingleton<SyResourcesSlot>.Instance.MonsterMotion.Request(path);
             CoroutineWrapper.BeginCoroutine(

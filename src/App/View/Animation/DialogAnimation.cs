@@ -68,7 +68,7 @@ namespace App.View.Animation
         }
 
         //表示
-        public override void Show(System.Action complete)
+        public override void Show(System.Action complete = null)
         {
             // Finishes any running tween first, so its completion callback runs before the new
             // animation takes over the transform.
@@ -172,7 +172,7 @@ namespace App.View.Animation
         }
 
         //非表示
-        public override void Hide(System.Action complete)
+        public override void Hide(System.Action complete = null)
         {
             skipTween();
             if (animationTransform == null)

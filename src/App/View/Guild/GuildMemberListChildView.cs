@@ -13,7 +13,6 @@ using Avatar = App.View.Common.AvatarIconView;
 using Button = App.View.Common.Button;
 using UnityUtil = App.Util.UnityUtil;
 using SceneManager = App.Util.SceneManager;
-using System.Linq;
 
 namespace App.View.Guild
 {

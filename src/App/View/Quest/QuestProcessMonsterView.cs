@@ -407,7 +407,7 @@ namespace App.View.Quest
                         // with effectDamage 100 a hit of 99 shows no motion.
                         if (param.monster.effectDamage <= damage.amount)
                         {
-                            this.actor.ChangeAction(ActorMonster.ActionType.Damage);
+                            this.actor.ChangeAction((int)ActorMonster.ActionType.Damage);
                         }
                     }
                 }
@@ -525,7 +525,7 @@ namespace App.View.Quest
             reviveCount++;
 
             //vanishイベントされた時にIdleに戻す
-            actor.ChangeAction(ActorMonster.ActionType.Idle);
+            actor.ChangeAction((int)ActorMonster.ActionType.Idle);
 
             this.actor.gameObject.SetActive(true);
             this.gameObject.SetActive(true);
@@ -666,7 +666,7 @@ namespace App.View.Quest
 			this.AddActionMessage(text, 2f, this.GetBalloonSourceType(this.userId), 3);
 
 			DestroyActionWaitEffect();
-			actor.ChangeAction(ActorMonster.ActionType.Escape);
+			actor.ChangeAction((int)ActorMonster.ActionType.Escape);
 			GetComponent<Collider>().enabled = false;
 
 			// The escape message stays up for 2 seconds, then the name panel hides.

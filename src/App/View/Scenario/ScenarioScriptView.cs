@@ -225,7 +225,7 @@ namespace App.View.Scenario
     /// The collider stays off until the script has loaded, so taps cannot arrive before
     /// scenarioScript exists.
     /// </summary>
-    public void ExecuteScript(string textFileName, System.Func<IEnumerator> callback, bool reserved = false)
+    public void ExecuteScript(string textFileName, System.Func<IEnumerator> callback, bool sceneAnimation = false)
     {
       IsRunning = true;
       gameObject.SetActive(true);

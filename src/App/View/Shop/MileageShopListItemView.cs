@@ -68,7 +68,7 @@ namespace App.View.Shop
       // When the exchange dialog starts closing, the current tab is clicked again so the list
       // redraws with the new owned counts and points.
       shopDialog.exchangeDialogController.onCloseStart = (DialogController.OnCloseStart) (() => (Global.SceneManager.FindDialog(SceneManager.Prefabs.MileageShopDialog) as MileageShopDialogController).CurrentTab.OnClick());
-      Global.SceneManager.LoadDialog((ControllerBase) shopDialog.exchangeDialogController, request, true);
+      Global.SceneManager.LoadDialog(shopDialog.exchangeDialogController, request, true);
     }
   }
 }

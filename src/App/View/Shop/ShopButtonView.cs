@@ -62,7 +62,7 @@ namespace App.View.Shop
       if (this.closeEvent != null)
         onCloseStart = (DialogController.OnCloseStart) (() => this.closeEvent.Execute());
       ControllerRequest request = ControllerRequest.Create((object) "onUserUpdateEvent", (object) method, (object) "closeEvent", (object) onCloseStart);
-      yield return CoroutineWrapper.BeginCoroutine(Global.SceneManager.ShowDialog(SceneManager.Prefabs.ShopDialog, request, true), (List<CoroutineWrapper>) null);
+      yield return CoroutineWrapper.BeginCoroutine(Global.SceneManager.ShowDialog(SceneManager.Prefabs.ShopDialog, request, true), null);
     }
 
     /// <summary>
@@ -71,7 +71,7 @@ namespace App.View.Shop
     /// </summary>
     public IEnumerator OnUserUpdate()
     {
-      yield return CoroutineWrapper.BeginCoroutine(Global.UserService.RequestOwnUser(true), (List<CoroutineWrapper>) null);
+      yield return CoroutineWrapper.BeginCoroutine(Global.UserService.RequestOwnUser(true), null);
       PanelController controller = NGUITools.FindInParents<PanelController>(this.gameObject);
       controller.Dispatcher.Set("user", Global.UserService.OwnUser);
       controller.Dispatcher.Notify();

@@ -109,7 +109,7 @@ namespace App.View.Shop
       ShopDialogController shopDialogController = this.GetController<TabController>().GetParentController() as ShopDialogController;
       TabChangeButton component = shopDialogController.tabManager.GetTabs()[0].GetComponent<TabChangeButton>();
       ControllerRequest request = ControllerRequest.Create((object) "item", (object) this.item, (object) "tab", (object) component);
-      Global.SceneManager.LoadDialog((ControllerBase) shopDialogController.buyDialog, request, true);
+      Global.SceneManager.LoadDialog(shopDialogController.buyDialog, request, true);
     }
   }
 }

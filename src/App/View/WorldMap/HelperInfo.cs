@@ -9,7 +9,6 @@ using BattleServer.Shared.Model;
 using BattleServer.Shared.UnityWrap;
 using System;
 using UnityEngine;
-using System.Linq;
 
 namespace App.View.WorldMap
 {

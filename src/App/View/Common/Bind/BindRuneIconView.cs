@@ -5,6 +5,7 @@ using App.View.Equip;
 
 namespace App.View.Common.Bind
 {
+    using RuneIconView = App.View.Equip.RuneIconView;
     /// <summary>
     /// Shows the Rune found at BindPath in the RuneIconView on the same object.
     /// </summary>

@@ -18,6 +18,11 @@ namespace App.Controller
 		public ControllerAnimation controllerAnimation;
 
 		/// <summary>
+		/// Runs after the load animation has played.
+		/// </summary>
+		protected AnimationComplete loadAnimationCompleted;
+
+		/// <summary>
 		/// Runs after the unload animation has played.
 		/// </summary>
 		protected AnimationComplete unloadAnimationCompleted;
@@ -122,6 +127,10 @@ namespace App.Controller
 			while (!done)
 			{
 				yield return null;
+			}
+			if (this.loadAnimationCompleted != null)
+			{
+				yield return CoroutineWrapper.BeginCoroutine(this.loadAnimationCompleted());
 			}
 		}
 

@@ -45,6 +45,11 @@ namespace App.Controller
 			this.parameters[key] = val;
 		}
 
+		public void Set<T>(string key, T val)
+		{
+			this.parameters[key] = val;
+		}
+
         public T Get<T>(string key)
         {
             object result;

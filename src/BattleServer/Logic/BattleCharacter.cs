@@ -895,7 +895,7 @@ namespace BattleServer.Logic
 			return false;
 		}
 
-		public bool UseSkill(int skillID, bool isAutoAttack, BattleCharacter target = null)
+		public bool UseSkill(int skillID, bool isAutoAttack = false, BattleCharacter target = null)
 		{
 			BattleSkill battleSkill = SkillList.Find((BattleSkill s) => s != null && s.Model.Data.id == skillID);
 			if (battleSkill == null)

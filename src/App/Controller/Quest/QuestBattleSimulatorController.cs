@@ -482,7 +482,7 @@ namespace App.Controller.Quest
 				var avatarPosition = dict.Key;
 				var npc = dict.Value;
 				AvatarCache.Instance.SetTouchEventHandler(
-					npc.userId, "OnAim", this.playerViews[avatarPosition].gameObject);
+					npc.userId, "OnAim", this.playerViews[avatarPosition].gameObject, 5.0f);
 			}
 		}
 
@@ -557,7 +557,7 @@ namespace App.Controller.Quest
 			}
 			else //Monsterが使う
 			{
-				character.UseSkill(skill.Model.Data.id, targetCharacter:this.GetServerCharacterFromClientCharacter(this.currentPlayer));
+				character.UseSkill(skill.Model.Data.id, target:this.GetServerCharacterFromClientCharacter(this.currentPlayer));
 			}
 
 			clientSkill.Model.ClearWaitTime();

@@ -1946,7 +1946,7 @@ namespace App.Controller.Quest
 			return null;
 		}
 
-		protected void SyncQuestStateView(bool isInitialize)
+		protected void SyncQuestStateView(bool isInitialize = false)
 		{
             SyncQuestStateView(isInitialize, GetAppearMotionIdFromWave(this.ClientRoom.WaveIndex));
         }
@@ -1995,7 +1995,7 @@ namespace App.Controller.Quest
 					BattleServer.Shared.Message.QuestLobbyUserStatus value;
 					if (this.ClientRoom.Users.TryGetValue(battleChara.Model.Param.UserID.ToString(), out value))
 					{
-						battleChara.SendEvent(null, BattleClient.Logic.Event.CharacterEvent.OnAssignLeader, new BattleServer.Shared.Message.AssignLeaderMessage()
+						battleChara.SendEvent(null, BattleClient.Logic.Event.CharacterEvent.OnChangeLeader, new BattleServer.Shared.Message.AssignLeaderMessage()
 						{
 							targetUid = value.is_leader ? value.status.uid : 0,
 						});

@@ -1144,12 +1144,12 @@ namespace App.Controller.Status
 			}
 
 			title.GetComponent<UIButtonAnimation>().defaultSpriteName = this.isDressMode ? "dress_01" : "equip_01";
-			Global.SceneManager.CurrentDialog.dispatcher.Set("Title", Title);
-			Global.SceneManager.CurrentDialog.dispatcher.Notify();
+			Global.SceneManager.CurrentDialog.Dispatcher.Set("Title", Title);
+			Global.SceneManager.CurrentDialog.Dispatcher.Notify();
 
 			// IsDress is the inverse of the current mode.
-			Global.SceneManager.CurrentDialog.dispatcher.Set("IsDress", !this.isDressMode);
-			Global.SceneManager.CurrentDialog.dispatcher.Notify();
+			Global.SceneManager.CurrentDialog.Dispatcher.Set("IsDress", !this.isDressMode);
+			Global.SceneManager.CurrentDialog.Dispatcher.Notify();
 
 			ListViewBase[] views = listView.GetViews();
 			for (int i=0; i<views.Length; i++)

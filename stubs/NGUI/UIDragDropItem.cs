@@ -82,6 +82,13 @@ public class UIDragDropItem : MonoBehaviour
 		if (table != null) table.repositionNow = true;
 	}
 
+	/// <summary>Turns the scroll view's drag back on a frame later, once the item has settled.</summary>
+	protected System.Collections.IEnumerator EnableDragScrollView()
+	{
+		yield return null;
+		if (mDragScrollView != null) mDragScrollView.enabled = true;
+	}
+
 	// The end of this item's drag drops it on what the touch is over.
 	void OnDragEnd ()
 	{

@@ -674,7 +674,7 @@ namespace App.Controller.WorldMap
             if (parent != null) {
                 switch(parent.firstViewPanel)
                 {
-                case SceneController.FirstViewPanel.TOP_PANEL:
+                case App.Util.SceneManager.Panel.QuestTopPanel:
                     CoroutineWrapper.BeginCoroutine(SySingleton<TickerManager>.Instance.ShowTicker(typeof (QuestTopPanelController)));
                     break;
                 default:

@@ -209,7 +209,7 @@ namespace App.View.Quest
 			}
 
 			var target = System.Array.Find (Global.QuestService.worlds, a => a.world_id == id);
-			if (target == null || target.status == App.Model.Quest.WORLD_STATUS.CLOSE) {
+			if (target == null || target.status == App.Model.Quest.World.WorldStatusType.closed) {
 				return false;
 			}
 

@@ -1946,7 +1946,7 @@ namespace App.Controller.Quest
 			return null;
 		}
 
-		protected void SyncQuestStateView(bool isInitialize)
+		protected void SyncQuestStateView(bool isInitialize = false)
 		{
             SyncQuestStateView(isInitialize, GetAppearMotionIdFromWave(this.ClientRoom.WaveIndex));
         }
@@ -1995,7 +1995,7 @@ namespace App.Controller.Quest
 					BattleServer.Shared.Message.QuestLobbyUserStatus value;
 					if (this.ClientRoom.Users.TryGetValue(battleChara.Model.Param.UserID.ToString(), out value))
 					{
-						battleChara.SendEvent(null, BattleClient.Logic.Event.CharacterEvent.OnAssignLeader, new BattleServer.Shared.Message.AssignLeaderMessage()
+						battleChara.SendEvent(null, BattleClient.Logic.Event.CharacterEvent.OnChangeLeader, new BattleServer.Shared.Message.AssignLeaderMessage()
 						{
 							targetUid = value.is_leader ? value.status.uid : 0,
 						});
@@ -2095,7 +2095,7 @@ namespace App.Controller.Quest
 			if (this.playerViews[0].GetActor() != null)
 			{
 				this.playerViews[0].GetActor().Revive();
-				this.playerViews[0].GetActor().ChangeAction(App.View.Actor.ActorCommon.ActionType.Idle);
+				this.playerViews[0].GetActor().ChangeAction((int)App.View.Actor.ActorCommon.ActionType.Idle);
 			}
 
 			// In closed mode a retire goes home and a normal end returns to the lobby. Other modes

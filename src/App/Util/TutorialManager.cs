@@ -98,6 +98,26 @@ namespace App.Util
 			}
 		}
 
+		public void UseAutoAttackSkill()
+		{
+			if (Room != null) Room.UseAutoAttackSkill();
+		}
+
+		public void UseSkill(int skillUserId, int skillSlotIndex)
+		{
+			if (Room != null) Room.UseSkill(skillUserId, skillSlotIndex);
+		}
+
+		public void AddDamage(int userId, int value)
+		{
+			if (Room != null) Room.AddDamage(userId, value);
+		}
+
+		public void SetTargetingCharacter(int userId, int targetUserId)
+		{
+			if (Room != null) Room.SetTargetingCharacter(userId, targetUserId);
+		}
+
 		public bool IsInputLimit(InputLimitType type)
 		{
 			// 戦闘チュートリアル中は自由操作が許されるまで入力を制限する

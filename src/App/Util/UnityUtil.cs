@@ -11,7 +11,7 @@ using UnityEngine.UI;
 
 namespace App.Util
 {
-	public class UnityUtil
+	public static class UnityUtil
 	{
 		/// <summary>
 		/// 発言の最大文字数
@@ -46,7 +46,7 @@ namespace App.Util
 		/// <summary>
 		/// 再帰的にレイヤー変更を行う
 		/// </summary>
-		public static void ChangeLayersRecursively(Transform transform, int layer)
+		public static void ChangeLayersRecursively(this Transform transform, int layer)
 		{
 			transform.gameObject.layer = layer;
 			// Visits every descendant depth first, setting the same layer on each.
@@ -359,7 +359,7 @@ namespace App.Util
 		///<param name="label">表示テキスト</param>
 		///<param name="endTime">クエスト終了時刻</param>
 		///<returns>更新間隔</returns>
-		public static float RunningTime(UILabel label, DateTime endTime)
+		public static float RunningTime(this UILabel label, DateTime endTime)
 		{
 			TimeSpan end = endTime - App.Service.HttpClient.ServerTimeNow;
 			// Above 60 minutes it shows hours and minutes and asks for an update after 60 s;
@@ -466,7 +466,7 @@ namespace App.Util
 		///		念のため子オブジェクトの参照を外すようにしました
 		/// </summary>
 		/// <param name="go">清掃したいゲームオブジェクト</param>
-		public static void ClearChild(GameObject go)
+		public static void ClearChild(this GameObject go)
 		{
 			Transform t = go.transform;
 

@@ -351,7 +351,7 @@ namespace App.Controller.WorldMap
                 return false;
             }
             var target = Array.Find(Global.QuestService.worlds, w => w.world_id == id);
-            if (target == null || target.status == World.Status.LOCKED)
+            if (target == null || target.status == World.WorldStatusType.closed)
             {
                 return false;
             }
@@ -674,7 +674,7 @@ namespace App.Controller.WorldMap
             if (parent != null) {
                 switch(parent.firstViewPanel)
                 {
-                case SceneController.FirstViewPanel.TOP_PANEL:
+                case App.Util.SceneManager.Panel.QuestTopPanel:
                     CoroutineWrapper.BeginCoroutine(SySingleton<TickerManager>.Instance.ShowTicker(typeof (QuestTopPanelController)));
                     break;
                 default:

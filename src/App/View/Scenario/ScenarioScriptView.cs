@@ -178,7 +178,7 @@ namespace App.View.Scenario
           avatarAbstract.ShowWeapon = true;
           CoroutineWrapper.BeginCoroutine(avatarAbstract.SetEmotion(Model.Master.AvatarParts.Emotion.normal));
           var actorCommon = playerAvatar.GetComponentInChildren<ActorCommon>(true);
-          actorCommon.ChangeAction((int)ActorCommon.ActionStatus.Wait);
+          actorCommon.ChangeAction((int)ActorCommon.ActionType.Idle);
         }
         else
         {

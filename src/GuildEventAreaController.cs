@@ -17,7 +17,7 @@ public class GuildEventAreaController : ControllerBase
     #region プロパティ
 
     [SerializeField]
-    private GuildEventChallengeConfirmDialogController challengeController;
+    private GuildEventRewardView challengeController;
 
     [SerializeField]
     private Image_NGUI areaIcon;

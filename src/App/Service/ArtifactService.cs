@@ -33,6 +33,8 @@ namespace App.Service {
     public int[] synthesizeSkillIds = null;
     /// 所持アーティファクトセット一覧
     public ArtifactSet[] artifactsets = null;
+    /// How many artifacts may be equipped with stealth on (from the list reply).
+    public int stealthEquipLimitNum = 0;
 
     /// <summary>
     /// Reply models read by JsonFx; the JsonName attributes map the server's snake_case keys onto
@@ -57,6 +59,7 @@ namespace App.Service {
 
     class ResponseType {
       public App.Model.Artifact.Artifact[] artifacts;
+      public int stealth_equip_limit_num;
     }
     class ResponseEvolveType {
       public int after_id;
@@ -93,6 +96,7 @@ namespace App.Service {
       yield return client.Execute(null, useCache, true, null, true);
       yield return client.Deserialize();
       artifacts = client.GetResult().artifacts;
+      stealthEquipLimitNum = client.GetResult().stealth_equip_limit_num;
 
       // Push tags come from the new list, so they always follow the last fetch.
       SetPushTags();

@@ -2,6 +2,8 @@ using App.Controller;
 using App.Model;
 using App.NGUI;
 using App.Util;
+using App.View.Common.Animation;
+using Holoville.HOTween;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -658,6 +660,46 @@ namespace App.View.Common
                     DestroyListObject(false);
                 }
             }
+        }
+
+        /// <summary>
+        /// Tweens obj as the request's ON_GRID_REPOSITION_END_CALLBACK entry describes, once the grid
+        /// has placed it: the caller repositions the grid right after this call, so the tween starts
+        /// a frame later, from where the grid put obj or from the custom start.
+        /// </summary>
+        public void onSetPositionCallback(GameObject obj, ControllerRequest request)
+        {
+            StartCoroutine(PlayPositionTween(obj, request.Get<ControllerRequest>(PositionTweenAnimation.ON_GRID_REPOSITION_END_CALLBACK)));
+        }
+
+        private IEnumerator PlayPositionTween(GameObject obj, ControllerRequest tween)
+        {
+            yield return null;
+
+            bool isLocal = tween.Get<PositionTweenAnimation.TweenType>(PositionTweenAnimation.GRID_CALLBACK_TWEEN) == PositionTweenAnimation.TweenType.Localposition;
+            if (tween.Get<PositionTweenAnimation.StartPositionType>(PositionTweenAnimation.GRID_CALLBACK_START_POSITION) == PositionTweenAnimation.StartPositionType.Custom)
+            {
+                Vector3 start = tween.Get<Vector3>(PositionTweenAnimation.GRID_CALLBACK_CUSTOM_START_POSITION);
+                if (isLocal)
+                {
+                    obj.transform.localPosition = start;
+                }
+                else
+                {
+                    obj.transform.position = start;
+                }
+            }
+
+            PositionTweenAnimation.StyleType style = tween.Get<PositionTweenAnimation.StyleType>(PositionTweenAnimation.GRID_CALLBACK_STYLE);
+            TweenParms parms = new TweenParms()
+                .Prop(isLocal ? "localPosition" : "position", tween.Get<Vector3>(PositionTweenAnimation.GRID_CALLBACK_END_POSITION), tween.Get<bool>(PositionTweenAnimation.GRID_CALLBACK_IS_RELATIVE))
+                .Delay(tween.Get<float>(PositionTweenAnimation.GRID_CALLBACK_DELAY))
+                .Loops(style == PositionTweenAnimation.StyleType.Once ? 1 : -1, style == PositionTweenAnimation.StyleType.PingPong ? LoopType.Yoyo : LoopType.Restart);
+            if (tween.Get<bool>(PositionTweenAnimation.GRID_CALLBACK_DESTROY_OBJECT))
+            {
+                parms.OnComplete(() => Destroy(obj));
+            }
+            HOTween.To(obj.transform, tween.Get<float>(PositionTweenAnimation.GRID_CALLBACK_DURATION), parms);
         }
 
         public IList GetModels()

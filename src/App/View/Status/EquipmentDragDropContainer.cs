@@ -27,6 +27,7 @@ namespace App.View.Status
         public App.View.Common.TextView artifactName;
         public App.View.Common.TextView artifactLevel;
         public App.View.Common.TextView transcendLevel;
+        public App.View.Common.TextView label;
 
         private App.Model.Artifact.Artifact artifact = null;
         private App.Model.Artifact.Artifact dressArtifact = null;
@@ -385,6 +386,33 @@ namespace App.View.Status
         public App.NGUI.NGUIUIDragDropItem GetCurrentEquipmentIcon(bool isDress = false)
         {
             return isDress == true ? this.currentDressIcon : this.currentEquipmentIcon;
+        }
+
+        /// <summary>
+        /// An icon still under this slot that it holds as neither its equipment nor its dress.
+        /// </summary>
+        public App.NGUI.NGUIUIDragDropItem GetReservedEquipmentIcon(bool isDress = false)
+        {
+            foreach (var item in this.GetComponentsInChildren<App.NGUI.NGUIUIDragDropItem>(true))
+            {
+                if (item != GetCurrentEquipmentIcon(isDress) && item != GetCurrentEquipmentIcon(!isDress))
+                {
+                    return item;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Hides the icons shown in this slot, for a mode in which it holds nothing; the slot keeps
+        /// its equipment and dress.
+        /// </summary>
+        public void RemoveIcon()
+        {
+            foreach (var item in this.GetComponentsInChildren<App.NGUI.NGUIUIDragDropItem>())
+            {
+                item.gameObject.SetActive(false);
+            }
         }
 
         public bool ComparePosition(App.Model.Master.Artifact artifact, bool isDress = false)

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using App.View.Quest;
 using BattleServer.Shared.Logic;
-using App.Util;
 
 public class CommandSlotTest : MonoBehaviour {
 

@@ -203,7 +203,7 @@ namespace App.View.Quest
             }
             // The skill is sent after the touch has set the target. The popup is destroyed whether
             // or not the send succeeds. The sound plays only on success.
-            if (character.SendUseSkill(character.SkillList[id]))
+            if (character.SendUseSkill(character.SkillList[id], character.TargetingCharacter))
             {
                 // SE
                 Sy.Util.SyAudio.PlaySE("se_101_system_button_select");
@@ -260,7 +260,7 @@ namespace App.View.Quest
             }
             // Sending happens after OnTouchCharacter, so the chosen ally is the target when the
             // skill goes out.
-            if (character.SendUseSkill(character.SkillList[id]))
+            if (character.SendUseSkill(character.SkillList[id], character.TargetingAllyCharacter))
             {
                 // SE
                 Sy.Util.SyAudio.PlaySE("se_101_system_button_select");

@@ -91,8 +91,27 @@ namespace App.View.Actor
             BossDisAppear = 20003,		// ボス退場用モーション
             Escape = 20004,				// 逃げる
             AnimaAppear = 20005,		//アニマ登場
+
+            // On defeat: fall and vanish (the big fall for strong bosses), or stay standing (the
+            // stand motion, kept even when dead)
+            Down = (int)FieldActiveCharacterViewStatus.BattleDisappearFirstHalf,
+            DownBig = (int)FieldActiveCharacterViewStatus.BattleDisappearSecondHalf,
+            IdleNoDisappear = 20006,
         }
         public virtual int BattleStandAction { get { return (int) ActionType.Idle; } }
+
+        /// <summary>
+        /// Actions that a skill's motion asks for by role: GoBack returns to the stand after a step-in.
+        /// </summary>
+        public static class ActorActionType
+        {
+            public const int GoBack = (int)ActionType.Idle;
+        }
+
+        public bool ChangeAction(ActionType action)
+        {
+            return this.ChangeAction((int)action);
+        }
 
         /// <summary>
         /// モーション．
@@ -505,6 +524,10 @@ namespace App.View.Actor
 			                                                    ActorState.MODE.CUSTOM,
 			                                                    (int)ActionType.Init ));
 			this.AddAction((int)ActionType.Idle, this.idleAction);
+			this.AddAction((int)ActionType.IdleNoDisappear, new ActorState(
+			                                                        this,
+			                                                        ActorState.MODE.SYNC_MOTION,
+			                                                        (int)ActionType.Idle ));
 			this.AddAction((int)ActionType.Illness, new ActorState(
 			                                                        this,
 			                                                        ActorState.MODE.SYNC_MOTION,

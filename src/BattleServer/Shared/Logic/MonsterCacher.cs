@@ -8,6 +8,16 @@ namespace BattleServer.Shared.Logic
 {
 	public class MonsterCacher : MasterCacher<MonsterCacher, MonsterBase>
 	{
+		/// <summary>
+		/// A monster's actions by their action ids on its actor: appearing, and falling when defeated,
+		/// where it drops its loot.
+		/// </summary>
+		public enum Action
+		{
+			APPEAR = (int)App.View.Actor.FieldActiveCharacterViewStatus.BattleAppearFirstHalf,
+			DROP = (int)App.View.Actor.FieldActiveCharacterViewStatus.BattleDisappearFirstHalf,
+		}
+
 		private MonsterLevel[] monsterLevels;
 		
 		public IEnumerable<MonsterLevel> MonsterLevels { get { return monsterLevels; } }

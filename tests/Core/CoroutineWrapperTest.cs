@@ -36,7 +36,7 @@ namespace Game.Tests.Core
 			Count(owned).BeginCoroutine(owner);
 			Engine.Frame(1f / 30f);
 
-			SceneManager.LoadScene("CoreSecond");
+			UnityEngine.SceneManagement.SceneManager.LoadScene("CoreSecond");
 			Engine.Frame(1f / 30f);
 			int ownerlessAtLoad = ownerless[0], ownedAtLoad = owned[0];
 			Engine.Frame(1f / 30f);

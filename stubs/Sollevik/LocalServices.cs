@@ -50,7 +50,7 @@ namespace Sollevik.Local
 		{
 			string id = PlayerPrefs.GetString(IdKey);
 			if (string.IsNullOrEmpty(id)) id = NewId();
-			onSuccess(SignIn(id));
+			onSuccess(SignIn(id, false));
 		}
 
 		public void AuthorizeWithCode(string code, string password, string lang, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
@@ -65,7 +65,7 @@ namespace Sollevik.Local
 			if (id == null)
 				onError(new Error(404, "The inherit code or password is wrong."));
 			else
-				onSuccess(SignIn(id));
+				onSuccess(SignIn(id, true));
 		}
 
 		/// <summary>Signs in again with the reset token of the last sign-in.</summary>
@@ -74,15 +74,16 @@ namespace Sollevik.Local
 			if (string.IsNullOrEmpty(resetToken) || resetToken != PlayerPrefs.GetString(ResetTokenKey))
 				onError(new Error(404, "The reset token is unknown."));
 			else
-				onSuccess(SignIn(PlayerPrefs.GetString(IdKey)));
+				onSuccess(SignIn(PlayerPrefs.GetString(IdKey), false));
 		}
 
-		static Session SignIn(string id)
+		/// <summary>A reset token comes only with a sign-in that moved this machine to another player.</summary>
+		static Session SignIn(string id, bool transfer)
 		{
 			var session = new Session {
 				SessionId = id,
 				Guid = id,
-				ResetToken = NewId(),
+				ResetToken = transfer ? NewId() : null,
 				Platform = "android",
 				PhotonAppId = SdkConfig.Config.ApplicationId,
 				AppId = SdkConfig.Config.ApplicationId,
@@ -90,7 +91,7 @@ namespace Sollevik.Local
 				Store = "GooglePlay",
 			};
 			PlayerPrefs.SetString(IdKey, id);
-			PlayerPrefs.SetString(ResetTokenKey, session.ResetToken);
+			PlayerPrefs.SetString(ResetTokenKey, session.ResetToken ?? "");
 			PlayerPrefs.Save();
 			Service.GetService<IPlatform>().SetSession(session);
 			return session;

@@ -1,6 +1,7 @@
 // Stands in for the Unity engine's platform bridges: Android JNI (AndroidJavaClass/Object), Social and
 // SocialPlatforms (Game Center) and Input's location service. Off this device
-// they answer as an unsigned-in, feature-less platform: JNI calls return defaults, sign-in fails.
+// they answer as an unsigned-in, feature-less platform: JNI calls return defaults (a static object field, such as
+// the current activity, is an object whose calls do so too), sign-in fails.
 using System;
 
 namespace UnityEngine
@@ -15,7 +16,7 @@ namespace UnityEngine
 		public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
 		public T Get<T>(string fieldName) { return default(T); }
 		public void Set<T>(string fieldName, T val) { }
-		public T GetStatic<T>(string fieldName) { return default(T); }
+		public T GetStatic<T>(string fieldName) { return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(fieldName) : default(T); }
 		public void SetStatic<T>(string fieldName, T val) { }
 		public void Dispose() { }
 	}

@@ -292,6 +292,11 @@ namespace UnityEngine
 						t = a.GetType(fullName);
 						if (t != null) break;
 					}
+				// A type of an assembly not loaded yet (the plug-ins' NGUI before any of it ran).
+				if (t == null)
+					foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+						foreach (AssemblyName r in a.GetReferencedAssemblies())
+							if (t == null) try { t = Assembly.Load(r).GetType(fullName); } catch (Exception) { }
 				if (t != null) typeCache[fullName] = t;
 				return t;
 			}

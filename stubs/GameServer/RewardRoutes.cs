@@ -56,7 +56,7 @@ namespace GameServer
 					throw new Refusal(1, "exchange " + request["id"] + "/" + request["artifact_id"] + " not found");
 				}
 				Spend("gacha_mileage", (int)offer["point"]);
-				var content = new JObject { ["type"] = "artifact", ["id"] = offer["artifact_id"], ["quantity"] = 1, ["name"] = null, ["add_contents"] = new JArray() };
+				var content = new JObject { ["type"] = "artifact", ["id"] = offer["id"], ["quantity"] = 1, ["name"] = null, ["add_contents"] = new JArray() };
 				Grant(content);
 				return new JObject { ["results"] = new JArray(content) };
 			});

@@ -160,7 +160,10 @@ namespace GameServer
 				}
 				catch (Exception e)
 				{
+					// A fault in a handler answers 500, so the client is not left waiting.
 					Console.Error.WriteLine("GameServer: " + e);
+					context.Response.StatusCode = 500;
+					context.Response.Close();
 				}
 			}
 		}

@@ -63,8 +63,8 @@ namespace GameServer
 	}
 
 	/// <summary>
-	/// A refusal: answered with 200 and meta.errcode/meta.message, which the client reads as an
-	/// error.
+	/// A refusal: answered with 200, meta.errcode/meta.message, which the client reads as an
+	/// error, and the error whose message its error dialog shows.
 	/// </summary>
 	public class Refusal : Exception
 	{
@@ -192,7 +192,7 @@ namespace GameServer
 				catch (Refusal refusal)
 				{
 					Console.WriteLine("GameServer: refused " + request.Path + ": " + refusal.Message);
-					body = new JObject { ["meta"] = new JObject { ["errcode"] = refusal.Code, ["message"] = refusal.Message } };
+					body = new JObject { ["meta"] = new JObject { ["errcode"] = refusal.Code, ["message"] = refusal.Message }, ["error"] = new JObject { ["message"] = refusal.Message } };
 				}
 			}
 			var bytes = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));

@@ -1,0 +1,94 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using App;
+using App.Model.Chat;
+using App.Util;
+using PhotonClient;
+using Sollevik;
+using Sy;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Photon
+{
+	/// <summary>ChatManager as the game starts it (AppInitialize: friends, channel list, SubscribeChannels)
+	/// over the chat SDK and the Photon Chat stand-in, with the stand-in server behind both.</summary>
+	[Collection("Engine")]
+	public class ChatManagerTest : IDisposable
+	{
+		readonly GameServer.Server server;
+
+		public ChatManagerTest()
+		{
+			string root = AppContext.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			Engine.Reset();
+			Engine.DataPath = Path.Combine(root, "src", "Assets");
+			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "photon-test-" + Guid.NewGuid().ToString("N"));
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			server = GameServer.Server.Start(port);
+			SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
+			SdkConfig.Config.Domain = "127.0.0.1:" + port;
+			Service.GetService<IAuthorizationService>().AuthorizeWithDevice("ja", session => { }, null, null);
+		}
+
+		public void Dispose()
+		{
+			SyPlayerPrefs.SetString("DomainApp", null);
+			server.Stop();
+			if (Directory.Exists(Engine.PersistentDataPath)) Directory.Delete(Engine.PersistentDataPath, true);
+		}
+
+		static void Run(IEnumerator routine)
+		{
+			bool done = false;
+			IEnumerator Wrap()
+			{
+				yield return CoroutineWrapper.BeginCoroutine(routine);
+				done = true;
+			}
+			CoroutineWrapper.BeginCoroutine(Wrap());
+			Assert.True(Engine.RunUntil(() => done, 20f));
+		}
+
+		[Fact]
+		public void PublishedMessageComesBackToTheChatScreensAndAPrivateOneReachesTheNamedUser()
+		{
+			Run(Global.UserService.RequestOwnUser(false));
+			Run(Global.FriendService.RequestFriendAllList(true));
+			Run(Global.ChatService.RequestChatList(true));
+			var chat = ChatManager.Instance;
+			bool initialized = false;
+			chat.OnInitialized += () => initialized = true;
+			Global.SubscribeChannels();
+			Assert.True(Engine.RunUntil(() => initialized && chat.LoadedHistory, 10f));
+
+			var published = new List<ChannelMessage>();
+			chat.OnPublishedChannel += (channel, message) => published.Add(message);
+			var open = chat.ChatInChannelType[ChannelType.open].Keys.Single();
+			var me = Global.UserService.OwnUser;
+			var sender = new Sender { cid = me.cid, name = me.nickname };
+			chat.Publish(open.id, new ChannelMessage(open) { command = ChannelMessageCommand.P, text = "hello", ut = ChatManager.CurrentUnixTime(), sender = sender }, false);
+			Assert.True(Engine.RunUntil(() => published.Count > 0, 10f));
+			Assert.Equal("hello", published[0].text);
+			Assert.Equal(me.cid, published[0].sender.cid);
+			Assert.Same(open, published[0].channel);
+			Assert.Contains(published[0], chat.ChatInChannelType[ChannelType.open][open]);
+
+			var invites = new List<ChannelMessage>();
+			chat.OnInviteChannel += invites.Add;
+			chat.SendPrivateMessage(Service.GetService<IPlatform>().GetGuid(), new ChannelMessage { command = ChannelMessageCommand.ChannelInvite, text = "join us", request_id = "7", sender = sender });
+			Assert.True(Engine.RunUntil(() => invites.Count > 0, 10f));
+			Assert.Equal("7", invites[0].request_id);
+			Assert.Equal(me.cid, invites[0].sender.cid);
+		}
+	}
+}

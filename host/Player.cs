@@ -19,10 +19,11 @@ namespace Host
 			Directory.CreateDirectory(run);
 			Engine.DataPath = assets;
 			Engine.PersistentDataPath = run;
+			if (Environment.GetEnvironmentVariable("HOSTDEBUG") != null) game.GetType("BattleServer.Shared.UnityWrap.DebugWrap").GetProperty("EnableLogLevel").SetValue(null, 0); //TEMP
 			Engine.RunInitializeOnLoadMethods();
 			Engine.RegisterScene("Top", () => Scene("Top", "App.Controller.TopController", "TopPanel", ("TopPanel", "App.Controller.TopPanelController")));
-			Engine.RegisterScene("Main", () => Scene("Main", "App.Controller.SceneController", "QuestTopPanel", null, ("QuestTopPanel", "App.Controller.QuestTopPanelController")));
-			Engine.RegisterScene("CharaMake", () => Scene("CharaMake", "App.Controller.SceneController", "CharaMakeTopPanel", null, ("CharaMakeTopPanel", "App.Controller.CharaMakeTopPanelController")));
+			Engine.RegisterScene("Main", () => Scene("Main", "App.Controller.SceneController", "QuestTopPanel", null, ("QuestTopPanel", "App.Controller.Quest.QuestTopPanelController")));
+			Engine.RegisterScene("CharaMake", () => Scene("CharaMake", "App.Controller.SceneController", "CharaMakeTopPanel", null, ("CharaMakeTopPanel", "App.Controller.CharaMake.CharaMakeTopPanelController")));
 			Engine.LoadSceneNow("Top");
 		}
 
@@ -42,16 +43,16 @@ namespace Host
 
 		static GameObject Panel(string name, string type, Transform parent)
 		{
-			var go = new GameObject(name);
-			go.SetActive(false);
+			var go = parent == null ? Engine.Prefab(name) : new GameObject(name);
+			if (parent != null) go.SetActive(false);
 			go.transform.parent = parent;
 			go.AddComponent(game.GetType("App.View.Animation.PanelAnimation", true));
-			Fill(go.AddComponent(game.GetType(type, true)), 0);
+			Fill(go.AddComponent(game.GetType(type, true)), 0, parent == null);
 			return go;
 		}
 
 		/// <summary>Gives each empty serialized field what the engine's serializer would: a child with the component, empty lists.</summary>
-		static void Fill(object target, int depth)
+		static void Fill(object target, int depth, bool asset = false)
 		{
 			for (Type t = target.GetType(); t != null && t.Assembly != typeof(MonoBehaviour).Assembly; t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -63,12 +64,12 @@ namespace Host
 					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
 					else if (target is Component c && depth < 2 && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract))
 					{
-						var go = new GameObject(f.Name);
+						var go = asset ? Engine.Prefab(f.Name) : new GameObject(f.Name);
 						go.transform.parent = c.transform;
 						if (ft == typeof(GameObject)) { f.SetValue(target, go); continue; }
 						Component added = go.AddComponent(ft);
 						f.SetValue(target, added);
-						Fill(added, depth + 1);
+						Fill(added, depth + 1, asset);
 					}
 				}
 		}

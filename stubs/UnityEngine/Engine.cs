@@ -5,6 +5,8 @@
 //   Engine.PersistentDataPath = ".../save";          // Application.persistentDataPath; PlayerPrefs.json is kept there
 //   Engine.RegisterScene("Top", () => { ... });      // a scene: an action that builds its root GameObjects;
 //                                                    // the first registered scene has build index 0, and so on
+//   Engine.Prefab("Panel");                          // a prefab asset built by the host: in no scene, no Awake until
+//                                                    // Instantiate copies it
 //   Engine.RunInitializeOnLoadMethods();             // calls every [RuntimeInitializeOnLoadMethod] in loaded assemblies
 //   SceneManager.LoadScene("Top");                   // (or Engine.LoadSceneNow("Top") to load at once)
 //   Engine.Frame(1f / 30f);                          // one frame: Start, FixedUpdate, Update, coroutines, LateUpdate,
@@ -36,6 +38,9 @@ namespace UnityEngine
 		public static string DataPath { get { return dataPath; } set { dataPath = value; Resources.ClearCache(); } }
 		/// <summary>Application.persistentDataPath: PlayerPrefs are kept in PlayerPrefs.json there.</summary>
 		public static string PersistentDataPath { get { return persistentDataPath; } set { persistentDataPath = value; PlayerPrefs.Reload(); } }
+
+		/// <summary>A new prefab asset: in no scene, its components wake only in the copies Instantiate makes.</summary>
+		public static GameObject Prefab(string name) { return new GameObject(name, true); }
 
 		/// <summary>True once the game has called Application.Quit: the host stops its frame loop.</summary>
 		public static bool QuitRequested { get; set; }

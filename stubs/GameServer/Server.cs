@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -184,6 +185,7 @@ namespace GameServer
 					lock (gate)
 					{
 						body = handler(request) ?? new JObject();
+						Progress(body, context.Request.Headers["Progress-Ids"]);
 					}
 				}
 				catch (Refusal refusal)
@@ -198,6 +200,27 @@ namespace GameServer
 			context.Response.ContentLength64 = bytes.Length;
 			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 			context.Response.Close();
+		}
+
+		/// <summary>
+		/// The player's unfinished tutorial steps (player.progress_ids, a new player's) go out in
+		/// meta.progress_ids; those the client reports done in its Progress-Ids header are dropped.
+		/// </summary>
+		void Progress(JToken body, string done)
+		{
+			var ids = Player["progress_ids"] as JArray;
+			if (ids == null || !(body is JObject))
+			{
+				return;
+			}
+			foreach (var id in (done ?? string.Empty).Split(','))
+			{
+				ids.Where(t => (string)t == id.Trim()).ToList().ForEach(t => t.Remove());
+			}
+			if (ids.Count > 0)
+			{
+				body["meta"] = new JObject { ["progress_ids"] = new JArray(ids.Select(t => (string)t)) };
+			}
 		}
 
 		static Request Read(HttpListenerRequest http)

@@ -64,8 +64,8 @@ namespace GameServer
 	}
 
 	/// <summary>
-	/// A refusal: answered with 200 and meta.errcode/meta.message, which the client reads as an
-	/// error.
+	/// A refusal: answered with 200, meta.errcode/meta.message, which the client reads as an
+	/// error, and the error whose message its error dialog shows.
 	/// </summary>
 	public class Refusal : Exception
 	{
@@ -161,7 +161,10 @@ namespace GameServer
 				}
 				catch (Exception e)
 				{
+					// A fault in a handler answers 500, so the client is not left waiting.
 					Console.Error.WriteLine("GameServer: " + e);
+					context.Response.StatusCode = 500;
+					context.Response.Close();
 				}
 			}
 		}
@@ -191,7 +194,7 @@ namespace GameServer
 				catch (Refusal refusal)
 				{
 					Console.WriteLine("GameServer: refused " + request.Path + ": " + refusal.Message);
-					body = new JObject { ["meta"] = new JObject { ["errcode"] = refusal.Code, ["message"] = refusal.Message } };
+					body = new JObject { ["meta"] = new JObject { ["errcode"] = refusal.Code, ["message"] = refusal.Message }, ["error"] = new JObject { ["message"] = refusal.Message } };
 				}
 			}
 			var bytes = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));

@@ -5,7 +5,6 @@ using App;
 using App.Model.Master;
 using App.Service;
 using App.Util;
-using App.View.Scenario;
 using App.View.Tutorial;
 using BattleServer.Shared.Logic;
 using Newtonsoft.Json.Linq;
@@ -63,6 +62,9 @@ namespace Game.Tests.Scenario
 				Assert.True(HttpProgress.IsCompletedProgress(HttpProgress.ProgressName.PLAYER_CREATE));
 				Assert.True(manager.IsCharaMaked);
 				Assert.False(manager.IsTutorialRunning);
+				// The next request reports the step done, and the server lists it no more.
+				Run(Global.UserService.RequestOwnUser(false));
+				Assert.True(manager.IsCharaMaked);
 			}
 			finally
 			{

@@ -86,7 +86,7 @@ namespace PhotonClient
 			msg.roomId = _property.roomId;
 			var bytes = BattleServer.Shared.Packer.PackerManager.Pack(msg);
 			// Delivered to every client in the room through the server, including this one.
-			RPC("Send", bytes);
+			RPC("OnReceive", bytes);
 		}
 
 		public void JoinRoom(BattleServer.Shared.Message.JoinRoomProperty property)

@@ -3,7 +3,6 @@
 // frames, in the order it was queued.
 using System;
 using System.Collections.Concurrent;
-using System.Threading;
 using UnityEngine;
 
 namespace U3D.Threading.Tasks
@@ -21,15 +20,14 @@ namespace U3D.Threading.Tasks
 
 		public static void RunInMainThread(Action action)
 		{
-			EnsureRunner();
 			mainThreadQueue.Enqueue(action);
 		}
 
 		static void EnsureRunner()
 		{
-			// The runner is an engine object, so it is made on the main thread only (the first
-			// Run comes from there).
-			if (runner == null && !Thread.CurrentThread.IsThreadPoolThread)
+			// The runner is an engine object, so it is made on the main thread only: by Run, which is
+			// called from there (RunInMainThread is called from the workers).
+			if (runner == null)
 			{
 				var go = new GameObject("U3D.Threading.Tasks");
 				UnityEngine.Object.DontDestroyOnLoad(go);

@@ -10,7 +10,15 @@ namespace GameServer
 		void AddSocialRoutes()
 		{
 			Route("/channel/list", request => new JObject { ["channels"] = data["channels"].DeepClone(), ["group_max_num"] = data["group_max_num"], ["open_max_id"] = data["open_max_id"] });
-			Route("/channel/switch", request => new JObject { ["channel_id"] = request.Int("open_id") });
+			// The player's open channel becomes the one asked for.
+			Route("/channel/switch", request =>
+			{
+				foreach (var channel in Section("channels"))
+				{
+					if ((string)channel["type"] == "open") channel["id"] = channel["name"] = "open_" + request.Int("open_id");
+				}
+				return new JObject { ["channel_id"] = request.Int("open_id") };
+			});
 			Route("/channel/subscribe", request => new JObject { ["channel_id"] = request.Int("request_id") });
 			Route("/channel/unsubscribe", request =>
 			{

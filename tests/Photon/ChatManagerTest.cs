@@ -59,8 +59,8 @@ namespace Game.Tests.Photon
 			Assert.True(Engine.RunUntil(() => done, 20f));
 		}
 
-		[Fact]
-		public void PublishedMessageComesBackToTheChatScreensAndAPrivateOneReachesTheNamedUser()
+		/// <summary>The chat's start as AppInitialize makes it, up to the channels subscribed.</summary>
+		static ChatManager StartChat()
 		{
 			Run(Global.UserService.RequestOwnUser(false));
 			Run(Global.FriendService.RequestFriendAllList(true));
@@ -70,13 +70,25 @@ namespace Game.Tests.Photon
 			chat.OnInitialized += () => initialized = true;
 			Global.SubscribeChannels();
 			Assert.True(Engine.RunUntil(() => initialized && chat.LoadedHistory, 10f));
+			return chat;
+		}
 
+		static ChannelMessage Said(Channel channel, string text)
+		{
+			var me = Global.UserService.OwnUser;
+			return new ChannelMessage(channel) { command = ChannelMessageCommand.P, text = text, ut = ChatManager.CurrentUnixTime(), sender = new Sender { cid = me.cid, name = me.nickname } };
+		}
+
+		[Fact]
+		public void PublishedMessageComesBackToTheChatScreensAndAPrivateOneReachesTheNamedUser()
+		{
+			var chat = StartChat();
 			var published = new List<ChannelMessage>();
 			chat.OnPublishedChannel += (channel, message) => published.Add(message);
 			var open = chat.ChatInChannelType[ChannelType.open].Keys.Single();
 			var me = Global.UserService.OwnUser;
 			var sender = new Sender { cid = me.cid, name = me.nickname };
-			chat.Publish(open.id, new ChannelMessage(open) { command = ChannelMessageCommand.P, text = "hello", ut = ChatManager.CurrentUnixTime(), sender = sender }, false);
+			chat.Publish(open.id, Said(open, "hello"), false);
 			Assert.True(Engine.RunUntil(() => published.Count > 0, 10f));
 			Assert.Equal("hello", published[0].text);
 			Assert.Equal(me.cid, published[0].sender.cid);
@@ -89,6 +101,29 @@ namespace Game.Tests.Photon
 			Assert.True(Engine.RunUntil(() => invites.Count > 0, 10f));
 			Assert.Equal("7", invites[0].request_id);
 			Assert.Equal(me.cid, invites[0].sender.cid);
+		}
+
+		/// <summary>OpenChatTabController's switch (SwitchOpenChatChannel, then UpdateChannelList) while
+		/// connected: the old open channel is left, the new one subscribed at once.</summary>
+		[Fact]
+		public void SwitchingTheOpenChannelHearsOnlyTheNewOne()
+		{
+			var chat = StartChat();
+			var old = chat.ChatInChannelType[ChannelType.open].Keys.Single();
+			Run(Global.ChatService.SwitchOpenChatChannel(2));
+			Run(Global.UpdateChannelList(true));
+			Assert.False(chat.LoadedHistory);
+			Assert.True(Engine.RunUntil(() => chat.LoadedHistory, 5f));
+			var open = chat.ChatInChannelType[ChannelType.open].Keys.Single();
+			Assert.Equal("open_2", open.id);
+			Assert.Equal("invite_2", chat.ChatInChannelType[ChannelType.invite].Keys.Single().id);
+
+			var heard = new List<string>();
+			chat.OnPublishedChannel += (channel, message) => heard.Add(channel.id + ":" + message.text);
+			chat.Publish(old.id, Said(old, "old"), false);
+			chat.Publish(open.id, Said(open, "new"), false);
+			Assert.True(Engine.RunUntil(() => heard.Count > 0, 5f));
+			Assert.Equal(new[] { "open_2:new" }, heard);
 		}
 	}
 }

@@ -66,5 +66,30 @@ namespace Game.Tests.Photon
 				SyPlayerPrefs.SetString("BattleServer", null);
 			}
 		}
+
+		/// <summary>A dropped connection (as the debug menu's DebugGUIItem_User makes one) reaches the game
+		/// as Room.OnDisconnect, and the quest screens' Room.Reconnect connects and joins the room again.</summary>
+		[Fact]
+		public void DroppedConnectionReachesTheGameAndReconnectJoinsAgain()
+		{
+			Engine.Reset();
+			var room = new Room(new GameObject("NetworkServer").AddComponent<PhotonClient.PhotonNetworkManager>());
+			int connects = 0;
+			bool? timeout = null;
+			room.OnConnect = () => connects++;
+			room.OnDisconnect = t => timeout = t;
+			CoroutineWrapper.BeginCoroutine(room.Connect(7, 1001, "room-7", QuestMode.closed, 3, 4));
+			Assert.True(Engine.RunUntil(() => room.InRoom, 5f));
+
+			PhotonNetwork.networkingPeer.OnStatusChanged(ExitGames.Client.Photon.StatusCode.ExceptionOnReceive);
+			Assert.True(Engine.RunUntil(() => timeout != null, 5f));
+			Assert.False(timeout.Value);
+			Assert.False(room.IsConnected);
+
+			CoroutineWrapper.BeginCoroutine(room.Reconnect());
+			Assert.True(Engine.RunUntil(() => room.InRoom && connects == 2, 5f));
+			CoroutineWrapper.BeginCoroutine(room.Disconnect());
+			Assert.True(Engine.RunUntil(() => !room.IsConnected, 5f));
+		}
 	}
 }

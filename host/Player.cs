@@ -19,7 +19,6 @@ namespace Host
 			Directory.CreateDirectory(run);
 			Engine.DataPath = assets;
 			Engine.PersistentDataPath = run;
-			if (Environment.GetEnvironmentVariable("HOSTDEBUG") != null) game.GetType("BattleServer.Shared.UnityWrap.DebugWrap").GetProperty("EnableLogLevel").SetValue(null, 0); //TEMP
 			Engine.RunInitializeOnLoadMethods();
 			Engine.RegisterScene("Top", () => Scene("Top", "App.Controller.TopController", "TopPanel", ("TopPanel", "App.Controller.TopPanelController")));
 			Engine.RegisterScene("Main", () => Scene("Main", "App.Controller.SceneController", "QuestTopPanel", null, ("QuestTopPanel", "App.Controller.Quest.QuestTopPanelController")));

@@ -61,10 +61,10 @@ namespace UnityEngine
 		/// <summary>Loads a registered scene at once (SceneManager.LoadScene waits for the end of the frame).</summary>
 		public static void LoadSceneNow(string name) { SceneManager.LoadNow(name); }
 
-		/// <summary>Calls every static method marked [RuntimeInitializeOnLoadMethod] in the loaded assemblies.</summary>
+		/// <summary>Calls every static method marked [RuntimeInitializeOnLoadMethod] in the loaded script assemblies (those built on UnityEngine).</summary>
 		public static void RunInitializeOnLoadMethods()
 		{
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "UnityEngine")))
 				foreach (Type t in SafeTypes(a))
 					foreach (MethodInfo m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 						if (m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute), false) && m.GetParameters().Length == 0) Invoke(m, null, null);

@@ -21,8 +21,12 @@ namespace Host
 			Engine.PersistentDataPath = run;
 			Engine.RunInitializeOnLoadMethods();
 			Engine.RegisterScene("Top", () => Scene("Top", "App.Controller.TopController", "TopPanel", ("TopPanel", "App.Controller.TopPanelController")));
-			Engine.RegisterScene("Main", () => Scene("Main", "App.Controller.SceneController", "QuestTopPanel", null, ("QuestTopPanel", "App.Controller.Quest.QuestTopPanelController")));
-			Engine.RegisterScene("CharaMake", () => Scene("CharaMake", "App.Controller.SceneController", "CharaMakeTopPanel", null, ("CharaMakeTopPanel", "App.Controller.CharaMake.CharaMakeTopPanelController")));
+			foreach (var (scene, panel, type) in new[] {
+				("Main", "QuestTopPanel", "Quest.QuestTopPanelController"), ("CharaMake", "CharaMakeTopPanel", "CharaMake.CharaMakeTopPanelController"),
+				("Event", "EventPanel", "Event.EventController"), ("Gacha", "GachaTopPanel", "Gacha.GachaTopPanelController"),
+				("QuestLobby", "QuestLobbyPanel", "Quest.QuestLobbyPanelController"), ("QuestProcess", "QuestProcessPanel", "Quest.QuestProcessController"),
+				("GuildEvent", "GuildEventTopPanel", "Guild.GuildEventTopPanelController"), ("Labyrinth", "LabyrinthTopPanel", "Quest.LabyrinthTopPanelController") })
+				Engine.RegisterScene(scene, () => Scene(scene, "App.Controller.SceneController", panel, null, (panel, "App.Controller." + type)));
 			Engine.LoadSceneNow("Top");
 		}
 

@@ -115,7 +115,8 @@ namespace JsonFx
 		{
 			var property = base.CreateProperty(member, memberSerialization);
 			property.PropertyName = JsonNameAttribute.GetJsonName(member) ?? member.Name;
-			property.Ignored = JsonIgnoreAttribute.IsJsonIgnore(member);
+			// The engine's math types (Vector3, Color ...) are their fields; normalized and the like are not data.
+			property.Ignored = JsonIgnoreAttribute.IsJsonIgnore(member) || member is PropertyInfo && member.DeclaringType.IsValueType && member.DeclaringType.Namespace == "UnityEngine";
 			if (!property.Writable)
 			{
 				// A read-only member is written out but never read into (its getter is not called).

@@ -13,10 +13,12 @@ namespace U3D.Threading.Tasks
 		static readonly ConcurrentQueue<Action> mainThreadQueue = new ConcurrentQueue<Action>();
 		static MainThreadRunner runner;
 
+		[ThreadStatic] static bool inRun;
+
 		public static void Run(Action action)
 		{
 			EnsureRunner();
-			System.Threading.Tasks.Task.Run(action);
+			System.Threading.Tasks.Task.Run(() => { inRun = true; try { action(); } finally { inRun = false; } });
 		}
 
 		public static void RunInMainThread(Action action)
@@ -28,8 +30,8 @@ namespace U3D.Threading.Tasks
 		static void EnsureRunner()
 		{
 			// The runner is an engine object, so it is made on the main thread only (the first
-			// Run comes from there).
-			if (runner == null && !Thread.CurrentThread.IsThreadPoolThread)
+			// Run comes from there), never in Run's work.
+			if (runner == null && !inRun)
 			{
 				var go = new GameObject("U3D.Threading.Tasks");
 				UnityEngine.Object.DontDestroyOnLoad(go);

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -63,8 +64,8 @@ namespace GameServer
 	}
 
 	/// <summary>
-	/// A refusal: answered with 200 and meta.errcode/meta.message, which the client reads as an
-	/// error.
+	/// A refusal: answered with 200, meta.errcode/meta.message, which the client reads as an
+	/// error, and the error whose message its error dialog shows.
 	/// </summary>
 	public class Refusal : Exception
 	{
@@ -160,7 +161,10 @@ namespace GameServer
 				}
 				catch (Exception e)
 				{
+					// A fault in a handler answers 500, so the client is not left waiting.
 					Console.Error.WriteLine("GameServer: " + e);
+					context.Response.StatusCode = 500;
+					context.Response.Close();
 				}
 			}
 		}
@@ -184,12 +188,13 @@ namespace GameServer
 					lock (gate)
 					{
 						body = handler(request) ?? new JObject();
+						Progress(body, context.Request.Headers["Progress-Ids"]);
 					}
 				}
 				catch (Refusal refusal)
 				{
 					Console.WriteLine("GameServer: refused " + request.Path + ": " + refusal.Message);
-					body = new JObject { ["meta"] = new JObject { ["errcode"] = refusal.Code, ["message"] = refusal.Message } };
+					body = new JObject { ["meta"] = new JObject { ["errcode"] = refusal.Code, ["message"] = refusal.Message }, ["error"] = new JObject { ["message"] = refusal.Message } };
 				}
 			}
 			var bytes = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
@@ -198,6 +203,27 @@ namespace GameServer
 			context.Response.ContentLength64 = bytes.Length;
 			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 			context.Response.Close();
+		}
+
+		/// <summary>
+		/// The player's unfinished tutorial steps (player.progress_ids, a new player's) go out in
+		/// meta.progress_ids; those the client reports done in its Progress-Ids header are dropped.
+		/// </summary>
+		void Progress(JToken body, string done)
+		{
+			var ids = Player["progress_ids"] as JArray;
+			if (ids == null || !(body is JObject))
+			{
+				return;
+			}
+			foreach (var id in (done ?? string.Empty).Split(','))
+			{
+				ids.Where(t => (string)t == id.Trim()).ToList().ForEach(t => t.Remove());
+			}
+			if (ids.Count > 0)
+			{
+				body["meta"] = new JObject { ["progress_ids"] = new JArray(ids.Select(t => (string)t)) };
+			}
 		}
 
 		static Request Read(HttpListenerRequest http)

@@ -3,7 +3,6 @@
 // frames, in the order it was queued.
 using System;
 using System.Collections.Concurrent;
-using System.Threading;
 using UnityEngine;
 
 namespace U3D.Threading.Tasks
@@ -13,25 +12,22 @@ namespace U3D.Threading.Tasks
 		static readonly ConcurrentQueue<Action> mainThreadQueue = new ConcurrentQueue<Action>();
 		static MainThreadRunner runner;
 
-		[ThreadStatic] static bool inRun;
-
 		public static void Run(Action action)
 		{
 			EnsureRunner();
-			System.Threading.Tasks.Task.Run(() => { inRun = true; try { action(); } finally { inRun = false; } });
+			System.Threading.Tasks.Task.Run(action);
 		}
 
 		public static void RunInMainThread(Action action)
 		{
-			EnsureRunner();
 			mainThreadQueue.Enqueue(action);
 		}
 
 		static void EnsureRunner()
 		{
-			// The runner is an engine object, so it is made on the main thread only (the first
-			// Run comes from there), never in Run's work.
-			if (runner == null && !inRun)
+			// The runner is an engine object, so it is made on the main thread only: by Run, which is
+			// called from there (RunInMainThread is called from the workers).
+			if (runner == null)
 			{
 				var go = new GameObject("U3D.Threading.Tasks");
 				UnityEngine.Object.DontDestroyOnLoad(go);

@@ -5,6 +5,8 @@
 //   Engine.PersistentDataPath = ".../save";          // Application.persistentDataPath; PlayerPrefs.json is kept there
 //   Engine.RegisterScene("Top", () => { ... });      // a scene: an action that builds its root GameObjects;
 //                                                    // the first registered scene has build index 0, and so on
+//   Engine.Prefab("Panel");                          // a prefab asset built by the host: in no scene, no Awake until
+//                                                    // Instantiate copies it
 //   Engine.RunInitializeOnLoadMethods();             // calls every [RuntimeInitializeOnLoadMethod] in loaded assemblies
 //   SceneManager.LoadScene("Top");                   // (or Engine.LoadSceneNow("Top") to load at once)
 //   Engine.Frame(1f / 30f);                          // one frame: Start, FixedUpdate, Update, coroutines, LateUpdate,
@@ -37,6 +39,9 @@ namespace UnityEngine
 		/// <summary>Application.persistentDataPath: PlayerPrefs are kept in PlayerPrefs.json there.</summary>
 		public static string PersistentDataPath { get { return persistentDataPath; } set { persistentDataPath = value; PlayerPrefs.Reload(); } }
 
+		/// <summary>A new prefab asset: in no scene, its components wake only in the copies Instantiate makes.</summary>
+		public static GameObject Prefab(string name) { return new GameObject(name, true); }
+
 		/// <summary>True once the game has called Application.Quit: the host stops its frame loop.</summary>
 		public static bool QuitRequested { get; set; }
 		/// <summary>The URLs the game handed to Application.OpenURL, in order (nothing is opened here).</summary>
@@ -56,10 +61,10 @@ namespace UnityEngine
 		/// <summary>Loads a registered scene at once (SceneManager.LoadScene waits for the end of the frame).</summary>
 		public static void LoadSceneNow(string name) { SceneManager.LoadNow(name); }
 
-		/// <summary>Calls every static method marked [RuntimeInitializeOnLoadMethod] in the loaded assemblies.</summary>
+		/// <summary>Calls every static method marked [RuntimeInitializeOnLoadMethod] in the loaded script assemblies (those built on UnityEngine).</summary>
 		public static void RunInitializeOnLoadMethods()
 		{
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "UnityEngine")))
 				foreach (Type t in SafeTypes(a))
 					foreach (MethodInfo m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 						if (m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute), false) && m.GetParameters().Length == 0) Invoke(m, null, null);

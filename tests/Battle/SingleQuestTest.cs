@@ -59,6 +59,9 @@ namespace Game.Tests.Battle
 				var user = Global.UserService.OwnUser;
 				int expBefore = user.CurrentJob.exp;
 
+				// A seeded random source, so the run repeats.
+				var seeded = new System.Random(14);
+				BattleServer.Shared.Util.Random.SetMock(new BattleServer.Shared.Util.MockRandom { NextDoubleFunc = seeded.NextDouble, NextFunc = seeded.Next });
 				var room = Room.Instance;
 				var errors = new List<ErrorType>();
 				var waveResults = new List<int>();
@@ -111,6 +114,7 @@ namespace Game.Tests.Battle
 			}
 			finally
 			{
+				BattleServer.Shared.Util.Random.SetMock(null);
 				SyPlayerPrefs.SetString("DomainApp", null);
 				server.Stop();
 			}

@@ -38,6 +38,7 @@ namespace Game.Tests.Battle
 		const string IgnoreDefense = "{\"id\":1002,\"name\":\"pierce\",\"module\":[{\"target_type\":4,\"hp_damage\":{\"count\":1,\"ignore_def\":true}}]}";
 		const string Heal = "{\"id\":1003,\"name\":\"heal\",\"module\":[{\"target_type\":5,\"hp_heal\":{\"add\":50}}]}";
 		const string Revive = "{\"id\":1004,\"name\":\"revive\",\"module\":[{\"target_type\":5,\"hp_heal\":{\"add\":0,\"revive\":true}}]}";
+		const string FireHit = "{\"id\":1006,\"name\":\"fire\",\"module\":[{\"target_type\":4,\"element\":1,\"hp_damage\":{\"count\":1}}]}";
 		const string Smash = "{\"id\":1005,\"name\":\"smash\",\"module\":[{\"target_type\":4,\"hp_damage\":{\"count\":1,\"ignore_def\":true,\"mul\":5}}]}";
 
 		BattleCharacter attacker;
@@ -57,11 +58,11 @@ namespace Game.Tests.Battle
 			SkillModuleLogic.IsTutorialMode = false;
 			// Every hit lands unless the dodge rate ("dr") says otherwise.
 			var config = JsonReader.Deserialize<ClientConfig>("{\"wait\":{\"time\":1000,\"sub\":1,\"speed\":0},\"cm\":{\"cmd\":1,\"ai\":1},"
-				+ "\"cv\":{\"def\":1,\"crt\":2,\"heal\":1,\"dmg\":{\"player\":1,\"enemy\":1}},"
+				+ "\"cv\":{\"def\":1,\"crt\":2,\"heal\":1,\"dmg\":{\"player\":1,\"enemy\":1},\"element\":{\"player\":{\"min\":-2,\"max\":0.5},\"monster\":{\"min\":-2,\"max\":0.5}}},"
 				+ "\"ar\":{\"a\":0,\"n\":1,\"b\":1000},\"dr\":{\"a\":0,\"n\":1,\"b\":" + (dodge * 1000f) + "}}");
 			SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Reset(config);
 
-			var skills = new[] { Attack, IgnoreDefense, Heal, Revive, Smash }.Select(s => JsonReader.Deserialize<Skill>(s)).ToDictionary(s => s.id);
+			var skills = new[] { Attack, IgnoreDefense, Heal, Revive, Smash, FireHit }.Select(s => JsonReader.Deserialize<Skill>(s)).ToDictionary(s => s.id);
 			MasterCacher<SkillCacher, Skill>.Instance().Reset(skills);
 			var bases = new[] { JsonReader.Deserialize<MonsterBase>(AttackerBase), JsonReader.Deserialize<MonsterBase>(DefenderBase(defenderResistance)) };
 			var levels = new[]
@@ -140,6 +141,15 @@ namespace Game.Tests.Battle
 			var hit = Cast(attacker, 1001, defender).HpDamages.Single();
 			Assert.Equal(30, hit.Value);
 			Assert.Equal(0.5f, hit.WeakMagfication, 3);
+		}
+
+		[Fact]
+		public void ElementResistanceIsBoundedByTheConfiguredLimit()
+		{
+			// Fire resistance 0.9 would leave 6 of the 60; the config bounds it to 0.5.
+			Setup("\"fr\":{\"min\":0.9,\"max\":0.9}");
+			Rolls(0.5, 0.99);
+			Assert.Equal(30, Cast(attacker, 1006, defender).HpDamages.Single().Value);
 		}
 
 		[Fact]

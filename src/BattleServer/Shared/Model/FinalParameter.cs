@@ -385,8 +385,8 @@ namespace BattleServer.Shared.Model
 			}
 
 			var limit = IsPlayer ? conf.correctValue.elementResist.Monster : conf.correctValue.elementResist.Player;
-			Math.Max(limit.min, value);
-			Math.Min(limit.max, value);
+			value = Math.Max(limit.min, value);
+			value = Math.Min(limit.max, value);
 			return value;
 		}
 

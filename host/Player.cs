@@ -65,7 +65,7 @@ namespace Host
 					if (ft == typeof(string)) f.SetValue(target, "");
 					else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
 					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
-					else if (target is Component c && depth < 2 && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract))
+					else if (target is Component c && depth < 3 && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract))
 					{
 						var go = asset ? Engine.Prefab(f.Name) : new GameObject(f.Name);
 						go.transform.parent = c.transform;

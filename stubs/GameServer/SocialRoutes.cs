@@ -160,16 +160,27 @@ namespace GameServer
 			});
 			Func<Request, JToken> join = request =>
 			{
-				var guild = (JObject)Need(Section("guilds"), "id", request.Int("guild_id"), "guild").DeepClone();
+				var guild = Need(Section("guilds"), "id", request.Int("guild_id"), "guild");
 				((JArray)guild["member_cids"]).Add(Status["cid"]);
 				guild["member_count"] = ((JArray)guild["member_cids"]).Count;
-				data["guild"] = guild;
+				data["guild"] = guild.DeepClone();
 				return new JObject { ["guild"] = guild.DeepClone() };
 			};
 			Route("/guild/join", join);
 			Route("/guild/inviteaccept", join);
 			Func<Request, JToken> leave = request =>
 			{
+				// The player leaves the stored guild too; a dismissed guild goes from the list.
+				var left = Find(Section("guilds"), "id", (int)data["guild"]["id"]);
+				if (left != null)
+				{
+					((JArray)left["member_cids"]).Remove(((JArray)left["member_cids"]).FirstOrNull((int)Status["cid"]));
+					left["member_count"] = ((JArray)left["member_cids"]).Count;
+					if (request.Path == "/guild/dismiss")
+					{
+						left.Remove();
+					}
+				}
 				data["guild"] = new JObject { ["id"] = 0, ["sub_leader_cids"] = new JArray(), ["member_cids"] = new JArray() };
 				return new JObject { ["guild"] = data["guild"].DeepClone() };
 			};

@@ -1,0 +1,159 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using App;
+using App.Model.Chat;
+using App.Service;
+using App.Util;
+using Sollevik;
+using Sy;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Social
+{
+	/// <summary>
+	/// The social and option jobs as their controllers run them (the same service calls, then the
+	/// same refresh), on frames, against the stand-in server; each change is read back from the
+	/// server through a fresh request.
+	/// </summary>
+	[Collection("Engine")]
+	public class SocialTest : IDisposable
+	{
+		readonly GameServer.Server server;
+
+		public SocialTest()
+		{
+			string root = AppContext.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			Engine.Reset();
+			Engine.DataPath = Path.Combine(root, "src", "Assets");
+			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "social-test-" + Guid.NewGuid().ToString("N"));
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			server = GameServer.Server.Start(port);
+			SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
+			SdkConfig.Config.Domain = "127.0.0.1:" + port;
+			Service.GetService<IAuthorizationService>().AuthorizeWithDevice("ja", session => { }, null, null);
+			// What the start has loaded before any of these screens opens.
+			Run(Global.UserService.RequestOwnUser(false));
+			Run(Global.FriendService.RequestFriendAllList(false));
+			Run(Global.ChatService.RequestChatList(false));
+		}
+
+		public void Dispose()
+		{
+			SyPlayerPrefs.SetString("DomainApp", null);
+			server.Stop();
+			if (Directory.Exists(Engine.PersistentDataPath)) Directory.Delete(Engine.PersistentDataPath, true);
+		}
+
+		static void Run(IEnumerator routine)
+		{
+			bool done = false;
+			IEnumerator Wrap()
+			{
+				yield return CoroutineWrapper.BeginCoroutine(routine);
+				done = true;
+			}
+			CoroutineWrapper.BeginCoroutine(Wrap());
+			Assert.True(Engine.RunUntil(() => done, 20f));
+		}
+
+		/// <summary>Create (CreateGroupChatDialog), rename (ChangeGroupChatNameDialog), invite
+		/// (SelectGroupChatDialog) and delete a group chat.</summary>
+		[Fact]
+		public void GroupChatIsCreatedRenamedJoinedAndDeleted()
+		{
+			var chat = Global.ChatService;
+			Run(chat.RequestCreate("Party", ChannelType.group));
+			Run(Global.UpdateChannelList(true));
+			string id = chat.channel.id;
+			int.Parse(id);
+			var created = chat.GetChannelById(id);
+			Assert.Equal("Party", created.name);
+			Assert.Equal(ChannelType.group, created.type);
+			Assert.Equal(new[] { Global.UserService.OwnUser.cid }, created.cids);
+
+			Run(chat.RequestChange(id, "Raid"));
+			Run(Global.UpdateChannelList(true));
+			Assert.Equal("Raid", chat.GetChannelById(id).name);
+
+			Run(chat.RequestInvite(id, 1002));
+			Run(Global.UpdateChannelList(false));
+			Assert.Contains(1002, chat.GetChannelById(id).cids);
+
+			Run(chat.RequestDelete(id));
+			Run(Global.UpdateChannelList(true));
+			Assert.Null(chat.GetChannelById(id));
+		}
+
+		/// <summary>PlayerInfoDialog's friend button in each relation: accept a pending request,
+		/// then, from the friend tab, remove a friend and ask them again.</summary>
+		[Fact]
+		public void FriendRequestIsAcceptedRemovedAndSent()
+		{
+			var friends = Global.FriendService;
+			Assert.Equal(FriendService.FriendRelation.Pending, friends.GetFriendRelation(1003));
+			Run(friends.RequestFriendAccept(1003));
+			Assert.Null(FriendManager.GetFriendRequestError());
+			Run(Global.UpdateFriendList(false));
+			Assert.True(FriendManager.IsFriend(1003));
+			Assert.Equal(0, friends.news);
+
+			Run(friends.RequestFriendRemove(1002));
+			Run(Global.UpdateFriendList(false));
+			Assert.Equal(FriendService.FriendRelation.None, friends.GetFriendRelation(1002));
+
+			Assert.True(FriendManager.CheckRequesting());
+			Run(friends.RequestFriendRequest(1002));
+			Run(Global.UpdateFriendList(false));
+			Assert.Equal(FriendService.FriendRelation.Request, friends.GetFriendRelation(1002));
+			Assert.Equal(new[] { 1003 }, friends.responseFriendAllList.friends.Select(a => a.cid));
+		}
+
+		/// <summary>GuildTopDialog's join, then GuildOptionDialog's quit.</summary>
+		[Fact]
+		public void GuildIsJoinedAndLeft()
+		{
+			var guilds = Global.GuildService;
+			var user = Global.UserService;
+			Assert.Equal(0, user.OwnGuild.id);
+			Run(guilds.RequestJoin(1));
+			Run(guilds.RequestOtherGuild(1));
+			Assert.Equal(1, user.OwnGuild.id);
+			Assert.Contains(user.OwnUser.cid, user.OtherGuild.member_cids);
+			Assert.Equal(2, user.OtherGuild.member_count);
+			Run(Global.UpdateChannelList(true));
+
+			Run(guilds.RequestQuitGuild());
+			Run(user.RequestOwnUser(false));
+			Run(guilds.RequestOtherGuild(1));
+			Assert.Equal(0, user.OwnGuild.id);
+			Assert.DoesNotContain(user.OwnUser.cid, user.OtherGuild.member_cids);
+			Assert.Equal(1, user.OtherGuild.member_count);
+		}
+
+		/// <summary>OptionNoticeController: the push settings are read, one is turned off and set,
+		/// and read again.</summary>
+		[Fact]
+		public void PushOptionIsTurnedOff()
+		{
+			var options = Global.OptionService;
+			Run(options.RequestGetPushOptions());
+			var settings = options.Options;
+			Assert.Equal(1, settings.push_event);
+			settings.push_event = 0;
+			Run(options.RequestSetPushOptions(settings));
+			Run(options.RequestGetPushOptions());
+			Assert.NotSame(settings, options.Options);
+			Assert.Equal(0, options.Options.push_event);
+			Assert.Equal(1, options.Options.push_chest);
+		}
+	}
+}

@@ -58,7 +58,7 @@ namespace GameServer
 				}
 				return new JObject { ["list"] = list };
 			});
-			Route("/invitation/invite", request => new JObject { ["url"] = "http://127.0.0.1:" + Port + "/invite/" + Privacy["friend_invite_code"], ["store_url"] = "" });
+			Route("/invitation/invite", request => new JObject { ["message"] = data["invitation"]["sns_message"], ["url"] = "http://127.0.0.1:" + Port + "/invite/" + Privacy["friend_invite_code"], ["store_url"] = "" });
 			Route("/invitation/process", request =>
 			{
 				// The id is the inviting user's cid.

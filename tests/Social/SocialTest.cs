@@ -24,12 +24,20 @@ namespace Game.Tests.Social
 	public class SocialTest : IDisposable
 	{
 		readonly GameServer.Server server;
+		static readonly System.Collections.Generic.List<string> thrown = new System.Collections.Generic.List<string>();
+
+		static void Caught(string condition, string stackTrace, LogType type)
+		{
+			if (type == LogType.Exception) thrown.Add(condition);
+		}
 
 		public SocialTest()
 		{
 			string root = AppContext.BaseDirectory;
 			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
 			Engine.Reset();
+			thrown.Clear();
+			Application.logMessageReceived += Caught;
 			Engine.DataPath = Path.Combine(root, "src", "Assets");
 			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "social-test-" + Guid.NewGuid().ToString("N"));
 			var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -39,8 +47,11 @@ namespace Game.Tests.Social
 			server = GameServer.Server.Start(port);
 			SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
 			SdkConfig.Config.Domain = "127.0.0.1:" + port;
-			Service.GetService<IAuthorizationService>().AuthorizeWithDevice("ja", session => { }, null, null);
-			// What the start has loaded before any of these screens opens.
+			// What the start has done before any of these screens opens: sign-in, config, own user, lists.
+			Run(App.Service.SollevikBridge.AuthorizationService.RequestAutorizeWithDevice());
+			Run(MasterAssetService.Initialize());
+			Run(Global.MasterService.RequestConfig());
+			BattleServer.Shared.Logic.ConfigCacher.Instance().Reset(Global.MasterService.config);
 			Run(Global.UserService.RequestOwnUser(false));
 			Run(Global.FriendService.RequestFriendAllList(false));
 			Run(Global.ChatService.RequestChatList(false));
@@ -48,6 +59,7 @@ namespace Game.Tests.Social
 
 		public void Dispose()
 		{
+			Application.logMessageReceived -= Caught;
 			SyPlayerPrefs.SetString("DomainApp", null);
 			server.Stop();
 			if (Directory.Exists(Engine.PersistentDataPath)) Directory.Delete(Engine.PersistentDataPath, true);
@@ -63,6 +75,7 @@ namespace Game.Tests.Social
 			}
 			CoroutineWrapper.BeginCoroutine(Wrap());
 			Assert.True(Engine.RunUntil(() => done, 20f));
+			Assert.Empty(thrown);
 		}
 
 		/// <summary>Create (CreateGroupChatDialog), rename (ChangeGroupChatNameDialog), invite
@@ -154,6 +167,52 @@ namespace Game.Tests.Social
 			Assert.NotSame(settings, options.Options);
 			Assert.Equal(0, options.Options.push_event);
 			Assert.Equal(1, options.Options.push_chest);
+		}
+
+		/// <summary>BulletinBoardDialog's post on a stage board, a like from the message bubble, then
+		/// its delete.</summary>
+		[Fact]
+		public void BoardPostIsLikedAndDeleted()
+		{
+			var board = Global.BulletinBoardService;
+			Run(board.RequestDigest("stage", 1106108));
+			Assert.Empty(board.list);
+			Run(board.RequestPost("stage", 1106108, "Bring fire"));
+			var post = Assert.Single(board.list);
+			Assert.Equal("Bring fire", post.text);
+			Assert.Equal(Global.UserService.OwnUser.cid, post.sender.cid);
+
+			Run(board.RequestLike(post.id, post.type.ToString(), post.targetId));
+			Run(board.RequestDigest("stage", 1106108));
+			Assert.Equal(1, board.list[0].like_count);
+			Assert.True(board.list[0].like);
+
+			Run(board.RequestDelete(post.id, post.type.ToString(), post.targetId));
+			Run(board.RequestDigest("stage", 1106108));
+			Assert.Empty(board.list);
+		}
+
+		/// <summary>The friend-invite campaign: a friend comes in through an invite link
+		/// (QuestTopPanel's FriendInvitation), leaves the candidates for the invited list, and the SNS
+		/// tab shares the player's own link.</summary>
+		[Fact]
+		public void InvitedFriendMovesToTheInvitedList()
+		{
+			var invitation = Global.InvitationService;
+			Run(invitation.RequestCandidate());
+			Assert.Equal(new[] { 1002 }, invitation.candidates.Select(a => a.cid));
+			Run(invitation.RequestProcess("1002"));
+			Run(invitation.RequestList());
+			Run(invitation.RequestCandidate());
+			Assert.Equal(new[] { 1002 }, invitation.friends.Select(a => a.cid));
+			Assert.Empty(invitation.candidates);
+
+			// Kept inactive: its Start would run the app's start again.
+			var holder = new GameObject("FriendInviteSnsTab");
+			holder.SetActive(false);
+			var tab = holder.AddComponent<App.Controller.Friend.FriendInviteSnsTabController>();
+			Run(tab.InviteSnsFriend());
+			Assert.EndsWith("/invite/" + Global.UserService.OwnUser.privacyData.friend_invite_code, invitation.snsInvite.url);
 		}
 	}
 }

@@ -206,6 +206,7 @@ namespace GameServer
 					job["sp"] = 0;
 					job["jr"] = 0;
 					job["sl"] = new JArray();
+					job["learned"] = new JArray();
 					jobs.Add(job);
 				}
 				Status["job_id"] = jobId;
@@ -214,7 +215,13 @@ namespace GameServer
 			});
 			Route("/job/setcommand", request =>
 			{
-				CurrentJob()["command"] = JArray.Parse(request["command"] ?? "[]");
+				// The first array of ids goes in the job's command slots ("sl", 0 an empty slot).
+				var slots = new JArray();
+				foreach (var id in JArray.Parse(request["command"] ?? "[[]]")[0])
+				{
+					slots.Add(new JObject { ["id"] = id });
+				}
+				CurrentJob()["sl"] = slots;
 				return null;
 			});
 			Route("/skill/list", request => SkillList());
@@ -228,7 +235,7 @@ namespace GameServer
 					throw new Refusal(2, "not enough skill points");
 				}
 				job["sp"] = points - (int)skill["sp"];
-				var skills = (JArray)job["sl"];
+				var skills = (JArray)job["learned"];
 				if (Find(skills, "id", (int)skill["id"]) == null)
 				{
 					skills.Add(new JObject { ["id"] = skill["id"] });
@@ -240,7 +247,7 @@ namespace GameServer
 				var job = Need((JArray)Status["jobs"], "ji", request.Int("job_id"), "job");
 				UseItem(request.Int("item_id"), 1);
 				int points = (int)job["sp"];
-				var skills = (JArray)job["sl"];
+				var skills = (JArray)job["learned"];
 				for (int i = skills.Count - 1; i >= 0; i--)
 				{
 					var cost = Find(Section("skill_costs"), "id", (int)skills[i]["id"]);
@@ -396,7 +403,7 @@ namespace GameServer
 		JObject SkillList()
 		{
 			var active = new JArray();
-			foreach (var skill in (JArray)CurrentJob()["sl"])
+			foreach (var skill in (JArray)CurrentJob()["learned"])
 			{
 				active.Add(skill.DeepClone());
 			}

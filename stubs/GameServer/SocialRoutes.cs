@@ -156,7 +156,7 @@ namespace GameServer
 			Route("/guild/changename", request =>
 			{
 				data["guild"]["name"] = request["name"];
-				return new JObject { ["guild"] = data["guild"].DeepClone() };
+				return SavedGuild();
 			});
 			Func<Request, JToken> join = request =>
 			{
@@ -202,7 +202,7 @@ namespace GameServer
 				var members = (JArray)data["guild"]["member_cids"];
 				members.Add(request.Int("cid"));
 				data["guild"]["member_count"] = members.Count;
-				return new JObject { ["guild"] = data["guild"].DeepClone() };
+				return SavedGuild();
 			});
 			Route("/guild/mission", request => new JObject { ["mission"] = data["guild_missions"].DeepClone() });
 			Route("/guild/missionreward", request =>
@@ -223,12 +223,12 @@ namespace GameServer
 			Route("/guild/fire", request =>
 			{
 				((JArray)data["guild"]["member_cids"]).Remove(((JArray)data["guild"]["member_cids"]).FirstOrNull(request.Int("cid")));
-				return new JObject { ["guild"] = data["guild"].DeepClone() };
+				return SavedGuild();
 			});
 			Route("/guild/transfer", request =>
 			{
 				data["guild"]["leader_cid"] = request.Int("cid");
-				return new JObject { ["guild"] = data["guild"].DeepClone() };
+				return SavedGuild();
 			});
 			Route("/guild/subleader", request =>
 			{
@@ -238,7 +238,7 @@ namespace GameServer
 				{
 					subs.Add(request.Int("cid"));
 				}
-				return new JObject { ["guild"] = data["guild"].DeepClone() };
+				return SavedGuild();
 			});
 			Route("/sns/sharelist", request => data["sns"].DeepClone());
 			Route("/sns/sharereward", request =>
@@ -380,7 +380,16 @@ namespace GameServer
 				guild["characteristic"] = new JArray(request.Ints("characteristic"));
 				guild["recommend"] = request["recommend"] == "True" || request["recommend"] == "1";
 			}
-			return new JObject { ["guild"] = guild.DeepClone() };
+			return SavedGuild();
+		}
+
+		/// <summary>
+		/// The player's guild as answered, written back to its entry in the guild list as well.
+		/// </summary>
+		JObject SavedGuild()
+		{
+			Find(Section("guilds"), "id", (int)data["guild"]["id"])?.Replace(data["guild"].DeepClone());
+			return new JObject { ["guild"] = data["guild"].DeepClone() };
 		}
 
 		JArray GuildMembers(bool withStatus)

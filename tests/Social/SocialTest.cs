@@ -214,5 +214,48 @@ namespace Game.Tests.Social
 			Run(tab.InviteSnsFriend());
 			Assert.EndsWith("/invite/" + Global.UserService.OwnUser.privacyData.friend_invite_code, invitation.snsInvite.url);
 		}
+
+		/// <summary>The guild entrance's organise path: the creation condition, OrganizeDetailView's
+		/// create, then InitializeGuildInfoDialog's settings.</summary>
+		[Fact]
+		public void GuildIsFoundedForLupi()
+		{
+			var guilds = Global.GuildService;
+			var user = Global.UserService;
+			int lupi = user.OwnUser.privacyData.lupi;
+			Run(guilds.RequestCreateCondition());
+			Run(guilds.RequestCreate());
+			Run(user.RequestOwnUser(false));
+			Run(guilds.RequestInitializeGuild("Dawn", "We explore", "Onward", "1", "2", new[] { "1" }, new[] { "2", "3" }, "0", "True"));
+			var own = user.OwnGuild;
+			Assert.Equal("Dawn", own.name);
+			Assert.Equal(user.OwnUser.cid, own.leader_cid);
+			Assert.Equal(new[] { 2, 3 }, own.characteristic);
+
+			Run(user.RequestOwnUser(false));
+			Run(guilds.RequestNameSearch("Dawn"));
+			Assert.Equal(own.id, user.OwnGuild.id);
+			Assert.Equal(lupi - guilds.responseGuildCreateCondition.lupi, user.OwnUser.privacyData.lupi);
+			Assert.Equal(new[] { own.id }, guilds.responseGuildSearchList.Select(a => a.guild.id));
+		}
+
+		/// <summary>OptionPhrasesController's save (the edited phrases), then its reset.</summary>
+		[Fact]
+		public void ChatPhraseIsEditedAndReset()
+		{
+			var phrases = Global.PhraseService;
+			Run(phrases.RequestPhraseList());
+			var edited = phrases.phrases.Select(a => new App.Model.Phrase { phrase_id = a.phrase_id, content = a.content }).ToArray();
+			string first = edited[0].content;
+			edited[0].content = "Over here";
+			Run(phrases.RequestPhraseEdit(edited));
+			phrases.phrases = null;
+			Run(phrases.RequestPhraseList());
+			Assert.Equal("Over here", phrases.phrases[0].content);
+			Assert.Equal(edited[1].content, phrases.phrases[1].content);
+
+			Run(phrases.RequestPhraseReset());
+			Assert.Equal(first, phrases.phrases[0].content);
+		}
 	}
 }

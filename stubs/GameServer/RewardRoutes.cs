@@ -38,7 +38,7 @@ namespace GameServer
 				Player["arrival_counts"]["presents"] = presents.Count;
 				return Presents(results);
 			});
-			Route("/gacha/list", request => new JObject { ["gachas"] = data["gachas"].DeepClone() });
+			Route("/gacha/list", request => new JObject { ["gachas"] = Gachas() });
 			Route("/gacha/lot", request => Lot(request.Int("gacha_id"), request["pay_type"], request.Int("lot_count", 1)));
 			Stored("/gacha/exchangelist", "gacha_exchange");
 			Route("/gacha/exchange", request =>
@@ -87,7 +87,7 @@ namespace GameServer
 			{
 				string type = request["type"] ?? "chest";
 				var chest = Need(Section(type == "salary" ? "salary" : "chests"), "id", request.Int("id"), type);
-				if (type != "salary" && ((string)chest["status"] != "open" || string.CompareOrdinal((string)chest["end_date"], Now()) > 0))
+				if ((type != "salary" && (string)chest["status"] != "open") || string.CompareOrdinal((string)chest["end_date"], Now()) > 0)
 				{
 					throw new Refusal(4, "chest " + chest["id"] + " is still locked");
 				}
@@ -171,6 +171,31 @@ namespace GameServer
 				results.Add(content);
 			}
 			return new JObject { ["results"] = results };
+		}
+
+		/// <summary>
+		/// The gachas with each pay info's stock_amount: what the player holds of what it pays with.
+		/// </summary>
+		JArray Gachas()
+		{
+			var gachas = (JArray)data["gachas"].DeepClone();
+			foreach (JObject gacha in gachas)
+			{
+				var ticket = Find((JArray)Status["items"], "i", (int?)Find(Section("gacha_pools"), "gacha_id", (int)gacha["id"])?["ticket_item_id"] ?? 0);
+				foreach (JObject pay in (JArray)gacha["pay_infos"])
+				{
+					string type = (string)pay["type"];
+					if (type == "ticket")
+					{
+						pay["stock_amount"] = (int?)ticket?["q"] ?? 0;
+					}
+					else if (type == "orb" || type == "pay_orb")
+					{
+						pay["stock_amount"] = Privacy[type];
+					}
+				}
+			}
+			return gachas;
 		}
 
 		JObject OpenChest(string type, JObject chest)

@@ -33,9 +33,14 @@ namespace GameServer
 			Route("/artifact/enhance", request =>
 			{
 				var artifact = NeedArtifact(request.Int("id"));
-				int levels = request.Int("diff_level");
-				Spend("lupi", levels * (int)data["prices"]["enhance_lupi"]);
-				artifact["l"] = (int)artifact["l"] + levels;
+				// Each level gained costs that level's price (prices.enhance_lupi by level, from 1).
+				int level = (int)artifact["l"], lupi = 0;
+				for (int to = level + request.Int("diff_level"); level < to; level++)
+				{
+					lupi += (int)data["prices"]["enhance_lupi"][level];
+				}
+				Spend("lupi", lupi);
+				artifact["l"] = level;
 				Reequip(artifact);
 				return new JObject();
 			});
@@ -70,8 +75,11 @@ namespace GameServer
 			{
 				foreach (var id in request.Ints("ids"))
 				{
+					// The price of its level plus that of its master's rarity.
+					var artifact = NeedArtifact(id);
+					int lupi = (int)data["prices"]["artifact_sell_lupi"][(int)artifact["l"] - 1] + (int)data["prices"]["rarity_sell_lupi"][(int)data["artifact_rarities"][(string)artifact["a"]] - 1];
 					RemoveArtifact(id);
-					Add("lupi", (int)data["prices"]["artifact_sell_lupi"]);
+					Add("lupi", lupi);
 				}
 				return null;
 			});
@@ -180,7 +188,7 @@ namespace GameServer
 			Route("/items/sell", request =>
 			{
 				UseItem(request.Int("item_id"), request.Int("quantity"));
-				Add("lupi", request.Int("quantity") * (int)data["prices"]["item_sell_lupi"]);
+				Add("lupi", request.Int("quantity") * (int)data["prices"]["item_sell_lupi"][request["item_id"]]);
 				return null;
 			});
 			Route("/items/expand", request => Expand("max_item_num", request["type"]));

@@ -236,5 +236,52 @@ namespace Game.Tests.Build
 				Assert.Equal(item.quantity - 2, list.items.First(i => i.id == item.id).quantity);
 			}
 		}
+
+		/// <summary>
+		/// The lupi a dialog shows is the lupi the server takes or gives: the enhance cost
+		/// (Artifact.GetEnhanceLupi over the levels gained), the sale price (Artifact.GetSellLupi of
+		/// level and rarity), an item's lupi_sell times the quantity; short of lupi, the enhance
+		/// button's Lupi.Execute sends nothing.
+		/// </summary>
+		[Fact]
+		public void TheLupiTheDialogsShowIsWhatTheServerTakesOrGives()
+		{
+			using (var session = new Session())
+			{
+				session.Run(Global.ArtifactService.RequestList());
+				var artifact = Global.ArtifactService.artifacts.First(a => a.artifactId != Own.CurrentJob.equipment.mainweapon.artifactId);
+				int lupi = Own.lupi;
+				int cost = App.Model.Master.Artifact.GetEnhanceLupi(artifact.level + 1, artifact.level + 2);
+				session.Run(Global.ArtifactService.RequestEnhancement(artifact.artifactId, 2));
+				session.Run(Global.UserService.RequestOwnUser());
+				Assert.Equal(lupi - cost, Own.lupi);
+
+				session.Run(Global.ArtifactService.RequestList());
+				artifact = Global.ArtifactService.artifacts.First(a => a.artifactId == artifact.artifactId);
+				int price = App.Model.Master.Artifact.GetSellLupi(artifact.level, artifact.Master.rarity);
+				session.Run(Global.ArtifactService.RequestSell(artifact.artifactId));
+				session.Run(Global.UserService.RequestOwnUser());
+				Assert.Equal(lupi - cost + price, Own.lupi);
+
+				var items = new ItemService();
+				session.Run(items.RequestItemList());
+				var item = items.items.First(i => i.Master.lupi_sell > 0 && i.quantity > 1);
+				session.Run(items.SellItem(item.id, 2));
+				session.Run(Global.UserService.RequestOwnUser(true));
+				Assert.Equal(lupi - cost + price + 2 * item.Master.lupi_sell, Own.lupi);
+
+				bool sent = false;
+				IEnumerator Send()
+				{
+					sent = true;
+					yield break;
+				}
+				Lupi.Execute(Own.lupi, Send);
+				Assert.True(sent);
+				sent = false;
+				Lupi.Execute(Own.lupi + 1, Send);
+				Assert.False(sent);
+			}
+		}
 	}
 }

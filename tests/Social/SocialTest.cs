@@ -257,5 +257,47 @@ namespace Game.Tests.Social
 			Run(phrases.RequestPhraseReset());
 			Assert.Equal(first, phrases.phrases[0].content);
 		}
+
+		/// <summary>The checks before a request is sent: a friend request past the friend limit,
+		/// where requests already sent count, and a group chat name that is blank, broken, too long
+		/// for the config or holds surrogates.</summary>
+		[Fact]
+		public void FriendRequestsPastTheLimitAndBadGroupNamesAreRefused()
+		{
+			Run(Global.FriendService.RequestFriendRemove(1002));
+			Run(Global.FriendService.RequestFriendRequest(1002));
+			Global.UserService.OwnUser.status.max_friend_num = 1;
+			Assert.False(FriendManager.UpperLimitFriends());
+			Assert.False(FriendManager.CanRequesting());
+			Assert.False(FriendManager.CheckRequesting());
+			Global.UserService.OwnUser.status.max_friend_num = 2;
+			Assert.True(FriendManager.CheckRequesting());
+
+			string error;
+			Assert.True(Channel.ValidateChannelName("Party", out error));
+			Assert.False(Channel.ValidateChannelName("  ", out error));
+			Assert.Equal(Channel.CHANNELNAME_EMPTY_ERROR, error);
+			Assert.False(Channel.ValidateChannelName("a\nb", out error));
+			Assert.Equal(Channel.CHANNELNAME_HASNEWLINE_ERROR, error);
+			Assert.False(Channel.ValidateChannelName(new string('a', 17), out error));
+			Assert.Equal(Channel.CHANNELNAME_LENGTH_ERROR, error);
+			Assert.False(Channel.ValidateChannelName("a\ud83d\ude00", out error));
+			Assert.Equal(Channel.CHANNELNAME_SURROGATE_ERROR, error);
+		}
+
+		/// <summary>The chat's feed tab: a friend request's notice, read by its id as
+		/// FeedTabController's ReadFeed does, leaves the list.</summary>
+		[Fact]
+		public void ReadNoticeLeavesTheFeed()
+		{
+			var feeds = new FeedService();
+			Run(feeds.RequestFeeds());
+			var notice = Assert.Single(feeds.Notices);
+			Assert.Equal(App.Model.Information.FeedType.friend_request, notice.type);
+			Assert.Equal(1003, notice.sender.cid);
+			Run(feeds.RequestRead(new[] { notice.id }));
+			Run(feeds.RequestFeeds());
+			Assert.Empty(feeds.Notices);
+		}
 	}
 }

@@ -80,7 +80,9 @@ namespace GameServer
 			Route("/treasurebox/shorten", request =>
 			{
 				var chest = Need(Section("chests"), "id", request.Int("id"), "chest");
-				Spend("orb", (int)Need(Section("chest_kinds"), "chest_id", (int)chest["chest_id"], "chest kind")["shorten_orb"]);
+				// The time left (from now, or from the start if it is later) is priced in orbs.
+				var start = DateTime.Parse((string)chest["start_date"]);
+				Spend("orb", OrbsForMinutes((DateTime.Parse((string)chest["end_date"]) - (DateTime.Now > start ? DateTime.Now : start)).TotalMinutes));
 				return OpenChest("chest", chest);
 			});
 			Route("/treasurebox/receive", request =>
@@ -196,6 +198,16 @@ namespace GameServer
 				}
 			}
 			return gachas;
+		}
+
+		/// <summary>
+		/// The orbs that stand for a time, on the orb_price curve (the client's ClientConfig
+		/// convertToOrb.timeToOrb): gradient x minutes^degree + intercept, rounded up.
+		/// </summary>
+		int OrbsForMinutes(double minutes)
+		{
+			var curve = data["orb_price"];
+			return (int)Math.Ceiling((float)curve["gradient"] * Math.Pow(minutes, (float)curve["degree"]) + (float)curve["intercept"]);
 		}
 
 		JObject OpenChest(string type, JObject chest)

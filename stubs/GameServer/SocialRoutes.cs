@@ -255,9 +255,9 @@ namespace GameServer
 			});
 			Route("/shop/restore", request =>
 			{
-				// ap points come back for orbs; 0 fills AP up to its maximum.
-				Spend("orb", (int)data["prices"]["ap_orb"]);
+				// ap points come back for orbs, priced as the time they take to recover; 0 fills AP up to its maximum.
 				int points = request.Int("ap");
+				Spend("orb", OrbsForMinutes((int)data["orb_price"]["recover_ap_seconds"] / 60 * (points > 0 ? points : Math.Max(0, (int)Privacy["ap_max"] - (int)Privacy["ap"]))));
 				Privacy["ap"] = points > 0 ? (int)Privacy["ap"] + points : Math.Max((int)Privacy["ap"], (int)Privacy["ap_max"]);
 				return null;
 			});

@@ -122,13 +122,16 @@ namespace Game.Tests.Economy
 			Assert.Equal(Chest.ChestStatus.open, chest.status);
 			Assert.True(chest.endDate > DateTime.Now.AddMinutes(50));
 
+			// The price HomeBoxReleaseConfirm shows for the time left.
+			OrbPriceTest.LoadConfig();
+			int cost = Orb.GetOrbByTime((float)(chest.endDate - (HttpClient.ServerTimeNow > chest.startDate ? HttpClient.ServerTimeNow : chest.startDate)).TotalMinutes);
 			var user = Own();
 			int orb = user.orb, lupi = user.lupi;
 			Run(boxes.RequestTreasureboxShorten(chest.id));
 			var kind = data["chest_kinds"].First(k => (int)k["chest_id"] == chest.chestId);
 			Assert.Equal(kind["contents"].Count(), boxes.chestReceive.result.Length);
 			user = Own();
-			Assert.Equal(orb - (int)kind["shorten_orb"], user.orb);
+			Assert.Equal(orb - cost, user.orb);
 			Assert.Equal(lupi + boxes.chestReceive.result.Where(c => c.type == BonusContentType.lupi).Sum(c => c.quantity), user.lupi);
 
 			var salary = boxes.salaryList[0];

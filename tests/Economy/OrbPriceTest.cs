@@ -17,14 +17,48 @@ namespace Game.Tests.Economy
 	[Collection("Engine")]
 	public class OrbPriceTest
 	{
+		/// <summary>The ClientConfig master into its cacher, as AppInitialize does.</summary>
+		internal static void LoadConfig()
+		{
+			Run(MasterAssetService.Initialize());
+			Run(Global.MasterService.RequestConfig());
+			SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Reset(Global.MasterService.config);
+		}
+
+		[Fact]
+		public void ShortAPBoughtWithOrbsCostsWhatTheConfirmDialogShows()
+		{
+			Engine.Reset();
+			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
+			LoadConfig();
+			var server = GameServer.Server.Start(FreePort());
+			try
+			{
+				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + server.Port);
+				Run(Global.UserService.RequestOwnUser(true));
+				var user = Global.UserService.OwnUser;
+				int orb = user.orb, ap = user.privacyData.ap;
+				// QuestTopPanelController.GotoBattle prices the shortfall; ShopConfirmDialogController.OnClickBuyButton buys it.
+				int point = 12, price = Orb.GetOrbByAp(point);
+				Run(new ShopService().RestoreAp(point));
+				Run(Global.UserService.RequestOwnUser(true));
+
+				Assert.Equal(orb - price, Global.UserService.OwnUser.orb);
+				Assert.Equal(ap + point, Global.UserService.OwnUser.privacyData.ap);
+			}
+			finally
+			{
+				SyPlayerPrefs.SetString("DomainApp", null);
+				server.Stop();
+			}
+		}
+
 		[Fact]
 		public void ApLupiAndTimeTurnIntoOrbsOnTheConfigsCurveRoundedUp()
 		{
 			Engine.Reset();
 			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
-			Run(MasterAssetService.Initialize());
-			Run(Global.MasterService.RequestConfig());
-			SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Reset(Global.MasterService.config);
+			LoadConfig();
 			var config = SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Config.constant;
 			Assert.Equal(300, config.recoverApTime);
 			Assert.Equal(0.01f, config.convertToOrb.timeToOrb.gradient);

@@ -72,7 +72,7 @@ namespace GameServer
 				}
 				return new JObject { ["ret"] = false };
 			});
-			Route("/sns/invite", request => new JObject { ["url"] = "http://127.0.0.1:" + Port + "/invite/" + Privacy["invite_code"] });
+			Route("/sns/invite", request => new JObject { ["message"] = data["sns"]["invite_message"], ["url"] = "http://127.0.0.1:" + Port + "/invite/" + Privacy["invite_code"] });
 		}
 
 		/// <summary>

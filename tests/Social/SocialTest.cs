@@ -299,5 +299,32 @@ namespace Game.Tests.Social
 			Run(feeds.RequestFeeds());
 			Assert.Empty(feeds.Notices);
 		}
+
+		/// <summary>The friend tab's SNS share: the text and the player's own invite link.</summary>
+		[Fact]
+		public void SnsShareCarriesThePlayersInviteLink()
+		{
+			var sns = new SnsService();
+			Run(sns.RequestSnsInvite());
+			Assert.False(string.IsNullOrEmpty(sns.snsInvite.message));
+			Assert.EndsWith("/invite/" + Global.UserService.OwnUser.privacyData.invite_code, sns.snsInvite.url);
+		}
+
+		/// <summary>OptionProfileController's ChangeInfo: name, comment, guild comment and invite
+		/// setting are sent with the avatar, and the own user read again shows them.</summary>
+		[Fact]
+		public void ProfileIsChanged()
+		{
+			var user = Global.UserService;
+			var avatar = user.OwnUser.avatar;
+			Run(user.RequestChangeAvatar("Hero", "Hi there", avatar, "Guild note", false));
+			Run(user.RequestOwnUser(true));
+			var status = user.OwnUser.status;
+			Assert.Equal("Hero", user.OwnUser.nickname);
+			Assert.Equal("Hi there", status.comment);
+			Assert.Equal("Guild note", status.guild_comment);
+			Assert.False(status.enable_invite);
+			Assert.Equal(avatar.ToString(), user.OwnUser.avatar.ToString());
+		}
 	}
 }

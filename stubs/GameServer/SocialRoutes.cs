@@ -122,7 +122,19 @@ namespace GameServer
 			});
 			Route("/guild/get", request => new JObject { ["guild"] = data["guild"].DeepClone() });
 			Route("/guild/profile", request => new JObject { ["guild"] = data["guild"].DeepClone() });
-			Route("/guild/other", request => new JObject { ["guild"] = Need(Section("guilds"), "id", request.Int("guild_id"), "guild").DeepClone() });
+			Route("/guild/other", request =>
+			{
+				// As the player sees it: "request" with a join request to this guild, "other_request" with one to another.
+				var guild = Need(Section("guilds"), "id", request.Int("guild_id"), "guild").DeepClone();
+				foreach (JObject row in Section("guild_requests"))
+				{
+					if ((string)row["kind"] == "join" && (int)row["cid"] == (int)Status["cid"] && (string)guild["status"] != "request")
+					{
+						guild["status"] = (int)row["guild_id"] == (int)guild["id"] ? "request" : "other_request";
+					}
+				}
+				return new JObject { ["guild"] = guild };
+			});
 			Func<Request, JToken> search = request =>
 			{
 				var list = new JArray();

@@ -326,5 +326,27 @@ namespace Game.Tests.Social
 			Assert.False(status.enable_invite);
 			Assert.Equal(avatar.ToString(), user.OwnUser.avatar.ToString());
 		}
+
+		/// <summary>A guild that asks for approval: GuildRequestDialog's request, the guilds read
+		/// again as its top dialog does, then GuildTopDialog's cancel.</summary>
+		[Fact]
+		public void GuildJoinRequestIsSentAndCancelled()
+		{
+			var guilds = Global.GuildService;
+			var user = Global.UserService;
+			Run(guilds.RequestOtherGuild(2));
+			Assert.Equal(1, user.OtherGuild.join_condition);
+			Assert.Equal("open", user.OtherGuild.status);
+			Run(guilds.RequestJoinRequest(2, "Let me in"));
+			Run(guilds.RequestOtherGuild(2));
+			Assert.Equal("request", user.OtherGuild.status);
+			Run(guilds.RequestOtherGuild(1));
+			Assert.Equal("other_request", user.OtherGuild.status);
+
+			Run(guilds.RequestJoinRequestCancel(2));
+			Run(guilds.RequestOtherGuild(2));
+			Assert.Equal("open", user.OtherGuild.status);
+			Assert.Equal(0, user.OwnGuild.id);
+		}
 	}
 }

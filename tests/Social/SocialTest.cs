@@ -216,9 +216,9 @@ namespace Game.Tests.Social
 		}
 
 		/// <summary>The guild entrance's organise path: the creation condition, OrganizeDetailView's
-		/// create, then InitializeGuildInfoDialog's settings.</summary>
+		/// create, then InitializeGuildInfoDialog's settings; later the leader's edit and dismissal.</summary>
 		[Fact]
-		public void GuildIsFoundedForLupi()
+		public void GuildIsFoundedEditedAndDismissed()
 		{
 			var guilds = Global.GuildService;
 			var user = Global.UserService;
@@ -237,6 +237,17 @@ namespace Game.Tests.Social
 			Assert.Equal(own.id, user.OwnGuild.id);
 			Assert.Equal(lupi - guilds.responseGuildCreateCondition.lupi, user.OwnUser.privacyData.lupi);
 			Assert.Equal(new[] { own.id }, guilds.responseGuildSearchList.Select(a => a.guild.id));
+
+			// The leader's later edit (the same dialog) and GuildOptionDialog's dismissal.
+			Run(guilds.RequestSettingGuild("We rest", "Onward", "1", "2", new[] { "1" }, new[] { "2" }, "1", "False"));
+			Run(guilds.RequestOtherGuild(own.id));
+			Assert.Equal("We rest", user.OtherGuild.description);
+			Assert.Equal(1, user.OtherGuild.join_condition);
+			Run(guilds.RequestDismissGuild());
+			Run(user.RequestOwnUser(false));
+			Run(guilds.RequestNameSearch("Dawn"));
+			Assert.Equal(0, user.OwnGuild.id);
+			Assert.Empty(guilds.responseGuildSearchList);
 		}
 
 		/// <summary>OptionPhrasesController's save (the edited phrases), then its reset.</summary>

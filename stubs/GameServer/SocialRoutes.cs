@@ -72,7 +72,17 @@ namespace GameServer
 			});
 			Route("/phrase/autoedit", request =>
 			{
-				data["auto_talk"] = JArray.Parse(request["phrases"] ?? "[]");
+				// The client sends each talk's id and new text; its type and name stay.
+				foreach (var edit in JArray.Parse(request["phrases"] ?? "[]"))
+				{
+					foreach (var talk in Section("auto_talk"))
+					{
+						if ((string)talk["id"] == (string)edit["id"])
+						{
+							talk["content"] = edit["content"];
+						}
+					}
+				}
 				return new JObject { ["phrases"] = data["auto_talk"].DeepClone() };
 			});
 			Route("/phrase/reset", request =>

@@ -359,5 +359,25 @@ namespace Game.Tests.Social
 			Assert.Equal("open", user.OtherGuild.status);
 			Assert.Equal(0, user.OwnGuild.id);
 		}
+
+		/// <summary>OptionAutoTalkController's save (each row's id and new text), then its reset:
+		/// the battle chat still finds each talk by its type.</summary>
+		[Fact]
+		public void AutoTalkIsEditedAndReset()
+		{
+			var phrases = Global.PhraseService;
+			Run(phrases.RequestPhraseList());
+			var before = phrases.autoTalks;
+			var edited = before.Select(a => new App.Model.AutoTalk { id = a.id, content = a.content + "!" }).ToArray();
+			Run(phrases.RequestAutoTalkEdit(edited));
+			phrases.autoTalks = null;
+			Run(phrases.RequestPhraseList());
+			Assert.Equal(before.Select(a => a.type), phrases.autoTalks.Select(a => a.type));
+			Assert.Equal(before.Select(a => a.name), phrases.autoTalks.Select(a => a.name));
+			Assert.Equal(edited.Select(a => a.content), phrases.autoTalks.Select(a => a.content));
+
+			Run(phrases.RequestAutoTalkReset());
+			Assert.Equal(before.Select(a => a.content), phrases.autoTalks.Select(a => a.content));
+		}
 	}
 }

@@ -189,7 +189,12 @@ namespace GameServer
 				return new JObject { ["guild"] = guild.DeepClone() };
 			};
 			Route("/guild/join", join);
-			Route("/guild/inviteaccept", join);
+			Route("/guild/inviteaccept", request =>
+			{
+				// The invitation is used up.
+				DropRequest("invite", request.Int("guild_id"), (int)Status["cid"]);
+				return join(request);
+			});
 			Func<Request, JToken> leave = request =>
 			{
 				// The player leaves the stored guild too; a dismissed guild goes from the list.

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using App;
 using App.Model.Chat;
+using App.Model.Information;
 using App.Service;
 using App.Util;
 using Sollevik;
@@ -303,12 +304,11 @@ namespace Game.Tests.Social
 		{
 			var feeds = new FeedService();
 			Run(feeds.RequestFeeds());
-			var notice = Assert.Single(feeds.Notices);
-			Assert.Equal(App.Model.Information.FeedType.friend_request, notice.type);
+			var notice = feeds.Notices.Single(a => a.type == FeedType.friend_request);
 			Assert.Equal(1003, notice.sender.cid);
 			Run(feeds.RequestRead(new[] { notice.id }));
 			Run(feeds.RequestFeeds());
-			Assert.Empty(feeds.Notices);
+			Assert.DoesNotContain(feeds.Notices, a => a.id == notice.id);
 		}
 
 		/// <summary>The friend tab's SNS share: the text and the player's own invite link.</summary>
@@ -378,6 +378,26 @@ namespace Game.Tests.Social
 
 			Run(phrases.RequestAutoTalkReset());
 			Assert.Equal(before.Select(a => a.content), phrases.autoTalks.Select(a => a.content));
+		}
+
+		/// <summary>A guild's invitation in the feed: FeedTabController's AcceptJoinGuild (the guild
+		/// id from the feed's url, then the own user and channels), then the guild top's member list.</summary>
+		[Fact]
+		public void GuildInvitationFromTheFeedIsAccepted()
+		{
+			var feeds = new FeedService();
+			Run(feeds.RequestFeeds());
+			var invite = feeds.Notices.Single(a => a.type == FeedType.guild_invite);
+			string guildId = invite.url.OriginalString.Split(new[] { "guild_id=" }, StringSplitOptions.None)[1];
+			Run(Global.GuildService.RequestInviteAccept(guildId));
+			Run(Global.UserService.RequestOwnUser(false));
+			Run(Global.UpdateChannelList(true));
+			Assert.Equal(int.Parse(guildId), Global.UserService.OwnGuild.id);
+
+			Run(Global.GuildService.RequestOwnMemberList(false));
+			var own = Global.GuildService.responseOwnGuildMemberList;
+			Assert.Equal(new[] { Global.UserService.OwnUser.cid, invite.sender.cid }, own.members.Select(a => a.cid).OrderBy(a => a));
+			Assert.Empty(own.pending);
 		}
 	}
 }

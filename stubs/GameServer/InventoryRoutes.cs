@@ -33,9 +33,14 @@ namespace GameServer
 			Route("/artifact/enhance", request =>
 			{
 				var artifact = NeedArtifact(request.Int("id"));
-				int levels = request.Int("diff_level");
-				Spend("lupi", levels * (int)data["prices"]["enhance_lupi"]);
-				artifact["l"] = (int)artifact["l"] + levels;
+				// Each level gained costs that level's price (prices.enhance_lupi by level, from 1).
+				int level = (int)artifact["l"], lupi = 0;
+				for (int to = level + request.Int("diff_level"); level < to; level++)
+				{
+					lupi += (int)data["prices"]["enhance_lupi"][level];
+				}
+				Spend("lupi", lupi);
+				artifact["l"] = level;
 				Reequip(artifact);
 				return new JObject();
 			});
@@ -70,8 +75,11 @@ namespace GameServer
 			{
 				foreach (var id in request.Ints("ids"))
 				{
+					// The price of its level plus that of its master's rarity.
+					var artifact = NeedArtifact(id);
+					int lupi = (int)data["prices"]["artifact_sell_lupi"][(int)artifact["l"] - 1] + (int)data["prices"]["rarity_sell_lupi"][(int)data["artifact_rarities"][(string)artifact["a"]] - 1];
 					RemoveArtifact(id);
-					Add("lupi", (int)data["prices"]["artifact_sell_lupi"]);
+					Add("lupi", lupi);
 				}
 				return null;
 			});
@@ -180,7 +188,7 @@ namespace GameServer
 			Route("/items/sell", request =>
 			{
 				UseItem(request.Int("item_id"), request.Int("quantity"));
-				Add("lupi", request.Int("quantity") * (int)data["prices"]["item_sell_lupi"]);
+				Add("lupi", request.Int("quantity") * (int)data["prices"]["item_sell_lupi"][request["item_id"]]);
 				return null;
 			});
 			Route("/items/expand", request => Expand("max_item_num", request["type"]));
@@ -206,6 +214,7 @@ namespace GameServer
 					job["sp"] = 0;
 					job["jr"] = 0;
 					job["sl"] = new JArray();
+					job["learned"] = new JArray();
 					jobs.Add(job);
 				}
 				Status["job_id"] = jobId;
@@ -214,7 +223,13 @@ namespace GameServer
 			});
 			Route("/job/setcommand", request =>
 			{
-				CurrentJob()["command"] = JArray.Parse(request["command"] ?? "[]");
+				// The first array of ids goes in the job's command slots ("sl", 0 an empty slot).
+				var slots = new JArray();
+				foreach (var id in JArray.Parse(request["command"] ?? "[[]]")[0])
+				{
+					slots.Add(new JObject { ["id"] = id });
+				}
+				CurrentJob()["sl"] = slots;
 				return null;
 			});
 			Route("/skill/list", request => SkillList());
@@ -228,7 +243,7 @@ namespace GameServer
 					throw new Refusal(2, "not enough skill points");
 				}
 				job["sp"] = points - (int)skill["sp"];
-				var skills = (JArray)job["sl"];
+				var skills = (JArray)job["learned"];
 				if (Find(skills, "id", (int)skill["id"]) == null)
 				{
 					skills.Add(new JObject { ["id"] = skill["id"] });
@@ -240,7 +255,7 @@ namespace GameServer
 				var job = Need((JArray)Status["jobs"], "ji", request.Int("job_id"), "job");
 				UseItem(request.Int("item_id"), 1);
 				int points = (int)job["sp"];
-				var skills = (JArray)job["sl"];
+				var skills = (JArray)job["learned"];
 				for (int i = skills.Count - 1; i >= 0; i--)
 				{
 					var cost = Find(Section("skill_costs"), "id", (int)skills[i]["id"]);
@@ -396,7 +411,7 @@ namespace GameServer
 		JObject SkillList()
 		{
 			var active = new JArray();
-			foreach (var skill in (JArray)CurrentJob()["sl"])
+			foreach (var skill in (JArray)CurrentJob()["learned"])
 			{
 				active.Add(skill.DeepClone());
 			}

@@ -72,7 +72,17 @@ namespace GameServer
 			});
 			Route("/phrase/autoedit", request =>
 			{
-				data["auto_talk"] = JArray.Parse(request["phrases"] ?? "[]");
+				// The client sends each talk's id and new text; its type and name stay.
+				foreach (var edit in JArray.Parse(request["phrases"] ?? "[]"))
+				{
+					foreach (var talk in Section("auto_talk"))
+					{
+						if ((string)talk["id"] == (string)edit["id"])
+						{
+							talk["content"] = edit["content"];
+						}
+					}
+				}
 				return new JObject { ["phrases"] = data["auto_talk"].DeepClone() };
 			});
 			Route("/phrase/reset", request =>
@@ -122,7 +132,19 @@ namespace GameServer
 			});
 			Route("/guild/get", request => new JObject { ["guild"] = data["guild"].DeepClone() });
 			Route("/guild/profile", request => new JObject { ["guild"] = data["guild"].DeepClone() });
-			Route("/guild/other", request => new JObject { ["guild"] = Need(Section("guilds"), "id", request.Int("guild_id"), "guild").DeepClone() });
+			Route("/guild/other", request =>
+			{
+				// As the player sees it: "request" with a join request to this guild, "other_request" with one to another.
+				var guild = Need(Section("guilds"), "id", request.Int("guild_id"), "guild").DeepClone();
+				foreach (JObject row in Section("guild_requests"))
+				{
+					if ((string)row["kind"] == "join" && (int)row["cid"] == (int)Status["cid"] && (string)guild["status"] != "request")
+					{
+						guild["status"] = (int)row["guild_id"] == (int)guild["id"] ? "request" : "other_request";
+					}
+				}
+				return new JObject { ["guild"] = guild };
+			});
 			Func<Request, JToken> search = request =>
 			{
 				var list = new JArray();
@@ -156,20 +178,31 @@ namespace GameServer
 			Route("/guild/changename", request =>
 			{
 				data["guild"]["name"] = request["name"];
-				return new JObject { ["guild"] = data["guild"].DeepClone() };
+				return SavedGuild();
 			});
 			Func<Request, JToken> join = request =>
 			{
-				var guild = (JObject)Need(Section("guilds"), "id", request.Int("guild_id"), "guild").DeepClone();
+				var guild = Need(Section("guilds"), "id", request.Int("guild_id"), "guild");
 				((JArray)guild["member_cids"]).Add(Status["cid"]);
 				guild["member_count"] = ((JArray)guild["member_cids"]).Count;
-				data["guild"] = guild;
+				data["guild"] = guild.DeepClone();
 				return new JObject { ["guild"] = guild.DeepClone() };
 			};
 			Route("/guild/join", join);
 			Route("/guild/inviteaccept", join);
 			Func<Request, JToken> leave = request =>
 			{
+				// The player leaves the stored guild too; a dismissed guild goes from the list.
+				var left = Find(Section("guilds"), "id", (int)data["guild"]["id"]);
+				if (left != null)
+				{
+					((JArray)left["member_cids"]).Remove(((JArray)left["member_cids"]).FirstOrNull((int)Status["cid"]));
+					left["member_count"] = ((JArray)left["member_cids"]).Count;
+					if (request.Path == "/guild/dismiss")
+					{
+						left.Remove();
+					}
+				}
 				data["guild"] = new JObject { ["id"] = 0, ["sub_leader_cids"] = new JArray(), ["member_cids"] = new JArray() };
 				return new JObject { ["guild"] = data["guild"].DeepClone() };
 			};
@@ -191,7 +224,7 @@ namespace GameServer
 				var members = (JArray)data["guild"]["member_cids"];
 				members.Add(request.Int("cid"));
 				data["guild"]["member_count"] = members.Count;
-				return new JObject { ["guild"] = data["guild"].DeepClone() };
+				return SavedGuild();
 			});
 			Route("/guild/mission", request => new JObject { ["mission"] = data["guild_missions"].DeepClone() });
 			Route("/guild/missionreward", request =>
@@ -212,12 +245,12 @@ namespace GameServer
 			Route("/guild/fire", request =>
 			{
 				((JArray)data["guild"]["member_cids"]).Remove(((JArray)data["guild"]["member_cids"]).FirstOrNull(request.Int("cid")));
-				return new JObject { ["guild"] = data["guild"].DeepClone() };
+				return SavedGuild();
 			});
 			Route("/guild/transfer", request =>
 			{
 				data["guild"]["leader_cid"] = request.Int("cid");
-				return new JObject { ["guild"] = data["guild"].DeepClone() };
+				return SavedGuild();
 			});
 			Route("/guild/subleader", request =>
 			{
@@ -227,7 +260,7 @@ namespace GameServer
 				{
 					subs.Add(request.Int("cid"));
 				}
-				return new JObject { ["guild"] = data["guild"].DeepClone() };
+				return SavedGuild();
 			});
 			Route("/sns/sharelist", request => data["sns"].DeepClone());
 			Route("/sns/sharereward", request =>
@@ -244,9 +277,9 @@ namespace GameServer
 			});
 			Route("/shop/restore", request =>
 			{
-				// ap points come back for orbs; 0 fills AP up to its maximum.
-				Spend("orb", (int)data["prices"]["ap_orb"]);
+				// ap points come back for orbs, priced as the time they take to recover; 0 fills AP up to its maximum.
 				int points = request.Int("ap");
+				Spend("orb", OrbsForMinutes((int)data["orb_price"]["recover_ap_seconds"] / 60 * (points > 0 ? points : Math.Max(0, (int)Privacy["ap_max"] - (int)Privacy["ap"]))));
 				Privacy["ap"] = points > 0 ? (int)Privacy["ap"] + points : Math.Max((int)Privacy["ap"], (int)Privacy["ap_max"]);
 				return null;
 			});
@@ -369,7 +402,16 @@ namespace GameServer
 				guild["characteristic"] = new JArray(request.Ints("characteristic"));
 				guild["recommend"] = request["recommend"] == "True" || request["recommend"] == "1";
 			}
-			return new JObject { ["guild"] = guild.DeepClone() };
+			return SavedGuild();
+		}
+
+		/// <summary>
+		/// The player's guild as answered, written back to its entry in the guild list as well.
+		/// </summary>
+		JObject SavedGuild()
+		{
+			Find(Section("guilds"), "id", (int)data["guild"]["id"])?.Replace(data["guild"].DeepClone());
+			return new JObject { ["guild"] = data["guild"].DeepClone() };
 		}
 
 		JArray GuildMembers(bool withStatus)

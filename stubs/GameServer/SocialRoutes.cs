@@ -59,11 +59,12 @@ namespace GameServer
 				return null;
 			});
 			Route("/channel/message", request => Chat("channel:" + request["channel_id"], request["message"]));
-			Route("/channel/chatsend", request => Chat("channel:" + request["channel_id"], request["chat"]));
+			// chat is the JSON of the channel (or guild) id and the message under "params"; the message is kept.
+			Route("/channel/chatsend", request => Chat("channel:" + JObject.Parse(request["chat"])["channel_id"], JObject.Parse(request["chat"])["params"].ToString(Newtonsoft.Json.Formatting.None)));
 			Route("/channel/chathistory", request => new JObject { ["chat"] = History("channel:" + request["channel_id"]) });
 			Route("/channel/chatstatus", request => new JObject { ["status"] = true });
-			Route("/guild/chatsend", request => Chat("guild", request["chat"]));
-			Route("/guild/chathistory", request => new JObject { ["chat"] = History("guild") });
+			Route("/guild/chatsend", request => Chat("guild:" + JObject.Parse(request["chat"])["guild_id"], JObject.Parse(request["chat"])["params"].ToString(Newtonsoft.Json.Formatting.None)));
+			Route("/guild/chathistory", request => new JObject { ["chat"] = History("guild:" + data["guild"]["id"]) });
 			Route("/phrase/list", request => new JObject { ["phrases"] = data["phrases"].DeepClone(), ["auto_talk"] = data["auto_talk"].DeepClone() });
 			Route("/phrase/edit", request =>
 			{

@@ -130,6 +130,7 @@ namespace Sollevik.ChatSdk
 		public string channelId;
 		public string guid;
 		public string messageId;
+		[JsonFx.JsonName("params")]
 		public Hashtable messages;
 	}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -25,7 +26,7 @@ namespace Game.Tests.Social
 	public class SocialTest : IDisposable
 	{
 		readonly GameServer.Server server;
-		static readonly System.Collections.Generic.List<string> thrown = new System.Collections.Generic.List<string>();
+		static readonly List<string> thrown = new List<string>();
 
 		static void Caught(string condition, string stackTrace, LogType type)
 		{
@@ -88,7 +89,7 @@ namespace Game.Tests.Social
 			Run(chat.RequestCreate("Party", ChannelType.group));
 			Run(Global.UpdateChannelList(true));
 			string id = chat.channel.id;
-			int.Parse(id);
+			int.Parse(id); // the dialog's close callback hands the new id on as a number
 			var created = chat.GetChannelById(id);
 			Assert.Equal("Party", created.name);
 			Assert.Equal(ChannelType.group, created.type);
@@ -398,6 +399,37 @@ namespace Game.Tests.Social
 			var own = Global.GuildService.responseOwnGuildMemberList;
 			Assert.Equal(new[] { Global.UserService.OwnUser.cid, invite.sender.cid }, own.members.Select(a => a.cid).OrderBy(a => a));
 			Assert.Empty(own.pending);
+		}
+
+		/// <summary>Chat history: what ChatManager posts to the server on publishing in the open
+		/// channel and in the guild's channel comes back as their history, loaded as the chat tab
+		/// (GetChatHistory) and the channel list's refresh (Global.UpdateChannelList) load it.</summary>
+		[Fact]
+		public void PublishedChatComesBackAsHistory()
+		{
+			Run(Global.GuildService.RequestJoin(1));
+			var chat = PhotonClient.ChatManager.Instance;
+			bool initialized = false;
+			chat.OnInitialized += () => initialized = true;
+			Global.SubscribeChannels();
+			Assert.True(Engine.RunUntil(() => initialized && chat.LoadedHistory, 10f));
+			var me = Global.UserService.OwnUser;
+			int published = 0;
+			chat.OnPublishedChannel += (channel, message) => published++;
+			foreach (var type in new[] { ChannelType.open, ChannelType.guild })
+			{
+				var channel = chat.ChatInChannelType[type].Keys.Single();
+				chat.Publish(channel.id, new ChannelMessage(channel) { command = ChannelMessageCommand.P, text = "hello " + type, ut = PhotonClient.ChatManager.CurrentUnixTime(), sender = new Sender { cid = me.cid, name = me.nickname } }, false);
+			}
+			Assert.True(Engine.RunUntil(() => published == 2, 10f));
+			Engine.RunUntil(() => false, 0.5f);
+			foreach (var heard in chat.ChatInChannelType.Values.SelectMany(a => a.Values)) heard.Clear();
+
+			Func<ChannelType, string[]> history = type => chat.ChatInChannelType[type].Values.Single().Select(a => a.text).ToArray();
+			Run(chat.GetChatHistory(chat.ChatInChannelType[ChannelType.open].Keys.Single()));
+			Assert.Equal(new[] { "hello open" }, history(ChannelType.open));
+			Run(Global.UpdateChannelList(true));
+			Assert.True(Engine.RunUntil(() => history(ChannelType.guild).Contains("hello guild"), 10f));
 		}
 	}
 }

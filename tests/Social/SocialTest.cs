@@ -431,5 +431,21 @@ namespace Game.Tests.Social
 			Run(Global.UpdateChannelList(true));
 			Assert.True(Engine.RunUntil(() => history(ChannelType.guild).Contains("hello guild"), 10f));
 		}
+
+		/// <summary>The friend tab's search: a number searches by cid, other text by name, each row
+		/// with the player's relation to that user.</summary>
+		[Fact]
+		public void FriendSearchFindsByCidOrName()
+		{
+			var friends = Global.FriendService;
+			Run(friends.RequestFriendSearch(1003));
+			var found = Assert.Single(friends.responseFriendSearchList);
+			Assert.Equal(1003, found.user.cid);
+			Assert.Equal(App.Model.Friend.FriendStatusType.waiting, found.friendStatus);
+			Run(friends.RequestNameSearch("Frie"));
+			found = Assert.Single(friends.responseFriendSearchList);
+			Assert.Equal(1002, found.user.cid);
+			Assert.Equal(App.Model.Friend.FriendStatusType.friend, found.friendStatus);
+		}
 	}
 }

@@ -161,17 +161,31 @@ namespace GameServer
 			Route("/guild/search", search);
 			Route("/guild/keywordsearch", search);
 			Route("/guild/recommend", search);
-			Route("/guild/createcondition", request => new JObject { ["status"] = (int)data["guild"]["id"] == 0 ? "ok" : "joined", ["lupi"] = data["prices"]["guild_lupi"], ["description"] = "" });
-			Route("/guild/initialize", request =>
+			// "open" lets the player found a guild (OrganizeGuildDialog enables its button on it).
+			Route("/guild/createcondition", request => new JObject { ["status"] = (int)data["guild"]["id"] == 0 ? "open" : "joined", ["lupi"] = data["prices"]["guild_lupi"], ["description"] = "" });
+			// Founding: /guild/create pays and makes the player's guild in "init" state; /guild/initialize
+			// gives it its settings and opens it to the others.
+			Route("/guild/create", request =>
 			{
 				Spend("lupi", (int)data["prices"]["guild_lupi"]);
 				var guild = (JObject)data["guild_template"].DeepClone();
 				guild["id"] = NextId("guild");
+				guild["status"] = "init";
 				guild["leader_cid"] = Status["cid"];
 				guild["leader_name"] = Status["nickname"];
 				guild["member_cids"] = new JArray(Status["cid"]);
 				guild["open_date"] = Now();
 				data["guild"] = guild;
+				return null;
+			});
+			Route("/guild/initialize", request =>
+			{
+				var guild = (JObject)data["guild"];
+				if ((string)guild["status"] != "init")
+				{
+					throw new Refusal(1, "no guild is being founded");
+				}
+				guild["status"] = "open";
 				Section("guilds").Add(guild.DeepClone());
 				return GuildSetting(request);
 			});
@@ -216,7 +230,6 @@ namespace GameServer
 			Route("/guild/dismiss", leave);
 			Route("/guild/member", request => new JObject { ["list"] = GuildMembers(true) });
 			Route("/guild/ownmember", request => new JObject { ["members"] = GuildMembers(false), ["requesting"] = Requests("join"), ["pending"] = Requests("invite") });
-			Route("/guild/create", request => null);
 			// Join requests to a guild and its invitations are kept as guild_requests rows.
 			Route("/guild/joinrequest", request => AddRequest("join", request.Int("guild_id"), (int)Status["cid"], request["message"]));
 			Route("/guild/inviterequest", request => AddRequest("invite", (int)data["guild"]["id"], request.Int("cid"), request["message"]));

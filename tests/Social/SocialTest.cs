@@ -226,8 +226,10 @@ namespace Game.Tests.Social
 			var user = Global.UserService;
 			int lupi = user.OwnUser.privacyData.lupi;
 			Run(guilds.RequestCreateCondition());
+			Assert.Equal("open", guilds.responseGuildCreateCondition.status);
 			Run(guilds.RequestCreate());
 			Run(user.RequestOwnUser(false));
+			Assert.Equal("init", user.OwnGuild.status);
 			Run(guilds.RequestInitializeGuild("Dawn", "We explore", "Onward", "1", "2", new[] { "1" }, new[] { "2", "3" }, "0", "True"));
 			var own = user.OwnGuild;
 			Assert.Equal("Dawn", own.name);

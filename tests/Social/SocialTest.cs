@@ -424,7 +424,14 @@ namespace Game.Tests.Social
 				chat.Publish(channel.id, new ChannelMessage(channel) { command = ChannelMessageCommand.P, text = "hello " + type, ut = PhotonClient.ChatManager.CurrentUnixTime(), sender = new Sender { cid = me.cid, name = me.nickname } }, false);
 			}
 			Assert.True(Engine.RunUntil(() => published == 2, 10f));
-			Engine.RunUntil(() => false, 0.5f);
+			// Each post follows its confirmed send: wait until the server holds both.
+			var service = Global.ChatService;
+			for (int tries = 0; service.responseChannelMessage == null || service.responseChannelMessage.Length == 0 || service.responseGuildChatMessage.Length == 0; tries++)
+			{
+				Assert.True(tries < 100);
+				Run(service.RequestChatHistory(chat.ChatInChannelType[ChannelType.open].Keys.Single().id));
+				Run(service.RequestGuildChatHistory());
+			}
 			foreach (var heard in chat.ChatInChannelType.Values.SelectMany(a => a.Values)) heard.Clear();
 
 			Func<ChannelType, string[]> history = type => chat.ChatInChannelType[type].Values.Single().Select(a => a.text).ToArray();

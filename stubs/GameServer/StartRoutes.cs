@@ -2,6 +2,7 @@
 // the player and others, worlds, chat lists, options, login bonus ...).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -122,10 +123,15 @@ namespace GameServer
 			Route("/popup/disable", request => null);
 			Stored("/update/list", "updates");
 			Route("/ticker/helper", request => new JObject { ["tickers"] = new JArray() });
-			Route("/pose/list", request => new JObject { ["list"] = data["poses"].DeepClone(), ["selected"] = Status["poses"].DeepClone() });
+			// The poses the player holds, each with its slot (weapon type, subtype, motion type).
+			Route("/pose/list", request => new JObject { ["list"] = new JArray(Section("poses").Select(pose => pose["id"])), ["selected"] = Status["poses"].DeepClone() });
 			Route("/pose/set", request =>
 			{
-				Status["poses"] = new JArray(request.Ints("ids"));
+				// The chosen poses replace the saved ones of their slots; the other slots keep theirs.
+				var chosen = request.Ints("ids");
+				var slots = chosen.Select(id => (string)Need(Section("poses"), "id", id, "pose")["slot"]).ToArray();
+				var kept = Status["poses"].Select(id => (int)id).Where(id => !slots.Contains((string)Find(Section("poses"), "id", id)?["slot"]));
+				Status["poses"] = new JArray(kept.Concat(chosen));
 				return null;
 			});
 		}

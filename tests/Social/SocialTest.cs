@@ -456,5 +456,28 @@ namespace Game.Tests.Social
 			Assert.Equal(1002, found.user.cid);
 			Assert.Equal(App.Model.Friend.FriendStatusType.friend, found.friendStatus);
 		}
+
+		/// <summary>OptionPoseTabController: the poses held, each found in the Pose master, then
+		/// two saves of one slot's choice each (SetRequest sends only the changed slots); the server
+		/// keeps the other slot's pose, as the tab's own copy of the list does.</summary>
+		[Fact]
+		public void PoseChoicesAreSavedPerSlot()
+		{
+			Run(Global.MasterService.RequestPoseMaster());
+			BattleServer.Shared.Logic.MasterCacher<BattleServer.Shared.Logic.PoseCacher, App.Model.Master.Pose>.Instance().Reset(Global.MasterService.poses.ToDictionary(a => a.id));
+			var poses = new PoseService();
+			Run(poses.RequestPoseList());
+			var held = poses.pose.list.Select(id => BattleServer.Shared.Logic.MasterCacher<BattleServer.Shared.Logic.PoseCacher, App.Model.Master.Pose>.Instance().FindFromID(id)).ToArray();
+			Assert.DoesNotContain(null, held);
+			var idle = held.First(a => a.motion_type == "MenuIdle" && a.is_default == 0);
+			var tap = held.First(a => a.motion_type == "MenuTapAction");
+
+			Run(poses.SetPose(new[] { idle.id }));
+			Run(poses.SetPose(new[] { tap.id }));
+			Run(Global.UserService.RequestOwnUser(false));
+			Assert.Equal(new[] { idle.id, tap.id }, Global.UserService.OwnUser.status.poses);
+			Run(poses.RequestPoseList());
+			Assert.Equal(new[] { idle.id, tap.id }, poses.pose.selected);
+		}
 	}
 }

@@ -188,7 +188,7 @@ namespace GameServer
 			{
 				return new JObject { ["completed"] = false, ["message"] = "stage " + stageId + " is not open" };
 			}
-			Spend("ap", (int)stage["ap"]);
+			SpendAp((int)stage["ap"]);
 			var cids = new List<int> { leaderCid };
 			cids.AddRange(onlineCids);
 			cids.AddRange(helperCids);
@@ -220,6 +220,35 @@ namespace GameServer
 				["ghost_cids"] = new JArray(), ["npcs"] = new JArray(), ["cleared"] = cleared, ["raid_info"] = null,
 			};
 			return new JObject { ["completed"] = true, ["message"] = null, ["quest"] = info };
+		}
+
+		/// <summary>
+		/// The AP held now, counted as User.GetCurrentAp counts it: below the maximum, a point comes
+		/// back every ap_recover_seconds since last_ap_date, up to the maximum.
+		/// </summary>
+		int CurrentAp()
+		{
+			int ap = (int)Privacy["ap"], max = (int)Privacy["ap_max"];
+			if (ap >= max)
+			{
+				return ap;
+			}
+			var since = DateTime.Now - DateTime.Parse((string)Privacy["last_ap_date"]);
+			return Math.Min(max, ap + (int)since.TotalSeconds / (int)data["ap_recover_seconds"]);
+		}
+
+		/// <summary>
+		/// Spends AP from what is held now; its recovery counts from this moment.
+		/// </summary>
+		void SpendAp(int amount)
+		{
+			int ap = CurrentAp();
+			if (ap < amount)
+			{
+				throw new Refusal(2, "not enough ap");
+			}
+			Privacy["ap"] = ap - amount;
+			Privacy["last_ap_date"] = Now();
 		}
 
 		/// <summary>

@@ -244,10 +244,15 @@ namespace GameServer
 			});
 			Route("/shop/restore", request =>
 			{
-				// ap points come back for orbs; 0 fills AP up to its maximum.
-				Spend("orb", (int)data["prices"]["ap_orb"]);
-				int points = request.Int("ap");
-				Privacy["ap"] = points > 0 ? (int)Privacy["ap"] + points : Math.Max((int)Privacy["ap"], (int)Privacy["ap_max"]);
+				// ap points come back for orbs; 0 fills AP up to its maximum. The price is Orb.GetOrbByAp's:
+				// the points as hours of recovery (recovery seconds / 60 * points) on the ap_orb curve.
+				int ap = CurrentAp();
+				int points = request.Int("ap") > 0 ? request.Int("ap") : Math.Max(0, (int)Privacy["ap_max"] - ap);
+				var curve = data["prices"]["ap_orb"];
+				float hours = (int)data["ap_recover_seconds"] / 60 * points;
+				Spend("orb", (int)Math.Ceiling((float)curve["gradient"] * (float)Math.Pow(hours, (float)curve["degree"]) + (float)curve["intercept"]));
+				Privacy["ap"] = ap + points;
+				Privacy["last_ap_date"] = Now();
 				return null;
 			});
 		}

@@ -117,7 +117,7 @@ namespace GameServer
 				return data["option"].DeepClone();
 			});
 			Route("/feature/list", request => new JObject { ["features"] = data["features"].DeepClone(), ["boosts"] = data["boosts"].DeepClone() });
-			Route("/feature/info", request => new JObject { ["feature_info"] = Find(Section("features"), "id", request.Int("feature_id"))?.DeepClone() });
+			Route("/feature/info", request => new JObject { ["feature_info"] = Need(Section("feature_infos"), "feature_id", request.Int("feature_id"), "feature info").DeepClone() });
 			Stored("/popup/list", "popup");
 			Route("/popup/disable", request => null);
 			Stored("/update/list", "updates");

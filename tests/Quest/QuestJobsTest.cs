@@ -1,0 +1,280 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using App;
+using App.Model.Master;
+using App.Service;
+using App.Util;
+using BattleClient.Logic;
+using BattleServer.Shared.Logic;
+using BattleServer.Shared.Model;
+using Newtonsoft.Json.Linq;
+using Sy;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Quest
+{
+	/// <summary>
+	/// The quest screen's jobs as their controllers run them: the same service requests with the same
+	/// arguments, on frames, against the stand-in game server started in-process, after the start's
+	/// sign-in, masters and own user.
+	/// </summary>
+	[Collection("Engine")]
+	public class QuestJobsTest
+	{
+		static string Root()
+		{
+			string root = AppContext.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			return root;
+		}
+
+		static JObject Data()
+		{
+			return JObject.Parse(File.ReadAllText(Path.Combine(Root(), "stubs", "GameServer", "server-data.json")));
+		}
+
+		/// <summary>
+		/// Starts a server on a free port (on the given data, or the data file) and runs the start's
+		/// network part; the job runs in it.
+		/// </summary>
+		static void WithStartedClient(Action job, JObject data = null)
+		{
+			Engine.Reset();
+			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
+			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "quest-jobs");
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			string file = null;
+			if (data != null)
+			{
+				file = Path.Combine(Path.GetTempPath(), "quest-jobs-" + port + ".json");
+				File.WriteAllText(file, data.ToString());
+			}
+			var server = GameServer.Server.Start(port, file);
+			// A room left by an earlier test goes, with its handlers; battle messages still on their way
+			// get a main-thread runner again (the engine's reset took it), so theirs do not block ours.
+			Room.Instance.Dispose();
+			U3D.Threading.Tasks.Task.Run(() => { });
+			NewBattleServerObjects();
+			try
+			{
+				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
+				AppInitialize.InitializeFields();
+				Global.Initialize();
+				Run(Start());
+				job();
+			}
+			finally
+			{
+				// The room is left and the local battle server stops; the messages on their way arrive.
+				Room.Instance.Dispose();
+				var local = UnityEngine.Object.FindObjectOfType<LocalBattleServer>();
+				if (local != null) UnityEngine.Object.Destroy(local.gameObject);
+				Engine.RunUntil(() => false, 1f);
+				NewBattleServerObjects();
+				SyPlayerPrefs.SetString("DomainApp", null);
+				server.Stop();
+				if (file != null) File.Delete(file);
+			}
+		}
+
+		/// <summary>
+		/// BattleServerConnectionHandler makes its server objects once a process, as the app runs once;
+		/// the engine's reset between tests destroys them, so the next Init makes them again.
+		/// </summary>
+		static void NewBattleServerObjects()
+		{
+			var servers = typeof(BattleServerConnectionHandler).GetField("dictServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			((IDictionary)servers.GetValue(null)).Clear();
+		}
+
+		static IEnumerator Start()
+		{
+			yield return CoroutineWrapper.BeginCoroutine(AppInitialize.Setting());
+			yield return CoroutineWrapper.BeginCoroutine(App.Service.SollevikBridge.AuthorizationService.RequestAutorizeWithDevice());
+			yield return CoroutineWrapper.BeginCoroutine(MasterAssetService.Initialize());
+			yield return AppInitialize.InitializeNetwork();
+		}
+
+		static void Run(IEnumerator routine)
+		{
+			bool done = false;
+			IEnumerator Wrap()
+			{
+				yield return CoroutineWrapper.BeginCoroutine(routine);
+				done = true;
+			}
+			CoroutineWrapper.BeginCoroutine(Wrap());
+			Assert.True(Engine.RunUntil(() => done, 30f));
+		}
+
+		/// <summary>
+		/// QuestTop.Connect for a single stage, as LoadQuestProcessPanel calls it; returns the room
+		/// once it has departed.
+		/// </summary>
+		static Room Depart(int stageId, int[] helpers)
+		{
+			var user = Global.UserService.OwnUser;
+			var room = Room.Instance;
+			bool departed = false;
+			room.CanRecieveMessage = true;
+			room.OnDepart += msg => departed = true;
+			CoroutineWrapper.BeginCoroutine(room.Connect(user.uid, user.cid, Guid.NewGuid().ToString("N"), QuestMode.single, stageId, 1, 0, helpers, JoinMotivation.create));
+			Assert.True(Engine.RunUntil(() => departed, 30f));
+			return room;
+		}
+
+		[Fact]
+		public void MakingACharacterStoresTheNameAndFaceAndTheUserShowsThem()
+		{
+			WithStartedClient(() =>
+			{
+				// ConfirmCharaTabController.Save with the female tab's face set and the typed nickname.
+				var avatar = MasterCacher<AvatarSetCacher, AvatarSet>.Instance().GetList((int)Artifact.GenderString.female).First().avatar;
+				Run(Global.UserService.RequestChangeAvatar("Heroine", Localization.Get("DefaultProfile"), avatar, string.Empty, true));
+				Run(Global.UserService.RequestOwnUser(false));
+
+				var user = Global.UserService.OwnUser;
+				Assert.Equal("Heroine", user.nickname);
+				Assert.Equal((int)Artifact.GenderString.female, user.status.avatar.gender);
+				Assert.Equal(avatar.ToString(), user.status.avatar.ToString());
+			});
+		}
+
+		[Fact]
+		public void TheWorldMapShowsTheServersWorldsAndAStagesInfoNamesItsMonsters()
+		{
+			WithStartedClient(() =>
+			{
+				var data = Data();
+				// The start asked for the worlds; the stage select and its info dialog ask for the rest.
+				var worlds = Global.QuestService.worlds;
+				Assert.Equal(data["worlds"].Select(w => (int)w["world_id"]), worlds.Select(w => w.world_id));
+				var stage = App.Model.Users.QuestUtil.FindStage(1, worlds);
+				Assert.False(stage.is_cleared);
+				Assert.False(App.Model.Quest.World.IsCleard(1));
+				Run(Global.QuestService.RequestStageInfo(1));
+
+				var monsters = data["stages"][0]["waves"].SelectMany(w => w["monsters"])
+					.Select(m => (int)data["monster_levels"].First(l => (int)l["monster_level_id"] == (int)m["monster_level_id"])["monster_id"]).Distinct();
+				Assert.Equal(monsters.OrderBy(id => id), Global.QuestService.stageInfo.monsterIds.OrderBy(id => id));
+			});
+		}
+
+		[Fact]
+		public void AHelperPickedFromTheListGoesIntoTheQuest()
+		{
+			WithStartedClient(() =>
+			{
+				var service = new QuestService();
+				Run(service.RequestHelperlist(1, 0));
+				Assert.Equal(Data()["others"].Select(o => (int)o["status"]["cid"]), service.helpers.Select(h => h.cid));
+
+				var helper = service.helpers.First();
+				var room = Depart(1, new[] { helper.cid });
+				Assert.Contains(room.Users.Values, u => u.status.cid == helper.cid);
+			});
+		}
+
+		[Fact]
+		public void ASoloQuestSpendsTheStagesApAsTheUserCountsItOnServerTime()
+		{
+			WithStartedClient(() =>
+			{
+				var stage = MasterCacher<StageCacher, Stage>.Instance().FindFromID(1);
+				int before = Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow);
+				Depart(1, null);
+				Run(Global.UserService.RequestOwnUser(true));
+
+				Assert.Equal(before - stage.ap, Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow));
+			});
+		}
+
+		[Fact]
+		public void ShortApIsBoughtAtTheOrbPriceShownAndTheQuestThenStarts()
+		{
+			// Two points stored a little over one recovery ago: both sides count three.
+			var data = Data();
+			data["player"]["privacy"]["ap"] = 2;
+			data["player"]["privacy"]["last_ap_date"] = DateTime.Now.AddSeconds(-(int)data["ap_recover_seconds"] - 10).ToString("yyyy-MM-ddTHH:mm:ss");
+			WithStartedClient(() =>
+			{
+				var stage = MasterCacher<StageCacher, Stage>.Instance().FindFromID(1);
+				int ap = Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow);
+				Assert.Equal(3, ap);
+				// GotoBattle's short-AP branch, then ShopConfirmDialogController.OnClickBuyButton and its process.
+				int price = Orb.GetOrbByAp(stage.ap - ap);
+				int orbs = Global.UserService.OwnUser.orb;
+				Run(new ShopService().RestoreAp(stage.ap - ap));
+				Run(Global.UserService.RequestOwnUser(true));
+				Assert.Equal(orbs - price, Global.UserService.OwnUser.orb);
+				Assert.Equal(stage.ap, Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow));
+				Depart(1, null);
+				Run(Global.UserService.RequestOwnUser(true));
+				Assert.Equal(0, Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow));
+			}, data);
+		}
+
+		[Fact]
+		public void AfterThePartyFallsAContinueCostsOrbsAndARetireEndsTheQuest()
+		{
+			WithStartedClient(() =>
+			{
+				int orbs = Global.UserService.OwnUser.orb;
+				int continues = Global.UserService.OwnUser.privacyData.quest_continue_num;
+				var room = Depart(1, null);
+				// No attacks of the player's own: the monsters fell the party.
+				bool allDead = false, revived = false, retired = false;
+				room.OnQuestAllDead += seconds => allDead = true;
+				room.OnQuestRevive += uid => revived = true;
+				room.OnRetired += () => retired = true;
+				// The battle screen's own hook for the revived player's new HP and MP.
+				room.OnMaxParamUpdate += character => { };
+				room.Arrival();
+				Assert.True(Engine.RunUntil(() => allDead, 60f));
+
+				// QuestProcessController.ExecuteContinue, then OnBattleMenuGiveUp and the retired result's reward.
+				var service = new QuestService();
+				Run(service.RequestContinue(room.QuestID, room.WaveIndex, room.ContinueCount));
+				Assert.True(service.resultContinue);
+				room.ContinueQuest();
+				Assert.True(Engine.RunUntil(() => revived, 30f));
+				room.Retire(false);
+				Assert.True(Engine.RunUntil(() => retired, 30f));
+				Run(service.RequestReward(room.QuestID));
+				Run(Global.UserService.RequestOwnUser(true));
+
+				var user = Global.UserService.OwnUser;
+				Assert.Equal(orbs - (int)Data()["continue_orb"], user.orb);
+				Assert.Equal(continues + 1, user.privacyData.quest_continue_num);
+				Assert.Equal(1, room.ContinueCount);
+				Assert.Equal(0, Global.UserService.questId);
+			});
+		}
+
+		[Fact]
+		public void AnEventPanelShowsTheCurrentEventsInfo()
+		{
+			WithStartedClient(() =>
+			{
+				// The header's event icon names the event in term; EventController asks for its info.
+				Run(Global.FeatureService.RequestFeatureList(true));
+				int featureId = Global.FeatureService.CurrentFeatureId;
+				Run(Global.FeatureService.RequestFeatureInfo(featureId));
+
+				var info = Data()["feature_infos"].First(i => (int)i["feature_id"] == featureId);
+				var shown = Global.FeatureService.featureInfo;
+				Assert.Equal((int)info["ep"], shown.ep);
+				Assert.Equal((string)info["ep_name"], shown.epName);
+				Assert.Equal((int)info["ep_reward"]["ep_1"]["quantity"], shown.epReward["ep_1"].quantity);
+			});
+		}
+	}
+}

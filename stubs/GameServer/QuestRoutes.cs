@@ -224,7 +224,7 @@ namespace GameServer
 
 		/// <summary>
 		/// The AP held now, counted as User.GetCurrentAp counts it: below the maximum, a point comes
-		/// back every ap_recover_seconds since last_ap_date, up to the maximum.
+		/// back every orb_price.recover_ap_seconds since last_ap_date, up to the maximum.
 		/// </summary>
 		int CurrentAp()
 		{
@@ -234,7 +234,7 @@ namespace GameServer
 				return ap;
 			}
 			var since = DateTime.Now - DateTime.Parse((string)Privacy["last_ap_date"]);
-			return Math.Min(max, ap + (int)since.TotalSeconds / (int)data["ap_recover_seconds"]);
+			return Math.Min(max, ap + (int)since.TotalSeconds / (int)data["orb_price"]["recover_ap_seconds"]);
 		}
 
 		/// <summary>

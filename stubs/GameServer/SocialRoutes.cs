@@ -59,11 +59,12 @@ namespace GameServer
 				return null;
 			});
 			Route("/channel/message", request => Chat("channel:" + request["channel_id"], request["message"]));
-			Route("/channel/chatsend", request => Chat("channel:" + request["channel_id"], request["chat"]));
+			// chat is the JSON of the channel (or guild) id and the message under "params"; the message is kept.
+			Route("/channel/chatsend", request => Chat("channel:" + JObject.Parse(request["chat"])["channel_id"], JObject.Parse(request["chat"])["params"].ToString(Newtonsoft.Json.Formatting.None)));
 			Route("/channel/chathistory", request => new JObject { ["chat"] = History("channel:" + request["channel_id"]) });
 			Route("/channel/chatstatus", request => new JObject { ["status"] = true });
-			Route("/guild/chatsend", request => Chat("guild", request["chat"]));
-			Route("/guild/chathistory", request => new JObject { ["chat"] = History("guild") });
+			Route("/guild/chatsend", request => Chat("guild:" + JObject.Parse(request["chat"])["guild_id"], JObject.Parse(request["chat"])["params"].ToString(Newtonsoft.Json.Formatting.None)));
+			Route("/guild/chathistory", request => new JObject { ["chat"] = History("guild:" + data["guild"]["id"]) });
 			Route("/phrase/list", request => new JObject { ["phrases"] = data["phrases"].DeepClone(), ["auto_talk"] = data["auto_talk"].DeepClone() });
 			Route("/phrase/edit", request =>
 			{
@@ -72,7 +73,17 @@ namespace GameServer
 			});
 			Route("/phrase/autoedit", request =>
 			{
-				data["auto_talk"] = JArray.Parse(request["phrases"] ?? "[]");
+				// The client sends each talk's id and new text; its type and name stay.
+				foreach (var edit in JArray.Parse(request["phrases"] ?? "[]"))
+				{
+					foreach (var talk in Section("auto_talk"))
+					{
+						if ((string)talk["id"] == (string)edit["id"])
+						{
+							talk["content"] = edit["content"];
+						}
+					}
+				}
 				return new JObject { ["phrases"] = data["auto_talk"].DeepClone() };
 			});
 			Route("/phrase/reset", request =>
@@ -122,7 +133,19 @@ namespace GameServer
 			});
 			Route("/guild/get", request => new JObject { ["guild"] = data["guild"].DeepClone() });
 			Route("/guild/profile", request => new JObject { ["guild"] = data["guild"].DeepClone() });
-			Route("/guild/other", request => new JObject { ["guild"] = Need(Section("guilds"), "id", request.Int("guild_id"), "guild").DeepClone() });
+			Route("/guild/other", request =>
+			{
+				// As the player sees it: "request" with a join request to this guild, "other_request" with one to another.
+				var guild = Need(Section("guilds"), "id", request.Int("guild_id"), "guild").DeepClone();
+				foreach (JObject row in Section("guild_requests"))
+				{
+					if ((string)row["kind"] == "join" && (int)row["cid"] == (int)Status["cid"] && (string)guild["status"] != "request")
+					{
+						guild["status"] = (int)row["guild_id"] == (int)guild["id"] ? "request" : "other_request";
+					}
+				}
+				return new JObject { ["guild"] = guild };
+			});
 			Func<Request, JToken> search = request =>
 			{
 				var list = new JArray();
@@ -138,17 +161,31 @@ namespace GameServer
 			Route("/guild/search", search);
 			Route("/guild/keywordsearch", search);
 			Route("/guild/recommend", search);
-			Route("/guild/createcondition", request => new JObject { ["status"] = (int)data["guild"]["id"] == 0 ? "ok" : "joined", ["lupi"] = data["prices"]["guild_lupi"], ["description"] = "" });
-			Route("/guild/initialize", request =>
+			// "open" lets the player found a guild (OrganizeGuildDialog enables its button on it).
+			Route("/guild/createcondition", request => new JObject { ["status"] = (int)data["guild"]["id"] == 0 ? "open" : "joined", ["lupi"] = data["prices"]["guild_lupi"], ["description"] = "" });
+			// Founding: /guild/create pays and makes the player's guild in "init" state; /guild/initialize
+			// gives it its settings and opens it to the others.
+			Route("/guild/create", request =>
 			{
 				Spend("lupi", (int)data["prices"]["guild_lupi"]);
 				var guild = (JObject)data["guild_template"].DeepClone();
 				guild["id"] = NextId("guild");
+				guild["status"] = "init";
 				guild["leader_cid"] = Status["cid"];
 				guild["leader_name"] = Status["nickname"];
 				guild["member_cids"] = new JArray(Status["cid"]);
 				guild["open_date"] = Now();
 				data["guild"] = guild;
+				return null;
+			});
+			Route("/guild/initialize", request =>
+			{
+				var guild = (JObject)data["guild"];
+				if ((string)guild["status"] != "init")
+				{
+					throw new Refusal(1, "no guild is being founded");
+				}
+				guild["status"] = "open";
 				Section("guilds").Add(guild.DeepClone());
 				return GuildSetting(request);
 			});
@@ -156,20 +193,36 @@ namespace GameServer
 			Route("/guild/changename", request =>
 			{
 				data["guild"]["name"] = request["name"];
-				return new JObject { ["guild"] = data["guild"].DeepClone() };
+				return SavedGuild();
 			});
 			Func<Request, JToken> join = request =>
 			{
-				var guild = (JObject)Need(Section("guilds"), "id", request.Int("guild_id"), "guild").DeepClone();
+				var guild = Need(Section("guilds"), "id", request.Int("guild_id"), "guild");
 				((JArray)guild["member_cids"]).Add(Status["cid"]);
 				guild["member_count"] = ((JArray)guild["member_cids"]).Count;
-				data["guild"] = guild;
+				data["guild"] = guild.DeepClone();
 				return new JObject { ["guild"] = guild.DeepClone() };
 			};
 			Route("/guild/join", join);
-			Route("/guild/inviteaccept", join);
+			Route("/guild/inviteaccept", request =>
+			{
+				// The invitation is used up.
+				DropRequest("invite", request.Int("guild_id"), (int)Status["cid"]);
+				return join(request);
+			});
 			Func<Request, JToken> leave = request =>
 			{
+				// The player leaves the stored guild too; a dismissed guild goes from the list.
+				var left = Find(Section("guilds"), "id", (int)data["guild"]["id"]);
+				if (left != null)
+				{
+					((JArray)left["member_cids"]).Remove(((JArray)left["member_cids"]).FirstOrNull((int)Status["cid"]));
+					left["member_count"] = ((JArray)left["member_cids"]).Count;
+					if (request.Path == "/guild/dismiss")
+					{
+						left.Remove();
+					}
+				}
 				data["guild"] = new JObject { ["id"] = 0, ["sub_leader_cids"] = new JArray(), ["member_cids"] = new JArray() };
 				return new JObject { ["guild"] = data["guild"].DeepClone() };
 			};
@@ -177,7 +230,6 @@ namespace GameServer
 			Route("/guild/dismiss", leave);
 			Route("/guild/member", request => new JObject { ["list"] = GuildMembers(true) });
 			Route("/guild/ownmember", request => new JObject { ["members"] = GuildMembers(false), ["requesting"] = Requests("join"), ["pending"] = Requests("invite") });
-			Route("/guild/create", request => null);
 			// Join requests to a guild and its invitations are kept as guild_requests rows.
 			Route("/guild/joinrequest", request => AddRequest("join", request.Int("guild_id"), (int)Status["cid"], request["message"]));
 			Route("/guild/inviterequest", request => AddRequest("invite", (int)data["guild"]["id"], request.Int("cid"), request["message"]));
@@ -191,7 +243,7 @@ namespace GameServer
 				var members = (JArray)data["guild"]["member_cids"];
 				members.Add(request.Int("cid"));
 				data["guild"]["member_count"] = members.Count;
-				return new JObject { ["guild"] = data["guild"].DeepClone() };
+				return SavedGuild();
 			});
 			Route("/guild/mission", request => new JObject { ["mission"] = data["guild_missions"].DeepClone() });
 			Route("/guild/missionreward", request =>
@@ -212,12 +264,12 @@ namespace GameServer
 			Route("/guild/fire", request =>
 			{
 				((JArray)data["guild"]["member_cids"]).Remove(((JArray)data["guild"]["member_cids"]).FirstOrNull(request.Int("cid")));
-				return new JObject { ["guild"] = data["guild"].DeepClone() };
+				return SavedGuild();
 			});
 			Route("/guild/transfer", request =>
 			{
 				data["guild"]["leader_cid"] = request.Int("cid");
-				return new JObject { ["guild"] = data["guild"].DeepClone() };
+				return SavedGuild();
 			});
 			Route("/guild/subleader", request =>
 			{
@@ -227,7 +279,7 @@ namespace GameServer
 				{
 					subs.Add(request.Int("cid"));
 				}
-				return new JObject { ["guild"] = data["guild"].DeepClone() };
+				return SavedGuild();
 			});
 			Route("/sns/sharelist", request => data["sns"].DeepClone());
 			Route("/sns/sharereward", request =>
@@ -244,13 +296,10 @@ namespace GameServer
 			});
 			Route("/shop/restore", request =>
 			{
-				// ap points come back for orbs; 0 fills AP up to its maximum. The price is Orb.GetOrbByAp's:
-				// the points as hours of recovery (recovery seconds / 60 * points) on the ap_orb curve.
+				// ap points come back for orbs, priced as the time they take to recover; 0 fills AP up to its maximum.
 				int ap = CurrentAp();
 				int points = request.Int("ap") > 0 ? request.Int("ap") : Math.Max(0, (int)Privacy["ap_max"] - ap);
-				var curve = data["prices"]["ap_orb"];
-				float hours = (int)data["ap_recover_seconds"] / 60 * points;
-				Spend("orb", (int)Math.Ceiling((float)curve["gradient"] * (float)Math.Pow(hours, (float)curve["degree"]) + (float)curve["intercept"]));
+				Spend("orb", OrbsForMinutes((int)data["orb_price"]["recover_ap_seconds"] / 60 * points));
 				Privacy["ap"] = ap + points;
 				Privacy["last_ap_date"] = Now();
 				return null;
@@ -374,7 +423,16 @@ namespace GameServer
 				guild["characteristic"] = new JArray(request.Ints("characteristic"));
 				guild["recommend"] = request["recommend"] == "True" || request["recommend"] == "1";
 			}
-			return new JObject { ["guild"] = guild.DeepClone() };
+			return SavedGuild();
+		}
+
+		/// <summary>
+		/// The player's guild as answered, written back to its entry in the guild list as well.
+		/// </summary>
+		JObject SavedGuild()
+		{
+			Find(Section("guilds"), "id", (int)data["guild"]["id"])?.Replace(data["guild"].DeepClone());
+			return new JObject { ["guild"] = data["guild"].DeepClone() };
 		}
 
 		JArray GuildMembers(bool withStatus)

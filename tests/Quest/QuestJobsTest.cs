@@ -203,7 +203,7 @@ namespace Game.Tests.Quest
 			// Two points stored a little over one recovery ago: both sides count three.
 			var data = Data();
 			data["player"]["privacy"]["ap"] = 2;
-			data["player"]["privacy"]["last_ap_date"] = DateTime.Now.AddSeconds(-(int)data["ap_recover_seconds"] - 10).ToString("yyyy-MM-ddTHH:mm:ss");
+			data["player"]["privacy"]["last_ap_date"] = DateTime.Now.AddSeconds(-(int)data["orb_price"]["recover_ap_seconds"] - 10).ToString("yyyy-MM-ddTHH:mm:ss");
 			WithStartedClient(() =>
 			{
 				var stage = MasterCacher<StageCacher, Stage>.Instance().FindFromID(1);

@@ -297,9 +297,11 @@ namespace GameServer
 			Route("/shop/restore", request =>
 			{
 				// ap points come back for orbs, priced as the time they take to recover; 0 fills AP up to its maximum.
-				int points = request.Int("ap");
-				Spend("orb", OrbsForMinutes((int)data["orb_price"]["recover_ap_seconds"] / 60 * (points > 0 ? points : Math.Max(0, (int)Privacy["ap_max"] - (int)Privacy["ap"]))));
-				Privacy["ap"] = points > 0 ? (int)Privacy["ap"] + points : Math.Max((int)Privacy["ap"], (int)Privacy["ap_max"]);
+				int ap = CurrentAp();
+				int points = request.Int("ap") > 0 ? request.Int("ap") : Math.Max(0, (int)Privacy["ap_max"] - ap);
+				Spend("orb", OrbsForMinutes((int)data["orb_price"]["recover_ap_seconds"] / 60 * points));
+				Privacy["ap"] = ap + points;
+				Privacy["last_ap_date"] = Now();
 				return null;
 			});
 		}

@@ -30,6 +30,8 @@ namespace Game.Tests.Photon
 		public void RoomOfThisPlayerIsJoinedAndAMessageSentToAllComesBack()
 		{
 			Engine.Reset();
+			// The battle server objects are built once a process; an earlier test's engine reset destroyed them.
+			((System.Collections.IDictionary)typeof(App.Util.BattleServerConnectionHandler).GetField("dictServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 			SyPlayerPrefs.SetString("BattleServer", "photon");
 			try
 			{

@@ -67,6 +67,8 @@ namespace GameServer
 			{
 				var artifact = NeedArtifact(request.Int("id"));
 				RemoveArtifact(request.Int("material_id"));
+				// The price of its level plus that of its master's rarity (Artifact.GetTranscendenceLupi).
+				Spend("lupi", (int)data["prices"]["transcend_lupi"][(int)artifact["l"] - 1] + (int)data["prices"]["rarity_transcend_lupi"][Rarity(artifact["a"]) - 1]);
 				artifact["tc"] = (int)artifact["tc"] + 1;
 				Reequip(artifact);
 				return new JObject { ["id"] = artifact["i"], ["tc"] = artifact["tc"] };
@@ -358,16 +360,27 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Turns the artifact into the master its evolution row names; returns its id.
+		/// Turns the artifact into the master its evolution row names, for the evolve lupi of each
+		/// rarity above its own up to the new one's (Artifact.GetEvolveLupi); returns its id.
 		/// </summary>
 		int Evolve(JObject artifact)
 		{
 			var evolution = Need(Section("evolutions"), "from", (int)artifact["a"], "evolution");
-			Spend("lupi", (int)evolution["lupi"]);
+			int lupi = 0;
+			for (int rarity = Rarity(artifact["a"]) + 1; rarity <= Rarity(evolution["to"]); rarity++)
+			{
+				lupi += (int)data["prices"]["rarity_evolve_lupi"][rarity - 1];
+			}
+			Spend("lupi", lupi);
 			artifact["a"] = evolution["to"];
 			artifact["l"] = 1;
 			Reequip(artifact);
 			return (int)artifact["i"];
+		}
+
+		int Rarity(JToken artifactMasterId)
+		{
+			return (int)data["artifact_rarities"][(string)artifactMasterId];
 		}
 
 		void UseItem(int itemId, int quantity)

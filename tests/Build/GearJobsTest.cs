@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using System.Linq;
+using App;
+using App.Model;
+using App.Model.Master;
+using App.Service;
+using BattleServer.Shared.Logic;
+using Xunit;
+
+namespace Game.Tests.Build
+{
+	/// <summary>
+	/// The gear jobs past equip and enhance, as their dialogs run them: evolve and transcend,
+	/// skill synthesis, runes, storage expansion and dyeing; the same service requests in the
+	/// controller's order against the stand-in server, then the server's and the client's view.
+	/// </summary>
+	[Collection("Engine")]
+	public class GearJobsTest
+	{
+		static User Own { get { return Global.UserService.OwnUser; } }
+
+		static App.Model.Artifact.Artifact Listed(BuildJobsTest.Session session, int id)
+		{
+			var list = new ArtifactService();
+			session.Run(list.RequestList(false));
+			return list.artifacts.FirstOrDefault(a => a.artifactId == id);
+		}
+
+		[Fact]
+		public void EvolveTakesTheShownLupiAndTranscendRaisesTheCount()
+		{
+			using (var session = new BuildJobsTest.Session())
+			{
+				session.Run(Global.ArtifactService.RequestList());
+				var artifact = Global.ArtifactService.artifacts.First(a => a.Master.IsEvolve);
+				var to = MasterCacher<ArtifactCacher, App.Model.Master.Artifact>.Instance().FindFromID(artifact.Master.GetEvolveArtifactId());
+				// EquipmentEvolveMaterialTab: the lupi shown, then RequestEvolve and the own user.
+				int cost = App.Model.Master.Artifact.GetEvolveLupi(artifact.Master.rarity + 1, to.rarity);
+				int lupi = Own.lupi;
+				session.Run(Global.ArtifactService.RequestEvolve(artifact.artifactId));
+				session.Run(Global.UserService.RequestOwnUser(true));
+				Assert.Equal(artifact.artifactId, Global.ArtifactService.evolveArtifactId);
+				Assert.Equal(to.id, Listed(session, artifact.artifactId).artifactMasterId);
+				Assert.Equal(lupi - cost, Own.lupi);
+
+				// EquipmentEvolveTranscendTab: the dragged material goes into RequestTranscend.
+				var evolved = Listed(session, artifact.artifactId);
+				var material = Global.ArtifactService.artifacts.First(a => a.artifactId != artifact.artifactId && a.artifactId != Own.CurrentJob.equipment.mainweapon.artifactId);
+				cost = App.Model.Master.Artifact.GetTranscendenceLupi(evolved.level, evolved.Master.rarity);
+				session.Run(Global.ArtifactService.RequestTranscend(artifact.artifactId, material.artifactId));
+				session.Run(Global.UserService.RequestOwnUser(true));
+				Assert.Equal(evolved.transcendLevel + 1, Listed(session, artifact.artifactId).transcendLevel);
+				Assert.Null(Listed(session, material.artifactId));
+				Assert.Equal(lupi - App.Model.Master.Artifact.GetEvolveLupi(artifact.Master.rarity + 1, to.rarity) - cost, Own.lupi);
+			}
+		}
+	}
+}

@@ -46,8 +46,8 @@ namespace BattleServer.Logic
 			int mp = caster.Model.Param.Mp;
 			caster.PaySkillMp(skill, msg);
 			caster.PaySkillToken(skill, msg);
-			msg.Mp = mp - caster.Model.Param.Mp;
-			msg.IsThrift = skill.Model.Data.mp > 0 && msg.Mp == 0;
+			msg.Mp = caster.Model.Param.Mp;
+			msg.IsThrift = skill.Model.Data.mp > 0 && msg.Mp == mp;
 
 			bool isFirstAttack = true;
 			var modules = skill.Model.Data.module ?? new SkillModule[0];

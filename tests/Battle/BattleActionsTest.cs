@@ -1,0 +1,136 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using App;
+using App.Service;
+using App.Util;
+using BattleClient.Logic;
+using BattleServer.Shared.Message;
+using BattleServer.Shared.Model;
+using Sy;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Battle
+{
+	/// <summary>
+	/// What the player does in a running single quest, through the client's Room as the battle screen
+	/// (QuestProcessController) calls it, on the config's local battle server, against the stand-in
+	/// game server started in-process.
+	/// </summary>
+	[Collection("Engine")]
+	public class BattleActionsTest
+	{
+		/// <summary>
+		/// Starts the server and the start's network part, then departs a single quest on stage 1 and
+		/// runs the job on the departed room; the room and the local battle server go afterwards.
+		/// </summary>
+		static void InQuest(Action<Room> job)
+		{
+			string root = AppContext.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			Engine.Reset();
+			Engine.DataPath = Path.Combine(root, "src", "Assets");
+			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "battle-actions");
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			var server = GameServer.Server.Start(port);
+			// A room left by an earlier test goes; BattleServerConnectionHandler makes its server
+			// objects again, as the engine's reset destroyed them.
+			Room.Instance.Dispose();
+			U3D.Threading.Tasks.Task.Run(() => { });
+			var servers = typeof(BattleServerConnectionHandler).GetField("dictServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			((IDictionary)servers.GetValue(null)).Clear();
+			var seeded = new System.Random(14);
+			BattleServer.Shared.Util.Random.SetMock(new BattleServer.Shared.Util.MockRandom { NextDoubleFunc = seeded.NextDouble, NextFunc = seeded.Next });
+			try
+			{
+				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
+				AppInitialize.InitializeFields();
+				Global.Initialize();
+				Run(Start());
+				var user = Global.UserService.OwnUser;
+				var room = Room.Instance;
+				bool departed = false;
+				room.CanRecieveMessage = true;
+				room.OnError += e => Assert.Fail(e.errorType + " " + e.message);
+				room.OnDepart += msg => departed = true;
+				CoroutineWrapper.BeginCoroutine(room.Connect(user.uid, user.cid, Guid.NewGuid().ToString("N"), QuestMode.single, 1, 1, 0, null, JoinMotivation.create));
+				Assert.True(Engine.RunUntil(() => departed, 30f));
+				job(room);
+			}
+			finally
+			{
+				Room.Instance.Dispose();
+				var local = UnityEngine.Object.FindObjectOfType<LocalBattleServer>();
+				if (local != null) UnityEngine.Object.Destroy(local.gameObject);
+				Engine.RunUntil(() => false, 1f);
+				((IDictionary)servers.GetValue(null)).Clear();
+				BattleServer.Shared.Util.Random.SetMock(null);
+				SyPlayerPrefs.SetString("DomainApp", null);
+				server.Stop();
+			}
+		}
+
+		static IEnumerator Start()
+		{
+			yield return CoroutineWrapper.BeginCoroutine(AppInitialize.Setting());
+			yield return CoroutineWrapper.BeginCoroutine(App.Service.SollevikBridge.AuthorizationService.RequestAutorizeWithDevice());
+			yield return CoroutineWrapper.BeginCoroutine(MasterAssetService.Initialize());
+			yield return AppInitialize.InitializeNetwork();
+		}
+
+		static void Run(IEnumerator routine)
+		{
+			bool done = false;
+			IEnumerator Wrap()
+			{
+				yield return CoroutineWrapper.BeginCoroutine(routine);
+				done = true;
+			}
+			CoroutineWrapper.BeginCoroutine(Wrap());
+			Assert.True(Engine.RunUntil(() => done, 30f));
+		}
+
+		/// <summary>Arrives at the first wave and waits for its start.</summary>
+		static void StartWave(Room room)
+		{
+			bool started = false;
+			room.OnWaveStart += () => started = true;
+			room.Arrival();
+			Assert.True(Engine.RunUntil(() => started, 30f));
+		}
+
+		[Fact]
+		public void ACommandSkillThePlayerPicksHitsTheChosenTargetAndCostsItsMp()
+		{
+			InQuest(room =>
+			{
+				StartWave(room);
+				var player = room.PlayerBattleCharacter;
+				var target = room.Enemies.Last();
+				var skill = player.SkillList.First(s => s != player.AttackSkill && s.Model.Data.mp > 0);
+				SkillModuleMessage used = null;
+				room.OnExecuteSkill += (msg, done) => { if (msg.UserID == player.Model.Param.UserID && msg.SkillID == skill.Model.Data.id) used = msg; };
+				int mp = player.Model.Param.Mp;
+
+				// OnTouchCharacter on the last monster, then OnTouchCommandIcon once the player is free.
+				player.SetTargetingCharacter(target);
+				room.ChangeAttackTarget(player, target);
+				Assert.True(Engine.RunUntil(() => player.Model.IsFree(), 30f));
+				Assert.True(player.SendUseSkill(skill, player.TargetingCharacter));
+				Assert.True(Engine.RunUntil(() => used != null, 30f));
+
+				Assert.Equal(target.Model.Param.UserID, used.TargetUid);
+				Assert.Equal(new[] { target.Model.Param.UserID }, used.HpDamages.Select(d => d.UserID));
+				// The battle screen sets the caster's MP to the message's (ChangeMP(message.Mp)).
+				Assert.Equal(mp - skill.Model.Data.mp, used.Mp);
+			});
+		}
+	}
+}

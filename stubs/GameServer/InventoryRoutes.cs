@@ -96,13 +96,10 @@ namespace GameServer
 			Route("/artifact/allsynthesizes", request => new JObject { ["skill_ids"] = data["synthesize_skill_ids"].DeepClone() });
 			Route("/artifact/synthesize", request =>
 			{
-				NeedArtifact(request.Int("id"));
-				var item = Find((JArray)Status["items"], "i", request.Int("material_id"));
-				if (item == null || (int)item["q"] < 1)
-				{
-					throw new Refusal(2, "material " + request["material_id"] + " not held");
-				}
-				item["q"] = (int)item["q"] - 1;
+				// The material is an artifact; the price is that of the base's level plus its rarity's (Artifact.GetSynthesizeLupi).
+				var artifact = NeedArtifact(request.Int("id"));
+				RemoveArtifact(request.Int("material_id"));
+				Spend("lupi", (int)data["prices"]["synthesis_lupi"][(int)artifact["l"] - 1] + (int)data["prices"]["rarity_synthesis_lupi"][Rarity(artifact["a"]) - 1]);
 				var skills = (JArray)data["synthesize_skill_ids"];
 				return new JObject { ["passive_skill_id"] = skills[random.Next(skills.Count)] };
 			});

@@ -4,6 +4,7 @@ using App;
 using App.Model;
 using App.Model.Master;
 using App.Service;
+using App.Util;
 using BattleServer.Shared.Logic;
 using Xunit;
 
@@ -52,6 +53,39 @@ namespace Game.Tests.Build
 				Assert.Equal(evolved.transcendLevel + 1, Listed(session, artifact.artifactId).transcendLevel);
 				Assert.Null(Listed(session, material.artifactId));
 				Assert.Equal(lupi - App.Model.Master.Artifact.GetEvolveLupi(artifact.Master.rarity + 1, to.rarity) - cost, Own.lupi);
+			}
+		}
+
+		[Fact]
+		public void SynthesizeUsesUpTheMaterialAndTheChosenSkillFillsTheSlot()
+		{
+			using (var session = new BuildJobsTest.Session())
+			{
+				session.Run(Global.ArtifactService.RequestList());
+				var main = Own.CurrentJob.equipment.mainweapon.artifactId;
+				var baseArtifact = Global.ArtifactService.artifacts.First(a => a.artifactId == main);
+				var use = Global.ArtifactService.artifacts.First(a => a.artifactId != main);
+				// EquipmentSynthesizeConfirmController: the slot's candidates, then the synthesis
+				// for the lupi the button passes to Lupi.Execute.
+				session.Run(Global.ArtifactService.RequestAllSynthesizes(baseArtifact.artifactMasterId, baseArtifact.artifactId, 0));
+				Assert.All(ArtifactManager.GetSynthesizeSkills(Global.ArtifactService.synthesizeSkillIds), Assert.NotNull);
+				int lupi = Own.lupi;
+				int cost = App.Model.Master.Artifact.GetSynthesizeLupi(baseArtifact.level, baseArtifact.Master.rarity);
+				session.Run(Global.ArtifactService.RequestSynthesize(baseArtifact.artifactId, 0, use.artifactId));
+				session.Run(Global.ArtifactService.RequestList(true));
+				UserArtifactCacher.Instance().UpdateFromDatabaseMasters(Global.ArtifactService.artifacts);
+				session.Run(Global.UserService.RequestOwnUser(true));
+				Assert.Equal(lupi - cost, Own.lupi);
+				Assert.Null(Listed(session, use.artifactId));
+				Assert.Contains(Global.ArtifactService.synthesizeSkillId, Global.ArtifactService.synthesizeSkillIds);
+
+				// EquipmentSynthesizeSelectController.SelectNewlyIcon keeps the new skill.
+				int skill = Global.ArtifactService.synthesizeSkillId;
+				session.Run(Global.ArtifactService.RequestSelectSynthesize(baseArtifact.artifactId, 0, skill));
+				session.Run(Global.ArtifactService.RequestList());
+				UserArtifactCacher.Instance().UpdateFromDatabaseMasters(Global.ArtifactService.artifacts);
+				Assert.Equal(skill, UserArtifactCacher.Instance().FindFromID(baseArtifact.artifactId).synthesis[0]);
+				Assert.Equal(skill, Listed(session, baseArtifact.artifactId).synthesis[0]);
 			}
 		}
 	}

@@ -233,7 +233,10 @@ namespace UnityEngine
 		readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
 		public AnimationClip clip { get; set; }
 		public bool playAutomatically { get; set; } = true;
-		public bool isPlaying { get; private set; }
+		AnimationClip playing;
+		float playEnd;
+		/// <summary>A clip plays for its length in engine time (nothing is animated).</summary>
+		public bool isPlaying { get { return playing != null && Time.time < playEnd; } }
 		public AnimationState this[string name]
 		{
 			get
@@ -245,13 +248,14 @@ namespace UnityEngine
 		public void AddClip(AnimationClip c, string newName) { states[newName] = new AnimationState { name = newName, clip = c }; }
 		public AnimationClip GetClip(string name) { return this[name]?.clip; }
 		public int GetClipCount() { return states.Count; }
-		public bool Play() { isPlaying = clip != null; return isPlaying; }
-		public bool Play(string animation) { isPlaying = this[animation] != null; return isPlaying; }
+		public bool Play() { return Begin(clip); }
+		public bool Play(string animation) { return Begin(this[animation]?.clip); }
+		bool Begin(AnimationClip c) { playing = c; playEnd = Time.time + (c != null ? c.length : 0f); return c != null; }
 		public void CrossFade(string animation) { Play(animation); }
 		public void CrossFade(string animation, float fadeLength) { Play(animation); }
 		public bool IsPlaying(string name) { return isPlaying; }
-		public void Stop() { isPlaying = false; }
-		public void Stop(string name) { isPlaying = false; }
+		public void Stop() { playing = null; }
+		public void Stop(string name) { playing = null; }
 		public void Sample() { }
 		public System.Collections.IEnumerator GetEnumerator() { return states.Values.GetEnumerator(); }
 	}

@@ -132,5 +132,42 @@ namespace Game.Tests.Battle
 				Assert.Equal(mp - skill.Model.Data.mp, used.Mp);
 			});
 		}
+			[Fact]
+		public void TheLeadersTurboSpeedSetsTheServerRoomsSpeedAndTheClientsTimeScale()
+		{
+			InQuest(room =>
+			{
+				StartWave(room);
+				// OnClickBattleSpeed with the speed button on.
+				room.SetTurboSpeed(1.5f);
+				Assert.True(Engine.RunUntil(() => Time.timeScale == 1.5f, 30f));
+
+				var serverRoom = UnityEngine.Object.FindObjectOfType<LocalBattleServer>().ServerRoom;
+				var speed = typeof(BattleServer.Logic.Room).GetField("timeScale", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				Assert.Equal(1.5f, (float)speed.GetValue(serverRoom));
+			});
+		}
+
+		[Fact]
+		public void AMultiLinkPointTheAttacksBirthIsPassedOnTheServerAndReachesItsTaker()
+		{
+			InQuest(room =>
+			{
+				room.SetAutoAttackEnabled(true);
+				StartWave(room);
+				var player = room.PlayerBattleCharacter;
+				bool passed = false;
+				room.OnPassPlasma += (from, to, isAnimation, skillIds) => passed = from == player;
+				Assert.True(Engine.RunUntil(() => player.Model.MyPlasma != null, 60f));
+				var plasma = player.Model.MyPlasma;
+
+				// OnPassPlasmaView with no ally chosen: the model picks the taker, else the player.
+				var taker = player.Model.GetPlasmaPassTarget(room.PartyBattleCharacters.ConvertAll(a => a.Model)) ?? player.Model;
+				room.PassMultiLinkPoint(taker.Param.UserID);
+				Assert.True(Engine.RunUntil(() => passed, 30f));
+
+				Assert.Contains(plasma, room.FindFromUserID(taker.Param.UserID).Model.PlasmaList);
+			});
+		}
 	}
 }

@@ -120,6 +120,7 @@ namespace GameServer
 			Route("/artifact/equiprune", request =>
 			{
 				var artifact = NeedArtifact(request.Int("id"));
+				Spend("lupi", (int)data["prices"]["rune_equip_lupi"][request["rune_id"]]);
 				SetSlot((JArray)artifact["r"], request.Int("slot_index"), request.Int("rune_id"));
 				Reequip(artifact);
 				return new JObject { ["rune_id"] = request.Int("rune_id"), ["status"] = "success" };
@@ -136,8 +137,20 @@ namespace GameServer
 				var runes = new JArray();
 				foreach (var id in request.Ints("ids"))
 				{
+					// Each artifact becomes the rune its master's row names, for the master's rune lupi.
+					var conversion = Need(Section("rune_conversions"), "from", (int)NeedArtifact(id)["a"], "rune conversion");
 					RemoveArtifact(id);
-					runes.Add(id);
+					Spend("lupi", (int)conversion["lupi"]);
+					var rune = Find(Section("runes"), "i", (int)conversion["rune"]);
+					if (rune == null)
+					{
+						Section("runes").Add(new JObject { ["i"] = conversion["rune"], ["q"] = 1 });
+					}
+					else
+					{
+						rune["q"] = (int)rune["q"] + 1;
+					}
+					runes.Add(conversion["rune"]);
 				}
 				return new JObject { ["rune_id"] = runes };
 			});

@@ -235,7 +235,7 @@ namespace GameServer
 			Route("/rune/sell", request =>
 			{
 				TakeRune(request.Int("id"), request.Int("quantity"));
-				Add("lupi", (int)data["prices"]["rune_sell_lupi"] * request.Int("quantity"));
+				Add("lupi", (int)data["prices"]["rune_sell_lupi"][request["id"]] * request.Int("quantity"));
 				return null;
 			});
 			Route("/rune/packagesell", request =>
@@ -245,7 +245,7 @@ namespace GameServer
 				for (int i = 0; i < ids.Length; i++)
 				{
 					TakeRune(ids[i], quantities[i]);
-					Add("lupi", (int)data["prices"]["rune_sell_lupi"] * quantities[i]);
+					Add("lupi", (int)data["prices"]["rune_sell_lupi"][ids[i].ToString()] * quantities[i]);
 				}
 				return null;
 			});

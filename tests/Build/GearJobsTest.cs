@@ -88,5 +88,53 @@ namespace Game.Tests.Build
 				Assert.Equal(skill, Listed(session, baseArtifact.artifactId).synthesis[0]);
 			}
 		}
+	
+
+		[Fact]
+		public void ConvertedRuneIsHeldMountedRemovedAndSold()
+		{
+			using (var session = new BuildJobsTest.Session())
+			{
+				session.Run(Global.ArtifactService.RequestList());
+				var main = Global.ArtifactService.artifacts.First(a => a.artifactId == Own.CurrentJob.equipment.mainweapon.artifactId);
+				var artifact = Global.ArtifactService.artifacts.First(a => a.artifactId != main.artifactId);
+				session.Run(Global.RuneService.RequestRuneList());
+				int lupi = Own.lupi;
+				// RuneCreateController.RuneCreateRunAsync for the master's rune lupi.
+				int cost = artifact.Master.runeLupi;
+				session.Run(Global.ArtifactService.RequestConvertrune(artifact.artifactId));
+				session.Run(Global.ArtifactService.RequestList(true));
+				UserArtifactCacher.Instance().UpdateFromDatabaseMasters(Global.ArtifactService.artifacts);
+				session.Run(Global.UserService.RequestOwnUser(true));
+				int runeId = Global.ArtifactService.convertruneIds[0];
+				Assert.NotNull(RuneCacher.Instance().FindFromID(runeId));
+				Assert.Null(UserArtifactCacher.Instance().FindFromID(artifact.artifactId));
+				Assert.Equal(lupi - cost, Own.lupi);
+				var held = new RuneService();
+				session.Run(held.RequestRuneList());
+				var rune = held.list.First(r => r.id == runeId);
+				int quantity = Global.RuneService.list.Where(r => r.id == runeId).Sum(r => r.quantity);
+				Assert.Equal(quantity + 1, rune.quantity);
+
+				// RuneConfirmDialogController.Equiprune for the rune's lupi_equip; RuneMountDialogController takes it off.
+				lupi = Own.lupi;
+				session.Run(Global.ArtifactService.RequestEquiprune(main.artifactId, 0, runeId));
+				session.Run(Global.ArtifactService.RequestList(true));
+				session.Run(Global.UserService.RequestOwnUser(true));
+				Assert.Equal(ArtifactService.EquipRuneStatus.success, Global.ArtifactService.equipStatus);
+				Assert.Equal(runeId, Listed(session, main.artifactId).rune[0]);
+				Assert.Equal(lupi - rune.Master.lupi_equip, Own.lupi);
+				session.Run(Global.ArtifactService.RequestRemoverune(main.artifactId, 0));
+				Assert.Equal(0, Listed(session, main.artifactId).rune[0]);
+
+				// RuneSellController: SellRune(rune.Master.id, number) at the master's lupi_sell.
+				lupi = Own.lupi;
+				session.Run(Global.RuneService.SellRune(rune.Master.id, 1));
+				session.Run(Global.RuneService.RequestRuneList());
+				session.Run(Global.UserService.RequestOwnUser(true));
+				Assert.Equal(lupi + rune.Master.lupi_sell, Own.lupi);
+				Assert.Equal(rune.quantity - 1, Global.RuneService.list.Where(r => r.id == runeId).Sum(r => r.quantity));
+			}
+		}
 	}
 }

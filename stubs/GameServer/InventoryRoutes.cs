@@ -92,7 +92,7 @@ namespace GameServer
 				Reequip(artifact);
 				return null;
 			});
-			Route("/artifact/expand", request => Expand("max_af_num", request["type"]));
+			Route("/artifact/expand", request => Expand("max_af_num", request["type"], "artifact"));
 			Route("/artifact/allsynthesizes", request => new JObject { ["skill_ids"] = data["synthesize_skill_ids"].DeepClone() });
 			Route("/artifact/synthesize", request =>
 			{
@@ -203,7 +203,7 @@ namespace GameServer
 				Add("lupi", request.Int("quantity") * (int)data["prices"]["item_sell_lupi"][request["item_id"]]);
 				return null;
 			});
-			Route("/items/expand", request => Expand("max_item_num", request["type"]));
+			Route("/items/expand", request => Expand("max_item_num", request["type"], "item"));
 			Route("/items/exchange", request =>
 			{
 				var rule = Need(Section("item_exchanges"), "from", request.Int("item_id"), "exchange");
@@ -404,21 +404,25 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Raises a holding limit by the stored step, paid with orbs or, with type "lupi"
-		/// (ConsumeType), with lupi.
+		/// Raises a holding limit by the step of the tier after the current one (ExpansionCost: the
+		/// last of the kind whose count is at most the limit, then its next_id), paid with that
+		/// tier's orbs or, with type "lupi" (ConsumeType), its lupi.
 		/// </summary>
-		JToken Expand(string field, string type)
+		JToken Expand(string field, string type, string kind)
 		{
-			var prices = data["prices"];
-			if (type == "lupi")
+			var costs = Section("expansion_costs");
+			JToken now = null;
+			foreach (var cost in costs)
 			{
-				Spend("lupi", (int)prices["expand_lupi"]);
+				if ((string)cost["type"] == kind && (int)cost["count"] <= (int)Privacy[field])
+				{
+					now = cost;
+				}
 			}
-			else
-			{
-				Spend("orb", (int)prices["expand_orb"]);
-			}
-			Add(field, (int)prices["expand_step"]);
+			var next = Need(costs, "id", now == null ? 0 : (int)now["next_id"], "expansion");
+			string pay = type == "lupi" ? "lupi" : "orb";
+			Spend(pay, (int)next[pay]);
+			Add(field, (int)next["step"]);
 			return null;
 		}
 

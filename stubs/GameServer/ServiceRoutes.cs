@@ -260,7 +260,7 @@ namespace GameServer
 				Grant(new JObject { ["type"] = "item", ["id"] = constant["i"], ["quantity"] = (int)constant["q"] * quantity });
 				return new JObject { ["items"] = items };
 			});
-			Route("/rune/expand", request => Expand("max_rune_num", request["type"]));
+			Route("/rune/expand", request => Expand("max_rune_num", request["type"], "rune"));
 		}
 
 		/// <summary>

@@ -136,5 +136,35 @@ namespace Game.Tests.Build
 				Assert.Equal(rune.quantity - 1, Global.RuneService.list.Where(r => r.id == runeId).Sum(r => r.quantity));
 			}
 		}
+	
+
+		/// <summary>
+		/// ExpansionDialogController for each holding: the next tier of the ExpansionCost master
+		/// from the current maximum, then OnClickExecute with lupi or orbs and the own user.
+		/// </summary>
+		[Fact]
+		public void ExpandRaisesEachLimitByTheNextTiersStepForItsPrice()
+		{
+			using (var session = new BuildJobsTest.Session())
+			{
+				var expansions = ArrayMasterCacher<ExpansionCacher, ExpansionCost>.Instance();
+				foreach (var (type, pay) in new[] { (ExpansionCostType.artifact, ConsumeType.lupi), (ExpansionCostType.rune, ConsumeType.orb), (ExpansionCostType.item, ConsumeType.lupi) })
+				{
+					var privacy = Own.privacyData;
+					int max = type == ExpansionCostType.artifact ? privacy.max_af_num : type == ExpansionCostType.rune ? privacy.max_rune_num : privacy.max_item_num;
+					var next = expansions.FindFromID(expansions.FindFromMax(type, max).next_id);
+					int lupi = Own.lupi, orb = Own.orb;
+					if (type == ExpansionCostType.artifact) session.Run(Global.ArtifactService.ExpandArtifactList(pay));
+					else if (type == ExpansionCostType.rune) session.Run(Global.RuneService.ExpandRuneList(pay));
+					else session.Run(new ItemService().ExpandItemList(pay));
+					session.Run(Global.UserService.RequestOwnUser(false));
+
+					privacy = Own.privacyData;
+					Assert.Equal(max + next.step, type == ExpansionCostType.artifact ? privacy.max_af_num : type == ExpansionCostType.rune ? privacy.max_rune_num : privacy.max_item_num);
+					Assert.Equal(pay == ConsumeType.lupi ? lupi - next.lupi : lupi, Own.lupi);
+					Assert.Equal(pay == ConsumeType.orb ? orb - next.orb : orb, Own.orb);
+				}
+			}
+		}
 	}
 }

@@ -111,12 +111,19 @@ namespace Game.Tests.Battle
 		{
 			InQuest(room =>
 			{
+				room.SetAutoAttackEnabled(true);
 				StartWave(room);
 				var player = room.PlayerBattleCharacter;
 				var target = room.Enemies.Last();
+				Assert.NotSame(target, player.TargetingCharacter);
 				var skill = player.SkillList.First(s => s != player.AttackSkill && s.Model.Data.mp > 0);
-				SkillModuleMessage used = null;
-				room.OnExecuteSkill += (msg, done) => { if (msg.UserID == player.Model.Param.UserID && msg.SkillID == skill.Model.Data.id) used = msg; };
+				SkillModuleMessage used = null, attack = null;
+				room.OnExecuteSkill += (msg, done) =>
+				{
+					if (msg.UserID != player.Model.Param.UserID) return;
+					if (msg.SkillID == skill.Model.Data.id) used = msg;
+					else if (used != null) attack = msg;
+				};
 				int mp = player.Model.Param.Mp;
 
 				// OnTouchCharacter on the last monster, then OnTouchCommandIcon once the player is free.
@@ -130,9 +137,13 @@ namespace Game.Tests.Battle
 				Assert.Equal(new[] { target.Model.Param.UserID }, used.HpDamages.Select(d => d.UserID));
 				// The battle screen sets the caster's MP to the message's (ChangeMP(message.Mp)).
 				Assert.Equal(mp - skill.Model.Data.mp, used.Mp);
+				// The auto-attacks go at the chosen target too.
+				Assert.True(Engine.RunUntil(() => attack != null, 30f));
+				Assert.Equal(target.Model.Param.UserID, attack.TargetUid);
 			});
 		}
-			[Fact]
+
+		[Fact]
 		public void TheLeadersTurboSpeedSetsTheServerRoomsSpeedAndTheClientsTimeScale()
 		{
 			InQuest(room =>
@@ -167,6 +178,31 @@ namespace Game.Tests.Battle
 				Assert.True(Engine.RunUntil(() => passed, 30f));
 
 				Assert.Contains(plasma, room.FindFromUserID(taker.Param.UserID).Model.PlasmaList);
+			});
+		}
+
+		[Fact]
+		public void GivingUpOnTheContinueScreenEndsTheQuestAsFailedOnTheServer()
+		{
+			InQuest(room =>
+			{
+				// No attacks of the player's own: the monsters fell the party.
+				bool allDead = false;
+				bool? cleared = null;
+				room.OnQuestAllDead += seconds => allDead = true;
+				room.OnQuestResult += isCleared => cleared = isCleared;
+				room.Arrival();
+				Assert.True(Engine.RunUntil(() => allDead, 60f));
+
+				// OnContinueGiveUp.
+				room.Retire(true);
+				Assert.True(Engine.RunUntil(() => cleared != null, 30f));
+				Assert.False(cleared);
+				var service = new QuestService();
+				Run(service.RequestReward(room.QuestID));
+				// The failed result the server got on exit gives no stage reward.
+				Assert.Equal(0, service.rewards.stage_exp);
+				Assert.Empty(service.rewards.first_clear_reward);
 			});
 		}
 	}

@@ -190,7 +190,7 @@ namespace GameServer
 						{
 							colors.Add(null);
 						}
-						colors[(int)color["idx"]] = ((int)color["id"]).ToString();
+						colors[(int)color["idx"]] = data["prices"]["dye_colors"][(string)color["id"]];
 					}
 					Reequip(artifact);
 				}

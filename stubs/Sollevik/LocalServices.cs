@@ -77,7 +77,7 @@ namespace Sollevik.Local
 				onSuccess(SignIn(PlayerPrefs.GetString(IdKey), false));
 		}
 
-		/// <summary>A reset token comes only with a sign-in that moved this machine to another player.</summary>
+		/// <summary>A reset token comes only with a sign-in that moved this machine to another player; it stays until the next one.</summary>
 		static Session SignIn(string id, bool transfer)
 		{
 			var session = new Session {
@@ -91,7 +91,7 @@ namespace Sollevik.Local
 				Store = "GooglePlay",
 			};
 			PlayerPrefs.SetString(IdKey, id);
-			PlayerPrefs.SetString(ResetTokenKey, session.ResetToken ?? "");
+			if (transfer) PlayerPrefs.SetString(ResetTokenKey, session.ResetToken);
 			PlayerPrefs.Save();
 			Service.GetService<IPlatform>().SetSession(session);
 			return session;

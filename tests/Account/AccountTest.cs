@@ -1,0 +1,178 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using App;
+using App.Controller;
+using App.Service.SollevikBridge;
+using App.Util;
+using Newtonsoft.Json.Linq;
+using Sy;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Account
+{
+	/// <summary>The account jobs on the title screen, played through host/ against the stand-in server and SDK.</summary>
+	[Collection("Engine")]
+	public class AccountTest
+	{
+		[Fact]
+		public void AnInheritCodeAndItsPasswordMoveThePlayerHereAndAWrongPasswordIsRefused()
+		{
+			Run((root, port) =>
+			{
+				var (player, code) = IssueCodeAndLeave("pass");
+				Assert.True(global::Host.Player.Tap("ShowTransferDialog"));
+				var dialog = Transfer(code, "pass");
+				Assert.Equal(player, Global.bridgeSession.SessionId);
+				Tap(Confirm("RequestAuthorizeWithCodeSuccess"), "Panel/Yes");
+				Assert.True(Engine.RunUntil(() => Global.UserService.OwnUser != null && !dialog.gameObject.activeSelf, 30f));
+				Assert.True(SyCert.IsLogined());
+				var data = JObject.Parse(File.ReadAllText(Path.Combine(root, "stubs", "GameServer", "server-data.json")));
+				Assert.Equal((string)data["player"]["status"]["nickname"], Global.UserService.OwnUser.nickname);
+
+				// A wrong password is refused by the SDK: its error reaches the dialog, the session stays.
+				Assert.True(global::Host.Player.Tap("ShowTransferDialog"));
+				Transfer(code, "wrong");
+				Assert.NotNull(Confirm("RequestAuthorizeWithCodeError"));
+				Assert.Equal(player, Global.bridgeSession.SessionId);
+			});
+		}
+
+		[Fact]
+		public void AStoredResetTokenIsOfferedAtTheStartAndResetSignsBackInAndAnExpiredOneIsNot()
+		{
+			Run((root, port) =>
+			{
+				var (player, code) = IssueCodeAndLeave("pass");
+				Step(AuthorizationService.RequestAuthorizeWithCode(code, "pass", null));
+				Assert.True(AuthorizationService.CanUseResetToken());
+				Assert.NotNull(Confirm("RequestAuthorizeWithCodeSuccess"));
+
+				// The next start on this machine offers the account transfer; Reset signs back in.
+				AppInitialize.InitializeFields();
+				Assert.True(global::Host.Player.Tap("Go"));
+				var offered = Confirm("AccountTransferBody");
+				var signedIn = Global.bridgeSession;
+				Tap(offered, "Panel/No");
+				Tap(Confirm("DataResetDone"), "Panel/Yes");
+				Assert.NotSame(signedIn, Global.bridgeSession);
+				Assert.Equal(player, Global.bridgeSession.SessionId);
+				Assert.False(AuthorizationService.CanUseResetToken());
+				Assert.False(AppInitialize.Initialized);
+
+				var expired = new AuthorizationService.ResetToken { token = "t", expireDate = DateTime.Now.AddSeconds(-1) };
+				PlayerPrefs.SetString("ResetToken", JsonFx.JsonWriter.Serialize(expired));
+				Assert.False(AuthorizationService.CanUseResetToken());
+				Assert.Equal("", AuthorizationService.GetResetToken());
+			});
+		}
+
+		[Fact]
+		public void LoadTopPanelClearsTheStartAndTheTitleStartsAgain()
+		{
+			Run((root, port) =>
+			{
+				Assert.True(global::Host.Player.Tap("Go"));
+				Assert.True(Engine.RunUntil(() => AppInitialize.Initialized, 60f));
+				var title = UnityEngine.Object.FindObjectsOfType<TopPanelController>().Single();
+
+				CoroutineWrapper.BeginCoroutine(Global.SceneManager.LoadTopPanel());
+				TopPanelController again = null;
+				Assert.True(Engine.RunUntil(() => (again = UnityEngine.Object.FindObjectsOfType<TopPanelController>().SingleOrDefault()) != null && again != title, 10f));
+				Assert.False(AppInitialize.Initialized);
+				Assert.Null(Global.bridgeSession);
+				Assert.False(SyCert.IsLogined());
+
+				Engine.RunUntil(() => false, 1f);
+				Assert.True(global::Host.Player.Tap("Go"));
+				Assert.True(Engine.RunUntil(() => AppInitialize.Initialized, 60f));
+				Assert.NotNull(Global.bridgeSession);
+			});
+		}
+
+		/// <summary>A player starts here and issues an inherit code; then this machine forgets that player and goes back to the title.</summary>
+		static (string player, string code) IssueCodeAndLeave(string password)
+		{
+			Assert.True(global::Host.Player.Tap("Go"));
+			Assert.True(Engine.RunUntil(() => AppInitialize.Initialized, 60f));
+			string player = Global.bridgeSession.SessionId, code = null;
+			Step(new InheritCodeService().RequestCreateWithPassword(password, c => code = c.Code));
+			Assert.NotNull(code);
+			PlayerPrefs.DeleteKey("Sollevik.PlayerId");
+			CoroutineWrapper.BeginCoroutine(Global.SceneManager.LoadTopPanel());
+			Engine.RunUntil(() => false, 1f);
+			return (player, code);
+		}
+
+		static TransferDialogController Transfer(string code, string password)
+		{
+			TransferDialogController dialog = null;
+			Assert.True(Engine.RunUntil(() => (dialog = UnityEngine.Object.FindObjectsOfType<TransferDialogController>().FirstOrDefault(d => d.isActiveAndEnabled)) != null && !Global.SceneManager.dialogLoading, 10f));
+			dialog.transform.Find("Panel/Code").GetComponent<UIInput>().value = code;
+			dialog.transform.Find("Panel/Password").GetComponent<UIInput>().value = password;
+			Tap(dialog, "Panel/Ok");
+			return dialog;
+		}
+
+		/// <summary>The confirm dialog open with this message, once it is shown.</summary>
+		static ConfirmDialogController Confirm(string message)
+		{
+			ConfirmDialogController dialog = null;
+			Assert.True(Engine.RunUntil(() => (dialog = UnityEngine.Object.FindObjectsOfType<ConfirmDialogController>()
+				.FirstOrDefault(d => d.isActiveAndEnabled && d.confirmText.text == Localization.Get(message))) != null && !Global.SceneManager.dialogLoading, 30f));
+			return dialog;
+		}
+
+		static void Tap(Component dialog, string button)
+		{
+			dialog.transform.Find(button).gameObject.SendMessage("OnClick");
+		}
+
+		static void Step(IEnumerator routine)
+		{
+			bool done = false;
+			CoroutineWrapper.BeginCoroutine(Then(routine, () => done = true));
+			Assert.True(Engine.RunUntil(() => done, 10f));
+		}
+
+		static IEnumerator Then(IEnumerator routine, Action then)
+		{
+			yield return CoroutineWrapper.BeginCoroutine(routine);
+			then();
+		}
+
+		/// <summary>The title as host/ loads it, against the stand-in server on a free port.</summary>
+		static void Run(Action<string, int> job)
+		{
+			string root = AppContext.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			Engine.Reset();
+			Engine.DataPath = Path.Combine(root, "src", "Assets");
+			AppInitialize.InitializeFields();
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			var server = GameServer.Server.Start(port);
+			try
+			{
+				global::Host.Player.Start(Path.Combine(root, "src", "Assets"), Path.Combine(Path.GetTempPath(), "account-test-" + Guid.NewGuid().ToString("N")));
+				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
+				Engine.RunUntil(() => false, 1f);
+				job(root, port);
+			}
+			finally
+			{
+				SyPlayerPrefs.SetString("DomainApp", null);
+				server.Stop();
+				Engine.Reset();
+				((IDictionary)typeof(BattleServerConnectionHandler).GetField("dictServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+				AppInitialize.InitializeFields();
+			}
+		}
+	}
+}

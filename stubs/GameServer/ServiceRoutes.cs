@@ -22,7 +22,8 @@ namespace GameServer
 				}
 				else
 				{
-					Spend("orb", (int)data["prices"]["salon_orb"]);
+					// The orb price of the salon item named (its master's price).
+					Spend("orb", (int)data["prices"]["salon_orb"][request["item_id"]]);
 				}
 				ChangeAvatar(request["avatar"]);
 				return null;

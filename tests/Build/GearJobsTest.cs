@@ -191,5 +191,25 @@ namespace Game.Tests.Build
 				Assert.Equal(dye.Master.color_code, Own.CurrentJob.equipment.mainweapon.color[0]);
 			}
 		}
+	
+
+		[Fact]
+		public void SalonChangesTheAvatarForTheSalonItemsOrbPrice()
+		{
+			using (var session = new BuildJobsTest.Session())
+			{
+				// SalonDialogController.ConfirmRoutine(false): the master salon item's id, quantity 0.
+				var salon = MasterCacher<ItemCacher, App.Model.Master.Item>.Instance().FindFromType(App.Model.Master.Item.Type.salon).ToArray()[0];
+				var avatar = new Avatar { gender = Own.avatar.gender, skin_color = Own.avatar.skin_color, mouth = Own.avatar.mouth, eye = Own.avatar.eye, eye_color = Own.avatar.eye_color, hair = Own.avatar.hair + 1, hair_color = Own.avatar.hair_color, voice = Own.avatar.voice };
+				int orb = Own.orb;
+				session.Run(Global.SalonService.RequestChangeAvatar(salon.id.ToString(), 0, new SalonService.AvatarInfo(avatar), false, false));
+				session.Run(Global.UserService.RequestOrbBalance());
+				session.Run(Global.UserService.RequestOwnUser(false));
+
+				Assert.Equal(avatar.hair, Own.avatar.hair);
+				Assert.Equal(avatar.hair, session.Stored().avatar.hair);
+				Assert.Equal(orb - salon.price, Own.orb);
+			}
+		}
 	}
 }

@@ -12,7 +12,7 @@ namespace Game.Tests.Build
 {
 	/// <summary>
 	/// The gear jobs past equip and enhance, as their dialogs run them: evolve and transcend,
-	/// skill synthesis, runes, storage expansion and dyeing; the same service requests in the
+	/// skill synthesis, runes, storage expansion, dyeing and the salon; the same service requests in the
 	/// controller's order against the stand-in server, then the server's and the client's view.
 	/// </summary>
 	[Collection("Engine")]

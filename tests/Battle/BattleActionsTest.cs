@@ -30,15 +30,11 @@ namespace Game.Tests.Battle
 		/// </summary>
 		static void InQuest(Action<Room> job)
 		{
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			string root = Play.Root();
 			Engine.Reset();
 			Engine.DataPath = Path.Combine(root, "src", "Assets");
 			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "battle-actions");
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = Play.FreePort();
 			var server = GameServer.Server.Start(port);
 			// A room left by an earlier test goes; BattleServerConnectionHandler makes its server
 			// objects again, as the engine's reset destroyed them.

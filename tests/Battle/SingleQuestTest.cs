@@ -29,17 +29,13 @@ namespace Game.Tests.Battle
 		[Fact]
 		public void ASingleQuestOnTheLocalBattleServerIsWonAndItsRewardGoesToThePlayer()
 		{
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			string root = Play.Root();
 			Engine.Reset();
 			// The battle server objects are built once a process; an earlier test's engine reset destroyed them.
 			((System.Collections.IDictionary)typeof(App.Util.BattleServerConnectionHandler).GetField("dictServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 			Engine.DataPath = Path.Combine(root, "src", "Assets");
 			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "battle-singlequest");
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = Play.FreePort();
 			var server = GameServer.Server.Start(port);
 			try
 			{

@@ -16,8 +16,7 @@ namespace Game.Tests.Core
 		public void AConfirmDialogComesFromItsPrefabAndItsYesAndNoReachTheCallersCallbacks()
 		{
 			Engine.Reset();
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			string root = Play.Root();
 			Engine.DataPath = Path.Combine(root, "src", "Assets");
 			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "core-confirmdialog");
 			var scene = new GameObject("Scene");

@@ -16,8 +16,7 @@ namespace Game.Tests.Core
 		public void AControllersStartRunsTheAppsSettingBeforeItsOnLoad()
 		{
 			Engine.Reset();
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			string root = Play.Root();
 			Engine.DataPath = Path.Combine(root, "src", "Assets");
 			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "core-controllerbase");
 			// As on a return to the title: Setting runs again on the next start.

@@ -30,7 +30,7 @@ namespace Game.Tests.Economy
 		{
 			Engine.Reset();
 			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
-			server = GameServer.Server.Start(FreePort());
+			server = GameServer.Server.Start(Play.FreePort());
 			SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + server.Port);
 			data = JObject.Parse(File.ReadAllText(Path.Combine(Root(), "stubs", "GameServer", "server-data.json")));
 		}

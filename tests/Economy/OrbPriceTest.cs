@@ -31,7 +31,7 @@ namespace Game.Tests.Economy
 			Engine.Reset();
 			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
 			LoadConfig();
-			var server = GameServer.Server.Start(FreePort());
+			var server = GameServer.Server.Start(Play.FreePort());
 			try
 			{
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + server.Port);
@@ -90,7 +90,7 @@ namespace Game.Tests.Economy
 			sceneController.assetBundlePanels = new System.Collections.Generic.List<string>();
 			sceneController.enabled = false;
 			scene.SetActive(true);
-			var server = GameServer.Server.Start(FreePort());
+			var server = GameServer.Server.Start(Play.FreePort());
 			try
 			{
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + server.Port);

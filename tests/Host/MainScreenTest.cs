@@ -20,7 +20,7 @@ namespace Game.Tests.Host
 		{
 			Engine.Reset();
 			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
-			var server = GameServer.Server.Start(FreePort());
+			var server = GameServer.Server.Start(Play.FreePort());
 			try
 			{
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + server.Port);

@@ -18,15 +18,11 @@ namespace Game.Tests.Host
 		[Fact]
 		public void GoSignsInInitializesAndLoadsTheQuestTop()
 		{
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			string root = Play.Root();
 			Engine.Reset();
 			Engine.DataPath = Path.Combine(root, "src", "Assets");
 			AppInitialize.InitializeFields();
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = Play.FreePort();
 			var server = GameServer.Server.Start(port);
 			string run = Path.Combine(Path.GetTempPath(), "start-test-" + Guid.NewGuid().ToString("N"));
 			try

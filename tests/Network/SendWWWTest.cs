@@ -17,15 +17,6 @@ namespace Game.Tests.Network
 	[Collection("Engine")]
 	public class SendWWWTest
 	{
-		static int FreePort()
-		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			return port;
-		}
-
 		static HttpResponse Send(string url, byte[] data, Hashtable headers, out int callbackThread)
 		{
 			HttpResponse response = null;
@@ -44,7 +35,7 @@ namespace Game.Tests.Network
 		public void FormPostReachesTheServerAndItsAnswerComesBackOnTheFrameLoop()
 		{
 			Engine.Reset();
-			var server = GameServer.Server.Start(FreePort());
+			var server = GameServer.Server.Start(Play.FreePort());
 			try
 			{
 				var headers = new Hashtable { { "Content-Type", "application/x-www-form-urlencoded" }, { "App-Version", "1.13.5" } };
@@ -79,7 +70,7 @@ namespace Game.Tests.Network
 		public void ErrorStatusIsAnError()
 		{
 			Engine.Reset();
-			var server = GameServer.Server.Start(FreePort());
+			var server = GameServer.Server.Start(Play.FreePort());
 			try
 			{
 				int callbackThread;
@@ -99,7 +90,7 @@ namespace Game.Tests.Network
 		{
 			Engine.Reset();
 			int callbackThread;
-			var refused = Send("http://127.0.0.1:" + FreePort() + "/v1_13_5/user/get", null, new Hashtable(), out callbackThread);
+			var refused = Send("http://127.0.0.1:" + Play.FreePort() + "/v1_13_5/user/get", null, new Hashtable(), out callbackThread);
 			Assert.True(refused.isError);
 			Assert.Equal(HttpStatusCode.RequestTimeout, refused.header.StatusCode);
 

@@ -43,8 +43,7 @@ namespace Game.Tests.Network
 		[Fact]
 		public void NoAnswerIsRetriedFromTheDialogAndARefusalShowsTheServersMessage()
 		{
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			string root = Play.Root();
 			Engine.Reset();
 			Engine.DataPath = Path.Combine(root, "src", "Assets");
 			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "network-servererror");
@@ -58,10 +57,7 @@ namespace Game.Tests.Network
 			sceneController.enabled = false;
 			scene.SetActive(true);
 
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = Play.FreePort();
 			SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
 			GameServer.Server server = null;
 			try

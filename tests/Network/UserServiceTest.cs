@@ -22,14 +22,10 @@ namespace Game.Tests.Network
 		[Fact]
 		public void OwnUserComesFromTheServersDataFile()
 		{
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			string root = Play.Root();
 			Engine.Reset();
 			Engine.DataPath = Path.Combine(root, "src", "Assets");
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = Play.FreePort();
 			var server = GameServer.Server.Start(port);
 			try
 			{

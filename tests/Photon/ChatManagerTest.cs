@@ -25,15 +25,11 @@ namespace Game.Tests.Photon
 
 		public ChatManagerTest()
 		{
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			string root = Play.Root();
 			Engine.Reset();
 			Engine.DataPath = Path.Combine(root, "src", "Assets");
 			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "photon-test-" + Guid.NewGuid().ToString("N"));
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = Play.FreePort();
 			server = GameServer.Server.Start(port);
 			SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
 			SdkConfig.Config.Domain = "127.0.0.1:" + port;

@@ -25,8 +25,7 @@ namespace Game.Tests.Photon
 
 		public ChatServiceTest()
 		{
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			string root = Play.Root();
 			Engine.Reset();
 			Engine.DataPath = Path.Combine(root, "src", "Assets");
 			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "photon-test-" + Guid.NewGuid().ToString("N"));
@@ -35,10 +34,7 @@ namespace Game.Tests.Photon
 			data["ngwords"] = new JArray("bad");
 			dataFile = Path.Combine(Path.GetTempPath(), "photon-test-data-" + Guid.NewGuid().ToString("N") + ".json");
 			File.WriteAllText(dataFile, data.ToString());
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = Play.FreePort();
 			server = GameServer.Server.Start(port, dataFile);
 			SdkConfig.Config.Domain = "127.0.0.1:" + port;
 

@@ -28,8 +28,7 @@ namespace Game.Tests.Quest
 	{
 		static string Root()
 		{
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			string root = Play.Root();
 			return root;
 		}
 
@@ -47,10 +46,7 @@ namespace Game.Tests.Quest
 			Engine.Reset();
 			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
 			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "quest-jobs");
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = Play.FreePort();
 			string file = null;
 			if (data != null)
 			{

@@ -26,18 +26,8 @@ namespace Game.Tests.Scenario
 	{
 		internal static string Root()
 		{
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			string root = Play.Root();
 			return root;
-		}
-
-		internal static int FreePort()
-		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			return port;
 		}
 
 		/// <summary>Runs a coroutine of the game on frames to its end.</summary>
@@ -79,7 +69,7 @@ namespace Game.Tests.Scenario
 		{
 			Engine.Reset();
 			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
-			var server = GameServer.Server.Start(FreePort());
+			var server = GameServer.Server.Start(Play.FreePort());
 			try
 			{
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + server.Port);

@@ -32,7 +32,7 @@ namespace Game.Tests.Scenario
 			data["player"]["progress_ids"] = new JArray(HttpProgress.ProgressName.PLAYER_CREATE);
 			string file = Path.GetTempFileName();
 			File.WriteAllText(file, data.ToString());
-			var server = GameServer.Server.Start(FreePort(), file);
+			var server = GameServer.Server.Start(Play.FreePort(), file);
 			try
 			{
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + server.Port);

@@ -14,8 +14,7 @@ namespace Game.Tests.Server
 		[Fact]
 		public void ShippedConfigIsTheSourceAndPointsAtTheStandInServer()
 		{
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			string root = Play.Root();
 			Engine.DataPath = Path.Combine(root, "src", "Assets");
 
 			var source = (Hashtable)SyMiniJSON.JsonDecode(File.ReadAllText(Path.Combine(root, "src", "Assets", "SollevikSDK", "Config", "Production.json")));

@@ -35,17 +35,13 @@ namespace Game.Tests.Social
 
 		public SocialTest()
 		{
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			string root = Play.Root();
 			Engine.Reset();
 			thrown.Clear();
 			Application.logMessageReceived += Caught;
 			Engine.DataPath = Path.Combine(root, "src", "Assets");
 			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "social-test-" + Guid.NewGuid().ToString("N"));
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = Play.FreePort();
 			server = GameServer.Server.Start(port);
 			SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
 			SdkConfig.Config.Domain = "127.0.0.1:" + port;

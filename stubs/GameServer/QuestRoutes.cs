@@ -120,6 +120,10 @@ namespace GameServer
 					}
 					Privacy["tutorial"] = Math.Max((int)Privacy["tutorial"], id);
 				}
+				// The tutorial battle has no exit of its own: its reward ends the quest it entered.
+				quests.Remove((int)data["quest_id"]);
+				data["quest_id"] = 0;
+				data["room_id"] = null;
 				return new JObject { ["rewards"] = rewards };
 			});
 		}

@@ -6,7 +6,10 @@ using System.Net;
 using System.Net.Sockets;
 using App;
 using App.Controller;
+using App.Service;
 using App.Service.SollevikBridge;
+using BattleClient.Logic;
+using BattleServer.Shared.Model;
 using App.Util;
 using Newtonsoft.Json.Linq;
 using Sy;
@@ -92,6 +95,91 @@ namespace Game.Tests.Account
 				Assert.True(Engine.RunUntil(() => AppInitialize.Initialized, 60f));
 				Assert.NotNull(Global.bridgeSession);
 			});
+		}
+
+		[Fact]
+		public void TheTutorialBattleEntersThroughTheTutorialAndItsRewardGoesToThePlayer()
+		{
+			string root = AppContext.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			Engine.Reset();
+			((IDictionary)typeof(BattleServerConnectionHandler).GetField("dictServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+			Engine.DataPath = Path.Combine(root, "src", "Assets");
+			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "account-tutorialbattle-" + Guid.NewGuid().ToString("N"));
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			var server = GameServer.Server.Start(port);
+			try
+			{
+				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
+				AppInitialize.InitializeFields();
+				Global.Initialize();
+				bool started = false;
+				IEnumerator Start()
+				{
+					yield return CoroutineWrapper.BeginCoroutine(AppInitialize.Setting());
+					yield return CoroutineWrapper.BeginCoroutine(AuthorizationService.RequestAutorizeWithDevice());
+					yield return CoroutineWrapper.BeginCoroutine(MasterAssetService.Initialize());
+					yield return AppInitialize.InitializeNetwork();
+					started = true;
+				}
+				CoroutineWrapper.BeginCoroutine(Start());
+				Assert.True(Engine.RunUntil(() => started, 30f));
+				var user = Global.UserService.OwnUser;
+				int orbBefore = user.privacyData.orb;
+
+				// The first tutorial runs; its battle step switches the local battle server to tutorial mode.
+				TutorialManager.Instance.TutorialStart("tutorial_001");
+				Assert.Equal(1, TutorialManager.Instance.CurrentProgressId);
+				TutorialManager.Instance.BattleTutorialEnabled = true;
+				TutorialManager.Instance.BattleAutoAttackEnabled = false;
+				var seeded = new System.Random(14);
+				BattleServer.Shared.Util.Random.SetMock(new BattleServer.Shared.Util.MockRandom { NextDoubleFunc = seeded.NextDouble, NextFunc = seeded.Next });
+				var room = Room.Instance;
+				var tutorialService = new TutorialService();
+				bool? cleared = null;
+				bool rewarded = false;
+				room.CanRecieveMessage = true;
+				room.OnDepart += msg =>
+				{
+					// The tutorial's free play hands the battle to auto-attack.
+					TutorialManager.Instance.BattleAutoAttackEnabled = true;
+					room.SetAutoAttackEnabled(true);
+					room.Arrival();
+				};
+				room.OnWaveResult += msg => { if (msg.WaveIndex < room.StageEnvironmentStatus.Waves.Length - 1) room.Arrival(); };
+				room.OnQuestResult += isCleared =>
+				{
+					cleared = isCleared;
+					IEnumerator Reward()
+					{
+						// As the quest result does in the tutorial: the tutorial completes and its progress is rewarded.
+						TutorialManager.Instance.CompleteCurrentTutorial();
+						yield return CoroutineWrapper.BeginCoroutine(tutorialService.RequestReward(HttpProgress.CompletedProgressIds));
+						yield return CoroutineWrapper.BeginCoroutine(Global.UserService.RequestOwnUser(true));
+						rewarded = true;
+					}
+					CoroutineWrapper.BeginCoroutine(Reward());
+				};
+				CoroutineWrapper.BeginCoroutine(room.Connect(user.uid, user.cid, Guid.NewGuid().ToString("N"), QuestMode.single, 1, 1, 0, null, JoinMotivation.create));
+				Assert.True(Engine.RunUntil(() => rewarded, 60f));
+
+				Assert.True(cleared);
+				Assert.Equal(1, room.StageId);
+				Assert.Equal(5, tutorialService.rewards.first_clear_reward.Sum(r => r.content.quantity));
+				Assert.Equal(orbBefore + 5, Global.UserService.OwnUser.privacyData.orb);
+				Assert.False(TutorialManager.Instance.BattleTutorialEnabled);
+				Assert.Equal(0, Global.UserService.questId);
+			}
+			finally
+			{
+				BattleServer.Shared.Util.Random.SetMock(null);
+				SyPlayerPrefs.SetString("DomainApp", null);
+				server.Stop();
+				TutorialManager.Instance.InitCurrentTutorial();
+			}
 		}
 
 		/// <summary>A player starts here and issues an inherit code; then this machine forgets that player and goes back to the title.</summary>

@@ -111,6 +111,8 @@ namespace Game.Tests.Account
 			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
 			var server = GameServer.Server.Start(port);
+			var room = Room.Instance;
+			var (departed, waveDone, questDone) = (room.OnDepart, room.OnWaveResult, room.OnQuestResult);
 			try
 			{
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
@@ -137,7 +139,6 @@ namespace Game.Tests.Account
 				TutorialManager.Instance.BattleAutoAttackEnabled = false;
 				var seeded = new System.Random(14);
 				BattleServer.Shared.Util.Random.SetMock(new BattleServer.Shared.Util.MockRandom { NextDoubleFunc = seeded.NextDouble, NextFunc = seeded.Next });
-				var room = Room.Instance;
 				var tutorialService = new TutorialService();
 				bool? cleared = null;
 				bool rewarded = false;
@@ -179,6 +180,7 @@ namespace Game.Tests.Account
 				SyPlayerPrefs.SetString("DomainApp", null);
 				server.Stop();
 				TutorialManager.Instance.InitCurrentTutorial();
+				(room.OnDepart, room.OnWaveResult, room.OnQuestResult) = (departed, waveDone, questDone);
 			}
 		}
 

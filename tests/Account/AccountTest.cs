@@ -100,16 +100,12 @@ namespace Game.Tests.Account
 		[Fact]
 		public void TheTutorialBattleEntersThroughTheTutorialAndItsRewardGoesToThePlayer()
 		{
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			string root = Play.Root();
 			Engine.Reset();
-			((IDictionary)typeof(BattleServerConnectionHandler).GetField("dictServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+			Play.NewBattleServerObjects();
 			Engine.DataPath = Path.Combine(root, "src", "Assets");
 			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "account-tutorialbattle-" + Guid.NewGuid().ToString("N"));
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = Play.FreePort();
 			var server = GameServer.Server.Start(port);
 			var room = Room.Instance;
 			var (departed, waveDone, questDone) = (room.OnDepart, room.OnWaveResult, room.OnQuestResult);
@@ -121,10 +117,7 @@ namespace Game.Tests.Account
 				bool started = false;
 				IEnumerator Start()
 				{
-					yield return CoroutineWrapper.BeginCoroutine(AppInitialize.Setting());
-					yield return CoroutineWrapper.BeginCoroutine(AuthorizationService.RequestAutorizeWithDevice());
-					yield return CoroutineWrapper.BeginCoroutine(MasterAssetService.Initialize());
-					yield return AppInitialize.InitializeNetwork();
+					yield return Play.StartNetwork();
 					started = true;
 				}
 				CoroutineWrapper.BeginCoroutine(Start());
@@ -238,15 +231,11 @@ namespace Game.Tests.Account
 		/// <summary>The title as host/ loads it, against the stand-in server on a free port.</summary>
 		static void Run(Action<string, int> job)
 		{
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "src", "Assets"))) root = Path.GetDirectoryName(root);
+			string root = Play.Root();
 			Engine.Reset();
 			Engine.DataPath = Path.Combine(root, "src", "Assets");
 			AppInitialize.InitializeFields();
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = Play.FreePort();
 			var server = GameServer.Server.Start(port);
 			try
 			{
@@ -260,7 +249,7 @@ namespace Game.Tests.Account
 				SyPlayerPrefs.SetString("DomainApp", null);
 				server.Stop();
 				Engine.Reset();
-				((IDictionary)typeof(BattleServerConnectionHandler).GetField("dictServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+				Play.NewBattleServerObjects();
 				AppInitialize.InitializeFields();
 			}
 		}

@@ -40,8 +40,7 @@ namespace Game.Tests.Battle
 			// objects again, as the engine's reset destroyed them.
 			Room.Instance.Dispose();
 			U3D.Threading.Tasks.Task.Run(() => { });
-			var servers = typeof(BattleServerConnectionHandler).GetField("dictServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-			((IDictionary)servers.GetValue(null)).Clear();
+			Play.NewBattleServerObjects();
 			var seeded = new System.Random(14);
 			BattleServer.Shared.Util.Random.SetMock(new BattleServer.Shared.Util.MockRandom { NextDoubleFunc = seeded.NextDouble, NextFunc = seeded.Next });
 			try
@@ -49,7 +48,7 @@ namespace Game.Tests.Battle
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
 				AppInitialize.InitializeFields();
 				Global.Initialize();
-				Run(Start());
+				Play.Run(Play.StartNetwork());
 				var user = Global.UserService.OwnUser;
 				var room = Room.Instance;
 				bool departed = false;
@@ -66,31 +65,11 @@ namespace Game.Tests.Battle
 				var local = UnityEngine.Object.FindObjectOfType<LocalBattleServer>();
 				if (local != null) UnityEngine.Object.Destroy(local.gameObject);
 				Engine.RunUntil(() => false, 1f);
-				((IDictionary)servers.GetValue(null)).Clear();
+				Play.NewBattleServerObjects();
 				BattleServer.Shared.Util.Random.SetMock(null);
 				SyPlayerPrefs.SetString("DomainApp", null);
 				server.Stop();
 			}
-		}
-
-		static IEnumerator Start()
-		{
-			yield return CoroutineWrapper.BeginCoroutine(AppInitialize.Setting());
-			yield return CoroutineWrapper.BeginCoroutine(App.Service.SollevikBridge.AuthorizationService.RequestAutorizeWithDevice());
-			yield return CoroutineWrapper.BeginCoroutine(MasterAssetService.Initialize());
-			yield return AppInitialize.InitializeNetwork();
-		}
-
-		static void Run(IEnumerator routine)
-		{
-			bool done = false;
-			IEnumerator Wrap()
-			{
-				yield return CoroutineWrapper.BeginCoroutine(routine);
-				done = true;
-			}
-			CoroutineWrapper.BeginCoroutine(Wrap());
-			Assert.True(Engine.RunUntil(() => done, 30f));
 		}
 
 		/// <summary>Arrives at the first wave and waits for its start.</summary>
@@ -195,7 +174,7 @@ namespace Game.Tests.Battle
 				Assert.True(Engine.RunUntil(() => cleared != null, 30f));
 				Assert.False(cleared);
 				var service = new QuestService();
-				Run(service.RequestReward(room.QuestID));
+				Play.Run(service.RequestReward(room.QuestID));
 				// The failed result the server got on exit gives no stage reward.
 				Assert.Equal(0, service.rewards.stage_exp);
 				Assert.Empty(service.rewards.first_clear_reward);

@@ -32,7 +32,7 @@ namespace Game.Tests.Battle
 			string root = Play.Root();
 			Engine.Reset();
 			// The battle server objects are built once a process; an earlier test's engine reset destroyed them.
-			((System.Collections.IDictionary)typeof(App.Util.BattleServerConnectionHandler).GetField("dictServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+			Play.NewBattleServerObjects();
 			Engine.DataPath = Path.Combine(root, "src", "Assets");
 			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "battle-singlequest");
 			int port = Play.FreePort();
@@ -46,10 +46,7 @@ namespace Game.Tests.Battle
 				bool started = false;
 				IEnumerator Start()
 				{
-					yield return CoroutineWrapper.BeginCoroutine(AppInitialize.Setting());
-					yield return CoroutineWrapper.BeginCoroutine(App.Service.SollevikBridge.AuthorizationService.RequestAutorizeWithDevice());
-					yield return CoroutineWrapper.BeginCoroutine(MasterAssetService.Initialize());
-					yield return AppInitialize.InitializeNetwork();
+					yield return Play.StartNetwork();
 					started = true;
 				}
 				CoroutineWrapper.BeginCoroutine(Start());

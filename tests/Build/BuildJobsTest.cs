@@ -44,27 +44,12 @@ namespace Game.Tests.Build
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
 				AppInitialize.InitializeFields();
 				Global.Initialize();
-				Run(Start());
-			}
-
-			static IEnumerator Start()
-			{
-				yield return CoroutineWrapper.BeginCoroutine(AppInitialize.Setting());
-				yield return CoroutineWrapper.BeginCoroutine(App.Service.SollevikBridge.AuthorizationService.RequestAutorizeWithDevice());
-				yield return CoroutineWrapper.BeginCoroutine(MasterAssetService.Initialize());
-				yield return AppInitialize.InitializeNetwork();
+				Run(Play.StartNetwork());
 			}
 
 			public void Run(IEnumerator job)
 			{
-				bool done = false;
-				IEnumerator Play()
-				{
-					yield return CoroutineWrapper.BeginCoroutine(job);
-					done = true;
-				}
-				CoroutineWrapper.BeginCoroutine(Play());
-				Assert.True(Engine.RunUntil(() => done, 30f));
+				Play.Run(job);
 			}
 
 			/// <summary>

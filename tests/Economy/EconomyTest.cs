@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 using Sy;
 using UnityEngine;
 using Xunit;
-using static Game.Tests.Scenario.StoryScriptTest;
+using static Game.Tests.Play;
 
 namespace Game.Tests.Economy
 {
@@ -29,10 +29,10 @@ namespace Game.Tests.Economy
 		public EconomyTest()
 		{
 			Engine.Reset();
-			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
+			Engine.DataPath = Path.Combine(Play.Root(), "src", "Assets");
 			server = GameServer.Server.Start(Play.FreePort());
 			SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + server.Port);
-			data = JObject.Parse(File.ReadAllText(Path.Combine(Root(), "stubs", "GameServer", "server-data.json")));
+			data = JObject.Parse(File.ReadAllText(Path.Combine(Play.Root(), "stubs", "GameServer", "server-data.json")));
 		}
 
 		public void Dispose()

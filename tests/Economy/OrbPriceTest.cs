@@ -9,7 +9,7 @@ using BattleServer.Shared.Logic;
 using Sy;
 using UnityEngine;
 using Xunit;
-using static Game.Tests.Scenario.StoryScriptTest;
+using static Game.Tests.Play;
 
 namespace Game.Tests.Economy
 {
@@ -29,7 +29,7 @@ namespace Game.Tests.Economy
 		public void ShortAPBoughtWithOrbsCostsWhatTheConfirmDialogShows()
 		{
 			Engine.Reset();
-			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
+			Engine.DataPath = Path.Combine(Play.Root(), "src", "Assets");
 			LoadConfig();
 			var server = GameServer.Server.Start(Play.FreePort());
 			try
@@ -57,7 +57,7 @@ namespace Game.Tests.Economy
 		public void ApLupiAndTimeTurnIntoOrbsOnTheConfigsCurveRoundedUp()
 		{
 			Engine.Reset();
-			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
+			Engine.DataPath = Path.Combine(Play.Root(), "src", "Assets");
 			LoadConfig();
 			var config = SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Config.constant;
 			Assert.Equal(300, config.recoverApTime);
@@ -79,7 +79,7 @@ namespace Game.Tests.Economy
 		public void AnOrbPurchaseTheStoreDoesNotCompleteAddsNoOrbsAndSaysSo()
 		{
 			Engine.Reset();
-			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
+			Engine.DataPath = Path.Combine(Play.Root(), "src", "Assets");
 			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "economy-purchase");
 			AppInitialize.InitializeFields();
 			Run(AppInitialize.Setting());

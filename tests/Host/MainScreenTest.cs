@@ -7,7 +7,7 @@ using BattleServer.Shared.Logic;
 using Sy;
 using UnityEngine;
 using Xunit;
-using static Game.Tests.Scenario.StoryScriptTest;
+using static Game.Tests.Play;
 
 namespace Game.Tests.Host
 {
@@ -19,7 +19,7 @@ namespace Game.Tests.Host
 		public void ThePlayersLookTheNpcCheckAndTheBannersResolve()
 		{
 			Engine.Reset();
-			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
+			Engine.DataPath = Path.Combine(Play.Root(), "src", "Assets");
 			var server = GameServer.Server.Start(Play.FreePort());
 			try
 			{

@@ -45,7 +45,7 @@ namespace Game.Tests.Host
 				server.Stop();
 				Engine.Reset();
 				// The battle server objects live across scenes and are built once a process; Reset destroyed them.
-				((System.Collections.IDictionary)typeof(App.Util.BattleServerConnectionHandler).GetField("dictServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+				Play.NewBattleServerObjects();
 				AppInitialize.InitializeFields();
 			}
 		}

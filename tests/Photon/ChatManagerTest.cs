@@ -43,24 +43,12 @@ namespace Game.Tests.Photon
 			if (Directory.Exists(Engine.PersistentDataPath)) Directory.Delete(Engine.PersistentDataPath, true);
 		}
 
-		static void Run(IEnumerator routine)
-		{
-			bool done = false;
-			IEnumerator Wrap()
-			{
-				yield return CoroutineWrapper.BeginCoroutine(routine);
-				done = true;
-			}
-			CoroutineWrapper.BeginCoroutine(Wrap());
-			Assert.True(Engine.RunUntil(() => done, 20f));
-		}
-
 		/// <summary>The chat's start as AppInitialize makes it, up to the channels subscribed.</summary>
 		static ChatManager StartChat()
 		{
-			Run(Global.UserService.RequestOwnUser(false));
-			Run(Global.FriendService.RequestFriendAllList(true));
-			Run(Global.ChatService.RequestChatList(true));
+			Play.Run(Global.UserService.RequestOwnUser(false));
+			Play.Run(Global.FriendService.RequestFriendAllList(true));
+			Play.Run(Global.ChatService.RequestChatList(true));
 			var chat = ChatManager.Instance;
 			bool initialized = false;
 			chat.OnInitialized += () => initialized = true;
@@ -106,8 +94,8 @@ namespace Game.Tests.Photon
 		{
 			var chat = StartChat();
 			var old = chat.ChatInChannelType[ChannelType.open].Keys.Single();
-			Run(Global.ChatService.SwitchOpenChatChannel(2));
-			Run(Global.UpdateChannelList(true));
+			Play.Run(Global.ChatService.SwitchOpenChatChannel(2));
+			Play.Run(Global.UpdateChannelList(true));
 			Assert.False(chat.LoadedHistory);
 			Assert.True(Engine.RunUntil(() => chat.LoadedHistory, 5f));
 			var open = chat.ChatInChannelType[ChannelType.open].Keys.Single();

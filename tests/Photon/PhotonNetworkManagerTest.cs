@@ -31,7 +31,7 @@ namespace Game.Tests.Photon
 		{
 			Engine.Reset();
 			// The battle server objects are built once a process; an earlier test's engine reset destroyed them.
-			((System.Collections.IDictionary)typeof(App.Util.BattleServerConnectionHandler).GetField("dictServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+			Play.NewBattleServerObjects();
 			SyPlayerPrefs.SetString("BattleServer", "photon");
 			try
 			{

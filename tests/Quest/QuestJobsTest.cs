@@ -26,15 +26,9 @@ namespace Game.Tests.Quest
 	[Collection("Engine")]
 	public class QuestJobsTest
 	{
-		static string Root()
-		{
-			string root = Play.Root();
-			return root;
-		}
-
 		static JObject Data()
 		{
-			return JObject.Parse(File.ReadAllText(Path.Combine(Root(), "stubs", "GameServer", "server-data.json")));
+			return JObject.Parse(File.ReadAllText(Path.Combine(Play.Root(), "stubs", "GameServer", "server-data.json")));
 		}
 
 		/// <summary>
@@ -44,7 +38,7 @@ namespace Game.Tests.Quest
 		static void WithStartedClient(Action job, JObject data = null)
 		{
 			Engine.Reset();
-			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
+			Engine.DataPath = Path.Combine(Play.Root(), "src", "Assets");
 			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "quest-jobs");
 			int port = Play.FreePort();
 			string file = null;
@@ -58,13 +52,13 @@ namespace Game.Tests.Quest
 			// get a main-thread runner again (the engine's reset took it), so theirs do not block ours.
 			Room.Instance.Dispose();
 			U3D.Threading.Tasks.Task.Run(() => { });
-			NewBattleServerObjects();
+			Play.NewBattleServerObjects();
 			try
 			{
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
 				AppInitialize.InitializeFields();
 				Global.Initialize();
-				Run(Start());
+				Play.Run(Play.StartNetwork());
 				job();
 			}
 			finally
@@ -74,41 +68,11 @@ namespace Game.Tests.Quest
 				var local = UnityEngine.Object.FindObjectOfType<LocalBattleServer>();
 				if (local != null) UnityEngine.Object.Destroy(local.gameObject);
 				Engine.RunUntil(() => false, 1f);
-				NewBattleServerObjects();
+				Play.NewBattleServerObjects();
 				SyPlayerPrefs.SetString("DomainApp", null);
 				server.Stop();
 				if (file != null) File.Delete(file);
 			}
-		}
-
-		/// <summary>
-		/// BattleServerConnectionHandler makes its server objects once a process, as the app runs once;
-		/// the engine's reset between tests destroys them, so the next Init makes them again.
-		/// </summary>
-		static void NewBattleServerObjects()
-		{
-			var servers = typeof(BattleServerConnectionHandler).GetField("dictServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-			((IDictionary)servers.GetValue(null)).Clear();
-		}
-
-		static IEnumerator Start()
-		{
-			yield return CoroutineWrapper.BeginCoroutine(AppInitialize.Setting());
-			yield return CoroutineWrapper.BeginCoroutine(App.Service.SollevikBridge.AuthorizationService.RequestAutorizeWithDevice());
-			yield return CoroutineWrapper.BeginCoroutine(MasterAssetService.Initialize());
-			yield return AppInitialize.InitializeNetwork();
-		}
-
-		static void Run(IEnumerator routine)
-		{
-			bool done = false;
-			IEnumerator Wrap()
-			{
-				yield return CoroutineWrapper.BeginCoroutine(routine);
-				done = true;
-			}
-			CoroutineWrapper.BeginCoroutine(Wrap());
-			Assert.True(Engine.RunUntil(() => done, 30f));
 		}
 
 		/// <summary>
@@ -134,8 +98,8 @@ namespace Game.Tests.Quest
 			{
 				// ConfirmCharaTabController.Save with the female tab's face set and the typed nickname.
 				var avatar = MasterCacher<AvatarSetCacher, AvatarSet>.Instance().GetList((int)Artifact.GenderString.female).First().avatar;
-				Run(Global.UserService.RequestChangeAvatar("Heroine", Localization.Get("DefaultProfile"), avatar, string.Empty, true));
-				Run(Global.UserService.RequestOwnUser(false));
+				Play.Run(Global.UserService.RequestChangeAvatar("Heroine", Localization.Get("DefaultProfile"), avatar, string.Empty, true));
+				Play.Run(Global.UserService.RequestOwnUser(false));
 
 				var user = Global.UserService.OwnUser;
 				Assert.Equal("Heroine", user.nickname);
@@ -156,7 +120,7 @@ namespace Game.Tests.Quest
 				var stage = App.Model.Users.QuestUtil.FindStage(1, worlds);
 				Assert.False(stage.is_cleared);
 				Assert.False(App.Model.Quest.World.IsCleard(1));
-				Run(Global.QuestService.RequestStageInfo(1));
+				Play.Run(Global.QuestService.RequestStageInfo(1));
 
 				var monsters = data["stages"][0]["waves"].SelectMany(w => w["monsters"])
 					.Select(m => (int)data["monster_levels"].First(l => (int)l["monster_level_id"] == (int)m["monster_level_id"])["monster_id"]).Distinct();
@@ -170,7 +134,7 @@ namespace Game.Tests.Quest
 			WithStartedClient(() =>
 			{
 				var service = new QuestService();
-				Run(service.RequestHelperlist(1, 0));
+				Play.Run(service.RequestHelperlist(1, 0));
 				Assert.Equal(Data()["others"].Select(o => (int)o["status"]["cid"]), service.helpers.Select(h => h.cid));
 
 				var helper = service.helpers.First();
@@ -187,7 +151,7 @@ namespace Game.Tests.Quest
 				var stage = MasterCacher<StageCacher, Stage>.Instance().FindFromID(1);
 				int before = Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow);
 				Depart(1, null);
-				Run(Global.UserService.RequestOwnUser(true));
+				Play.Run(Global.UserService.RequestOwnUser(true));
 
 				Assert.Equal(before - stage.ap, Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow));
 			});
@@ -208,12 +172,12 @@ namespace Game.Tests.Quest
 				// GotoBattle's short-AP branch, then ShopConfirmDialogController.OnClickBuyButton and its process.
 				int price = Orb.GetOrbByAp(stage.ap - ap);
 				int orbs = Global.UserService.OwnUser.orb;
-				Run(new ShopService().RestoreAp(stage.ap - ap));
-				Run(Global.UserService.RequestOwnUser(true));
+				Play.Run(new ShopService().RestoreAp(stage.ap - ap));
+				Play.Run(Global.UserService.RequestOwnUser(true));
 				Assert.Equal(orbs - price, Global.UserService.OwnUser.orb);
 				Assert.Equal(stage.ap, Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow));
 				Depart(1, null);
-				Run(Global.UserService.RequestOwnUser(true));
+				Play.Run(Global.UserService.RequestOwnUser(true));
 				Assert.Equal(0, Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow));
 			}, data);
 		}
@@ -238,14 +202,14 @@ namespace Game.Tests.Quest
 
 				// QuestProcessController.ExecuteContinue, then OnBattleMenuGiveUp and the retired result's reward.
 				var service = new QuestService();
-				Run(service.RequestContinue(room.QuestID, room.WaveIndex, room.ContinueCount));
+				Play.Run(service.RequestContinue(room.QuestID, room.WaveIndex, room.ContinueCount));
 				Assert.True(service.resultContinue);
 				room.ContinueQuest();
 				Assert.True(Engine.RunUntil(() => revived, 30f));
 				room.Retire(false);
 				Assert.True(Engine.RunUntil(() => retired, 30f));
-				Run(service.RequestReward(room.QuestID));
-				Run(Global.UserService.RequestOwnUser(true));
+				Play.Run(service.RequestReward(room.QuestID));
+				Play.Run(Global.UserService.RequestOwnUser(true));
 
 				var user = Global.UserService.OwnUser;
 				Assert.Equal(orbs - (int)Data()["continue_orb"], user.orb);
@@ -262,7 +226,7 @@ namespace Game.Tests.Quest
 			{
 				// QuestTop.WaitForMatching's request for an open quest.
 				var service = new QuestService();
-				Run(service.MatchRoom(1, QuestMode.opened));
+				Play.Run(service.MatchRoom(1, QuestMode.opened));
 
 				var info = service.matchingInfo;
 				Assert.Equal(MatchingState.done, info.completed);
@@ -278,9 +242,9 @@ namespace Game.Tests.Quest
 			WithStartedClient(() =>
 			{
 				// The header's event icon names the event in term; EventController asks for its info.
-				Run(Global.FeatureService.RequestFeatureList(true));
+				Play.Run(Global.FeatureService.RequestFeatureList(true));
 				int featureId = Global.FeatureService.CurrentFeatureId;
-				Run(Global.FeatureService.RequestFeatureInfo(featureId));
+				Play.Run(Global.FeatureService.RequestFeatureInfo(featureId));
 
 				var info = Data()["feature_infos"].First(i => (int)i["feature_id"] == featureId);
 				var shown = Global.FeatureService.featureInfo;

@@ -24,25 +24,6 @@ namespace Game.Tests.Scenario
 	[Collection("Engine")]
 	public class StoryScriptTest
 	{
-		internal static string Root()
-		{
-			string root = Play.Root();
-			return root;
-		}
-
-		/// <summary>Runs a coroutine of the game on frames to its end.</summary>
-		internal static void Run(IEnumerator routine)
-		{
-			bool done = false;
-			IEnumerator Wrap()
-			{
-				yield return App.Util.CoroutineWrapper.BeginCoroutine(routine);
-				done = true;
-			}
-			App.Util.CoroutineWrapper.BeginCoroutine(Wrap());
-			Assert.True(Engine.RunUntil(() => done, 20f));
-		}
-
 		/// <summary>A scene of the started program (its start has run: it starts no initialize of its own).</summary>
 		internal class StartedScene : SceneController
 		{
@@ -68,14 +49,14 @@ namespace Game.Tests.Scenario
 		public void StoryRunsToItsEndShowingItsPagesAndRunningItsCommands()
 		{
 			Engine.Reset();
-			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
+			Engine.DataPath = Path.Combine(Play.Root(), "src", "Assets");
 			var server = GameServer.Server.Start(Play.FreePort());
 			try
 			{
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + server.Port);
-				Run(Global.UserService.RequestOwnUser(false));
-				Run(MasterAssetService.Initialize());
-				Run(Global.MasterService.RequestConfig());
+				Play.Run(Global.UserService.RequestOwnUser(false));
+				Play.Run(MasterAssetService.Initialize());
+				Play.Run(Global.MasterService.RequestConfig());
 				ConfigCacher.Instance().Reset(Global.MasterService.config);
 				var scene = Scene();
 				Global.ScenarioManager = (UnityEngine.Object.Instantiate(Resources.Load("Prefabs/ScnarioView")) as GameObject).GetComponent<ScenarioScriptView>();

@@ -11,6 +11,7 @@ using Newtonsoft.Json.Linq;
 using Sy;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Play;
 using static Game.Tests.Scenario.StoryScriptTest;
 
 namespace Game.Tests.Scenario
@@ -27,8 +28,8 @@ namespace Game.Tests.Scenario
 		public void NewPlayersCharaMakeTutorialRunsToItsEndAndCompletesItsStep()
 		{
 			Engine.Reset();
-			Engine.DataPath = Path.Combine(Root(), "src", "Assets");
-			var data = JObject.Parse(File.ReadAllText(Path.Combine(Root(), "stubs", "GameServer", "server-data.json")));
+			Engine.DataPath = Path.Combine(Play.Root(), "src", "Assets");
+			var data = JObject.Parse(File.ReadAllText(Path.Combine(Play.Root(), "stubs", "GameServer", "server-data.json")));
 			data["player"]["progress_ids"] = new JArray(HttpProgress.ProgressName.PLAYER_CREATE);
 			string file = Path.GetTempFileName();
 			File.WriteAllText(file, data.ToString());

@@ -65,14 +65,7 @@ namespace Game.Tests.Social
 
 		static void Run(IEnumerator routine)
 		{
-			bool done = false;
-			IEnumerator Wrap()
-			{
-				yield return CoroutineWrapper.BeginCoroutine(routine);
-				done = true;
-			}
-			CoroutineWrapper.BeginCoroutine(Wrap());
-			Assert.True(Engine.RunUntil(() => done, 20f));
+			Play.Run(routine);
 			Assert.Empty(thrown);
 		}
 

@@ -6,7 +6,8 @@
 //                     the prefab is {"$ref":"Child/Grandchild"} ("" is the root; "Path:Full.Type.Name" picks a
 //                     component there; a component's "$id":"x" lets {"$ref":"x"} name it); {"$resource":"A/B"}
 //                     names another Resources asset.
-//   Name.asset.json   a ScriptableObject: {"$type":"Full.Type.Name", field: value ...}, same value rules.
+//   Name.asset.json   a ScriptableObject, or an engine asset made blank (Mesh, Material, Texture2D, AudioClip):
+//                     {"$type":"Full.Type.Name", field: value ...}, same value rules.
 //   any other file    a TextAsset (text and bytes).
 // Serialized fields are public fields and [SerializeField] non-public ones (the stand-ins' components, in
 // assemblies UnityEngine and Plugins, also take their public properties). Values: numbers, strings, bools, enums by
@@ -231,17 +232,18 @@ namespace UnityEngine
 			return go;
 		}
 
-		internal static ScriptableObject ReadAsset(string json, string name)
+		internal static Object ReadAsset(string json, string name)
 		{
 			using JsonDocument doc = JsonDocument.Parse(json, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true });
 			string typeName = doc.RootElement.GetProperty("$type").GetString();
 			Type type = Engine.FindType(typeName) ?? throw new InvalidOperationException("no type " + typeName);
-			var so = (ScriptableObject)Activator.CreateInstance(type, true);
-			so.name = name;
-			Fill(so, doc.RootElement, null);
-			Engine.Message(so, "Awake");
-			Engine.Message(so, "OnEnable");
-			return so;
+			var asset = (Object)Activator.CreateInstance(type, true);
+			asset.name = name;
+			Fill(asset, doc.RootElement, null);
+			if (!(asset is ScriptableObject)) return asset;
+			Engine.Message(asset, "Awake");
+			Engine.Message(asset, "OnEnable");
+			return asset;
 		}
 
 		static void Fill(object target, JsonElement data, GameObject root)

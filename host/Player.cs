@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using App.Controller;
+using App.Util;
 using UnityEngine;
 
 namespace Host
@@ -20,70 +22,29 @@ namespace Host
 			Engine.DataPath = assets;
 			Engine.PersistentDataPath = run;
 			Engine.RunInitializeOnLoadMethods();
-			Engine.RegisterScene("Top", () => Scene("Top", "App.Controller.TopController", "TopPanel", ("TopPanel", "App.Controller.TopPanelController")));
-			foreach (var (scene, panel, type) in new[] {
-				("Main", "QuestTopPanel", "Quest.QuestTopPanelController"), ("CharaMake", "CharaMakeTopPanel", "CharaMake.CharaMakeTopPanelController"),
-				("Event", "EventPanel", "Event.EventController"), ("Gacha", "GachaTopPanel", "Gacha.GachaTopPanelController"),
-				("QuestLobby", "QuestLobbyPanel", "Quest.QuestLobbyPanelController"), ("QuestProcess", "QuestProcessPanel", "Quest.QuestProcessController"),
-				("GuildEvent", "GuildEventTopPanel", "Guild.GuildEventTopPanelController"), ("Labyrinth", "LabyrinthTopPanel", "Quest.LabyrinthTopPanelController") })
-				Engine.RegisterScene(scene, () => Scene(scene, "App.Controller.SceneController", panel, null, (panel, "App.Controller." + type)));
+			Engine.RegisterScene("Top", () => Scene<App.Controller.TopController>("Top", SceneManager.Panel.TopPanel));
+			foreach (var (scene, panel) in new[] {
+				("Main", SceneManager.Panel.QuestTopPanel), ("CharaMake", SceneManager.Panel.CharaMakeTopPanel), ("Event", SceneManager.Panel.EventPanel),
+				("Gacha", SceneManager.Panel.GachaTopPanel), ("QuestLobby", SceneManager.Panel.QuestLobbyPanel), ("QuestProcess", SceneManager.Panel.QuestProcessPanel),
+				("GuildEvent", SceneManager.Panel.GuildEventTopPanel), ("Labyrinth", SceneManager.Panel.LabyrinthTopPanel) })
+				Engine.RegisterScene(scene, () => Scene<SceneController>(scene, panel));
 			Engine.LoadSceneNow("Top");
 		}
 
-		/// <summary>A scene: its root holds the scene controller; the panel is a child (shown) or a prefab in panelPrefabs.</summary>
-		static void Scene(string name, string controller, string firstPanel, (string name, string type)? child, params (string name, string type)[] prefabs)
+		/// <summary>A scene: its root holds the scene controller and its panel, the prefab Resources/Panels/NAME, which the
+		/// title's scene holds as a child and the others list in panelPrefabs.</summary>
+		static void Scene<T>(string name, SceneManager.Panel panel) where T : SceneController
 		{
 			var root = new GameObject(name);
 			root.SetActive(false);
-			Component scene = root.AddComponent(game.GetType(controller, true));
-			Fill(scene, 0);
-			Set(scene, "firstViewPanel", Enum.Parse(game.GetType("App.Util.SceneManager+Panel", true), firstPanel));
-			var list = (IList)Get(scene, "panelPrefabs");
-			foreach (var p in prefabs) list.Add(Panel(p.name, p.type, null));
-			if (child != null) Panel(child.Value.name, child.Value.type, root.transform).SetActive(true);
+			T scene = root.AddComponent<T>();
+			scene.firstViewPanel = panel;
+			scene.panelPrefabs = new List<GameObject>();
+			scene.assetBundlePanels = new List<string>();
+			var prefab = Resources.Load<GameObject>("Panels/" + panel);
+			if (typeof(T) == typeof(SceneController)) scene.panelPrefabs.Add(prefab);
+			else UnityEngine.Object.Instantiate(prefab, root.transform).name = prefab.name;
 			root.SetActive(true);
-		}
-
-		static GameObject Panel(string name, string type, Transform parent)
-		{
-			var go = parent == null ? Engine.Prefab(name) : new GameObject(name);
-			if (parent != null) go.SetActive(false);
-			go.transform.parent = parent;
-			go.AddComponent(game.GetType("App.View.Animation.PanelAnimation", true));
-			Fill(go.AddComponent(game.GetType(type, true)), 0, parent == null);
-			return go;
-		}
-
-		/// <summary>Gives each empty serialized field what the engine's serializer would: a child with the component, empty lists.</summary>
-		static void Fill(object target, int depth, bool asset = false)
-		{
-			for (Type t = target.GetType(); t != null && t.Assembly != typeof(MonoBehaviour).Assembly; t = t.BaseType)
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				{
-					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(target) != null) continue;
-					Type ft = f.FieldType;
-					if (ft == typeof(string)) f.SetValue(target, "");
-					else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
-					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
-					else if (target is Component c && depth < 3 && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract))
-					{
-						var go = asset ? Engine.Prefab(f.Name) : new GameObject(f.Name);
-						go.transform.parent = c.transform;
-						if (ft == typeof(GameObject)) { f.SetValue(target, go); continue; }
-						Component added = go.AddComponent(ft);
-						f.SetValue(target, added);
-						Fill(added, depth + 1, asset);
-					}
-				}
-		}
-
-		static object Get(object o, string field) { return Field(o, field).GetValue(o); }
-		static void Set(object o, string field, object value) { Field(o, field).SetValue(o, value); }
-		static FieldInfo Field(object o, string name)
-		{
-			for (Type t = o.GetType(); t != null; t = t.BaseType)
-				if (t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f) return f;
-			throw new MissingFieldException(o.GetType().Name, name);
 		}
 
 		/// <summary>A tap: the click goes to the named method of the active behaviours that have it, as the UI's OnClick does.</summary>

@@ -11,7 +11,8 @@
 // Serialized fields are public fields and [SerializeField] non-public ones (the stand-ins' components, in
 // assemblies UnityEngine and Plugins, also take their public properties). Values: numbers, strings, bools, enums by
 // name or number, Vector2/3/4 and Quaternion as arrays, Color as [r,g,b,a] (Color32 as 0-255), Rect as [x,y,w,h],
-// arrays and List<T> as arrays, [Serializable] classes as objects. Loaded assets are kept: a second Load returns the
+// arrays and List<T> as arrays, [Serializable] classes as objects; a script's serialized string, array or list left
+// out is empty, as the engine's serializer leaves it. Loaded assets are kept: a second Load returns the
 // same object. A path with no file gives null. Prefabs are assets: no Awake until Instantiate copies them.
 using System;
 using System.Collections;
@@ -198,7 +199,7 @@ namespace UnityEngine
 			{
 				foreach (var (component, data) in pending)
 					if (data.TryGetProperty("$id", out JsonElement id)) ids[id.GetString()] = component;
-				foreach (var (component, data) in pending) Fill(component, data, root);
+				foreach (var (component, data) in pending) { Fill(component, data, root); Empty(component); }
 			}
 			finally { ids = outer; }
 			return root;
@@ -256,6 +257,20 @@ namespace UnityEngine
 				if (prop != null && prop.CanWrite && (owner == typeof(Object).Assembly || owner.GetName().Name == "Plugins")) prop.SetValue(target, Value(p.Value, prop.PropertyType, root));
 				else throw new InvalidOperationException("no serialized field " + p.Name + " in " + target.GetType().FullName);
 			}
+		}
+
+		// As the engine's serializer does, a script's serialized string, array or list that the file leaves out is empty, not null.
+		static void Empty(Component component)
+		{
+			for (Type t = component.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(Fields))
+				{
+					if (f.IsInitOnly || !Cloner.IsSerialized(f) || f.GetValue(component) != null) continue;
+					Type ft = f.FieldType;
+					if (ft == typeof(string)) f.SetValue(component, "");
+					else if (ft.IsArray) f.SetValue(component, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(component, Activator.CreateInstance(ft));
+				}
 		}
 
 		static FieldInfo FindField(Type type, string name)

@@ -86,15 +86,23 @@ namespace GameServer
 			});
 			Route("/quest/helpers", request =>
 			{
-				// The other users as HelperModel, with their current job's level.
+				// The other users as HelperModel, with their current job's level, their avatar as the 13 hex digits
+				// of ConvertAvatarInfo and their HP and MP as the status lines (si) the party slots read.
 				var helpers = new JArray();
 				foreach (JObject other in Section("others"))
 				{
 					var profile = Profile(other);
+					var a = (JObject)profile["avatar"];
+					string info = ((int)a["gender"]).ToString("x");
+					foreach (var part in new[] { "eye", "eye_color", "mouth", "skin_color", "hair", "hair_color" })
+					{
+						info += ((int)a[part]).ToString("x2");
+					}
 					helpers.Add(new JObject
 					{
-						["cid"] = profile["cid"], ["nm"] = profile["name"], ["cm"] = profile["comment"], ["ai"] = "", ["si"] = new JArray(),
-						["ad"] = profile["last_access_date"], ["job_id"] = profile["job_id"], ["hp"] = 0, ["mp"] = 0, ["lv"] = profile["level"],
+						["cid"] = profile["cid"], ["nm"] = profile["name"], ["cm"] = profile["comment"], ["ai"] = info,
+						["si"] = new JArray { new JObject { ["l"] = "HP", ["v"] = other["hp"].ToString() }, new JObject { ["l"] = "MP", ["v"] = other["mp"].ToString() } },
+						["ad"] = profile["last_access_date"], ["job_id"] = profile["job_id"], ["hp"] = other["hp"], ["mp"] = other["mp"], ["lv"] = profile["level"],
 						["skills"] = new JArray(), ["wp"] = new JArray(),
 					});
 				}
@@ -142,13 +150,21 @@ namespace GameServer
 			});
 			Route("/quest/exitscenario", request =>
 			{
+				// A story stage's end: its exp, lupi and first clear reward the first time; the stage is then cleared.
 				var stage = Need(Section("stages"), "stage_id", request.Int("stage_id"), "stage");
+				JObject area;
+				var worldStage = FindStage((int)stage["stage_id"], out area);
+				if ((string)worldStage["status"] == "cleared")
+				{
+					return new JObject { ["exp"] = 0, ["lupi"] = 0, ["stage_treasure"] = new JArray() };
+				}
 				GiveExp((int)stage["exp"]);
 				Add("lupi", (int)stage["lupi"]);
 				foreach (JObject reward in (JArray)stage["first_clear_reward"])
 				{
 					Grant((JObject)reward["content"]);
 				}
+				ClearStage(worldStage, area, stage);
 				return new JObject { ["exp"] = stage["exp"], ["lupi"] = stage["lupi"], ["stage_treasure"] = stage["first_clear_reward"].DeepClone() };
 			});
 		}

@@ -67,11 +67,21 @@ namespace GameServer
 					Privacy["total_login_num"] = (int)Privacy["total_login_num"] + 1;
 					login["total_sequence"] = (int)login["total_sequence"] + 1;
 					login["continue_sequence"] = (int)login["continue_sequence"] + 1;
-					answer = (JObject)login.DeepClone();
 					foreach (JObject content in (JArray)login["continue_bonus"])
 					{
 						Grant(content);
 					}
+					// Each stamp card counts the day on and gives that day's stamp.
+					foreach (JObject stamp in (JArray)login["stamp"])
+					{
+						stamp["sequence"] = (int)stamp["sequence"] + 1;
+						var day = Find((JArray)stamp["bonus"], "sequence", (int)stamp["sequence"]);
+						foreach (JObject content in (JArray)day?["rewards"] ?? new JArray())
+						{
+							Grant(content);
+						}
+					}
+					answer = (JObject)login.DeepClone();
 				}
 				else
 				{

@@ -1,5 +1,6 @@
 // Stands in for the Unity engine's uGUI (UnityEngine.UI), EventSystems and Events, and RectTransform/Canvas:
-// plain holders that keep the values set; nothing is drawn and no pointer events are raised.
+// plain holders that keep the values set; nothing is drawn. A tap's OnClick message reaches a Button (its onClick)
+// and a Toggle (turned on, its onValueChanged); an event calls its listeners, then the calls set in the prefab.
 using System;
 using System.Collections.Generic;
 
@@ -54,10 +55,41 @@ namespace UnityEngine.Events
 	public class UnityEvent
 	{
 		readonly List<UnityAction> listeners = new List<UnityAction>();
+		[SerializeField] List<PersistentCall> m_Calls = new List<PersistentCall>();
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
 		public void RemoveAllListeners() { listeners.Clear(); }
-		public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
+		public void Invoke()
+		{
+			foreach (UnityAction a in listeners.ToArray()) a();
+			foreach (PersistentCall call in m_Calls) call.Invoke();
+		}
+	}
+
+	/// <summary>A call set in the prefab: the target behaviour's method, given the argument its one parameter takes.</summary>
+	[Serializable]
+	public class PersistentCall
+	{
+		public MonoBehaviour target;
+		public string methodName;
+		public Object objectArgument;
+		public int intArgument;
+		public bool boolArgument;
+		public string stringArgument;
+
+		internal void Invoke()
+		{
+			if (target == null || !target.isActiveAndEnabled) return;
+			foreach (var m in target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+			{
+				var ps = m.GetParameters();
+				if (m.Name != methodName || ps.Length > 1) continue;
+				Type p = ps.Length == 0 ? null : ps[0].ParameterType;
+				object arg = p == null ? null : p == typeof(int) ? intArgument : p == typeof(bool) ? boolArgument : p == typeof(string) ? stringArgument : (object)objectArgument;
+				if (m.Invoke(target, p == null ? null : new[] { arg }) is System.Collections.IEnumerator routine) target.StartCoroutine(routine);
+				return;
+			}
+		}
 	}
 
 }
@@ -130,11 +162,18 @@ namespace UnityEngine.UI
 		public bool interactable { get; set; } = true;
 	}
 
-	public class Button : Selectable { }
+	public class Button : Selectable
+	{
+		public UnityEvent onClick { get; set; } = new UnityEvent();
+		void OnClick() { if (interactable && isActiveAndEnabled) onClick.Invoke(); }
+	}
 
 	public class Toggle : Selectable
 	{
-		public bool isOn { get; set; }
+		bool on;
+		public UnityEvent onValueChanged { get; set; } = new UnityEvent();
+		public bool isOn { get { return on; } set { if (on == value) return; on = value; if (on) onValueChanged.Invoke(); } }
+		void OnClick() { if (interactable && isActiveAndEnabled) isOn = true; }
 	}
 
 	public class GraphicRaycaster : UIBehaviour

@@ -103,7 +103,7 @@ namespace Game.Tests.Economy
 			Assert.Equal(BonusContentType.orb, present.content.type);
 			Assert.Equal(orb + present.content.quantity, Global.UserService.OwnUser.orb);
 			Run(presents.RequestPresentList());
-			Assert.Empty(presents.presentStatusList);
+			Assert.DoesNotContain(presents.presentStatusList, p => p.id == present.id);
 		}
 
 		[Fact]
@@ -153,7 +153,7 @@ namespace Game.Tests.Economy
 			var first = Global.LoginBonusService.response;
 			Assert.Equal(1, first.continue_sequence);
 			Assert.True(Global.LoginBonusService.canStart);
-			int bonus = first.continue_bonus.Sum(c => c.quantity);
+			int bonus = first.continue_bonus.Concat(first.stamp.SelectMany(s => s.bonus.Where(b => b.sequence == s.sequence).SelectMany(b => b.rewards))).Where(c => c.type == BonusContentType.lupi).Sum(c => c.quantity);
 			Assert.Equal(lupi + bonus, Own().lupi);
 
 			Run(Global.LoginBonusService.RequestBonusList());

@@ -227,7 +227,7 @@ namespace App.Controller.ItemList
         /// </summary>
         private List<Artifact> FilterArtifact(List<Artifact> artifacts)
         {
-            ButtonBase[] positionButtons = base.transform.Find("Panel/" + this.target + "/Filter/Position").GetComponentsInChildren<ButtonBase>();
+            ButtonBase[] positionButtons = base.transform.Find("Panel/" + this.target + "/Filter/Position").GetComponentsInChildren<ButtonBase>(true);
             List<Artifact> filterArtifacts = new List<Artifact>();
             foreach (ButtonBase button in positionButtons)
             {
@@ -256,7 +256,7 @@ namespace App.Controller.ItemList
                     break;
                 }
             }
-            ButtonBase[] typeButtons = base.transform.Find("Panel/" + this.target + "/Filter/Type").GetComponentsInChildren<ButtonBase>();
+            ButtonBase[] typeButtons = base.transform.Find("Panel/" + this.target + "/Filter/Type").GetComponentsInChildren<ButtonBase>(true);
             foreach (ButtonBase button in typeButtons)
             {
                 if (button.transform.Find("CheckMark").gameObject.activeSelf)
@@ -270,7 +270,7 @@ namespace App.Controller.ItemList
                     break;
                 }
             }
-            ButtonBase[] rarityButtons = base.transform.Find("Panel/" + this.target + "/Filter/Rarity").GetComponentsInChildren<ButtonBase>();
+            ButtonBase[] rarityButtons = base.transform.Find("Panel/" + this.target + "/Filter/Rarity").GetComponentsInChildren<ButtonBase>(true);
             foreach (ButtonBase button in rarityButtons)
             {
                 if (!button.transform.Find("CheckMark").gameObject.activeSelf)
@@ -287,7 +287,7 @@ namespace App.Controller.ItemList
             {
                 return filterArtifacts;
             }
-            ButtonBase[] levelButtons = base.transform.Find("Panel/" + this.target + "/Filter/Level").GetComponentsInChildren<ButtonBase>();
+            ButtonBase[] levelButtons = base.transform.Find("Panel/" + this.target + "/Filter/Level").GetComponentsInChildren<ButtonBase>(true);
             foreach (ButtonBase button in levelButtons)
             {
                 if (!button.transform.Find("CheckMark").gameObject.activeSelf)
@@ -309,7 +309,7 @@ namespace App.Controller.ItemList
                     }
                 }
             }
-            ButtonBase[] otherButtons = base.transform.Find("Panel/" + this.target + "/Filter/Other").GetComponentsInChildren<ButtonBase>();
+            ButtonBase[] otherButtons = base.transform.Find("Panel/" + this.target + "/Filter/Other").GetComponentsInChildren<ButtonBase>(true);
             foreach (ButtonBase button in otherButtons)
             {
                 if (!button.transform.Find("CheckMark").gameObject.activeSelf)
@@ -411,7 +411,7 @@ namespace App.Controller.ItemList
         /// </summary>
         private List<global::App.Model.Artifact.Rune> FilterRune(global::App.Model.Artifact.Rune[] runes)
         {
-            ButtonBase[] typeButtons = base.transform.Find("Panel/" + this.target + "/Filter/Type").GetComponentsInChildren<ButtonBase>();
+            ButtonBase[] typeButtons = base.transform.Find("Panel/" + this.target + "/Filter/Type").GetComponentsInChildren<ButtonBase>(true);
             List<global::App.Model.Artifact.Rune> filterRunes = new List<global::App.Model.Artifact.Rune>();
             List<string> types = new List<string>();
             foreach (ButtonBase button in typeButtons)
@@ -444,7 +444,7 @@ namespace App.Controller.ItemList
                 if (types.Contains(r.Master.type)) filterRunes.Add(r);
             }
 
-            ButtonBase[] rankButtons = base.transform.Find("Panel/" + this.target + "/Filter/Rank").GetComponentsInChildren<ButtonBase>();
+            ButtonBase[] rankButtons = base.transform.Find("Panel/" + this.target + "/Filter/Rank").GetComponentsInChildren<ButtonBase>(true);
             foreach (ButtonBase button in rankButtons)
             {
                 if (!button.transform.Find("CheckMark").gameObject.activeSelf)
@@ -453,7 +453,7 @@ namespace App.Controller.ItemList
                     filterRunes.RemoveAll((global::App.Model.Artifact.Rune a) => a.Master.rank == int.Parse(name));
                 }
             }
-            ButtonBase[] otherButtons = base.transform.Find("Panel/" + this.target + "/Filter/Other").GetComponentsInChildren<ButtonBase>();
+            ButtonBase[] otherButtons = base.transform.Find("Panel/" + this.target + "/Filter/Other").GetComponentsInChildren<ButtonBase>(true);
             foreach (ButtonBase button in otherButtons)
             {
                 if (!button.transform.Find("CheckMark").gameObject.activeSelf)
@@ -495,17 +495,17 @@ namespace App.Controller.ItemList
         /// </summary>
         public void InitRuneFilter()
         {
-            ButtonBase[] typeButtons = base.transform.Find("Panel/" + this.target + "/Filter/Type").GetComponentsInChildren<ButtonBase>();
+            ButtonBase[] typeButtons = base.transform.Find("Panel/" + this.target + "/Filter/Type").GetComponentsInChildren<ButtonBase>(true);
             foreach (ButtonBase button in typeButtons)
             {
                 button.transform.Find("CheckMark").gameObject.SetActive(button.transform.parent.name == "all");
             }
-            ButtonBase[] rankButtons = base.transform.Find("Panel/" + this.target + "/Filter/Rank").GetComponentsInChildren<ButtonBase>();
+            ButtonBase[] rankButtons = base.transform.Find("Panel/" + this.target + "/Filter/Rank").GetComponentsInChildren<ButtonBase>(true);
             foreach (ButtonBase button in rankButtons)
             {
                 button.transform.Find("CheckMark").gameObject.SetActive(true);
             }
-            ButtonBase[] otherButtons = base.transform.Find("Panel/" + this.target + "/Filter/Other").GetComponentsInChildren<ButtonBase>();
+            ButtonBase[] otherButtons = base.transform.Find("Panel/" + this.target + "/Filter/Other").GetComponentsInChildren<ButtonBase>(true);
             foreach (ButtonBase button in otherButtons)
             {
                 switch (button.transform.parent.name)
@@ -548,7 +548,7 @@ namespace App.Controller.ItemList
 
         private List<Item> FilterItem(Item[] items)
         {
-            ButtonBase[] typeButtons = base.transform.Find("Panel/" + this.target + "/Filter/Type").GetComponentsInChildren<ButtonBase>();
+            ButtonBase[] typeButtons = base.transform.Find("Panel/" + this.target + "/Filter/Type").GetComponentsInChildren<ButtonBase>(true);
             List<Item> filterItems = new List<Item>(items);
             // Only items whose master has itemboxFlag 1 are ever shown.
             filterItems = filterItems.FindAll((Item a) => a.Master.itemboxFlag == 1);

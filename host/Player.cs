@@ -9,7 +9,7 @@ using UnityEngine;
 
 namespace Host
 {
-	public static class Player
+	public static partial class Player
 	{
 		static readonly Assembly game = Assembly.Load("Game");
 
@@ -86,9 +86,11 @@ namespace Host
 			throw new MissingFieldException(o.GetType().Name, name);
 		}
 
-		/// <summary>A tap: the click goes to the named method of the active behaviours that have it, as the UI's OnClick does.</summary>
+		/// <summary>A typed line: a tap, typed text, a drag or the screen (host/Taps.cs), else a method name: the click goes to
+		/// that method of the active behaviours that have it.</summary>
 		public static bool Tap(string method)
 		{
+			if (Line(method) is bool done) return done;
 			var targets = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
 				.Where(b => b.isActiveAndEnabled && b.GetType().Assembly == game && b.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null) != null)
 				.Select(b => b.gameObject).Distinct().ToList();

@@ -5,14 +5,16 @@ using System.Net;
 using System.Net.Sockets;
 using App;
 using App.Service;
+using App.Controller.Quest;
 using App.Util;
+using Sy;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>What the tests share: the checkout's root, a free port for a stand-in server, a coroutine run on frames,
-	/// the start's network part, fresh battle-server objects.</summary>
+	/// <summary>What the tests share: the checkout's root, a free port for a stand-in server, the host started against an
+	/// in-process server (to the main screen), a coroutine run on frames, the start's network part, fresh battle-server objects.</summary>
 	static class Play
 	{
 		public static string Root()
@@ -31,6 +33,45 @@ namespace Game.Tests
 			return port;
 		}
 	
+		/// <summary>The host (Host.Player.Start, PlayerPrefs in a temp folder) against a stand-in server started in-process;
+		/// Dispose stops both and leaves the engine fresh for the next test.</summary>
+		public sealed class Game : IDisposable
+		{
+			public readonly GameServer.Server Server;
+			readonly string run = Path.Combine(Path.GetTempPath(), "play-" + Guid.NewGuid().ToString("N"));
+
+			public Game()
+			{
+				Engine.Reset();
+				Engine.DataPath = Path.Combine(Root(), "src", "Assets");
+				AppInitialize.InitializeFields();
+				Server = GameServer.Server.Start(FreePort());
+				global::Host.Player.Start(Path.Combine(Root(), "src", "Assets"), run);
+				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + Server.Port);
+			}
+
+			public void Dispose()
+			{
+				SyPlayerPrefs.SetString("DomainApp", null);
+				Server.Stop();
+				Engine.Reset();
+				// The battle server objects live across scenes and are built once a process; Reset destroyed them.
+				NewBattleServerObjects();
+				AppInitialize.InitializeFields();
+				try { Directory.Delete(run, true); } catch (IOException) { }
+			}
+		}
+
+		/// <summary>The host started as in Game, then `Go` tapped until the quest top is the current panel.</summary>
+		public static Game MainScreen()
+		{
+			var game = new Game();
+			Engine.RunUntil(() => false, 0.2f);
+			Assert.True(global::Host.Player.Tap("Go"));
+			Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is QuestTopPanelController, 60f));
+			return game;
+		}
+
 		/// <summary>Runs a coroutine of the game on frames to its end.</summary>
 		public static void Run(IEnumerator routine, float seconds = 30f)
 		{

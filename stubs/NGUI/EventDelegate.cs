@@ -34,7 +34,8 @@ public class EventDelegate
 		MethodInfo m = mTarget.GetType().GetMethod(mMethodName,
 			BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null);
 		if (m == null) return false;
-		m.Invoke(mTarget, null);
+		// A method that returns IEnumerator runs as a coroutine of its target.
+		if (m.Invoke(mTarget, null) is System.Collections.IEnumerator routine) mTarget.StartCoroutine(routine);
 		return true;
 	}
 

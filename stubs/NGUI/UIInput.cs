@@ -1,5 +1,7 @@
 // Stand-in for NGUI's UIInput (NGUI is not available here): holds the typed value, shows it (or the
-// default text when empty) on its label, and keeps which input is selected; no keyboard opens.
+// default text when empty) on its label, calls onChange when the value changes and onSubmit on Submit
+// (the keyboard's return), and keeps which input is selected; no keyboard opens.
+using System.Collections.Generic;
 using UnityEngine;
 
 public class UIInput : MonoBehaviour
@@ -8,6 +10,8 @@ public class UIInput : MonoBehaviour
 
 	public UILabel label;
 	public int characterLimit = 0;
+	public List<EventDelegate> onSubmit = new List<EventDelegate>();
+	public List<EventDelegate> onChange = new List<EventDelegate>();
 
 	[SerializeField] protected string mValue = "";
 	protected string mDefaultText;
@@ -34,9 +38,16 @@ public class UIInput : MonoBehaviour
 		{
 			string v = value ?? "";
 			if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
+			bool changed = mValue != v;
 			mValue = v;
 			UpdateLabel();
+			if (changed) EventDelegate.Execute(onChange);
 		}
+	}
+
+	public void Submit ()
+	{
+		EventDelegate.Execute(onSubmit);
 	}
 
 	void UpdateLabel ()

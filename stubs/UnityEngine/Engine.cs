@@ -279,7 +279,8 @@ namespace UnityEngine
 					?? methods.FirstOrDefault(x => x.GetParameters().Length == 0);
 				if (m == null) continue;
 				received = true;
-				Invoke(m, c, Args(m, value));
+				// A handler that returns IEnumerator runs as a coroutine of its behaviour, as the engine starts it.
+				if (Invoke(m, c, Args(m, value)) is IEnumerator routine) mb.StartCoroutine(routine);
 			}
 			return received;
 		}

@@ -34,9 +34,7 @@ namespace UnityEngine
 			}
 
 			var map = new Dictionary<Object, Object>();
-			GameObject root = CopyTree(sourceRoot, map);
-			foreach (var pair in map.ToArray())
-				if (pair.Key is Component c && !(c is Transform)) CopyFields(c, (Component)pair.Value, map);
+			GameObject root = CopyAsset(sourceRoot, map);
 			root.name = sourceRoot.name + "(Clone)";
 
 			foreach (GameObject go in map.Values.OfType<GameObject>())
@@ -53,6 +51,15 @@ namespace UnityEngine
 			}
 			if (root.activeInHierarchy) Engine.HierarchyActiveChanged(root, true);
 			return map[original];
+		}
+
+		// A copy that stays an asset (a prefab nested in another): nothing registered, no Awake.
+		internal static GameObject CopyAsset(GameObject source, Dictionary<Object, Object> map)
+		{
+			GameObject root = CopyTree(source, map);
+			foreach (var pair in map.ToArray())
+				if (pair.Key is Component c && !(c is Transform)) CopyFields(c, (Component)pair.Value, map);
+			return root;
 		}
 
 		static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)

@@ -5,8 +5,8 @@
 //                     field: value ...}], "children":[ same shape ]}. A field naming a GameObject or Component inside
 //                     the prefab is {"$ref":"Child/Grandchild"} ("" is the root; "Path:Full.Type.Name" picks a
 //                     component there; a component's "$id":"x" lets {"$ref":"x"} name it); {"$resource":"A/B"}
-//                     names another Resources asset.
-//   Name.asset.json   a ScriptableObject, or an engine asset made blank (Mesh, Material, Texture2D, AudioClip):
+//                     names another Resources asset. A child {"$prefab":"A/B", "name"} is a copy of that prefab.
+//   Name.asset.json   a ScriptableObject, or an engine asset made blank (Mesh, Material, RuntimeAnimatorController):
 //                     {"$type":"Full.Type.Name", field: value ...}, same value rules.
 //   any other file    a TextAsset (text and bytes).
 // Serialized fields are public fields and [SerializeField] non-public ones (the stand-ins' components, in
@@ -208,6 +208,14 @@ namespace UnityEngine
 
 		static GameObject BuildObject(JsonElement e, Transform parent, List<(Component, JsonElement)> pending)
 		{
+			if (e.TryGetProperty("$prefab", out JsonElement nested))
+			{
+				var source = Resources.Load(nested.GetString(), typeof(GameObject)) as GameObject ?? throw new InvalidOperationException("no prefab " + nested.GetString());
+				GameObject copy = Cloner.CopyAsset(source, new Dictionary<Object, Object>());
+				if (e.TryGetProperty("name", out JsonElement copyName)) copy.name = copyName.GetString();
+				if (parent != null) { copy.transform.parentValue = parent; parent.children.Add(copy.transform); }
+				return copy;
+			}
 			string typeName = e.TryGetProperty("components", out JsonElement cs) && cs.ValueKind == JsonValueKind.Array
 				? cs.EnumerateArray().Select(c => c.TryGetProperty("$type", out JsonElement t) ? t.GetString() : null).FirstOrDefault(t => t == "UnityEngine.RectTransform")
 				: null;

@@ -1,5 +1,5 @@
 // Stand-in for NGUI's EventDelegate (NGUI is not available here): a callback, or a method named on a
-// target, that lists of delegates call in turn.
+// target with the objects its parameters name, that lists of delegates call in turn.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -11,6 +11,7 @@ public class EventDelegate
 
 	[SerializeField] MonoBehaviour mTarget;
 	[SerializeField] string mMethodName;
+	[SerializeField] Parameter[] mParameters;
 	Callback mCallback;
 
 	public EventDelegate () { }
@@ -31,11 +32,19 @@ public class EventDelegate
 			return true;
 		}
 		if (mTarget == null || string.IsNullOrEmpty(mMethodName)) return false;
-		MethodInfo m = mTarget.GetType().GetMethod(mMethodName,
-			BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null);
+		object[] args = mParameters == null || mParameters.Length == 0 ? null : System.Array.ConvertAll(mParameters, p => (object)p.obj);
+		MethodInfo m = System.Array.Find(mTarget.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic),
+			x => x.Name == mMethodName && x.GetParameters().Length == (args == null ? 0 : args.Length));
 		if (m == null) return false;
-		m.Invoke(mTarget, null);
+		m.Invoke(mTarget, args);
 		return true;
+	}
+
+	// A value handed to the method: the object named.
+	[System.Serializable]
+	public class Parameter
+	{
+		public Object obj;
 	}
 
 	public static void Execute (List<EventDelegate> list)

@@ -36,7 +36,8 @@ public class EventDelegate
 		MethodInfo m = System.Array.Find(mTarget.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic),
 			x => x.Name == mMethodName && x.GetParameters().Length == (args == null ? 0 : args.Length));
 		if (m == null) return false;
-		m.Invoke(mTarget, args);
+		// A method that returns IEnumerator runs as a coroutine of its target.
+		if (m.Invoke(mTarget, args) is System.Collections.IEnumerator routine) mTarget.StartCoroutine(routine);
 		return true;
 	}
 

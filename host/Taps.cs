@@ -42,12 +42,12 @@ namespace Host
 			}
 		}
 
-		/// <summary>A finger's press and release on go: OnPress(true), OnPress(false), OnClick, with go selected.</summary>
+		/// <summary>A finger's press and release on go: OnPress(true), the selection moves to go, OnPress(false), OnClick.</summary>
 		static bool Press(GameObject go)
 		{
 			Touch(go);
-			Select(go);
 			go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			Select(go);
 			go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 			go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 			UICamera.hoveredObject = null;
@@ -59,8 +59,8 @@ namespace Host
 		{
 			if (item.GetComponent<UIDragDropItem>() is not UIDragDropItem drag) return false;
 			Touch(item);
-			Select(item);
 			item.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			Select(item);
 			UICamera.currentTouch.dragged = item;
 			item.SendMessage("OnDragStart", SendMessageOptions.DontRequireReceiver);
 			item.SendMessage("OnDrag", drag.restriction == UIDragDropItem.Restriction.Vertical ? new Vector2(0f, 20f) : new Vector2(20f, 0f), SendMessageOptions.DontRequireReceiver);
@@ -143,9 +143,10 @@ namespace Host
 
 		static void Show(Transform t, Transform from, StringBuilder text, HashSet<UILabel> shown)
 		{
-			if (t.GetComponent<ControllerBase>() is ControllerBase c && (c is PanelController || c is DialogController))
+			bool screenRoot = t.GetComponent<ControllerBase>() is ControllerBase c && (c is PanelController || c is DialogController);
+			if (screenRoot)
 			{
-				text.Append(c is PanelController ? "panel " : "dialog ").Append(t.name).Append(" (").Append(c.GetType().Name).Append(")\n");
+				text.Append(t.GetComponent<PanelController>() ? "panel " : "dialog ").Append(t.name).Append(" (").Append(t.GetComponent<ControllerBase>().GetType().Name).Append(")\n");
 				from = t;
 			}
 			string line = null;
@@ -153,9 +154,10 @@ namespace Host
 			if (t.GetComponent<UIInput>() is UIInput input) line = "type " + PathOf(t, from) + " = " + input.value;
 			else if (t.GetComponent<UIDragDropItem>()) line = "drag " + PathOf(t, from) + " > ";
 			else if (t.GetComponent<UIDragDropContainer>()) line = "(drop on) " + PathOf(t, from);
-			else if (t.GetComponents<MonoBehaviour>().Any(b => b.enabled && Answers(b.GetType())))
+			else if (Tappable(t))
 			{
-				label = t.GetComponentInChildren<UILabel>();
+				// A button's text: the first label below it that is no other button's (a panel or dialog: its own).
+				if (!screenRoot) label = t.GetComponentsInChildren<UILabel>().FirstOrDefault(l => !Above(l.transform, t).Any(Tappable));
 				line = "tap " + PathOf(t, from);
 			}
 			bool hasText = label != null && !string.IsNullOrEmpty(label.text) && shown.Add(label);
@@ -165,7 +167,15 @@ namespace Host
 				if (t.GetChild(i).gameObject.activeInHierarchy) Show(t.GetChild(i), from, text, shown);
 		}
 
-		// A behaviour that takes a click.
+		// From t up to (not including) top.
+		static IEnumerable<Transform> Above(Transform t, Transform top)
+		{
+			for (; t != null && t != top; t = t.parent) yield return t;
+		}
+
+		// An object with a behaviour that takes a click.
+		static bool Tappable(Transform t) { return t.GetComponents<MonoBehaviour>().Any(b => b.enabled && Answers(b.GetType())); }
+
 		static bool Answers(Type type)
 		{
 			for (; type != null && type != typeof(MonoBehaviour); type = type.BaseType)

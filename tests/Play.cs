@@ -1,12 +1,14 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using App;
 using App.Service;
 using App.Controller.Quest;
 using App.Util;
+using Newtonsoft.Json.Linq;
 using Sy;
 using UnityEngine;
 using Xunit;
@@ -33,19 +35,27 @@ namespace Game.Tests
 			return port;
 		}
 	
-		/// <summary>The host (Host.Player.Start, PlayerPrefs in a temp folder) against a stand-in server started in-process;
-		/// Dispose stops both and leaves the engine fresh for the next test.</summary>
+		/// <summary>The host (Host.Player.Start, PlayerPrefs in a temp folder) against a stand-in server started in-process
+		/// (on server-data.json, or a copy that data edits); Dispose stops both and leaves the engine fresh for the next test.</summary>
 		public sealed class Game : IDisposable
 		{
 			public readonly GameServer.Server Server;
 			readonly string run = Path.Combine(Path.GetTempPath(), "play-" + Guid.NewGuid().ToString("N"));
 
-			public Game()
+			public Game(Action<JObject> data = null)
 			{
 				Engine.Reset();
 				Engine.DataPath = Path.Combine(Root(), "src", "Assets");
 				AppInitialize.InitializeFields();
-				Server = GameServer.Server.Start(FreePort());
+				string file = null;
+				if (data != null)
+				{
+					var edited = JObject.Parse(File.ReadAllText(Path.Combine(Root(), "stubs", "GameServer", "server-data.json")));
+					data(edited);
+					Directory.CreateDirectory(run);
+					File.WriteAllText(file = Path.Combine(run, "server-data.json"), edited.ToString());
+				}
+				Server = GameServer.Server.Start(FreePort(), file);
 				global::Host.Player.Start(Path.Combine(Root(), "src", "Assets"), run);
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + Server.Port);
 			}
@@ -62,13 +72,20 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>The host started as in Game, then `Go` tapped until the quest top is the current panel.</summary>
-		public static Game MainScreen()
+		/// <summary>The host started as in Game, then `Go` tapped until the quest top has loaded; the dialogs the start opens
+		/// on the way (the day's bonuses) are closed by their Close buttons, as a user taps through them.</summary>
+		public static Game MainScreen(Action<JObject> data = null)
 		{
-			var game = new Game();
+			var game = new Game(data);
 			Engine.RunUntil(() => false, 0.2f);
 			Assert.True(global::Host.Player.Tap("Go"));
-			Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is QuestTopPanelController, 60f));
+			Assert.True(Engine.RunUntil(() =>
+			{
+				if (Global.SceneManager.GetCurrentPanel() is QuestTopPanelController top && top.InLoadingProgress) return true;
+				string close = global::Host.Player.Screen().Split('\n').Select(l => l.Trim().Split("  ")[0]).FirstOrDefault(l => l.StartsWith("tap ") && l.EndsWith("/Close"));
+				if (close != null && !Global.SceneManager.dialogLoading) global::Host.Player.Tap(close);
+				return false;
+			}, 60f));
 			return game;
 		}
 

@@ -1,0 +1,43 @@
+using System.Linq;
+using App;
+using UnityEngine;
+using Xunit;
+using static Host.Player;
+
+namespace Game.Tests.Host
+{
+	/// <summary>The host's tap lines on the shipped prefabs: a tap by path, typed text, the screen's text.</summary>
+	[Collection("Engine")]
+	public class TapTest
+	{
+		[Fact]
+		public void TypedCodeAndPasswordReachTheTransferAndItsRefusalIsOnTheScreen()
+		{
+			using (new Play.Game())
+			{
+				Engine.RunUntil(() => false, 0.5f);
+				Assert.True(Tap("tap TopPanel/Panel/Transfer"));
+				Assert.True(Engine.RunUntil(() => Screen().Contains("dialog TransferDialog(Clone)") && !Global.SceneManager.dialogLoading, 10f));
+				Assert.True(Tap("type TransferDialog(Clone)/Panel/Code = NOSUCHCODE"));
+				Assert.True(Tap("type Password = secret"));
+				Assert.Contains("type TransferDialog(Clone)/Panel/Code = NOSUCHCODE\n", Screen());
+				Assert.True(Tap("tap TransferDialog(Clone)/Panel/Ok"));
+				string refused = "  MiniAlertDialog(Clone)/Panel/Message  \"" + Localization.Get("RequestAuthorizeWithCodeError") + "\"";
+				Assert.True(Engine.RunUntil(() => Screen().Contains(refused), 10f));
+			}
+		}
+
+		[Fact]
+		public void ATapOnOneBannerRowRunsItsHandlerForThatRowAlone()
+		{
+			// The row's UIButtonAnimation sends itself to QuestTopPanelController.OnClickBanner, whose IEnumerator opens the page.
+			using (Play.MainScreen(data => data["features"][0]["banner_url"] = "https://example.com/banner/1"))
+			{
+				// The banner strip's rows: the feature, and its copies before and after it for the carousel.
+				Assert.True(Tap("tap Grid/List00000000000[1]"));
+				Engine.RunUntil(() => false, 0.2f);
+				Assert.Equal(new[] { "https://example.com/banner/1" }, Engine.OpenedUrls.ToArray());
+			}
+		}
+	}
+}

@@ -62,6 +62,8 @@ namespace Game.Tests
 
 			public void Dispose()
 			{
+				// Global.SceneManager outlives the engine's reset: a dialog still loading would block the next test's taps.
+				Engine.RunUntil(() => Global.SceneManager == null || !Global.SceneManager.dialogLoading, 5f);
 				SyPlayerPrefs.SetString("DomainApp", null);
 				Server.Stop();
 				Engine.Reset();

@@ -1,11 +1,9 @@
-using System;
-using System.IO;
 using App;
 using App.Controller.Quest;
 using App.Util;
-using Sy;
 using UnityEngine;
 using Xunit;
+using static Host.Player;
 
 namespace Game.Tests.Host
 {
@@ -14,36 +12,25 @@ namespace Game.Tests.Host
 	public class MainScreenTest
 	{
 		[Fact]
-		public void TheFooterAndTheHeaderOpenTheAdventureMapAndTheSnsCamera()
+		public void TheFooterAndTheHeaderOpenTheAdventureMapTheNewsAndTheSnsCamera()
 		{
-			string root = Play.Root();
-			Engine.Reset();
-			Engine.DataPath = Path.Combine(root, "src", "Assets");
-			AppInitialize.InitializeFields();
-			var server = GameServer.Server.Start(Play.FreePort());
-			string run = Path.Combine(Path.GetTempPath(), "main-screen-test-" + Guid.NewGuid().ToString("N"));
-			try
+			using (Play.MainScreen())
 			{
-				global::Host.Player.Start(Path.Combine(root, "src", "Assets"), run);
-				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + server.Port);
-				Engine.RunUntil(() => false, 0.2f);
-				Assert.True(global::Host.Player.Tap("Go"));
-				Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is QuestTopPanelController top && top.InLoadingProgress, 60f));
-
-				foreach (var (tap, dialog) in new[] { ("ShowAdventureMapDialog", SceneManager.Prefabs.AdventureMapDialog),
-					("OnSnsCameraClick", SceneManager.Prefabs.SnsCameraDialog) })
+				// The day's login bonus dialogs come first; each is closed by its close button until the main screen has loaded.
+				bool Loaded() => Global.SceneManager.GetCurrentPanel() is QuestTopPanelController top && top.InLoadingProgress;
+				for (int i = 0; i < 8 && !Loaded(); i++)
 				{
-					Assert.True(global::Host.Player.Tap(tap));
+					Assert.True(Engine.RunUntil(() => Loaded() || Global.SceneManager.CurrentDialog != null && !Global.SceneManager.dialogLoading, 30f));
+					if (!Loaded()) Assert.True(Tap("tap " + Global.SceneManager.CurrentDialog.name + "/Close"));
+				}
+				Assert.True(Loaded());
+
+				foreach (var (tap, dialog) in new[] { ("Footer/AdventureMap", SceneManager.Prefabs.AdventureMapDialog),
+					("Header/SideMenu/Table/News/List/NewsList", SceneManager.Prefabs.WebViewDialog), ("Header/SideMenu/Table/SnsCamera", SceneManager.Prefabs.SnsCameraDialog) })
+				{
+					Assert.True(Tap("tap QuestTopPanel(Clone)/" + tap));
 					Assert.True(Engine.RunUntil(() => Global.SceneManager.DialogIsActive(dialog) && !Global.SceneManager.GetDialogLoadingStatusNoDoubleRequest(), 10f), tap);
 				}
-			}
-			finally
-			{
-				SyPlayerPrefs.SetString("DomainApp", null);
-				server.Stop();
-				Engine.Reset();
-				Play.NewBattleServerObjects();
-				AppInitialize.InitializeFields();
 			}
 		}
 	}

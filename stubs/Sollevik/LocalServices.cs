@@ -1,10 +1,13 @@
 // Stand-in for the platform SDK's services (namespace Sollevik.Local): the implementations of the
 // service interfaces of src/Sollevik that the game fetches through Service.GetService<T>(). Sign-in,
-// billing and age checks are services of this machine: the player's id, reset token, inherit codes,
-// terms status and birth month are kept in the engine's PlayerPrefs; the store takes no payment.
+// billing and age checks are services of this machine: the player's id, reset token, terms status
+// and birth month are kept in the engine's PlayerPrefs; inherit codes are kept by the SDK's server
+// (SdkConfig.Domain), so that another machine signs in by them; the store takes no payment.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using JsonFx;
+using Sollevik.Util;
 using UnityEngine;
 
 namespace Sollevik.Local
@@ -44,13 +47,20 @@ namespace Sollevik.Local
 	{
 		const string IdKey = "Sollevik.PlayerId";
 		const string ResetTokenKey = "Sollevik.ResetToken";
+		const string OwnIdKey = "Sollevik.OwnPlayerId";
 
-		/// <summary>Signs in as this machine's player, made on its first sign-in.</summary>
+		/// <summary>Signs in as the player this machine signed in as last, or else as its own player.</summary>
 		public void AuthorizeWithDevice(string lang, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
 		{
 			string id = PlayerPrefs.GetString(IdKey);
-			if (string.IsNullOrEmpty(id)) id = NewId();
-			onSuccess(SignIn(id, false));
+			onSuccess(SignIn(string.IsNullOrEmpty(id) ? OwnId() : id, false));
+		}
+
+		/// <summary>This machine's own player, made on its first need.</summary>
+		static string OwnId()
+		{
+			if (!PlayerPrefs.HasKey(OwnIdKey)) PlayerPrefs.SetString(OwnIdKey, NewId());
+			return PlayerPrefs.GetString(OwnIdKey);
 		}
 
 		public void AuthorizeWithCode(string code, string password, string lang, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
@@ -58,23 +68,20 @@ namespace Sollevik.Local
 			AuthorizeWithCode(code, password, false, lang, onSuccess, onCancel, onError);
 		}
 
-		/// <summary>Signs in as the player whose inherit code and password these are; this machine keeps that player.</summary>
+		/// <summary>Signs in as the player whose inherit code and password these are, as the SDK's server knows them; this machine keeps that player.</summary>
 		public void AuthorizeWithCode(string code, string password, bool isExclusive, string lang, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
 		{
-			string id = InheritCodeService.PlayerOf(code, password);
-			if (id == null)
-				onError(new Error(404, "The inherit code or password is wrong."));
-			else
-				onSuccess(SignIn(id, true));
+			InheritCodeService.Ask("/inheritcode/authorize", new Dictionary<string, string> { { "code", code }, { "password", password } },
+				answer => onSuccess(SignIn((string)answer["player"], true)), onError);
 		}
 
-		/// <summary>Signs in again with the reset token of the last sign-in.</summary>
+		/// <summary>With the reset token of the last transfer, signs in again as this machine's own player.</summary>
 		public void Reset(string resetToken, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
 		{
 			if (string.IsNullOrEmpty(resetToken) || resetToken != PlayerPrefs.GetString(ResetTokenKey))
 				onError(new Error(404, "The reset token is unknown."));
 			else
-				onSuccess(SignIn(PlayerPrefs.GetString(IdKey), false));
+				onSuccess(SignIn(OwnId(), false));
 		}
 
 		/// <summary>A reset token comes only with a sign-in that moved this machine to another player; it stays until the next one.</summary>
@@ -105,41 +112,35 @@ namespace Sollevik.Local
 
 	public class InheritCodeService : IInheritCodeService
 	{
-		const string KeyPrefix = "Sollevik.InheritCode.";
-
-		/// <summary>The player that the code and password were made for, or null.</summary>
-		internal static string PlayerOf(string code, string password)
-		{
-			string[] kept = PlayerPrefs.GetString(KeyPrefix + code).Split('\n');
-			return kept.Length == 2 && kept[0] == password ? kept[1] : null;
-		}
-
 		public void CreateWithPassword(string password, Action<InheritCode> onSuccess, Action<Error> onError)
 		{
-			string code = Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant();
-			Keep(code, password, onSuccess, onError);
+			UpdatePassword("", password, onSuccess, onError);
 		}
 
+		/// <summary>Sets the password of the signed-in player's code (a new code when none is given) on the SDK's server.</summary>
 		public void UpdatePassword(string inhertCode, string password, Action<InheritCode> onSuccess, Action<Error> onError)
-		{
-			string[] kept = PlayerPrefs.GetString(KeyPrefix + inhertCode).Split('\n');
-			if (kept.Length != 2 || kept[1] != Service.GetService<IPlatform>().GetGuid())
-				onError(new Error(404, "The inherit code is unknown."));
-			else
-				Keep(inhertCode, password, onSuccess, onError);
-		}
-
-		static void Keep(string code, string password, Action<InheritCode> onSuccess, Action<Error> onError)
 		{
 			string id = Service.GetService<IPlatform>().GetGuid();
 			if (id == null)
-			{
 				onError(new Error(401, "Not signed in."));
-				return;
-			}
-			PlayerPrefs.SetString(KeyPrefix + code, password + "\n" + id);
-			PlayerPrefs.Save();
-			onSuccess(new InheritCode { Code = code });
+			else
+				Ask("/inheritcode/create", new Dictionary<string, string> { { "code", inhertCode }, { "password", password }, { "player", id } },
+					answer => onSuccess(new InheritCode { Code = (string)answer["code"] }), onError);
+		}
+
+		/// <summary>Asks the SDK's server; its refusal comes to onError with the refusal's message.</summary>
+		internal static void Ask(string path, Dictionary<string, string> parameters, Action<Dictionary<string, object>> onAnswer, Action<Error> onError)
+		{
+			new HttpClient(HttpClient.HttpMethod.POST, path, parameters).Request(
+				www =>
+				{
+					var answer = JsonReader.Deserialize<Dictionary<string, object>>(www.text);
+					var error = answer.ContainsKey("error") ? (Dictionary<string, object>)answer["error"] : null;
+					if (error != null) onError(new Error(404, (string)error["message"]));
+					else onAnswer(answer);
+				},
+				www => onError(new Error(www)),
+				() => onError(Error.Timeout));
 		}
 	}
 

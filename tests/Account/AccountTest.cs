@@ -30,8 +30,9 @@ namespace Game.Tests.Account
 				var (player, code) = IssueCodeAndLeave("pass");
 				Assert.True(global::Host.Player.Tap("ShowTransferDialog"));
 				var dialog = Transfer(code, "pass");
+				var success = Confirm("RequestAuthorizeWithCodeSuccess");
 				Assert.Equal(player, Global.bridgeSession.SessionId);
-				Tap(Confirm("RequestAuthorizeWithCodeSuccess"), "Panel/Yes");
+				Tap(success, "Panel/Yes");
 				Assert.True(Engine.RunUntil(() => Global.UserService.OwnUser != null && !dialog.gameObject.activeSelf, 30f));
 				Assert.True(SyCert.IsLogined());
 				var data = JObject.Parse(File.ReadAllText(Path.Combine(root, "stubs", "GameServer", "server-data.json")));
@@ -63,7 +64,7 @@ namespace Game.Tests.Account
 				Tap(offered, "Panel/No");
 				Tap(Confirm("DataResetDone"), "Panel/Yes");
 				Assert.NotSame(signedIn, Global.bridgeSession);
-				Assert.Equal(player, Global.bridgeSession.SessionId);
+				Assert.NotEqual(player, Global.bridgeSession.SessionId);
 				Assert.False(AuthorizationService.CanUseResetToken());
 				Assert.False(AppInitialize.Initialized);
 
@@ -186,6 +187,7 @@ namespace Game.Tests.Account
 			Step(new InheritCodeService().RequestCreateWithPassword(password, c => code = c.Code));
 			Assert.NotNull(code);
 			PlayerPrefs.DeleteKey("Sollevik.PlayerId");
+			PlayerPrefs.DeleteKey("Sollevik.OwnPlayerId");
 			CoroutineWrapper.BeginCoroutine(Global.SceneManager.LoadTopPanel());
 			Engine.RunUntil(() => false, 1f);
 			return (player, code);
@@ -241,6 +243,7 @@ namespace Game.Tests.Account
 			{
 				global::Host.Player.Start(Path.Combine(root, "src", "Assets"), Path.Combine(Path.GetTempPath(), "account-test-" + Guid.NewGuid().ToString("N")));
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
+				Sollevik.SdkConfig.Config.Domain = "127.0.0.1:" + port;
 				Engine.RunUntil(() => false, 1f);
 				job(root, port);
 			}

@@ -189,7 +189,8 @@ namespace Game.Tests.Account
 			PlayerPrefs.DeleteKey("Sollevik.PlayerId");
 			PlayerPrefs.DeleteKey("Sollevik.OwnPlayerId");
 			CoroutineWrapper.BeginCoroutine(Global.SceneManager.LoadTopPanel());
-			Engine.RunUntil(() => false, 1f);
+			Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is TopPanelController panel && panel.isActiveAndEnabled && !Global.SceneManager.dialogLoading, 10f));
+			Engine.RunUntil(() => false, 0.5f);
 			return (player, code);
 		}
 

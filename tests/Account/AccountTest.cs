@@ -83,6 +83,7 @@ namespace Game.Tests.Account
 				Assert.True(global::Host.Player.Tap("Go"));
 				Assert.True(Engine.RunUntil(() => AppInitialize.Initialized, 60f));
 				var title = UnityEngine.Object.FindObjectsOfType<TopPanelController>().Single();
+				MainScreen();
 
 				CoroutineWrapper.BeginCoroutine(Global.SceneManager.LoadTopPanel());
 				TopPanelController again = null;
@@ -91,7 +92,7 @@ namespace Game.Tests.Account
 				Assert.Null(Global.bridgeSession);
 				Assert.False(SyCert.IsLogined());
 
-				Engine.RunUntil(() => false, 1f);
+				Title();
 				Assert.True(global::Host.Player.Tap("Go"));
 				Assert.True(Engine.RunUntil(() => AppInitialize.Initialized, 60f));
 				Assert.NotNull(Global.bridgeSession);
@@ -182,16 +183,29 @@ namespace Game.Tests.Account
 		static (string player, string code) IssueCodeAndLeave(string password)
 		{
 			Assert.True(global::Host.Player.Tap("Go"));
-			Assert.True(Engine.RunUntil(() => AppInitialize.Initialized, 60f));
+			MainScreen();
 			string player = Global.bridgeSession.SessionId, code = null;
 			Step(new InheritCodeService().RequestCreateWithPassword(password, c => code = c.Code));
 			Assert.NotNull(code);
 			PlayerPrefs.DeleteKey("Sollevik.PlayerId");
 			PlayerPrefs.DeleteKey("Sollevik.OwnPlayerId");
 			CoroutineWrapper.BeginCoroutine(Global.SceneManager.LoadTopPanel());
-			Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is TopPanelController panel && panel.isActiveAndEnabled && !Global.SceneManager.dialogLoading, 10f));
-			Engine.RunUntil(() => false, 0.5f);
+			Title();
 			return (player, code);
+		}
+
+		/// <summary>Waits for the main screen to have loaded.</summary>
+		static void MainScreen()
+		{
+			Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestTopPanelController, 60f));
+			Engine.RunUntil(() => false, 2f);
+		}
+
+		/// <summary>Waits for the title to be shown with no dialog loading.</summary>
+		static void Title()
+		{
+			Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is TopPanelController panel && panel.isActiveAndEnabled && !Global.SceneManager.dialogLoading, 20f));
+			Engine.RunUntil(() => false, 0.5f);
 		}
 
 		static TransferDialogController Transfer(string code, string password)
@@ -245,7 +259,7 @@ namespace Game.Tests.Account
 				global::Host.Player.Start(Path.Combine(root, "src", "Assets"), Path.Combine(Path.GetTempPath(), "account-test-" + Guid.NewGuid().ToString("N")));
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
 				Sollevik.SdkConfig.Config.Domain = "127.0.0.1:" + port;
-				Engine.RunUntil(() => false, 1f);
+				Title();
 				job(root, port);
 			}
 			finally

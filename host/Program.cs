@@ -20,6 +20,7 @@ namespace Host
 				else if (args[i] == "--server" && i + 1 < args.Length) server = args[++i];
 			Player.Start(Path.Combine(root, "src", "Assets"), run);
 			if (server != null) Sy.SyPlayerPrefs.SetString("DomainApp", server);
+			if (server != null) Sollevik.SdkConfig.Config.Domain = server;
 			var taps = new BlockingCollection<string>();
 			new Thread(() => { string line; while ((line = Console.ReadLine()) != null) taps.Add(line.Trim()); taps.CompleteAdding(); }) { IsBackground = true }.Start();
 			while (!Engine.QuitRequested && !taps.IsCompleted)

@@ -58,6 +58,7 @@ namespace Game.Tests
 				Server = GameServer.Server.Start(FreePort(), file);
 				global::Host.Player.Start(Path.Combine(Root(), "src", "Assets"), run);
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + Server.Port);
+				Sollevik.SdkConfig.Config.Domain = "127.0.0.1:" + Server.Port;
 			}
 
 			public void Dispose()

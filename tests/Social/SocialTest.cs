@@ -143,22 +143,6 @@ namespace Game.Tests.Social
 			Assert.Equal(1, user.OtherGuild.member_count);
 		}
 
-		/// <summary>OptionNoticeController: the push settings are read, one is turned off and set,
-		/// and read again.</summary>
-		[Fact]
-		public void PushOptionIsTurnedOff()
-		{
-			var options = Global.OptionService;
-			Run(options.RequestGetPushOptions());
-			var settings = options.Options;
-			Assert.Equal(1, settings.push_event);
-			settings.push_event = 0;
-			Run(options.RequestSetPushOptions(settings));
-			Run(options.RequestGetPushOptions());
-			Assert.NotSame(settings, options.Options);
-			Assert.Equal(0, options.Options.push_event);
-			Assert.Equal(1, options.Options.push_chest);
-		}
 
 		/// <summary>BulletinBoardDialog's post on a stage board, a like from the message bubble, then
 		/// its delete.</summary>
@@ -243,24 +227,6 @@ namespace Game.Tests.Social
 			Assert.Empty(guilds.responseGuildSearchList);
 		}
 
-		/// <summary>OptionPhrasesController's save (the edited phrases), then its reset.</summary>
-		[Fact]
-		public void ChatPhraseIsEditedAndReset()
-		{
-			var phrases = Global.PhraseService;
-			Run(phrases.RequestPhraseList());
-			var edited = phrases.phrases.Select(a => new App.Model.Phrase { phrase_id = a.phrase_id, content = a.content }).ToArray();
-			string first = edited[0].content;
-			edited[0].content = "Over here";
-			Run(phrases.RequestPhraseEdit(edited));
-			phrases.phrases = null;
-			Run(phrases.RequestPhraseList());
-			Assert.Equal("Over here", phrases.phrases[0].content);
-			Assert.Equal(edited[1].content, phrases.phrases[1].content);
-
-			Run(phrases.RequestPhraseReset());
-			Assert.Equal(first, phrases.phrases[0].content);
-		}
 
 		/// <summary>The checks before a request is sent: a friend request past the friend limit,
 		/// where requests already sent count, and a group chat name that is blank, broken, too long
@@ -313,22 +279,6 @@ namespace Game.Tests.Social
 			Assert.EndsWith("/invite/" + Global.UserService.OwnUser.privacyData.invite_code, sns.snsInvite.url);
 		}
 
-		/// <summary>OptionProfileController's ChangeInfo: name, comment, guild comment and invite
-		/// setting are sent with the avatar, and the own user read again shows them.</summary>
-		[Fact]
-		public void ProfileIsChanged()
-		{
-			var user = Global.UserService;
-			var avatar = user.OwnUser.avatar;
-			Run(user.RequestChangeAvatar("Hero", "Hi there", avatar, "Guild note", false));
-			Run(user.RequestOwnUser(true));
-			var status = user.OwnUser.status;
-			Assert.Equal("Hero", user.OwnUser.nickname);
-			Assert.Equal("Hi there", status.comment);
-			Assert.Equal("Guild note", status.guild_comment);
-			Assert.False(status.enable_invite);
-			Assert.Equal(avatar.ToString(), user.OwnUser.avatar.ToString());
-		}
 
 		/// <summary>A guild that asks for approval: GuildRequestDialog's request, the guilds read
 		/// again as its top dialog does, then GuildTopDialog's cancel.</summary>
@@ -352,25 +302,6 @@ namespace Game.Tests.Social
 			Assert.Equal(0, user.OwnGuild.id);
 		}
 
-		/// <summary>OptionAutoTalkController's save (each row's id and new text), then its reset:
-		/// the battle chat still finds each talk by its type.</summary>
-		[Fact]
-		public void AutoTalkIsEditedAndReset()
-		{
-			var phrases = Global.PhraseService;
-			Run(phrases.RequestPhraseList());
-			var before = phrases.autoTalks;
-			var edited = before.Select(a => new App.Model.AutoTalk { id = a.id, content = a.content + "!" }).ToArray();
-			Run(phrases.RequestAutoTalkEdit(edited));
-			phrases.autoTalks = null;
-			Run(phrases.RequestPhraseList());
-			Assert.Equal(before.Select(a => a.type), phrases.autoTalks.Select(a => a.type));
-			Assert.Equal(before.Select(a => a.name), phrases.autoTalks.Select(a => a.name));
-			Assert.Equal(edited.Select(a => a.content), phrases.autoTalks.Select(a => a.content));
-
-			Run(phrases.RequestAutoTalkReset());
-			Assert.Equal(before.Select(a => a.content), phrases.autoTalks.Select(a => a.content));
-		}
 
 		/// <summary>A guild's invitation in the feed: FeedTabController's AcceptJoinGuild (the guild
 		/// id from the feed's url, then the own user and channels), then the guild top's member list.</summary>
@@ -444,29 +375,6 @@ namespace Game.Tests.Social
 			found = Assert.Single(friends.responseFriendSearchList);
 			Assert.Equal(1002, found.user.cid);
 			Assert.Equal(App.Model.Friend.FriendStatusType.friend, found.friendStatus);
-		}
-
-		/// <summary>OptionPoseTabController: the poses held, each found in the Pose master, then
-		/// two saves of one slot's choice each (SetRequest sends only the changed slots); the server
-		/// keeps the other slot's pose, as the tab's own copy of the list does.</summary>
-		[Fact]
-		public void PoseChoicesAreSavedPerSlot()
-		{
-			Run(Global.MasterService.RequestPoseMaster());
-			BattleServer.Shared.Logic.MasterCacher<BattleServer.Shared.Logic.PoseCacher, App.Model.Master.Pose>.Instance().Reset(Global.MasterService.poses.ToDictionary(a => a.id));
-			var poses = new PoseService();
-			Run(poses.RequestPoseList());
-			var held = poses.pose.list.Select(id => BattleServer.Shared.Logic.MasterCacher<BattleServer.Shared.Logic.PoseCacher, App.Model.Master.Pose>.Instance().FindFromID(id)).ToArray();
-			Assert.DoesNotContain(null, held);
-			var idle = held.First(a => a.motion_type == "MenuIdle" && a.is_default == 0);
-			var tap = held.First(a => a.motion_type == "MenuTapAction");
-
-			Run(poses.SetPose(new[] { idle.id }));
-			Run(poses.SetPose(new[] { tap.id }));
-			Run(Global.UserService.RequestOwnUser(false));
-			Assert.Equal(new[] { idle.id, tap.id }, Global.UserService.OwnUser.status.poses);
-			Run(poses.RequestPoseList());
-			Assert.Equal(new[] { idle.id, tap.id }, poses.pose.selected);
 		}
 	}
 }

@@ -15,8 +15,9 @@ namespace Host
 	{
 		static readonly Assembly game = Assembly.Load("Game");
 
-		/// <summary>Sets the data paths, calls the start-up hooks, registers the scenes and loads "Top".</summary>
-		public static void Start(string assets, string run)
+		/// <summary>Sets the data paths, calls the start-up hooks, registers the scenes and loads "Top", or the debug scene of
+		/// the behaviour named (host/DebugScene.cs).</summary>
+		public static void Start(string assets, string run, string first = "Top")
 		{
 			Directory.CreateDirectory(run);
 			Engine.DataPath = assets;
@@ -28,7 +29,8 @@ namespace Host
 				("Gacha", SceneManager.Panel.GachaTopPanel), ("QuestLobby", SceneManager.Panel.QuestLobbyPanel), ("QuestProcess", SceneManager.Panel.QuestProcessPanel),
 				("GuildEvent", SceneManager.Panel.GuildEventTopPanel), ("Labyrinth", SceneManager.Panel.LabyrinthTopPanel) })
 				Engine.RegisterScene(scene, () => Scene<SceneController>(scene, panel));
-			Engine.LoadSceneNow("Top");
+			if (first != "Top") DebugScene(first);
+			Engine.LoadSceneNow(first);
 		}
 
 		/// <summary>A scene: its root holds the scene controller and its panel, the prefab Resources/Panels/NAME, which the

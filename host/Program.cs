@@ -1,6 +1,6 @@
-// The player's console: `[SCENE] [--run DIR] [--server HOST:PORT]`. Loads "Top" (SCENE is kept for the debug scenes),
-// keeps PlayerPrefs in DIR (host/run), points the client at the server given, runs frames at 30 a second and passes
-// each typed line on as a tap.
+// The player's console: `[SCENE] [--run DIR] [--server HOST:PORT]`. Loads "Top", or the debug scene of the behaviour
+// SCENE names (e.g. CalcOrbTest), keeps PlayerPrefs in DIR (host/run), points the client at the server given, runs
+// frames at 30 a second and passes each typed line on as a tap.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -14,11 +14,12 @@ namespace Host
 		static void Main(string[] args)
 		{
 			string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
-			string run = Path.Combine(root, "host", "run"), server = null;
+			string run = Path.Combine(root, "host", "run"), server = null, scene = "Top";
 			for (int i = 0; i < args.Length; i++)
 				if (args[i] == "--run" && i + 1 < args.Length) run = Path.GetFullPath(args[++i]);
 				else if (args[i] == "--server" && i + 1 < args.Length) server = args[++i];
-			Player.Start(Path.Combine(root, "src", "Assets"), run);
+				else if (i == 0) scene = args[i];
+			Player.Start(Path.Combine(root, "src", "Assets"), run, scene);
 			if (server != null) Sy.SyPlayerPrefs.SetString("DomainApp", server);
 			var taps = new BlockingCollection<string>();
 			new Thread(() => { string line; while ((line = Console.ReadLine()) != null) taps.Add(line.Trim()); taps.CompleteAdding(); }) { IsBackground = true }.Start();

@@ -13,7 +13,8 @@ namespace Host
 	{
 		static GameObject selected;
 
-		/// <summary>`tap PATH`, `type PATH = TEXT`, `drag PATH > PATH`, `screen`; null when the line is none of these.</summary>
+		/// <summary>`tap PATH`, `type PATH = TEXT`, `drag PATH > PATH`, `gui TEXT`, `guitype N = TEXT`, `screen`; null when the
+		/// line is none of these.</summary>
 		static bool? Line(string line)
 		{
 			string[] words = line.Split(' ', 2);
@@ -33,6 +34,18 @@ namespace Host
 					input.value = typed.StartsWith(" ") ? typed.Substring(1) : typed;
 					input.Submit();
 					Select(null);
+					return true;
+				case "gui":
+					// The button's text as drawn (a typed line loses its trailing spaces).
+					string button = Engine.GuiShown.FirstOrDefault(g => g.StartsWith("button ") && g.Substring(7).Trim() == rest.Trim());
+					if (button == null) return false;
+					Engine.GuiPress(button.Substring(7));
+					return true;
+				case "guitype":
+					int at = rest.IndexOf(" =", StringComparison.Ordinal);
+					if (at < 0 || !int.TryParse(rest.Substring(0, at), out int n) || !Engine.GuiShown.Any(g => g.StartsWith("field " + n + " = "))) return false;
+					string text = rest.Substring(at + 2);
+					Engine.GuiType(n, text.StartsWith(" ") ? text.Substring(1) : text);
 					return true;
 				case "drag":
 					string[] ends = rest.Split(" > ", 2, StringSplitOptions.None);
@@ -138,6 +151,9 @@ namespace Host
 			var text = new StringBuilder("scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + "\n");
 			foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null))
 				Show(root, root, text, new HashSet<UILabel>());
+			if (Engine.GuiShown.Count > 0) text.Append("gui (the last OnGUI pass)\n");
+			foreach (string g in Engine.GuiShown)
+				text.Append("  ").Append(g.StartsWith("button ") ? "gui " + g.Substring(7) : g.StartsWith("field ") ? "guitype " + g.Substring(6) : "\"" + g.Substring(6) + "\"").Append('\n');
 			return text.ToString();
 		}
 

@@ -47,6 +47,8 @@ namespace Game.Tests
 				Engine.Reset();
 				Engine.DataPath = Path.Combine(Root(), "src", "Assets");
 				AppInitialize.InitializeFields();
+				// A fresh scene manager, as a new process has: an earlier test's dialog still loading would block the taps.
+				typeof(Global).GetProperty(nameof(Global.SceneManager)).SetValue(null, new SceneManager());
 				string file = null;
 				if (data != null)
 				{
@@ -62,8 +64,6 @@ namespace Game.Tests
 
 			public void Dispose()
 			{
-				// Global.SceneManager outlives the engine's reset: a dialog still loading would block the next test's taps.
-				Engine.RunUntil(() => Global.SceneManager == null || !Global.SceneManager.dialogLoading, 5f);
 				SyPlayerPrefs.SetString("DomainApp", null);
 				Server.Stop();
 				Engine.Reset();

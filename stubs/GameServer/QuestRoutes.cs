@@ -407,12 +407,12 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Adds exp to the current job; its level is the highest of the job's levels whose exp
+		/// Adds exp to the job (the current one unless named); its level is the highest of the job's levels whose exp
 		/// it has reached, and each level gained adds that level's skill points.
 		/// </summary>
-		void GiveExp(int exp)
+		void GiveExp(int exp, JObject job = null)
 		{
-			var job = CurrentJob();
+			job = job ?? CurrentJob();
 			int total = (int)job["jx"] + exp;
 			job["jx"] = total;
 			foreach (JObject level in Section("job_levels"))

@@ -261,6 +261,7 @@ namespace GameServer
 			AddBoardRoutes();
 			AddChatSdkRoutes();
 			AddServiceRoutes();
+			AddDebugRoutes();
 		}
 
 		void Route(string path, Func<Request, JToken> handler)

@@ -10,7 +10,8 @@
 //   Engine.RunInitializeOnLoadMethods();             // calls every [RuntimeInitializeOnLoadMethod] in loaded assemblies
 //   SceneManager.LoadScene("Top");                   // (or Engine.LoadSceneNow("Top") to load at once)
 //   Engine.Frame(1f / 30f);                          // one frame: Start, FixedUpdate, Update, coroutines, LateUpdate,
-//                                                    // end of frame (WaitForEndOfFrame, destroys, scene loads)
+//                                                    // OnGUI, end of frame (WaitForEndOfFrame, destroys, scene loads)
+//   Engine.GuiPress("OK"); Engine.GuiType(0, "12");  // a press / typed text for the next OnGUI pass; Engine.GuiShown
 //   Engine.RunUntil(() => done, 30f);                // frames of 1/30 s until done() or 30 s of wall clock pass
 //   Engine.Pause(true); Engine.Quit();               // OnApplicationPause(bool) / OnApplicationQuit to every behaviour
 //   Engine.QuitRequested                             // true once the game called Application.Quit (the host stops)
@@ -85,6 +86,9 @@ namespace UnityEngine
 			Each("Update");
 			Coroutines.ResumeFrame();
 			Each("LateUpdate");
+			Pass.Begin();
+			Each("OnGUI");
+			Pass.End();
 			Coroutines.ResumeEndOfFrame();
 			foreach (var timed in timedDestroys.ToArray())
 				if (timed.Key <= Time.time) { timedDestroys.Remove(timed); QueueDestroy(timed.Value); }
@@ -96,6 +100,13 @@ namespace UnityEngine
 			}
 			SceneManager.LoadPending();
 		}
+
+		/// <summary>The next OnGUI pass's first button, toggle or grid cell with this text answers as pressed.</summary>
+		public static void GuiPress(string text) { Pass.pressed.Add(text); }
+		/// <summary>The next OnGUI pass's text field number n (from 0, in the order they are drawn) gives back text.</summary>
+		public static void GuiType(int n, string text) { Pass.typed[n] = text; }
+		/// <summary>What the last OnGUI pass showed, in order: "label TEXT" (labels, boxes), "button TEXT", "field N = TEXT".</summary>
+		public static IReadOnlyList<string> GuiShown { get { return Pass.last; } }
 
 		/// <summary>Runs frames of deltaTime until condition() is true or maxSeconds of wall clock pass; true if it became true.</summary>
 		public static bool RunUntil(Func<bool> condition, float maxSeconds = 30f, float deltaTime = 1f / 30f)
@@ -130,6 +141,9 @@ namespace UnityEngine
 			Time.Reset();
 			QuitRequested = false;
 			OpenedUrls.Clear();
+			Pass.pressed.Clear();
+			Pass.typed.Clear();
+			Pass.last = new List<string>();
 		}
 
 		static void Broadcast(string message, object arg)

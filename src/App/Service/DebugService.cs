@@ -78,8 +78,7 @@ namespace App.Service {
 		}
 
 		public System.Collections.IEnumerator RequestAP() {
-			// Unlike the other paths here, this one has no leading slash.
-			var url = "debug/apmax";
+			var url = "/debug/apmax";
 
 			var client = new VoidHttpClient(url);
 			yield return client.Execute(

@@ -1,0 +1,41 @@
+// Stands in for the game's server: the debug menu's paths (/debug/*), which change the stored player as each asks.
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public partial class Server
+	{
+		void AddDebugRoutes()
+		{
+			// A bonus of the type, id and quantity sent (exp goes to the job the id names).
+			Route("/debug/addbonus", request =>
+			{
+				if (request["type"] == "exp")
+				{
+					GiveExp(request.Int("quantity", 1), ((JArray)Status["jobs"]).FirstOrDefault(j => (int)j["ji"] == request.Int("id")) as JObject);
+				}
+				else
+				{
+					Grant(new JObject { ["type"] = request["type"], ["id"] = request.Int("id"), ["quantity"] = request.Int("quantity", 1) });
+				}
+				return null;
+			});
+			Route("/debug/apmax", request =>
+			{
+				Privacy["ap"] = Privacy["ap_max"];
+				Privacy["last_ap_date"] = Now();
+				return null;
+			});
+			Route("/debug/tutorialclear", request =>
+			{
+				(Player["progress_ids"] as JArray)?.Where(t => (string)t == request["progress_id"]).ToList().ForEach(t => t.Remove());
+				return null;
+			});
+			Route("/debug/terrainstages", request => new JObject
+			{
+				["list"] = new JArray(Section("stages").Select(s => new JObject { ["terrain_id"] = s["terrain_id"] ?? "", ["stage_id"] = s["stage_id"], ["stage_name"] = s["name"] ?? "" }))
+			});
+		}
+	}
+}

@@ -2,6 +2,7 @@
 // synthesis, sets, dyeing), items, jobs and skills, changed in the stored player.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -56,10 +57,18 @@ namespace GameServer
 			});
 			Route("/artifact/bulkevolvebysynthesize", request =>
 			{
+				// Two pieces of one master make one evolved piece: the first evolves, the second is used up, for the
+				// pair's price by level and evolved rarity (Artifact.GetEvolveSynthesizeLupi).
 				var after = new JArray();
-				foreach (var id in request.Ints("ids"))
+				foreach (var pair in request.Ints("ids").Select(NeedArtifact).GroupBy(a => (int)a["a"]).SelectMany(g => g.Chunk(2)).Where(p => p.Length == 2))
 				{
-					after.Add(Evolve(NeedArtifact(id)));
+					var to = Need(Section("evolutions"), "from", (int)pair[0]["a"], "evolution")["to"];
+					Spend("lupi", (int)data["prices"]["evolve_synthesis_lupi"][(int)pair[0]["l"] - 1] + (int)data["prices"]["rarity_evolve_synthesis_lupi"][Rarity(to) - 1]);
+					RemoveArtifact((int)pair[1]["i"]);
+					pair[0]["a"] = to;
+					pair[0]["l"] = 1;
+					Reequip(pair[0]);
+					after.Add(pair[0]["i"]);
 				}
 				return new JObject { ["after_ids"] = after };
 			});

@@ -119,7 +119,9 @@ namespace JsonFx
 			property.Ignored = JsonIgnoreAttribute.IsJsonIgnore(member) || member is PropertyInfo && member.DeclaringType.IsValueType && member.DeclaringType.Namespace == "UnityEngine";
 			if (!property.Writable)
 			{
-				// A read-only member is written out but never read into (its getter is not called).
+				// A get-only property is neither written nor read (as JsonFx writes only what it can read back); a
+				// read-only field is written out but never read into.
+				property.Ignored |= member is PropertyInfo;
 				property.ShouldDeserialize = target => false;
 			}
 			if (property.PropertyType != null && property.PropertyType.IsValueType && Nullable.GetUnderlyingType(property.PropertyType) == null)

@@ -16,11 +16,11 @@ namespace Game.Tests.Build
 	[Collection("Engine")]
 	public class GearJobsTest
 	{
-		/// <summary>A line as the host takes it, then frames until the screen shows `until` and no dialog is loading.</summary>
+		/// <summary>A line as the host takes it, then frames until the screen shows `until` and no dialog or tab is loading.</summary>
 		static void Tap(string line, string until)
 		{
 			Assert.True(global::Host.Player.Tap(line), line);
-			Assert.True(Engine.RunUntil(() => !Global.SceneManager.dialogLoading && global::Host.Player.Screen().Contains(until), 20f), line + " shows no " + until);
+			Assert.True(Engine.RunUntil(() => !Global.SceneManager.dialogLoading && !Global.SceneManager.tabLoading && global::Host.Player.Screen().Contains(until), 20f), line + " shows no " + until);
 		}
 
 		/// <summary>Frames until the condition holds.</summary>
@@ -112,6 +112,115 @@ namespace Game.Tests.Build
 				Tap("tap EquipmentEvolveDialog(Clone)/Panel/MaterialTab/Evolve", "MaterialTab/Result/Ok");
 				Assert.Equal(1002, Gear().First(a => a.artifactId == 4).artifactMasterId);
 				Assert.Equal(lupi - App.Model.Master.Artifact.GetEvolveLupi(2, 2), Stored().lupi);
+			}
+		}
+
+		[Fact]
+		public void SynthesizeConvertToARuneSellTheRuneAndExpandStorage()
+		{
+			using (Start())
+			{
+				// Synthesize two Bronze Swords (4, 5) into one Iron Sword for the pair's price.
+				const string Synth = "EquipmentPackageSynthesizeDialog(Clone)/Panel/";
+				int lupi = Stored().lupi;
+				Tap("tap QuestTopPanel(Clone)/Footer/Item", "PropertyEntranceDialog(Clone)/Panel/Synthesize");
+				Tap("tap PropertyEntranceDialog(Clone)/Panel/Synthesize", "PackageSynthesizeButton");
+				Tap("tap " + Item(Synth + "Scroll/List/", 4), Synth + "Price");
+				Tap("tap " + Item(Synth + "Scroll/List/", 5), "Price  \"600\"");
+				Tap("tap " + Synth + "Synthesize", "Result/Scroll/List/1  \"Iron Sword\"");
+				var gear = Gear();
+				Assert.Equal(1002, gear.First(a => a.artifactId == 4).artifactMasterId);
+				Assert.DoesNotContain(gear, a => a.artifactId == 5);
+				Assert.Equal(lupi - App.Model.Master.Artifact.GetEvolveSynthesizeLupi(1, 2), Stored().lupi);
+				Tap("tap Result/Close", Synth + "Close");
+				Tap("tap " + Synth + "Close", "panel QuestTopPanel");
+
+				// Convert Iron Sword (6) to a rune for its rune lupi.
+				lupi = Stored().lupi;
+				Tap("tap QuestTopPanel(Clone)/Footer/Item", "PropertyEntranceDialog(Clone)/Panel/Rune");
+				Tap("tap PropertyEntranceDialog(Clone)/Panel/Rune", "RuneCreateButton");
+				Tap("tap " + Item(Synth + "Scroll/List/", 6), "Price  \"100\"");
+				Tap("tap " + Synth + "Synthesize", "Result/Scroll/List/1  \"Power Rune\"");
+				Assert.DoesNotContain(Gear(), a => a.artifactId == 6);
+				Assert.Equal(lupi - 100, Stored().lupi);
+				Tap("tap Result/Close", Synth + "Close");
+				Tap("tap " + Synth + "Close", "panel QuestTopPanel");
+
+				// Sell one of the runes from the list's rune tab.
+				var runes = new RuneService();
+				Run(runes.RequestRuneList());
+				int held = runes.list.Sum(r => r.quantity);
+				lupi = Stored().lupi;
+				Tap("tap QuestTopPanel(Clone)/Footer/Item", "PropertyEntranceDialog(Clone)/Panel/List");
+				Tap("tap PropertyEntranceDialog(Clone)/Panel/List", "Tabs/RuneTab");
+				Tap("tap EquipmentEvolveListDialog(Clone)/Panel/Tabs/RuneTab", "RuneList/Scroll/List/List00000000000/Name  \"Power Rune\"");
+				Tap("tap EquipmentEvolveListDialog(Clone)/Panel/RuneList/Scroll/List/List00000000000", "RuneSellDialog(Clone)/Panel/Number/Sell");
+				Tap("tap RuneSellDialog(Clone)/Panel/Number/Sell", "Expansion/Num  \"" + (held - 1) + "/100\"");
+				Run(runes.RequestRuneList());
+				Assert.Equal(held - 1, runes.list.Sum(r => r.quantity));
+				Assert.Equal(lupi + 20, Stored().lupi);
+
+				// Expand the rune storage by the next tier for lupi.
+				var next = BattleServer.Shared.Logic.ArrayMasterCacher<BattleServer.Shared.Logic.ExpansionCacher, App.Model.Master.ExpansionCost>.Instance();
+				var tier = next.FindFromID(next.FindFromMax(App.Model.Master.ExpansionCostType.rune, 100).next_id);
+				lupi = Stored().lupi;
+				Tap("tap EquipmentEvolveListDialog(Clone)/Panel/Expansion/Button", "ExpansionDialog(Clone)/Panel/Lupi");
+				Tap("tap ExpansionDialog(Clone)/Panel/Lupi", "\"ExpansionMaxUpMessage\"");
+				var stored = Stored();
+				Assert.Equal(100 + tier.step, stored.privacyData.max_rune_num);
+				Assert.Equal(lupi - tier.lupi, stored.lupi);
+			}
+		}
+
+		[Fact]
+		public void SellGearFromTheSaleList()
+		{
+			using (Start())
+			{
+				// Check Iron Sword (2) and Bronze Sword (7) in the sale list and sell them.
+				int lupi = Stored().lupi;
+				Tap("tap QuestTopPanel(Clone)/Footer/Item", "PropertyEntranceDialog(Clone)/Panel/Sell");
+				Tap("tap PropertyEntranceDialog(Clone)/Panel/Sell", "EquipmentEvolveListDialog(Clone)/Panel/Sell");
+				int price = App.Model.Master.Artifact.GetSellLupi(1, 2) + App.Model.Master.Artifact.GetSellLupi(1, 1);
+				Tap("tap " + Item(List, 2), "Price");
+				Tap("tap " + Item(List, 7), "Price  \"" + price + "\"");
+				Tap("tap EquipmentEvolveListDialog(Clone)/Panel/Sell", "Price  \"0\"");
+				var gear = Gear();
+				Assert.DoesNotContain(gear, a => a.artifactId == 2 || a.artifactId == 7);
+				Assert.Equal(lupi + price, Stored().lupi);
+			}
+		}
+
+		[Fact]
+		public void SellAndExchangeItems()
+		{
+			using (Start())
+			{
+				const string Items = "EquipmentEvolveListDialog(Clone)/Panel/ItemListDialog/Scroll/List/";
+				Tap("tap QuestTopPanel(Clone)/Footer/Item", "PropertyEntranceDialog(Clone)/Panel/List");
+				Tap("tap PropertyEntranceDialog(Clone)/Panel/List", "Tabs/ItemTab");
+				Tap("tap EquipmentEvolveListDialog(Clone)/Panel/Tabs/ItemTab", "Name  \"Potion\"");
+				string potion = Items + UnityEngine.Object.FindObjectsOfType<App.View.ItemList.ItemListChildView>().First(v => v.item.id == 2001).name;
+
+				// Exchange: at quantity 0 the exchange does nothing; one exchange takes five potions for a feather.
+				Tap("tap " + potion + "/Exchange", "To/Quantity  \"x0\"");
+				Tap("tap ItemExchangeDialog(Clone)/Panel/Exchange", "To/Quantity  \"x0\"");
+				Assert.Equal(10, Stored().status.items.First(i => i.id == 2001).quantity);
+				Tap("tap ItemExchangeDialog(Clone)/Panel/Plus", "To/Quantity  \"x1\"");
+				Tap("tap ItemExchangeDialog(Clone)/Panel/Exchange", "dialog MiniAlertDialog");
+				var items = Stored().status.items;
+				Assert.Equal(5, items.First(i => i.id == 2001).quantity);
+				Assert.Equal(4, items.First(i => i.id == 1050).quantity);
+				Tap("tap MiniAlertDialog(Clone)/Panel/Yes", "Tabs/ItemTab");
+
+				// Sell: two potions for their lupi_sell each.
+				int lupi = Stored().lupi;
+				Tap("tap " + potion + "/Sell", "ItemSellDialog(Clone)/Panel/Sell");
+				Tap("tap ItemSellDialog(Clone)/Panel/Plus", "[FFFF00]2[-]/5");
+				Tap("tap ItemSellDialog(Clone)/Panel/Sell", "Quantity  \"x3\"");
+				var stored = Stored();
+				Assert.Equal(3, stored.status.items.First(i => i.id == 2001).quantity);
+				Assert.Equal(lupi + 20, stored.lupi);
 			}
 		}
 	}

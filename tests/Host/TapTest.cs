@@ -39,5 +39,21 @@ namespace Game.Tests.Host
 				Assert.Equal(new[] { "https://example.com/banner/1" }, Engine.OpenedUrls.ToArray());
 			}
 		}
+
+		[Fact]
+		public void TheDebugMenuOpensItsUserItemAndAddOrbAddsAnOrbOnTheServer()
+		{
+			using (Play.MainScreen())
+			{
+				int orbs = Global.UserService.OwnUser.orb;
+				Assert.True(Tap("ToggleMenu"));
+				Assert.True(Engine.RunUntil(() => Screen().Contains("  gui User\n"), 5f));
+				Assert.True(Tap("gui User"));
+				Assert.True(Engine.RunUntil(() => Screen().Contains("  gui Add Orb\n"), 5f));
+				Assert.True(Tap("gui Add Orb"));
+				// The item refetches the player from the server after its /debug/addbonus.
+				Assert.True(Engine.RunUntil(() => Global.UserService.OwnUser.orb == orbs + 1, 10f));
+			}
+		}
 	}
 }

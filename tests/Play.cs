@@ -40,7 +40,7 @@ namespace Game.Tests
 		public sealed class Game : IDisposable
 		{
 			public readonly GameServer.Server Server;
-			readonly string run = Path.Combine(Path.GetTempPath(), "play-" + Guid.NewGuid().ToString("N"));
+			string run = Path.Combine(Path.GetTempPath(), "play-" + Guid.NewGuid().ToString("N"));
 
 			public Game(Action<JObject> data = null)
 			{
@@ -61,6 +61,18 @@ namespace Game.Tests
 				global::Host.Player.Start(Path.Combine(Root(), "src", "Assets"), run);
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + Server.Port);
 				Sollevik.SdkConfig.Config.Domain = "127.0.0.1:" + Server.Port;
+			}
+
+			/// <summary>The host closed and started again on the same server: on this machine's PlayerPrefs, or on a fresh
+			/// machine's (another run folder).</summary>
+			public void Restart(bool freshMachine = false)
+			{
+				Engine.Reset();
+				NewBattleServerObjects();
+				AppInitialize.InitializeFields();
+				if (freshMachine) run = Path.Combine(Path.GetTempPath(), "play-" + Guid.NewGuid().ToString("N"));
+				global::Host.Player.Start(Path.Combine(Root(), "src", "Assets"), run);
+				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + Server.Port);
 			}
 
 			public void Dispose()
@@ -90,6 +102,28 @@ namespace Game.Tests
 				return false;
 			}, 60f));
 			return game;
+		}
+
+		/// <summary>The header's option menu, then its button that opens the named dialog.</summary>
+		public static void Option(string button)
+		{
+			Assert.True(global::Host.Player.Tap("tap Header/SideMenu/Table/Option"));
+			Shown("OptionDialog");
+			Assert.True(global::Host.Player.Tap("tap OptionDialog(Clone)/Panel/" + button));
+			Assert.True(Engine.RunUntil(() => Global.SceneManager.CurrentDialog.name != "OptionDialog(Clone)" && !Global.SceneManager.dialogLoading, 10f));
+			Engine.RunUntil(() => false, 0.3f);
+		}
+
+		/// <summary>Waits until the dialog is on the screen and no dialog loads.</summary>
+		public static void Shown(string dialog)
+		{
+			Assert.True(Engine.RunUntil(() => global::Host.Player.Screen().Contains("dialog " + dialog + "(Clone)") && !Global.SceneManager.dialogLoading, 10f));
+		}
+
+		/// <summary>Waits until the dialog has left the screen.</summary>
+		public static void Closed(string dialog)
+		{
+			Assert.True(Engine.RunUntil(() => !global::Host.Player.Screen().Contains("dialog " + dialog + "(Clone)"), 10f));
 		}
 
 		/// <summary>Runs a coroutine of the game on frames to its end.</summary>

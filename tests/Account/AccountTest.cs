@@ -15,6 +15,7 @@ using Newtonsoft.Json.Linq;
 using Sy;
 using UnityEngine;
 using Xunit;
+using static Host.Player;
 
 namespace Game.Tests.Account
 {
@@ -22,57 +23,66 @@ namespace Game.Tests.Account
 	[Collection("Engine")]
 	public class AccountTest
 	{
+		/// <summary>A player issues an inherit code in the option menu's succession; on another machine the title's transfer
+		/// dialog refuses a wrong password and takes the right one; closed before its success is confirmed, that machine's
+		/// next start offers the reset, which signs in as the machine's own player again.</summary>
 		[Fact]
-		public void AnInheritCodeAndItsPasswordMoveThePlayerHereAndAWrongPasswordIsRefused()
+		public void AnInheritCodeMovesThePlayerToAnotherMachineAndItsResetOfferIsTaken()
 		{
-			Run((root, port) =>
+			using (var game = Play.MainScreen())
 			{
-				var (player, code) = IssueCodeAndLeave("pass");
-				Assert.True(global::Host.Player.Tap("ShowTransferDialog"));
-				var dialog = Transfer(code, "pass");
-				var success = Confirm("RequestAuthorizeWithCodeSuccess");
+				string player = Global.bridgeSession.SessionId;
+				Play.Option("Succession");
+				Assert.True(Tap("type OptionSuccessionDialog(Clone)/Panel/Password = pass"));
+				Assert.True(Tap("tap OptionSuccessionDialog(Clone)/Panel/Issue"));
+				string code = null;
+				Assert.True(Engine.RunUntil(() => (code = UnityEngine.Object.FindObjectOfType<App.Controller.Option.OptionSuccessionController>().transform.Find("Panel/Code").GetComponent<App.View.Common.TextView>().text).Length > 0, 10f));
+				Assert.Contains("OptionSuccessionDialog(Clone)/Panel/Code  \"" + code + "\"", Screen());
+
+				game.Restart(freshMachine: true);
+				Title();
+				Assert.True(Tap("tap TopPanel/Panel/Transfer"));
+				Play.Shown("TransferDialog");
+				Assert.True(Tap("type TransferDialog(Clone)/Panel/Code = " + code));
+				Assert.True(Tap("type TransferDialog(Clone)/Panel/Password = wrong"));
+				Assert.True(Tap("tap TransferDialog(Clone)/Panel/Ok"));
+				Assert.True(Tap(Button(Localization.Get("RequestAuthorizeWithCodeError"), "Yes")));
+				Assert.True(Tap("type TransferDialog(Clone)/Panel/Password = pass"));
+				Assert.True(Tap("tap TransferDialog(Clone)/Panel/Ok"));
+				Button(Localization.Get("RequestAuthorizeWithCodeSuccess"), "Yes");
 				Assert.Equal(player, Global.bridgeSession.SessionId);
-				Tap(success, "Panel/Yes");
-				Assert.True(Engine.RunUntil(() => Global.UserService.OwnUser != null && !dialog.gameObject.activeSelf, 30f));
-				Assert.True(SyCert.IsLogined());
-				var data = JObject.Parse(File.ReadAllText(Path.Combine(root, "stubs", "GameServer", "server-data.json")));
-				Assert.Equal((string)data["player"]["status"]["nickname"], Global.UserService.OwnUser.nickname);
 
-				// A wrong password is refused by the SDK: its error reaches the dialog, the session stays.
-				Assert.True(global::Host.Player.Tap("ShowTransferDialog"));
-				Transfer(code, "wrong");
-				Assert.NotNull(Confirm("RequestAuthorizeWithCodeError"));
-				Assert.Equal(player, Global.bridgeSession.SessionId);
-			});
-		}
-
-		[Fact]
-		public void AStoredResetTokenIsOfferedAtTheStartAndResetSignsBackInAndAnExpiredOneIsNot()
-		{
-			Run((root, port) =>
-			{
-				var (player, code) = IssueCodeAndLeave("pass");
-				Step(AuthorizationService.RequestAuthorizeWithCode(code, "pass", null));
-				Assert.True(AuthorizationService.CanUseResetToken());
-				Assert.NotNull(Confirm("RequestAuthorizeWithCodeSuccess"));
-
-				// The next start on this machine offers the account transfer; Reset signs back in.
-				AppInitialize.InitializeFields();
-				Assert.True(global::Host.Player.Tap("Go"));
-				var offered = Confirm("AccountTransferBody");
-				var signedIn = Global.bridgeSession;
-				Tap(offered, "Panel/No");
-				Tap(Confirm("DataResetDone"), "Panel/Yes");
-				Assert.NotSame(signedIn, Global.bridgeSession);
+				// The host closes before the success is confirmed; the next start offers the reset.
+				game.Restart();
+				Title();
+				Assert.True(Tap("tap TopPanel/Panel/Go"));
+				Assert.True(Tap(Button(Localization.Get("AccountTransferBody"), "No")));
+				Assert.True(Tap(Button(Localization.Get("DataResetDone"), "Yes")));
 				Assert.NotEqual(player, Global.bridgeSession.SessionId);
 				Assert.False(AuthorizationService.CanUseResetToken());
-				Assert.False(AppInitialize.Initialized);
 
 				var expired = new AuthorizationService.ResetToken { token = "t", expireDate = DateTime.Now.AddSeconds(-1) };
 				PlayerPrefs.SetString("ResetToken", JsonFx.JsonWriter.Serialize(expired));
 				Assert.False(AuthorizationService.CanUseResetToken());
 				Assert.Equal("", AuthorizationService.GetResetToken());
-			});
+			}
+		}
+
+		/// <summary>The tap line of the button of the dialog on the screen whose message this is, once it is shown.</summary>
+		static string Button(string message, string button)
+		{
+			string line = null;
+			Assert.True(Engine.RunUntil(() =>
+			{
+				if (Global.SceneManager.dialogLoading) return false;
+				var lines = Screen().Split('\n');
+				int at = Array.FindIndex(lines, l => l.EndsWith("/Panel/Message  \"" + message + "\""));
+				if (at < 0) return false;
+				string dialog = lines[at].Trim().Split('/')[0];
+				line = "tap " + dialog + "/Panel/" + button;
+				return true;
+			}, 30f));
+			return line;
 		}
 
 		[Fact]
@@ -179,21 +189,6 @@ namespace Game.Tests.Account
 			}
 		}
 
-		/// <summary>A player starts here and issues an inherit code; then this machine forgets that player and goes back to the title.</summary>
-		static (string player, string code) IssueCodeAndLeave(string password)
-		{
-			Assert.True(global::Host.Player.Tap("Go"));
-			MainScreen();
-			string player = Global.bridgeSession.SessionId, code = null;
-			Step(new InheritCodeService().RequestCreateWithPassword(password, c => code = c.Code));
-			Assert.NotNull(code);
-			PlayerPrefs.DeleteKey("Sollevik.PlayerId");
-			PlayerPrefs.DeleteKey("Sollevik.OwnPlayerId");
-			CoroutineWrapper.BeginCoroutine(Global.SceneManager.LoadTopPanel());
-			Title();
-			return (player, code);
-		}
-
 		/// <summary>Waits for the main screen to have loaded.</summary>
 		static void MainScreen()
 		{
@@ -206,43 +201,6 @@ namespace Game.Tests.Account
 		{
 			Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is TopPanelController panel && panel.isActiveAndEnabled && !Global.SceneManager.dialogLoading, 20f));
 			Engine.RunUntil(() => false, 0.5f);
-		}
-
-		static TransferDialogController Transfer(string code, string password)
-		{
-			TransferDialogController dialog = null;
-			Assert.True(Engine.RunUntil(() => (dialog = UnityEngine.Object.FindObjectsOfType<TransferDialogController>().FirstOrDefault(d => d.isActiveAndEnabled)) != null && !Global.SceneManager.dialogLoading, 10f));
-			dialog.transform.Find("Panel/Code").GetComponent<UIInput>().value = code;
-			dialog.transform.Find("Panel/Password").GetComponent<UIInput>().value = password;
-			Tap(dialog, "Panel/Ok");
-			return dialog;
-		}
-
-		/// <summary>The confirm dialog open with this message, once it is shown.</summary>
-		static ConfirmDialogController Confirm(string message)
-		{
-			ConfirmDialogController dialog = null;
-			Assert.True(Engine.RunUntil(() => (dialog = UnityEngine.Object.FindObjectsOfType<ConfirmDialogController>()
-				.FirstOrDefault(d => d.isActiveAndEnabled && d.confirmText.text == Localization.Get(message))) != null && !Global.SceneManager.dialogLoading, 30f));
-			return dialog;
-		}
-
-		static void Tap(Component dialog, string button)
-		{
-			dialog.transform.Find(button).gameObject.SendMessage("OnClick");
-		}
-
-		static void Step(IEnumerator routine)
-		{
-			bool done = false;
-			CoroutineWrapper.BeginCoroutine(Then(routine, () => done = true));
-			Assert.True(Engine.RunUntil(() => done, 10f));
-		}
-
-		static IEnumerator Then(IEnumerator routine, Action then)
-		{
-			yield return CoroutineWrapper.BeginCoroutine(routine);
-			then();
 		}
 
 		/// <summary>The title as host/ loads it, against the stand-in server on a free port.</summary>

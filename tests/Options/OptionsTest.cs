@@ -16,10 +16,10 @@ namespace Game.Tests.Options
 		{
 			using (Play.MainScreen())
 			{
-				Open("Profile");
+				Play.Option("Profile");
 				Assert.True(Tap("type OptionProfileDialog(Clone)/Panel/Comment = Hi there"));
 				Assert.True(Tap("tap OptionProfileDialog(Clone)/Panel/Save"));
-				Closed("OptionProfileDialog");
+				Play.Closed("OptionProfileDialog");
 				Assert.Equal("Hi there", Global.UserService.OwnUser.status.comment);
 			}
 		}
@@ -29,13 +29,13 @@ namespace Game.Tests.Options
 		{
 			using (Play.MainScreen())
 			{
-				Open("Notification");
+				Play.Option("Notification");
 				Assert.Equal(1, Global.OptionService.Options.push_ap_max);
 				Assert.Equal(1, Global.OptionService.Options.push_friend_request);
 				Assert.True(Tap("tap OptionNoticeDialog(Clone)/Panel/APFull"));
 				Assert.True(Tap("tap OptionNoticeDialog(Clone)/Panel/FriendInvite"));
 				Assert.True(Tap("tap OptionNoticeDialog(Clone)/Panel/Save"));
-				Closed("OptionNoticeDialog");
+				Play.Closed("OptionNoticeDialog");
 				// The settings read again after the save are the server's.
 				Assert.Equal(0, Global.OptionService.Options.push_ap_max);
 				Assert.Equal(0, Global.OptionService.Options.push_friend_request);
@@ -48,10 +48,10 @@ namespace Game.Tests.Options
 		{
 			using (Play.MainScreen())
 			{
-				Open("Talk");
+				Play.Option("Talk");
 				Assert.True(Tap("type PhrasesTab/Scroll/List/List00000000000/Input = Over here"));
 				Assert.True(Tap("tap OptionTalkDialog(Clone)/Panel/PhrasesTab/Save"));
-				Closed("OptionTalkDialog");
+				Play.Closed("OptionTalkDialog");
 				Assert.Equal("Over here", Global.PhraseService.phrases[0].content);
 				Assert.Equal("Thanks!", Global.PhraseService.phrases[1].content);
 			}
@@ -62,10 +62,10 @@ namespace Game.Tests.Options
 		{
 			using (Play.MainScreen())
 			{
-				Open("Pose");
+				Play.Option("Pose");
 				Assert.True(Tap("tap MenuIdleTab/Motions/List/List00000000001"));
 				Assert.True(Tap("tap OptionPoseDialog(Clone)/Panel/MenuIdleTab/Save"));
-				Closed("OptionPoseDialog");
+				Play.Closed("OptionPoseDialog");
 				Play.Run(Global.UserService.RequestOwnUser(false));
 				Assert.Equal(new[] { 2 }, Global.UserService.OwnUser.status.poses);
 			}
@@ -76,34 +76,14 @@ namespace Game.Tests.Options
 		{
 			using (Play.MainScreen())
 			{
-				Open("Sound");
+				Play.Option("Sound");
 				Assert.True(Tap("tap OptionSoundDialog(Clone)/Panel/Bgm"));
 				Assert.True(Tap("tap OptionSoundDialog(Clone)/Panel/Save"));
-				Closed("OptionSoundDialog");
+				Play.Closed("OptionSoundDialog");
 				Assert.Equal(0f, SyAudio.BGMVolume);
 				Assert.Equal(1f, SyAudio.SEVolume);
 				Assert.Contains("BGMVolume", PlayerPrefs.GetString("SyPlayerPrefs"));
 			}
-		}
-
-		/// <summary>The header's option menu, then its button that opens the named dialog.</summary>
-		static void Open(string button)
-		{
-			Assert.True(Tap("tap Header/SideMenu/Table/Option"));
-			Shown("OptionDialog");
-			Assert.True(Tap("tap OptionDialog(Clone)/Panel/" + button));
-			Assert.True(Engine.RunUntil(() => Global.SceneManager.CurrentDialog.name != "OptionDialog(Clone)" && !Global.SceneManager.dialogLoading, 10f));
-			Engine.RunUntil(() => false, 0.3f);
-		}
-
-		static void Shown(string dialog)
-		{
-			Assert.True(Engine.RunUntil(() => Screen().Contains("dialog " + dialog + "(Clone)") && !Global.SceneManager.dialogLoading, 10f));
-		}
-
-		static void Closed(string dialog)
-		{
-			Assert.True(Engine.RunUntil(() => !Screen().Contains("dialog " + dialog + "(Clone)"), 10f));
 		}
 	}
 }

@@ -72,23 +72,6 @@ namespace Game.Tests.Build
 		static App.Model.User Own { get { return Global.UserService.OwnUser; } }
 
 		[Fact]
-		public void ChangeJobMakesTheChosenJobCurrent()
-		{
-			using (var session = new Session())
-			{
-				int jobId = MasterCacher<JobCacher, App.Model.Master.Job>.Instance().ToList().First(j => j.id != Own.job_id).id;
-				// JobChangeDialogController: ChangeUserJob(MainJobId, SubJobId), then the own user.
-				session.Run(new JobService().ChangeUserJob(jobId, 0));
-				session.Run(Global.UserService.RequestOwnUser(true));
-				Global.UserService.SetJobPushTags();
-
-				Assert.Equal(jobId, session.Stored().job_id);
-				Assert.Equal(jobId, Own.job_id);
-				Assert.Equal(jobId, Own.CurrentJob.job_id);
-			}
-		}
-
-		[Fact]
 		public void SetCommandPutsTheSkillsInTheCommandSlots()
 		{
 			using (var session = new Session())

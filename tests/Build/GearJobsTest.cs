@@ -223,5 +223,26 @@ namespace Game.Tests.Build
 				Assert.Equal(lupi + 20, stored.lupi);
 			}
 		}
+
+		[Fact]
+		public void OpenTheStatusDetailAndChangeJob()
+		{
+			using (Start())
+			{
+				const string Summary = "StatusSummaryDialog(Clone)/Panel/View/Own/";
+				Tap("tap QuestTopPanel(Clone)/Footer/Status", Summary + "Detail");
+				Tap("tap " + Summary + "Detail", "StatusDetailsDialog(Clone)/Panel/Element");
+				Tap("tap StatusDetailsDialog(Clone)/Panel/Close", Summary + "JobChange");
+
+				// Mage, second in the job list, for the current Fighter.
+				Tap("tap " + Summary + "JobChange", "Main/List/List00000000001  \"Mage\"");
+				Tap("tap JobChangeDialog(Clone)/Panel/Main/List/List00000000001", "JobChangeDialog(Clone)/Panel/Change");
+				Tap("tap JobChangeDialog(Clone)/Panel/Change", "\"JobChangeConfirmText\"");
+				Tap("tap ConfirmDialog(Clone)/Panel/Yes", "dialog StatusSummaryDialog");
+				Until(() => Own.job_id == 2);
+				Assert.Equal(2, Stored().job_id);
+				Assert.Equal(2, Own.CurrentJob.job_id);
+			}
+		}
 	}
 }

@@ -26,6 +26,7 @@ namespace UnityEngine
 		Color[] pixels;
 		public TextureFormat format { get; private set; }
 		public int mipmapCount { get { return 1; } }
+		internal Texture2D() : this(0, 0) { }
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height, format, mipmap, false) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear)

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using App;
+using App.Controller;
 using App.Model.Master;
 using App.Service;
 using App.Util;
@@ -89,6 +90,64 @@ namespace Game.Tests.Quest
 			CoroutineWrapper.BeginCoroutine(room.Connect(user.uid, user.cid, Guid.NewGuid().ToString("N"), QuestMode.single, stageId, 1, 0, helpers, JoinMotivation.create));
 			Assert.True(Engine.RunUntil(() => departed, 30f));
 			return room;
+		}
+
+		/// <summary>A line typed into host/: it must reach its object; then frames run a while.</summary>
+		static void Tap(string line)
+		{
+			Assert.True(global::Host.Player.Tap(line), line);
+			Engine.RunUntil(() => false, 0.5f);
+		}
+
+		static void Until(Func<bool> done, float seconds = 30f)
+		{
+			Assert.True(Engine.RunUntil(done, seconds), global::Host.Player.Screen());
+		}
+
+		/// <summary>Taps again each half second, as a player does through a story, until done.</summary>
+		static void TapUntil(string line, Func<bool> done)
+		{
+			for (int i = 0; i < 20 && !done(); i++) Tap(line);
+			Assert.True(done(), global::Host.Player.Screen());
+		}
+
+		static bool Shows(string text)
+		{
+			return global::Host.Player.Screen().Contains(text);
+		}
+
+		/// <summary>From the main screen: the world map opens the latest world's stage select.</summary>
+		static void OpenStageSelect()
+		{
+			Tap("tap Footer/WorldMap");
+			Until(() => Global.SceneManager.FindDialog(SceneManager.Prefabs.StageSelectDialog) is DialogController d && d.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void AStoryStagePlaysItsScriptToItsEndAndItsFirstClearRewardGoesToThePlayer()
+		{
+			using (Play.MainScreen())
+			{
+				OpenStageSelect();
+				var user = Global.UserService.OwnUser;
+				int orbs = user.orb, exp = user.CurrentJob.exp;
+				// The stages are listed newest first: the story stage (3), then stage 1.
+				Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000000/Story/Go");
+				Until(() => Shows("A cold wind runs over the plain."));
+				TapUntil("tap ScnarioView(Clone)", () => Shows("The ground shakes!"));
+				// Its end is /quest/exitscenario: the stage's reward, shown once, and the stage is cleared.
+				TapUntil("tap ScnarioView(Clone)", () => !Global.ScenarioManager.IsRunning);
+				Until(() => Global.SceneManager.DialogIsActive(SceneManager.Prefabs.FirstClearRewardDialog));
+				var data = Data()["stages"].First(st => (int)st["stage_id"] == 3);
+				Assert.Equal(orbs + (int)data["first_clear_reward"][0]["content"]["quantity"], Global.UserService.OwnUser.orb);
+				Assert.Equal(exp + (int)data["exp"], Global.UserService.OwnUser.CurrentJob.exp);
+				Tap("tap FirstClearRewardDialog(Clone)/Panel/Close");
+				// The worlds are asked for again once the reward is closed.
+				Until(() => App.Model.Quest.World.IsCleard(3));
+				Tap("tap WorldMapDialog(Clone)/Top/Close");
+				Until(() => !Global.SceneManager.DialogIsActive(SceneManager.Prefabs.WorldMapDialog));
+				Assert.IsType<App.Controller.Quest.QuestTopPanelController>(Global.SceneManager.GetCurrentPanel());
+			}
 		}
 
 		[Fact]

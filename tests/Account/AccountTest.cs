@@ -30,8 +30,9 @@ namespace Game.Tests.Account
 				var (player, code) = IssueCodeAndLeave("pass");
 				Assert.True(global::Host.Player.Tap("ShowTransferDialog"));
 				var dialog = Transfer(code, "pass");
+				var success = Confirm("RequestAuthorizeWithCodeSuccess");
 				Assert.Equal(player, Global.bridgeSession.SessionId);
-				Tap(Confirm("RequestAuthorizeWithCodeSuccess"), "Panel/Yes");
+				Tap(success, "Panel/Yes");
 				Assert.True(Engine.RunUntil(() => Global.UserService.OwnUser != null && !dialog.gameObject.activeSelf, 30f));
 				Assert.True(SyCert.IsLogined());
 				var data = JObject.Parse(File.ReadAllText(Path.Combine(root, "stubs", "GameServer", "server-data.json")));
@@ -63,7 +64,7 @@ namespace Game.Tests.Account
 				Tap(offered, "Panel/No");
 				Tap(Confirm("DataResetDone"), "Panel/Yes");
 				Assert.NotSame(signedIn, Global.bridgeSession);
-				Assert.Equal(player, Global.bridgeSession.SessionId);
+				Assert.NotEqual(player, Global.bridgeSession.SessionId);
 				Assert.False(AuthorizationService.CanUseResetToken());
 				Assert.False(AppInitialize.Initialized);
 
@@ -82,6 +83,7 @@ namespace Game.Tests.Account
 				Assert.True(global::Host.Player.Tap("Go"));
 				Assert.True(Engine.RunUntil(() => AppInitialize.Initialized, 60f));
 				var title = UnityEngine.Object.FindObjectsOfType<TopPanelController>().Single();
+				MainScreen();
 
 				CoroutineWrapper.BeginCoroutine(Global.SceneManager.LoadTopPanel());
 				TopPanelController again = null;
@@ -90,7 +92,7 @@ namespace Game.Tests.Account
 				Assert.Null(Global.bridgeSession);
 				Assert.False(SyCert.IsLogined());
 
-				Engine.RunUntil(() => false, 1f);
+				Title();
 				Assert.True(global::Host.Player.Tap("Go"));
 				Assert.True(Engine.RunUntil(() => AppInitialize.Initialized, 60f));
 				Assert.NotNull(Global.bridgeSession);
@@ -181,14 +183,29 @@ namespace Game.Tests.Account
 		static (string player, string code) IssueCodeAndLeave(string password)
 		{
 			Assert.True(global::Host.Player.Tap("Go"));
-			Assert.True(Engine.RunUntil(() => AppInitialize.Initialized, 60f));
+			MainScreen();
 			string player = Global.bridgeSession.SessionId, code = null;
 			Step(new InheritCodeService().RequestCreateWithPassword(password, c => code = c.Code));
 			Assert.NotNull(code);
 			PlayerPrefs.DeleteKey("Sollevik.PlayerId");
+			PlayerPrefs.DeleteKey("Sollevik.OwnPlayerId");
 			CoroutineWrapper.BeginCoroutine(Global.SceneManager.LoadTopPanel());
-			Engine.RunUntil(() => false, 1f);
+			Title();
 			return (player, code);
+		}
+
+		/// <summary>Waits for the main screen to have loaded.</summary>
+		static void MainScreen()
+		{
+			Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestTopPanelController, 60f));
+			Engine.RunUntil(() => false, 2f);
+		}
+
+		/// <summary>Waits for the title to be shown with no dialog loading.</summary>
+		static void Title()
+		{
+			Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is TopPanelController panel && panel.isActiveAndEnabled && !Global.SceneManager.dialogLoading, 20f));
+			Engine.RunUntil(() => false, 0.5f);
 		}
 
 		static TransferDialogController Transfer(string code, string password)
@@ -241,7 +258,8 @@ namespace Game.Tests.Account
 			{
 				global::Host.Player.Start(Path.Combine(root, "src", "Assets"), Path.Combine(Path.GetTempPath(), "account-test-" + Guid.NewGuid().ToString("N")));
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
-				Engine.RunUntil(() => false, 1f);
+				Sollevik.SdkConfig.Config.Domain = "127.0.0.1:" + port;
+				Title();
 				job(root, port);
 			}
 			finally

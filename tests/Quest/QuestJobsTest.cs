@@ -64,6 +64,8 @@ namespace Game.Tests.Quest
 			}
 			finally
 			{
+				// Global.SceneManager outlives the engine's reset: a dialog still loading would block the next start's Go.
+				Engine.RunUntil(() => !Global.SceneManager.dialogLoading, 5f);
 				// The room is left and the local battle server stops; the messages on their way arrive.
 				Room.Instance.Dispose();
 				var local = UnityEngine.Object.FindObjectOfType<LocalBattleServer>();

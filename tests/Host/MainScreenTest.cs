@@ -31,6 +31,9 @@ namespace Game.Tests.Host
 					Assert.True(Tap("tap QuestTopPanel(Clone)/" + tap));
 					Assert.True(Engine.RunUntil(() => Global.SceneManager.DialogIsActive(dialog) && !Global.SceneManager.GetDialogLoadingStatusNoDoubleRequest(), 10f), tap);
 				}
+				// Closing the camera ends the capture (SceneManager.isScreenshot, which outlives the engine's reset).
+				Assert.True(Tap("tap SnsCameraDialog(Clone)/Panel/Close"));
+				Assert.True(Engine.RunUntil(() => !Global.SceneManager.isScreenshot, 10f));
 			}
 		}
 	}

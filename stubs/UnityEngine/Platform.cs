@@ -1,8 +1,11 @@
 // Stands in for the Unity engine's platform bridges: Android JNI (AndroidJavaClass/Object), Social and
 // SocialPlatforms (Game Center) and Input's location service. Off this device
 // they answer as an unsigned-in, feature-less platform: JNI calls return defaults (a static object field, such as
-// the current activity, is an object whose calls do so too), sign-in fails.
+// the current activity, is an object whose calls do so too), sign-in fails. The activity's store purchase,
+// Call_Recharge, is the billing service: it answers unpaid ("0", unless a test sets RechargeAnswer) as the activity
+// does, by a RunupRechargeReceiver message to the active behaviours that take it.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -10,7 +13,13 @@ namespace UnityEngine
 	{
 		public string className { get; }
 		public AndroidJavaObject(string className, params object[] args) { this.className = className; }
-		public void Call(string methodName, params object[] args) { }
+		public static string RechargeAnswer = "0";
+		public void Call(string methodName, params object[] args)
+		{
+			if (className != "currentActivity" || methodName != "Call_Recharge") return;
+			foreach (GameObject go in Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.isActiveAndEnabled && b.GetType().GetMethod("RunupRechargeReceiver") != null).Select(b => b.gameObject).Distinct().ToArray())
+				go.SendMessage("RunupRechargeReceiver", RechargeAnswer);
+		}
 		public T Call<T>(string methodName, params object[] args) { return default(T); }
 		public void CallStatic(string methodName, params object[] args) { }
 		public T CallStatic<T>(string methodName, params object[] args) { return default(T); }

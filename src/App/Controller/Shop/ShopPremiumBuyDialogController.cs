@@ -158,7 +158,8 @@ namespace App.Controller.Shop
                 return;
             }
 			Action process = () => {
-				this.OnClickBuyButton();
+				this.onCloseStart = this.closeEvent_;
+				this.closeFun();
 			};
 			
 			ControllerRequest request = ControllerRequest.Create(new object[]{

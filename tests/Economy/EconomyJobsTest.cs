@@ -1,0 +1,155 @@
+using System;
+using App;
+using App.Util;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.Play;
+
+namespace Game.Tests.Economy
+{
+	/// <summary>The economy's jobs from the main screen, by the taps a player types into the host.</summary>
+	[Collection("Engine")]
+	public class EconomyJobsTest
+	{
+		/// <summary>A tap line, then frames until the screen shows what it should.</summary>
+		static void Tap(string line, Func<bool> until)
+		{
+			Assert.True(global::Host.Player.Tap(line), line);
+			Assert.True(Engine.RunUntil(until, 20f), line);
+		}
+
+		static bool Shows(string text) { return global::Host.Player.Screen().Contains(text); }
+		static bool Open(SceneManager.Prefabs dialog) { return Global.SceneManager.DialogIsActive(dialog) && !Global.SceneManager.dialogLoading; }
+		static App.Model.User User { get { return Global.UserService.OwnUser; } }
+		/// <summary>The main screen after Go, once the day's login bonus and its result have opened over it.</summary>
+		static Play.Game Main()
+		{
+			var game = MainScreen();
+			Assert.True(Engine.RunUntil(() => Open(SceneManager.Prefabs.LoginBonusResultDialog), 20f));
+			return game;
+		}
+
+		static string Label(string path) { return System.Text.RegularExpressions.Regex.Match(global::Host.Player.Screen(), System.Text.RegularExpressions.Regex.Escape(path) + "  \"(.*)\"").Groups[1].Value; }
+
+		[Fact]
+		public void OnePresentIsReceivedAndThenAll()
+		{
+			using (Main())
+			{
+				int orb = User.orb, lupi = User.lupi;
+				Tap("tap Footer/PresentBox", () => Shows("\"Welcome\""));
+				Tap("tap PresentBoxDialog(Clone)/Panel/List/Scroll/Grid/List00000000000/Receive", () => Open(SceneManager.Prefabs.MiniAlertDialog));
+				Assert.Equal(orb + 10, User.orb);
+				Tap("tap MiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.MiniAlertDialog));
+				Tap("tap PresentBoxDialog(Clone)/Panel/ReceiveAll", () => Open(SceneManager.Prefabs.MiniAlertDialog));
+				Assert.Equal(orb + 15, User.orb);
+				Assert.Equal(lupi + 500, User.lupi);
+				Assert.False(Shows("List00000000000"));
+			}
+		}
+	
+		[Fact]
+		public void AChestIsUnlockedOpenedEarlyWithOrbsAndItsContentsTaken()
+		{
+			using (Main())
+			{
+				int orb = User.orb, lupi = User.lupi;
+				Tap("tap Header/SideMenu/Table/Chest", () => Shows("\"3600hours\""));
+				Tap("tap HomeBoxDialog(Clone)/Panel/Chest0", () => Open(SceneManager.Prefabs.HomeBoxReleaseConfirmDialog));
+				Tap("tap HomeBoxReleaseConfirmDialog(Clone)/Panel/Init/Unlock", () => !Open(SceneManager.Prefabs.HomeBoxReleaseConfirmDialog) && !Shows("\"3600hours\""));
+				Tap("tap HomeBoxDialog(Clone)/Panel/Chest0", () => Open(SceneManager.Prefabs.HomeBoxReleaseConfirmDialog));
+				int cost = int.Parse(Label("Panel/Open/Cost"));
+				Assert.True(cost > 0);
+				Tap("tap HomeBoxReleaseConfirmDialog(Clone)/Panel/Open/Shorten", () => Shows("\"100Lupi\""));
+				Assert.Equal(orb - cost, User.orb);
+				Assert.Equal(lupi + 100, User.lupi);
+				Tap("tap HomeBoxReleaseResultDialog(Clone)/Panel/Close", () => !Open(SceneManager.Prefabs.HomeBoxReleaseResultDialog));
+			}
+		}
+
+		[Fact]
+		public void AClearedMissionsRewardIsTaken()
+		{
+			using (Main())
+			{
+				int lupi = User.lupi;
+				Tap("tap Footer/Mission", () => Shows("\"First clear\""));
+				Tap("tap MissionLetterDialog(Clone)/Panel/Detail/Reward", () => Open(SceneManager.Prefabs.MiniAlertDialog));
+				Assert.Equal(lupi + 100, User.lupi);
+			}
+		}
+	
+		[Fact]
+		public void TheDaysLoginAndVipBonusesAreTaken()
+		{
+			using (Main())
+			{
+				// The first login of the day: the continue bonus and the login card's first stamp (lupi), the VIP card's (an orb).
+				var privacy = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(Root(), "stubs", "GameServer", "server-data.json")))["player"]["privacy"];
+				Assert.Equal((int)privacy["lupi"] + 100 + 100, User.lupi);
+				Assert.Equal((int)privacy["orb"] + 1, User.orb);
+				Tap("tap LoginBonusResultDialog(Clone)/Close", () => !Open(SceneManager.Prefabs.LoginBonusResultDialog));
+				Tap("tap LoginBonusDialog(Clone)/Stamps/Stamp(Clone)[6]", () => Open(SceneManager.Prefabs.LoginBonusConfirmDialog));
+				Tap("tap LoginBonusConfirmDialog(Clone)/Close", () => !Open(SceneManager.Prefabs.LoginBonusConfirmDialog));
+				Tap("tap LoginBonusDialog(Clone)/Close", () => Open(SceneManager.Prefabs.VIPBonusDialog) && Open(SceneManager.Prefabs.LoginBonusResultDialog));
+				Tap("tap LoginBonusResultDialog(Clone)/Close", () => !Open(SceneManager.Prefabs.LoginBonusResultDialog));
+				Tap("tap VIPBonusDialog(Clone)/Close", () => Open(SceneManager.Prefabs.OfferwallDialog));
+			}
+		}
+
+		[Fact]
+		public void AnOfferwallItemIsBoughtAndPaidOnce()
+		{
+			using (Main())
+			{
+				Tap("tap LoginBonusResultDialog(Clone)/Close", () => !Open(SceneManager.Prefabs.LoginBonusResultDialog));
+				Tap("tap LoginBonusDialog(Clone)/Close", () => Open(SceneManager.Prefabs.LoginBonusResultDialog));
+				Tap("tap LoginBonusResultDialog(Clone)/Close", () => !Open(SceneManager.Prefabs.LoginBonusResultDialog));
+				Tap("tap VIPBonusDialog(Clone)/Close", () => Shows("\"premium1\""));
+				int orb = User.orb;
+				Tap("tap OfferwallDialog(Clone)/Panel/Contents/PremiumBuyDialog/Buy", () => Open(SceneManager.Prefabs.OfferwallBuyConfirmDialog));
+				Tap("tap OfferwallBuyConfirmDialog(Clone)/Panel/Ok", () => Open(SceneManager.Prefabs.ShopMiniAlertDialog));
+				Tap("tap ShopMiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.ShopMiniAlertDialog));
+				Tap("tap OfferwallDialog(Clone)/Panel/Close", () => !Open(SceneManager.Prefabs.OfferwallDialog));
+				// A second buy would show a second success alert and take five orbs more.
+				Engine.RunUntil(() => Open(SceneManager.Prefabs.ShopMiniAlertDialog), 1f);
+				Assert.False(Open(SceneManager.Prefabs.ShopMiniAlertDialog));
+				Assert.Equal(orb - 5, User.orb);
+			}
+		}
+	
+		[Fact]
+		public void AShopItemIsBoughtWithOrbsAndOneAboveTheOrbsHeldIsRefused()
+		{
+			using (Main())
+			{
+				int orb = User.orb;
+				Tap("tap Header/SideMenu/Table/ItemShop", () => Shows("\"Revive x50\""));
+				Tap("tap ItemTab/Scroll/Grid/List00000000000", () => Shows("(ShopBuyDialogController)"));
+				Tap("tap BuyDialog/Buy", () => Open(SceneManager.Prefabs.MiniAlertDialog));
+				Assert.Equal(orb - 1, User.orb);
+				Tap("tap MiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.MiniAlertDialog));
+				Tap("tap BuyDialog/Close", () => !Shows("(ShopBuyDialogController)"));
+				Tap("tap ItemTab/Scroll/Grid/List00000000001", () => Shows("(ShopBuyDialogController)") && !Global.SceneManager.dialogLoading);
+				Tap("tap BuyDialog/Buy", () => Open(SceneManager.Prefabs.ConfirmDialog) && Shows("\"ShopDialogFailedTitle\""));
+				Assert.Equal(orb - 1, User.orb);
+			}
+		}
+
+		[Fact]
+		public void AnOrbPurchaseGoesToTheStoreAndComesBackUnpaid()
+		{
+			using (Main())
+			{
+				int orb = User.orb;
+				Tap("tap Header/SideMenu/Table/ItemShop", () => Shows("\"Revive x50\""));
+				Tap("tap ShopDialog(Clone)/Panel/Tabs/Orb", () => Shows("\"Orb x10\""));
+				Tap("tap OrbTab/Scroll/Grid/List00000000000", () => Shows("(ShopBuyDialogController)") && !Global.SceneManager.dialogLoading);
+				Tap("tap BuyDialog/Buy", () => !Shows("(ShopBuyDialogController)"));
+				Engine.RunUntil(() => false, 1.5f);
+				Assert.False(Open(SceneManager.Prefabs.MiniAlertDialog));
+				Assert.Equal(orb, User.orb);
+			}
+		}
+	}
+}

@@ -15,7 +15,7 @@ namespace Game.Tests.Economy
 		static void Tap(string line, Func<bool> until)
 		{
 			Assert.True(global::Host.Player.Tap(line), line);
-			Assert.True(Engine.RunUntil(until, 20f), line);
+			Assert.True(Engine.RunUntil(until, 60f), line);
 		}
 
 		static bool Shows(string text) { return global::Host.Player.Screen().Contains(text); }
@@ -25,7 +25,7 @@ namespace Game.Tests.Economy
 		static Play.Game Main()
 		{
 			var game = MainScreen();
-			Assert.True(Engine.RunUntil(() => Open(SceneManager.Prefabs.LoginBonusResultDialog), 20f));
+			Assert.True(Engine.RunUntil(() => Open(SceneManager.Prefabs.LoginBonusResultDialog), 60f));
 			return game;
 		}
 

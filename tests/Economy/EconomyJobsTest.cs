@@ -15,18 +15,27 @@ namespace Game.Tests.Economy
 		static void Tap(string line, Func<bool> until)
 		{
 			Assert.True(global::Host.Player.Tap(line), line);
-			Assert.True(Engine.RunUntil(until, 60f), line);
+			if (!Engine.RunUntil(until, 60f)) Console.WriteLine("SCREEN\n" + global::Host.Player.Screen());
+			Assert.True(until(), line);
 		}
 
 		static bool Shows(string text) { return global::Host.Player.Screen().Contains(text); }
 		static bool Open(SceneManager.Prefabs dialog) { return Global.SceneManager.DialogIsActive(dialog) && !Global.SceneManager.dialogLoading; }
 		static App.Model.User User { get { return Global.UserService.OwnUser; } }
-		/// <summary>The main screen after Go, once the day's login bonus and its result have opened over it.</summary>
-		static Play.Game Main()
+		/// <summary>Go, until the day's login bonus and its result have opened over the main screen.</summary>
+		static Play.Game Login()
 		{
-			var game = MainScreen();
+			var game = new Play.Game();
+			Engine.RunUntil(() => false, 0.2f);
+			Assert.True(global::Host.Player.Tap("Go"));
 			Assert.True(Engine.RunUntil(() => Open(SceneManager.Prefabs.LoginBonusResultDialog), 60f));
 			return game;
+		}
+
+		/// <summary>The main screen after Go, on a day with no bonus card or offerwall to show.</summary>
+		static Play.Game Quiet()
+		{
+			return MainScreen(data => { data["login"]["stamp"] = new Newtonsoft.Json.Linq.JArray(); data["offerwall"]["offerwall_list"] = new Newtonsoft.Json.Linq.JArray(); });
 		}
 
 		static string Label(string path) { return System.Text.RegularExpressions.Regex.Match(global::Host.Player.Screen(), System.Text.RegularExpressions.Regex.Escape(path) + "  \"(.*)\"").Groups[1].Value; }
@@ -34,24 +43,23 @@ namespace Game.Tests.Economy
 		[Fact]
 		public void OnePresentIsReceivedAndThenAll()
 		{
-			using (Main())
+			using (Quiet())
 			{
 				int orb = User.orb, lupi = User.lupi;
 				Tap("tap Footer/PresentBox", () => Shows("\"Welcome\""));
 				Tap("tap PresentBoxDialog(Clone)/Panel/List/Scroll/Grid/List00000000000/Receive", () => Open(SceneManager.Prefabs.MiniAlertDialog));
 				Assert.Equal(orb + 10, User.orb);
 				Tap("tap MiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.MiniAlertDialog));
-				Tap("tap PresentBoxDialog(Clone)/Panel/ReceiveAll", () => Open(SceneManager.Prefabs.MiniAlertDialog));
+				Tap("tap PresentBoxDialog(Clone)/Panel/ReceiveAll", () => Open(SceneManager.Prefabs.MiniAlertDialog) && !Shows("PresentBoxDialog(Clone)/Panel/List/Scroll/Grid/List0"));
 				Assert.Equal(orb + 15, User.orb);
 				Assert.Equal(lupi + 500, User.lupi);
-				Assert.False(Shows("List00000000000"));
 			}
 		}
 	
 		[Fact]
 		public void AChestIsUnlockedOpenedEarlyWithOrbsAndItsContentsTaken()
 		{
-			using (Main())
+			using (Quiet())
 			{
 				int orb = User.orb, lupi = User.lupi;
 				Tap("tap Header/SideMenu/Table/Chest", () => Shows("\"3600hours\""));
@@ -70,7 +78,7 @@ namespace Game.Tests.Economy
 		[Fact]
 		public void AClearedMissionsRewardIsTaken()
 		{
-			using (Main())
+			using (Quiet())
 			{
 				int lupi = User.lupi;
 				Tap("tap Footer/Mission", () => Shows("\"First clear\""));
@@ -82,7 +90,7 @@ namespace Game.Tests.Economy
 		[Fact]
 		public void TheDaysLoginAndVipBonusesAreTaken()
 		{
-			using (Main())
+			using (Login())
 			{
 				// The first login of the day: the continue bonus and the login card's first stamp (lupi), the VIP card's (an orb).
 				var privacy = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(Root(), "stubs", "GameServer", "server-data.json")))["player"]["privacy"];
@@ -100,7 +108,7 @@ namespace Game.Tests.Economy
 		[Fact]
 		public void AnOfferwallItemIsBoughtAndPaidOnce()
 		{
-			using (Main())
+			using (Login())
 			{
 				Tap("tap LoginBonusResultDialog(Clone)/Close", () => !Open(SceneManager.Prefabs.LoginBonusResultDialog));
 				Tap("tap LoginBonusDialog(Clone)/Close", () => Open(SceneManager.Prefabs.LoginBonusResultDialog));
@@ -121,7 +129,7 @@ namespace Game.Tests.Economy
 		[Fact]
 		public void AShopItemIsBoughtWithOrbsAndOneAboveTheOrbsHeldIsRefused()
 		{
-			using (Main())
+			using (Quiet())
 			{
 				int orb = User.orb;
 				Tap("tap Header/SideMenu/Table/ItemShop", () => Shows("\"Revive x50\""));
@@ -139,7 +147,7 @@ namespace Game.Tests.Economy
 		[Fact]
 		public void AnOrbPurchaseGoesToTheStoreAndComesBackUnpaid()
 		{
-			using (Main())
+			using (Quiet())
 			{
 				int orb = User.orb;
 				Tap("tap Header/SideMenu/Table/ItemShop", () => Shows("\"Revive x50\""));

@@ -269,7 +269,7 @@ public class CalcArtifactParamTest : SceneController
 
 		// A separate instance so exporting does not change the level shown on screen.
 		App.Model.Artifact.Artifact artifact = new App.Model.Artifact.Artifact();
-		artifact.artifactId = master.id;
+		artifact.artifactMasterId = master.id;
 		// ヘッダ記述を回避するため1レベルずらす
 		var rowIndex = 5;
 		// 最大レベルまで取る

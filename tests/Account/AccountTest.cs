@@ -68,6 +68,25 @@ namespace Game.Tests.Account
 			}
 		}
 
+		/// <summary>The title's support: its cache clear empties the asset cache and asks for the first download again.</summary>
+		[Fact]
+		public void TheCacheIsClearedFromTheTitlesSupport()
+		{
+			using (new Play.Game())
+			{
+				Title();
+				PreviewLabs.PlayerPrefs.SetBool("initialDownload", true);
+				Assert.True(Tap("tap TopPanel/Panel/Support"));
+				Play.Shown("SupportDialog");
+				Assert.True(Tap("tap SupportDialog(Clone)/Panel/CacheClear"));
+				Play.Shown("CacheClearDialog");
+				Assert.True(Tap("tap CacheClearDialog(Clone)/Panel/Ok"));
+				Assert.True(Tap(Button(Localization.Get("CacheClearDone"), "Yes")));
+				Play.Closed("CacheClearDialog");
+				Assert.False(PreviewLabs.PlayerPrefs.GetBool("initialDownload"));
+			}
+		}
+
 		/// <summary>The tap line of the button of the dialog on the screen whose message this is, once it is shown.</summary>
 		static string Button(string message, string button)
 		{

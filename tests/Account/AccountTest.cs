@@ -87,6 +87,35 @@ namespace Game.Tests.Account
 			}
 		}
 
+		/// <summary>A new player (the server still lists the character-making step) taps through the tutorial's guide,
+		/// picks a gender and a face, is refused an empty name, names the character and lands on the main screen.</summary>
+		[Fact]
+		public void ANewPlayerMakesACharacter()
+		{
+			using (new Play.Game(data => data["player"]["progress_ids"] = new Newtonsoft.Json.Linq.JArray("1")))
+			{
+				Title();
+				Assert.True(Tap("tap TopPanel/Panel/Go"));
+				Assert.True(Engine.RunUntil(() => Screen().Contains("tap CharaMakeTopPanel(Clone)/GenderTab/Male")
+					|| (Screen().Contains("tap TutorialManager/TutorialMessageWindow(Clone)") && Tap("tap TutorialManager/TutorialMessageWindow(Clone)") && false), 30f));
+				Assert.True(Tap("tap CharaMakeTopPanel(Clone)/GenderTab/Female"));
+				Assert.True(Engine.RunUntil(() => Screen().Contains("tap CharaMakeTopPanel(Clone)/FaceTab/Submit"), 10f));
+				Assert.True(Tap("tap FaceTab/List/Grid/List00000000000"));
+				Assert.True(Tap("tap CharaMakeTopPanel(Clone)/FaceTab/Submit"));
+				Assert.True(Engine.RunUntil(() => Screen().Contains("tap CharaMakeTopPanel(Clone)/ConfirmTab/Submit"), 10f));
+				Assert.True(Tap("tap CharaMakeTopPanel(Clone)/ConfirmTab/Submit"));
+				Assert.True(Tap(Button(Localization.Get("NicknameEmptyError"), "Yes")));
+				Assert.True(Tap("type CharaMakeTopPanel(Clone)/ConfirmTab/Name = Hero"));
+				Assert.True(Tap("tap CharaMakeTopPanel(Clone)/ConfirmTab/Submit"));
+				Play.Shown("CharaMakeConfirmDialog");
+				Assert.True(Tap("tap CharaMakeConfirmDialog(Clone)/Panel/Ok"));
+				Assert.True(Tap(Button(Localization.Get("BattleEffectCutConfirmMessage"), "Yes")));
+				Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestTopPanelController, 30f));
+				Assert.Equal("Hero", Global.UserService.OwnUser.nickname);
+				Assert.True(TutorialManager.Instance.IsCharaMaked);
+			}
+		}
+
 		/// <summary>The tap line of the button of the dialog on the screen whose message this is, once it is shown.</summary>
 		static string Button(string message, string button)
 		{

@@ -221,7 +221,7 @@ namespace GameServer
 			var info = new JObject
 			{
 				["stage_id"] = stageId, ["quest_id"] = quest.Id, ["waves"] = stage["waves"].DeepClone(), ["users"] = users,
-				["ghost_cids"] = new JArray(), ["npcs"] = new JArray(), ["cleared"] = cleared, ["raid_info"] = null,
+				["ghost_cids"] = new JArray(helperCids), ["npcs"] = new JArray(), ["cleared"] = cleared, ["raid_info"] = null,
 			};
 			return new JObject { ["completed"] = true, ["message"] = null, ["quest"] = info };
 		}

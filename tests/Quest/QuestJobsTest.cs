@@ -170,52 +170,59 @@ namespace Game.Tests.Quest
 		}
 
 		[Fact]
-		public void TheWorldMapShowsTheServersWorldsAndAStagesInfoNamesItsMonsters()
+		public void AWorldAStageAndThreeHelpersPickedStartTheBattleWithThemAndSpendTheStagesAp()
 		{
-			WithStartedClient(() =>
+			using (Play.MainScreen())
 			{
+				OpenStageSelect();
+				// The stage's info lists the monsters of its waves, each once.
+				Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Info");
+				Until(() => Shows("1-1 Meadow Path"));
 				var data = Data();
-				// The start asked for the worlds; the stage select and its info dialog ask for the rest.
-				var worlds = Global.QuestService.worlds;
-				Assert.Equal(data["worlds"].Select(w => (int)w["world_id"]), worlds.Select(w => w.world_id));
-				var stage = App.Model.Users.QuestUtil.FindStage(1, worlds);
-				Assert.False(stage.is_cleared);
-				Assert.False(App.Model.Quest.World.IsCleard(1));
-				Play.Run(Global.QuestService.RequestStageInfo(1));
-
 				var monsters = data["stages"][0]["waves"].SelectMany(w => w["monsters"])
 					.Select(m => (int)data["monster_levels"].First(l => (int)l["monster_level_id"] == (int)m["monster_level_id"])["monster_id"]).Distinct();
 				Assert.Equal(monsters.OrderBy(id => id), Global.QuestService.stageInfo.monsterIds.OrderBy(id => id));
-			});
-		}
-
-		[Fact]
-		public void AHelperPickedFromTheListGoesIntoTheQuest()
-		{
-			WithStartedClient(() =>
-			{
-				var service = new QuestService();
-				Play.Run(service.RequestHelperlist(1, 0));
-				Assert.Equal(Data()["others"].Select(o => (int)o["status"]["cid"]), service.helpers.Select(h => h.cid));
-
-				var helper = service.helpers.First();
-				var room = Depart(1, new[] { helper.cid });
-				Assert.Contains(room.Users.Values, u => u.status.cid == helper.cid);
-			});
-		}
-
-		[Fact]
-		public void ASoloQuestSpendsTheStagesApAsTheUserCountsItOnServerTime()
-		{
-			WithStartedClient(() =>
-			{
-				var stage = MasterCacher<StageCacher, Stage>.Instance().FindFromID(1);
-				int before = Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow);
-				Depart(1, null);
+				Tap("tap StageInfoDialog(Clone)/Panel/Close");
+				int ap = Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow);
+				Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go");
+				Until(() => Global.SceneManager.DialogIsActive(SceneManager.Prefabs.HelperListDialog) && Shows("Wanderer"));
+				var helpers = data["others"].Select(o => (int)o["status"]["cid"]).ToArray();
+				for (int i = 0; i < helpers.Length; i++)
+				{
+					Tap("tap HelperListDialog(Clone)/Panel/Helpers/Grid/List0000000000" + i + "/Select");
+				}
+				Tap("tap HelperListDialog(Clone)/Panel/Quest");
+				// The local battle server enters the quest on the server; the battle screen shows the party.
+				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestProcessController && Shows("1-1 Meadow Path"), 60f);
+				Assert.Equal(helpers.OrderBy(c => c), Room.Instance.Users.Values.Select(u => u.status.cid).Where(c => c != Global.UserService.OwnUser.cid).OrderBy(c => c));
+				Until(() => Shows("Wanderer"));
 				Play.Run(Global.UserService.RequestOwnUser(true));
+				var stage = MasterCacher<StageCacher, Stage>.Instance().FindFromID(1);
+				Assert.Equal(ap - stage.ap, Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow));
+			}
+		}
 
-				Assert.Equal(before - stage.ap, Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow));
-			});
+		[Fact]
+		public void ANewPlayersMainScreenTutorialGoesToItsBattleThroughTheTutorialsEntry()
+		{
+			// A player whose character is made: the main screen's tutorial step (2) is left.
+			using (Play.MainScreen(d => d["player"]["progress_ids"] = new JArray(2)))
+			{
+				Until(() => Shows("Your first battle."));
+				Assert.Equal(2, App.Util.TutorialManager.Instance.CurrentProgressId);
+				// <gototutorialbattle 1> selects stage 1: its helpers, then the battle entered by /tutorial/enter.
+				TapUntil("tap TutorialMessageWindow(Clone)", () => Global.SceneManager.DialogIsActive(SceneManager.Prefabs.HelperListDialog) && Shows("Wanderer"));
+				for (int i = 0; i < 3; i++)
+				{
+					Tap("tap HelperListDialog(Clone)/Panel/Helpers/Grid/List0000000000" + i + "/Select");
+				}
+				Tap("tap HelperListDialog(Clone)/Panel/Quest");
+				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestProcessController && Room.Instance.QuestID != 0, 60f);
+				Assert.True(App.Util.TutorialManager.Instance.BattleTutorialEnabled);
+				Assert.True(BattleServerConnectionHandler.LocalBattleServer.TutorialEnabled);
+				Assert.Equal(1, Room.Instance.StageId);
+				App.Util.TutorialManager.Instance.InitCurrentTutorial();
+			}
 		}
 
 		[Fact]

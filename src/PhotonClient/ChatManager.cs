@@ -197,6 +197,7 @@ namespace PhotonClient
 			{
 				{ ChannelType.open, UpdateChatDictionary(ChatInChannelType == null ? null : ChatInChannelType[ChannelType.open], ChannelType.open, allChannels)},
 				{ ChannelType.group, UpdateChatDictionary(ChatInChannelType == null ? null : ChatInChannelType[ChannelType.group], ChannelType.group, allChannels)},
+				{ ChannelType.personal, UpdateChatDictionary(ChatInChannelType == null ? null : ChatInChannelType[ChannelType.personal], ChannelType.personal, allChannels)},
 				{ ChannelType.instant, UpdateChatDictionary(ChatInChannelType == null ? null : ChatInChannelType[ChannelType.instant], ChannelType.instant, allChannels)},
 				{ ChannelType.invite, UpdateChatDictionary(ChatInChannelType == null ? null : ChatInChannelType[ChannelType.invite], ChannelType.invite, allChannels)},
 				{ ChannelType.guild, UpdateChatDictionary(ChatInChannelType == null ? null : ChatInChannelType[ChannelType.guild], ChannelType.guild, allChannels)},

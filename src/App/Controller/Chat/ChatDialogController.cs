@@ -22,7 +22,7 @@ namespace App.Controller.Chat
         public override IEnumerator OnLoad(ControllerRequest request)
         {
             onCloseStart = request.Get<OnCloseStart>("OnCloseStart");
-            var type = request.Has("channelType") ? request.Get<ChannelType>("channelType") : ChannelType.open;
+            var type = request.Has("channel") ? request.Get<ChannelType>("channel") : ChannelType.open;
             yield return CoroutineWrapper.BeginCoroutine(ChangeTab(type, request));
         }
 

@@ -12,7 +12,7 @@ using UnityEngine;
 
 namespace App.Controller.Chat
 {
-    public class FeedTabController : TabController
+    public class FeedTabController : ChatTabController
     {
         [SerializeField]
         private ScrollView feedScrollView;

@@ -229,7 +229,7 @@ namespace GameServer
 			Route("/guild/quit", leave);
 			Route("/guild/dismiss", leave);
 			Route("/guild/member", request => new JObject { ["list"] = GuildMembers(true) });
-			Route("/guild/ownmember", request => new JObject { ["members"] = GuildMembers(false), ["requesting"] = Requests("join"), ["pending"] = Requests("invite") });
+			Route("/guild/ownmember", request => new JObject { ["members"] = GuildMembers(false), ["requesting"] = Requests("invite"), ["pending"] = Requests("join") });
 			// Join requests to a guild and its invitations are kept as guild_requests rows.
 			Route("/guild/joinrequest", request => AddRequest("join", request.Int("guild_id"), (int)Status["cid"], request["message"]));
 			Route("/guild/inviterequest", request => AddRequest("invite", (int)data["guild"]["id"], request.Int("cid"), request["message"]));
@@ -275,7 +275,7 @@ namespace GameServer
 			{
 				var subs = (JArray)data["guild"]["sub_leader_cids"];
 				subs.Remove(subs.FirstOrNull(request.Int("cid")));
-				if (request["type"] != "remove")
+				if (request["type"] != "2")
 				{
 					subs.Add(request.Int("cid"));
 				}

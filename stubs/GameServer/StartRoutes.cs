@@ -72,6 +72,12 @@ namespace GameServer
 					{
 						Grant(content);
 					}
+					// The day's report of the players who took the player along as their helper, and what that earned.
+					var helped = Footprints("helped");
+					if (helped.Count > 0)
+					{
+						answer["helper_report"] = new JObject { ["count"] = helped.Count, ["users"] = helped, ["lupi"] = data["footprint"]["lupi"], ["exp"] = data["footprint"]["exp"] };
+					}
 				}
 				else
 				{
@@ -103,7 +109,8 @@ namespace GameServer
 				}
 				return null;
 			});
-			Stored("/footprint/alllist", "footprint");
+			// Footprints are kept as the users' cids: who helped the player, whom the player helped, who played along.
+			Route("/footprint/alllist", request => new JObject { ["help"] = Footprints("help"), ["helped"] = Footprints("helped"), ["multi"] = Footprints("multi"), ["lupi"] = data["footprint"]["lupi"], ["exp"] = data["footprint"]["exp"] });
 			Stored("/option/get", "option");
 			Route("/option/set", request =>
 			{
@@ -134,6 +141,11 @@ namespace GameServer
 				Status["poses"] = new JArray(kept.Concat(chosen));
 				return null;
 			});
+		}
+
+		JArray Footprints(string list)
+		{
+			return new JArray(data["footprint"][list].Select(cid => Profile(Need(Section("others"), "cid", (int)cid, "user", "status"))));
 		}
 
 		IEnumerable<JObject> AllUsers()

@@ -10,15 +10,8 @@ namespace Game.Tests.Social
 	/// guild and board screens, each result read from the screen.
 	/// </summary>
 	[Collection("Engine")]
-	public class SocialScreensTest : IDisposable
+	public class SocialScreensTest
 	{
-		readonly Play.Game game = Play.MainScreen();
-
-		public void Dispose()
-		{
-			game.Dispose();
-		}
-
 		static string Screen()
 		{
 			return global::Host.Player.Screen();
@@ -43,129 +36,155 @@ namespace Game.Tests.Social
 		[Fact]
 		public void ChatSwitchesChannelByIdAndTheFeedNoticeIsAccepted()
 		{
-			Tap("tap Footer/Chat", "dialog ChatDialog");
-			Tap("type OpenTab/ChannelId = 123", "\"123\"");
-			Tap("tap OpenTab/Change", "\"OpenChannelIdError\"");
-			TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
-			Tap("type OpenTab/ChannelId = 5", "\"5\"");
-			Tap("tap OpenTab/Change", "OpenTab/RoomName  \"5\"");
+			using (Play.MainScreen())
+			{
+				Tap("tap Footer/Chat", "dialog ChatDialog");
+				Tap("type OpenTab/ChannelId = 123", "\"123\"");
+				Tap("tap OpenTab/Change", "\"OpenChannelIdError\"");
+				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
+				Tap("type OpenTab/ChannelId = 5", "\"5\"");
+				Tap("tap OpenTab/Change", "OpenTab/RoomName  \"5\"");
 
-			Tap("tap Tabs/Feed", "\"Stranger wants to be friends\"");
-			TapGone("tap Feeds/Grid/List00000000000/Submit", "\"Stranger wants to be friends\"");
-			Engine.RunUntil(() => false, 1f);
-			Tap("tap ChatDialog(Clone)/Panel/Close", "tap QuestTopPanel");
-			Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
-			Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000001  \"Stranger\"");
+				Tap("tap Tabs/Feed", "\"Stranger wants to be friends\"");
+				TapGone("tap Feeds/Grid/List00000000000/Submit", "\"Stranger wants to be friends\"");
+				Assert.True(Engine.RunUntil(() => App.Util.FriendManager.IsFriend(1003), 10f));
+				// The guild invitation left in the feed is accepted too: the player joins that guild.
+				TapGone("tap Feeds/Grid/List00000000000/Submit", "\"Join us\"");
+				Assert.True(Engine.RunUntil(() => Global.UserService.OwnGuild.id == 2, 10f));
+				Tap("tap ChatDialog(Clone)/Panel/Close", "tap QuestTopPanel");
+				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
+				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000001  \"Stranger\"");
+			}
 		}
 
 		[Fact]
 		public void FriendsAreSearchedRequestedAcceptedAndRemoved()
 		{
-			Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
-			Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000000  \"Friend\"");
-			TapGone("tap PendingTab/List/Grid/List00000000000/Accept", "PendingTab/List/Grid/List00000000000");
-			Tap("tap Tabs/Friends", "FriendsTab/List/Grid/List00000000001  \"Stranger\"");
-			TapGone("tap FriendsTab/List/Grid/List00000000000/Remove", "\"Friend\"");
+			using (Play.MainScreen())
+			{
+				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
+				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000000  \"Friend\"");
+				TapGone("tap PendingTab/List/Grid/List00000000000/Accept", "PendingTab/List/Grid/List00000000000");
+				Tap("tap Tabs/Friends", "FriendsTab/List/Grid/List00000000001  \"Stranger\"");
+				TapGone("tap FriendsTab/List/Grid/List00000000000/Remove", "\"Friend\"");
 
-			Tap("tap Tabs/Search", "tap FriendDialog(Clone)/Panel/SearchTab/SnsShare");
-			Tap("type SearchUid = 1005", "\"1005\"");
-			Tap("tap SearchTab/Search", "SearchTab/List/Grid/List00000000000  \"Newcomer\"");
-			Tap("tap SearchTab/List/Grid/List00000000000/Request", "tap FriendDialog(Clone)/Panel/SearchTab/List/Grid/List00000000000/Cancel");
-			Tap("type SearchUid = Rook", "\"Rook\"");
-			Tap("tap SearchTab/Search", "SearchTab/List/Grid/List00000000000  \"Rookie\"");
-			Tap("type SearchUid = Nobody", "\"Nobody\"");
-			TapGone("tap SearchTab/Search", "SearchTab/List/Grid/List0");
+				Tap("tap Tabs/Search", "tap FriendDialog(Clone)/Panel/SearchTab/SnsShare");
+				Tap("tap SearchTab/SnsShare", "tap FriendDialog(Clone)/Panel/SearchTab/Search");
+				Tap("type SearchUid = 1005", "\"1005\"");
+				Tap("tap SearchTab/Search", "SearchTab/List/Grid/List00000000000  \"Newcomer\"");
+				Tap("tap SearchTab/List/Grid/List00000000000/Request", "tap FriendDialog(Clone)/Panel/SearchTab/List/Grid/List00000000000/Cancel");
+				Tap("type SearchUid = Rook", "\"Rook\"");
+				Tap("tap SearchTab/Search", "SearchTab/List/Grid/List00000000000  \"Rookie\"");
+				Tap("type SearchUid = Nobody", "\"Nobody\"");
+				TapGone("tap SearchTab/Search", "SearchTab/List/Grid/List0");
+			}
 		}
 
 		[Fact]
 		public void HelperIsThankedFootprintsAndTheInviteCampaignAreShown()
 		{
-			Assert.True(Engine.RunUntil(() => Screen().Contains("HelperReportDialog(Clone)/Panel/List/Grid/List00000000000  \"Stranger\""), 20f));
-			TapGone("tap HelperReportDialog(Clone)/Panel/Thanks", "HelperReportDialog");
+			// The day's first start shows who took the player along as helper.
+			using (new Play.Game())
+			{
+				Engine.RunUntil(() => false, 0.2f);
+				Assert.True(global::Host.Player.Tap("Go"));
+				// The day's bonus dialogs come first; each is closed.
+				Assert.True(Engine.RunUntil(() =>
+				{
+					string screen = Screen();
+					if (screen.Contains("HelperReportDialog(Clone)/Panel/List/Grid/List00000000000  \"Stranger\"")) return true;
+					string close = Array.Find(screen.Split('\n'), l => l.Trim().StartsWith("tap ") && l.Trim().EndsWith("/Close") && !l.Contains("HelperReport"));
+					if (close != null && !Global.SceneManager.dialogLoading) global::Host.Player.Tap(close.Trim());
+					return false;
+				}, 60f));
+				TapGone("tap HelperReportDialog(Clone)/Panel/Thanks", "HelperReportDialog");
 
-			Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
-			Tap("tap FriendEntranceDialog(Clone)/Panel/FootPrint", "HelpTab/List/Grid/List00000000000  \"Friend\"");
-			Assert.Contains("HelpedTab/List/Grid/List00000000000  \"Stranger\"", Screen());
-			TapGone("tap FootPrintDialog(Clone)/Panel/Close", "FootPrintDialog");
+				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
+				Tap("tap FriendEntranceDialog(Clone)/Panel/FootPrint", "HelpTab/List/Grid/List00000000000  \"Friend\"");
+				Assert.Contains("HelpedTab/List/Grid/List00000000000  \"Stranger\"", Screen());
+				TapGone("tap FootPrintDialog(Clone)/Panel/Close", "FootPrintDialog");
 
-			Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
-			Tap("tap FriendEntranceDialog(Clone)/Panel/Invite", "tap FriendInviteDialog(Clone)/Panel/CampaignTab/Invite");
-			Tap("tap CampaignTab/Invite", "tap FriendInviteDialog(Clone)/Panel/SnsTab/Share");
-			Tap("tap Tabs/Candidates", "CandidatesTab/List/Grid/List00000000000/Name  \"Friend\"");
+				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
+				Tap("tap FriendEntranceDialog(Clone)/Panel/Invite", "tap FriendInviteDialog(Clone)/Panel/CampaignTab/Invite");
+				Tap("tap CampaignTab/Invite", "tap FriendInviteDialog(Clone)/Panel/SnsTab/Share");
+				Tap("tap Tabs/Candidates", "CandidatesTab/List/Grid/List00000000000/Name  \"Friend\"");
+			}
 		}
 
 		[Fact]
 		public void GuildIsFoundedSetUpRenamedAndHandedOn()
 		{
-			Assert.True(Engine.RunUntil(() => Screen().Contains("dialog HelperReportDialog"), 20f));
-			TapGone("tap HelperReportDialog(Clone)/Panel/Close", "HelperReportDialog");
-			Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
-			Tap("tap GuildEntranceDialog(Clone)/Panel/Organize", "dialog OrganizeGuildDialog");
-			Tap("tap Detail/Create", "dialog InitializeGuildInfoDialog");
-			Tap("type InitializeGuildInfoDialog(Clone)/Panel/Name = Dawn", "\"Dawn\"");
-			Tap("type InitializeGuildInfoDialog(Clone)/Panel/Description = We explore", "\"We explore\"");
-			Tap("type InitializeGuildInfoDialog(Clone)/Panel/Slogan = Onward", "\"Onward\"");
-			foreach (string combo in new[] { "Date", "Time", "Member0", "Feature0" })
+			using (Play.MainScreen())
 			{
-				Tap("tap InitializeGuildInfoDialog(Clone)/Panel/" + combo + "/Title", combo + "/DropList/Scroll/Grid/List00000000001");
-				TapGone("tap " + combo + "/DropList/Scroll/Grid/List00000000001", combo + "/DropList/Scroll/Grid/List00000000001");
+				Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
+				Tap("tap GuildEntranceDialog(Clone)/Panel/Organize", "dialog OrganizeGuildDialog");
+				Tap("tap Detail/Create", "dialog InitializeGuildInfoDialog");
+				Tap("type InitializeGuildInfoDialog(Clone)/Panel/Name = Dawn", "\"Dawn\"");
+				Tap("type InitializeGuildInfoDialog(Clone)/Panel/Description = We explore", "\"We explore\"");
+				Tap("type InitializeGuildInfoDialog(Clone)/Panel/Slogan = Onward", "\"Onward\"");
+				foreach (string combo in new[] { "Date", "Time", "Member0", "Feature0" })
+				{
+					Tap("tap InitializeGuildInfoDialog(Clone)/Panel/" + combo + "/Title", combo + "/DropList/Scroll/Grid/List00000000001");
+					TapGone("tap " + combo + "/DropList/Scroll/Grid/List00000000001", combo + "/DropList/Scroll/Grid/List00000000001");
+				}
+				Tap("tap InitializeGuildInfoDialog(Clone)/Panel/Ok", "GuildRegistText");
+				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
+
+				// The leader's guild top: its name and settings changed, its achievements, its members.
+				Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
+				Tap("tap GuildEntranceDialog(Clone)/Panel/Recommend", "dialog GuildTopDialog");
+				Tap("tap Mine/Option", "dialog GuildOptionDialog");
+				Tap("tap GuildOptionDialog(Clone)/Panel/ChangeName", "dialog GuildNameChangeDialog");
+				Tap("type GuildNameChangeDialog(Clone)/Panel/Name = Dusk", "\"Dusk\"");
+				TapGone("tap GuildNameChangeDialog(Clone)/Panel/Ok", "GuildNameChangeDialog");
+				Tap("tap GuildOptionDialog(Clone)/Panel/ChangeInfo", "UpdateGuildInfoDialog(Clone)/Panel/Description/Text  \"We explore\"");
+				Tap("type UpdateGuildInfoDialog(Clone)/Panel/Description = We rest", "\"We rest\"");
+				Tap("tap UpdateGuildInfoDialog(Clone)/Panel/Ok", "GuildUpdateSettingText");
+				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
+				Tap("tap GuildOptionDialog(Clone)/Panel/AchievementList", "GuildAchievementListDialog(Clone)/Panel/List/Grid/List00000000001/Title  \"Founded\"");
+				TapGone("tap GuildAchievementListDialog(Clone)/Panel/Close", "GuildAchievementListDialog");
+				Assert.Equal("Dusk", Global.UserService.OwnGuild.name);
+				Assert.Equal("We rest", Global.UserService.OwnGuild.description);
+
+				// Two players asked to join: both are let in, one is made sub-leader, the other dismissed, then the lead is handed on.
+				Tap("tap Mine/Members", "dialog GuildOwnMemberDialog");
+				Tap("tap Tabs/Pending", "PendingTab/List/Grid/List00000000001  \"Rookie\"");
+				TapGone("tap PendingTab/List/Grid/List00000000001/Accept", "PendingTab/List/Grid/List00000000001");
+				TapGone("tap PendingTab/List/Grid/List00000000000/Accept", "PendingTab/List/Grid/List00000000000");
+				Tap("tap Tabs/Members", "MembersTab/List/Grid/List00000000002");
+				TapGone("tap GuildOwnMemberDialog(Clone)/Panel/Close", "GuildOwnMemberDialog");
+				Tap("tap GuildOptionDialog(Clone)/Panel/SubLeader", "GuildSubLeaderDialog(Clone)/Panel/List/Grid/List00000000000  \"Newcomer\"");
+				Tap("tap GuildSubLeaderDialog(Clone)/Panel/List/Grid/List00000000000/ChangeSubLeader", "GuildAddSubLeaderMessage");
+				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
+				TapGone("tap GuildSubLeaderDialog(Clone)/Panel/Close", "GuildSubLeaderDialog");
+				Tap("tap GuildOptionDialog(Clone)/Panel/Fire", "GuildFireDialog(Clone)/Panel/List/Grid/List00000000001  \"Rookie\"");
+				Tap("tap GuildFireDialog(Clone)/Panel/List/Grid/List00000000001/Fire", "GuildFireMemberMessage");
+				Tap("tap MiniDangerConfirmDialog(Clone)/Panel/Yes", "GuildFireMemberDoneMessage");
+				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
+				TapGone("tap GuildFireDialog(Clone)/Panel/Close", "GuildFireDialog");
+				Tap("tap GuildOptionDialog(Clone)/Panel/Transfer", "GuildTransferDialog(Clone)/Panel/List/Grid/List00000000000  \"Newcomer\"");
+				Tap("tap GuildTransferDialog(Clone)/Panel/List/Grid/List00000000000/ChangeLeader", "GuildChangeLeaderMessage");
+				Tap("tap MiniDangerConfirmDialog(Clone)/Panel/Yes", "GuildChangeLeaderDoneMessage");
+				Assert.Equal(1005, Global.UserService.OwnGuild.leader_cid);
+				Assert.Equal(new[] { Global.UserService.OwnUser.cid, 1005 }, Global.UserService.OwnGuild.member_cids);
 			}
-			Tap("tap InitializeGuildInfoDialog(Clone)/Panel/Ok", "GuildRegistText");
-			TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
-
-			// The leader's guild top: its name and settings changed, its achievements, its members.
-			Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
-			Tap("tap GuildEntranceDialog(Clone)/Panel/Recommend", "dialog GuildTopDialog");
-			Tap("tap Mine/Option", "dialog GuildOptionDialog");
-			Tap("tap GuildOptionDialog(Clone)/Panel/ChangeName", "dialog GuildNameChangeDialog");
-			Tap("type GuildNameChangeDialog(Clone)/Panel/Name = Dusk", "\"Dusk\"");
-			TapGone("tap GuildNameChangeDialog(Clone)/Panel/Ok", "GuildNameChangeDialog");
-			Tap("tap GuildOptionDialog(Clone)/Panel/ChangeInfo", "UpdateGuildInfoDialog(Clone)/Panel/Description/Text  \"We explore\"");
-			Tap("type UpdateGuildInfoDialog(Clone)/Panel/Description = We rest", "\"We rest\"");
-			Tap("tap UpdateGuildInfoDialog(Clone)/Panel/Ok", "GuildUpdateSettingText");
-			TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
-			Tap("tap GuildOptionDialog(Clone)/Panel/AchievementList", "GuildAchievementListDialog(Clone)/Panel/List/Grid/List00000000001/Title  \"Founded\"");
-			TapGone("tap GuildAchievementListDialog(Clone)/Panel/Close", "GuildAchievementListDialog");
-			Assert.Equal("Dusk", Global.UserService.OwnGuild.name);
-			Assert.Equal("We rest", Global.UserService.OwnGuild.description);
-
-			// Two players asked to join: both are let in, one is made sub-leader, the other dismissed, then the lead is handed on.
-			Tap("tap Mine/Members", "dialog GuildOwnMemberDialog");
-			Tap("tap Tabs/Pending", "PendingTab/List/Grid/List00000000001  \"Rookie\"");
-			TapGone("tap PendingTab/List/Grid/List00000000001/Accept", "PendingTab/List/Grid/List00000000001");
-			TapGone("tap PendingTab/List/Grid/List00000000000/Accept", "PendingTab/List/Grid/List00000000000");
-			Tap("tap Tabs/Members", "MembersTab/List/Grid/List00000000002");
-			TapGone("tap GuildOwnMemberDialog(Clone)/Panel/Close", "GuildOwnMemberDialog");
-			Tap("tap GuildOptionDialog(Clone)/Panel/SubLeader", "GuildSubLeaderDialog(Clone)/Panel/List/Grid/List00000000000  \"Newcomer\"");
-			Tap("tap GuildSubLeaderDialog(Clone)/Panel/List/Grid/List00000000000/ChangeSubLeader", "GuildAddSubLeaderMessage");
-			TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
-			TapGone("tap GuildSubLeaderDialog(Clone)/Panel/Close", "GuildSubLeaderDialog");
-			Tap("tap GuildOptionDialog(Clone)/Panel/Fire", "GuildFireDialog(Clone)/Panel/List/Grid/List00000000001  \"Rookie\"");
-			Tap("tap GuildFireDialog(Clone)/Panel/List/Grid/List00000000001/Fire", "GuildFireMemberMessage");
-			Tap("tap MiniDangerConfirmDialog(Clone)/Panel/Yes", "GuildFireMemberDoneMessage");
-			TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
-			TapGone("tap GuildFireDialog(Clone)/Panel/Close", "GuildFireDialog");
-			Tap("tap GuildOptionDialog(Clone)/Panel/Transfer", "GuildTransferDialog(Clone)/Panel/List/Grid/List00000000000  \"Newcomer\"");
-			Tap("tap GuildTransferDialog(Clone)/Panel/List/Grid/List00000000000/ChangeLeader", "GuildChangeLeaderMessage");
-			Tap("tap MiniDangerConfirmDialog(Clone)/Panel/Yes", "GuildChangeLeaderDoneMessage");
-			Assert.Equal(1005, Global.UserService.OwnGuild.leader_cid);
-			Assert.Equal(new[] { Global.UserService.OwnUser.cid, 1005 }, Global.UserService.OwnGuild.member_cids);
 		}
 
 		[Fact]
 		public void AnotherGuildIsFoundByNameAndAskedToJoin()
 		{
-			Assert.True(Engine.RunUntil(() => Screen().Contains("dialog HelperReportDialog"), 20f));
-			TapGone("tap HelperReportDialog(Clone)/Panel/Close", "HelperReportDialog");
-			Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
-			Tap("tap GuildEntranceDialog(Clone)/Panel/Find", "dialog SearchGuildDialog");
-			Tap("tap Tabs/Name", "tap SearchGuildDialog(Clone)/Panel/NameTab/Search");
-			Tap("type SearchName = Second", "\"Second\"");
-			Tap("tap NameTab/Search", "NameTab/List/Grid/List00000000000  \"Second Guild\"");
-			Tap("tap NameTab/List/Grid/List00000000000", "dialog GuildOtherUserTopDialog");
-			Tap("tap Other/Request", "dialog GuildRequestDialog");
-			Tap("type GuildRequestDialog(Clone)/Panel/Message = Let me in", "\"Let me in\"");
-			Tap("tap GuildRequestDialog(Clone)/Panel/Send", "Other/Request  \"GuildRequestCancelLabel\"");
+			using (Play.MainScreen())
+			{
+				Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
+				Tap("tap GuildEntranceDialog(Clone)/Panel/Find", "dialog SearchGuildDialog");
+				Tap("tap Tabs/Name", "tap SearchGuildDialog(Clone)/Panel/NameTab/Search");
+				Tap("type SearchName = Second", "\"Second\"");
+				Tap("tap NameTab/Search", "NameTab/List/Grid/List00000000000  \"Second Guild\"");
+				Tap("tap NameTab/List/Grid/List00000000000", "dialog GuildOtherUserTopDialog");
+				Tap("tap Other/Request", "dialog GuildRequestDialog");
+				Tap("type GuildRequestDialog(Clone)/Panel/Message = Let me in", "\"Let me in\"");
+				Tap("tap GuildRequestDialog(Clone)/Panel/Send", "Other/Request  \"GuildRequestCancelLabel\"");
+			}
 		}
 	}
 }

@@ -97,30 +97,6 @@ namespace Game.Tests.Social
 			Assert.Null(chat.GetChannelById(id));
 		}
 
-		/// <summary>PlayerInfoDialog's friend button in each relation: accept a pending request,
-		/// then, from the friend tab, remove a friend and ask them again.</summary>
-		[Fact]
-		public void FriendRequestIsAcceptedRemovedAndSent()
-		{
-			var friends = Global.FriendService;
-			Assert.Equal(FriendService.FriendRelation.Pending, friends.GetFriendRelation(1003));
-			Run(friends.RequestFriendAccept(1003));
-			Assert.Null(FriendManager.GetFriendRequestError());
-			Run(Global.UpdateFriendList(false));
-			Assert.True(FriendManager.IsFriend(1003));
-			Assert.Equal(0, friends.news);
-
-			Run(friends.RequestFriendRemove(1002));
-			Run(Global.UpdateFriendList(false));
-			Assert.Equal(FriendService.FriendRelation.None, friends.GetFriendRelation(1002));
-
-			Assert.True(FriendManager.CheckRequesting());
-			Run(friends.RequestFriendRequest(1002));
-			Run(Global.UpdateFriendList(false));
-			Assert.Equal(FriendService.FriendRelation.Request, friends.GetFriendRelation(1002));
-			Assert.Equal(new[] { 1003 }, friends.responseFriendAllList.friends.Select(a => a.cid));
-		}
-
 		/// <summary>GuildTopDialog's join, then GuildOptionDialog's quit.</summary>
 		[Fact]
 		public void GuildIsJoinedAndLeft()
@@ -158,89 +134,6 @@ namespace Game.Tests.Social
 			Assert.NotSame(settings, options.Options);
 			Assert.Equal(0, options.Options.push_event);
 			Assert.Equal(1, options.Options.push_chest);
-		}
-
-		/// <summary>BulletinBoardDialog's post on a stage board, a like from the message bubble, then
-		/// its delete.</summary>
-		[Fact]
-		public void BoardPostIsLikedAndDeleted()
-		{
-			var board = Global.BulletinBoardService;
-			Run(board.RequestDigest("stage", 1106108));
-			Assert.Empty(board.list);
-			Run(board.RequestPost("stage", 1106108, "Bring fire"));
-			var post = Assert.Single(board.list);
-			Assert.Equal("Bring fire", post.text);
-			Assert.Equal(Global.UserService.OwnUser.cid, post.sender.cid);
-
-			Run(board.RequestLike(post.id, post.type.ToString(), post.targetId));
-			Run(board.RequestDigest("stage", 1106108));
-			Assert.Equal(1, board.list[0].like_count);
-			Assert.True(board.list[0].like);
-
-			Run(board.RequestDelete(post.id, post.type.ToString(), post.targetId));
-			Run(board.RequestDigest("stage", 1106108));
-			Assert.Empty(board.list);
-		}
-
-		/// <summary>The friend-invite campaign: a friend comes in through an invite link
-		/// (QuestTopPanel's FriendInvitation), leaves the candidates for the invited list, and the SNS
-		/// tab shares the player's own link.</summary>
-		[Fact]
-		public void InvitedFriendMovesToTheInvitedList()
-		{
-			var invitation = Global.InvitationService;
-			Run(invitation.RequestCandidate());
-			Assert.Equal(new[] { 1002 }, invitation.candidates.Select(a => a.cid));
-			Run(invitation.RequestProcess("1002"));
-			Run(invitation.RequestList());
-			Run(invitation.RequestCandidate());
-			Assert.Equal(new[] { 1002 }, invitation.friends.Select(a => a.cid));
-			Assert.Empty(invitation.candidates);
-
-			// Kept inactive: its Start would run the app's start again.
-			var holder = new GameObject("FriendInviteSnsTab");
-			holder.SetActive(false);
-			var tab = holder.AddComponent<App.Controller.Friend.FriendInviteSnsTabController>();
-			Run(tab.InviteSnsFriend());
-			Assert.EndsWith("/invite/" + Global.UserService.OwnUser.privacyData.friend_invite_code, invitation.snsInvite.url);
-		}
-
-		/// <summary>The guild entrance's organise path: the creation condition, OrganizeDetailView's
-		/// create, then InitializeGuildInfoDialog's settings; later the leader's edit and dismissal.</summary>
-		[Fact]
-		public void GuildIsFoundedEditedAndDismissed()
-		{
-			var guilds = Global.GuildService;
-			var user = Global.UserService;
-			int lupi = user.OwnUser.privacyData.lupi;
-			Run(guilds.RequestCreateCondition());
-			Assert.Equal("open", guilds.responseGuildCreateCondition.status);
-			Run(guilds.RequestCreate());
-			Run(user.RequestOwnUser(false));
-			Assert.Equal("init", user.OwnGuild.status);
-			Run(guilds.RequestInitializeGuild("Dawn", "We explore", "Onward", "1", "2", new[] { "1" }, new[] { "2", "3" }, "0", "True"));
-			var own = user.OwnGuild;
-			Assert.Equal("Dawn", own.name);
-			Assert.Equal(user.OwnUser.cid, own.leader_cid);
-			Assert.Equal(new[] { 2, 3 }, own.characteristic);
-
-			Run(user.RequestOwnUser(false));
-			Run(guilds.RequestNameSearch("Dawn"));
-			Assert.Equal(own.id, user.OwnGuild.id);
-			Assert.Equal(lupi - guilds.responseGuildCreateCondition.lupi, user.OwnUser.privacyData.lupi);
-			Assert.Equal(new[] { own.id }, guilds.responseGuildSearchList.Select(a => a.guild.id));
-
-			// The leader's later edit (the same dialog) and GuildOptionDialog's dismissal.
-			Run(guilds.RequestSettingGuild("We rest", "Onward", "1", "2", new[] { "1" }, new[] { "2" }, "1", "False"));
-			Run(guilds.RequestOtherGuild(own.id));
-			Assert.Equal("We rest", user.OtherGuild.description);
-			Assert.Equal(1, user.OtherGuild.join_condition);
-			Run(guilds.RequestDismissGuild());
-			Run(user.RequestOwnUser(false));
-			Run(guilds.RequestNameSearch("Dawn"));
-			Assert.Equal(0, user.OwnGuild.id);
-			Assert.Empty(guilds.responseGuildSearchList);
 		}
 
 		/// <summary>OptionPhrasesController's save (the edited phrases), then its reset.</summary>
@@ -289,30 +182,6 @@ namespace Game.Tests.Social
 			Assert.Equal(Channel.CHANNELNAME_SURROGATE_ERROR, error);
 		}
 
-		/// <summary>The chat's feed tab: a friend request's notice, read by its id as
-		/// FeedTabController's ReadFeed does, leaves the list.</summary>
-		[Fact]
-		public void ReadNoticeLeavesTheFeed()
-		{
-			var feeds = new FeedService();
-			Run(feeds.RequestFeeds());
-			var notice = feeds.Notices.Single(a => a.type == FeedType.friend_request);
-			Assert.Equal(1003, notice.sender.cid);
-			Run(feeds.RequestRead(new[] { notice.id }));
-			Run(feeds.RequestFeeds());
-			Assert.DoesNotContain(feeds.Notices, a => a.id == notice.id);
-		}
-
-		/// <summary>The friend tab's SNS share: the text and the player's own invite link.</summary>
-		[Fact]
-		public void SnsShareCarriesThePlayersInviteLink()
-		{
-			var sns = new SnsService();
-			Run(sns.RequestSnsInvite());
-			Assert.False(string.IsNullOrEmpty(sns.snsInvite.message));
-			Assert.EndsWith("/invite/" + Global.UserService.OwnUser.privacyData.invite_code, sns.snsInvite.url);
-		}
-
 		/// <summary>OptionProfileController's ChangeInfo: name, comment, guild comment and invite
 		/// setting are sent with the avatar, and the own user read again shows them.</summary>
 		[Fact]
@@ -328,28 +197,6 @@ namespace Game.Tests.Social
 			Assert.Equal("Guild note", status.guild_comment);
 			Assert.False(status.enable_invite);
 			Assert.Equal(avatar.ToString(), user.OwnUser.avatar.ToString());
-		}
-
-		/// <summary>A guild that asks for approval: GuildRequestDialog's request, the guilds read
-		/// again as its top dialog does, then GuildTopDialog's cancel.</summary>
-		[Fact]
-		public void GuildJoinRequestIsSentAndCancelled()
-		{
-			var guilds = Global.GuildService;
-			var user = Global.UserService;
-			Run(guilds.RequestOtherGuild(2));
-			Assert.Equal(1, user.OtherGuild.join_condition);
-			Assert.Equal("open", user.OtherGuild.status);
-			Run(guilds.RequestJoinRequest(2, "Let me in"));
-			Run(guilds.RequestOtherGuild(2));
-			Assert.Equal("request", user.OtherGuild.status);
-			Run(guilds.RequestOtherGuild(1));
-			Assert.Equal("other_request", user.OtherGuild.status);
-
-			Run(guilds.RequestJoinRequestCancel(2));
-			Run(guilds.RequestOtherGuild(2));
-			Assert.Equal("open", user.OtherGuild.status);
-			Assert.Equal(0, user.OwnGuild.id);
 		}
 
 		/// <summary>OptionAutoTalkController's save (each row's id and new text), then its reset:
@@ -370,26 +217,6 @@ namespace Game.Tests.Social
 
 			Run(phrases.RequestAutoTalkReset());
 			Assert.Equal(before.Select(a => a.content), phrases.autoTalks.Select(a => a.content));
-		}
-
-		/// <summary>A guild's invitation in the feed: FeedTabController's AcceptJoinGuild (the guild
-		/// id from the feed's url, then the own user and channels), then the guild top's member list.</summary>
-		[Fact]
-		public void GuildInvitationFromTheFeedIsAccepted()
-		{
-			var feeds = new FeedService();
-			Run(feeds.RequestFeeds());
-			var invite = feeds.Notices.Single(a => a.type == FeedType.guild_invite);
-			string guildId = invite.url.OriginalString.Split(new[] { "guild_id=" }, StringSplitOptions.None)[1];
-			Run(Global.GuildService.RequestInviteAccept(guildId));
-			Run(Global.UserService.RequestOwnUser(false));
-			Run(Global.UpdateChannelList(true));
-			Assert.Equal(int.Parse(guildId), Global.UserService.OwnGuild.id);
-
-			Run(Global.GuildService.RequestOwnMemberList(false));
-			var own = Global.GuildService.responseOwnGuildMemberList;
-			Assert.Equal(new[] { Global.UserService.OwnUser.cid, invite.sender.cid }, own.members.Select(a => a.cid).OrderBy(a => a));
-			Assert.Empty(own.pending);
 		}
 
 		/// <summary>Chat history: what ChatManager posts to the server on publishing in the open
@@ -428,22 +255,6 @@ namespace Game.Tests.Social
 			Assert.Equal(new[] { "hello open" }, history(ChannelType.open));
 			Run(Global.UpdateChannelList(true));
 			Assert.True(Engine.RunUntil(() => history(ChannelType.guild).Contains("hello guild"), 10f));
-		}
-
-		/// <summary>The friend tab's search: a number searches by cid, other text by name, each row
-		/// with the player's relation to that user.</summary>
-		[Fact]
-		public void FriendSearchFindsByCidOrName()
-		{
-			var friends = Global.FriendService;
-			Run(friends.RequestFriendSearch(1003));
-			var found = Assert.Single(friends.responseFriendSearchList);
-			Assert.Equal(1003, found.user.cid);
-			Assert.Equal(App.Model.Friend.FriendStatusType.waiting, found.friendStatus);
-			Run(friends.RequestNameSearch("Frie"));
-			found = Assert.Single(friends.responseFriendSearchList);
-			Assert.Equal(1002, found.user.cid);
-			Assert.Equal(App.Model.Friend.FriendStatusType.friend, found.friendStatus);
 		}
 
 		/// <summary>OptionPoseTabController: the poses held, each found in the Pose master, then

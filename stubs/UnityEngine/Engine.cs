@@ -129,7 +129,9 @@ namespace UnityEngine
 		/// <summary>Destroys every object and coroutine and clears time and registered state (between tests).</summary>
 		public static void Reset()
 		{
-			foreach (GameObject go in GameObject.live.ToArray()) if (!go.destroyed && go.transform.parent == null) go.DestroyNow();
+			// Again for what the teardown itself makes (a singleton asked for in an OnDisable), so none outlives the reset.
+			for (int pass = 0; pass < 3 && GameObject.live.Any(go => !go.destroyed && go.transform.parent == null); pass++)
+				foreach (GameObject go in GameObject.live.ToArray()) if (!go.destroyed && go.transform.parent == null) go.DestroyNow();
 			GameObject.live.Clear();
 			behaviours.Clear();
 			destroyQueue.Clear();

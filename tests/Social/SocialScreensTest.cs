@@ -66,7 +66,7 @@ namespace Game.Tests.Social
 				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000000  \"Friend\"");
 				TapGone("tap PendingTab/List/Grid/List00000000000/Accept", "PendingTab/List/Grid/List00000000000");
 				Tap("tap Tabs/Friends", "FriendsTab/List/Grid/List00000000001  \"Stranger\"");
-				TapGone("tap FriendsTab/List/Grid/List00000000000/Remove", "\"Friend\"");
+				TapGone("tap FriendsTab/List/Grid/List00000000000/Remove", "FriendsTab/List/Grid/List00000000001");
 
 				Tap("tap Tabs/Search", "tap FriendDialog(Clone)/Panel/SearchTab/SnsShare");
 				Tap("tap SearchTab/SnsShare", "tap FriendDialog(Clone)/Panel/SearchTab/Search");

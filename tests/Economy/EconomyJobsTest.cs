@@ -159,5 +159,33 @@ namespace Game.Tests.Economy
 				Assert.Equal(orb, User.orb);
 			}
 		}
+	
+		[Fact]
+		public void ShortApIsRestoredWithOrbsAndTheQuestStarts()
+		{
+			string now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+			using (MainScreen(data => { data["login"]["stamp"] = new Newtonsoft.Json.Linq.JArray(); data["offerwall"]["offerwall_list"] = new Newtonsoft.Json.Linq.JArray(); data["player"]["privacy"]["ap"] = 0; data["player"]["privacy"]["last_ap_date"] = now; }))
+			{
+				try
+				{
+					int orb = User.orb;
+					Tap("tap Footer/WorldMap", () => Shows("Battle/Go"));
+					Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go", () => Shows("HelperListDialog(Clone)/Panel/Quest"));
+					Tap("tap HelperListDialog(Clone)/Panel/Quest", () => Open(SceneManager.Prefabs.BuyOrbConfirmDialog));
+					int cost = int.Parse(Label("BuyOrbConfirmDialog(Clone)/Panel/Resolve"));
+					Assert.True(cost > 0);
+					Tap("tap BuyOrbConfirmDialog(Clone)/Panel/Resolve", () => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestProcessController);
+					Assert.Equal(orb - cost, User.orb);
+				}
+				finally
+				{
+					// The quest's room and the local battle server go with the test.
+					BattleClient.Logic.Room.Instance.Dispose();
+					var local = UnityEngine.Object.FindObjectOfType<BattleClient.Logic.LocalBattleServer>();
+					if (local != null) UnityEngine.Object.Destroy(local.gameObject);
+					Engine.RunUntil(() => false, 1f);
+				}
+			}
+		}
 	}
 }

@@ -67,7 +67,7 @@ namespace Game.Tests.Build
 		}
 
 		[Fact]
-		public void EquipTwoDraggedPiecesAndSave()
+		public void EquipTwoDraggedPiecesSaveAndKeepThemAsANamedSet()
 		{
 			using (Start())
 			{
@@ -83,6 +83,17 @@ namespace Game.Tests.Build
 				var equipment = Stored().CurrentJob.equipment;
 				Assert.Equal(2, equipment.mainweapon.artifactId);
 				Assert.Equal(3, equipment.subweapon.artifactId);
+
+				// The equipment kept as a named set.
+				const string Set = "EquipmentSet(Clone)/Panel/";
+				var sets = new ArtifactService();
+				Tap("tap " + Dialog + "Set", "ComboBox/Title  \"Set 1\"");
+				Tap("type " + Set + "Name = Main gear", "Name = Main gear");
+				Tap("tap " + Set + "Save", "\"EquipmentSetDone\"");
+				Run(sets.RequestSetList());
+				Assert.Equal("Main gear", sets.artifactsets[0].name);
+				Assert.Equal(2, sets.artifactsets[0].equips.mainweapon.artifactId);
+				Assert.Equal(3, sets.artifactsets[0].equips.subweapon.artifactId);
 			}
 		}
 

@@ -1,8 +1,10 @@
-// The player's console: `[SCENE] [--run DIR] [--server HOST:PORT]`. Loads "Top", or the debug scene of the behaviour
-// SCENE names (e.g. CalcOrbTest), keeps PlayerPrefs in DIR (host/run), points the client at the server given, runs
-// frames at 30 a second and passes each typed line on as a tap.
+// The player's console: `[SCENE] [--run DIR] [--server HOST:PORT] [--location LAT,LON]`. Loads "Top", or the debug
+// scene of the behaviour SCENE names (e.g. CalcOrbTest), keeps PlayerPrefs in DIR (host/run), points the client at the
+// server given, turns the device's location service on at LAT,LON, runs frames at 30 a second and passes each typed line
+// on as a tap.
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using UnityEngine;
@@ -18,6 +20,12 @@ namespace Host
 			for (int i = 0; i < args.Length; i++)
 				if (args[i] == "--run" && i + 1 < args.Length) run = Path.GetFullPath(args[++i]);
 				else if (args[i] == "--server" && i + 1 < args.Length) server = args[++i];
+				else if (args[i] == "--location" && i + 1 < args.Length)
+				{
+					string[] at = args[++i].Split(',');
+					Input.location.isEnabledByUser = true;
+					Input.location.lastData = new LocationInfo { latitude = float.Parse(at[0], CultureInfo.InvariantCulture), longitude = float.Parse(at[1], CultureInfo.InvariantCulture) };
+				}
 				else if (i == 0) scene = args[i];
 			Player.Start(Path.Combine(root, "src", "Assets"), run, scene);
 			if (server != null) Sy.SyPlayerPrefs.SetString("DomainApp", server);

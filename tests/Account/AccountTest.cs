@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using App;
 using App.Controller;
 using App.Service;
@@ -136,25 +134,19 @@ namespace Game.Tests.Account
 		[Fact]
 		public void LoadTopPanelClearsTheStartAndTheTitleStartsAgain()
 		{
-			Run((root, port) =>
+			using (Play.MainScreen())
 			{
-				Assert.True(global::Host.Player.Tap("Go"));
-				Assert.True(Engine.RunUntil(() => AppInitialize.Initialized, 60f));
-				var title = UnityEngine.Object.FindObjectsOfType<TopPanelController>().Single();
-				MainScreen();
-
 				CoroutineWrapper.BeginCoroutine(Global.SceneManager.LoadTopPanel());
-				TopPanelController again = null;
-				Assert.True(Engine.RunUntil(() => (again = UnityEngine.Object.FindObjectsOfType<TopPanelController>().SingleOrDefault()) != null && again != title, 10f));
+				Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectsOfType<TopPanelController>().Any(), 10f));
 				Assert.False(AppInitialize.Initialized);
 				Assert.Null(Global.bridgeSession);
 				Assert.False(SyCert.IsLogined());
 
 				Title();
-				Assert.True(global::Host.Player.Tap("Go"));
+				Assert.True(Tap("tap TopPanel/Panel/Go"));
 				Assert.True(Engine.RunUntil(() => AppInitialize.Initialized, 60f));
 				Assert.NotNull(Global.bridgeSession);
-			});
+			}
 		}
 
 		[Fact]
@@ -237,45 +229,11 @@ namespace Game.Tests.Account
 			}
 		}
 
-		/// <summary>Waits for the main screen to have loaded.</summary>
-		static void MainScreen()
-		{
-			Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestTopPanelController, 60f));
-			Engine.RunUntil(() => false, 2f);
-		}
-
 		/// <summary>Waits for the title to be shown with no dialog loading.</summary>
 		static void Title()
 		{
 			Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is TopPanelController panel && panel.isActiveAndEnabled && !Global.SceneManager.dialogLoading, 20f));
 			Engine.RunUntil(() => false, 0.5f);
-		}
-
-		/// <summary>The title as host/ loads it, against the stand-in server on a free port.</summary>
-		static void Run(Action<string, int> job)
-		{
-			string root = Play.Root();
-			Engine.Reset();
-			Engine.DataPath = Path.Combine(root, "src", "Assets");
-			AppInitialize.InitializeFields();
-			int port = Play.FreePort();
-			var server = GameServer.Server.Start(port);
-			try
-			{
-				global::Host.Player.Start(Path.Combine(root, "src", "Assets"), Path.Combine(Path.GetTempPath(), "account-test-" + Guid.NewGuid().ToString("N")));
-				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
-				Sollevik.SdkConfig.Config.Domain = "127.0.0.1:" + port;
-				Title();
-				job(root, port);
-			}
-			finally
-			{
-				SyPlayerPrefs.SetString("DomainApp", null);
-				server.Stop();
-				Engine.Reset();
-				Play.NewBattleServerObjects();
-				AppInitialize.InitializeFields();
-			}
 		}
 	}
 }

@@ -186,7 +186,8 @@ namespace Game.Tests.Quest
 				int ap = Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow);
 				Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go");
 				Until(() => Global.SceneManager.DialogIsActive(SceneManager.Prefabs.HelperListDialog) && Shows("Wanderer"));
-				var helpers = data["others"].Select(o => (int)o["status"]["cid"]).ToArray();
+				// The helper rows are the other users in the server's order; the stage has three slots.
+				var helpers = data["others"].Select(o => (int)o["status"]["cid"]).Take(3).ToArray();
 				for (int i = 0; i < helpers.Length; i++)
 				{
 					Tap("tap HelperListDialog(Clone)/Panel/Helpers/Grid/List0000000000" + i + "/Select");

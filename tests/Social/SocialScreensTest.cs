@@ -81,6 +81,18 @@ namespace Game.Tests.Social
 		}
 
 		[Fact]
+		public void AFriendsInfoOffersChatAndTheGroupChatInvite()
+		{
+			using (Play.MainScreen())
+			{
+				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
+				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000000  \"Friend\"");
+				Tap("tap FriendsTab/List/Grid/List00000000000", "PlayerInfoDialog(Clone)/Panel/Friend  \"ButtonLabelTextFriendChat\"");
+				Tap("tap PlayerInfoDialog(Clone)/Panel/InviteGroup", "SelectGroupChatDialog(Clone)/Panel/Alert  \"NoGroupChat\"");
+			}
+		}
+
+		[Fact]
 		public void HelperIsThankedFootprintsAndTheInviteCampaignAreShown()
 		{
 			// The day's first start shows who took the player along as helper.

@@ -90,37 +90,5 @@ namespace Game.Tests.Build
 			}
 		}
 
-		[Fact]
-		public void LearnAddsTheSkillAndResetTakesTheLearnedOnesBack()
-		{
-			using (var session = new Session())
-			{
-				var skills = new SkillService();
-				session.Run(skills.RequestSkillList(true));
-				int jobId = Own.job_id;
-				int points = Own.CurrentJob.skill_point;
-				// SkillLearnDialog offers the job's tree nodes; SkillLearnConfirmDialog.OnClickLearnButton learns one.
-				var tree = SkillTreeCacher.Instance().First(t => t.job_id == jobId && !skills.activeSkills.Any(a => a.id == t.skill_id));
-				var skill = SkillCacher.Instance().FindMasterFromID(tree.skill_id);
-				session.Run(skills.RequestLearn(new Dictionary<string, string> { { "skill_id", skill.id.ToString() }, { "job_id", jobId.ToString() } }));
-				session.Run(Global.UserService.RequestOwnUser(true));
-				var learned = new SkillService();
-				session.Run(learned.RequestSkillList(false));
-				Assert.Contains(learned.activeSkills, s => s.id == skill.id);
-				Assert.Equal(points - tree.point, Own.CurrentJob.skill_point);
-
-				// SkillResetConfirmDialog: the held reset item, then RequestResetSkill(item.id, jobId).
-				var items = new ItemService();
-				session.Run(items.RequestItemList());
-				var item = Array.Find(items.items, a => a.Master.type == App.Model.Master.Item.Type.sp_reset);
-				session.Run(skills.RequestResetSkill(item.id, jobId));
-				session.Run(Global.UserService.RequestOwnUser(true));
-				session.Run(learned.RequestSkillList(false));
-				Assert.DoesNotContain(learned.activeSkills, s => s.id == skill.id);
-				Assert.Equal(points, Own.CurrentJob.skill_point);
-				Assert.Equal(item.quantity - 1, session.Stored().status.items.First(i => i.id == item.id).quantity);
-			}
-		}
-
 	}
 }

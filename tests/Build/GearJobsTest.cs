@@ -255,5 +255,38 @@ namespace Game.Tests.Build
 				Assert.Equal(2, Own.CurrentJob.job_id);
 			}
 		}
+
+		[Fact]
+		public void LearnASkillAndResetTheTree()
+		{
+			using (Start())
+			{
+				const string Learn = "SkillLearnDialog(Clone)/Panel/";
+				var tree = BattleServer.Shared.Logic.ArrayMasterCacher<BattleServer.Shared.Logic.SkillTreeCacher, App.Model.Master.SkillTree>.Instance().Find(2, Own.job_id);
+				int points = Own.CurrentJob.skill_point;
+				int tickets = Own.status.items.First(i => i.id == 4001).quantity;
+				var skills = new SkillService();
+				Tap("tap QuestTopPanel(Clone)/Footer/Status", "StatusSummaryDialog(Clone)/Panel/View/Own/Skill");
+				Tap("tap StatusSummaryDialog(Clone)/Panel/View/Own/Skill", Learn + "Tree/Skills/2  \"SP " + tree.point + "\"");
+
+				// Node 2 of the job's tree: its confirm, then learn for its skill points.
+				Tap("tap " + Learn + "Tree/Skills/2", "tap Confirm/Learn");
+				Tap("tap Confirm/Learn", Learn + "Reset");
+				Until(() => Own.CurrentJob.skill_point == points - tree.point);
+				Run(skills.RequestSkillList(false));
+				Assert.Contains(skills.activeSkills.Concat(skills.passiveSkills), a => a.id == tree.skill_id);
+
+				var learnDialog = UnityEngine.Object.FindObjectOfType<App.Controller.SkillLearnDialog>();
+				Until(() => learnDialog.transform.Find("Panel/Reset").GetComponent<App.View.Common.Button.ButtonBase>().buttonEnabled);
+
+				// Reset with the held ticket: the skill goes, the points come back, one ticket is used.
+				Tap("tap " + Learn + "Reset", "SkillResetConfirmDialog(Clone)/Panel/Reset");
+				Tap("tap SkillResetConfirmDialog(Clone)/Panel/Reset", "dialog SkillLearnDialog");
+				Until(() => Own.CurrentJob.skill_point == points);
+				Run(skills.RequestSkillList(false));
+				Assert.DoesNotContain(skills.activeSkills.Concat(skills.passiveSkills), a => a.id == tree.skill_id);
+				Assert.Equal(tickets - 1, Stored().status.items.First(i => i.id == 4001).quantity);
+			}
+		}
 	}
 }

@@ -187,5 +187,15 @@ namespace Game.Tests.Economy
 				}
 			}
 		}
+	
+		[Fact]
+		public void TheGachaScreenLoadsWithItsLotButtons()
+		{
+			using (Quiet())
+			{
+				Tap("tap Header/SideMenu/Table/Gacha", () => Global.SceneManager.GetCurrentPanel() is App.Controller.Gacha.GachaTopPanelController top && top.InLoadingProgress);
+				Assert.True(Shows("tap GachaTopPanel(Clone)/Stage/GachaTop/Panel/Lots/Medal/Lot"));
+			}
+		}
 	}
 }

@@ -88,6 +88,10 @@ namespace GameServer
 		readonly object gate = new object();
 		JObject data;
 		string dataFile;
+		/// <summary>The stored state of each machine's player (by its sign-in id), and of each session; the data file's player is the first's.</summary>
+		readonly Dictionary<string, JObject> machines = new Dictionary<string, JObject>();
+		readonly Dictionary<string, JObject> bySession = new Dictionary<string, JObject>();
+		JObject first;
 
 		public int Port { get; private set; }
 
@@ -100,7 +104,7 @@ namespace GameServer
 			var server = new Server();
 			server.Port = port;
 			server.dataFile = dataFile ?? Path.Combine(AppContext.BaseDirectory, DataFileName);
-			server.data = Load(server.dataFile);
+			server.data = server.first = Load(server.dataFile);
 			server.AddRoutes();
 			server.listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			server.listener.Start();
@@ -187,6 +191,7 @@ namespace GameServer
 				{
 					lock (gate)
 					{
+						data = DataOf(context.Request.Headers["Authorization"]);
 						body = handler(request) ?? new JObject();
 						Progress(body, context.Request.Headers["Progress-Ids"]);
 					}
@@ -278,6 +283,45 @@ namespace GameServer
 		}
 
 		// ---- the stored state ----
+
+		static readonly Regex OAuthToken = new Regex("oauth_token=\"?token-(\\w+)");
+
+		/// <summary>The state of the player whose session signs the request (its OAuth token), else the first player's.</summary>
+		JObject DataOf(string authorization)
+		{
+			var token = OAuthToken.Match(authorization ?? string.Empty);
+			JObject kept;
+			return token.Success && bySession.TryGetValue(token.Groups[1].Value, out kept) ? kept : first;
+		}
+
+		/// <summary>
+		/// The state of the machine's player: the first machine to sign in plays the data file's player, each other one a
+		/// player of its own, made from the data file with the next uid and cid; each sees the others among the other users.
+		/// </summary>
+		JObject Machine(string id)
+		{
+			JObject kept = null;
+			if (id == null || machines.TryGetValue(id, out kept)) return kept ?? first;
+			if (machines.Count == 0) return machines[id] = first;
+			kept = Load(dataFile);
+			var status = (JObject)kept["player"]["status"];
+			status["uid"] = (int)status["uid"] + machines.Count;
+			status["cid"] = (int)status["cid"] + 1000 * machines.Count;
+			status["nickname"] = (string)status["nickname"] + " " + (machines.Count + 1);
+			foreach (var other in machines.Values.Distinct())
+			{
+				((JArray)other["others"]).Add(AsOther(kept));
+				((JArray)kept["others"]).Add(AsOther(other));
+			}
+			return machines[id] = kept;
+		}
+
+		static JObject AsOther(JObject state)
+		{
+			var other = (JObject)state["others"][0].DeepClone();
+			foreach (var key in new[] { "status", "privacy", "arrival_counts" }) other[key] = state["player"][key];
+			return other;
+		}
 
 		JObject Player { get { return (JObject)data["player"]; } }
 		JObject Status { get { return (JObject)Player["status"]; } }

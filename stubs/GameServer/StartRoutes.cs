@@ -18,6 +18,7 @@ namespace GameServer
 			{
 				var session = Guid.NewGuid().ToString("N");
 				sessions.Add(session);
+				bySession[session] = Machine(request["bridge_session_id"]);
 				return new JObject { ["api_session_id"] = session, ["oauth_token"] = "token-" + session, ["oauth_token_secret"] = "secret-" + session };
 			});
 			Route("/user/get", request =>

@@ -33,6 +33,32 @@ namespace Game.Tests.Social
 			Assert.True(Engine.RunUntil(() => !Screen().Contains(gone), 20f), "after " + line + " still " + gone + " in\n" + Screen());
 		}
 
+		/// <summary>Go, closing the start's dialogs (all but the one named keep) until the screen shows the text.</summary>
+		static void Go(string shows, string keep)
+		{
+			Engine.RunUntil(() => false, 0.2f);
+			Assert.True(global::Host.Player.Tap("Go"));
+			Assert.True(Engine.RunUntil(() =>
+			{
+				string screen = Screen();
+				if (screen.Contains(shows)) return true;
+				string close = Array.Find(screen.Split('\n'), l => l.Trim().StartsWith("tap ") && l.Trim().EndsWith("/Close") && !l.Contains(keep));
+				if (close != null && !Global.SceneManager.dialogLoading) global::Host.Player.Tap(close.Trim());
+				return false;
+			}, 60f), "no " + shows + " in\n" + Screen());
+		}
+
+		/// <summary>A returning player's start (the data downloaded before) joins the chat after the main screen's ticker is up, and the ticker says so.</summary>
+		[Fact]
+		public void TheTickerTellsOfTheChatJoinedAtAReturningPlayersStart()
+		{
+			using (new Play.Game())
+			{
+				PreviewLabs.PlayerPrefs.SetBool(AppInitialize.InitialDownloadString, true);
+				Go("View/Label  \"TickerMessageInitialized\"", "Ticker");
+			}
+		}
+
 		[Fact]
 		public void ChatSwitchesChannelByIdAndTheFeedNoticeIsAccepted()
 		{
@@ -98,17 +124,7 @@ namespace Game.Tests.Social
 			// The day's first start shows who took the player along as helper.
 			using (new Play.Game())
 			{
-				Engine.RunUntil(() => false, 0.2f);
-				Assert.True(global::Host.Player.Tap("Go"));
-				// The day's bonus dialogs come first; each is closed.
-				Assert.True(Engine.RunUntil(() =>
-				{
-					string screen = Screen();
-					if (screen.Contains("HelperReportDialog(Clone)/Panel/List/Grid/List00000000000  \"Stranger\"")) return true;
-					string close = Array.Find(screen.Split('\n'), l => l.Trim().StartsWith("tap ") && l.Trim().EndsWith("/Close") && !l.Contains("HelperReport"));
-					if (close != null && !Global.SceneManager.dialogLoading) global::Host.Player.Tap(close.Trim());
-					return false;
-				}, 60f));
+				Go("HelperReportDialog(Clone)/Panel/List/Grid/List00000000000  \"Stranger\"", "HelperReport");
 				TapGone("tap HelperReportDialog(Clone)/Panel/Thanks", "HelperReportDialog");
 
 				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");

@@ -267,6 +267,7 @@ namespace GameServer
 			AddChatSdkRoutes();
 			AddServiceRoutes();
 			AddDebugRoutes();
+			AddRelayRoutes();
 		}
 
 		void Route(string path, Func<Request, JToken> handler)

@@ -134,7 +134,9 @@ namespace GameServer
 						members.Add(Profile(other));
 					}
 				}
-				return new JObject { ["completed"] = "done", ["room_id"] = request["room_id"] ?? Guid.NewGuid().ToString(), ["mode"] = "opened", ["room_count"] = 1, ["members"] = members };
+				// Players matching by GPS meet in the open GPS room while someone is in it on the relay.
+				if (request["room_id"] == null && (gpsRoom == null || !relayRooms.ContainsKey(gpsRoom))) gpsRoom = Guid.NewGuid().ToString();
+				return new JObject { ["completed"] = "done", ["room_id"] = request["room_id"] ?? gpsRoom, ["mode"] = "opened", ["room_count"] = 1, ["members"] = members };
 			};
 			Route("/quest/gpsmatch", gps);
 			Route("/quest/gpsreopen", gps);

@@ -1,6 +1,7 @@
 // Stand-in for Photon PUN's PhotonNetwork and its connection state (PeerState, DisconnectCause,
 // ServerSettings, NetworkingPeer). Photon's cloud can't be had, so PUN works on this machine alone:
-// connecting reaches a master server of this process, a room joined or created is this player's own,
+// connecting reaches a master server of this process, a room joined or created is this player's own
+// (or, when PhotonServerSettings names a server, the relay's room of that name: Relay.cs),
 // and the callbacks reach every MonoBehaviour in PUN's order, dispatched on later frames by the
 // "PhotonMono" object, as PUN's handler does. It uses PhotonLogLevel from src/0_OnEventParams.cs.
 using System;
@@ -142,6 +143,10 @@ public static class PhotonNetwork
 		Enqueue(() => {
 			PhotonNetwork.roomName = roomName;
 			player.ID = 1;
+			if (PhotonRelay.Server != null)
+			{
+				PhotonRelay.Join(roomName, player.customProperties, roomOptions.customRoomProperties);
+			}
 			connectionStateDetailed = PeerState.Joined;
 			SendMonoMessage("OnCreatedRoom");
 			SendMonoMessage("OnJoinedRoom");
@@ -158,6 +163,11 @@ public static class PhotonNetwork
 			return;
 		}
 		if (target == PhotonTargets.Others) return;
+		if (PhotonRelay.Server != null)
+		{
+			PhotonRelay.Rpc((byte[])parameters[0], false, null);
+			return;
+		}
 		if (target == PhotonTargets.AllViaServer)
 			Enqueue(() => ExecuteRpc(view, methodName, parameters));
 		else
@@ -179,6 +189,18 @@ public static class PhotonNetwork
 		}
 		if (!found)
 			Debug.LogError("PhotonView with ID " + view.viewID + " has no method \"" + methodName + "\" marked with the [PunRPC] property that takes these arguments.");
+	}
+
+	/// <summary>What the relay's room sent this player: the RPC on the room's view (PUN's view 1).</summary>
+	internal static void Received(byte[] bytes)
+	{
+		foreach (PhotonView view in UnityEngine.Object.FindObjectsOfType(typeof(PhotonView)))
+			if (view.viewID == 1) ExecuteRpc(view, "OnReceive", new object[] { bytes });
+	}
+
+	internal static void PlayerConnected(PhotonPlayer other)
+	{
+		SendMonoMessage("OnPhotonPlayerConnected", other);
 	}
 
 	static bool Fits(MethodInfo method, object[] parameters)
@@ -204,6 +226,7 @@ public static class PhotonNetwork
 	static void Disconnected()
 	{
 		bool wasInRoom = roomName != null;
+		if (wasInRoom && PhotonRelay.Server != null) PhotonRelay.Leave();
 		roomName = null;
 		player.ID = -1;
 		connectionStateDetailed = PeerState.Disconnected;
@@ -211,7 +234,7 @@ public static class PhotonNetwork
 		SendMonoMessage("OnDisconnectedFromPhoton");
 	}
 
-	static void Enqueue(Action action)
+	internal static void Enqueue(Action action)
 	{
 		if (handler == null)
 		{
@@ -219,13 +242,20 @@ public static class PhotonNetwork
 			handler.AddComponent<PhotonHandler>();
 			UnityEngine.Object.DontDestroyOnLoad(handler);
 		}
-		incoming.Enqueue(action);
+		lock (incoming) incoming.Enqueue(action);
 	}
 
 	/// <summary>Runs what arrived before this frame; what it causes arrives on a later frame.</summary>
 	internal static void DispatchIncoming()
 	{
-		for (int n = incoming.Count; n > 0; n--) incoming.Dequeue()();
+		int n;
+		lock (incoming) n = incoming.Count;
+		for (; n > 0; n--)
+		{
+			Action action;
+			lock (incoming) action = incoming.Dequeue();
+			action();
+		}
 	}
 
 	/// <summary>Calls the named callback on every active MonoBehaviour that has it.</summary>
@@ -245,5 +275,6 @@ public class PhotonHandler : MonoBehaviour
 	void Update()
 	{
 		PhotonNetwork.DispatchIncoming();
+		PhotonRelay.Update(Time.deltaTime);
 	}
 }

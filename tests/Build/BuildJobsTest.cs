@@ -8,6 +8,8 @@ using System.Net.Sockets;
 using App;
 using App.Model.Artifact;
 using App.Service;
+using App.Model;
+using App.Model.Master;
 using App.Util;
 using BattleServer.Shared.Logic;
 using Sy;
@@ -90,5 +92,54 @@ namespace Game.Tests.Build
 			}
 		}
 
+		static App.Model.Artifact.Artifact Listed(Session session, int id)
+		{
+			var list = new ArtifactService();
+			session.Run(list.RequestList(false));
+			return list.artifacts.FirstOrDefault(a => a.artifactId == id);
+		}
+
+		[Fact]
+		public void DyeTakesTheColorantsAndPutsTheirColorInTheSlot()
+		{
+			using (var session = new BuildJobsTest.Session())
+			{
+				session.Run(Global.ArtifactService.RequestList());
+				var artifact = Global.ArtifactService.artifacts.First(a => a.artifactId == Own.CurrentJob.equipment.mainweapon.artifactId);
+				var items = new ItemService();
+				session.Run(items.RequestItemList());
+				var dye = items.items.First(i => i.Master.type == App.Model.Master.Item.Type.colorant);
+				// StainDialogController.OnClickItemView: the dye for slot 0, its quantity from the
+				// colorants master; ConfirmColorChangeDialogController sends one entry per artifact.
+				var param = new StainService.ColorParam { id = dye.id, idx = 0 };
+				param.qty = MasterCacher<ArtifactColorantsCacher, ArtifactColorants>.Instance().FirstOrDefault(c => c.position == artifact.Master.position.ToString() && c.rarity == artifact.Master.rarity).num;
+				var list = new List<StainService.DyingParam> { new StainService.DyingParam { aid = artifact.artifactId.ToString(), color = new[] { param } } };
+				session.Run(Global.StainService.RequestArtifactdying(list, false));
+
+				Assert.Equal(dye.quantity - param.qty, Global.StainService.responseItemList.items.First(i => i.id == dye.id).quantity);
+				Assert.Equal(dye.Master.color_code, Listed(session, artifact.artifactId).color[0]);
+				session.Run(Global.UserService.RequestOwnUser(true));
+				Assert.Equal(dye.Master.color_code, Own.CurrentJob.equipment.mainweapon.color[0]);
+			}
+		}
+
+		[Fact]
+		public void SalonChangesTheAvatarForTheSalonItemsOrbPrice()
+		{
+			using (var session = new BuildJobsTest.Session())
+			{
+				// SalonDialogController.ConfirmRoutine(false): the master salon item's id, quantity 0.
+				var salon = MasterCacher<ItemCacher, App.Model.Master.Item>.Instance().FindFromType(App.Model.Master.Item.Type.salon).ToArray()[0];
+				var avatar = new App.Model.Avatar { gender = Own.avatar.gender, skin_color = Own.avatar.skin_color, mouth = Own.avatar.mouth, eye = Own.avatar.eye, eye_color = Own.avatar.eye_color, hair = Own.avatar.hair + 1, hair_color = Own.avatar.hair_color, voice = Own.avatar.voice };
+				int orb = Own.orb;
+				session.Run(Global.SalonService.RequestChangeAvatar(salon.id.ToString(), 0, new SalonService.AvatarInfo(avatar), false, false));
+				session.Run(Global.UserService.RequestOrbBalance());
+				session.Run(Global.UserService.RequestOwnUser(false));
+
+				Assert.Equal(avatar.hair, Own.avatar.hair);
+				Assert.Equal(avatar.hair, session.Stored().avatar.hair);
+				Assert.Equal(orb - salon.price, Own.orb);
+			}
+		}
 	}
 }

@@ -32,6 +32,17 @@ namespace Game.Tests.Economy
 			return game;
 		}
 
+		/// <summary>Login, then the day's bonuses closed until the offerwall shows its first entry.</summary>
+		static Play.Game Offerwall()
+		{
+			var game = Login();
+			Tap("tap LoginBonusResultDialog(Clone)/Close", () => !Open(SceneManager.Prefabs.LoginBonusResultDialog));
+			Tap("tap LoginBonusDialog(Clone)/Close", () => Open(SceneManager.Prefabs.LoginBonusResultDialog));
+			Tap("tap LoginBonusResultDialog(Clone)/Close", () => !Open(SceneManager.Prefabs.LoginBonusResultDialog));
+			Tap("tap VIPBonusDialog(Clone)/Close", () => Shows("\"premium1\""));
+			return game;
+		}
+
 		/// <summary>The main screen after Go, on a day with no bonus card or offerwall to show.</summary>
 		static Play.Game Quiet()
 		{
@@ -108,16 +119,13 @@ namespace Game.Tests.Economy
 		[Fact]
 		public void AnOfferwallItemIsBoughtAndPaidOnce()
 		{
-			using (Login())
+			using (Offerwall())
 			{
-				Tap("tap LoginBonusResultDialog(Clone)/Close", () => !Open(SceneManager.Prefabs.LoginBonusResultDialog));
-				Tap("tap LoginBonusDialog(Clone)/Close", () => Open(SceneManager.Prefabs.LoginBonusResultDialog));
-				Tap("tap LoginBonusResultDialog(Clone)/Close", () => !Open(SceneManager.Prefabs.LoginBonusResultDialog));
-				Tap("tap VIPBonusDialog(Clone)/Close", () => Shows("\"premium1\""));
 				int orb = User.orb;
 				Tap("tap OfferwallDialog(Clone)/Panel/Contents/PremiumBuyDialog/Buy", () => Open(SceneManager.Prefabs.OfferwallBuyConfirmDialog));
 				Tap("tap OfferwallBuyConfirmDialog(Clone)/Panel/Ok", () => Open(SceneManager.Prefabs.ShopMiniAlertDialog));
 				Tap("tap ShopMiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.ShopMiniAlertDialog));
+				Tap("tap OfferwallDialog(Clone)/Panel/Close", () => Shows("\"Mileage\""));
 				Tap("tap OfferwallDialog(Clone)/Panel/Close", () => !Open(SceneManager.Prefabs.OfferwallDialog));
 				// A second buy would show a second success alert and take five orbs more.
 				Engine.RunUntil(() => Open(SceneManager.Prefabs.ShopMiniAlertDialog), 1f);
@@ -126,6 +134,23 @@ namespace Game.Tests.Economy
 			}
 		}
 	
+		[Fact]
+		public void MileageIsExchangedForAnArtifactFromTheOfferwall()
+		{
+			using (Offerwall())
+			{
+				Tap("tap OfferwallDialog(Clone)/Panel/Close", () => Shows("\"Mileage\""));
+				int mileage = User.privacyData.gacha_mileage;
+				Tap("tap OfferwallDialog(Clone)/Panel/Contents/Label", () => Open(SceneManager.Prefabs.MileageShopDialog) && Shows("List00000000000/Detail"));
+				Tap("tap MileageShopDialog(Clone)/Panel/List/Grid/List00000000000/Detail", () => Shows("ExchangeDialog/Exchange") && !Global.SceneManager.dialogLoading);
+				Tap("tap MileageShopDialog(Clone)/ExchangeDialog/Exchange", () => Open(SceneManager.Prefabs.ShopMiniAlertDialog));
+				Assert.Equal(mileage - 10, User.privacyData.gacha_mileage);
+				Run(Global.ArtifactService.RequestList(true));
+				Assert.Equal(1002, Global.ArtifactService.artifacts[Global.ArtifactService.artifacts.Length - 1].artifactMasterId);
+				Assert.Equal(Label("MileageShopDialog(Clone)/Panel/Coin"), User.privacyData.gacha_mileage.ToString());
+			}
+		}
+
 		[Fact]
 		public void AShopItemIsBoughtWithOrbsAndOneAboveTheOrbsHeldIsRefused()
 		{

@@ -69,22 +69,5 @@ namespace Game.Tests.Economy
 			Run(Global.GachaService.RequestList(0));
 			Assert.Equal(Own().orb, Array.Find(Global.GachaService.gachas[0].payInfos, p => p.type == Gacha.PayType.orb).stockAmount);
 		}
-
-		[Fact]
-		public void AMileageExchangeSpendsThePointsAndGrantsTheArtifact()
-		{
-			// MileageShopDialogController loads the series; MileageExchangeDialogController exchanges and reloads.
-			Run(Global.GachaService.RequestExchangeList());
-			var series = Global.GachaService.responseExchangeSeries[0];
-			var offer = series.artifacts[0];
-			int mileage = Own().privacyData.gacha_mileage;
-			Run(Global.GachaService.RequestExchange(series.id, offer.id));
-			Run(Global.GachaService.RequestExchangeList());
-
-			Assert.Equal(offer.id, Global.GachaService.results.Single().id);
-			Assert.Equal(mileage - offer.point, Own().privacyData.gacha_mileage);
-			Run(Global.ArtifactService.RequestList(true));
-			Assert.Equal(offer.id, Global.ArtifactService.artifacts.Last().artifactMasterId);
-		}
 	}
 }

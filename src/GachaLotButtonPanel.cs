@@ -19,8 +19,10 @@ public class GachaLotButtonPanel : MonoBehaviour {
 	public Text nextTime;
 	public Button lotButton;
 	public GachaDescriptionView description;
+	public PayInfo payInfo { get; private set; }
 
 	public void InitializeContent(PayInfo info) {
+		payInfo = info;
 		// Direct pay shows the price; other pay types show the needed amount instead.
 		int payAmount = info.type == PayType.direct ? info.price : info.needAmount;
 		int mileageAmount = info.mileage;

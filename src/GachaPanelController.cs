@@ -46,6 +46,20 @@ public class GachaPanelController : MonoBehaviour
     }
 
     /// <summary>
+    /// A lot button's tap: the pay option its panel shows goes to the top panel, as its pay buttons send theirs.
+    /// </summary>
+    public void OnClickLot(GachaLotButtonPanel lot)
+    {
+        var panel = TopPanel;
+        if (lot.payInfo.type == Gacha.PayType.direct)
+        {
+            OnClickDirectGachaButton();
+            return;
+        }
+        CoroutineWrapper.BeginCoroutine(lot.payInfo.type == Gacha.PayType.orb ? panel.OnClickOrbButton(lot.payInfo) : panel.OnClickOtherButton(lot.payInfo), panel);
+    }
+
+    /// <summary>
     /// Asks before a draw paid with orbs or tickets; OK starts the draw on the top panel.
     /// </summary>
     public void ShowOrbGachaConfirmDialog(string title, PayInfo payInfo)

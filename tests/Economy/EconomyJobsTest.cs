@@ -214,12 +214,22 @@ namespace Game.Tests.Economy
 		}
 	
 		[Fact]
-		public void TheGachaScreenLoadsWithItsLotButtons()
+		public void AnOrbLotIsDrawn()
 		{
 			using (Quiet())
 			{
+				int orb = User.orb, mileage = User.privacyData.gacha_mileage;
+				Run(Global.ArtifactService.RequestList(true));
+				int held = Global.ArtifactService.artifacts.Length;
 				Tap("tap Header/SideMenu/Table/Gacha", () => Global.SceneManager.GetCurrentPanel() is App.Controller.Gacha.GachaTopPanelController top && top.InLoadingProgress);
-				Assert.True(Shows("tap GachaTopPanel(Clone)/Stage/GachaTop/Panel/Lots/Medal/Lot"));
+				Tap("tap GachaTopPanel(Clone)/Stage/GachaTop/Panel/Lots/Single/Lot", () => Open(SceneManager.Prefabs.OrbGachaConfirmDialog));
+				Assert.Equal(orb.ToString(), Label("OrbGachaConfirmDialog(Clone)/Panel/Orb"));
+				Tap("tap OrbGachaConfirmDialog(Clone)/Panel/Ok", () => Shows("tap GachaTopPanel(Clone)/Stage/Gacha/Skip"));
+				Assert.Equal(orb - 5, User.orb);
+				Assert.Equal(mileage + 1, User.privacyData.gacha_mileage);
+				Run(Global.ArtifactService.RequestList(true));
+				Assert.Equal(held + 1, Global.ArtifactService.artifacts.Length);
+				Assert.Equal(Global.GachaService.results[0].id, Global.ArtifactService.artifacts[held].artifactMasterId);
 			}
 		}
 	}

@@ -1,4 +1,5 @@
 using App;
+using BattleClient.Logic;
 using UnityEngine;
 using Xunit;
 using static Host.Player;
@@ -29,6 +30,26 @@ namespace Game.Tests.Events
 				Assert.NotNull(Object.FindObjectOfType<UniWebView>());
 				Assert.True(Tap("tap EventPanel(Clone)/Return"));
 				Until(() => Screen().Contains("panel QuestTopPanel(Clone)"));
+			}
+		}
+
+		[Fact]
+		public void ALabyrinthFloorsStageFromTheQuestEntranceStartsItsBattleOnTheLocalBattleServer()
+		{
+			using (var game = Play.MainScreen())
+			{
+				// The main screen's loading ends first: a panel asked for while it loads is not loaded.
+				Engine.RunUntil(() => false, 2f);
+				Assert.True(Tap("tap Footer/Quest"));
+				Play.Shown("QuestEntranceDialog");
+				Assert.True(Tap("tap QuestEntranceDialog(Clone)/Panel/Labyrinth"));
+				Until(() => Screen().Contains("tap LabyrinthTopPanel(Clone)/Canvas/Floors/Content/LabyrinthFloor(Clone)/Open") && Screen().Contains("tap LabyrinthTopPanel(Clone)/Canvas/Area/Stages/Stage0"));
+				Assert.True(Tap("tap Canvas/Area/Stages/Stage0"));
+				Play.Shown("HelperListDialog");
+				for (int i = 0; i < 3; i++) Assert.True(Tap("tap HelperListDialog(Clone)/Panel/Helpers/Grid/List0000000000" + i + "/Select"));
+				Assert.True(Tap("tap HelperListDialog(Clone)/Panel/Quest"));
+				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestProcessController && Room.Instance.IsInQuest, 60f);
+				Assert.Equal(5000001, Room.Instance.StageId);
 			}
 		}
 	}

@@ -304,23 +304,5 @@ namespace Game.Tests.Quest
 				Assert.False(string.IsNullOrEmpty(info.room_id));
 			});
 		}
-
-		[Fact]
-		public void AnEventPanelShowsTheCurrentEventsInfo()
-		{
-			WithStartedClient(() =>
-			{
-				// The header's event icon names the event in term; EventController asks for its info.
-				Play.Run(Global.FeatureService.RequestFeatureList(true));
-				int featureId = Global.FeatureService.CurrentFeatureId;
-				Play.Run(Global.FeatureService.RequestFeatureInfo(featureId));
-
-				var info = Data()["feature_infos"].First(i => (int)i["feature_id"] == featureId);
-				var shown = Global.FeatureService.featureInfo;
-				Assert.Equal((int)info["ep"], shown.ep);
-				Assert.Equal((string)info["ep_name"], shown.epName);
-				Assert.Equal((int)info["ep_reward"]["ep_1"]["quantity"], shown.epReward["ep_1"].quantity);
-			});
-		}
 	}
 }

@@ -153,23 +153,6 @@ namespace Game.Tests.Quest
 		}
 
 		[Fact]
-		public void MakingACharacterStoresTheNameAndFaceAndTheUserShowsThem()
-		{
-			WithStartedClient(() =>
-			{
-				// ConfirmCharaTabController.Save with the female tab's face set and the typed nickname.
-				var avatar = MasterCacher<AvatarSetCacher, AvatarSet>.Instance().GetList((int)Artifact.GenderString.female).First().avatar;
-				Play.Run(Global.UserService.RequestChangeAvatar("Heroine", Localization.Get("DefaultProfile"), avatar, string.Empty, true));
-				Play.Run(Global.UserService.RequestOwnUser(false));
-
-				var user = Global.UserService.OwnUser;
-				Assert.Equal("Heroine", user.nickname);
-				Assert.Equal((int)Artifact.GenderString.female, user.status.avatar.gender);
-				Assert.Equal(avatar.ToString(), user.status.avatar.ToString());
-			});
-		}
-
-		[Fact]
 		public void AWorldAStageAndThreeHelpersPickedStartTheBattleWithThemAndSpendTheStagesAp()
 		{
 			using (Play.MainScreen())

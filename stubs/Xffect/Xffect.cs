@@ -1,6 +1,8 @@
 // Stand-in for the Xffect particle-effect plug-in (namespace Xft): effects and their layers are plain
-// engine components with the fields the game sets (nothing is drawn); XffectCache keeps effect
-// instances by name and hands out a free one, as the game's XffectCacheEx builds on.
+// engine components with the fields the game sets (nothing is drawn); an effect plays for its LifeTime
+// (seconds, from its prefab; below 0 it loops) and then ends: destroyed when AutoDestroy, else made
+// inactive. XffectCache keeps effect instances by name and hands out a free one, as the game's
+// XffectCacheEx builds on.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -11,7 +13,9 @@ namespace Xft
 		public float Scale = 1f;
 		public float MaxFps = 60f;
 		public bool AutoDestroy;
+		public float LifeTime = -1f;
 		public Camera MyCamera;
+		float played;
 		public List<EffectLayer> EffectLayerList = new List<EffectLayer>();
 
 		/// <summary>Gathers the effect's layers from its children.</summary>
@@ -27,6 +31,29 @@ namespace Xft
 
 		public void Reset()
 		{
+			played = 0f;
+		}
+
+		void OnEnable()
+		{
+			played = 0f;
+		}
+
+		void Update()
+		{
+			played += Time.deltaTime;
+			if (LifeTime < 0f || played < LifeTime)
+			{
+				return;
+			}
+			if (AutoDestroy)
+			{
+				Destroy(gameObject);
+			}
+			else
+			{
+				gameObject.SetActive(false);
+			}
 		}
 
 		public static void SetActive(GameObject obj, bool active)

@@ -73,25 +73,6 @@ namespace Game.Tests.Build
 
 		static App.Model.User Own { get { return Global.UserService.OwnUser; } }
 
-		[Fact]
-		public void SetCommandPutsTheSkillsInTheCommandSlots()
-		{
-			using (var session = new Session())
-			{
-				// BattleCommandController: InitSkills lists the learned skills; SaveSkillCommand
-				// sends one array of slot_num skill ids, 0 for an empty slot.
-				var skills = new SkillService();
-				session.Run(skills.RequestSkillList(true));
-				var commands = new int[Own.privacyData.slot_num];
-				commands[commands.Length - 1] = skills.activeSkills[0].id;
-				session.Run(new JobService().RequestSetcommand(new List<int[]> { commands }));
-				session.Run(Global.UserService.RequestOwnUser(true));
-
-				Assert.Equal(commands, session.Stored().skills.Select(s => s.id));
-				Assert.Equal(commands, Own.skills.Select(s => s.id));
-			}
-		}
-
 		static App.Model.Artifact.Artifact Listed(Session session, int id)
 		{
 			var list = new ArtifactService();

@@ -276,8 +276,9 @@ namespace Game.Tests.Build
 				Run(skills.RequestSkillList(false));
 				Assert.Contains(skills.activeSkills.Concat(skills.passiveSkills), a => a.id == tree.skill_id);
 
+				// The unlock effect ends after its play time and gives the dialog's close back.
 				var learnDialog = UnityEngine.Object.FindObjectOfType<App.Controller.SkillLearnDialog>();
-				Until(() => learnDialog.transform.Find("Panel/Reset").GetComponent<App.View.Common.Button.ButtonBase>().buttonEnabled);
+				Until(() => learnDialog.closeDialogButton.buttonEnabled && learnDialog.transform.Find("Panel/Reset").GetComponent<App.View.Common.Button.ButtonBase>().buttonEnabled);
 
 				// Reset with the held ticket: the skill goes, the points come back, one ticket is used.
 				Tap("tap " + Learn + "Reset", "SkillResetConfirmDialog(Clone)/Panel/Reset");
@@ -286,6 +287,25 @@ namespace Game.Tests.Build
 				Run(skills.RequestSkillList(false));
 				Assert.DoesNotContain(skills.activeSkills.Concat(skills.passiveSkills), a => a.id == tree.skill_id);
 				Assert.Equal(tickets - 1, Stored().status.items.First(i => i.id == 4001).quantity);
+			}
+		}
+
+		[Fact]
+		public void SetABattleCommandByDraggingItToASlot()
+		{
+			using (Start())
+			{
+				// The status's command button, then the list's first command dragged to the empty second slot; closing saves.
+				const string Dialog = "BattleCommandDialog(Clone)/Panel/";
+				Tap("tap QuestTopPanel(Clone)/Footer/Status", "StatusSummaryDialog(Clone)/Panel/View/Own/Command");
+				Tap("tap StatusSummaryDialog(Clone)/Panel/View/Own/Command", Dialog + "Slider/Scroll/List/List00000000000");
+				int first = Own.skills[0].id;
+				int dragged = UnityEngine.Object.FindObjectsOfType<App.View.BattleCommand.BattleCommandIconChildView>().First(v => v.name == "List00000000000" && v.transform.parent.name == "List").skill.id;
+				Tap("drag " + Dialog + "Slider/Scroll/List/List00000000000 > " + Dialog + "Slots/Slot1", Dialog + "Slots/Slot1/List00000000000");
+				Tap("tap " + Dialog + "Close", "dialog StatusSummaryDialog");
+				Closed("BattleCommandDialog");
+				Assert.Equal(new[] { first, dragged, 0, 0 }, Stored().skills.Select(s => s.id));
+				Assert.Equal(new[] { first, dragged, 0, 0 }, Own.skills.Select(s => s.id));
 			}
 		}
 	}

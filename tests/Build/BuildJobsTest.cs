@@ -73,37 +73,6 @@ namespace Game.Tests.Build
 
 		static App.Model.User Own { get { return Global.UserService.OwnUser; } }
 
-		static App.Model.Artifact.Artifact Listed(Session session, int id)
-		{
-			var list = new ArtifactService();
-			session.Run(list.RequestList(false));
-			return list.artifacts.FirstOrDefault(a => a.artifactId == id);
-		}
-
-		[Fact]
-		public void DyeTakesTheColorantsAndPutsTheirColorInTheSlot()
-		{
-			using (var session = new BuildJobsTest.Session())
-			{
-				session.Run(Global.ArtifactService.RequestList());
-				var artifact = Global.ArtifactService.artifacts.First(a => a.artifactId == Own.CurrentJob.equipment.mainweapon.artifactId);
-				var items = new ItemService();
-				session.Run(items.RequestItemList());
-				var dye = items.items.First(i => i.Master.type == App.Model.Master.Item.Type.colorant);
-				// StainDialogController.OnClickItemView: the dye for slot 0, its quantity from the
-				// colorants master; ConfirmColorChangeDialogController sends one entry per artifact.
-				var param = new StainService.ColorParam { id = dye.id, idx = 0 };
-				param.qty = MasterCacher<ArtifactColorantsCacher, ArtifactColorants>.Instance().FirstOrDefault(c => c.position == artifact.Master.position.ToString() && c.rarity == artifact.Master.rarity).num;
-				var list = new List<StainService.DyingParam> { new StainService.DyingParam { aid = artifact.artifactId.ToString(), color = new[] { param } } };
-				session.Run(Global.StainService.RequestArtifactdying(list, false));
-
-				Assert.Equal(dye.quantity - param.qty, Global.StainService.responseItemList.items.First(i => i.id == dye.id).quantity);
-				Assert.Equal(dye.Master.color_code, Listed(session, artifact.artifactId).color[0]);
-				session.Run(Global.UserService.RequestOwnUser(true));
-				Assert.Equal(dye.Master.color_code, Own.CurrentJob.equipment.mainweapon.color[0]);
-			}
-		}
-
 		[Fact]
 		public void SalonChangesTheAvatarForTheSalonItemsOrbPrice()
 		{

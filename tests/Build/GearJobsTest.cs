@@ -30,9 +30,9 @@ namespace Game.Tests.Build
 		}
 
 		/// <summary>The main screen once its load has taken the day's login (and its bonus) from the server.</summary>
-		static Play.Game Start()
+		static Play.Game Start(Action<Newtonsoft.Json.Linq.JObject> data = null)
 		{
-			var game = MainScreen();
+			var game = MainScreen(data);
 			Until(() => Global.LoginBonusService.response != null && !Global.SceneManager.dialogLoading);
 			return game;
 		}
@@ -306,6 +306,47 @@ namespace Game.Tests.Build
 				Closed("BattleCommandDialog");
 				Assert.Equal(new[] { first, dragged, 0, 0 }, Stored().skills.Select(s => s.id));
 				Assert.Equal(new[] { first, dragged, 0, 0 }, Own.skills.Select(s => s.id));
+			}
+		}
+
+		const string Stain = "StainDialog(Clone)/Panel/";
+
+		/// <summary>The adventure menu's dye shop, Red Dye for the main weapon's colour slot, then Done: the confirm list.</summary>
+		static void PickRedForTheWeapon(string need)
+		{
+			Tap("tap QuestTopPanel(Clone)/Footer/Adventure", "AdventureEntranceDialog(Clone)/Panel/Stain");
+			Tap("tap AdventureEntranceDialog(Clone)/Panel/Stain", Stain + "MainWeapon/Scroll/List/List00000000001  \"Red Dye\"");
+			Tap("tap " + Stain + "MainWeapon/Scroll/List/List00000000001", Stain + "MainWeapon/Slots/Slot0/Text  \"*\"");
+			Tap("tap " + Stain + "Done", "Slots/Slot0/Text  \"" + need + "\"");
+		}
+
+		[Fact]
+		public void DyeTheWeaponWithOwnedDyes()
+		{
+			using (Start())
+			{
+				// Two of the five Red Dyes colour the Bronze Sword's one slot.
+				PickRedForTheWeapon("5/2");
+				Tap("tap ConfirmColorChangeDialog(Clone)/Panel/Confirm", Stain + "MainWeapon/Scroll/List/List00000000001/Num  \"3\"");
+				Assert.Equal("FF0000", Gear().First(a => a.artifactId == 1).color[0]);
+				Assert.Equal(3, Stored().status.items.First(i => i.id == 5001).quantity);
+			}
+		}
+
+		[Fact]
+		public void ShortOfDyesTheyAreBoughtWithOrbs()
+		{
+			using (Start(d => d["player"]["status"]["items"].First(i => (int)i["i"] == 5001)["q"] = 1))
+			{
+				// One Red Dye held, two needed: the shortfall's dialog buys the dyeing with orbs.
+				int orb = Own.orb;
+				PickRedForTheWeapon("1/2");
+				Tap("tap ConfirmColorChangeDialog(Clone)/Panel/Confirm", "LessItemDialog(Clone)/Panel/Items  \"Red Dye ×1\"");
+				Tap("tap LessItemDialog(Clone)/Panel/BuyWithOrb", "dialog StainDialog");
+				Closed("LessItemDialog");
+				Until(() => Own.orb < orb);
+				Assert.Equal("FF0000", Gear().First(a => a.artifactId == 1).color[0]);
+				Assert.Equal(orb - 1, Stored().orb);
 			}
 		}
 	}

@@ -1,10 +1,12 @@
 namespace App.Controller.Stain
 {
+    using System.Collections;
     using System.Collections.Generic;
     using App.Model.Artifact;
     using App.Service;
     using App.Util;
     using App.View.Stain;
+    using BattleServer.Shared.Logic;
     using UnityEngine;
 
     /// <summary>
@@ -28,6 +30,22 @@ namespace App.Controller.Stain
         private StainDialogController dialog
         {
             get { return this.GetParentController<StainDialogController>(); }
+        }
+
+        /// <summary>
+        /// The palette ("colorants", bound to the tab's list): the default colour (an item without a
+        /// colour code) first, then the colorant items of the master; then the slots and marks.
+        /// </summary>
+        public override IEnumerator OnLoad(ControllerRequest request)
+        {
+            yield return this.BeginCoroutine(base.OnLoad(request));
+            var colorants = new List<App.Model.Master.Item> { new App.Model.Master.Item() };
+            colorants.AddRange(MasterCacher<ItemCacher, App.Model.Master.Item>.Instance().FindFromType(App.Model.Master.Item.Type.colorant));
+            Dispatcher.Set("hasArtifact", Global.UserService.OwnUser.artifacts.ContainsKey(position.ToString()));
+            Dispatcher.Set("colorants", colorants);
+            Dispatcher.Notify();
+            UpdateSlotSelector();
+            UpdateItemStatus();
         }
 
         public void OnClickSlotSelector(int slotIndex)

@@ -70,7 +70,7 @@ public class GachaPanelController : MonoBehaviour
             CoroutineWrapper.BeginCoroutine(panel.OnClickGacha(payInfo), panel);
         };
         var request = ControllerRequest.Create("payinfo", payInfo, "ticketImage", GachaContent.ticketImage, "title", title, "process", process);
-        CoroutineWrapper.BeginCoroutine(App.Global.SceneManager.ShowDialog(SceneManager.Prefabs.OrbGachaConfirmDialog, request, true), this);
+        CoroutineWrapper.BeginCoroutine(App.Global.SceneManager.ShowDialog(SceneManager.Prefabs.OrbGachaConfirmDialog, request, true), panel);
     }
 
     /// <summary>

@@ -214,7 +214,7 @@ namespace Game.Tests.Economy
 		}
 	
 		[Fact]
-		public void AnOrbLotIsDrawn()
+		public void AnOrbLotIsDrawnAndItsResultShown()
 		{
 			using (Quiet())
 			{
@@ -230,6 +230,13 @@ namespace Game.Tests.Economy
 				Run(Global.ArtifactService.RequestList(true));
 				Assert.Equal(held + 1, Global.ArtifactService.artifacts.Length);
 				Assert.Equal(Global.GachaService.results[0].id, Global.ArtifactService.artifacts[held].artifactMasterId);
+				// The skip shows the result: the artifact drawn, and the retry button with the lot's cost.
+				Tap("tap GachaTopPanel(Clone)/Stage/Gacha/Skip", () => Shows("Confirm/Panel/Name") && !Global.SceneManager.dialogLoading);
+				Assert.Equal(Global.ArtifactService.artifacts[held].Master.name, Label("Confirm/Panel/Name"));
+				Tap("tap GachaResultDialog(Clone)/Panel/Buttons/Retry", () => Open(SceneManager.Prefabs.OrbGachaConfirmDialog));
+				Assert.Equal((orb - 5).ToString(), Label("OrbGachaConfirmDialog(Clone)/Panel/Orb"));
+				Tap("tap OrbGachaConfirmDialog(Clone)/Panel/Close", () => !Open(SceneManager.Prefabs.OrbGachaConfirmDialog));
+				Tap("tap GachaResultDialog(Clone)/Panel/Buttons/Return", () => !Open(SceneManager.Prefabs.GachaResultDialog) && Shows("tap GachaTopPanel(Clone)/Stage/GachaTop/Panel/Lots/Single/Lot"));
 			}
 		}
 	}

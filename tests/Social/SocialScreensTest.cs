@@ -77,6 +77,9 @@ namespace Game.Tests.Social
 				// The guild invitation left in the feed is accepted too: the player joins that guild.
 				TapGone("tap Feeds/Grid/List00000000000/Submit", "\"Join us\"");
 				Assert.True(Engine.RunUntil(() => Global.UserService.OwnGuild.id == 2, 10f));
+				// The guild's channel comes with the channel list that the join reloads.
+				Assert.True(Engine.RunUntil(() => PhotonClient.ChatManager.Instance.ChatInChannelType[App.Model.Chat.ChannelType.guild].Count == 1, 10f));
+				Tap("tap Tabs/Guild", "GuildTab/Name  \"Second Guild\"");
 				Tap("tap ChatDialog(Clone)/Panel/Close", "tap QuestTopPanel");
 				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
 				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000001  \"Stranger\"");
@@ -106,15 +109,61 @@ namespace Game.Tests.Social
 			}
 		}
 
+		/// <summary>A friend's info invites them to the player's group chat; the chat's group tab shows that group.</summary>
 		[Fact]
-		public void AFriendsInfoOffersChatAndTheGroupChatInvite()
+		public void AFriendIsInvitedToAGroupChatAndTheGroupTabShowsIt()
+		{
+			using (Play.MainScreen(d => ((Newtonsoft.Json.Linq.JArray)d["channels"]).Add(Newtonsoft.Json.Linq.JObject.Parse("{'id':'7','name':'Party','type':'group','owner':1001,'cids':[1001]}"))))
+			{
+				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
+				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000000  \"Friend\"");
+				Tap("tap FriendsTab/List/Grid/List00000000000", "PlayerInfoDialog(Clone)/Panel/Friend  \"ButtonLabelTextFriendChat\"");
+				Tap("tap PlayerInfoDialog(Clone)/Panel/InviteGroup", "SelectGroupChatDialog(Clone)/Panel/Groups/Title/Right  \"Party\"");
+				Tap("tap Groups/Title", "Groups/DropList/Scroll/Grid/List00000000000");
+				TapGone("tap Groups/DropList/Scroll/Grid/List00000000000", "Groups/DropList/Scroll/Grid/List00000000000");
+				TapGone("tap SelectGroupChatDialog(Clone)/Panel/Invite", "SelectGroupChatDialog");
+				Tap("tap PlayerInfoDialog(Clone)/Panel/InviteGroup", "SelectGroupChatDialog(Clone)/Panel/Alert  \"NoSelectableGroupChat\"");
+				TapGone("tap SelectGroupChatDialog(Clone)/Panel/Close", "SelectGroupChatDialog");
+				TapGone("tap PlayerInfoDialog(Clone)/Panel/Close", "PlayerInfoDialog");
+				TapGone("tap FriendDialog(Clone)/Panel/Close", "FriendDialog");
+				Tap("tap Footer/Chat", "dialog ChatDialog");
+				Tap("tap Tabs/Group", "GroupTab/Name  \"Party\"");
+			}
+		}
+
+		/// <summary>A friend's status, from their info, reports them.</summary>
+		[Fact]
+		public void AnotherPlayerIsReportedFromTheirStatus()
 		{
 			using (Play.MainScreen())
 			{
 				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
 				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000000  \"Friend\"");
-				Tap("tap FriendsTab/List/Grid/List00000000000", "PlayerInfoDialog(Clone)/Panel/Friend  \"ButtonLabelTextFriendChat\"");
-				Tap("tap PlayerInfoDialog(Clone)/Panel/InviteGroup", "SelectGroupChatDialog(Clone)/Panel/Alert  \"NoGroupChat\"");
+				Tap("tap FriendsTab/List/Grid/List00000000000", "dialog PlayerInfoDialog");
+				Tap("tap PlayerInfoDialog(Clone)/Panel/Status", "tap StatusSummaryDialog(Clone)/Panel/View/Other/Report");
+				Tap("tap View/Other/Report", "ReportUserDialog(Clone)/Panel/Title  \"ReportFriendDialogTitle\"");
+				Tap("type ReportUserDialog(Clone)/Panel/Text = Rude words", "\"Rude words\"");
+				Tap("tap ReportUserDialog(Clone)/Panel/Report", "\"FriendReported\"");
+				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "ReportUserDialog");
+			}
+		}
+
+		/// <summary>A stage row's board button opens that stage's board: its post is read, an empty post is not sent,
+		/// a post is added, and the other player's post is liked.</summary>
+		[Fact]
+		public void AStagesBoardIsReadPostedOnAndLiked()
+		{
+			using (Play.MainScreen())
+			{
+				Tap("tap Footer/WorldMap", "Battle/Go");
+				Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/BoardButton", "Posts/Grid/List00000000000/Text  \"Mind the slimes\"");
+				Tap("tap BulletinBoardDialog(Clone)/Panel/Send", "dialog BulletinBoardDialog");
+				Engine.RunUntil(() => false, 0.5f);
+				Assert.DoesNotContain("Posts/Grid/List00000000001", Screen());
+				Tap("type BulletinBoardDialog(Clone)/Panel/Message = Who is coming?", "\"Who is coming?\"");
+				Tap("tap BulletinBoardDialog(Clone)/Panel/Send", "Posts/Grid/List00000000001");
+				Assert.Contains("\"Who is coming?\"", Screen());
+				Tap("tap Posts/Grid/List00000000000/Like", "Posts/Grid/List00000000000/LikeCount  \"1\"");
 			}
 		}
 

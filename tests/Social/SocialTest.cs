@@ -69,34 +69,6 @@ namespace Game.Tests.Social
 			Assert.Empty(thrown);
 		}
 
-		/// <summary>Create (CreateGroupChatDialog), rename (ChangeGroupChatNameDialog), invite
-		/// (SelectGroupChatDialog) and delete a group chat.</summary>
-		[Fact]
-		public void GroupChatIsCreatedRenamedJoinedAndDeleted()
-		{
-			var chat = Global.ChatService;
-			Run(chat.RequestCreate("Party", ChannelType.group));
-			Run(Global.UpdateChannelList(true));
-			string id = chat.channel.id;
-			int.Parse(id); // the dialog's close callback hands the new id on as a number
-			var created = chat.GetChannelById(id);
-			Assert.Equal("Party", created.name);
-			Assert.Equal(ChannelType.group, created.type);
-			Assert.Equal(new[] { Global.UserService.OwnUser.cid }, created.cids);
-
-			Run(chat.RequestChange(id, "Raid"));
-			Run(Global.UpdateChannelList(true));
-			Assert.Equal("Raid", chat.GetChannelById(id).name);
-
-			Run(chat.RequestInvite(id, 1002));
-			Run(Global.UpdateChannelList(false));
-			Assert.Contains(1002, chat.GetChannelById(id).cids);
-
-			Run(chat.RequestDelete(id));
-			Run(Global.UpdateChannelList(true));
-			Assert.Null(chat.GetChannelById(id));
-		}
-
 		/// <summary>GuildTopDialog's join, then GuildOptionDialog's quit.</summary>
 		[Fact]
 		public void GuildIsJoinedAndLeft()

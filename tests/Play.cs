@@ -42,7 +42,7 @@ namespace Game.Tests
 			public readonly GameServer.Server Server;
 			string run = Path.Combine(Path.GetTempPath(), "play-" + Guid.NewGuid().ToString("N"));
 
-			public Game(Action<JObject> data = null)
+			public Game(Action<JObject> data = null, int port = 0)
 			{
 				Engine.Reset();
 				Engine.DataPath = Path.Combine(Root(), "src", "Assets");
@@ -57,7 +57,7 @@ namespace Game.Tests
 					Directory.CreateDirectory(run);
 					File.WriteAllText(file = Path.Combine(run, "server-data.json"), edited.ToString());
 				}
-				Server = GameServer.Server.Start(FreePort(), file);
+				Server = GameServer.Server.Start(port == 0 ? FreePort() : port, file);
 				global::Host.Player.Start(Path.Combine(Root(), "src", "Assets"), run);
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + Server.Port);
 				Sollevik.SdkConfig.Config.Domain = "127.0.0.1:" + Server.Port;
@@ -88,11 +88,13 @@ namespace Game.Tests
 		}
 
 		/// <summary>The host started as in Game, then `Go` tapped until the quest top has loaded; the dialogs the start opens
-		/// on the way (the day's bonuses) are closed by their Close buttons, as a user taps through them.</summary>
-		public static Game MainScreen(Action<JObject> data = null)
+		/// on the way (the day's bonuses) are closed by their Close buttons, as a user taps through them. A server port may be
+		/// given, and what runs before `Go` (another player's start).</summary>
+		public static Game MainScreen(Action<JObject> data = null, int port = 0, Action beforeGo = null)
 		{
-			var game = new Game(data);
+			var game = new Game(data, port);
 			Engine.RunUntil(() => false, 0.2f);
+			beforeGo?.Invoke();
 			Assert.True(global::Host.Player.Tap("Go"));
 			Assert.True(Engine.RunUntil(() =>
 			{

@@ -19,7 +19,7 @@ namespace GameServer
 
 		readonly Dictionary<string, List<Actor>> relayRooms = new Dictionary<string, List<Actor>>();
 		int lastActor;
-		string gpsRoom;
+		readonly Dictionary<string, string> gpsRooms = new Dictionary<string, string>();
 
 		void AddRelayRoutes()
 		{
@@ -41,6 +41,7 @@ namespace GameServer
 				room.RemoveAll(a => a.Id == request.Int("actor"));
 				foreach (var other in room) other.Inbox.Add(new JObject { ["event"] = "leave", ["actor"] = request.Int("actor") });
 				if (room.Count == 0) relayRooms.Remove(request["room"]);
+				if (room.Count == 0) gpsRooms.Remove(gpsRooms.FirstOrDefault(p => p.Value == request["room"]).Key ?? "");
 				return null;
 			});
 			Route("/relay/rpc", request =>

@@ -1,8 +1,9 @@
 // Stands in for the game's server: the paths of the client's quest extras (labyrinth, stage info,
-// helpers, weekly and event areas, invites, GPS matching, story stage ends), friend search, shop,
+// helpers, weekly and event areas, invites (a notice in the invited player's feed), GPS matching, story stage ends), friend search, shop,
 // runes, salon, review prompt and rooms, answered from the stored data and changing it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -110,11 +111,21 @@ namespace GameServer
 			});
 			Route("/quest/weeklyarea", request => new JObject { ["weekly_areas"] = data["weekly_areas"].DeepClone() });
 			Route("/quest/eventarea", request => new JObject { ["event_areas"] = data["event_areas"].DeepClone() });
+			// An invitation is a quest_invite notice in the invited player's feed, naming the room to join.
 			Route("/quest/invite", request =>
 			{
 				foreach (var cid in request.Ints("cids"))
 				{
 					Need(Section("others"), "cid", cid, "user", "status");
+					var invited = machines.Values.FirstOrDefault(m => (int)m["player"]["status"]["cid"] == cid);
+					if (invited == null) continue;
+					var notice = new JObject
+					{
+						["id"] = (int)invited["feed"]["notices"].Max(n => (int?)n["id"]).GetValueOrDefault() + 1, ["type"] = "quest_invite",
+						["message"] = Status["nickname"], ["url"] = "quest?room_id=" + Uri.EscapeDataString(request["room_id"]), ["ins_date"] = Now(),
+						["sender"] = new JObject { ["cid"] = Status["cid"], ["name"] = Status["nickname"], ["job_id"] = Status["job_id"], ["level"] = CurrentJob()["jl"], ["is_gm"] = Status["is_gm"] },
+					};
+					((JArray)invited["feed"]["notices"]).Add(notice);
 				}
 				return null;
 			});
@@ -134,9 +145,11 @@ namespace GameServer
 						members.Add(Profile(other));
 					}
 				}
-				// Players matching by GPS meet in the open GPS room while someone is in it on the relay.
-				if (request["room_id"] == null && (gpsRoom == null || !relayRooms.ContainsKey(gpsRoom))) gpsRoom = Guid.NewGuid().ToString();
-				return new JObject { ["completed"] = "done", ["room_id"] = request["room_id"] ?? gpsRoom, ["mode"] = "opened", ["room_count"] = 1, ["members"] = members };
+				// Players matching by GPS near by (the same hundredth of a degree) meet in the open GPS room of that place,
+				// until it empties on the relay.
+				string place = Math.Round(double.Parse(request["latitude"] ?? "0", System.Globalization.CultureInfo.InvariantCulture), 2) + "," + Math.Round(double.Parse(request["longitude"] ?? "0", System.Globalization.CultureInfo.InvariantCulture), 2);
+				if (request["room_id"] == null && !gpsRooms.ContainsKey(place)) gpsRooms[place] = Guid.NewGuid().ToString();
+				return new JObject { ["completed"] = "done", ["room_id"] = request["room_id"] ?? gpsRooms[place], ["mode"] = "opened", ["room_count"] = 1, ["members"] = members };
 			};
 			Route("/quest/gpsmatch", gps);
 			Route("/quest/gpsreopen", gps);

@@ -167,13 +167,13 @@ namespace BattleServer.Logic
         {
             base.SendState(uid, waveIndex, phase);
 
-            // During Depart, the user is pushed back to not-ready. This goes through
+            // In the lobby, the user is pushed back to not-ready. This goes through
             // DepartPreparation, so the change is broadcast.
-            if(QuestStatePhase.Depart == questProcess.Phase)
+            if(QuestStatePhase.Lobby == questProcess.Phase)
             {
                 DepartPreparation(new DepartPreparationMessage { Completed = false, UserID = uid });
             }
-            if(QuestStatePhase.Depart == questProcess.Phase || QuestStatePhase.QuestEnd == questProcess.Phase)
+            if(QuestStatePhase.Lobby == questProcess.Phase || QuestStatePhase.QuestEnd == questProcess.Phase)
             {
                 SendQuestLobbyState(uid);
             }
@@ -185,8 +185,8 @@ namespace BattleServer.Logic
         void SendQuestLobbyState(int userId)
         {
             var users = dictUserStatus.ToDictionary(a => a.Key.ToString(), a => a.Value);
-            // Departure is only allowed from the Lobby phase. In Depart or QuestEnd, the lobby is
-            // sent with canDepart false.
+            // Departure is only allowed from the Lobby phase. In QuestEnd, the lobby is sent with
+            // canDepart false.
             var canDepart = QuestStatePhase.Lobby == questProcess.Phase;
 
             SendAll(new QuestLobbyStateMessage

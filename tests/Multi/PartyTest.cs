@@ -1,0 +1,124 @@
+using System;
+using App;
+using Sy;
+using UnityEngine;
+using Xunit;
+using static Host.Player;
+using Room = BattleClient.Logic.Room;
+
+namespace Game.Tests.Multi
+{
+	/// <summary>Two players of level 8 in one room: A is this process's host, B a host process of its own (SecondPlayer),
+	/// both on the test's server, whose battle_information names it as the relay of Photon's rooms.</summary>
+	[Collection("Engine")]
+	public class PartyTest
+	{
+		/// <summary>The two players on one server: B comes to its main screen first, then A (so each has the other among its
+		/// friends); A's rooms go to the relay too. Dispose ends B, the server, and the relay's settings of this process.</summary>
+		sealed class Two : IDisposable
+		{
+			public SecondPlayer B;
+			readonly Play.Game game;
+
+			public Two()
+			{
+				int port = Play.FreePort();
+				game = Play.MainScreen(d =>
+				{
+					d["player"]["status"]["jobs"][0]["jl"] = 8;
+					d["player"]["status"]["jobs"][0]["jx"] = 1400;
+					d["battle_information"]["port"] = port;
+				}, port, () =>
+				{
+					SyPlayerPrefs.SetString("BattleServer", "relay");
+					B = new SecondPlayer(port);
+					B.MainScreen();
+				});
+				// The main screen's own loading (its avatars) ends first; a tap meanwhile loses the lobby to it.
+				Engine.RunUntil(() => false, 2f);
+			}
+
+			public void Dispose()
+			{
+				B?.Dispose();
+				SyPlayerPrefs.SetString("BattleServer", null);
+				PhotonNetwork.PhotonServerSettings.ServerPort = 0;
+				game.Dispose();
+			}
+		}
+
+		static void Until(string text, float seconds = 30f)
+		{
+			Assert.True(Engine.RunUntil(() => Screen().Contains(text), seconds), "A: " + text + "\n" + Screen());
+		}
+
+		static string Row(string list, string name)
+		{
+			foreach (var line in Screen().Split('\n'))
+				if (line.Contains(list) && line.EndsWith("/Name  \"" + name + "\"")) return line.Trim().Split("  ")[0].Replace("/Name", "");
+			throw new Xunit.Sdk.XunitException(name + " not in " + list + "\n" + Screen());
+		}
+
+		[Fact]
+		public void TwoPlayersMatchingByGpsNearByMeetInOneLobby()
+		{
+			using (var two = new Two())
+			{
+				var b = two.B;
+				Input.location.isEnabledByUser = true;
+				Input.location.lastData = new LocationInfo { latitude = 35.6f, longitude = 139.7f };
+				b.Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay");
+				b.Until("dialog MultiPlayEntranceDialog");
+				b.Tap("tap MultiPlayEntranceDialog(Clone)/Panel/GPS");
+				Assert.True(Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay"));
+				Play.Shown("MultiPlayEntranceDialog");
+				Assert.True(Tap("tap MultiPlayEntranceDialog(Clone)/Panel/GPS"));
+				// Both lobbies show both players.
+				Until("QuestLobbyPanel(Clone)/UI/Players/Player2/Status/Name");
+				b.Until("QuestLobbyPanel(Clone)/UI/Players/Player2/Status/Name");
+				Assert.Equal(2, Room.Instance.Users.Count);
+			}
+		}
+
+		[Fact]
+		public void APartyInvitesAFriendWhoJoinsByTheNoticeAndTheLeadGoesToHimAndBack()
+		{
+			using (var two = new Two())
+			{
+				var b = two.B;
+				Assert.True(Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay"));
+				Play.Shown("MultiPlayEntranceDialog");
+				Assert.True(Tap("tap MultiPlayEntranceDialog(Clone)/Panel/Party"));
+				Until("QuestLobbyPanel(Clone)/UI/QuestTitle/Title  \"QuestLobbyLabelNotSelectedStage\"");
+				Assert.True(Tap("tap InviteMenu/Open"));
+				Engine.RunUntil(() => false, 1f);
+				Assert.True(Tap("tap InviteMenu/Window/InviteFriend"));
+				Until("dialog InvitePartyMemberDialog(Clone)");
+				Assert.True(Tap("tap " + Row("InvitePartyMemberDialog", "Player") + "/Select"));
+				Assert.True(Tap("tap InvitePartyMemberDialog(Clone)/Panel/Submit"));
+				Play.Closed("InvitePartyMemberDialog");
+
+				// B finds the invitation in its feed and joins A's room by it.
+				b.Tap("tap QuestTopPanel(Clone)/Footer/Chat");
+				b.Until("dialog ChatDialog");
+				b.Tap("tap Tabs/Feed");
+				b.Until("Feeds/Grid/List00000000002/Message  \"Player 2\"");
+				b.Tap("tap Feeds/Grid/List00000000002/Submit");
+				b.Until("QuestLobbyPanel(Clone)/UI/Players/Player2/Status/Name  \"Player 2\"");
+				Until("QuestLobbyPanel(Clone)/UI/Players/Player2/Status/Name  \"Player\"");
+				Assert.True(Room.Instance.IsLeader);
+
+				// A hands the lead to B, and B hands it back.
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange"));
+				Play.Shown("LeaderChangeDialog");
+				Assert.True(Tap("tap " + Row("LeaderChangeDialog", "Player") + "/Select"));
+				Assert.True(Engine.RunUntil(() => !Room.Instance.IsLeader, 10f));
+				b.Until("GotoBattle  \"QuestLobbyButtonLabelNotSelectedStage\"");
+				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange");
+				b.Until("LeaderChangeDialog(Clone)/Panel/Members/Grid/List00000000000/Name  \"Player 2\"");
+				b.Tap("tap LeaderChangeDialog(Clone)/Panel/Members/Grid/List00000000000/Select");
+				Assert.True(Engine.RunUntil(() => Room.Instance.IsLeader, 10f));
+			}
+		}
+	}
+}

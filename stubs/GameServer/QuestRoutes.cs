@@ -187,7 +187,7 @@ namespace GameServer
 				throw new Refusal(1, "leader " + leaderCid + " is not the player");
 			}
 			JObject area;
-			var worldStage = FindStage(stageId, out area);
+			var worldStage = FindStage(stageId, out area) ?? MazeStage(stageId);
 			if (worldStage == null)
 			{
 				return new JObject { ["completed"] = false, ["message"] = "stage " + stageId + " is not open" };
@@ -350,7 +350,7 @@ namespace GameServer
 				rewards["stage_exp"] = stage["exp"];
 				rewards["stage_lupi"] = stage["lupi"];
 				JObject area;
-				var worldStage = FindStage(quest.StageId, out area);
+				var worldStage = FindStage(quest.StageId, out area) ?? MazeStage(quest.StageId);
 				if ((string)worldStage["status"] != "cleared")
 				{
 					rewards["first_clear_reward"] = stage["first_clear_reward"].DeepClone();
@@ -384,7 +384,12 @@ namespace GameServer
 		/// </summary>
 		void ClearStage(JObject worldStage, JObject area, JObject stage)
 		{
-			worldStage["status"] = "cleared";
+			worldStage["status"] = area == null ? "clear" : "cleared";
+			if (area == null)
+			{
+				// A maze stage: its area's state is the event's own.
+				return;
+			}
 			foreach (var next in (JArray)stage["unlocks"] ?? new JArray())
 			{
 				JObject nextArea;

@@ -268,6 +268,7 @@ namespace GameServer
 			AddServiceRoutes();
 			AddDebugRoutes();
 			AddRelayRoutes();
+			AddMazeRoutes();
 		}
 
 		void Route(string path, Func<Request, JToken> handler)

@@ -49,11 +49,32 @@ namespace GameServer
 
 		void AddQuestExtraRoutes()
 		{
-			Route("/quest/labyrinth", request => new JObject { ["labyrinth"] = data["labyrinth"].DeepClone() });
+			Route("/quest/labyrinth", request =>
+			{
+				// A floor's stages are the labyrinth world's: entered, cleared, and the floor clear with its world area.
+				var labyrinth = data["labyrinth"].DeepClone();
+				foreach (JObject floor in (JArray)labyrinth["areas"])
+				{
+					JObject area = null;
+					foreach (JObject stage in (JArray)floor["stages"])
+					{
+						var worldStage = FindStage((int)stage["stage_id"], out area);
+						stage["is_challenged"] = worldStage["is_challenged"];
+						stage["status"] = worldStage["status"];
+					}
+					if (area != null && (string)area["status"] == "cleared")
+					{
+						floor["status"] = "clear";
+					}
+				}
+				return new JObject { ["labyrinth"] = labyrinth };
+			});
 			Route("/quest/labyrinthstage", request =>
 			{
 				var stage = Need(Section("stages"), "stage_id", request.Int("stage_id"), "stage");
-				return new JObject { ["labyrinth_stage"] = new JObject { ["stage_id"] = stage["stage_id"], ["is_challenged"] = 0, ["status"] = "newly", ["use_ap"] = stage["ap"] } };
+				JObject area;
+				var worldStage = FindStage((int)stage["stage_id"], out area);
+				return new JObject { ["labyrinth_stage"] = new JObject { ["stage_id"] = stage["stage_id"], ["is_challenged"] = worldStage["is_challenged"], ["status"] = worldStage["status"], ["use_ap"] = stage["ap"] } };
 			});
 			Route("/quest/stageinfo", request =>
 			{

@@ -1,5 +1,6 @@
 using App;
 using BattleClient.Logic;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 using static Host.Player;
@@ -50,6 +51,35 @@ namespace Game.Tests.Events
 				Assert.True(Tap("tap HelperListDialog(Clone)/Panel/Quest"));
 				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestProcessController && Room.Instance.IsInQuest, 60f);
 				Assert.Equal(5000001, Room.Instance.StageId);
+			}
+		}
+
+		[Fact]
+		public void AGuildMemberEntersTheGuildRaidFromTheWorldMapAndAnAreasBattleStarts()
+		{
+			using (var game = Play.MainScreen(d =>
+			{
+				// A guild raid (a maze event) in session, and the player a member of the first guild.
+				var raid = (JObject)d["features"][1].DeepClone();
+				raid["id"] = 4;
+				raid["sub_type"] = "maze";
+				((JArray)d["features"]).Add(raid);
+				d["guild"] = d["guilds"][0].DeepClone();
+			}))
+			{
+				Engine.RunUntil(() => false, 2f);
+				Assert.True(Tap("tap Footer/WorldMap"));
+				Play.Shown("StageSelectDialog");
+				// The map takes taps once its own loading has ended.
+				Engine.RunUntil(() => false, 1f);
+				Assert.True(Tap("tap WorldMapDialog(Clone)/Left/GuildEvent"));
+				Until(() => Screen().Contains("tap GuildEventTopPanel(Clone)/Areas/Area(Clone)/Button"));
+				Assert.Equal("Raid Cave", Object.FindObjectOfType<GuildEventAreaController>().area_info.name);
+				Assert.True(Tap("tap GuildEventTopPanel(Clone)/Areas/Area(Clone)/Button"));
+				Assert.Contains("tap GuildEventTopPanel(Clone)/Popup/Enter", Screen());
+				Assert.True(Tap("tap GuildEventTopPanel(Clone)/Popup/Enter"));
+				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestProcessController && Room.Instance.IsInQuest, 60f);
+				Assert.Equal(4000001, Room.Instance.StageId);
 			}
 		}
 	}

@@ -102,6 +102,7 @@ namespace Game.Tests.Social
 				Tap("type SearchUid = 1005", "\"1005\"");
 				Tap("tap SearchTab/Search", "SearchTab/List/Grid/List00000000000  \"Newcomer\"");
 				Tap("tap SearchTab/List/Grid/List00000000000/Request", "tap FriendDialog(Clone)/Panel/SearchTab/List/Grid/List00000000000/Cancel");
+				Tap("tap SearchTab/List/Grid/List00000000000/Cancel", "tap FriendDialog(Clone)/Panel/SearchTab/List/Grid/List00000000000/Request");
 				Tap("type SearchUid = Rook", "\"Rook\"");
 				Tap("tap SearchTab/Search", "SearchTab/List/Grid/List00000000000  \"Rookie\"");
 				Tap("type SearchUid = Nobody", "\"Nobody\"");
@@ -244,6 +245,38 @@ namespace Game.Tests.Social
 				Tap("tap MiniDangerConfirmDialog(Clone)/Panel/Yes", "GuildChangeLeaderDoneMessage");
 				Assert.Equal(1005, Global.UserService.OwnGuild.leader_cid);
 				Assert.Equal(new[] { Global.UserService.OwnUser.cid, 1005 }, Global.UserService.OwnGuild.member_cids);
+			}
+		}
+
+		/// <summary>A name that finds no guild lists none; an open guild found by name is joined from its top, then left from the guild's options.</summary>
+		[Fact]
+		public void AnOpenGuildIsJoinedAndLeft()
+		{
+			using (Play.MainScreen())
+			{
+				Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
+				Tap("tap GuildEntranceDialog(Clone)/Panel/Find", "dialog SearchGuildDialog");
+				Tap("tap Tabs/Name", "tap SearchGuildDialog(Clone)/Panel/NameTab/Search");
+				Tap("type SearchName = Nobody", "\"Nobody\"");
+				Tap("tap NameTab/Search", "dialog SearchGuildDialog");
+				Engine.RunUntil(() => false, 0.5f);
+				Assert.DoesNotContain("NameTab/List/Grid/List0", Screen());
+				Tap("type SearchName = First", "\"First\"");
+				Tap("tap NameTab/Search", "NameTab/List/Grid/List00000000000  \"First Guild\"");
+				Tap("tap NameTab/List/Grid/List00000000000", "dialog GuildOtherUserTopDialog");
+				Tap("tap Other/Request", "GuildJoinedMessage");
+				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
+				TapGone("tap GuildOtherUserTopDialog(Clone)/Panel/Close", "GuildOtherUserTopDialog");
+				TapGone("tap SearchGuildDialog(Clone)/Panel/Close", "SearchGuildDialog");
+				Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
+				Tap("tap GuildEntranceDialog(Clone)/Panel/Recommend", "dialog GuildTopDialog");
+				Tap("tap Mine/Option", "dialog GuildOptionDialog");
+				Tap("tap GuildOptionDialog(Clone)/Panel/Quit", "GuildQuitTitle");
+				Tap("tap ConfirmDialog(Clone)/Panel/Yes", "GuildQuitResultMessage");
+				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "GuildOptionDialog");
+				Assert.True(Engine.RunUntil(() => Global.UserService.OwnGuild.id == 0, 10f));
+				Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
+				Tap("tap GuildEntranceDialog(Clone)/Panel/Recommend", "GuildNotJoinMessage");
 			}
 		}
 

@@ -69,28 +69,6 @@ namespace Game.Tests.Social
 			Assert.Empty(thrown);
 		}
 
-		/// <summary>GuildTopDialog's join, then GuildOptionDialog's quit.</summary>
-		[Fact]
-		public void GuildIsJoinedAndLeft()
-		{
-			var guilds = Global.GuildService;
-			var user = Global.UserService;
-			Assert.Equal(0, user.OwnGuild.id);
-			Run(guilds.RequestJoin(1));
-			Run(guilds.RequestOtherGuild(1));
-			Assert.Equal(1, user.OwnGuild.id);
-			Assert.Contains(user.OwnUser.cid, user.OtherGuild.member_cids);
-			Assert.Equal(2, user.OtherGuild.member_count);
-			Run(Global.UpdateChannelList(true));
-
-			Run(guilds.RequestQuitGuild());
-			Run(user.RequestOwnUser(false));
-			Run(guilds.RequestOtherGuild(1));
-			Assert.Equal(0, user.OwnGuild.id);
-			Assert.DoesNotContain(user.OwnUser.cid, user.OtherGuild.member_cids);
-			Assert.Equal(1, user.OtherGuild.member_count);
-		}
-
 
 		/// <summary>The checks before a request is sent: a friend request past the friend limit,
 		/// where requests already sent count, and a group chat name that is blank, broken, too long

@@ -35,7 +35,7 @@ namespace Game.Tests.Events
 		}
 
 		[Fact]
-		public void ALabyrinthFloorsStageFromTheQuestEntranceStartsItsBattleOnTheLocalBattleServer()
+		public void ALabyrinthFloorsBattleFromTheQuestEntranceStartsOnTheLocalBattleServerAndEndsBackOnTheLabyrinth()
 		{
 			using (var game = Play.MainScreen())
 			{
@@ -51,6 +51,14 @@ namespace Game.Tests.Events
 				Assert.True(Tap("tap HelperListDialog(Clone)/Panel/Quest"));
 				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestProcessController && Room.Instance.IsInQuest, 60f);
 				Assert.Equal(5000001, Room.Instance.StageId);
+				// The battle's end by the menu's give up, once the first wave is on: back on the labyrinth, the floor's stage entered.
+				Until(() => Screen().Contains("QuestProcessPanel(Clone)/HUD/BattleStart(Clone)/Count  \"1/2\""), 30f);
+				Assert.True(Tap("tap BattleMenu/Open"));
+				Assert.True(Tap("tap BattleMenu/Window/GiveUp"));
+				Play.Shown("ConfirmDialog");
+				Assert.True(Tap("tap ConfirmDialog(Clone)/Panel/Yes"));
+				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.LabyrinthTopPanelController && Screen().Contains("tap LabyrinthTopPanel(Clone)/Canvas/Area/Stages/Stage0"), 30f);
+				Assert.Equal(App.Model.Quest.LabyrinthStage.Status.challenged, Global.QuestService.labyrinth.areas[0].stages[0].status);
 			}
 		}
 

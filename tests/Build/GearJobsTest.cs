@@ -349,5 +349,26 @@ namespace Game.Tests.Build
 				Assert.Equal(orb - 1, Stored().orb);
 			}
 		}
+
+		[Fact]
+		public void ChangeTheHairColourInTheSalonForOrbs()
+		{
+			using (Start())
+			{
+				// The second hair colour of the salon's tab, then change, paid with the salon item's orb price.
+				const string Salon = "SalonDialog(Clone)/Panel/";
+				int orb = Own.orb;
+				Tap("tap QuestTopPanel(Clone)/Footer/Adventure", "AdventureEntranceDialog(Clone)/Panel/Salon");
+				Tap("tap AdventureEntranceDialog(Clone)/Panel/Salon", "tap " + Salon + "HairColor/Scroll/List/List00000000001");
+				Tap("tap " + Salon + "HairColor/Scroll/List/List00000000001", "dialog SalonDialog");
+				Tap("tap " + Salon + "Submit", "tap " + Salon + "Confirm/Orb");
+				Tap("tap " + Salon + "Confirm/Orb", "dialog SalonDialog");
+				var salon = UnityEngine.Object.FindObjectOfType<App.Controller.Salon.SalonDialogController>();
+				Until(() => Own.avatar.hair_color == 2 && salon.closeDialogButton.buttonEnabled);
+				var stored = Stored();
+				Assert.Equal(2, stored.avatar.hair_color);
+				Assert.Equal(orb - 10, stored.orb);
+			}
+		}
 	}
 }

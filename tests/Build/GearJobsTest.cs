@@ -370,5 +370,25 @@ namespace Game.Tests.Build
 				Assert.Equal(orb - 10, stored.orb);
 			}
 		}
+
+		[Fact]
+		public void LockAndPutOnAPieceFromItsDetail()
+		{
+			using (Start())
+			{
+				// A tap on the Wooden Shield (3) in the equipment list: its detail locks it, then puts it on; the dialog saves.
+				const string Dialog = "EquipmentDialog(Clone)/Panel/";
+				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/mainweapon/Name  \"Bronze Sword\"");
+				Tap("tap " + Item(Dialog + "Scroll/List/", 3), "EquipDetail(Clone)/Panel/Name  \"Wooden Shield\"");
+				Tap("tap EquipDetail(Clone)/Panel/Lock", "dialog EquipDetail");
+				Until(() => Gear().First(a => a.artifactId == 3).isLock);
+				Tap("tap EquipDetail(Clone)/Panel/Equip", "subweapon/Name  \"Wooden Shield\"");
+				Closed("EquipDetail");
+				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
+				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
+				Until(() => Own.CurrentJob.equipment.subweapon?.artifactId == 3);
+				Assert.Equal(3, Stored().CurrentJob.equipment.subweapon.artifactId);
+			}
+		}
 	}
 }

@@ -1,6 +1,6 @@
-// The player's console: `[SCENE] [--run DIR] [--server HOST:PORT] [--location LAT,LON]`. Loads "Top", or the debug
+// The player's console: `[SCENE] [--run DIR] [--server HOST:PORT] [--asset HOST:PORT] [--location LAT,LON]`. Loads "Top", or the debug
 // scene of the behaviour SCENE names (e.g. CalcOrbTest), keeps PlayerPrefs in DIR (host/run), points the client at the
-// server given, turns the device's location service on at LAT,LON, runs frames at 30 a second and passes each typed line
+// server and the asset server given, turns the device's location service on at LAT,LON, runs frames at 30 a second and passes each typed line
 // on as a tap.
 using System;
 using System.Collections.Concurrent;
@@ -16,10 +16,11 @@ namespace Host
 		static void Main(string[] args)
 		{
 			string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
-			string run = Path.Combine(root, "host", "run"), server = null, scene = "Top";
+			string run = Path.Combine(root, "host", "run"), server = null, asset = null, scene = "Top";
 			for (int i = 0; i < args.Length; i++)
 				if (args[i] == "--run" && i + 1 < args.Length) run = Path.GetFullPath(args[++i]);
 				else if (args[i] == "--server" && i + 1 < args.Length) server = args[++i];
+				else if (args[i] == "--asset" && i + 1 < args.Length) asset = args[++i];
 				else if (args[i] == "--location" && i + 1 < args.Length)
 				{
 					string[] at = args[++i].Split(',');
@@ -30,6 +31,7 @@ namespace Host
 			Player.Start(Path.Combine(root, "src", "Assets"), run, scene);
 			if (server != null) Sy.SyPlayerPrefs.SetString("DomainApp", server);
 			if (server != null) Sollevik.SdkConfig.Config.Domain = server;
+			if (asset != null) Sy.SyPlayerPrefs.SetString("DomainAsset", asset);
 			var taps = new BlockingCollection<string>();
 			new Thread(() => { string line; while ((line = Console.ReadLine()) != null) taps.Add(line.Trim()); taps.CompleteAdding(); }) { IsBackground = true }.Start();
 			while (!Engine.QuitRequested && !taps.IsCompleted)

@@ -60,6 +60,7 @@ namespace Game.Tests
 				Server = GameServer.Server.Start(FreePort(), file);
 				global::Host.Player.Start(Path.Combine(Root(), "src", "Assets"), run);
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + Server.Port);
+				SyPlayerPrefs.SetString("DomainAsset", "127.0.0.1:" + Server.TlsPort);
 				Sollevik.SdkConfig.Config.Domain = "127.0.0.1:" + Server.Port;
 			}
 
@@ -78,6 +79,7 @@ namespace Game.Tests
 			public void Dispose()
 			{
 				SyPlayerPrefs.SetString("DomainApp", null);
+				SyPlayerPrefs.SetString("DomainAsset", null);
 				Server.Stop();
 				Engine.Reset();
 				// The battle server objects live across scenes and are built once a process; Reset destroyed them.

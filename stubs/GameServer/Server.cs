@@ -2,7 +2,7 @@
 // 127.0.0.1 that answers the client's API paths in the JSON shapes its model classes read. It
 // starts from server-data.json beside it (the player, guild, worlds, stages with waves, chests,
 // presents, gacha lists ...) and keeps the changes that requests make in memory.
-// Command line: GameServer [port] [data file]; the port defaults to 18080.
+// Command line: GameServer [port] [data file] [TLS port]; the port defaults to 18080, the TLS port (AssetRoutes.cs) to a free one.
 // Tests start it in-process with Server.Start(port) and end it with Stop().
 using System;
 using System.Collections.Generic;
@@ -99,7 +99,7 @@ namespace GameServer
 		/// Starts a server on 127.0.0.1:port with the data file (by default server-data.json beside
 		/// this assembly) and returns it; Stop ends it.
 		/// </summary>
-		public static Server Start(int port = DefaultPort, string dataFile = null)
+		public static Server Start(int port = DefaultPort, string dataFile = null, int tlsPort = 0)
 		{
 			var server = new Server();
 			server.Port = port;
@@ -108,6 +108,7 @@ namespace GameServer
 			server.AddRoutes();
 			server.listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			server.listener.Start();
+			server.StartTls(tlsPort);
 			Task.Run(server.Serve);
 			return server;
 		}
@@ -118,6 +119,7 @@ namespace GameServer
 			{
 				listener.Stop();
 				listener.Close();
+				tls.Stop();
 			}
 		}
 
@@ -129,8 +131,8 @@ namespace GameServer
 		public static int Main(string[] args)
 		{
 			int port = args.Length > 0 ? int.Parse(args[0]) : DefaultPort;
-			var server = Start(port, args.Length > 1 ? args[1] : null);
-			Console.WriteLine("Stand-in game server on http://127.0.0.1:" + port + "/ (Ctrl+C to stop)");
+			var server = Start(port, args.Length > 1 ? args[1] : null, args.Length > 2 ? int.Parse(args[2]) : 0);
+			Console.WriteLine("Stand-in game server on http://127.0.0.1:" + port + "/ and https://127.0.0.1:" + server.TlsPort + "/ (Ctrl+C to stop)");
 			var done = new ManualResetEvent(false);
 			Console.CancelKeyPress += (sender, e) => { e.Cancel = true; done.Set(); };
 			done.WaitOne();
@@ -179,6 +181,14 @@ namespace GameServer
 			int status = 200;
 			JToken body;
 			Func<Request, JToken> handler;
+			byte[] bundle = request.Path.EndsWith(".unity3d") ? Bundle(request.Path) : null;
+			if (bundle != null)
+			{
+				context.Response.ContentLength64 = bundle.Length;
+				context.Response.OutputStream.Write(bundle, 0, bundle.Length);
+				context.Response.Close();
+				return;
+			}
 			if (!routes.TryGetValue(request.Path, out handler) && !routes.TryGetValue(Prefix(request.Path), out handler))
 			{
 				Console.WriteLine("GameServer: 404 " + context.Request.HttpMethod + " " + request.Path);

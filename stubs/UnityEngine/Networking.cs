@@ -1,5 +1,5 @@
 // Stands in for the Unity engine's networking: WWW, WWWForm, Networking.UnityWebRequest and the escape helpers,
-// doing real HTTP through System.Net.Http. A request is done (isDone, and a yielded WWW or Send() resumes) when the
+// doing real HTTP and HTTPS through System.Net.Http. A request is done (isDone, and a yielded WWW or Send() resumes) when the
 // answer has arrived; responseHeaders hold the answer's headers and "STATUS" (e.g. "HTTP/1.1 200 OK").
 using System;
 using System.Collections.Generic;
@@ -23,7 +23,9 @@ namespace UnityEngine
 
 	internal static class Http
 	{
-		static readonly HttpClient client = new HttpClient(new HttpClientHandler { UseCookies = false, AllowAutoRedirect = true });
+		// A device set up to play against this machine's stand-in server trusts its certificate, as one with it installed does.
+		static readonly HttpClient client = new HttpClient(new HttpClientHandler { UseCookies = false, AllowAutoRedirect = true,
+			ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None || request.RequestUri.IsLoopback });
 
 		internal static async Task<HttpAnswer> Send(string method, string url, byte[] body, IDictionary<string, string> headers)
 		{

@@ -71,6 +71,20 @@ namespace Game.Tests.Options
 			}
 		}
 
+		/// <summary>The download fetches each bundle of the server's asset list at the https address the client builds
+		/// (the stand-in server's TLS port), then closes the option menu.</summary>
+		[Fact]
+		public void TheAssetsAreDownloaded()
+		{
+			using (Play.MainScreen())
+			{
+				Play.Option("Download");
+				Assert.True(Tap("tap OptionDownloadDialog(Clone)/Panel/Download"));
+				Play.Closed("OptionDialog");
+				Assert.Equal(1f, App.Service.AssetService.TableDownloadProgress);
+			}
+		}
+
 		[Fact]
 		public void TheMusicIsTurnedOff()
 		{

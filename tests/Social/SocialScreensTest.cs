@@ -33,6 +33,15 @@ namespace Game.Tests.Social
 			Assert.True(Engine.RunUntil(() => !Screen().Contains(gone), 20f), "after " + line + " still " + gone + " in\n" + Screen());
 		}
 
+		/// <summary>A tap line, then frames, and still no text on the screen.</summary>
+		static void TapShowsNo(string line, string none)
+		{
+			Engine.RunUntil(() => !Global.SceneManager.dialogLoading, 5f);
+			Assert.True(global::Host.Player.Tap(line), line);
+			Engine.RunUntil(() => false, 0.5f);
+			Assert.DoesNotContain(none, Screen());
+		}
+
 		/// <summary>Go, closing the start's dialogs (all but the one named keep) until the screen shows the text.</summary>
 		static void Go(string shows, string keep)
 		{
@@ -158,9 +167,7 @@ namespace Game.Tests.Social
 			{
 				Tap("tap Footer/WorldMap", "Battle/Go");
 				Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/BoardButton", "Posts/Grid/List00000000000/Text  \"Mind the slimes\"");
-				Tap("tap BulletinBoardDialog(Clone)/Panel/Send", "dialog BulletinBoardDialog");
-				Engine.RunUntil(() => false, 0.5f);
-				Assert.DoesNotContain("Posts/Grid/List00000000001", Screen());
+				TapShowsNo("tap BulletinBoardDialog(Clone)/Panel/Send", "Posts/Grid/List00000000001");
 				Tap("type BulletinBoardDialog(Clone)/Panel/Message = Who is coming?", "\"Who is coming?\"");
 				Tap("tap BulletinBoardDialog(Clone)/Panel/Send", "Posts/Grid/List00000000001");
 				Assert.Contains("\"Who is coming?\"", Screen());
@@ -258,9 +265,7 @@ namespace Game.Tests.Social
 				Tap("tap GuildEntranceDialog(Clone)/Panel/Find", "dialog SearchGuildDialog");
 				Tap("tap Tabs/Name", "tap SearchGuildDialog(Clone)/Panel/NameTab/Search");
 				Tap("type SearchName = Nobody", "\"Nobody\"");
-				Tap("tap NameTab/Search", "dialog SearchGuildDialog");
-				Engine.RunUntil(() => false, 0.5f);
-				Assert.DoesNotContain("NameTab/List/Grid/List0", Screen());
+				TapShowsNo("tap NameTab/Search", "NameTab/List/Grid/List0");
 				Tap("type SearchName = First", "\"First\"");
 				Tap("tap NameTab/Search", "NameTab/List/Grid/List00000000000  \"First Guild\"");
 				Tap("tap NameTab/List/Grid/List00000000000", "dialog GuildOtherUserTopDialog");

@@ -278,6 +278,7 @@ namespace GameServer
 			AddServiceRoutes();
 			AddDebugRoutes();
 			AddRelayRoutes();
+			AddMazeRoutes();
 		}
 
 		void Route(string path, Func<Request, JToken> handler)

@@ -33,6 +33,15 @@ namespace Game.Tests.Social
 			Assert.True(Engine.RunUntil(() => !Screen().Contains(gone), 20f), "after " + line + " still " + gone + " in\n" + Screen());
 		}
 
+		/// <summary>A tap line, then frames, and still no text on the screen.</summary>
+		static void TapShowsNo(string line, string none)
+		{
+			Engine.RunUntil(() => !Global.SceneManager.dialogLoading, 5f);
+			Assert.True(global::Host.Player.Tap(line), line);
+			Engine.RunUntil(() => false, 0.5f);
+			Assert.DoesNotContain(none, Screen());
+		}
+
 		/// <summary>Go, closing the start's dialogs (all but the one named keep) until the screen shows the text.</summary>
 		static void Go(string shows, string keep)
 		{
@@ -102,6 +111,7 @@ namespace Game.Tests.Social
 				Tap("type SearchUid = 1005", "\"1005\"");
 				Tap("tap SearchTab/Search", "SearchTab/List/Grid/List00000000000  \"Newcomer\"");
 				Tap("tap SearchTab/List/Grid/List00000000000/Request", "tap FriendDialog(Clone)/Panel/SearchTab/List/Grid/List00000000000/Cancel");
+				Tap("tap SearchTab/List/Grid/List00000000000/Cancel", "tap FriendDialog(Clone)/Panel/SearchTab/List/Grid/List00000000000/Request");
 				Tap("type SearchUid = Rook", "\"Rook\"");
 				Tap("tap SearchTab/Search", "SearchTab/List/Grid/List00000000000  \"Rookie\"");
 				Tap("type SearchUid = Nobody", "\"Nobody\"");
@@ -157,9 +167,7 @@ namespace Game.Tests.Social
 			{
 				Tap("tap Footer/WorldMap", "Battle/Go");
 				Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/BoardButton", "Posts/Grid/List00000000000/Text  \"Mind the slimes\"");
-				Tap("tap BulletinBoardDialog(Clone)/Panel/Send", "dialog BulletinBoardDialog");
-				Engine.RunUntil(() => false, 0.5f);
-				Assert.DoesNotContain("Posts/Grid/List00000000001", Screen());
+				TapShowsNo("tap BulletinBoardDialog(Clone)/Panel/Send", "Posts/Grid/List00000000001");
 				Tap("type BulletinBoardDialog(Clone)/Panel/Message = Who is coming?", "\"Who is coming?\"");
 				Tap("tap BulletinBoardDialog(Clone)/Panel/Send", "Posts/Grid/List00000000001");
 				Assert.Contains("\"Who is coming?\"", Screen());
@@ -244,6 +252,36 @@ namespace Game.Tests.Social
 				Tap("tap MiniDangerConfirmDialog(Clone)/Panel/Yes", "GuildChangeLeaderDoneMessage");
 				Assert.Equal(1005, Global.UserService.OwnGuild.leader_cid);
 				Assert.Equal(new[] { Global.UserService.OwnUser.cid, 1005 }, Global.UserService.OwnGuild.member_cids);
+			}
+		}
+
+		/// <summary>A name that finds no guild lists none; an open guild found by name is joined from its top, then left from the guild's options.</summary>
+		[Fact]
+		public void AnOpenGuildIsJoinedAndLeft()
+		{
+			using (Play.MainScreen())
+			{
+				Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
+				Tap("tap GuildEntranceDialog(Clone)/Panel/Find", "dialog SearchGuildDialog");
+				Tap("tap Tabs/Name", "tap SearchGuildDialog(Clone)/Panel/NameTab/Search");
+				Tap("type SearchName = Nobody", "\"Nobody\"");
+				TapShowsNo("tap NameTab/Search", "NameTab/List/Grid/List0");
+				Tap("type SearchName = First", "\"First\"");
+				Tap("tap NameTab/Search", "NameTab/List/Grid/List00000000000  \"First Guild\"");
+				Tap("tap NameTab/List/Grid/List00000000000", "dialog GuildOtherUserTopDialog");
+				Tap("tap Other/Request", "GuildJoinedMessage");
+				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
+				TapGone("tap GuildOtherUserTopDialog(Clone)/Panel/Close", "GuildOtherUserTopDialog");
+				TapGone("tap SearchGuildDialog(Clone)/Panel/Close", "SearchGuildDialog");
+				Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
+				Tap("tap GuildEntranceDialog(Clone)/Panel/Recommend", "dialog GuildTopDialog");
+				Tap("tap Mine/Option", "dialog GuildOptionDialog");
+				Tap("tap GuildOptionDialog(Clone)/Panel/Quit", "GuildQuitTitle");
+				Tap("tap ConfirmDialog(Clone)/Panel/Yes", "GuildQuitResultMessage");
+				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "GuildOptionDialog");
+				Assert.True(Engine.RunUntil(() => Global.UserService.OwnGuild.id == 0, 10f));
+				Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
+				Tap("tap GuildEntranceDialog(Clone)/Panel/Recommend", "GuildNotJoinMessage");
 			}
 		}
 

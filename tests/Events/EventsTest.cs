@@ -1,5 +1,6 @@
 using App;
 using BattleClient.Logic;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 using static Host.Player;
@@ -34,7 +35,7 @@ namespace Game.Tests.Events
 		}
 
 		[Fact]
-		public void ALabyrinthFloorsStageFromTheQuestEntranceStartsItsBattleOnTheLocalBattleServer()
+		public void ALabyrinthFloorsBattleFromTheQuestEntranceStartsOnTheLocalBattleServerAndEndsBackOnTheLabyrinth()
 		{
 			using (var game = Play.MainScreen())
 			{
@@ -50,6 +51,43 @@ namespace Game.Tests.Events
 				Assert.True(Tap("tap HelperListDialog(Clone)/Panel/Quest"));
 				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestProcessController && Room.Instance.IsInQuest, 60f);
 				Assert.Equal(5000001, Room.Instance.StageId);
+				// The battle's end by the menu's give up, once the first wave is on: back on the labyrinth, the floor's stage entered.
+				Until(() => Screen().Contains("QuestProcessPanel(Clone)/HUD/BattleStart(Clone)/Count  \"1/2\""), 30f);
+				Assert.True(Tap("tap BattleMenu/Open"));
+				Assert.True(Tap("tap BattleMenu/Window/GiveUp"));
+				Play.Shown("ConfirmDialog");
+				Assert.True(Tap("tap ConfirmDialog(Clone)/Panel/Yes"));
+				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.LabyrinthTopPanelController && Screen().Contains("tap LabyrinthTopPanel(Clone)/Canvas/Area/Stages/Stage0"), 30f);
+				Assert.Equal(App.Model.Quest.LabyrinthStage.Status.challenged, Global.QuestService.labyrinth.areas[0].stages[0].status);
+			}
+		}
+
+		[Fact]
+		public void AGuildMemberEntersTheGuildRaidFromTheWorldMapAndAnAreasBattleStarts()
+		{
+			using (var game = Play.MainScreen(d =>
+			{
+				// A guild raid (a maze event) in session, and the player a member of the first guild.
+				var raid = (JObject)d["features"][1].DeepClone();
+				raid["id"] = 4;
+				raid["sub_type"] = "maze";
+				((JArray)d["features"]).Add(raid);
+				d["guild"] = d["guilds"][0].DeepClone();
+			}))
+			{
+				Engine.RunUntil(() => false, 2f);
+				Assert.True(Tap("tap Footer/WorldMap"));
+				Play.Shown("StageSelectDialog");
+				// The map takes taps once its own loading has ended.
+				Engine.RunUntil(() => false, 1f);
+				Assert.True(Tap("tap WorldMapDialog(Clone)/Left/GuildEvent"));
+				Until(() => Screen().Contains("tap GuildEventTopPanel(Clone)/Areas/Area(Clone)/Button"));
+				Assert.Equal("Raid Cave", Object.FindObjectOfType<GuildEventAreaController>().area_info.name);
+				Assert.True(Tap("tap GuildEventTopPanel(Clone)/Areas/Area(Clone)/Button"));
+				Assert.Contains("tap GuildEventTopPanel(Clone)/Popup/Enter", Screen());
+				Assert.True(Tap("tap GuildEventTopPanel(Clone)/Popup/Enter"));
+				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestProcessController && Room.Instance.IsInQuest, 60f);
+				Assert.Equal(4000001, Room.Instance.StageId);
 			}
 		}
 	}

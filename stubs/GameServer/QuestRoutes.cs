@@ -1,8 +1,9 @@
-// Stands in for the game's server: worlds, matching, entering and leaving a quest, and its reward.
+// Stands in for the game's server: worlds, matching (callers paired), entering and leaving a quest, and its reward.
 // A quest is built from the stored stage's waves and the players asked for; its result, sent on
 // exit, decides the reward that /quest/reward applies to the stored player.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -24,6 +25,9 @@ namespace GameServer
 		}
 
 		readonly Dictionary<int, Quest> quests = new Dictionary<int, Quest>();
+		/// <summary>Random matching: who waits (by cid) for which stage and mode, since when; the answers kept for those paired.</summary>
+		readonly Dictionary<int, Tuple<string, DateTime>> waitingMatches = new Dictionary<int, Tuple<string, DateTime>>();
+		readonly Dictionary<int, JObject> matched = new Dictionary<int, JObject>();
 
 		void AddQuestRoutes()
 		{
@@ -37,14 +41,40 @@ namespace GameServer
 				}
 				return new JObject { ["npcs"] = data["npcs"].DeepClone(), ["helpers"] = helpers };
 			});
+			// Random matching pairs its callers as a matching server does: a caller waits (matching) until another asks for the
+			// same stage and mode; both are then handed one new room for the two. Alone for a minute, its matching has failed.
 			Func<Request, JToken> match = request =>
 			{
 				Need(Section("stages"), "stage_id", request.Int("stage_id"), "stage");
-				return new JObject { ["completed"] = "done", ["room_id"] = Guid.NewGuid().ToString(), ["stage_id"] = request.Int("stage_id"), ["mode"] = request["mode"], ["room_count"] = 1 };
+				int cid = (int)Status["cid"];
+				string key = request["stage_id"] + "/" + request["mode"];
+				JObject answer;
+				if (matched.TryGetValue(cid, out answer) && matched.Remove(cid)) return answer;
+				answer = new JObject { ["completed"] = "matching", ["stage_id"] = request.Int("stage_id"), ["mode"] = request["mode"], ["room_count"] = 2 };
+				int partner = waitingMatches.FirstOrDefault(w => w.Key != cid && w.Value.Item1 == key).Key;
+				if (partner != 0)
+				{
+					waitingMatches.Remove(partner);
+					waitingMatches.Remove(cid);
+					answer["completed"] = "done";
+					answer["room_id"] = Guid.NewGuid().ToString();
+					matched[partner] = (JObject)answer.DeepClone();
+				}
+				else if (!waitingMatches.ContainsKey(cid) || waitingMatches[cid].Item1 != key) waitingMatches[cid] = Tuple.Create(key, DateTime.Now);
+				else if (DateTime.Now - waitingMatches[cid].Item2 > TimeSpan.FromMinutes(1))
+				{
+					waitingMatches.Remove(cid);
+					answer["completed"] = "failed";
+				}
+				return answer;
 			};
 			Route("/quest/match", match);
 			Route("/quest/quickmatch", match);
-			Route("/quest/cancel", request => null);
+			Route("/quest/cancel", request =>
+			{
+				waitingMatches.Remove((int)Status["cid"]);
+				return null;
+			});
 			Route("/quest/changestage", request =>
 			{
 				bool known = Find(Section("stages"), "stage_id", request.Int("stage_id")) != null;

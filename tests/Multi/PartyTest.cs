@@ -1,5 +1,6 @@
 using System;
 using App;
+using Newtonsoft.Json.Linq;
 using Sy;
 using UnityEngine;
 using Xunit;
@@ -28,6 +29,8 @@ namespace Game.Tests.Multi
 					d["player"]["status"]["jobs"][0]["jl"] = 8;
 					d["player"]["status"]["jobs"][0]["jx"] = 1400;
 					d["battle_information"]["port"] = port;
+					// Stage 2, an open multiplayer stage, on the first world's stage list (second, after the story stage).
+					((JArray)d["worlds"][0]["area_groups"][0]["areas"][0]["stages"]).Add(new JObject { ["stage_id"] = 2, ["is_challenged"] = 0, ["status"] = "newly" });
 				}, port, () =>
 				{
 					SyPlayerPrefs.SetString("BattleServer", "relay");
@@ -118,6 +121,26 @@ namespace Game.Tests.Multi
 				b.Until("LeaderChangeDialog(Clone)/Panel/Members/Grid/List00000000000/Name  \"Player 2\"");
 				b.Tap("tap LeaderChangeDialog(Clone)/Panel/Members/Grid/List00000000000/Select");
 				Assert.True(Engine.RunUntil(() => Room.Instance.IsLeader, 10f));
+			}
+		}
+
+		[Fact]
+		public void TwoPlayersAskingForTheSameOpenStageAreMatchedIntoOneBattle()
+		{
+			using (var two = new Two())
+			{
+				var b = two.B;
+				b.Tap("tap QuestTopPanel(Clone)/Footer/WorldMap");
+				b.Until("Stages/Grid/List00000000001/Battle/Title  \"Slime Nest\"");
+				b.Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go");
+				Assert.True(Tap("tap QuestTopPanel(Clone)/Footer/WorldMap"));
+				Until("Stages/Grid/List00000000001/Battle/Title  \"Slime Nest\"");
+				Engine.RunUntil(() => false, 1f);
+				Assert.True(Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go"));
+				// The server pairs the two: both are in its battle, each with the other beside.
+				Until("QuestProcessPanel(Clone)/HUD/Players/Sub1/Status/Name  \"Player\"", 60f);
+				b.Until("QuestProcessPanel(Clone)/HUD/Players/Sub1/Status/Name  \"Player 2\"");
+				Assert.True(Room.Instance.IsInQuest);
 			}
 		}
 	}

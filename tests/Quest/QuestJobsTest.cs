@@ -270,22 +270,5 @@ namespace Game.Tests.Quest
 				Assert.Equal(0, Global.UserService.questId);
 			});
 		}
-
-		[Fact]
-		public void AnOpenQuestsMatchNamesTheRoomToJoinForTheStage()
-		{
-			WithStartedClient(() =>
-			{
-				// QuestTop.WaitForMatching's request for an open quest.
-				var service = new QuestService();
-				Play.Run(service.MatchRoom(1, QuestMode.opened));
-
-				var info = service.matchingInfo;
-				Assert.Equal(MatchingState.done, info.completed);
-				Assert.Equal(1, info.stage_id);
-				Assert.Equal(QuestMode.opened, info.mode);
-				Assert.False(string.IsNullOrEmpty(info.room_id));
-			});
-		}
 	}
 }

@@ -25,13 +25,14 @@ namespace Host
 		}
 
 		/// <summary>Each empty serialized field gets what the scene's objects gave it: a child holding the component (or the
-		/// child itself for a GameObject), empty strings, arrays and lists.</summary>
+		/// child itself for a GameObject), empty strings, arrays and lists; a view's controller stays empty, as the view finds
+		/// it in its parents.</summary>
 		static void Fill(Component target, int depth)
 		{
 			for (Type t = target.GetType(); t != null && t.Assembly != typeof(MonoBehaviour).Assembly; t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(target) != null) continue;
+					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(target) != null || f.FieldType == typeof(App.Controller.ControllerBase)) continue;
 					Type ft = f.FieldType;
 					if (ft == typeof(string)) f.SetValue(target, "");
 					else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));

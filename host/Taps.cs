@@ -36,8 +36,8 @@ namespace Host
 					Select(null);
 					return true;
 				case "gui":
-					// The button's text as drawn (a typed line loses its trailing spaces).
-					string button = Engine.GuiShown.FirstOrDefault(g => g.StartsWith("button ") && g.Substring(7).Trim() == rest.Trim());
+					// The button's text as drawn (a typed line loses its trailing spaces; its line breaks are typed as \n).
+					string button = Engine.GuiShown.FirstOrDefault(g => g.StartsWith("button ") && g.Substring(7).Replace("\n", "\\n").Trim() == rest.Trim());
 					if (button == null) return false;
 					Engine.GuiPress(button.Substring(7));
 					return true;
@@ -153,7 +153,7 @@ namespace Host
 				Show(root, root, text, new HashSet<UILabel>());
 			if (Engine.GuiShown.Count > 0) text.Append("gui (the last OnGUI pass)\n");
 			foreach (string g in Engine.GuiShown)
-				text.Append("  ").Append(g.StartsWith("button ") ? "gui " + g.Substring(7) : g.StartsWith("field ") ? "guitype " + g.Substring(6) : "\"" + g.Substring(6) + "\"").Append('\n');
+				text.Append("  ").Append((g.StartsWith("button ") ? "gui " + g.Substring(7) : g.StartsWith("field ") ? "guitype " + g.Substring(6) : "\"" + g.Substring(6) + "\"").Replace("\n", "\\n")).Append('\n');
 			return text.ToString();
 		}
 

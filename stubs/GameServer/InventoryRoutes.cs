@@ -275,20 +275,26 @@ namespace GameServer
 			{
 				var job = Need((JArray)Status["jobs"], "ji", request.Int("job_id"), "job");
 				UseItem(request.Int("item_id"), 1);
-				int points = (int)job["sp"];
-				var skills = (JArray)job["learned"];
-				for (int i = skills.Count - 1; i >= 0; i--)
-				{
-					var cost = Find(Section("skill_costs"), "id", (int)skills[i]["id"]);
-					if (cost != null)
-					{
-						points += (int)cost["sp"];
-						skills.RemoveAt(i);
-					}
-				}
-				job["sp"] = points;
+				ResetSkills(job);
 				return null;
 			});
+		}
+
+		/// <summary>The job forgets its learned skills and gets their points back.</summary>
+		void ResetSkills(JObject job)
+		{
+			int points = (int)job["sp"];
+			var skills = (JArray)job["learned"];
+			for (int i = skills.Count - 1; i >= 0; i--)
+			{
+				var cost = Find(Section("skill_costs"), "id", (int)skills[i]["id"]);
+				if (cost != null)
+				{
+					points += (int)cost["sp"];
+					skills.RemoveAt(i);
+				}
+			}
+			job["sp"] = points;
 		}
 
 		JObject NeedArtifact(int id)

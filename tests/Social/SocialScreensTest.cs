@@ -33,6 +33,15 @@ namespace Game.Tests.Social
 			Assert.True(Engine.RunUntil(() => !Screen().Contains(gone), 20f), "after " + line + " still " + gone + " in\n" + Screen());
 		}
 
+		/// <summary>A tap line, then frames, and still no text on the screen.</summary>
+		static void TapShowsNo(string line, string none)
+		{
+			Engine.RunUntil(() => !Global.SceneManager.dialogLoading, 5f);
+			Assert.True(global::Host.Player.Tap(line), line);
+			Engine.RunUntil(() => false, 0.5f);
+			Assert.DoesNotContain(none, Screen());
+		}
+
 		/// <summary>Go, closing the start's dialogs (all but the one named keep) until the screen shows the text.</summary>
 		static void Go(string shows, string keep)
 		{
@@ -77,6 +86,9 @@ namespace Game.Tests.Social
 				// The guild invitation left in the feed is accepted too: the player joins that guild.
 				TapGone("tap Feeds/Grid/List00000000000/Submit", "\"Join us\"");
 				Assert.True(Engine.RunUntil(() => Global.UserService.OwnGuild.id == 2, 10f));
+				// The guild's channel comes with the channel list that the join reloads.
+				Assert.True(Engine.RunUntil(() => PhotonClient.ChatManager.Instance.ChatInChannelType[App.Model.Chat.ChannelType.guild].Count == 1, 10f));
+				Tap("tap Tabs/Guild", "GuildTab/Name  \"Second Guild\"");
 				Tap("tap ChatDialog(Clone)/Panel/Close", "tap QuestTopPanel");
 				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
 				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000001  \"Stranger\"");
@@ -99,6 +111,7 @@ namespace Game.Tests.Social
 				Tap("type SearchUid = 1005", "\"1005\"");
 				Tap("tap SearchTab/Search", "SearchTab/List/Grid/List00000000000  \"Newcomer\"");
 				Tap("tap SearchTab/List/Grid/List00000000000/Request", "tap FriendDialog(Clone)/Panel/SearchTab/List/Grid/List00000000000/Cancel");
+				Tap("tap SearchTab/List/Grid/List00000000000/Cancel", "tap FriendDialog(Clone)/Panel/SearchTab/List/Grid/List00000000000/Request");
 				Tap("type SearchUid = Rook", "\"Rook\"");
 				Tap("tap SearchTab/Search", "SearchTab/List/Grid/List00000000000  \"Rookie\"");
 				Tap("type SearchUid = Nobody", "\"Nobody\"");
@@ -106,15 +119,59 @@ namespace Game.Tests.Social
 			}
 		}
 
+		/// <summary>A friend's info invites them to the player's group chat; the chat's group tab shows that group.</summary>
 		[Fact]
-		public void AFriendsInfoOffersChatAndTheGroupChatInvite()
+		public void AFriendIsInvitedToAGroupChatAndTheGroupTabShowsIt()
+		{
+			using (Play.MainScreen(d => ((Newtonsoft.Json.Linq.JArray)d["channels"]).Add(Newtonsoft.Json.Linq.JObject.Parse("{'id':'7','name':'Party','type':'group','owner':1001,'cids':[1001]}"))))
+			{
+				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
+				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000000  \"Friend\"");
+				Tap("tap FriendsTab/List/Grid/List00000000000", "PlayerInfoDialog(Clone)/Panel/Friend  \"ButtonLabelTextFriendChat\"");
+				Tap("tap PlayerInfoDialog(Clone)/Panel/InviteGroup", "SelectGroupChatDialog(Clone)/Panel/Groups/Title/Right  \"Party\"");
+				Tap("tap Groups/Title", "Groups/DropList/Scroll/Grid/List00000000000");
+				TapGone("tap Groups/DropList/Scroll/Grid/List00000000000", "Groups/DropList/Scroll/Grid/List00000000000");
+				TapGone("tap SelectGroupChatDialog(Clone)/Panel/Invite", "SelectGroupChatDialog");
+				Tap("tap PlayerInfoDialog(Clone)/Panel/InviteGroup", "SelectGroupChatDialog(Clone)/Panel/Alert  \"NoSelectableGroupChat\"");
+				TapGone("tap SelectGroupChatDialog(Clone)/Panel/Close", "SelectGroupChatDialog");
+				TapGone("tap PlayerInfoDialog(Clone)/Panel/Close", "PlayerInfoDialog");
+				TapGone("tap FriendDialog(Clone)/Panel/Close", "FriendDialog");
+				Tap("tap Footer/Chat", "dialog ChatDialog");
+				Tap("tap Tabs/Group", "GroupTab/Name  \"Party\"");
+			}
+		}
+
+		/// <summary>A friend's status, from their info, reports them.</summary>
+		[Fact]
+		public void AnotherPlayerIsReportedFromTheirStatus()
 		{
 			using (Play.MainScreen())
 			{
 				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
 				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000000  \"Friend\"");
-				Tap("tap FriendsTab/List/Grid/List00000000000", "PlayerInfoDialog(Clone)/Panel/Friend  \"ButtonLabelTextFriendChat\"");
-				Tap("tap PlayerInfoDialog(Clone)/Panel/InviteGroup", "SelectGroupChatDialog(Clone)/Panel/Alert  \"NoGroupChat\"");
+				Tap("tap FriendsTab/List/Grid/List00000000000", "dialog PlayerInfoDialog");
+				Tap("tap PlayerInfoDialog(Clone)/Panel/Status", "tap StatusSummaryDialog(Clone)/Panel/View/Other/Report");
+				Tap("tap View/Other/Report", "ReportUserDialog(Clone)/Panel/Title  \"ReportFriendDialogTitle\"");
+				Tap("type ReportUserDialog(Clone)/Panel/Text = Rude words", "\"Rude words\"");
+				Tap("tap ReportUserDialog(Clone)/Panel/Report", "\"FriendReported\"");
+				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "ReportUserDialog");
+			}
+		}
+
+		/// <summary>A stage row's board button opens that stage's board: its post is read, an empty post is not sent,
+		/// a post is added, and the other player's post is liked.</summary>
+		[Fact]
+		public void AStagesBoardIsReadPostedOnAndLiked()
+		{
+			using (Play.MainScreen())
+			{
+				Tap("tap Footer/WorldMap", "Battle/Go");
+				Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/BoardButton", "Posts/Grid/List00000000000/Text  \"Mind the slimes\"");
+				TapShowsNo("tap BulletinBoardDialog(Clone)/Panel/Send", "Posts/Grid/List00000000001");
+				Tap("type BulletinBoardDialog(Clone)/Panel/Message = Who is coming?", "\"Who is coming?\"");
+				Tap("tap BulletinBoardDialog(Clone)/Panel/Send", "Posts/Grid/List00000000001");
+				Assert.Contains("\"Who is coming?\"", Screen());
+				Tap("tap Posts/Grid/List00000000000/Like", "Posts/Grid/List00000000000/LikeCount  \"1\"");
 			}
 		}
 
@@ -195,6 +252,36 @@ namespace Game.Tests.Social
 				Tap("tap MiniDangerConfirmDialog(Clone)/Panel/Yes", "GuildChangeLeaderDoneMessage");
 				Assert.Equal(1005, Global.UserService.OwnGuild.leader_cid);
 				Assert.Equal(new[] { Global.UserService.OwnUser.cid, 1005 }, Global.UserService.OwnGuild.member_cids);
+			}
+		}
+
+		/// <summary>A name that finds no guild lists none; an open guild found by name is joined from its top, then left from the guild's options.</summary>
+		[Fact]
+		public void AnOpenGuildIsJoinedAndLeft()
+		{
+			using (Play.MainScreen())
+			{
+				Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
+				Tap("tap GuildEntranceDialog(Clone)/Panel/Find", "dialog SearchGuildDialog");
+				Tap("tap Tabs/Name", "tap SearchGuildDialog(Clone)/Panel/NameTab/Search");
+				Tap("type SearchName = Nobody", "\"Nobody\"");
+				TapShowsNo("tap NameTab/Search", "NameTab/List/Grid/List0");
+				Tap("type SearchName = First", "\"First\"");
+				Tap("tap NameTab/Search", "NameTab/List/Grid/List00000000000  \"First Guild\"");
+				Tap("tap NameTab/List/Grid/List00000000000", "dialog GuildOtherUserTopDialog");
+				Tap("tap Other/Request", "GuildJoinedMessage");
+				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
+				TapGone("tap GuildOtherUserTopDialog(Clone)/Panel/Close", "GuildOtherUserTopDialog");
+				TapGone("tap SearchGuildDialog(Clone)/Panel/Close", "SearchGuildDialog");
+				Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
+				Tap("tap GuildEntranceDialog(Clone)/Panel/Recommend", "dialog GuildTopDialog");
+				Tap("tap Mine/Option", "dialog GuildOptionDialog");
+				Tap("tap GuildOptionDialog(Clone)/Panel/Quit", "GuildQuitTitle");
+				Tap("tap ConfirmDialog(Clone)/Panel/Yes", "GuildQuitResultMessage");
+				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "GuildOptionDialog");
+				Assert.True(Engine.RunUntil(() => Global.UserService.OwnGuild.id == 0, 10f));
+				Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
+				Tap("tap GuildEntranceDialog(Clone)/Panel/Recommend", "GuildNotJoinMessage");
 			}
 		}
 

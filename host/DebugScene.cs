@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using App.Controller;
 using UnityEngine;
 
 namespace Host
@@ -10,16 +11,33 @@ namespace Host
 	public static partial class Player
 	{
 		/// <summary>Registers the scene of the behaviour named (by class name or full name): its root holds the behaviour,
-		/// whose serialized fields get what the scene gave them.</summary>
+		/// whose serialized fields get what the scene gave them; a scene whose objects the code reads is the prefab
+		/// Resources/DebugScenes/NAME, whose root holds the behaviour.</summary>
 		static void DebugScene(string name)
 		{
 			Type type = game.GetTypes().FirstOrDefault(t => (t.Name == name || t.FullName == name) && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract)
 				?? throw new ArgumentException("no behaviour named " + name);
 			Engine.RegisterScene(name, () =>
 			{
-				var root = new GameObject(type.Name);
+				var prefab = Resources.Load<GameObject>("DebugScenes/" + type.Name);
+				prefab?.SetActive(false);
+				var root = prefab != null ? UnityEngine.Object.Instantiate(prefab) : new GameObject(type.Name);
+				prefab?.SetActive(true);
+				root.name = type.Name;
 				root.SetActive(false);
-				Fill(root.AddComponent(type), 0);
+				Fill(root.GetComponent(type) ?? root.AddComponent(type), 0);
+				if (typeof(PanelController).IsAssignableFrom(type))
+				{
+					// A panel's scene: its scene controller holds it, as in the host's other scenes.
+					var scene = new GameObject("Scene");
+					scene.SetActive(false);
+					var controller = scene.AddComponent<SceneController>();
+					controller.panelPrefabs = new List<GameObject>();
+					controller.assetBundlePanels = new List<string>();
+					root.transform.parent = scene.transform;
+					root.SetActive(true);
+					root = scene;
+				}
 				root.SetActive(true);
 			});
 		}

@@ -53,7 +53,14 @@ namespace Sollevik.Local
 		public void AuthorizeWithDevice(string lang, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
 		{
 			string id = PlayerPrefs.GetString(IdKey);
-			onSuccess(SignIn(string.IsNullOrEmpty(id) ? OwnId() : id, false));
+			Service.Object.StartCoroutine(Answer(() => onSuccess(SignIn(string.IsNullOrEmpty(id) ? OwnId() : id, false))));
+		}
+
+		/// <summary>The answer comes in a later frame, as the SDK's server call answers.</summary>
+		static System.Collections.IEnumerator Answer(Action answer)
+		{
+			yield return null;
+			answer();
 		}
 
 		/// <summary>This machine's own player, made on its first need.</summary>

@@ -5,7 +5,7 @@
 //                     field: value ...}], "children":[ same shape ]}. A field naming a GameObject or Component inside
 //                     the prefab is {"$ref":"Child/Grandchild"} ("" is the root; "Path:Full.Type.Name" picks a
 //                     component there; a component's "$id":"x" lets {"$ref":"x"} name it); {"$resource":"A/B"}
-//                     names another Resources asset. A child {"$prefab":"A/B", "name"} is a copy of that prefab.
+//                     names another Resources asset. A child {"$prefab":"A/B", "name", "active"} is a copy of that prefab.
 //   Name.asset.json   a ScriptableObject, or an engine asset made blank (Mesh, Material, RuntimeAnimatorController):
 //                     {"$type":"Full.Type.Name", field: value ...}, same value rules.
 //   any other file    a TextAsset (text and bytes).
@@ -213,6 +213,7 @@ namespace UnityEngine
 				var source = Resources.Load(nested.GetString(), typeof(GameObject)) as GameObject ?? throw new InvalidOperationException("no prefab " + nested.GetString());
 				GameObject copy = Cloner.CopyAsset(source, new Dictionary<Object, Object>());
 				if (e.TryGetProperty("name", out JsonElement copyName)) copy.name = copyName.GetString();
+				if (e.TryGetProperty("active", out JsonElement copyActive)) copy.activeSelfValue = copyActive.GetBoolean();
 				if (parent != null) { copy.transform.parentValue = parent; parent.children.Add(copy.transform); }
 				return copy;
 			}

@@ -349,5 +349,46 @@ namespace Game.Tests.Build
 				Assert.Equal(orb - 1, Stored().orb);
 			}
 		}
+
+		[Fact]
+		public void ChangeTheHairColourInTheSalonForOrbs()
+		{
+			using (Start())
+			{
+				// The second hair colour of the salon's tab, then change, paid with the salon item's orb price.
+				const string Salon = "SalonDialog(Clone)/Panel/";
+				int orb = Own.orb;
+				Tap("tap QuestTopPanel(Clone)/Footer/Adventure", "AdventureEntranceDialog(Clone)/Panel/Salon");
+				Tap("tap AdventureEntranceDialog(Clone)/Panel/Salon", "tap " + Salon + "HairColor/Scroll/List/List00000000001");
+				Tap("tap " + Salon + "HairColor/Scroll/List/List00000000001", "dialog SalonDialog");
+				Tap("tap " + Salon + "Submit", "tap " + Salon + "Confirm/Orb");
+				Tap("tap " + Salon + "Confirm/Orb", "dialog SalonDialog");
+				var salon = UnityEngine.Object.FindObjectOfType<App.Controller.Salon.SalonDialogController>();
+				Until(() => Own.avatar.hair_color == 2 && salon.closeDialogButton.buttonEnabled);
+				var stored = Stored();
+				Assert.Equal(2, stored.avatar.hair_color);
+				Assert.Equal(orb - 10, stored.orb);
+			}
+		}
+
+		[Fact]
+		public void LockAndPutOnAPieceFromItsDetail()
+		{
+			using (Start())
+			{
+				// A tap on the Wooden Shield (3) in the equipment list: its detail locks it, then puts it on; the dialog saves.
+				const string Dialog = "EquipmentDialog(Clone)/Panel/";
+				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/mainweapon/Name  \"Bronze Sword\"");
+				Tap("tap " + Item(Dialog + "Scroll/List/", 3), "EquipDetail(Clone)/Panel/Name  \"Wooden Shield\"");
+				Tap("tap EquipDetail(Clone)/Panel/Lock", "dialog EquipDetail");
+				Until(() => Gear().First(a => a.artifactId == 3).isLock);
+				Tap("tap EquipDetail(Clone)/Panel/Equip", "subweapon/Name  \"Wooden Shield\"");
+				Closed("EquipDetail");
+				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
+				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
+				Until(() => Own.CurrentJob.equipment.subweapon?.artifactId == 3);
+				Assert.Equal(3, Stored().CurrentJob.equipment.subweapon.artifactId);
+			}
+		}
 	}
 }

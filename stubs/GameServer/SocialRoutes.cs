@@ -128,7 +128,7 @@ namespace GameServer
 			Route("/friend/unblock", request => Befriend(request.Int("cid"), "none"));
 			Route("/friend/report", request =>
 			{
-				Console.WriteLine("GameServer: user " + request["cid"] + " reported");
+				Console.WriteLine("GameServer: user " + request["cid"] + " reported: " + request["message"]);
 				return null;
 			});
 			Route("/guild/get", request => new JObject { ["guild"] = data["guild"].DeepClone() });

@@ -40,7 +40,6 @@ namespace BattleServer.Logic
 			var statuses = new List<MessageModule.StatusModule>();
 			var skillTokens = new List<MessageModule.SkillTokenModule>();
 			var reflections = new List<MessageModule.ReflectionModule>();
-			var monsters = new List<MonsterParameter>();
 
 			// 消費（MP・スキルトークン）
 			int mp = caster.Model.Param.Mp;
@@ -126,10 +125,6 @@ namespace BattleServer.Logic
 					{
 						ExecSkillToken(module.SkillToken, target, skillTokens);
 					}
-					if (target.Model.GroupID == Const.MonsterGroupID && target.Model.Param is MonsterParameter && !monsters.Contains((MonsterParameter)target.Model.Param))
-					{
-						monsters.Add((MonsterParameter)target.Model.Param);
-					}
 				}
 
 				// 自己憎しみ: 使用者の敵全員の使用者への憎しみ
@@ -149,7 +144,6 @@ namespace BattleServer.Logic
 			msg.Statuses = statuses.ToArray();
 			msg.SkillTokens = skillTokens.ToArray();
 			msg.Reflections = reflections.ToArray();
-			msg.Monsters = monsters.ToArray();
 
 			// マルチリンク: クリティカルでクリティカルプラズマを消費、アーティファクトスキルでゲージチャージ
 			if (msg.IsCritical)

@@ -60,6 +60,19 @@ namespace App.Controller.Quest
 			AddPanelsMuti(QuestProcessWrap.GetChatWindowPanels());
 		}
 
+		/// <summary>
+		/// Shows the level reached; the stat rows are the dialog's parameter views.
+		/// </summary>
+		public override IEnumerator OnLoad(ControllerRequest request)
+		{
+			yield return CoroutineWrapper.BeginCoroutine(base.OnLoad(request), this);
+			titleLabel.text = request.Get<int>("toLevel").ToString();
+			viewParameters = new List<CharaLevelUpParameterView>(GetComponentsInChildren<CharaLevelUpParameterView>(true));
+			isEndAnimation = false;
+			timeToNext = 0;
+			ResetAnimation();
+		}
+
 		private Transform titleText { get { return base.transform.FindChild("TitleBar"); } }
 		private Transform nextLevel { get { return base.transform.FindChild("nextLevel"); } }
 		private Transform sp { get { return base.transform.FindChild("sp"); } }

@@ -78,6 +78,19 @@ namespace App.Controller.Quest
 
 
 
+		/// <summary>
+		/// The quest result hands on the battle's chest list; the reward panels then pop in.
+		/// </summary>
+		public override IEnumerator OnLoad(ControllerRequest request)
+		{
+			yield return CoroutineWrapper.BeginCoroutine(base.OnLoad(request), this);
+			chests = request.Get<TreasureChestListView>("chests");
+			isEndAnimation = false;
+			timeToNext = 0f;
+			ResetAnimation();
+			StartCoroutine("PlayAnimation");
+		}
+
 		public override YieldInstruction Unload()
 		{
 			ResetAnimation ();

@@ -30,9 +30,9 @@ namespace Game.Tests.Build
 		}
 
 		/// <summary>The main screen once its load has taken the day's login (and its bonus) from the server.</summary>
-		static Play.Game Start()
+		static Play.Game Start(Action<Newtonsoft.Json.Linq.JObject> data = null)
 		{
-			var game = MainScreen();
+			var game = MainScreen(data);
 			Until(() => Global.LoginBonusService.response != null && !Global.SceneManager.dialogLoading);
 			return game;
 		}
@@ -276,8 +276,9 @@ namespace Game.Tests.Build
 				Run(skills.RequestSkillList(false));
 				Assert.Contains(skills.activeSkills.Concat(skills.passiveSkills), a => a.id == tree.skill_id);
 
+				// The unlock effect ends after its play time and gives the dialog's close back.
 				var learnDialog = UnityEngine.Object.FindObjectOfType<App.Controller.SkillLearnDialog>();
-				Until(() => learnDialog.transform.Find("Panel/Reset").GetComponent<App.View.Common.Button.ButtonBase>().buttonEnabled);
+				Until(() => learnDialog.closeDialogButton.buttonEnabled && learnDialog.transform.Find("Panel/Reset").GetComponent<App.View.Common.Button.ButtonBase>().buttonEnabled);
 
 				// Reset with the held ticket: the skill goes, the points come back, one ticket is used.
 				Tap("tap " + Learn + "Reset", "SkillResetConfirmDialog(Clone)/Panel/Reset");
@@ -286,6 +287,107 @@ namespace Game.Tests.Build
 				Run(skills.RequestSkillList(false));
 				Assert.DoesNotContain(skills.activeSkills.Concat(skills.passiveSkills), a => a.id == tree.skill_id);
 				Assert.Equal(tickets - 1, Stored().status.items.First(i => i.id == 4001).quantity);
+			}
+		}
+
+		[Fact]
+		public void SetABattleCommandByDraggingItToASlot()
+		{
+			using (Start())
+			{
+				// The status's command button, then the list's first command dragged to the empty second slot; closing saves.
+				const string Dialog = "BattleCommandDialog(Clone)/Panel/";
+				Tap("tap QuestTopPanel(Clone)/Footer/Status", "StatusSummaryDialog(Clone)/Panel/View/Own/Command");
+				Tap("tap StatusSummaryDialog(Clone)/Panel/View/Own/Command", Dialog + "Slider/Scroll/List/List00000000000");
+				int first = Own.skills[0].id;
+				int dragged = UnityEngine.Object.FindObjectsOfType<App.View.BattleCommand.BattleCommandIconChildView>().First(v => v.name == "List00000000000" && v.transform.parent.name == "List").skill.id;
+				Tap("drag " + Dialog + "Slider/Scroll/List/List00000000000 > " + Dialog + "Slots/Slot1", Dialog + "Slots/Slot1/List00000000000");
+				Tap("tap " + Dialog + "Close", "dialog StatusSummaryDialog");
+				Closed("BattleCommandDialog");
+				Assert.Equal(new[] { first, dragged, 0, 0 }, Stored().skills.Select(s => s.id));
+				Assert.Equal(new[] { first, dragged, 0, 0 }, Own.skills.Select(s => s.id));
+			}
+		}
+
+		const string Stain = "StainDialog(Clone)/Panel/";
+
+		/// <summary>The adventure menu's dye shop, Red Dye for the main weapon's colour slot, then Done: the confirm list.</summary>
+		static void PickRedForTheWeapon(string need)
+		{
+			Tap("tap QuestTopPanel(Clone)/Footer/Adventure", "AdventureEntranceDialog(Clone)/Panel/Stain");
+			Tap("tap AdventureEntranceDialog(Clone)/Panel/Stain", Stain + "MainWeapon/Scroll/List/List00000000001  \"Red Dye\"");
+			Tap("tap " + Stain + "MainWeapon/Scroll/List/List00000000001", Stain + "MainWeapon/Slots/Slot0/Text  \"*\"");
+			Tap("tap " + Stain + "Done", "Slots/Slot0/Text  \"" + need + "\"");
+		}
+
+		[Fact]
+		public void DyeTheWeaponWithOwnedDyes()
+		{
+			using (Start())
+			{
+				// Two of the five Red Dyes colour the Bronze Sword's one slot.
+				PickRedForTheWeapon("5/2");
+				Tap("tap ConfirmColorChangeDialog(Clone)/Panel/Confirm", Stain + "MainWeapon/Scroll/List/List00000000001/Num  \"3\"");
+				Assert.Equal("FF0000", Gear().First(a => a.artifactId == 1).color[0]);
+				Assert.Equal(3, Stored().status.items.First(i => i.id == 5001).quantity);
+			}
+		}
+
+		[Fact]
+		public void ShortOfDyesTheyAreBoughtWithOrbs()
+		{
+			using (Start(d => d["player"]["status"]["items"].First(i => (int)i["i"] == 5001)["q"] = 1))
+			{
+				// One Red Dye held, two needed: the shortfall's dialog buys the dyeing with orbs.
+				int orb = Own.orb;
+				PickRedForTheWeapon("1/2");
+				Tap("tap ConfirmColorChangeDialog(Clone)/Panel/Confirm", "LessItemDialog(Clone)/Panel/Items  \"Red Dye ×1\"");
+				Tap("tap LessItemDialog(Clone)/Panel/BuyWithOrb", "dialog StainDialog");
+				Closed("LessItemDialog");
+				Until(() => Own.orb < orb);
+				Assert.Equal("FF0000", Gear().First(a => a.artifactId == 1).color[0]);
+				Assert.Equal(orb - 1, Stored().orb);
+			}
+		}
+
+		[Fact]
+		public void ChangeTheHairColourInTheSalonForOrbs()
+		{
+			using (Start())
+			{
+				// The second hair colour of the salon's tab, then change, paid with the salon item's orb price.
+				const string Salon = "SalonDialog(Clone)/Panel/";
+				int orb = Own.orb;
+				Tap("tap QuestTopPanel(Clone)/Footer/Adventure", "AdventureEntranceDialog(Clone)/Panel/Salon");
+				Tap("tap AdventureEntranceDialog(Clone)/Panel/Salon", "tap " + Salon + "HairColor/Scroll/List/List00000000001");
+				Tap("tap " + Salon + "HairColor/Scroll/List/List00000000001", "dialog SalonDialog");
+				Tap("tap " + Salon + "Submit", "tap " + Salon + "Confirm/Orb");
+				Tap("tap " + Salon + "Confirm/Orb", "dialog SalonDialog");
+				var salon = UnityEngine.Object.FindObjectOfType<App.Controller.Salon.SalonDialogController>();
+				Until(() => Own.avatar.hair_color == 2 && salon.closeDialogButton.buttonEnabled);
+				var stored = Stored();
+				Assert.Equal(2, stored.avatar.hair_color);
+				Assert.Equal(orb - 10, stored.orb);
+			}
+		}
+
+		[Fact]
+		public void LockAndPutOnAPieceFromItsDetail()
+		{
+			using (Start())
+			{
+				// A tap on the Wooden Shield (3) in the equipment list: its detail locks it, then puts it on; the dialog saves.
+				const string Dialog = "EquipmentDialog(Clone)/Panel/";
+				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/mainweapon/Name  \"Bronze Sword\"");
+				Tap("tap " + Item(Dialog + "Scroll/List/", 3), "EquipDetail(Clone)/Panel/Name  \"Wooden Shield\"");
+				Tap("tap EquipDetail(Clone)/Panel/Lock", "dialog EquipDetail");
+				Until(() => Gear().First(a => a.artifactId == 3).isLock);
+				Tap("tap EquipDetail(Clone)/Panel/Equip", "subweapon/Name  \"Wooden Shield\"");
+				Closed("EquipDetail");
+				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
+				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
+				Until(() => Own.CurrentJob.equipment.subweapon?.artifactId == 3);
+				Assert.Equal(3, Stored().CurrentJob.equipment.subweapon.artifactId);
 			}
 		}
 	}

@@ -154,7 +154,8 @@ public class PlasmaView : MonoBehaviour {
   {
     if (this.selfPlasma != null) return;
     this.selfPlasma = new Plasma(type, this.gameObject);
-    this.selfPlasma.Effect.SetActive(this.Visible);
+    // Its loop effect comes in a load callback on a later frame.
+    if (this.selfPlasma.Effect != null) this.selfPlasma.Effect.SetActive(this.Visible);
     SyAudio.PlaySE("se_48_charge_apper_d");
   }
 

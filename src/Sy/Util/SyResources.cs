@@ -10,7 +10,7 @@ namespace Sy.Util
 {
     /// <summary>
     /// Loads a folder or asset path once for all who ask. A request gives a Handle at once; the
-    /// callback gets it then if the path is loaded, else on a later frame, when it is. Paths come from the engine's
+    /// callback gets it on a later frame, when the path is loaded. Paths come from the engine's
     /// Resources (in-build paths, and the others laid out as the bundles are), or, with
     /// UseAssetBundle, from the bundles the AssetService downloads. Disposing the last handle of a
     /// path lets it go.
@@ -217,15 +217,6 @@ namespace Sy.Util
         public static Handle LoadRequest(string path, bool onbuild = false, Action<Handle> callback = null)
         {
             var handle = new Handle(path, UseAssetBundle && !onbuild, callback);
-            ResourceObject resource;
-            if (Instance.resources.TryGetValue(path.ToLower(), out resource) && resource.loaded)
-            {
-                // A path already loaded hands its objects on at once (PlasmaView reads its loop effect right after asking).
-                handle.Attach(resource);
-                Instance.cacheList.Add(handle);
-                handle.Complete();
-                return handle;
-            }
             Instance.requestList.Add(handle);
             return handle;
         }

@@ -78,6 +78,11 @@ namespace Game.Tests
 
 			public void Dispose()
 			{
+				// A battle left running goes with its room and its local battle server, as the battle screen's exit does.
+				BattleClient.Logic.Room.Instance.Dispose();
+				var local = UnityEngine.Object.FindObjectOfType<BattleClient.Logic.LocalBattleServer>();
+				if (local != null) UnityEngine.Object.Destroy(local.gameObject);
+				Engine.RunUntil(() => false, 0.2f);
 				SyPlayerPrefs.SetString("DomainApp", null);
 				SyPlayerPrefs.SetString("DomainAsset", null);
 				Server.Stop();

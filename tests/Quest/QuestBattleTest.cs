@@ -46,7 +46,8 @@ namespace Game.Tests.Quest
 				Tap("tap HelperListDialog(Clone)/Panel/Helpers/Grid/List0000000000" + i + "/Select");
 			}
 			Tap("tap HelperListDialog(Clone)/Panel/Quest");
-			Until(() => Global.SceneManager.GetCurrentPanel() is QuestProcessController && Room.Instance.QuestID != 0, 60f);
+			// The first wave has begun.
+			Until(() => Global.SceneManager.GetCurrentPanel() is QuestProcessController && Room.Instance.PlayerBattleCharacter != null, 60f);
 		}
 
 		/// <summary>Waits for the quest top again (the world map opens on it after a battle).</summary>
@@ -75,6 +76,60 @@ namespace Game.Tests.Quest
 				Tap("tap Friend/Panel/Next");
 				BackOnTheMainScreen();
 				Assert.True(User.CurrentJob.exp > exp);
+			}
+		}
+
+		/// <summary>Stage 1's first wave is a level 99 big slime (the masters' monster level 103), which the party cannot stand against.</summary>
+		static void StrongFirstWave(Newtonsoft.Json.Linq.JObject data)
+		{
+			var level = data["monster_levels"].First(l => (int)l["monster_level_id"] == 102).DeepClone();
+			level["monster_level_id"] = 103;
+			((Newtonsoft.Json.Linq.JArray)data["monster_levels"]).Add(level);
+			data["stages"][0]["waves"][0]["monsters"][0]["monster_level_id"] = 103;
+		}
+
+		[Fact]
+		public void GivingUpFromTheBattleMenuEndsTheQuestWithoutItsRewardAndGoesBackToTheMainScreen()
+		{
+			// Ten points stored a little over one recovery ago: client and server count eleven.
+			using (Play.MainScreen(d =>
+			{
+				StrongFirstWave(d);
+				d["player"]["privacy"]["ap"] = 10;
+				d["player"]["privacy"]["last_ap_date"] = DateTime.Now.AddSeconds(-(int)d["orb_price"]["recover_ap_seconds"] - 10).ToString("yyyy-MM-ddTHH:mm:ss");
+			}))
+			{
+				int exp = User.CurrentJob.exp;
+				Assert.Equal(11, User.GetCurrentAp(App.Service.HttpClient.ServerTimeNow));
+				EnterStageOne();
+				// The menu's give-up and its confirmation, before the monster has felled the party.
+				Assert.True(global::Host.Player.Tap("tap BattleMenu/Open"));
+				Assert.True(global::Host.Player.Tap("tap BattleMenu/Window/GiveUp"));
+				Until(() => Global.SceneManager.DialogIsActive(SceneManager.Prefabs.ConfirmDialog));
+				Tap("tap ConfirmDialog(Clone)/Panel/Yes");
+				BackOnTheMainScreen();
+				Assert.Equal(exp, User.CurrentJob.exp);
+				// Entering spent the stage's AP from the recovered count.
+				Assert.Equal(11 - 5, User.GetCurrentAp(App.Service.HttpClient.ServerTimeNow));
+			}
+		}
+
+		[Fact]
+		public void AFallenPartyIsContinuedForOrbs()
+		{
+			using (Play.MainScreen(StrongFirstWave))
+			{
+				int orbs = User.orb, continues = User.privacyData.quest_continue_num;
+				EnterStageOne();
+				// The party falls: the continue prompt offers a revive at the stage's orb cost.
+				Until(() => Shows("tap QuestProcessPanel(Clone)/HUD/Continue/Root/Continue"), 120f);
+				string cost = System.Text.RegularExpressions.Regex.Match(global::Host.Player.Screen(), "HUD/Continue/Root/Orb  \"(\\d+)\"").Groups[1].Value;
+				Tap("tap QuestProcessPanel(Clone)/HUD/Continue/Root/Continue");
+				// /quest/continue takes the orbs, then the battle server revives the party.
+				Until(() => Room.Instance.ContinueCount == 1);
+				Play.Run(Global.UserService.RequestOwnUser(true));
+				Assert.Equal(orbs - int.Parse(cost), User.orb);
+				Assert.Equal(continues + 1, User.privacyData.quest_continue_num);
 			}
 		}
 	}

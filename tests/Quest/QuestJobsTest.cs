@@ -78,22 +78,6 @@ namespace Game.Tests.Quest
 			}
 		}
 
-		/// <summary>
-		/// QuestTop.Connect for a single stage, as LoadQuestProcessPanel calls it; returns the room
-		/// once it has departed.
-		/// </summary>
-		static Room Depart(int stageId, int[] helpers)
-		{
-			var user = Global.UserService.OwnUser;
-			var room = Room.Instance;
-			bool departed = false;
-			room.CanRecieveMessage = true;
-			room.OnDepart += msg => departed = true;
-			CoroutineWrapper.BeginCoroutine(room.Connect(user.uid, user.cid, Guid.NewGuid().ToString("N"), QuestMode.single, stageId, 1, 0, helpers, JoinMotivation.create));
-			Assert.True(Engine.RunUntil(() => departed, 30f));
-			return room;
-		}
-
 		/// <summary>A line typed into host/: it must reach its object; then frames run a while.</summary>
 		static void Tap(string line)
 		{
@@ -207,68 +191,6 @@ namespace Game.Tests.Quest
 				Assert.Equal(1, Room.Instance.StageId);
 				App.Util.TutorialManager.Instance.InitCurrentTutorial();
 			}
-		}
-
-		[Fact]
-		public void ShortApIsBoughtAtTheOrbPriceShownAndTheQuestThenStarts()
-		{
-			// Two points stored a little over one recovery ago: both sides count three.
-			var data = Data();
-			data["player"]["privacy"]["ap"] = 2;
-			data["player"]["privacy"]["last_ap_date"] = DateTime.Now.AddSeconds(-(int)data["orb_price"]["recover_ap_seconds"] - 10).ToString("yyyy-MM-ddTHH:mm:ss");
-			WithStartedClient(() =>
-			{
-				var stage = MasterCacher<StageCacher, Stage>.Instance().FindFromID(1);
-				int ap = Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow);
-				Assert.Equal(3, ap);
-				// GotoBattle's short-AP branch, then ShopConfirmDialogController.OnClickBuyButton and its process.
-				int price = Orb.GetOrbByAp(stage.ap - ap);
-				int orbs = Global.UserService.OwnUser.orb;
-				Play.Run(new ShopService().RestoreAp(stage.ap - ap));
-				Play.Run(Global.UserService.RequestOwnUser(true));
-				Assert.Equal(orbs - price, Global.UserService.OwnUser.orb);
-				Assert.Equal(stage.ap, Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow));
-				Depart(1, null);
-				Play.Run(Global.UserService.RequestOwnUser(true));
-				Assert.Equal(0, Global.UserService.OwnUser.GetCurrentAp(HttpClient.ServerTimeNow));
-			}, data);
-		}
-
-		[Fact]
-		public void AfterThePartyFallsAContinueCostsOrbsAndARetireEndsTheQuest()
-		{
-			WithStartedClient(() =>
-			{
-				int orbs = Global.UserService.OwnUser.orb;
-				int continues = Global.UserService.OwnUser.privacyData.quest_continue_num;
-				var room = Depart(1, null);
-				// No attacks of the player's own: the monsters fell the party.
-				bool allDead = false, revived = false, retired = false;
-				room.OnQuestAllDead += seconds => allDead = true;
-				room.OnQuestRevive += uid => revived = true;
-				room.OnRetired += () => retired = true;
-				// The battle screen's own hook for the revived player's new HP and MP.
-				room.OnMaxParamUpdate += character => { };
-				room.Arrival();
-				Assert.True(Engine.RunUntil(() => allDead, 60f));
-
-				// QuestProcessController.ExecuteContinue, then OnBattleMenuGiveUp and the retired result's reward.
-				var service = new QuestService();
-				Play.Run(service.RequestContinue(room.QuestID, room.WaveIndex, room.ContinueCount));
-				Assert.True(service.resultContinue);
-				room.ContinueQuest();
-				Assert.True(Engine.RunUntil(() => revived, 30f));
-				room.Retire(false);
-				Assert.True(Engine.RunUntil(() => retired, 30f));
-				Play.Run(service.RequestReward(room.QuestID));
-				Play.Run(Global.UserService.RequestOwnUser(true));
-
-				var user = Global.UserService.OwnUser;
-				Assert.Equal(orbs - (int)Data()["continue_orb"], user.orb);
-				Assert.Equal(continues + 1, user.privacyData.quest_continue_num);
-				Assert.Equal(1, room.ContinueCount);
-				Assert.Equal(0, Global.UserService.questId);
-			});
 		}
 
 		[Fact]

@@ -1,0 +1,136 @@
+using System;
+using System.Linq;
+using App;
+using App.Controller.Quest;
+using App.Util;
+using BattleClient.Logic;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Quest
+{
+	/// <summary>
+	/// A battle played from the main screen by the host's tap lines: stage 1 with three helpers, fought on the
+	/// local battle server, to its result screens and back, given up from the battle menu, or continued for orbs.
+	/// </summary>
+	[Collection("Engine")]
+	public class QuestBattleTest
+	{
+		static App.Model.User User { get { return Global.UserService.OwnUser; } }
+
+		static void Tap(string line)
+		{
+			Assert.True(global::Host.Player.Tap(line), line);
+			Engine.RunUntil(() => false, 0.5f);
+		}
+
+		static void Until(Func<bool> done, float seconds = 30f)
+		{
+			Assert.True(Engine.RunUntil(done, seconds), global::Host.Player.Screen());
+		}
+
+		static bool Shows(string text)
+		{
+			return global::Host.Player.Screen().Contains(text);
+		}
+
+		/// <summary>The world map's stage 1, its three helpers, and the quest button: the battle screen.</summary>
+		static void EnterStageOne()
+		{
+			Tap("tap Footer/WorldMap");
+			Until(() => Global.SceneManager.DialogIsActive(SceneManager.Prefabs.StageSelectDialog));
+			Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go");
+			Until(() => Global.SceneManager.DialogIsActive(SceneManager.Prefabs.HelperListDialog) && Shows("Wanderer"));
+			for (int i = 0; i < 3; i++)
+			{
+				Tap("tap HelperListDialog(Clone)/Panel/Helpers/Grid/List0000000000" + i + "/Select");
+			}
+			Tap("tap HelperListDialog(Clone)/Panel/Quest");
+			// The first wave has begun.
+			Until(() => Global.SceneManager.GetCurrentPanel() is QuestProcessController && Room.Instance.PlayerBattleCharacter != null, 60f);
+		}
+
+		/// <summary>Waits for the quest top again (the world map opens on it after a battle).</summary>
+		static void BackOnTheMainScreen()
+		{
+			Until(() => Global.SceneManager.GetCurrentPanel() is QuestTopPanelController top && top.InLoadingProgress, 60f);
+			Assert.Equal(0, Global.UserService.questId);
+		}
+
+		[Fact]
+		public void ABattleWonByTapsShowsItsRewardAndLevelUpAndGoesBackToTheMainScreen()
+		{
+			using (Play.MainScreen())
+			{
+				int exp = User.CurrentJob.exp, level = User.CurrentJob.level;
+				EnterStageOne();
+				Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack");
+				// The waves fall; the reward (/quest/reward) shows, then the level reached, then the helpers to befriend.
+				Until(() => Shows("dialog Reward (QuestRewardDialogController)"), 60f);
+				Tap("tap Reward/Panel/Next");
+				Until(() => Shows("dialog Level (CharacterLevelDialogController)"));
+				Assert.True(User.CurrentJob.level > level);
+				Assert.Contains("Level/TitleBar/Level  \"" + User.CurrentJob.level + "\"", global::Host.Player.Screen());
+				Tap("tap Level/Panel/Next");
+				Until(() => Shows("dialog Friend (BattleFriendDialogController)"));
+				Tap("tap Friend/Panel/Next");
+				BackOnTheMainScreen();
+				Assert.True(User.CurrentJob.exp > exp);
+			}
+		}
+
+		/// <summary>Stage 1's first wave is a level 99 big slime (the masters' monster level 103), which the party cannot stand against.</summary>
+		static void StrongFirstWave(Newtonsoft.Json.Linq.JObject data)
+		{
+			var level = data["monster_levels"].First(l => (int)l["monster_level_id"] == 102).DeepClone();
+			level["monster_level_id"] = 103;
+			((Newtonsoft.Json.Linq.JArray)data["monster_levels"]).Add(level);
+			data["stages"][0]["waves"][0]["monsters"][0]["monster_level_id"] = 103;
+		}
+
+		[Fact]
+		public void GivingUpFromTheBattleMenuEndsTheQuestWithoutItsRewardAndGoesBackToTheMainScreen()
+		{
+			// Ten points stored a little over one recovery ago: client and server count eleven.
+			using (Play.MainScreen(d =>
+			{
+				StrongFirstWave(d);
+				d["player"]["privacy"]["ap"] = 10;
+				d["player"]["privacy"]["last_ap_date"] = DateTime.Now.AddSeconds(-(int)d["orb_price"]["recover_ap_seconds"] - 10).ToString("yyyy-MM-ddTHH:mm:ss");
+			}))
+			{
+				int exp = User.CurrentJob.exp;
+				Assert.Equal(11, User.GetCurrentAp(App.Service.HttpClient.ServerTimeNow));
+				EnterStageOne();
+				// The menu's give-up and its confirmation, before the monster has felled the party.
+				Assert.True(global::Host.Player.Tap("tap BattleMenu/Open"));
+				Assert.True(global::Host.Player.Tap("tap BattleMenu/Window/GiveUp"));
+				Until(() => Global.SceneManager.DialogIsActive(SceneManager.Prefabs.ConfirmDialog));
+				Tap("tap ConfirmDialog(Clone)/Panel/Yes");
+				BackOnTheMainScreen();
+				Assert.Equal(exp, User.CurrentJob.exp);
+				// Entering spent the stage's AP from the recovered count.
+				Assert.Equal(11 - 5, User.GetCurrentAp(App.Service.HttpClient.ServerTimeNow));
+			}
+		}
+
+		[Fact]
+		public void AFallenPartyIsContinuedForOrbs()
+		{
+			using (Play.MainScreen(StrongFirstWave))
+			{
+				int orbs = User.orb, continues = User.privacyData.quest_continue_num;
+				EnterStageOne();
+				// The party falls: the continue prompt offers a revive at the stage's orb cost.
+				Until(() => Shows("tap QuestProcessPanel(Clone)/HUD/Continue/Root/Continue"), 120f);
+				string cost = System.Text.RegularExpressions.Regex.Match(global::Host.Player.Screen(), "HUD/Continue/Root/Orb  \"(\\d+)\"").Groups[1].Value;
+				Tap("tap QuestProcessPanel(Clone)/HUD/Continue/Root/Continue");
+				// /quest/continue takes the orbs, then the battle server revives the party.
+				Until(() => Room.Instance.ContinueCount == 1);
+				Play.Run(Global.UserService.RequestOwnUser(true));
+				Assert.Equal(orbs - int.Parse(cost), User.orb);
+				Assert.Equal(continues + 1, User.privacyData.quest_continue_num);
+			}
+		}
+	}
+}

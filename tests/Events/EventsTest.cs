@@ -1,3 +1,4 @@
+using System.Linq;
 using App;
 using BattleClient.Logic;
 using Newtonsoft.Json.Linq;
@@ -35,7 +36,7 @@ namespace Game.Tests.Events
 		}
 
 		[Fact]
-		public void ALabyrinthFloorsBattleFromTheQuestEntranceStartsOnTheLocalBattleServerAndEndsBackOnTheLabyrinth()
+		public void ALabyrinthFloorsBattleFromTheQuestEntranceStartsOnTheLocalBattleServerAndItsWinClearsTheFloor()
 		{
 			using (var game = Play.MainScreen())
 			{
@@ -51,14 +52,18 @@ namespace Game.Tests.Events
 				Assert.True(Tap("tap HelperListDialog(Clone)/Panel/Quest"));
 				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestProcessController && Room.Instance.IsInQuest, 60f);
 				Assert.Equal(5000001, Room.Instance.StageId);
-				// The battle's end by the menu's give up, once the first wave is on: back on the labyrinth, the floor's stage entered.
+				// The floor's battle fought to its win, the result's dialogs tapped through: back on the labyrinth, the
+				// floor's stage cleared and with it the floor.
 				Until(() => Screen().Contains("QuestProcessPanel(Clone)/HUD/BattleStart(Clone)/Count  \"1/2\""), 30f);
-				Assert.True(Tap("tap BattleMenu/Open"));
-				Assert.True(Tap("tap BattleMenu/Window/GiveUp"));
-				Play.Shown("ConfirmDialog");
-				Assert.True(Tap("tap ConfirmDialog(Clone)/Panel/Yes"));
-				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.LabyrinthTopPanelController && Screen().Contains("tap LabyrinthTopPanel(Clone)/Canvas/Area/Stages/Stage0"), 30f);
-				Assert.Equal(App.Model.Quest.LabyrinthStage.Status.challenged, Global.QuestService.labyrinth.areas[0].stages[0].status);
+				Assert.True(Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack"));
+				Until(() =>
+				{
+					string next = Screen().Split('\n').Select(l => l.Trim().Split("  ")[0]).FirstOrDefault(l => l.StartsWith("tap ") && l.EndsWith("/Panel/Next"));
+					if (next != null) Tap(next);
+					return Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.LabyrinthTopPanelController && Screen().Contains("tap LabyrinthTopPanel(Clone)/Canvas/Area/Stages/Stage0");
+				}, 60f);
+				Assert.Equal(App.Model.Quest.LabyrinthStage.Status.cleared, Global.QuestService.labyrinth.areas[0].stages[0].status);
+				Assert.Equal(App.Model.Quest.LabyrinthArea.Status.clear, Global.QuestService.labyrinth.areas[0].status);
 			}
 		}
 

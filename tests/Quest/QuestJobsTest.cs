@@ -171,7 +171,7 @@ namespace Game.Tests.Quest
 		}
 
 		[Fact]
-		public void ANewPlayersMainScreenTutorialGoesToItsBattleThroughTheTutorialsEntry()
+		public void ANewPlayersMainScreenTutorialBattleIsEnteredThroughTheTutorialAndFoughtToItsReward()
 		{
 			// A player whose character is made: the main screen's tutorial step (2) is left.
 			using (Play.MainScreen(d => d["player"]["progress_ids"] = new JArray(2)))
@@ -189,6 +189,19 @@ namespace Game.Tests.Quest
 				Assert.True(App.Util.TutorialManager.Instance.BattleTutorialEnabled);
 				Assert.True(BattleServerConnectionHandler.LocalBattleServer.TutorialEnabled);
 				Assert.Equal(1, Room.Instance.StageId);
+				// The battle is fought; its win ends the tutorial step and asks /tutorial/reward, whose orbs the reward shows.
+				int orbs = Global.UserService.OwnUser.orb;
+				for (int i = 0; i < 60 && !Shows("dialog Reward (QuestRewardDialogController)"); i++)
+				{
+					// Each tap is one attack of the player's.
+					Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack");
+				}
+				Until(() => Shows("dialog Reward (QuestRewardDialogController)"));
+				Assert.False(App.Util.TutorialManager.Instance.BattleTutorialEnabled);
+				Assert.Equal(orbs + (int)Data()["tutorials"].First(t => (int)t["progress_id"] == 2)["rewards"][0]["content"]["quantity"], Global.UserService.OwnUser.orb);
+				TapUntil("tap Reward/Panel/Next", () => !Shows("dialog Reward "));
+				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestTopPanelController, 60f);
+				Assert.Equal(0, Global.UserService.questId);
 				App.Util.TutorialManager.Instance.InitCurrentTutorial();
 			}
 		}

@@ -22,6 +22,8 @@ namespace GameServer
 			public JObject Result;
 			public bool Ended;
 			public int ContinueCount;
+			/// <summary>The players yet to take their reward: a quest of several ends once each has.</summary>
+			public List<int> Unrewarded;
 		}
 
 		readonly Dictionary<int, Quest> quests = new Dictionary<int, Quest>();
@@ -236,7 +238,7 @@ namespace GameServer
 				}
 				users.Add(BattleUser(cid == leaderCid ? Player : Need(Section("others"), "cid", cid, "user", "status")));
 			}
-			var quest = new Quest { Id = NextId("quest"), StageId = stageId, RoomId = roomId, Cids = cids.ToArray() };
+			var quest = new Quest { Id = NextId("quest"), StageId = stageId, RoomId = roomId, Cids = cids.ToArray(), Unrewarded = onlineCids.Union(new[] { leaderCid }).ToList() };
 			quests[quest.Id] = quest;
 			bool cleared = (string)worldStage["status"] == "cleared";
 			worldStage["is_challenged"] = 1;
@@ -402,7 +404,8 @@ namespace GameServer
 				}
 				Privacy["quest_clear_num"] = (int)Privacy["quest_clear_num"] + 1;
 			}
-			quests.Remove(quest.Id);
+			quest.Unrewarded.Remove((int)Status["cid"]);
+			if (quest.Unrewarded.Count == 0) quests.Remove(quest.Id);
 			data["quest_id"] = 0;
 			data["room_id"] = null;
 			return new JObject { ["cleared"] = cleared, ["rewards"] = rewards };

@@ -84,7 +84,7 @@ namespace Game.Tests.Multi
 		}
 
 		[Fact]
-		public void APartyInvitesAFriendWhoJoinsByTheNoticeAndTheLeadGoesToHimAndBack()
+		public void APartyInvitesAFriendWhoJoinsByTheNoticeTheLeadGoesToHimAndBackAndTheyFightTogether()
 		{
 			using (var two = new Two())
 			{
@@ -121,6 +121,25 @@ namespace Game.Tests.Multi
 				b.Until("LeaderChangeDialog(Clone)/Panel/Members/Grid/List00000000000/Name  \"Player 2\"");
 				b.Tap("tap LeaderChangeDialog(Clone)/Panel/Members/Grid/List00000000000/Select");
 				Assert.True(Engine.RunUntil(() => Room.Instance.IsLeader, 10f));
+
+				// A picks the open stage, B is ready, A departs: the two fight its battle, and each takes its reward.
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/StageSelect"));
+				Until("tap WorldMapDialog(Clone)/Map/WorldRoot/World1/Image");
+				Engine.RunUntil(() => false, 1f);
+				Assert.True(Tap("tap WorldMapDialog(Clone)/Map/WorldRoot/World1/Image"));
+				Until("Stages/Grid/List00000000001/Battle/Title  \"Slime Nest\"");
+				Engine.RunUntil(() => false, 1f);
+				Assert.True(Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go"));
+				b.Until("QuestTitle/Title  \"1-1 Slime Nest NORMAL\"");
+				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/GotoBattle");
+				Until("Players/Player2/Button  \"ButtonLabelTextReadyToBattle\"");
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/GotoBattle"));
+				Until("QuestProcessPanel(Clone)/HUD/Players/Sub1/Status/Name  \"Player\"", 60f);
+				b.Until("QuestProcessPanel(Clone)/HUD/Players/Sub1/Status/Name  \"Player 2\"");
+				b.Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack");
+				Assert.True(Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack"));
+				Until("dialog Reward (QuestRewardDialogController)", 60f);
+				b.Until("dialog Reward (QuestRewardDialogController)");
 			}
 		}
 

@@ -32,6 +32,20 @@ namespace GameServer
 				(Player["progress_ids"] as JArray)?.Where(t => (string)t == request["progress_id"]).ToList().ForEach(t => t.Remove());
 				return null;
 			});
+			// The debug menu's Reset User: the player and the gear go back to the data file's, the player keeping its ids.
+			Route("/user/reset", request =>
+			{
+				var file = Load(dataFile);
+				foreach (var key in new[] { "uid", "cid", "nickname" })
+				{
+					file["player"]["status"][key] = Status[key];
+				}
+				foreach (var key in new[] { "player", "artifacts", "artifact_sets" })
+				{
+					data[key] = file[key];
+				}
+				return null;
+			});
 			// A map of the stage's explore mission (`explore_masters` mirrors Master/MissionAsset's explore rows).
 			Route("/debug/addmap", request =>
 			{

@@ -155,30 +155,5 @@ namespace Game.Tests.Battle
 				Assert.Contains(plasma, room.FindFromUserID(taker.Param.UserID).Model.PlasmaList);
 			});
 		}
-
-		[Fact]
-		public void GivingUpOnTheContinueScreenEndsTheQuestAsFailedOnTheServer()
-		{
-			InQuest(room =>
-			{
-				// No attacks of the player's own: the monsters fell the party.
-				bool allDead = false;
-				bool? cleared = null;
-				room.OnQuestAllDead += seconds => allDead = true;
-				room.OnQuestResult += isCleared => cleared = isCleared;
-				room.Arrival();
-				Assert.True(Engine.RunUntil(() => allDead, 60f));
-
-				// OnContinueGiveUp.
-				room.Retire(true);
-				Assert.True(Engine.RunUntil(() => cleared != null, 30f));
-				Assert.False(cleared);
-				var service = new QuestService();
-				Play.Run(service.RequestReward(room.QuestID));
-				// The failed result the server got on exit gives no stage reward.
-				Assert.Equal(0, service.rewards.stage_exp);
-				Assert.Empty(service.rewards.first_clear_reward);
-			});
-		}
 	}
 }

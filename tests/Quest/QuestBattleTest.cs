@@ -115,7 +115,7 @@ namespace Game.Tests.Quest
 		}
 
 		[Fact]
-		public void AFallenPartyIsContinuedForOrbs()
+		public void AFallenPartyIsContinuedForOrbsThenGivenUpOnTheContinuePrompt()
 		{
 			using (Play.MainScreen(StrongFirstWave))
 			{
@@ -130,6 +130,11 @@ namespace Game.Tests.Quest
 				Play.Run(Global.UserService.RequestOwnUser(true));
 				Assert.Equal(orbs - int.Parse(cost), User.orb);
 				Assert.Equal(continues + 1, User.privacyData.quest_continue_num);
+				// The revived party falls again; this time the prompt's give-up ends the quest, failed.
+				Until(() => Shows("tap QuestProcessPanel(Clone)/HUD/Continue/Root/GiveUp"), 120f);
+				Tap("tap QuestProcessPanel(Clone)/HUD/Continue/Root/GiveUp");
+				BackOnTheMainScreen();
+				Assert.False(App.Model.Quest.World.IsCleard(1));
 			}
 		}
 	}

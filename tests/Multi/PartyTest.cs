@@ -44,6 +44,12 @@ namespace Game.Tests.Multi
 			public void Dispose()
 			{
 				B?.Dispose();
+				// A leaves the relay's room, so PUN is disconnected for the next test.
+				Room.Instance.Dispose();
+				Engine.RunUntil(() => PhotonNetwork.connectionStateDetailed == PeerState.Disconnected, 5f);
+				// The room's messages still queued for deserializing would hold up the next test's, which queue behind them.
+				var queue = typeof(App.Util.AsyncJsonSerializer).GetField("queue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+				queue.GetType().GetMethod("Clear").Invoke(queue, null);
 				SyPlayerPrefs.SetString("BattleServer", null);
 				PhotonNetwork.PhotonServerSettings.ServerPort = 0;
 				game.Dispose();

@@ -308,7 +308,7 @@ namespace GameServer
 
 		/// <summary>
 		/// The state of the machine's player: the first machine to sign in plays the data file's player, each other one a
-		/// player of its own, made from the data file with the next uid and cid; each sees the others among the other users.
+		/// player of its own, made from the data file with a uid and cid past the other users'; each sees the others among the other users.
 		/// </summary>
 		JObject Machine(string id)
 		{
@@ -317,7 +317,7 @@ namespace GameServer
 			if (machines.Count == 0) return machines[id] = first;
 			kept = Load(dataFile);
 			var status = (JObject)kept["player"]["status"];
-			status["uid"] = (int)status["uid"] + machines.Count;
+			status["uid"] = (int)status["uid"] + 1000 * machines.Count;
 			status["cid"] = (int)status["cid"] + 1000 * machines.Count;
 			status["nickname"] = (string)status["nickname"] + " " + (machines.Count + 1);
 			foreach (var other in machines.Values.Distinct())

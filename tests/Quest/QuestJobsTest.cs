@@ -32,52 +32,6 @@ namespace Game.Tests.Quest
 			return JObject.Parse(File.ReadAllText(Path.Combine(Play.Root(), "stubs", "GameServer", "server-data.json")));
 		}
 
-		/// <summary>
-		/// Starts a server on a free port (on the given data, or the data file) and runs the start's
-		/// network part; the job runs in it.
-		/// </summary>
-		static void WithStartedClient(Action job, JObject data = null)
-		{
-			Engine.Reset();
-			Engine.DataPath = Path.Combine(Play.Root(), "src", "Assets");
-			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "quest-jobs");
-			int port = Play.FreePort();
-			string file = null;
-			if (data != null)
-			{
-				file = Path.Combine(Path.GetTempPath(), "quest-jobs-" + port + ".json");
-				File.WriteAllText(file, data.ToString());
-			}
-			var server = GameServer.Server.Start(port, file);
-			// A room left by an earlier test goes, with its handlers; battle messages still on their way
-			// get a main-thread runner again (the engine's reset took it), so theirs do not block ours.
-			Room.Instance.Dispose();
-			U3D.Threading.Tasks.Task.Run(() => { });
-			Play.NewBattleServerObjects();
-			try
-			{
-				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
-				AppInitialize.InitializeFields();
-				Global.Initialize();
-				Play.Run(Play.StartNetwork());
-				job();
-			}
-			finally
-			{
-				// Global.SceneManager outlives the engine's reset: a dialog still loading would block the next start's Go.
-				Engine.RunUntil(() => !Global.SceneManager.dialogLoading, 5f);
-				// The room is left and the local battle server stops; the messages on their way arrive.
-				Room.Instance.Dispose();
-				var local = UnityEngine.Object.FindObjectOfType<LocalBattleServer>();
-				if (local != null) UnityEngine.Object.Destroy(local.gameObject);
-				Engine.RunUntil(() => false, 1f);
-				Play.NewBattleServerObjects();
-				SyPlayerPrefs.SetString("DomainApp", null);
-				server.Stop();
-				if (file != null) File.Delete(file);
-			}
-		}
-
 		/// <summary>A line typed into host/: it must reach its object; then frames run a while.</summary>
 		static void Tap(string line)
 		{

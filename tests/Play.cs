@@ -45,8 +45,8 @@ namespace Game.Tests
 			public Game(Action<JObject> data = null, int port = 0)
 			{
 				Engine.Reset();
-				// Battle messages still on their way get a main-thread runner again (the engine's reset took it), so theirs do not block ours.
-				U3D.Threading.Tasks.Task.Run(() => { });
+				// The battle server objects are built once a process; the reset destroyed those a test outside Game built.
+				NewBattleServerObjects();
 				Engine.DataPath = Path.Combine(Root(), "src", "Assets");
 				AppInitialize.InitializeFields();
 				// A fresh scene manager, as a new process has: an earlier test's dialog still loading would block the taps.

@@ -13,7 +13,7 @@ namespace Host
 	{
 		static GameObject selected;
 
-		/// <summary>`tap PATH`, `type PATH = TEXT`, `drag PATH > PATH`, `gui TEXT`, `guitype N = TEXT`, `screen`; null when the
+		/// <summary>`tap PATH`, `type PATH = TEXT`, `drag PATH > PATH`, `swipe PATH up|down|left|right`, `gui TEXT`, `guitype N = TEXT`, `screen`; null when the
 		/// line is none of these.</summary>
 		static bool? Line(string line)
 		{
@@ -50,6 +50,9 @@ namespace Host
 				case "drag":
 					string[] ends = rest.Split(" > ", 2, StringSplitOptions.None);
 					return ends.Length == 2 && Find(ends[0]) is GameObject item && Find(ends[1]) is GameObject surface && Drag(item, surface);
+				case "swipe":
+					int way = rest.LastIndexOf(' ');
+					return way > 0 && Find(rest.Substring(0, way)) is GameObject swiped && Swipe(swiped, rest.Substring(way + 1));
 				default:
 					return null;
 			}
@@ -83,6 +86,24 @@ namespace Host
 			item.SendMessage("OnDragEnd", SendMessageOptions.DontRequireReceiver);
 			item.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 			surface.SendMessage("OnDrop", item, SendMessageOptions.DontRequireReceiver);
+			UICamera.currentTouch.dragged = null;
+			UICamera.hoveredObject = null;
+			return true;
+		}
+
+		/// <summary>A finger pressed on go, moved one way and lifted: OnPress(true), OnDragStart, OnDrag, OnDragEnd, OnPress(false).</summary>
+		static bool Swipe(GameObject go, string way)
+		{
+			Vector2 delta = way switch { "up" => new Vector2(0f, 20f), "down" => new Vector2(0f, -20f), "left" => new Vector2(-20f, 0f), "right" => new Vector2(20f, 0f), _ => Vector2.zero };
+			if (delta == Vector2.zero) return false;
+			Touch(go);
+			go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			Select(go);
+			UICamera.currentTouch.dragged = go;
+			go.SendMessage("OnDragStart", SendMessageOptions.DontRequireReceiver);
+			go.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
+			go.SendMessage("OnDragEnd", SendMessageOptions.DontRequireReceiver);
+			go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 			UICamera.currentTouch.dragged = null;
 			UICamera.hoveredObject = null;
 			return true;

@@ -1,159 +1,124 @@
 using System;
-using System.Collections;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using App;
-using App.Service;
-using App.Util;
+using App.Controller.Quest;
 using BattleClient.Logic;
 using BattleServer.Shared.Message;
-using BattleServer.Shared.Model;
-using Sy;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static Host.Player;
 
 namespace Game.Tests.Battle
 {
 	/// <summary>
-	/// What the player does in a running single quest, through the client's Room as the battle screen
-	/// (QuestProcessController) calls it, on the config's local battle server, against the stand-in
-	/// game server started in-process.
+	/// What the player does in a running battle, by taps on the battle screen's HUD (QuestProcessPanel) from the main
+	/// screen, in the guild raid's area battle: the player fights alone in a closed room on the local battle server
+	/// (stage 1 takes three helpers, who fell its first wave before the player's commands open, and a single quest shows
+	/// no speed button).
 	/// </summary>
 	[Collection("Engine")]
 	public class BattleActionsTest
 	{
-		/// <summary>
-		/// Starts the server and the start's network part, then departs a single quest on stage 1 and
-		/// runs the job on the departed room; the room and the local battle server go afterwards.
-		/// </summary>
-		static void InQuest(Action<Room> job)
+		/// <summary>A level-8 guild member with the guild raid in session, on the main screen.</summary>
+		static Play.Game RaidMember(Action<JObject> more = null)
 		{
-			string root = Play.Root();
-			Engine.Reset();
-			Engine.DataPath = Path.Combine(root, "src", "Assets");
-			Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "battle-actions");
-			int port = Play.FreePort();
-			var server = GameServer.Server.Start(port);
-			// A room left by an earlier test goes; BattleServerConnectionHandler makes its server
-			// objects again, as the engine's reset destroyed them.
-			Room.Instance.Dispose();
-			U3D.Threading.Tasks.Task.Run(() => { });
-			Play.NewBattleServerObjects();
-			var seeded = new System.Random(14);
-			BattleServer.Shared.Util.Random.SetMock(new BattleServer.Shared.Util.MockRandom { NextDoubleFunc = seeded.NextDouble, NextFunc = seeded.Next });
-			try
+			return Play.MainScreen(d =>
 			{
-				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + port);
-				AppInitialize.InitializeFields();
-				Global.Initialize();
-				Play.Run(Play.StartNetwork());
-				var user = Global.UserService.OwnUser;
-				var room = Room.Instance;
-				bool departed = false;
-				room.CanRecieveMessage = true;
-				room.OnError += e => Assert.Fail(e.errorType + " " + e.message);
-				room.OnDepart += msg => departed = true;
-				CoroutineWrapper.BeginCoroutine(room.Connect(user.uid, user.cid, Guid.NewGuid().ToString("N"), QuestMode.single, 1, 1, 0, null, JoinMotivation.create));
-				Assert.True(Engine.RunUntil(() => departed, 30f));
-				job(room);
-			}
-			finally
-			{
-				Room.Instance.Dispose();
-				var local = UnityEngine.Object.FindObjectOfType<LocalBattleServer>();
-				if (local != null) UnityEngine.Object.Destroy(local.gameObject);
-				Engine.RunUntil(() => false, 1f);
-				Play.NewBattleServerObjects();
-				BattleServer.Shared.Util.Random.SetMock(null);
-				SyPlayerPrefs.SetString("DomainApp", null);
-				server.Stop();
-			}
-		}
-
-		/// <summary>Arrives at the first wave and waits for its start.</summary>
-		static void StartWave(Room room)
-		{
-			bool started = false;
-			room.OnWaveStart += () => started = true;
-			room.Arrival();
-			Assert.True(Engine.RunUntil(() => started, 30f));
-		}
-
-		[Fact]
-		public void ACommandSkillThePlayerPicksHitsTheChosenTargetAndCostsItsMp()
-		{
-			InQuest(room =>
-			{
-				room.SetAutoAttackEnabled(true);
-				StartWave(room);
-				var player = room.PlayerBattleCharacter;
-				var target = room.Enemies.Last();
-				Assert.NotSame(target, player.TargetingCharacter);
-				var skill = player.SkillList.First(s => s != player.AttackSkill && s.Model.Data.mp > 0);
-				SkillModuleMessage used = null, attack = null;
-				room.OnExecuteSkill += (msg, done) =>
-				{
-					if (msg.UserID != player.Model.Param.UserID) return;
-					if (msg.SkillID == skill.Model.Data.id) used = msg;
-					else if (used != null) attack = msg;
-				};
-				int mp = player.Model.Param.Mp;
-
-				// OnTouchCharacter on the last monster, then OnTouchCommandIcon once the player is free.
-				player.SetTargetingCharacter(target);
-				room.ChangeAttackTarget(player, target);
-				Assert.True(Engine.RunUntil(() => player.Model.IsFree(), 30f));
-				Assert.True(player.SendUseSkill(skill, player.TargetingCharacter));
-				Assert.True(Engine.RunUntil(() => used != null, 30f));
-
-				Assert.Equal(target.Model.Param.UserID, used.TargetUid);
-				Assert.Equal(new[] { target.Model.Param.UserID }, used.HpDamages.Select(d => d.UserID));
-				// The battle screen sets the caster's MP to the message's (ChangeMP(message.Mp)).
-				Assert.Equal(mp - skill.Model.Data.mp, used.Mp);
-				// The auto-attacks go at the chosen target too.
-				Assert.True(Engine.RunUntil(() => attack != null, 30f));
-				Assert.Equal(target.Model.Param.UserID, attack.TargetUid);
+				more?.Invoke(d);
+				var raid = (JObject)d["features"][1].DeepClone();
+				raid["id"] = 4;
+				raid["sub_type"] = "maze";
+				((JArray)d["features"]).Add(raid);
+				d["guild"] = d["guilds"][0].DeepClone();
+				d["player"]["status"]["jobs"][0]["jl"] = 8;
+				d["player"]["status"]["jobs"][0]["jx"] = 1400;
 			});
 		}
 
-		[Fact]
-		public void TheLeadersTurboSpeedSetsTheServerRoomsSpeedAndTheClientsTimeScale()
+		/// <summary>The world map's guild event, its area and Enter, until the player's commands open in the first wave.</summary>
+		static void EnterRaidBattle()
 		{
-			InQuest(room =>
+			Engine.RunUntil(() => false, 2f);
+			Assert.True(Tap("tap Footer/WorldMap"));
+			Play.Shown("StageSelectDialog");
+			Engine.RunUntil(() => false, 1f);
+			Assert.True(Tap("tap WorldMapDialog(Clone)/Left/GuildEvent"));
+			Assert.True(Engine.RunUntil(() => Screen().Contains("tap GuildEventTopPanel(Clone)/Areas/Area(Clone)/Button"), 30f), Screen());
+			Assert.True(Tap("tap GuildEventTopPanel(Clone)/Areas/Area(Clone)/Button"));
+			Assert.True(Tap("tap GuildEventTopPanel(Clone)/Popup/Enter"));
+			QuestProcessController battle = null;
+			Assert.True(Engine.RunUntil(() => (battle = Global.SceneManager.GetCurrentPanel() as QuestProcessController) != null && Room.Instance.PlayerBattleCharacter != null && battle.CommandMenuView.CanUseSkill, 60f), Screen());
+		}
+
+		[Fact]
+		public void AMonsterTappedAsTargetTakesTheCommandSkillTappedNextWhichCostsItsMp()
+		{
+			using (RaidMember())
 			{
-				StartWave(room);
-				// OnClickBattleSpeed with the speed button on.
-				room.SetTurboSpeed(1.5f);
-				Assert.True(Engine.RunUntil(() => Time.timeScale == 1.5f, 30f));
+				EnterRaidBattle();
+				var room = Room.Instance;
+				var player = room.PlayerBattleCharacter;
+				var target = room.Enemies.Last();
+				Assert.NotSame(target, player.TargetingCharacter);
+				var skill = player.SkillList[0];
+				SkillModuleMessage used = null;
+				room.OnExecuteSkill += (msg, done) => { if (msg.UserID == player.Model.Param.UserID && msg.SkillID == skill.Model.Data.id) used = msg; };
+				int mp = player.Model.Param.Mp;
+
+				Assert.True(Tap("tap QuestProcessPanel(Clone)/HUD/Monsters/MonsterUI(Clone)[1]"));
+				Assert.Same(target, player.TargetingCharacter);
+				Assert.True(Tap("tap QuestProcessPanel(Clone)/HUD/Commands/Command0"));
+				Assert.True(Engine.RunUntil(() => used != null, 10f), Screen());
+
+				Assert.Equal(target.Model.Param.UserID, used.TargetUid);
+				Assert.Equal(new[] { target.Model.Param.UserID }, used.HpDamages.Select(d => d.UserID));
+				Assert.Equal(mp - skill.Model.Data.mp, used.Mp);
+			}
+		}
+
+		[Fact]
+		public void TheSpeedButtonSetsTheClientsTimeScaleAndTheServerRoomsSpeed()
+		{
+			using (RaidMember())
+			{
+				EnterRaidBattle();
+				Assert.True(Tap("tap QuestProcessPanel(Clone)/HUD/Speed"));
+				Assert.True(Engine.RunUntil(() => Time.timeScale == 1.5f, 10f));
 
 				var serverRoom = UnityEngine.Object.FindObjectOfType<LocalBattleServer>().ServerRoom;
 				var speed = typeof(BattleServer.Logic.Room).GetField("timeScale", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 				Assert.Equal(1.5f, (float)speed.GetValue(serverRoom));
-			});
+			}
 		}
 
 		[Fact]
-		public void AMultiLinkPointTheAttacksBirthIsPassedOnTheServerAndReachesItsTaker()
+		public void AMultiLinkPointTheAttacksBirthIsSwipedOnAndReachesItsTaker()
 		{
-			InQuest(room =>
+			using (RaidMember(d =>
 			{
-				room.SetAutoAttackEnabled(true);
-				StartWave(room);
-				var player = room.PlayerBattleCharacter;
+				// Two more waves of two slimes before the boss: the fight lasts past the point's birth.
+				var waves = (JArray)d["stages"].First(s => (int)s["stage_id"] == 4000001)["waves"];
+				waves.Insert(1, waves[0].DeepClone());
+				waves.Insert(1, waves[0].DeepClone());
+				for (int i = 0; i < waves.Count; i++) waves[i]["wave_id"] = i + 1;
+			}))
+			{
+				EnterRaidBattle();
+				var room = Room.Instance;
+				int uid = room.PlayerBattleCharacter.Model.Param.UserID;
 				bool passed = false;
-				room.OnPassPlasma += (from, to, isAnimation, skillIds) => passed = from == player;
-				Assert.True(Engine.RunUntil(() => player.Model.MyPlasma != null, 60f));
-				var plasma = player.Model.MyPlasma;
+				room.OnPassPlasma += (from, to, isAnimation, skillIds) => passed = from.Model.Param.UserID == uid;
+				// After a tap on the attack icon the player's attacks go on; they charge the multi-link gauge.
+				Assert.True(Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack"));
+				Assert.True(Engine.RunUntil(() => room.PlayerBattleCharacter.Model.MyPlasma != null, 20f), Screen());
+				var plasma = room.PlayerBattleCharacter.Model.MyPlasma;
 
-				// OnPassPlasmaView with no ally chosen: the model picks the taker, else the player.
-				var taker = player.Model.GetPlasmaPassTarget(room.PartyBattleCharacters.ConvertAll(a => a.Model)) ?? player.Model;
-				room.PassMultiLinkPoint(taker.Param.UserID);
-				Assert.True(Engine.RunUntil(() => passed, 30f));
-
-				Assert.Contains(plasma, room.FindFromUserID(taker.Param.UserID).Model.PlasmaList);
-			});
+				// Alone in the party, the point goes to the player.
+				Assert.True(Tap("swipe QuestProcessPanel(Clone)/HUD/MultiLinkPass up"));
+				Assert.True(Engine.RunUntil(() => passed, 10f));
+				Assert.Contains(plasma, room.FindFromUserID(uid).Model.PlasmaList);
+			}
 		}
 	}
 }

@@ -1,6 +1,7 @@
 // Stands in for the game's server: chat channels, phrases, friends, the guild, SNS sharing and the
 // AP shop, kept in the stored data. Real-time chat goes through Photon, not here.
 using System;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -9,7 +10,17 @@ namespace GameServer
 	{
 		void AddSocialRoutes()
 		{
-			Route("/channel/list", request => new JObject { ["channels"] = data["channels"].DeepClone(), ["group_max_num"] = data["group_max_num"], ["open_max_id"] = data["open_max_id"] });
+			Route("/channel/list", request =>
+			{
+				// With each friend the player has a personal channel, named after the friend.
+				var channels = (JArray)data["channels"].DeepClone();
+				foreach (JObject friend in Section("others").Where(o => (string)o["friend_status"] == "friend"))
+				{
+					int me = (int)Status["cid"], cid = (int)friend["status"]["cid"];
+					channels.Add(new JObject { ["id"] = "personal_" + Math.Min(me, cid) + "_" + Math.Max(me, cid), ["name"] = friend["status"]["nickname"], ["type"] = "personal", ["owner"] = 0, ["cids"] = new JArray(me, cid) });
+				}
+				return new JObject { ["channels"] = channels, ["group_max_num"] = data["group_max_num"], ["open_max_id"] = data["open_max_id"] };
+			});
 			// The player's open channel becomes the one asked for.
 			Route("/channel/switch", request =>
 			{

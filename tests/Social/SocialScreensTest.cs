@@ -141,6 +141,20 @@ namespace Game.Tests.Social
 			}
 		}
 
+		/// <summary>A friend's info opens the chat on the personal tab, at the channel with that friend (the second of two).</summary>
+		[Fact]
+		public void AFriendsInfoOpensThePersonalChatWithThem()
+		{
+			using (Play.MainScreen(d => d["others"][1]["friend_status"] = "friend"))
+			{
+				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
+				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000001  \"Stranger\"");
+				Tap("tap FriendsTab/List/Grid/List00000000001", "PlayerInfoDialog(Clone)/Panel/Friend  \"ButtonLabelTextFriendChat\"");
+				Tap("tap PlayerInfoDialog(Clone)/Panel/Friend", "PersonalTab/Name  \"Stranger\"");
+				Play.Closed("PlayerInfoDialog");
+			}
+		}
+
 		/// <summary>A friend's status, from their info, reports them.</summary>
 		[Fact]
 		public void AnotherPlayerIsReportedFromTheirStatus()

@@ -1,3 +1,4 @@
+using App.Model.Chat;
 using App.Util;
 using System.Linq;
 
@@ -18,6 +19,16 @@ namespace App.Controller.Chat
                 return;
             currentChannel = chat.Keys.First();
             CoroutineWrapper.BeginCoroutine(Init());
+        }
+
+        /// <summary>
+        /// The channel with the friend the request names ("cid", as the player's info sends it);
+        /// else as the other tabs choose.
+        /// </summary>
+        protected override Channel GetDefaultChannel(ChannelType type, ControllerRequest request)
+        {
+            int cid = request == null ? 0 : request.Get<int>("cid");
+            return GetChatDictionary(type).Keys.FirstOrDefault(a => cid != 0 && a.cids != null && a.cids.Contains(cid)) ?? base.GetDefaultChannel(type, request);
         }
     }
 }

@@ -56,9 +56,15 @@ namespace Game.Tests.Multi
 			}
 		}
 
-		static void Until(string text, float seconds = 30f)
+		/// <summary>Until A's screen holds the text; meanwhile each button on it whose line ends so is tapped (the results' Next).</summary>
+		static void Until(string text, float seconds = 30f, string tapping = null)
 		{
-			Assert.True(Engine.RunUntil(() => Screen().Contains(text), seconds), "A: " + text + "\n" + Screen());
+			Assert.True(Engine.RunUntil(() =>
+			{
+				var screen = Screen();
+				if (tapping != null && Array.Find(screen.Split('\n'), l => l.Trim().StartsWith("tap ") && l.EndsWith(tapping)) is string line) Tap(line.Trim());
+				return screen.Contains(text);
+			}, seconds), "A: " + text + "\n" + Screen());
 		}
 
 		static string Row(string list, string name)
@@ -139,6 +145,7 @@ namespace Game.Tests.Multi
 				b.Until("QuestTitle/Title  \"1-1 Slime Nest NORMAL\"");
 				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/GotoBattle");
 				Until("Players/Player2/Button  \"ButtonLabelTextReadyToBattle\"");
+				int exp = Global.UserService.OwnUser.CurrentJob.exp;
 				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/GotoBattle"));
 				Until("QuestProcessPanel(Clone)/HUD/Players/Sub1/Status/Name  \"Player\"", 60f);
 				b.Until("QuestProcessPanel(Clone)/HUD/Players/Sub1/Status/Name  \"Player 2\"");
@@ -146,6 +153,10 @@ namespace Game.Tests.Multi
 				Assert.True(Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack"));
 				Until("dialog Reward (QuestRewardDialogController)", 60f);
 				b.Until("dialog Reward (QuestRewardDialogController)");
+				// Each goes on through its results (/quest/reward) back to the room's lobby, where the two stand again.
+				Until("QuestLobbyPanel(Clone)/UI/Players/Player1/Status/Name  \"Player 2\"", 60f, "/Panel/Next");
+				b.Until("QuestLobbyPanel(Clone)/UI/Players/Player1/Status/Name  \"Player\"", 60f, "/Panel/Next");
+				Assert.True(Global.UserService.OwnUser.CurrentJob.exp > exp);
 			}
 		}
 

@@ -34,10 +34,16 @@ namespace Game.Tests.Multi
 			process.StandardInput.WriteLine(line);
 		}
 
-		/// <summary>Asks for B's screen each half second until a screen holds the text.</summary>
-		public void Until(string text, float seconds = 30f)
+		/// <summary>Asks for B's screen each half second until a screen holds the text; meanwhile each button on it whose line
+		/// ends so is tapped (the results' Next).</summary>
+		public void Until(string text, float seconds = 30f, string tapping = null)
 		{
-			Assert.True(Engine.RunUntil(() => Screen() is string screen && screen.Contains(text), seconds), "B: " + text + "\n" + last);
+			Assert.True(Engine.RunUntil(() =>
+			{
+				if (!(Screen() is string screen)) return false;
+				if (tapping != null && Array.Find(screen.Split('\n'), l => l.Trim().StartsWith("tap ") && l.EndsWith(tapping)) is string line) Tap(line.Trim());
+				return screen.Contains(text);
+			}, seconds), "B: " + text + "\n" + last);
 		}
 
 		string last = "";

@@ -119,6 +119,25 @@ namespace Game.Tests.Social
 			}
 		}
 
+		/// <summary>Requests already sent count toward the friend limit: with one friend and a limit of two, a second request is refused.</summary>
+		[Fact]
+		public void AFriendRequestPastTheLimitIsRefused()
+		{
+			using (Play.MainScreen(d => d["player"]["status"]["max_friend_num"] = 2))
+			{
+				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
+				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000000  \"Friend\"");
+				Tap("tap Tabs/Search", "tap FriendDialog(Clone)/Panel/SearchTab/SnsShare");
+				Tap("tap SearchTab/SnsShare", "tap FriendDialog(Clone)/Panel/SearchTab/Search");
+				foreach (string name in new[] { "Newcomer", "Rookie" })
+				{
+					Tap("type SearchUid = " + name, "\"" + name + "\"");
+					Tap("tap SearchTab/Search", "SearchTab/List/Grid/List00000000000  \"" + name + "\"");
+					Tap("tap SearchTab/List/Grid/List00000000000/Request", name == "Rookie" ? "FriendCanNotRequestMessage" : "SearchTab/List/Grid/List00000000000/Cancel");
+				}
+			}
+		}
+
 		/// <summary>A friend's info invites them to the player's group chat; the chat's group tab shows that group.</summary>
 		[Fact]
 		public void AFriendIsInvitedToAGroupChatAndTheGroupTabShowsIt()

@@ -70,21 +70,11 @@ namespace Game.Tests.Social
 		}
 
 
-		/// <summary>The checks before a request is sent: a friend request past the friend limit,
-		/// where requests already sent count, and a group chat name that is blank, broken, too long
+		/// <summary>The checks before a group chat is named: a name that is blank, broken, too long
 		/// for the config or holds surrogates.</summary>
 		[Fact]
-		public void FriendRequestsPastTheLimitAndBadGroupNamesAreRefused()
+		public void BadGroupNamesAreRefused()
 		{
-			Run(Global.FriendService.RequestFriendRemove(1002));
-			Run(Global.FriendService.RequestFriendRequest(1002));
-			Global.UserService.OwnUser.status.max_friend_num = 1;
-			Assert.False(FriendManager.UpperLimitFriends());
-			Assert.False(FriendManager.CanRequesting());
-			Assert.False(FriendManager.CheckRequesting());
-			Global.UserService.OwnUser.status.max_friend_num = 2;
-			Assert.True(FriendManager.CheckRequesting());
-
 			string error;
 			Assert.True(Channel.ValidateChannelName("Party", out error));
 			Assert.False(Channel.ValidateChannelName("  ", out error));

@@ -5,12 +5,12 @@ using static Host.Player;
 
 namespace Game.Tests.Multi
 {
-	/// <summary>The footer's multiplayer and quest entrances for a level-8 player, and GPS matching from the multiplayer one.</summary>
+	/// <summary>GPS matching from the footer's multiplayer entrance for a level-8 player, with the location service off (PartyTest has it on).</summary>
 	[Collection("Engine")]
 	public class MultiPlayEntranceTest
 	{
 		[Fact]
-		public void ALevelEightPlayersGpsMatchIsRefusedWithLocationOffAndAsksTheServerWithItOn()
+		public void ALevelEightPlayersGpsMatchIsRefusedWithLocationOff()
 		{
 			using (var game = Play.MainScreen(d => { d["player"]["status"]["jobs"][0]["jl"] = 8; d["player"]["status"]["jobs"][0]["jx"] = 1400; }))
 			{

@@ -91,7 +91,7 @@ namespace GameServer
 				if ((string)post["type"] == request["type"] && (int)post["target_id"] == request.Int("target_id"))
 				{
 					var shown = (JObject)post.DeepClone();
-					shown["like"] = ((JArray)post["liked_by"]).FirstOrNull(me) != null;
+					shown["like"] = ((JArray)post["liked_by"]).FirstOrNull(me) == null;
 					shown.Remove("liked_by");
 					list.Add(shown);
 				}

@@ -86,7 +86,7 @@ namespace Game.Tests.Account
 		}
 
 		/// <summary>A new player (the server still lists the character-making step) taps through the tutorial's guide,
-		/// picks a gender and a face, is refused an empty name, names the character and lands on the main screen.</summary>
+		/// picks a gender and a face, is refused an empty name and one with a space (each alert closing on its button), names the character and lands on the main screen.</summary>
 		[Fact]
 		public void ANewPlayerMakesACharacter()
 		{
@@ -103,6 +103,11 @@ namespace Game.Tests.Account
 				Assert.True(Engine.RunUntil(() => Screen().Contains("tap CharaMakeTopPanel(Clone)/ConfirmTab/Submit"), 10f));
 				Assert.True(Tap("tap CharaMakeTopPanel(Clone)/ConfirmTab/Submit"));
 				Assert.True(Tap(Button(Localization.Get("NicknameEmptyError"), "Yes")));
+				Assert.True(Engine.RunUntil(() => !Screen().Contains("MiniAlertDialog"), 10f));
+				Assert.True(Tap("type CharaMakeTopPanel(Clone)/ConfirmTab/Name = Mir elda"));
+				Assert.True(Tap("tap CharaMakeTopPanel(Clone)/ConfirmTab/Submit"));
+				Assert.True(Tap(Button(Localization.Get(App.Model.User.NICKNAME_HASSPACE_ERROR), "Yes")));
+				Assert.True(Engine.RunUntil(() => !Screen().Contains("MiniAlertDialog"), 10f));
 				Assert.True(Tap("type CharaMakeTopPanel(Clone)/ConfirmTab/Name = Hero"));
 				Assert.True(Tap("tap CharaMakeTopPanel(Clone)/ConfirmTab/Submit"));
 				Play.Shown("CharaMakeConfirmDialog");

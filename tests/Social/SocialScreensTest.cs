@@ -1,5 +1,6 @@
 using System;
 using App;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -71,7 +72,11 @@ namespace Game.Tests.Social
 		[Fact]
 		public void ChatSwitchesChannelByIdAndTheFeedNoticeIsAccepted()
 		{
-			using (Play.MainScreen())
+			using (Play.MainScreen(data =>
+			{
+				((JArray)data["channels"]).Add(JObject.Parse("{'id': '7', 'name': 'Party', 'type': 'group', 'owner': 1002, 'cids': [1001, 1002]}"));
+				((JArray)data["feed"]["notices"]).Add(JObject.Parse("{'id': 3, 'type': 'chat_invite', 'message': 'Come chat', 'url': 'chat?id=7', 'ins_date': '2026-01-01T00:00:00', 'sender': {'cid': 1002, 'name': 'Friend', 'job_id': 1, 'level': 2, 'is_gm': false}}"));
+			}))
 			{
 				Tap("tap Footer/Chat", "dialog ChatDialog");
 				Tap("type OpenTab/ChannelId = 123", "\"123\"");
@@ -89,6 +94,11 @@ namespace Game.Tests.Social
 				// The guild's channel comes with the channel list that the join reloads.
 				Assert.True(Engine.RunUntil(() => PhotonClient.ChatManager.Instance.ChatInChannelType[App.Model.Chat.ChannelType.guild].Count == 1, 10f));
 				Tap("tap Tabs/Guild", "GuildTab/Name  \"Second Guild\"");
+				// The group chat the player is already in: its notice's alert closes on its button and the group's tab opens.
+				Tap("tap Tabs/Feed", "\"Come chat\"");
+				Tap("tap Feeds/Grid/List00000000000/Submit", "\"AlreadyJoinMessage\"");
+				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
+				Assert.Contains("GroupTab/Name  \"Party\"", Screen());
 				Tap("tap ChatDialog(Clone)/Panel/Close", "tap QuestTopPanel");
 				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
 				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000001  \"Stranger\"");
@@ -192,7 +202,7 @@ namespace Game.Tests.Social
 		}
 
 		/// <summary>A stage row's board button opens that stage's board: its post is read, an empty post is not sent,
-		/// a post is added, and the other player's post is liked.</summary>
+		/// a post is added, and the other player's post is liked (its cancel shows, on the board opened again too) and unliked (its like shows again).</summary>
 		[Fact]
 		public void AStagesBoardIsReadPostedOnAndLiked()
 		{
@@ -205,6 +215,12 @@ namespace Game.Tests.Social
 				Tap("tap BulletinBoardDialog(Clone)/Panel/Send", "Posts/Grid/List00000000001");
 				Assert.Contains("\"Who is coming?\"", Screen());
 				Tap("tap Posts/Grid/List00000000000/Like", "Posts/Grid/List00000000000/LikeCount  \"1\"");
+				TapGone("tap BulletinBoardDialog(Clone)/Panel/Close", "BulletinBoardDialog");
+				Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/BoardButton", "List00000000000/LikeCancel\n");
+				Assert.DoesNotContain("List00000000000/Like\n", Screen());
+				Tap("tap Posts/Grid/List00000000000/LikeCancel", "Posts/Grid/List00000000000/LikeCount  \"0\"");
+				Assert.Contains("List00000000000/Like\n", Screen());
+				Assert.DoesNotContain("List00000000000/LikeCancel\n", Screen());
 			}
 		}
 

@@ -23,23 +23,23 @@ namespace App.Util
 		private Dictionary<ControllerRequest, DialogController> dialogs = new Dictionary<ControllerRequest, DialogController>();
 
 		/// <summary>
-		/// One button. hasNoCloseDelegate leaves the dialog open when the button is pressed;
-		/// isCancel false hides its close button.
+		/// One button. isCancel false hides its close button. The dialog closes on its buttons before
+		/// the callback runs, hasNoCloseDelegate or not: the callers passing it (the name check, the
+		/// feed's group notice, the lobby's and the battle's error dialogs) rely on that close too.
 		/// </summary>
 		public IEnumerator ShowDialog(string message, string button, Func<IEnumerator> onOk = null, bool isCancel = true, bool hasNoCloseDelegate = false)
 		{
 			var request = ControllerRequest.Create(
 				"ConfirmText", message,
 				"YesButtonText", button,
-				"onOk", onOk,
-				"CloseDialog", !hasNoCloseDelegate);
+				"onOk", onOk);
 			yield return CoroutineWrapper.BeginCoroutine(Show(SceneManager.Prefabs.MiniAlertDialog, request, isCancel));
 		}
 
 		public IEnumerator ShowDialog(string title, string message, string ok, string cancel, Func<IEnumerator> onOk, Func<IEnumerator> onCancel = null, bool isCancel = true, bool hasNoCloseDelegate = false, int offsetY = 0)
 		{
 			var prefab = string.IsNullOrEmpty(title) ? SceneManager.Prefabs.MiniConfirmDialog : SceneManager.Prefabs.ConfirmDialog;
-			yield return CoroutineWrapper.BeginCoroutine(Show(prefab, CreateRequest(title, message, ok, cancel, onOk, onCancel, !hasNoCloseDelegate, offsetY, false), isCancel));
+			yield return CoroutineWrapper.BeginCoroutine(Show(prefab, CreateRequest(title, message, ok, cancel, onOk, onCancel, offsetY, false), isCancel));
 		}
 
 		/// <summary>
@@ -48,12 +48,12 @@ namespace App.Util
 		public IEnumerator ShowDialog(string title, string message, string ok, string cancel, Func<IEnumerator> onOk, bool caution)
 		{
 			var prefab = string.IsNullOrEmpty(title) ? SceneManager.Prefabs.MiniConfirmDialog : SceneManager.Prefabs.ConfirmDialog;
-			yield return CoroutineWrapper.BeginCoroutine(Show(prefab, CreateRequest(title, message, ok, cancel, onOk, null, true, 0, caution), true));
+			yield return CoroutineWrapper.BeginCoroutine(Show(prefab, CreateRequest(title, message, ok, cancel, onOk, null, 0, caution), true));
 		}
 
 		public IEnumerator ShowDangerDialog(string title, string message, string ok, string cancel, Func<IEnumerator> onOk, Func<IEnumerator> onCancel = null)
 		{
-			yield return CoroutineWrapper.BeginCoroutine(Show(SceneManager.Prefabs.MiniDangerConfirmDialog, CreateRequest(title, message, ok, cancel, onOk, onCancel, true, 0, true), true));
+			yield return CoroutineWrapper.BeginCoroutine(Show(SceneManager.Prefabs.MiniDangerConfirmDialog, CreateRequest(title, message, ok, cancel, onOk, onCancel, 0, true), true));
 		}
 
 		/// <summary>
@@ -79,7 +79,7 @@ namespace App.Util
 			}
 		}
 
-		private ControllerRequest CreateRequest(string title, string message, string ok, string cancel, Func<IEnumerator> onOk, Func<IEnumerator> onCancel, bool closeDialog, int offsetY, bool caution)
+		private ControllerRequest CreateRequest(string title, string message, string ok, string cancel, Func<IEnumerator> onOk, Func<IEnumerator> onCancel, int offsetY, bool caution)
 		{
 			return ControllerRequest.Create(
 				"TitleText", title,
@@ -88,7 +88,6 @@ namespace App.Util
 				"NoButtonText", cancel,
 				"onOk", onOk,
 				"onCancel", onCancel,
-				"CloseDialog", closeDialog,
 				"OffsetY", offsetY,
 				"caution", caution);
 		}

@@ -112,10 +112,10 @@ namespace App.View.BulletinBoard
                 bubbleSprite.gameObject.SetActive(true);
             }
 
-            // likeButton shows while the player has not liked the post, likeCancelButton once they
-            // have, as Like() and LikeCancel() switch them.
-            likeButton.SetActive(!isOwnMessage && !bulletinBoard.like);
-            likeCancelButton.SetActive(!isOwnMessage && bulletinBoard.like);
+            // likeButton shows when like is true, and likeCancelButton when it is false. Like()
+            // then hides likeButton, so like appears to mean "not yet liked".
+            likeButton.SetActive(!isOwnMessage && bulletinBoard.like);
+            likeCancelButton.SetActive(!isOwnMessage && !bulletinBoard.like);
             // Only the author can delete a message and cannot like their own.
             deleteButton.SetActive(isOwnMessage);
 

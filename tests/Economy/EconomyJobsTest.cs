@@ -169,17 +169,30 @@ namespace Game.Tests.Economy
 			}
 		}
 
+		/// <summary>The store answers unpaid: its answer closes the buy dialog and leaves no orbs, no shop call and no
+		/// success alert.</summary>
 		[Fact]
 		public void AnOrbPurchaseGoesToTheStoreAndComesBackUnpaid()
 		{
+			var asked = new System.Collections.Generic.List<string>();
+			Application.LogCallback heard = (line, stack, type) => asked.Add(line);
 			using (Quiet())
 			{
 				int orb = User.orb;
 				Tap("tap Header/SideMenu/Table/ItemShop", () => Shows("\"Revive x50\""));
 				Tap("tap ShopDialog(Clone)/Panel/Tabs/Orb", () => Shows("\"Orb x10\""));
 				Tap("tap OrbTab/Scroll/Grid/List00000000000", () => Shows("(ShopBuyDialogController)") && !Global.SceneManager.dialogLoading);
-				Tap("tap BuyDialog/Buy", () => !Shows("(ShopBuyDialogController)"));
-				Engine.RunUntil(() => false, 1.5f);
+				Application.logMessageReceived += heard;
+				try
+				{
+					Tap("tap BuyDialog/Buy", () => !Shows("(ShopBuyDialogController)"));
+					Engine.RunUntil(() => false, 1.5f);
+				}
+				finally
+				{
+					Application.logMessageReceived -= heard;
+				}
+				Assert.DoesNotContain(asked, line => line.Contains("/shop/"));
 				Assert.False(Open(SceneManager.Prefabs.MiniAlertDialog));
 				Assert.Equal(orb, User.orb);
 			}

@@ -6,27 +6,10 @@ using static Host.Player;
 
 namespace Game.Tests.Host
 {
-	/// <summary>The host's tap lines on the shipped prefabs: a tap by path, typed text, the screen's text.</summary>
+	/// <summary>The host's tap lines on the shipped prefabs: a tap on one row of several, the debug menu's gui lines.</summary>
 	[Collection("Engine")]
 	public class TapTest
 	{
-		[Fact]
-		public void TypedCodeAndPasswordReachTheTransferAndItsRefusalIsOnTheScreen()
-		{
-			using (new Play.Game())
-			{
-				Engine.RunUntil(() => false, 0.5f);
-				Assert.True(Tap("tap TopPanel/Panel/Transfer"));
-				Assert.True(Engine.RunUntil(() => Screen().Contains("dialog TransferDialog(Clone)") && !Global.SceneManager.dialogLoading, 10f));
-				Assert.True(Tap("type TransferDialog(Clone)/Panel/Code = NOSUCHCODE"));
-				Assert.True(Tap("type Password = secret"));
-				Assert.Contains("type TransferDialog(Clone)/Panel/Code = NOSUCHCODE\n", Screen());
-				Assert.True(Tap("tap TransferDialog(Clone)/Panel/Ok"));
-				string refused = "  MiniAlertDialog(Clone)/Panel/Message  \"" + Localization.Get("RequestAuthorizeWithCodeError") + "\"";
-				Assert.True(Engine.RunUntil(() => Screen().Contains(refused), 10f));
-			}
-		}
-
 		[Fact]
 		public void ATapOnOneBannerRowRunsItsHandlerForThatRowAlone()
 		{

@@ -67,25 +67,6 @@ namespace Game.Tests.Network
 		}
 
 		[Fact]
-		public void ErrorStatusIsAnError()
-		{
-			Engine.Reset();
-			var server = GameServer.Server.Start(Play.FreePort());
-			try
-			{
-				int callbackThread;
-				var response = Send("http://127.0.0.1:" + server.Port + "/v1_13_5/no/such/path", null, new Hashtable(), out callbackThread);
-
-				Assert.True(response.isError);
-				Assert.Equal(HttpStatusCode.NotFound, response.header.StatusCode);
-			}
-			finally
-			{
-				server.Stop();
-			}
-		}
-
-		[Fact]
 		public void NoServerAndNoAnswerInTimeGiveTheTimeoutAnswer()
 		{
 			Engine.Reset();

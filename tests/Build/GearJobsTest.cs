@@ -224,10 +224,13 @@ namespace Game.Tests.Build
 				Assert.Equal(4, items.First(i => i.id == 1050).quantity);
 				Tap("tap MiniAlertDialog(Clone)/Panel/Yes", "Tabs/ItemTab");
 
-				// Sell: two potions for their lupi_sell each.
+				// Sell: two potions for their lupi_sell each; the count and its price follow Plus and Minus.
 				int lupi = Stored().lupi;
-				Tap("tap " + potion + "/Sell", "ItemSellDialog(Clone)/Panel/Sell");
-				Tap("tap ItemSellDialog(Clone)/Panel/Plus", "[FFFF00]2[-]/5");
+				Tap("tap " + potion + "/Sell", "ItemSellDialog(Clone)/Panel/Price  \"10\"");
+				Tap("tap ItemSellDialog(Clone)/Panel/Plus", "ItemSellDialog(Clone)/Panel/Price  \"20\"");
+				Tap("tap ItemSellDialog(Clone)/Panel/Plus", "ItemSellDialog(Clone)/Panel/Price  \"30\"");
+				Tap("tap ItemSellDialog(Clone)/Panel/Minus", "ItemSellDialog(Clone)/Panel/Price  \"20\"");
+				Assert.Contains("Quantity  \"[FFFF00]2[-]/5\"", global::Host.Player.Screen());
 				Tap("tap ItemSellDialog(Clone)/Panel/Sell", "Quantity  \"x3\"");
 				var stored = Stored();
 				Assert.Equal(3, stored.status.items.First(i => i.id == 2001).quantity);
@@ -241,7 +244,11 @@ namespace Game.Tests.Build
 			using (Start())
 			{
 				const string Summary = "StatusSummaryDialog(Clone)/Panel/View/Own/";
-				Tap("tap QuestTopPanel(Clone)/Footer/Status", Summary + "Detail");
+				// The job, its level and exp as the server holds them.
+				var job = Stored().CurrentJob;
+				Tap("tap QuestTopPanel(Clone)/Footer/Status", "StatusSummaryDialog(Clone)/Panel/Job  \"Fighter\"");
+				Assert.Contains("StatusSummaryDialog(Clone)/Panel/Level  \"" + job.job_level + "\"", global::Host.Player.Screen());
+				Assert.Contains("StatusSummaryDialog(Clone)/Panel/Exp  \"" + job.exp + "\"", global::Host.Player.Screen());
 				Tap("tap " + Summary + "Detail", "StatusDetailsDialog(Clone)/Panel/Element");
 				Tap("tap StatusDetailsDialog(Clone)/Panel/Close", Summary + "JobChange");
 
@@ -249,10 +256,8 @@ namespace Game.Tests.Build
 				Tap("tap " + Summary + "JobChange", "Main/List/List00000000001  \"Mage\"");
 				Tap("tap JobChangeDialog(Clone)/Panel/Main/List/List00000000001", "JobChangeDialog(Clone)/Panel/Change");
 				Tap("tap JobChangeDialog(Clone)/Panel/Change", "\"JobChangeConfirmText\"");
-				Tap("tap ConfirmDialog(Clone)/Panel/Yes", "dialog StatusSummaryDialog");
-				Until(() => Own.job_id == 2);
+				Tap("tap ConfirmDialog(Clone)/Panel/Yes", "StatusSummaryDialog(Clone)/Panel/Job  \"Mage\"");
 				Assert.Equal(2, Stored().job_id);
-				Assert.Equal(2, Own.CurrentJob.job_id);
 			}
 		}
 

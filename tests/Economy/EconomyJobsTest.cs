@@ -57,11 +57,12 @@ namespace Game.Tests.Economy
 			using (Quiet())
 			{
 				int orb = User.orb, lupi = User.lupi;
-				Tap("tap Footer/PresentBox", () => Shows("\"Welcome\""));
-				Tap("tap PresentBoxDialog(Clone)/Panel/List/Scroll/Grid/List00000000000/Receive", () => Open(SceneManager.Prefabs.MiniAlertDialog));
+				// The first tab's badge and the box's count: three presents, then two, then none.
+				Tap("tap Footer/PresentBox", () => Shows("\"Welcome\"") && Label("Tabs/Tab0/Badge") == "3" && Label("Panel/PresentsNum") == "3");
+				Tap("tap PresentBoxDialog(Clone)/Panel/List/Scroll/Grid/List00000000000/Receive", () => Open(SceneManager.Prefabs.MiniAlertDialog) && Label("Tabs/Tab0/Badge") == "2" && Label("Panel/PresentsNum") == "2");
 				Assert.Equal(orb + 10, User.orb);
 				Tap("tap MiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.MiniAlertDialog));
-				Tap("tap PresentBoxDialog(Clone)/Panel/ReceiveAll", () => Open(SceneManager.Prefabs.MiniAlertDialog) && !Shows("PresentBoxDialog(Clone)/Panel/List/Scroll/Grid/List0"));
+				Tap("tap PresentBoxDialog(Clone)/Panel/ReceiveAll", () => Open(SceneManager.Prefabs.MiniAlertDialog) && !Shows("PresentBoxDialog(Clone)/Panel/List/Scroll/Grid/List0") && Label("Panel/PresentsNum") == "0");
 				Assert.Equal(orb + 15, User.orb);
 				Assert.Equal(lupi + 500, User.lupi);
 			}

@@ -182,8 +182,11 @@ namespace Game.Tests.Social
 			{
 				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
 				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000000  \"Friend\"");
-				Tap("tap FriendsTab/List/Grid/List00000000000", "dialog PlayerInfoDialog");
-				Tap("tap PlayerInfoDialog(Clone)/Panel/Status", "tap StatusSummaryDialog(Clone)/Panel/View/Other/Report");
+				// Their name and level (Fighter level 3, 60 exp, in server-data.json), on their info and their status.
+				Tap("tap FriendsTab/List/Grid/List00000000000", "PlayerInfoDialog(Clone)/Panel/Name  \"Friend\"");
+				Assert.Contains("PlayerInfoDialog(Clone)/Panel/Level  \"3\"", Screen());
+				Tap("tap PlayerInfoDialog(Clone)/Panel/Status", "StatusSummaryDialog(Clone)/Panel/Name  \"Friend\"");
+				Assert.Contains("StatusSummaryDialog(Clone)/Panel/Job  \"Fighter\"\n  StatusSummaryDialog(Clone)/Panel/Level  \"3\"\n  StatusSummaryDialog(Clone)/Panel/Exp  \"60\"", Screen());
 				Tap("tap View/Other/Report", "ReportUserDialog(Clone)/Panel/Title  \"ReportFriendDialogTitle\"");
 				Tap("type ReportUserDialog(Clone)/Panel/Text = Rude words", "\"Rude words\"");
 				Tap("tap ReportUserDialog(Clone)/Panel/Report", "\"FriendReported\"");
@@ -250,18 +253,17 @@ namespace Game.Tests.Social
 
 				// The leader's guild top: its name and settings changed, its achievements, its members.
 				Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
-				Tap("tap GuildEntranceDialog(Clone)/Panel/Recommend", "dialog GuildTopDialog");
+				Tap("tap GuildEntranceDialog(Clone)/Panel/Recommend", "GuildTopDialog(Clone)/Panel/Name  \"Dawn\"");
 				Tap("tap Mine/Option", "dialog GuildOptionDialog");
 				Tap("tap GuildOptionDialog(Clone)/Panel/ChangeName", "dialog GuildNameChangeDialog");
 				Tap("type GuildNameChangeDialog(Clone)/Panel/Name = Dusk", "\"Dusk\"");
-				TapGone("tap GuildNameChangeDialog(Clone)/Panel/Ok", "GuildNameChangeDialog");
+				Tap("tap GuildNameChangeDialog(Clone)/Panel/Ok", "GuildTopDialog(Clone)/Panel/Name  \"Dusk\"");
 				Tap("tap GuildOptionDialog(Clone)/Panel/ChangeInfo", "UpdateGuildInfoDialog(Clone)/Panel/Description/Text  \"We explore\"");
 				Tap("type UpdateGuildInfoDialog(Clone)/Panel/Description = We rest", "\"We rest\"");
 				Tap("tap UpdateGuildInfoDialog(Clone)/Panel/Ok", "GuildUpdateSettingText");
 				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
 				Tap("tap GuildOptionDialog(Clone)/Panel/AchievementList", "GuildAchievementListDialog(Clone)/Panel/List/Grid/List00000000001/Title  \"Founded\"");
 				TapGone("tap GuildAchievementListDialog(Clone)/Panel/Close", "GuildAchievementListDialog");
-				Assert.Equal("Dusk", Global.UserService.OwnGuild.name);
 				Assert.Equal("We rest", Global.UserService.OwnGuild.description);
 
 				// Two players asked to join: both are let in, one is made sub-leader, the other dismissed, then the lead is handed on.
@@ -301,7 +303,7 @@ namespace Game.Tests.Social
 				TapShowsNo("tap NameTab/Search", "NameTab/List/Grid/List0");
 				Tap("type SearchName = First", "\"First\"");
 				Tap("tap NameTab/Search", "NameTab/List/Grid/List00000000000  \"First Guild\"");
-				Tap("tap NameTab/List/Grid/List00000000000", "dialog GuildOtherUserTopDialog");
+				Tap("tap NameTab/List/Grid/List00000000000", "GuildOtherUserTopDialog(Clone)/Panel/Name  \"First Guild\"");
 				Tap("tap Other/Request", "GuildJoinedMessage");
 				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
 				TapGone("tap GuildOtherUserTopDialog(Clone)/Panel/Close", "GuildOtherUserTopDialog");

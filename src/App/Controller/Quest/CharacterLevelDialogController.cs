@@ -61,12 +61,15 @@ namespace App.Controller.Quest
 		}
 
 		/// <summary>
-		/// Shows the level reached; the stat rows are the dialog's parameter views.
+		/// Shows the level reached and hands the levels before and after to the dialog's views; the stat rows are the dialog's parameter views.
 		/// </summary>
 		public override IEnumerator OnLoad(ControllerRequest request)
 		{
 			yield return CoroutineWrapper.BeginCoroutine(base.OnLoad(request), this);
 			titleLabel.text = request.Get<int>("toLevel").ToString();
+			dispatcher.Set("fromLevel", request.Get<int>("fromLevel"));
+			dispatcher.Set("toLevel", request.Get<int>("toLevel"));
+			dispatcher.Notify();
 			viewParameters = new List<CharaLevelUpParameterView>(GetComponentsInChildren<CharaLevelUpParameterView>(true));
 			isEndAnimation = false;
 			timeToNext = 0;

@@ -79,10 +79,12 @@ namespace App.Controller.Quest
 
 
 		/// <summary>
-		/// The quest result hands on the battle's chest list; the reward panels then pop in.
+		/// The quest result hands on the battle's chest list and its reward, which the dialog's views show; the reward panels then pop in.
 		/// </summary>
 		public override IEnumerator OnLoad(ControllerRequest request)
 		{
+			dispatcher.Set("reward", request.Get<object>("reward"));
+			dispatcher.Notify();
 			yield return CoroutineWrapper.BeginCoroutine(base.OnLoad(request), this);
 			chests = request.Get<TreasureChestListView>("chests");
 			isEndAnimation = false;

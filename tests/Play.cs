@@ -125,6 +125,12 @@ namespace Game.Tests
 			Engine.RunUntil(() => false, 0.3f);
 		}
 
+		/// <summary>The text of the label at that path on the screen ("" when none shows).</summary>
+		public static string Label(string path)
+		{
+			return System.Text.RegularExpressions.Regex.Match(global::Host.Player.Screen(), System.Text.RegularExpressions.Regex.Escape(path) + "  \"(.*)\"").Groups[1].Value;
+		}
+
 		/// <summary>Waits until the dialog is on the screen and no dialog loads.</summary>
 		public static void Shown(string dialog)
 		{

@@ -49,8 +49,6 @@ namespace Game.Tests.Economy
 			return MainScreen(data => { data["login"]["stamp"] = new Newtonsoft.Json.Linq.JArray(); data["offerwall"]["offerwall_list"] = new Newtonsoft.Json.Linq.JArray(); });
 		}
 
-		static string Label(string path) { return System.Text.RegularExpressions.Regex.Match(global::Host.Player.Screen(), System.Text.RegularExpressions.Regex.Escape(path) + "  \"(.*)\"").Groups[1].Value; }
-
 		[Fact]
 		public void OnePresentIsReceivedAndThenAll()
 		{
@@ -105,8 +103,9 @@ namespace Game.Tests.Economy
 			{
 				// The first login of the day: the continue bonus and the login card's first stamp (lupi), the VIP card's (an orb).
 				var privacy = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(Root(), "stubs", "GameServer", "server-data.json")))["player"]["privacy"];
-				Assert.Equal((int)privacy["lupi"] + 100 + 100, User.lupi);
-				Assert.Equal((int)privacy["orb"] + 1, User.orb);
+				// The header under the bonus dialogs shows the lupi and orbs held.
+				Assert.Equal(((int)privacy["lupi"] + 100 + 100).ToString(), Label("Header/Lupi"));
+				Assert.Equal(((int)privacy["orb"] + 1).ToString(), Label("Header/Orb"));
 				Tap("tap LoginBonusResultDialog(Clone)/Close", () => !Open(SceneManager.Prefabs.LoginBonusResultDialog));
 				Tap("tap LoginBonusDialog(Clone)/Stamps/Stamp(Clone)[6]", () => Open(SceneManager.Prefabs.LoginBonusConfirmDialog));
 				Tap("tap LoginBonusConfirmDialog(Clone)/Close", () => !Open(SceneManager.Prefabs.LoginBonusConfirmDialog));
@@ -160,12 +159,12 @@ namespace Game.Tests.Economy
 				Tap("tap Header/SideMenu/Table/ItemShop", () => Shows("\"Revive x50\""));
 				Tap("tap ItemTab/Scroll/Grid/List00000000000", () => Shows("(ShopBuyDialogController)"));
 				Tap("tap BuyDialog/Buy", () => Open(SceneManager.Prefabs.MiniAlertDialog));
-				Assert.Equal(orb - 1, User.orb);
+				Assert.Equal((orb - 1).ToString(), Label("Header/Orb"));
 				Tap("tap MiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.MiniAlertDialog));
 				Tap("tap BuyDialog/Close", () => !Shows("(ShopBuyDialogController)"));
 				Tap("tap ItemTab/Scroll/Grid/List00000000001", () => Shows("(ShopBuyDialogController)") && !Global.SceneManager.dialogLoading);
 				Tap("tap BuyDialog/Buy", () => Open(SceneManager.Prefabs.ConfirmDialog) && Shows("\"ShopDialogFailedTitle\""));
-				Assert.Equal(orb - 1, User.orb);
+				Assert.Equal((orb - 1).ToString(), Label("Header/Orb"));
 			}
 		}
 
@@ -225,7 +224,6 @@ namespace Game.Tests.Economy
 				Tap("tap GachaTopPanel(Clone)/Stage/GachaTop/Panel/Lots/Single/Lot", () => Open(SceneManager.Prefabs.OrbGachaConfirmDialog));
 				Assert.Equal(orb.ToString(), Label("OrbGachaConfirmDialog(Clone)/Panel/Orb"));
 				Tap("tap OrbGachaConfirmDialog(Clone)/Panel/Ok", () => Shows("tap GachaTopPanel(Clone)/Stage/Gacha/Skip"));
-				Assert.Equal(orb - 5, User.orb);
 				Assert.Equal(mileage + 1, User.privacyData.gacha_mileage);
 				Run(Global.ArtifactService.RequestList(true));
 				Assert.Equal(held + 1, Global.ArtifactService.artifacts.Length);
@@ -233,6 +231,8 @@ namespace Game.Tests.Economy
 				// The skip shows the result: the artifact drawn, and the retry button with the lot's cost.
 				Tap("tap GachaTopPanel(Clone)/Stage/Gacha/Skip", () => Shows("Confirm/Panel/Name") && !Global.SceneManager.dialogLoading);
 				Assert.Equal(Global.ArtifactService.artifacts[held].Master.name, Label("Confirm/Panel/Name"));
+				// The gacha's orbs show the lot's cost taken.
+				Assert.Equal((orb - 5).ToString(), Label("GachaTopPanel(Clone)/Common/Orb"));
 				Tap("tap GachaResultDialog(Clone)/Panel/Buttons/Retry", () => Open(SceneManager.Prefabs.OrbGachaConfirmDialog));
 				Assert.Equal((orb - 5).ToString(), Label("OrbGachaConfirmDialog(Clone)/Panel/Orb"));
 				Tap("tap OrbGachaConfirmDialog(Clone)/Panel/Close", () => !Open(SceneManager.Prefabs.OrbGachaConfirmDialog));

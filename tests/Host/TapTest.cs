@@ -45,14 +45,14 @@ namespace Game.Tests.Host
 		{
 			using (Play.MainScreen())
 			{
-				int orbs = Global.UserService.OwnUser.orb;
+				int orbs = int.Parse(Play.Label("Header/Orb"));
 				Assert.True(Tap("ToggleMenu"));
 				Assert.True(Engine.RunUntil(() => Screen().Contains("  gui User\n"), 5f));
 				Assert.True(Tap("gui User"));
 				Assert.True(Engine.RunUntil(() => Screen().Contains("  gui Add Orb\n"), 5f));
 				Assert.True(Tap("gui Add Orb"));
-				// The item refetches the player from the server after its /debug/addbonus.
-				Assert.True(Engine.RunUntil(() => Global.UserService.OwnUser.orb == orbs + 1, 10f));
+				// The item refetches the player from the server after its /debug/addbonus; the header shows the orb added.
+				Assert.True(Engine.RunUntil(() => Play.Label("Header/Orb") == (orbs + 1).ToString(), 10f));
 			}
 		}
 	}

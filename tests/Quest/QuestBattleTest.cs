@@ -63,19 +63,32 @@ namespace Game.Tests.Quest
 			using (Play.MainScreen())
 			{
 				int exp = User.CurrentJob.exp, level = User.CurrentJob.level;
+				// The header shows the lupi and AP held.
+				int lupi = int.Parse(Play.Label("Header/Lupi")), ap = int.Parse(Play.Label("Header/Ap"));
 				EnterStageOne();
 				Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack");
 				// The waves fall; the reward (/quest/reward) shows, then the level reached, then the helpers to befriend.
 				Until(() => Shows("dialog Reward (QuestRewardDialogController)"), 60f);
+				// Its rows: the waves' bonuses (lupi, an artifact) and the first clear's item.
+				Assert.Equal("Lupi", Play.Label("Reward/WaveReward/Items/List00/Name"));
+				Assert.NotEqual("", Play.Label("Reward/ClearReward/Items/List00/Name"));
+				int wonExp = int.Parse(Play.Label("Reward/WaveReward/Exp")) + int.Parse(Play.Label("Reward/ClearReward/Exp"));
+				int wonLupi = int.Parse(Play.Label("Reward/WaveReward/Lupi")) + int.Parse(Play.Label("Reward/ClearReward/Lupi"));
 				Tap("tap Reward/Panel/Next");
 				Until(() => Shows("dialog Level (CharacterLevelDialogController)"));
 				Assert.True(User.CurrentJob.level > level);
 				Assert.Contains("Level/TitleBar/Level  \"" + User.CurrentJob.level + "\"", global::Host.Player.Screen());
+				Assert.Equal(level.ToString(), Play.Label("Level/nextLevel/From"));
+				Assert.Equal(User.CurrentJob.level.ToString(), Play.Label("Level/nextLevel/To"));
 				Tap("tap Level/Panel/Next");
 				Until(() => Shows("dialog Friend (BattleFriendDialogController)"));
 				Tap("tap Friend/Panel/Next");
 				BackOnTheMainScreen();
-				Assert.True(User.CurrentJob.exp > exp);
+				Assert.Equal(exp + wonExp, User.CurrentJob.exp);
+				// The header shows the lupi won (the reward's, and the bonus row's lupi) and the stage's AP spent.
+				var data = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(Play.Root(), "stubs", "GameServer", "server-data.json")));
+				wonLupi += data["stages"][0]["waves"].SelectMany(w => w["monsters"]).Select(m => m["bonus"]).Where(b => b.HasValues && (string)b["content"]["type"] == "lupi").Sum(b => (int)b["content"]["quantity"]);
+				Until(() => Play.Label("Header/Lupi") == (lupi + wonLupi).ToString() && Play.Label("Header/Ap") == (ap - BattleServer.Shared.Logic.StageCacher.Instance().FindFromID(1).ap).ToString());
 			}
 		}
 

@@ -70,7 +70,7 @@ namespace Game.Tests.Quest
 			{
 				OpenStageSelect();
 				var user = Global.UserService.OwnUser;
-				int orbs = user.orb, exp = user.CurrentJob.exp;
+				int orbs = int.Parse(Play.Label("Header/Orb")), exp = user.CurrentJob.exp;
 				// The stages are listed newest first: the story stage (3), then stage 1.
 				Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000000/Story/Go");
 				Until(() => Shows("A cold wind runs over the plain."));
@@ -79,7 +79,8 @@ namespace Game.Tests.Quest
 				TapUntil("tap ScnarioView(Clone)", () => !Global.ScenarioManager.IsRunning);
 				Until(() => Global.SceneManager.DialogIsActive(SceneManager.Prefabs.FirstClearRewardDialog));
 				var data = Data()["stages"].First(st => (int)st["stage_id"] == 3);
-				Assert.Equal(orbs + (int)data["first_clear_reward"][0]["content"]["quantity"], Global.UserService.OwnUser.orb);
+				// The header under it shows the orbs won.
+				Assert.Equal((orbs + (int)data["first_clear_reward"][0]["content"]["quantity"]).ToString(), Play.Label("Header/Orb"));
 				Assert.Equal(exp + (int)data["exp"], Global.UserService.OwnUser.CurrentJob.exp);
 				Tap("tap FirstClearRewardDialog(Clone)/Panel/Close");
 				// The worlds are asked for again once the reward is closed.
@@ -131,6 +132,8 @@ namespace Game.Tests.Quest
 			using (Play.MainScreen(d => d["player"]["progress_ids"] = new JArray(2)))
 			{
 				Until(() => Shows("Your first battle."));
+				// The header shows the orbs held.
+				int orbs = int.Parse(Play.Label("Header/Orb"));
 				Assert.Equal(2, App.Util.TutorialManager.Instance.CurrentProgressId);
 				// <gototutorialbattle 1> selects stage 1: its helpers, then the battle entered by /tutorial/enter.
 				TapUntil("tap TutorialMessageWindow(Clone)", () => Global.SceneManager.DialogIsActive(SceneManager.Prefabs.HelperListDialog) && Shows("Wanderer"));
@@ -144,7 +147,6 @@ namespace Game.Tests.Quest
 				Assert.True(BattleServerConnectionHandler.LocalBattleServer.TutorialEnabled);
 				Assert.Equal(1, Room.Instance.StageId);
 				// The battle is fought; its win ends the tutorial step and asks /tutorial/reward, whose orbs the reward shows.
-				int orbs = Global.UserService.OwnUser.orb;
 				for (int i = 0; i < 60 && !Shows("dialog Reward (QuestRewardDialogController)"); i++)
 				{
 					// Each tap is one attack of the player's.
@@ -152,9 +154,11 @@ namespace Game.Tests.Quest
 				}
 				Until(() => Shows("dialog Reward (QuestRewardDialogController)"));
 				Assert.False(App.Util.TutorialManager.Instance.BattleTutorialEnabled);
-				Assert.Equal(orbs + (int)Data()["tutorials"].First(t => (int)t["progress_id"] == 2)["rewards"][0]["content"]["quantity"], Global.UserService.OwnUser.orb);
+				Assert.Equal("Orb", Play.Label("Reward/ClearReward/Items/List00/Name"));
 				TapUntil("tap Reward/Panel/Next", () => !Shows("dialog Reward "));
 				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestTopPanelController, 60f);
+				// Back on the main screen, the header shows them.
+				Until(() => Play.Label("Header/Orb") == (orbs + (int)Data()["tutorials"].First(t => (int)t["progress_id"] == 2)["rewards"][0]["content"]["quantity"]).ToString());
 				Assert.Equal(0, Global.UserService.questId);
 				App.Util.TutorialManager.Instance.InitCurrentTutorial();
 			}

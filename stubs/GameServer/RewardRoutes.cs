@@ -218,6 +218,11 @@ namespace GameServer
 				Grant(content);
 			}
 			Section(type == "salary" ? "salary" : "chests").Remove(chest);
+			if (type == "salary")
+			{
+				// The next salary comes due after its kind's minutes; the list always holds one.
+				Section("salary").Add(new JObject { ["id"] = NextId("chest"), ["chest_id"] = chest["chest_id"], ["start_date"] = Now(), ["end_date"] = DateTime.Now.AddMinutes((int)kind["minutes"]).ToString("yyyy-MM-ddTHH:mm:ss") });
+			}
 			return new JObject { ["type"] = type, ["result"] = kind["contents"].DeepClone() };
 		}
 

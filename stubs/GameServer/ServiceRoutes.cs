@@ -239,7 +239,7 @@ namespace GameServer
 
 		/// <summary>
 		/// A premium, token or guild item: lack when the price is not held, over_limit when none
-		/// remain, else the package is granted.
+		/// remain, else the package is granted with the item's quantity (and addition) of orbs.
 		/// </summary>
 		JToken BuyPremium(string list, string field, Request request)
 		{
@@ -265,6 +265,8 @@ namespace GameServer
 					{
 						Grant(content);
 					}
+					// The package as the client lists it: its contents, the item's orbs and their addition.
+					Add("orb", ((int?)item["quantity"] ?? 0) + ((int?)item["addition"] ?? 0));
 				}
 			}
 			return new JObject { ["status"] = status };

@@ -101,7 +101,12 @@ namespace GameServer
 				return answer;
 			});
 			Stored("/offerwall/list", "offerwall");
-			Route("/offerwall/disable", request => null);
+			Route("/offerwall/disable", request =>
+			{
+				// A disabled offer leaves the list.
+				Find((JArray)data["offerwall"]["offerwall_list"], "id", request.Int("offer_id"))?.Remove();
+				return null;
+			});
 			Stored("/feed/list", "feed");
 			Route("/feed/read", request =>
 			{
@@ -138,7 +143,12 @@ namespace GameServer
 			Route("/feature/list", request => new JObject { ["features"] = data["features"].DeepClone(), ["boosts"] = data["boosts"].DeepClone() });
 			Route("/feature/info", request => new JObject { ["feature_info"] = Need(Section("feature_infos"), "feature_id", request.Int("feature_id"), "feature info").DeepClone() });
 			Stored("/popup/list", "popup");
-			Route("/popup/disable", request => null);
+			Route("/popup/disable", request =>
+			{
+				// The popups shown are disabled, all at once (the client names none).
+				((JArray)data["popup"]["popup_list"]).Clear();
+				return null;
+			});
 			Stored("/update/list", "updates");
 			Route("/ticker/helper", request => new JObject { ["tickers"] = new JArray() });
 			// The poses the player holds, each with its slot (weapon type, subtype, motion type).

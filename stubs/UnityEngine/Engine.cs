@@ -291,8 +291,9 @@ namespace UnityEngine
 				if (!(c is MonoBehaviour mb) || mb.destroyed) continue;
 				MethodInfo[] methods = FindMethods(c.GetType(), name);
 				if (methods.Length == 0) continue;
-				MethodInfo m = methods.FirstOrDefault(x => x.GetParameters().Length == 1 && (value == null || x.GetParameters()[0].ParameterType.IsInstanceOfType(value)))
-					?? methods.FirstOrDefault(x => x.GetParameters().Length == 0);
+				// Sent without a value, the method without a parameter is called first, as the engine picks it among overloads.
+				MethodInfo none = methods.FirstOrDefault(x => x.GetParameters().Length == 0);
+				MethodInfo m = (value == null ? none : null) ?? methods.FirstOrDefault(x => x.GetParameters().Length == 1 && (value == null || x.GetParameters()[0].ParameterType.IsInstanceOfType(value))) ?? none;
 				if (m == null) continue;
 				received = true;
 				// A handler that returns IEnumerator runs as a coroutine of its behaviour, as the engine starts it.

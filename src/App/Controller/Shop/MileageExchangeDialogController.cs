@@ -129,12 +129,12 @@ namespace App.Controller.Shop {
                 return (new System.Collections.ArrayList()).GetEnumerator();
 			};
 
-        	var request = ControllerRequest.Create(new {
-            		TitleText = string.Format(Localization.Get("MileageDialogSuccessNote"), artifact.GetNameForGender(Global.UserService.OwnUser.avatar.gender)),
-            		ConfirmText = Localization.Get("MileageDialogSuccessSubNote"),
-	                YesButtonText = Localization.Get("Close"),
-                    onOk = onOk
-					});
+        	var request = ControllerRequest.Create(
+            		"TitleText", string.Format(Localization.Get("MileageDialogSuccessNote"), artifact.GetNameForGender(Global.UserService.OwnUser.avatar.gender)),
+            		"ConfirmText", Localization.Get("MileageDialogSuccessSubNote"),
+	                "YesButtonText", Localization.Get("Close"),
+                    "onOk", onOk
+					);
 
 			this.BeginCoroutine(Global.SceneManager.ShowDialog( Prefabs.ShopMiniAlertDialog, request));
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using App;
 using App.Util;
 using UnityEngine;
@@ -49,6 +50,14 @@ namespace Game.Tests.Economy
 			return MainScreen(data => { data["login"]["stamp"] = new Newtonsoft.Json.Linq.JArray(); data["offerwall"]["offerwall_list"] = new Newtonsoft.Json.Linq.JArray(); });
 		}
 
+		static int Potions() { return User.status.items.FirstOrDefault(i => i.id == 2001)?.quantity ?? 0; }
+
+		static int LastArtifact()
+		{
+			Run(Global.ArtifactService.RequestList(true));
+			return Global.ArtifactService.artifacts[Global.ArtifactService.artifacts.Length - 1].artifactMasterId;
+		}
+
 		static string Label(string path) { return System.Text.RegularExpressions.Regex.Match(global::Host.Player.Screen(), System.Text.RegularExpressions.Regex.Escape(path) + "  \"(.*)\"").Groups[1].Value; }
 
 		[Fact]
@@ -64,13 +73,23 @@ namespace Game.Tests.Economy
 				Tap("tap PresentBoxDialog(Clone)/Panel/ReceiveAll", () => Open(SceneManager.Prefabs.MiniAlertDialog) && !Shows("PresentBoxDialog(Clone)/Panel/List/Scroll/Grid/List0"));
 				Assert.Equal(orb + 15, User.orb);
 				Assert.Equal(lupi + 500, User.lupi);
+				// The item tab shows the item, received by its button; the artifact tab the artifact, received by ReceiveAll.
+				Tap("tap MiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.MiniAlertDialog));
+				int potions = Potions();
+				Tap("tap PresentBoxDialog(Clone)/Panel/Tabs/Tab1", () => Shows("\"Supplies\"") && !Shows("\"Welcome\""));
+				Tap("tap PresentBoxDialog(Clone)/Panel/List/Scroll/Grid/List00000000000/Receive", () => Open(SceneManager.Prefabs.MiniAlertDialog));
+				Assert.Equal(potions + 2, Potions());
+				Tap("tap MiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.MiniAlertDialog));
+				Tap("tap PresentBoxDialog(Clone)/Panel/Tabs/Tab2", () => Shows("\"Gear\""));
+				Tap("tap PresentBoxDialog(Clone)/Panel/ReceiveAll", () => Open(SceneManager.Prefabs.MiniAlertDialog) && !Shows("PresentBoxDialog(Clone)/Panel/List/Scroll/Grid/List0"));
+				Assert.Equal(1001, LastArtifact());
 			}
 		}
 	
 		[Fact]
 		public void AChestIsUnlockedOpenedEarlyWithOrbsAndItsContentsTaken()
 		{
-			using (Quiet())
+			using (var game = Quiet())
 			{
 				int orb = User.orb, lupi = User.lupi;
 				Tap("tap Header/SideMenu/Table/Chest", () => Shows("\"3600hours\""));
@@ -83,6 +102,13 @@ namespace Game.Tests.Economy
 				Assert.Equal(orb - cost, User.orb);
 				Assert.Equal(lupi + 100, User.lupi);
 				Tap("tap HomeBoxReleaseResultDialog(Clone)/Panel/Close", () => !Open(SceneManager.Prefabs.HomeBoxReleaseResultDialog));
+				// The due salary, then the next one counts down; the main screen loads again with no chest left.
+				Tap("tap HomeBoxDialog(Clone)/Panel/Salary", () => Open(SceneManager.Prefabs.HomeBoxReleaseResultDialog) && Shows("\"1Orb\""));
+				Tap("tap HomeBoxReleaseResultDialog(Clone)/Panel/Close", () => Shows("HomeBoxDialog(Clone)/Panel/Salary  \"23Hour"));
+				game.Restart();
+				Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is App.Controller.TopPanelController, 20f);
+				Tap("Go", () => Shows("Banner/AnimationTarget/ScrollPanel/Grid/List0"));
+				Assert.Equal(orb - cost + 1, User.orb);
 			}
 		}
 
@@ -121,33 +147,43 @@ namespace Game.Tests.Economy
 		{
 			using (Offerwall())
 			{
-				int orb = User.orb;
+				int orb = User.orb, potions = Potions();
+				Assert.True(Shows("\"Potion\"") && Shows("\"1Orb\""));
 				Tap("tap OfferwallDialog(Clone)/Panel/Contents/PremiumBuyDialog/Buy", () => Open(SceneManager.Prefabs.OfferwallBuyConfirmDialog));
 				Tap("tap OfferwallBuyConfirmDialog(Clone)/Panel/Ok", () => Open(SceneManager.Prefabs.ShopMiniAlertDialog));
 				Tap("tap ShopMiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.ShopMiniAlertDialog));
 				Tap("tap OfferwallDialog(Clone)/Panel/Close", () => Shows("\"Mileage\""));
 				Tap("tap OfferwallDialog(Clone)/Panel/Close", () => !Open(SceneManager.Prefabs.OfferwallDialog));
-				// A second buy would show a second success alert and take five orbs more.
+				// A second buy would show a second success alert and take five orbs more; the package gives what it lists.
 				Engine.RunUntil(() => Open(SceneManager.Prefabs.ShopMiniAlertDialog), 1f);
 				Assert.False(Open(SceneManager.Prefabs.ShopMiniAlertDialog));
-				Assert.Equal(orb - 5, User.orb);
+				Assert.Equal(orb - 5 + 1, User.orb);
+				Assert.Equal(potions + 3, Potions());
 			}
 		}
 	
 		[Fact]
 		public void MileageIsExchangedForAnArtifactFromTheOfferwall()
 		{
-			using (Offerwall())
+			using (var game = Offerwall())
 			{
 				Tap("tap OfferwallDialog(Clone)/Panel/Close", () => Shows("\"Mileage\""));
 				int mileage = User.privacyData.gacha_mileage;
 				Tap("tap OfferwallDialog(Clone)/Panel/Contents/Label", () => Open(SceneManager.Prefabs.MileageShopDialog) && Shows("List00000000000/Detail"));
 				Tap("tap MileageShopDialog(Clone)/Panel/List/Grid/List00000000000/Detail", () => Shows("ExchangeDialog/Exchange") && !Global.SceneManager.dialogLoading);
-				Tap("tap MileageShopDialog(Clone)/ExchangeDialog/Exchange", () => Open(SceneManager.Prefabs.ShopMiniAlertDialog));
+				Tap("tap MileageShopDialog(Clone)/ExchangeDialog/Exchange", () => Open(SceneManager.Prefabs.ShopMiniAlertDialog) && Label("ShopMiniAlertDialog(Clone)/Panel/Title") != "");
 				Assert.Equal(mileage - 10, User.privacyData.gacha_mileage);
-				Run(Global.ArtifactService.RequestList(true));
-				Assert.Equal(1002, Global.ArtifactService.artifacts[Global.ArtifactService.artifacts.Length - 1].artifactMasterId);
+				Assert.Equal(1002, LastArtifact());
 				Assert.Equal(Label("MileageShopDialog(Clone)/Panel/Coin"), User.privacyData.gacha_mileage.ToString());
+				Tap("tap ShopMiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.ShopMiniAlertDialog));
+				// The entry hidden by its check stays away at the next start: the offerwall shows only the package.
+				Tap("tap MileageShopDialog(Clone)/Panel/Close", () => !Open(SceneManager.Prefabs.MileageShopDialog));
+				Assert.True(global::Host.Player.Tap("tap OfferwallDialog(Clone)/Panel/UnderBar/Check"));
+				Tap("tap OfferwallDialog(Clone)/Panel/Close", () => !Open(SceneManager.Prefabs.OfferwallDialog));
+				game.Restart();
+				Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is App.Controller.TopPanelController, 20f);
+				Tap("Go", () => Shows("\"premium1\""));
+				Tap("tap OfferwallDialog(Clone)/Panel/Close", () => !Open(SceneManager.Prefabs.OfferwallDialog));
 			}
 		}
 

@@ -187,11 +187,13 @@ namespace GameServer
 					var colors = (JArray)artifact["c"];
 					foreach (JObject color in (JArray)dye["color"])
 					{
-						if (request["type"] == "orb")
+						// Item -1 is the master's own colour, back for no item.
+						bool original = (int)color["id"] == -1;
+						if (!original && request["type"] == "orb")
 						{
 							Spend("orb", (int)data["prices"]["dye_orb"]);
 						}
-						else
+						else if (!original)
 						{
 							UseItem((int)color["id"], (int)color["qty"]);
 						}
@@ -199,7 +201,7 @@ namespace GameServer
 						{
 							colors.Add(null);
 						}
-						colors[(int)color["idx"]] = data["prices"]["dye_colors"][(string)color["id"]];
+						colors[(int)color["idx"]] = original ? data["artifact_colors"][(string)artifact["a"]][(int)color["idx"]] : data["prices"]["dye_colors"][(string)color["id"]];
 					}
 					Reequip(artifact);
 				}

@@ -312,7 +312,7 @@ namespace GameServer
 		{
 			return new JObject
 			{
-				["i"] = NextId("artifact"), ["a"] = masterId, ["l"] = 1, ["c"] = new JArray(), ["r"] = new JArray(), ["ce"] = false, ["ec"] = "#FFFFFF",
+				["i"] = NextId("artifact"), ["a"] = masterId, ["l"] = 1, ["c"] = data["artifact_colors"][masterId.ToString()]?.DeepClone() ?? new JArray(), ["r"] = new JArray(), ["ce"] = false, ["ec"] = "#FFFFFF",
 				["st"] = false, ["lk"] = false, ["sy"] = new JArray(), ["tc"] = 0, ["ins"] = Now(),
 			};
 		}

@@ -159,14 +159,11 @@ namespace UnityEngine
 				if (!co.done && !co.endOfFrame && co.ready != null && co.ready()) Step(co);
 		}
 
+		/// <summary>Those waiting then; one that waits for the end of frame again waits for the next frame's.</summary>
 		internal static void ResumeEndOfFrame()
 		{
-			for (int pass = 0; pass < 100; pass++)
-			{
-				Coroutine[] due = running.Where(c => !c.done && c.endOfFrame).ToArray();
-				if (due.Length == 0) return;
-				foreach (Coroutine co in due) if (!co.done && co.endOfFrame) Step(co);
-			}
+			foreach (Coroutine co in running.Where(c => !c.done && c.endOfFrame).ToArray())
+				if (!co.done && co.endOfFrame) Step(co);
 		}
 
 		internal static void Stop(MonoBehaviour owner, IEnumerator routine)

@@ -10,7 +10,7 @@
 //   Engine.RunInitializeOnLoadMethods();             // calls every [RuntimeInitializeOnLoadMethod] in loaded assemblies
 //   SceneManager.LoadScene("Top");                   // (or Engine.LoadSceneNow("Top") to load at once)
 //   Engine.Frame(1f / 30f);                          // one frame: Start, FixedUpdate, Update, coroutines, LateUpdate,
-//                                                    // OnGUI, end of frame (WaitForEndOfFrame, destroys, scene loads)
+//                                                    // OnGUI, end of frame (destroys, WaitForEndOfFrame, scene loads)
 //   Engine.GuiPress("OK"); Engine.GuiType(0, "12");  // a press / typed text for the next OnGUI pass; Engine.GuiShown
 //   Engine.RunUntil(() => done, 30f);                // frames of 1/30 s until done() or 30 s of wall clock pass
 //   Engine.Pause(true); Engine.Quit();               // OnApplicationPause(bool) / OnApplicationQuit to every behaviour
@@ -89,7 +89,15 @@ namespace UnityEngine
 			Pass.Begin();
 			Each("OnGUI");
 			Pass.End();
+			// The frame's destroys come before its end-of-frame coroutines, then those these queued.
+			RunDestroys();
 			Coroutines.ResumeEndOfFrame();
+			RunDestroys();
+			SceneManager.LoadPending();
+		}
+
+		static void RunDestroys()
+		{
 			foreach (var timed in timedDestroys.ToArray())
 				if (timed.Key <= Time.time) { timedDestroys.Remove(timed); QueueDestroy(timed.Value); }
 			while (destroyQueue.Count > 0)
@@ -98,7 +106,6 @@ namespace UnityEngine
 				destroyQueue.Clear();
 				foreach (Object o in batch) if (!Object.IsNull(o)) o.DestroyNow();
 			}
-			SceneManager.LoadPending();
 		}
 
 		/// <summary>The next OnGUI pass's first button, toggle or grid cell with this text answers as pressed.</summary>

@@ -72,10 +72,16 @@ namespace Game.Tests.Build
 			using (Start())
 			{
 				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/mainweapon/Name  \"Bronze Sword\"");
-				// Iron Sword (2) to the main weapon, Wooden Shield (3) to the shield slot.
+				// Wooden Shield (3) to the shield slot beside the Bronze Sword (1) worn: both are saved.
 				const string Dialog = "EquipmentDialog(Clone)/Panel/";
-				Tap("drag " + Item(Dialog + "Scroll/List/", 2) + " > " + Dialog + "Containers/mainweapon", "mainweapon/Name  \"Iron Sword\"");
 				Tap("drag " + Item(Dialog + "Scroll/List/", 3) + " > " + Dialog + "Containers/subweapon", "subweapon/Name  \"Wooden Shield\"");
+				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
+				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
+				Until(() => Own.CurrentJob.equipment.subweapon?.artifactId == 3);
+				Assert.Equal(1, Stored().CurrentJob.equipment.mainweapon?.artifactId);
+
+				// Iron Sword (2) to the main weapon.
+				Tap("drag " + Item(Dialog + "Scroll/List/", 2) + " > " + Dialog + "Containers/mainweapon", "mainweapon/Name  \"Iron Sword\"");
 				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
 				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
 				Until(() => Own.CurrentJob.equipment.mainweapon.artifactId == 2);
@@ -253,6 +259,15 @@ namespace Game.Tests.Build
 				Until(() => Own.job_id == 2);
 				Assert.Equal(2, Stored().job_id);
 				Assert.Equal(2, Own.CurrentJob.job_id);
+
+				// The Mage learns Fire Bolt (102), node 1 of its tree.
+				const string Learn = "SkillLearnDialog(Clone)/Panel/";
+				var skills = new SkillService();
+				Tap("tap " + Summary + "Skill", Learn + "Tree/Skills/1");
+				Tap("tap " + Learn + "Tree/Skills/1", "tap Confirm/Learn");
+				Tap("tap Confirm/Learn", Learn + "Reset");
+				Run(skills.RequestSkillList(false));
+				Assert.Contains(skills.activeSkills, a => a.id == 102);
 			}
 		}
 
@@ -374,7 +389,7 @@ namespace Game.Tests.Build
 		[Fact]
 		public void LockAndPutOnAPieceFromItsDetail()
 		{
-			using (Start())
+			using (var game = Start())
 			{
 				// A tap on the Wooden Shield (3) in the equipment list: its detail locks it, then puts it on; the dialog saves.
 				const string Dialog = "EquipmentDialog(Clone)/Panel/";
@@ -387,7 +402,30 @@ namespace Game.Tests.Build
 				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
 				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
 				Until(() => Own.CurrentJob.equipment.subweapon?.artifactId == 3);
+				Assert.Equal(1, Stored().CurrentJob.equipment.mainweapon?.artifactId);
 				Assert.Equal(3, Stored().CurrentJob.equipment.subweapon.artifactId);
+
+				// The other Iron Sword (6) put on from its detail: the shield stays on.
+				Tap("tap " + Item(Dialog + "Scroll/List/", 6), "EquipDetail(Clone)/Panel/Name  \"Iron Sword\"");
+				Tap("tap EquipDetail(Clone)/Panel/Equip", "mainweapon/Name  \"Iron Sword\"");
+				Closed("EquipDetail");
+				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
+				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
+				Until(() => Own.CurrentJob.equipment.mainweapon.artifactId == 6);
+				Assert.Equal(3, Stored().CurrentJob.equipment.subweapon?.artifactId);
+
+				// After a restart both show; Save and Close with nothing changed ask nothing.
+				game.Restart();
+				Engine.RunUntil(() => false, 0.2f);
+				Tap("Go", "panel QuestTopPanel");
+				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/subweapon/Name  \"Wooden Shield\"");
+				Assert.Contains("Containers/mainweapon/Name  \"Iron Sword\"", global::Host.Player.Screen());
+				Engine.RunUntil(() => false, 1f);
+				Tap("tap " + Dialog + "Save", "dialog EquipmentDialog");
+				Engine.RunUntil(() => false, 0.5f);
+				Assert.DoesNotContain("EquipConfirm", global::Host.Player.Screen());
+				Assert.True(global::Host.Player.Tap("tap " + Dialog + "Close"));
+				Closed("EquipmentDialog");
 			}
 		}
 	}

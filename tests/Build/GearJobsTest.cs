@@ -340,11 +340,37 @@ namespace Game.Tests.Build
 		{
 			using (Start())
 			{
-				// Two of the five Red Dyes colour the Bronze Sword's one slot.
+				// Two of the five Red Dyes colour the Bronze Sword's (1) one slot.
 				PickRedForTheWeapon("5/2");
 				Tap("tap ConfirmColorChangeDialog(Clone)/Panel/Confirm", Stain + "MainWeapon/Scroll/List/List00000000001/Num  \"3\"");
 				Assert.Equal("FF0000", Gear().First(a => a.artifactId == 1).color[0]);
 				Assert.Equal(3, Stored().status.items.First(i => i.id == 5001).quantity);
+
+				// Back to the default colour: no dye is used.
+				Tap("tap " + Stain + "MainWeapon/Scroll/List/List00000000000", Stain + "MainWeapon/Slots/Slot0/Text  \"*\"");
+				Tap("tap " + Stain + "Done", "Slots/Slot0/Text  \"DefaultColor\"");
+				Tap("tap ConfirmColorChangeDialog(Clone)/Panel/Confirm", "dialog StainDialog");
+				var stain = UnityEngine.Object.FindObjectOfType<App.Controller.Stain.StainDialogController>();
+				Until(() => Own.artifacts["mainweapon"].color[0] == "AA8844" && stain.closeDialogButton.buttonEnabled);
+				Assert.Equal("AA8844", Gear().First(a => a.artifactId == 1).color[0]);
+				Assert.Equal(3, Stored().status.items.First(i => i.id == 5001).quantity);
+
+				// Another Bronze Sword (4), put on from its detail, takes the Red Dye too.
+				const string Dialog = "EquipmentDialog(Clone)/Panel/";
+				Tap("tap " + Stain + "Close", "panel QuestTopPanel");
+				Closed("StainDialog");
+				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/mainweapon/Name  \"Bronze Sword\"");
+				Tap("tap " + Item(Dialog + "Scroll/List/", 4), "EquipDetail(Clone)/Panel/Equip");
+				Tap("tap EquipDetail(Clone)/Panel/Equip", "dialog EquipmentDialog");
+				Closed("EquipDetail");
+				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
+				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
+				Until(() => Own.CurrentJob.equipment.mainweapon.artifactId == 4);
+				Tap("tap " + Dialog + "Close", "panel QuestTopPanel");
+				Closed("EquipmentDialog");
+				PickRedForTheWeapon("3/2");
+				Tap("tap ConfirmColorChangeDialog(Clone)/Panel/Confirm", Stain + "MainWeapon/Scroll/List/List00000000001/Num  \"1\"");
+				Assert.Equal("FF0000", Gear().First(a => a.artifactId == 4).color[0]);
 			}
 		}
 

@@ -324,6 +324,17 @@ namespace Game.Tests.Build
 			}
 		}
 
+		/// <summary>In the open equipment dialog: the piece's detail, its Equip (the dialog then shows `shows`), Save, Yes.</summary>
+		static void PutOnFromItsDetail(int artifactId, string shows)
+		{
+			const string Dialog = "EquipmentDialog(Clone)/Panel/";
+			Tap("tap " + Item(Dialog + "Scroll/List/", artifactId), "EquipDetail(Clone)/Panel/Equip");
+			Tap("tap EquipDetail(Clone)/Panel/Equip", shows);
+			Closed("EquipDetail");
+			Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
+			Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
+		}
+
 		const string Stain = "StainDialog(Clone)/Panel/";
 
 		/// <summary>The adventure menu's dye shop, Red Dye for the main weapon's colour slot, then Done: the confirm list.</summary>
@@ -356,17 +367,12 @@ namespace Game.Tests.Build
 				Assert.Equal(3, Stored().status.items.First(i => i.id == 5001).quantity);
 
 				// Another Bronze Sword (4), put on from its detail, takes the Red Dye too.
-				const string Dialog = "EquipmentDialog(Clone)/Panel/";
 				Tap("tap " + Stain + "Close", "panel QuestTopPanel");
 				Closed("StainDialog");
 				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/mainweapon/Name  \"Bronze Sword\"");
-				Tap("tap " + Item(Dialog + "Scroll/List/", 4), "EquipDetail(Clone)/Panel/Equip");
-				Tap("tap EquipDetail(Clone)/Panel/Equip", "dialog EquipmentDialog");
-				Closed("EquipDetail");
-				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
-				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
+				PutOnFromItsDetail(4, "dialog EquipmentDialog");
 				Until(() => Own.CurrentJob.equipment.mainweapon.artifactId == 4);
-				Tap("tap " + Dialog + "Close", "panel QuestTopPanel");
+				Tap("tap EquipmentDialog(Clone)/Panel/Close", "panel QuestTopPanel");
 				Closed("EquipmentDialog");
 				PickRedForTheWeapon("3/2");
 				Tap("tap ConfirmColorChangeDialog(Clone)/Panel/Confirm", Stain + "MainWeapon/Scroll/List/List00000000001/Num  \"1\"");
@@ -432,11 +438,7 @@ namespace Game.Tests.Build
 				Assert.Equal(3, Stored().CurrentJob.equipment.subweapon.artifactId);
 
 				// The other Iron Sword (6) put on from its detail: the shield stays on.
-				Tap("tap " + Item(Dialog + "Scroll/List/", 6), "EquipDetail(Clone)/Panel/Name  \"Iron Sword\"");
-				Tap("tap EquipDetail(Clone)/Panel/Equip", "mainweapon/Name  \"Iron Sword\"");
-				Closed("EquipDetail");
-				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
-				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
+				PutOnFromItsDetail(6, "mainweapon/Name  \"Iron Sword\"");
 				Until(() => Own.CurrentJob.equipment.mainweapon.artifactId == 6);
 				Assert.Equal(3, Stored().CurrentJob.equipment.subweapon?.artifactId);
 

@@ -72,10 +72,16 @@ namespace Game.Tests.Build
 			using (Start())
 			{
 				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/mainweapon/Name  \"Bronze Sword\"");
-				// Iron Sword (2) to the main weapon, Wooden Shield (3) to the shield slot.
+				// Wooden Shield (3) to the shield slot beside the Bronze Sword (1) worn: both are saved.
 				const string Dialog = "EquipmentDialog(Clone)/Panel/";
-				Tap("drag " + Item(Dialog + "Scroll/List/", 2) + " > " + Dialog + "Containers/mainweapon", "mainweapon/Name  \"Iron Sword\"");
 				Tap("drag " + Item(Dialog + "Scroll/List/", 3) + " > " + Dialog + "Containers/subweapon", "subweapon/Name  \"Wooden Shield\"");
+				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
+				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
+				Until(() => Own.CurrentJob.equipment.subweapon?.artifactId == 3);
+				Assert.Equal(1, Stored().CurrentJob.equipment.mainweapon?.artifactId);
+
+				// Iron Sword (2) to the main weapon.
+				Tap("drag " + Item(Dialog + "Scroll/List/", 2) + " > " + Dialog + "Containers/mainweapon", "mainweapon/Name  \"Iron Sword\"");
 				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
 				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
 				Until(() => Own.CurrentJob.equipment.mainweapon.artifactId == 2);
@@ -258,6 +264,15 @@ namespace Game.Tests.Build
 				Tap("tap JobChangeDialog(Clone)/Panel/Change", "\"JobChangeConfirmText\"");
 				Tap("tap ConfirmDialog(Clone)/Panel/Yes", "StatusSummaryDialog(Clone)/Panel/Job  \"Mage\"");
 				Assert.Equal(2, Stored().job_id);
+
+				// The Mage learns Fire Bolt (102), node 1 of its tree.
+				const string Learn = "SkillLearnDialog(Clone)/Panel/";
+				var skills = new SkillService();
+				Tap("tap " + Summary + "Skill", Learn + "Tree/Skills/1");
+				Tap("tap " + Learn + "Tree/Skills/1", "tap Confirm/Learn");
+				Tap("tap Confirm/Learn", Learn + "Reset");
+				Run(skills.RequestSkillList(false));
+				Assert.Contains(skills.activeSkills, a => a.id == 102);
 			}
 		}
 
@@ -314,6 +329,17 @@ namespace Game.Tests.Build
 			}
 		}
 
+		/// <summary>In the open equipment dialog: the piece's detail, its Equip (the dialog then shows `shows`), Save, Yes.</summary>
+		static void PutOnFromItsDetail(int artifactId, string shows)
+		{
+			const string Dialog = "EquipmentDialog(Clone)/Panel/";
+			Tap("tap " + Item(Dialog + "Scroll/List/", artifactId), "EquipDetail(Clone)/Panel/Equip");
+			Tap("tap EquipDetail(Clone)/Panel/Equip", shows);
+			Closed("EquipDetail");
+			Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
+			Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
+		}
+
 		const string Stain = "StainDialog(Clone)/Panel/";
 
 		/// <summary>The adventure menu's dye shop, Red Dye for the main weapon's colour slot, then Done: the confirm list.</summary>
@@ -330,11 +356,32 @@ namespace Game.Tests.Build
 		{
 			using (Start())
 			{
-				// Two of the five Red Dyes colour the Bronze Sword's one slot.
+				// Two of the five Red Dyes colour the Bronze Sword's (1) one slot.
 				PickRedForTheWeapon("5/2");
 				Tap("tap ConfirmColorChangeDialog(Clone)/Panel/Confirm", Stain + "MainWeapon/Scroll/List/List00000000001/Num  \"3\"");
 				Assert.Equal("FF0000", Gear().First(a => a.artifactId == 1).color[0]);
 				Assert.Equal(3, Stored().status.items.First(i => i.id == 5001).quantity);
+
+				// Back to the default colour: no dye is used.
+				Tap("tap " + Stain + "MainWeapon/Scroll/List/List00000000000", Stain + "MainWeapon/Slots/Slot0/Text  \"*\"");
+				Tap("tap " + Stain + "Done", "Slots/Slot0/Text  \"DefaultColor\"");
+				Tap("tap ConfirmColorChangeDialog(Clone)/Panel/Confirm", "dialog StainDialog");
+				var stain = UnityEngine.Object.FindObjectOfType<App.Controller.Stain.StainDialogController>();
+				Until(() => Own.artifacts["mainweapon"].color[0] == "AA8844" && stain.closeDialogButton.buttonEnabled);
+				Assert.Equal("AA8844", Gear().First(a => a.artifactId == 1).color[0]);
+				Assert.Equal(3, Stored().status.items.First(i => i.id == 5001).quantity);
+
+				// Another Bronze Sword (4), put on from its detail, takes the Red Dye too.
+				Tap("tap " + Stain + "Close", "panel QuestTopPanel");
+				Closed("StainDialog");
+				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/mainweapon/Name  \"Bronze Sword\"");
+				PutOnFromItsDetail(4, "dialog EquipmentDialog");
+				Until(() => Own.CurrentJob.equipment.mainweapon.artifactId == 4);
+				Tap("tap EquipmentDialog(Clone)/Panel/Close", "panel QuestTopPanel");
+				Closed("EquipmentDialog");
+				PickRedForTheWeapon("3/2");
+				Tap("tap ConfirmColorChangeDialog(Clone)/Panel/Confirm", Stain + "MainWeapon/Scroll/List/List00000000001/Num  \"1\"");
+				Assert.Equal("FF0000", Gear().First(a => a.artifactId == 4).color[0]);
 			}
 		}
 
@@ -379,7 +426,7 @@ namespace Game.Tests.Build
 		[Fact]
 		public void LockAndPutOnAPieceFromItsDetail()
 		{
-			using (Start())
+			using (var game = Start())
 			{
 				// A tap on the Wooden Shield (3) in the equipment list: its detail locks it, then puts it on; the dialog saves.
 				const string Dialog = "EquipmentDialog(Clone)/Panel/";
@@ -392,7 +439,26 @@ namespace Game.Tests.Build
 				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
 				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
 				Until(() => Own.CurrentJob.equipment.subweapon?.artifactId == 3);
+				Assert.Equal(1, Stored().CurrentJob.equipment.mainweapon?.artifactId);
 				Assert.Equal(3, Stored().CurrentJob.equipment.subweapon.artifactId);
+
+				// The other Iron Sword (6) put on from its detail: the shield stays on.
+				PutOnFromItsDetail(6, "mainweapon/Name  \"Iron Sword\"");
+				Until(() => Own.CurrentJob.equipment.mainweapon.artifactId == 6);
+				Assert.Equal(3, Stored().CurrentJob.equipment.subweapon?.artifactId);
+
+				// After a restart both show; Save and Close with nothing changed ask nothing.
+				game.Restart();
+				Engine.RunUntil(() => false, 0.2f);
+				Tap("Go", "panel QuestTopPanel");
+				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/subweapon/Name  \"Wooden Shield\"");
+				Assert.Contains("Containers/mainweapon/Name  \"Iron Sword\"", global::Host.Player.Screen());
+				Engine.RunUntil(() => false, 1f);
+				Tap("tap " + Dialog + "Save", "dialog EquipmentDialog");
+				Engine.RunUntil(() => false, 0.5f);
+				Assert.DoesNotContain("EquipConfirm", global::Host.Player.Screen());
+				Assert.True(global::Host.Player.Tap("tap " + Dialog + "Close"));
+				Closed("EquipmentDialog");
 			}
 		}
 	}

@@ -100,6 +100,14 @@ public class GachaTopController : MonoBehaviour
     }
 
     /// <summary>
+    /// The back button's tap: the top panel goes back to the quest top.
+    /// </summary>
+    public void ReturnOnClick()
+    {
+        (App.Global.SceneManager.GetCurrentPanel() as GachaTopPanelController).ReturnOnClick();
+    }
+
+    /// <summary>
     /// Back from the result dialog, which hid the top: shows it again with the new balances.
     /// </summary>
     public void ResumeGachaTop()

@@ -1,6 +1,6 @@
-// The player's console: `[SCENE] [--run DIR] [--server HOST:PORT] [--asset HOST:PORT] [--location LAT,LON]`. Loads "Top", or the debug
+// The player's console: `[SCENE] [--run DIR] [--server HOST:PORT] [--asset HOST:PORT] [--host NAME=HOST:PORT] [--location LAT,LON]`. Loads "Top", or the debug
 // scene of the behaviour SCENE names (e.g. CalcOrbTest), keeps PlayerPrefs in DIR (host/run), points the client at the
-// server and the asset server given, turns the device's location service on at LAT,LON, runs frames at 30 a second and passes each typed line
+// server and the asset server given, resolves the host NAME to HOST:PORT, turns the device's location service on at LAT,LON, runs frames at 30 a second and passes each typed line
 // on as a tap.
 using System;
 using System.Collections.Concurrent;
@@ -21,6 +21,7 @@ namespace Host
 				if (args[i] == "--run" && i + 1 < args.Length) run = Path.GetFullPath(args[++i]);
 				else if (args[i] == "--server" && i + 1 < args.Length) server = args[++i];
 				else if (args[i] == "--asset" && i + 1 < args.Length) asset = args[++i];
+				else if (args[i] == "--host" && i + 1 < args.Length) Engine.Hosts[args[++i].Split('=')[0]] = args[i].Split('=')[1];
 				else if (args[i] == "--location" && i + 1 < args.Length)
 				{
 					string[] at = args[++i].Split(',');

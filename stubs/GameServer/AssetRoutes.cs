@@ -2,7 +2,8 @@
 // https://DomainAsset/AssetSubPath/PLATFORM/NAME.HASH.CRC.unity3d. The stand-in server also listens with TLS, on a
 // certificate it makes for 127.0.0.1 when it starts, and passes what comes in on to its own HTTP listener; a bundle is
 // answered when the address names an entry of the data file's `assets` (its platform, name, hash and crc), with the
-// entry's `capacity` in bytes, and 404 otherwise.
+// entry's `capacity` in bytes, and 404 otherwise. It stands in for the config CDN too: an address ending .ini answers the
+// data file's `app_config` as the file's `KEY = VALUE;` lines (sdkpellarel.GetText).
 using System;
 using System.IO;
 using System.Linq;
@@ -89,6 +90,12 @@ namespace GameServer
 		{
 			var asset = ((JArray)first["assets"]).FirstOrDefault(a => path.EndsWith("/" + a["platform"] + "/" + a["bundle_name"] + "." + a["hash"] + "." + a["crc"] + ".unity3d"));
 			return asset == null ? null : new byte[(int)asset["capacity"]];
+		}
+
+		/// <summary>The config file: a `KEY = VALUE;` line per entry of `app_config`.</summary>
+		byte[] AppConfig()
+		{
+			return System.Text.Encoding.UTF8.GetBytes(string.Concat(((JObject)first["app_config"]).Properties().Select(p => p.Name + " = " + p.Value + ";\n")));
 		}
 	}
 }

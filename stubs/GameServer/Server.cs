@@ -181,7 +181,7 @@ namespace GameServer
 			int status = 200;
 			JToken body;
 			Func<Request, JToken> handler;
-			byte[] bundle = request.Path.EndsWith(".unity3d") ? Bundle(request.Path) : null;
+			byte[] bundle = request.Path.EndsWith(".unity3d") ? Bundle(request.Path) : request.Path.EndsWith(".ini") ? AppConfig() : null;
 			if (bundle != null)
 			{
 				context.Response.ContentLength64 = bundle.Length;

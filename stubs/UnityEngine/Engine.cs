@@ -16,6 +16,7 @@
 //   Engine.Pause(true); Engine.Quit();               // OnApplicationPause(bool) / OnApplicationQuit to every behaviour
 //   Engine.QuitRequested                             // true once the game called Application.Quit (the host stops)
 //   Engine.OpenedUrls                                // the URLs the game handed to Application.OpenURL
+//   Engine.Hosts["name"] = "127.0.0.1:18080";      // a host name the game fetches from, resolved to this machine's server
 //   Engine.Reset();                                  // destroys every object and coroutine, clears time (between tests)
 // The host may also set Application.platform (default LinuxPlayer), Application.version, Screen.width/height
 // (default 640x1136) and Input.location's fields; everything else is read-only as in Unity.
@@ -47,6 +48,8 @@ namespace UnityEngine
 		public static bool QuitRequested { get; set; }
 		/// <summary>The URLs the game handed to Application.OpenURL, in order (nothing is opened here).</summary>
 		public static readonly List<string> OpenedUrls = new List<string>();
+		/// <summary>Host names resolved to another HOST:PORT, as a device's hosts file resolves them (WWW, UnityWebRequest).</summary>
+		public static readonly Dictionary<string, string> Hosts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
 		static int mainThread;
 		internal static bool OnMainThread { get { return mainThread == 0 || mainThread == Environment.CurrentManagedThreadId; } }

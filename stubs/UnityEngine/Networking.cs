@@ -32,6 +32,7 @@ namespace UnityEngine
 			var answer = new HttpAnswer();
 			try
 			{
+				if (Uri.TryCreate(url, UriKind.Absolute, out Uri named) && Engine.Hosts.TryGetValue(named.Host, out string address)) url = named.Scheme + "://" + address + named.PathAndQuery;
 				using var request = new HttpRequestMessage(new HttpMethod(method), url);
 				if (body != null) request.Content = new ByteArrayContent(body);
 				if (headers != null)

@@ -265,7 +265,8 @@ namespace UnityEngine
 				if (f != null) { f.SetValue(target, Value(p.Value, f.FieldType, root)); continue; }
 				PropertyInfo prop = target.GetType().GetProperty(p.Name, BindingFlags.Instance | BindingFlags.Public);
 				Assembly owner = target.GetType().Assembly;
-				if (prop != null && prop.CanWrite && (owner == typeof(Object).Assembly || owner.GetName().Name == "Plugins")) prop.SetValue(target, Value(p.Value, prop.PropertyType, root));
+				// Every behaviour's enabled is serialized, a script's too.
+				if (prop != null && prop.CanWrite && (owner == typeof(Object).Assembly || owner.GetName().Name == "Plugins" || prop.DeclaringType == typeof(Behaviour))) prop.SetValue(target, Value(p.Value, prop.PropertyType, root));
 				else throw new InvalidOperationException("no serialized field " + p.Name + " in " + target.GetType().FullName);
 			}
 		}

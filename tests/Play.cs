@@ -60,6 +60,9 @@ namespace Game.Tests
 					File.WriteAllText(file = Path.Combine(run, "server-data.json"), edited.ToString());
 				}
 				Server = GameServer.Server.Start(port == 0 ? FreePort() : port, file);
+				// The config file sdkpellarel.GetText fetches comes from the stand-in server, read afresh as a new process reads it.
+				Engine.Hosts["testcdn.config-host.example"] = "127.0.0.1:" + Server.Port;
+				sdkpellarel.Appconfig.Clear();
 				global::Host.Player.Start(Path.Combine(Root(), "src", "Assets"), run);
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + Server.Port);
 				SyPlayerPrefs.SetString("DomainAsset", "127.0.0.1:" + Server.TlsPort);
@@ -74,6 +77,7 @@ namespace Game.Tests
 				NewBattleServerObjects();
 				AppInitialize.InitializeFields();
 				if (freshMachine) run = Path.Combine(Path.GetTempPath(), "play-" + Guid.NewGuid().ToString("N"));
+				sdkpellarel.Appconfig.Clear();
 				global::Host.Player.Start(Path.Combine(Root(), "src", "Assets"), run);
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + Server.Port);
 			}

@@ -237,6 +237,79 @@ namespace Game.Tests.Economy
 				Assert.Equal((orb - 5).ToString(), Label("OrbGachaConfirmDialog(Clone)/Panel/Orb"));
 				Tap("tap OrbGachaConfirmDialog(Clone)/Panel/Close", () => !Open(SceneManager.Prefabs.OrbGachaConfirmDialog));
 				Tap("tap GachaResultDialog(Clone)/Panel/Buttons/Return", () => !Open(SceneManager.Prefabs.GachaResultDialog) && Shows("tap GachaTopPanel(Clone)/Stage/GachaTop/Panel/Lots/Single/Lot"));
+				// The 11-draw: its eleven results listed, then in the equipment list.
+				Tap("tap GachaTopPanel(Clone)/Stage/GachaTop/Panel/Lots/Eleven/Lot", () => Open(SceneManager.Prefabs.OrbGachaConfirmDialog));
+				Tap("tap OrbGachaConfirmDialog(Clone)/Panel/Ok", () => Shows("tap GachaTopPanel(Clone)/Stage/Gacha_plural/Skip"));
+				Assert.Equal(orb - 55, User.orb);
+				Tap("tap GachaTopPanel(Clone)/Stage/Gacha_plural/Skip", () => Shows("Items/Grid/List00000000010/Name") && !Global.SceneManager.dialogLoading);
+				Assert.False(Shows("Items/Grid/List00000000011"));
+				Tap("tap GachaResultDialog(Clone)/Panel/Buttons/Return", () => !Global.SceneManager.DialogIsActive() && !Global.SceneManager.dialogLoading);
+				// The draw's own routine holds the screen 0.8 s from the lot (GachaTopPanelController.OnClickGacha).
+				Engine.RunUntil(() => false, 0.5f);
+				Tap("tap GachaTopPanel(Clone)/Stage/GachaTop/Back", () => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestTopPanelController top && top.InLoadingProgress);
+				Tap("tap Footer/Equipment", () => Shows("Scroll/List/List000000000" + (held + 11)) && !Global.SceneManager.dialogLoading);
+				Assert.False(Shows("Scroll/List/List000000000" + (held + 12)));
+			}
+		}
+
+		[Fact]
+		public void ADirectLotAsksTheBirthMonthOnceAndComesBackUnpaidAndTooFewOrbsOpenTheOrbShop()
+		{
+			using (MainScreen(data =>
+			{
+				data["login"]["stamp"] = new Newtonsoft.Json.Linq.JArray();
+				data["offerwall"]["offerwall_list"] = new Newtonsoft.Json.Linq.JArray();
+				data["player"]["privacy"]["orb"] = 3;
+				data["gachas"][0]["pay_infos"][0] = Newtonsoft.Json.Linq.JObject.Parse("{'count': 1, 'type': 'direct', 'price': 120, 'item': {'id': 'gacha_direct1', 'name': 'Direct draw', 'money': 120}}");
+			}))
+			{
+				Run(Global.ArtifactService.RequestList(true));
+				int held = Global.ArtifactService.artifacts.Length;
+				Tap("tap Header/SideMenu/Table/Gacha", () => Global.SceneManager.GetCurrentPanel() is App.Controller.Gacha.GachaTopPanelController top && top.InLoadingProgress);
+				Tap("tap GachaTopPanel(Clone)/Stage/GachaTop/Panel/Lots/Direct/Lot", () => Open(SceneManager.Prefabs.AgeVerificationDialog));
+				Tap("tap AgeVerificationDialog(Clone)/Panel/Year/Title", () => Shows("Year/DropList/Scroll/Grid/List00000000020"));
+				Tap("tap AgeVerificationDialog(Clone)/Panel/Year/DropList/Scroll/Grid/List00000000020", () => Label("AgeVerificationDialog(Clone)/Panel/Year/Title") == (DateTime.Now.Year - 20).ToString());
+				Tap("tap AgeVerificationDialog(Clone)/Panel/Month/Title", () => Shows("Month/DropList/Scroll/Grid/List00000000004"));
+				Tap("tap AgeVerificationDialog(Clone)/Panel/Month/DropList/Scroll/Grid/List00000000004", () => Label("AgeVerificationDialog(Clone)/Panel/Month/Title") == "5");
+				Tap("tap AgeVerificationDialog(Clone)/Panel/Ok", () => Shows("\"PurchaseError(402)\"") && !Open(SceneManager.Prefabs.AgeVerificationDialog));
+				Tap("tap MiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.MiniAlertDialog));
+				// The month is kept: the second lot goes to the store at once.
+				Tap("tap GachaTopPanel(Clone)/Stage/GachaTop/Panel/Lots/Direct/Lot", () => Open(SceneManager.Prefabs.MiniAlertDialog));
+				Assert.False(Open(SceneManager.Prefabs.AgeVerificationDialog));
+				Tap("tap MiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.MiniAlertDialog));
+				Run(Global.ArtifactService.RequestList(true));
+				Assert.Equal(held, Global.ArtifactService.artifacts.Length);
+				// Too few orbs for the 11-draw: Yes opens the shop on its orb tab, its list shown.
+				Tap("tap GachaTopPanel(Clone)/Stage/GachaTop/Panel/Lots/Eleven/Lot", () => Shows("\"gacha_noorb_error\""));
+				Tap("tap ConfirmDialog(Clone)/Panel/Yes", () => Shows("tap ShopDialog(Clone)/Panel/OrbTab/Scroll/Grid/List00000000000  \"Orb x10\""));
+			}
+		}
+
+		[Fact]
+		public void TheGuildTokenAndPremiumTabsSellTheirItems()
+		{
+			using (MainScreen(data =>
+			{
+				data["login"]["stamp"] = new Newtonsoft.Json.Linq.JArray();
+				data["offerwall"]["offerwall_list"] = new Newtonsoft.Json.Linq.JArray();
+				data["guild"] = data["guilds"][0].DeepClone();
+				data["player"]["privacy"]["guild_coin"] = 5;
+				data["player"]["privacy"]["token_coin"] = 5;
+			}))
+			{
+				int orb = User.orb, lupi = User.lupi;
+				Tap("tap Header/SideMenu/Table/ItemShop", () => Shows("\"Revive x50\""));
+				foreach (string tab in new[] { "Guild", "Token", "Premium" })
+				{
+					Tap("tap ShopDialog(Clone)/Panel/Tabs/" + tab, () => Shows(tab + "Tab/Scroll/Grid/List00000000000  \"" + tab.ToLower() + "1\"") && !Global.SceneManager.dialogLoading);
+					Tap("tap " + tab + "Tab/Scroll/Grid/List00000000000", () => Shows("PremiumBuyDialog/Name  \"" + tab.ToLower() + "1\""));
+					Tap("tap PremiumBuyDialog/Buy", () => Open(SceneManager.Prefabs.ShopMiniAlertDialog));
+					Tap("tap ShopMiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.ShopMiniAlertDialog) && !Global.SceneManager.dialogLoading);
+				}
+				Assert.Equal(4, User.privacyData.guild_coin);
+				Assert.Equal(4, User.privacyData.token_coin);
+				Assert.Equal(lupi + 100, User.lupi);
+				Assert.True(User.orb < orb);
 			}
 		}
 	}

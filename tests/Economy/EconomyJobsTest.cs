@@ -297,8 +297,9 @@ namespace Game.Tests.Economy
 				// The draw's own routine holds the screen 0.8 s from the lot (GachaTopPanelController.OnClickGacha).
 				Engine.RunUntil(() => false, 0.5f);
 				Tap("tap GachaTopPanel(Clone)/Stage/GachaTop/Back", () => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestTopPanelController top && top.InLoadingProgress);
-				Tap("tap Footer/Equipment", () => Shows("Scroll/List/List000000000" + (held + 11)) && !Global.SceneManager.dialogLoading);
-				Assert.False(Shows("Scroll/List/List000000000" + (held + 12)));
+				// The list holds every piece but the worn sword, which sits in its slot.
+				Tap("tap Footer/Equipment", () => Shows("Scroll/List/List000000000" + (held + 10)) && !Global.SceneManager.dialogLoading);
+				Assert.False(Shows("Scroll/List/List000000000" + (held + 11)));
 			}
 		}
 

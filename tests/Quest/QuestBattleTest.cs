@@ -34,12 +34,14 @@ namespace Game.Tests.Quest
 			return global::Host.Player.Screen().Contains(text);
 		}
 
-		/// <summary>The world map's stage 1, its three helpers, and the quest button: the battle screen.</summary>
-		static void EnterStageOne()
+		/// <summary>The world map's stage 1 (row is its place on the stage list, newest first), its three helpers, and the
+		/// quest button: the battle screen.</summary>
+		static void EnterStageOne(string row = "List00000000001")
 		{
 			Tap("tap Footer/WorldMap");
-			Until(() => Global.SceneManager.DialogIsActive(SceneManager.Prefabs.StageSelectDialog));
-			Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go");
+			Until(() => Shows("Stages/Grid/" + row + "/Battle/Title  \"Meadow Path\""));
+			Engine.RunUntil(() => false, 1f);
+			Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/" + row + "/Battle/Go");
 			Until(() => Global.SceneManager.DialogIsActive(SceneManager.Prefabs.HelperListDialog) && Shows("Wanderer"));
 			for (int i = 0; i < 3; i++)
 			{
@@ -58,7 +60,7 @@ namespace Game.Tests.Quest
 		}
 
 		[Fact]
-		public void ABattleWonByTapsShowsItsRewardAndLevelUpAndGoesBackToTheMainScreen()
+		public void ABattleWonByTapsShowsItsRewardAndLevelUpAndGoesBackToTheMainScreenWhereTheNextQuestsEnterAtOnce()
 		{
 			using (Play.MainScreen())
 			{
@@ -76,6 +78,19 @@ namespace Game.Tests.Quest
 				Tap("tap Friend/Panel/Next");
 				BackOnTheMainScreen();
 				Assert.True(User.CurrentJob.exp > exp);
+				// The local battle server's room ended with its quest: the next quests enter at the first Quest tap (stage 2 is
+				// listed first now).
+				for (int quest = 2; quest <= 3; quest++)
+				{
+					EnterStageOne("List00000000002");
+					Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack");
+					foreach (var dialog in new[] { "Reward", "Friend" })
+					{
+						Until(() => Shows("dialog " + dialog + " "), 60f);
+						Tap("tap " + dialog + "/Panel/Next");
+					}
+					BackOnTheMainScreen();
+				}
 			}
 		}
 

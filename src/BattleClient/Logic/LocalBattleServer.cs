@@ -20,6 +20,7 @@ namespace BattleClient.Logic
 	{	
 		public LocalBattleServerConnectionHandler ClientConnectionHandler { get; protected set; }	
 		public LocalBattleServerRoom ServerRoom { get; protected set; }
+		QuestMode roomMode;
 
 		private bool _TutorialEnabled;
 		public bool TutorialEnabled 
@@ -83,6 +84,7 @@ namespace BattleClient.Logic
 			ClientConnectionHandler.OnJoin = (JoinRoomProperty property) =>
 				{
 					ServerRoom = new LocalBattleServerRoom(property);
+					roomMode = property.mode;
 					ServerRoom.TutorialEnabled = TutorialEnabled;
 					ServerRoom.PauseBattleEnabled = PauseBattleEnabled;
 					ServerRoom.AutoAttackEnabled = AutoAttackEnabled;
@@ -110,12 +112,22 @@ namespace BattleClient.Logic
 		
 		void SendServerToClient(IMessage message)
 		{
-			App.Util.AsyncJsonSerializer.DuplicateMessageAsync(message, ClientConnectionHandler.OnReceive);
+			App.Util.AsyncJsonSerializer.DuplicateMessageAsync(message, received =>
+				{
+					ClientConnectionHandler.OnReceive(received);
+					// The player's stay ends with the quest's result (only a closed room goes back to its
+					// lobby, RoomClosedMulti) or its own retire: it leaves the room, which stops.
+					var retire = received as QuestRetireMessage;
+					if ((received.command == Command.QuestResult && roomMode != QuestMode.closed) || (retire != null && retire.UserID == App.Global.UserService.OwnUser.uid))
+					{
+						ClientConnectionHandler.LeaveRoom();
+					}
+				});
 		}
 
 		void Update ()
 		{
-			if (ServerRoom != null)
+			if (ServerRoom != null && ClientConnectionHandler.InRoom)
 			{
 				// Dividing by timeScale keeps the room at real-time speed: at timeScale 0.5 a
 				// 0.008 s frame is fed as 0.016 s. A timeScale of 0 gives an infinite or NaN step.

@@ -124,18 +124,23 @@ namespace Game.Tests.Multi
 				Assert.True(Room.Instance.IsLeader);
 
 				// A hands the lead to B, and B hands it back.
-				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange"));
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange/Enabled"));
 				Play.Shown("LeaderChangeDialog");
 				Assert.True(Tap("tap " + Row("LeaderChangeDialog", "Player") + "/Select"));
 				Assert.True(Engine.RunUntil(() => !Room.Instance.IsLeader, 10f));
+				// A, a member now, finds the lead's button off: a tap on it opens nothing.
+				Assert.True(Engine.RunUntil(() => !Screen().Contains("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange/Enabled"), 10f), Screen());
+				Assert.False(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange/Enabled"));
+				Engine.RunUntil(() => false, 1f);
+				Assert.DoesNotContain("dialog LeaderChangeDialog", Screen());
 				b.Until("GotoBattle  \"QuestLobbyButtonLabelNotSelectedStage\"");
-				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange");
+				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange/Enabled");
 				b.Until("LeaderChangeDialog(Clone)/Panel/Members/Grid/List00000000000/Name  \"Player 2\"");
 				b.Tap("tap LeaderChangeDialog(Clone)/Panel/Members/Grid/List00000000000/Select");
 				Assert.True(Engine.RunUntil(() => Room.Instance.IsLeader, 10f));
 
 				// A picks the open stage, B is ready, A departs: the two fight its battle, and each takes its reward.
-				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/StageSelect"));
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/StageSelect/Enabled"));
 				Until("tap WorldMapDialog(Clone)/Map/WorldRoot/World1/Image");
 				Engine.RunUntil(() => false, 1f);
 				Assert.True(Tap("tap WorldMapDialog(Clone)/Map/WorldRoot/World1/Image"));

@@ -20,6 +20,7 @@ namespace GameServer
 		readonly Dictionary<string, List<Actor>> relayRooms = new Dictionary<string, List<Actor>>();
 		int lastActor;
 		readonly Dictionary<string, string> gpsRooms = new Dictionary<string, string>();
+		readonly HashSet<int> dropped = new HashSet<int>();
 
 		void AddRelayRoutes()
 		{
@@ -36,12 +37,7 @@ namespace GameServer
 			});
 			Route("/relay/leave", request =>
 			{
-				List<Actor> room;
-				if (!relayRooms.TryGetValue(request["room"], out room)) return null;
-				room.RemoveAll(a => a.Id == request.Int("actor"));
-				foreach (var other in room) other.Inbox.Add(new JObject { ["event"] = "leave", ["actor"] = request.Int("actor") });
-				if (room.Count == 0) relayRooms.Remove(request["room"]);
-				if (room.Count == 0) gpsRooms.Remove(gpsRooms.FirstOrDefault(p => p.Value == request["room"]).Key ?? "");
+				Leave(request["room"], request.Int("actor"));
 				return null;
 			});
 			Route("/relay/rpc", request =>
@@ -63,8 +59,30 @@ namespace GameServer
 					actor.Inbox.ForEach(events.Add);
 					actor.Inbox.Clear();
 				}
-				return new JObject { ["events"] = events };
+				return new JObject { ["events"] = events, ["gone"] = dropped.Remove(request.Int("actor")) };
 			});
+		}
+
+		void Leave(string name, int actor)
+		{
+			List<Actor> room;
+			if (!relayRooms.TryGetValue(name, out room)) return;
+			room.RemoveAll(a => a.Id == actor);
+			foreach (var other in room) other.Inbox.Add(new JObject { ["event"] = "leave", ["actor"] = actor });
+			if (room.Count == 0) relayRooms.Remove(name);
+			if (room.Count == 0) gpsRooms.Remove(gpsRooms.FirstOrDefault(p => p.Value == name).Key ?? "");
+		}
+
+		/// <summary>A player who gave up the match (/quest/retire) is taken out of its room, as the battle server does with a
+		/// player who went home: the others hear it leave, and its own next poll that it is gone.</summary>
+		void DropFromRelayRoom(int uid)
+		{
+			foreach (var room in relayRooms.ToList())
+				foreach (var actor in room.Value.Where(a => (string)JObject.Parse(a.Props)["PlayerUid"] == uid.ToString()).ToList())
+				{
+					Leave(room.Key, actor.Id);
+					dropped.Add(actor.Id);
+				}
 		}
 
 		static JObject Joined(Actor actor)

@@ -182,6 +182,7 @@ namespace GameServer
 			Route("/quest/retire", request =>
 			{
 				data["room_id"] = null;
+				DropFromRelayRoom((int)Status["uid"]);
 				return null;
 			});
 			Route("/quest/exitscenario", request =>

@@ -26,6 +26,7 @@ public enum PeerState
 public enum DisconnectCause
 {
 	ExceptionOnReceive,
+	DisconnectByServerLogic,
 }
 
 public enum PhotonTargets

@@ -82,9 +82,11 @@ static class PhotonRelay
 		{
 			try
 			{
-				var answer = http.GetStringAsync(Server + "/relay/poll?room=" + Uri.EscapeDataString(polled) + "&actor=" + me).Result;
-				foreach (JObject e in JObject.Parse(answer)["events"])
+				var answer = JObject.Parse(http.GetStringAsync(Server + "/relay/poll?room=" + Uri.EscapeDataString(polled) + "&actor=" + me).Result);
+				foreach (JObject e in answer["events"])
 					PhotonNetwork.Enqueue(() => { if (room == polled) Handle(e); });
+				// Taken out of the room by the server: the connection ends, as PUN's does when the server drops a player.
+				if ((bool?)answer["gone"] == true) PhotonNetwork.Enqueue(() => { if (room == polled) PhotonNetwork.Fail(DisconnectCause.DisconnectByServerLogic); });
 			}
 			catch (Exception) { }
 			Thread.Sleep(50);

@@ -96,7 +96,7 @@ namespace Game.Tests.Multi
 		}
 
 		[Fact]
-		public void APartyInvitesAFriendWhoJoinsByTheNoticeTheLeadGoesToHimAndBackAndTheyFightTogether()
+		public void APartyInvitesAFriendWhoJoinsByTheNoticeTheLeadGoesToHimAndBackTheyFightTogetherAndMeetAgainByGpsFromHome()
 		{
 			using (var two = new Two())
 			{
@@ -162,6 +162,35 @@ namespace Game.Tests.Multi
 				Until("QuestLobbyPanel(Clone)/UI/Players/Player1/Status/Name  \"Player 2\"", 60f, "/Panel/Next");
 				b.Until("QuestLobbyPanel(Clone)/UI/Players/Player1/Status/Name  \"Player\"", 60f, "/Panel/Next");
 				Assert.True(Global.UserService.OwnUser.CurrentJob.exp > exp);
+
+				// Each goes home from the lobby (/quest/retire takes it out of the room): A's next Party is a lobby of its own.
+				string room = Room.Instance.RoomID;
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage"));
+				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage");
+				Until("tap QuestTopPanel(Clone)/Footer/MultiPlay", 60f);
+				Engine.RunUntil(() => false, 2f);
+				Assert.True(Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay"));
+				Play.Shown("MultiPlayEntranceDialog");
+				Assert.True(Tap("tap MultiPlayEntranceDialog(Clone)/Panel/Party"));
+				Until("QuestLobbyPanel(Clone)/UI/QuestTitle/Title  \"QuestLobbyLabelNotSelectedStage\"");
+				Assert.True(Engine.RunUntil(() => Room.Instance.Users.Count == 1, 10f), Screen());
+				Assert.NotEqual(room, Room.Instance.RoomID);
+				Assert.Contains(Global.UserService.OwnUser.uid.ToString(), Room.Instance.Users.Keys);
+				// Home again, the two match by GPS near by into one lobby.
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage"));
+				Until("tap QuestTopPanel(Clone)/Footer/MultiPlay", 60f);
+				Engine.RunUntil(() => false, 2f);
+				b.Until("tap QuestTopPanel(Clone)/Footer/MultiPlay");
+				Input.location.isEnabledByUser = true;
+				Input.location.lastData = new LocationInfo { latitude = 35.6f, longitude = 139.7f };
+				b.Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay");
+				b.Until("dialog MultiPlayEntranceDialog");
+				b.Tap("tap MultiPlayEntranceDialog(Clone)/Panel/GPS");
+				Assert.True(Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay"));
+				Play.Shown("MultiPlayEntranceDialog");
+				Assert.True(Tap("tap MultiPlayEntranceDialog(Clone)/Panel/GPS"));
+				Until("QuestLobbyPanel(Clone)/UI/Players/Player2/Status/Name");
+				Assert.Equal(2, Room.Instance.Users.Count);
 			}
 		}
 

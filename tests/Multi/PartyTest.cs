@@ -74,24 +74,28 @@ namespace Game.Tests.Multi
 			throw new Xunit.Sdk.XunitException(name + " not in " + list + "\n" + Screen());
 		}
 
+		/// <summary>From their main screens B, then A, match by GPS near by: both lobbies show both players.</summary>
+		static void MeetByGps(SecondPlayer b)
+		{
+			Input.location.isEnabledByUser = true;
+			Input.location.lastData = new LocationInfo { latitude = 35.6f, longitude = 139.7f };
+			b.Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay");
+			b.Until("dialog MultiPlayEntranceDialog");
+			b.Tap("tap MultiPlayEntranceDialog(Clone)/Panel/GPS");
+			Assert.True(Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay"));
+			Play.Shown("MultiPlayEntranceDialog");
+			Assert.True(Tap("tap MultiPlayEntranceDialog(Clone)/Panel/GPS"));
+			Until("QuestLobbyPanel(Clone)/UI/Players/Player2/Status/Name");
+			b.Until("QuestLobbyPanel(Clone)/UI/Players/Player2/Status/Name");
+			Assert.Equal(2, Room.Instance.Users.Count);
+		}
+
 		[Fact]
 		public void TwoPlayersMatchingByGpsNearByMeetInOneLobby()
 		{
 			using (var two = new Two())
 			{
-				var b = two.B;
-				Input.location.isEnabledByUser = true;
-				Input.location.lastData = new LocationInfo { latitude = 35.6f, longitude = 139.7f };
-				b.Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay");
-				b.Until("dialog MultiPlayEntranceDialog");
-				b.Tap("tap MultiPlayEntranceDialog(Clone)/Panel/GPS");
-				Assert.True(Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay"));
-				Play.Shown("MultiPlayEntranceDialog");
-				Assert.True(Tap("tap MultiPlayEntranceDialog(Clone)/Panel/GPS"));
-				// Both lobbies show both players.
-				Until("QuestLobbyPanel(Clone)/UI/Players/Player2/Status/Name");
-				b.Until("QuestLobbyPanel(Clone)/UI/Players/Player2/Status/Name");
-				Assert.Equal(2, Room.Instance.Users.Count);
+				MeetByGps(two.B);
 			}
 		}
 
@@ -181,16 +185,7 @@ namespace Game.Tests.Multi
 				Until("tap QuestTopPanel(Clone)/Footer/MultiPlay", 60f);
 				Engine.RunUntil(() => false, 2f);
 				b.Until("tap QuestTopPanel(Clone)/Footer/MultiPlay");
-				Input.location.isEnabledByUser = true;
-				Input.location.lastData = new LocationInfo { latitude = 35.6f, longitude = 139.7f };
-				b.Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay");
-				b.Until("dialog MultiPlayEntranceDialog");
-				b.Tap("tap MultiPlayEntranceDialog(Clone)/Panel/GPS");
-				Assert.True(Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay"));
-				Play.Shown("MultiPlayEntranceDialog");
-				Assert.True(Tap("tap MultiPlayEntranceDialog(Clone)/Panel/GPS"));
-				Until("QuestLobbyPanel(Clone)/UI/Players/Player2/Status/Name");
-				Assert.Equal(2, Room.Instance.Users.Count);
+				MeetByGps(b);
 			}
 		}
 

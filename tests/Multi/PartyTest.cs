@@ -74,29 +74,33 @@ namespace Game.Tests.Multi
 			throw new Xunit.Sdk.XunitException(name + " not in " + list + "\n" + Screen());
 		}
 
+		/// <summary>From their main screens B, then A, match by GPS near by: both lobbies show both players.</summary>
+		static void MeetByGps(SecondPlayer b)
+		{
+			Input.location.isEnabledByUser = true;
+			Input.location.lastData = new LocationInfo { latitude = 35.6f, longitude = 139.7f };
+			b.Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay");
+			b.Until("dialog MultiPlayEntranceDialog");
+			b.Tap("tap MultiPlayEntranceDialog(Clone)/Panel/GPS");
+			Assert.True(Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay"));
+			Play.Shown("MultiPlayEntranceDialog");
+			Assert.True(Tap("tap MultiPlayEntranceDialog(Clone)/Panel/GPS"));
+			Until("QuestLobbyPanel(Clone)/UI/Players/Player2/Status/Name");
+			b.Until("QuestLobbyPanel(Clone)/UI/Players/Player2/Status/Name");
+			Assert.Equal(2, Room.Instance.Users.Count);
+		}
+
 		[Fact]
 		public void TwoPlayersMatchingByGpsNearByMeetInOneLobby()
 		{
 			using (var two = new Two())
 			{
-				var b = two.B;
-				Input.location.isEnabledByUser = true;
-				Input.location.lastData = new LocationInfo { latitude = 35.6f, longitude = 139.7f };
-				b.Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay");
-				b.Until("dialog MultiPlayEntranceDialog");
-				b.Tap("tap MultiPlayEntranceDialog(Clone)/Panel/GPS");
-				Assert.True(Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay"));
-				Play.Shown("MultiPlayEntranceDialog");
-				Assert.True(Tap("tap MultiPlayEntranceDialog(Clone)/Panel/GPS"));
-				// Both lobbies show both players.
-				Until("QuestLobbyPanel(Clone)/UI/Players/Player2/Status/Name");
-				b.Until("QuestLobbyPanel(Clone)/UI/Players/Player2/Status/Name");
-				Assert.Equal(2, Room.Instance.Users.Count);
+				MeetByGps(two.B);
 			}
 		}
 
 		[Fact]
-		public void APartyInvitesAFriendWhoJoinsByTheNoticeTheLeadGoesToHimAndBackAndTheyFightTogether()
+		public void APartyInvitesAFriendWhoJoinsByTheNoticeTheLeadGoesToHimAndBackTheyFightTogetherAndMeetAgainByGpsFromHome()
 		{
 			using (var two = new Two())
 			{
@@ -124,18 +128,23 @@ namespace Game.Tests.Multi
 				Assert.True(Room.Instance.IsLeader);
 
 				// A hands the lead to B, and B hands it back.
-				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange"));
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange/Enabled"));
 				Play.Shown("LeaderChangeDialog");
 				Assert.True(Tap("tap " + Row("LeaderChangeDialog", "Player") + "/Select"));
 				Assert.True(Engine.RunUntil(() => !Room.Instance.IsLeader, 10f));
+				// A, a member now, finds the lead's button off: a tap on it opens nothing.
+				Assert.True(Engine.RunUntil(() => !Screen().Contains("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange/Enabled"), 10f), Screen());
+				Assert.False(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange/Enabled"));
+				Engine.RunUntil(() => false, 1f);
+				Assert.DoesNotContain("dialog LeaderChangeDialog", Screen());
 				b.Until("GotoBattle  \"QuestLobbyButtonLabelNotSelectedStage\"");
-				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange");
+				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange/Enabled");
 				b.Until("LeaderChangeDialog(Clone)/Panel/Members/Grid/List00000000000/Name  \"Player 2\"");
 				b.Tap("tap LeaderChangeDialog(Clone)/Panel/Members/Grid/List00000000000/Select");
 				Assert.True(Engine.RunUntil(() => Room.Instance.IsLeader, 10f));
 
 				// A picks the open stage, B is ready, A departs: the two fight its battle, and each takes its reward.
-				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/StageSelect"));
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/StageSelect/Enabled"));
 				Until("tap WorldMapDialog(Clone)/Map/WorldRoot/World1/Image");
 				Engine.RunUntil(() => false, 1f);
 				Assert.True(Tap("tap WorldMapDialog(Clone)/Map/WorldRoot/World1/Image"));
@@ -157,6 +166,26 @@ namespace Game.Tests.Multi
 				Until("QuestLobbyPanel(Clone)/UI/Players/Player1/Status/Name  \"Player 2\"", 60f, "/Panel/Next");
 				b.Until("QuestLobbyPanel(Clone)/UI/Players/Player1/Status/Name  \"Player\"", 60f, "/Panel/Next");
 				Assert.True(Global.UserService.OwnUser.CurrentJob.exp > exp);
+
+				// Each goes home from the lobby (/quest/retire takes it out of the room): A's next Party is a lobby of its own.
+				string room = Room.Instance.RoomID;
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage"));
+				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage");
+				Until("tap QuestTopPanel(Clone)/Footer/MultiPlay", 60f);
+				Engine.RunUntil(() => false, 2f);
+				Assert.True(Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay"));
+				Play.Shown("MultiPlayEntranceDialog");
+				Assert.True(Tap("tap MultiPlayEntranceDialog(Clone)/Panel/Party"));
+				Until("QuestLobbyPanel(Clone)/UI/QuestTitle/Title  \"QuestLobbyLabelNotSelectedStage\"");
+				Assert.True(Engine.RunUntil(() => Room.Instance.Users.Count == 1, 10f), Screen());
+				Assert.NotEqual(room, Room.Instance.RoomID);
+				Assert.Contains(Global.UserService.OwnUser.uid.ToString(), Room.Instance.Users.Keys);
+				// Home again, the two match by GPS near by into one lobby.
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage"));
+				Until("tap QuestTopPanel(Clone)/Footer/MultiPlay", 60f);
+				Engine.RunUntil(() => false, 2f);
+				b.Until("tap QuestTopPanel(Clone)/Footer/MultiPlay");
+				MeetByGps(b);
 			}
 		}
 

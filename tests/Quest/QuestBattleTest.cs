@@ -62,12 +62,30 @@ namespace Game.Tests.Quest
 		[Fact]
 		public void ABattleWonByTapsShowsItsRewardAndLevelUpAndGoesBackToTheMainScreenWhereTheNextQuestsEnterAtOnce()
 		{
-			using (Play.MainScreen())
+			// The first wave's two slimes are big ones, which the helpers don't fell before the player's commands open.
+			using (Play.MainScreen(d => { foreach (var monster in d["stages"][0]["waves"][0]["monsters"]) monster["monster_level_id"] = 102; }))
 			{
 				int exp = User.CurrentJob.exp, level = User.CurrentJob.level;
 				// The header shows the lupi and AP held.
 				int lupi = int.Parse(Play.Label("Header/Lupi")), ap = int.Parse(Play.Label("Header/Ap"));
 				EnterStageOne();
+				// Once the commands open, a monster tapped as target takes the first command skill, which costs its MP.
+				var battle = (QuestProcessController)Global.SceneManager.GetCurrentPanel();
+				Until(() => battle.CommandMenuView.CanUseSkill);
+				var player = Room.Instance.PlayerBattleCharacter;
+				var skill = player.SkillList[0];
+				var before = player.TargetingCharacter;
+				BattleServer.Shared.Message.SkillModuleMessage used = null;
+				Room.Instance.OnExecuteSkill += (msg, done) => { if (msg.UserID == player.Model.Param.UserID && msg.SkillID == skill.Model.Data.id) used = msg; };
+				int mp = int.Parse(Play.Label("HUD/Players/Main/Status/MpNumber/Label"));
+				Assert.True(global::Host.Player.Tap("tap QuestProcessPanel(Clone)/HUD/Monsters/MonsterUI(Clone)[1]"));
+				var target = player.TargetingCharacter;
+				Assert.NotSame(before, target);
+				Tap("tap QuestProcessPanel(Clone)/HUD/Commands/Command0");
+				Until(() => used != null, 10f);
+				Assert.Equal(target.Model.Param.UserID, used.TargetUid);
+				Assert.NotEmpty(used.HpDamages);
+				Assert.Equal(mp - skill.Model.Data.mp, used.Mp);
 				Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack");
 				// The waves fall; the reward (/quest/reward) shows, then the level reached, then the helpers to befriend.
 				Until(() => Shows("dialog Reward (QuestRewardDialogController)"), 60f);

@@ -75,14 +75,14 @@ namespace Game.Tests.Build
 				// Wooden Shield (3) to the shield slot beside the Bronze Sword (1) worn: both are saved.
 				const string Dialog = "EquipmentDialog(Clone)/Panel/";
 				Tap("drag " + Item(Dialog + "Scroll/List/", 3) + " > " + Dialog + "Containers/subweapon", "subweapon/Name  \"Wooden Shield\"");
-				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
+				Tap("tap " + Dialog + "Save/Enabled", "\"EquipConfirm\"");
 				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
 				Until(() => Own.CurrentJob.equipment.subweapon?.artifactId == 3);
 				Assert.Equal(1, Stored().CurrentJob.equipment.mainweapon?.artifactId);
 
 				// Iron Sword (2) to the main weapon.
 				Tap("drag " + Item(Dialog + "Scroll/List/", 2) + " > " + Dialog + "Containers/mainweapon", "mainweapon/Name  \"Iron Sword\"");
-				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
+				Tap("tap " + Dialog + "Save/Enabled", "\"EquipConfirm\"");
 				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
 				Until(() => Own.CurrentJob.equipment.mainweapon.artifactId == 2);
 
@@ -111,7 +111,7 @@ namespace Game.Tests.Build
 				// Enhance Bronze Sword (1) by two levels: the enhance list, the piece, plus once, enhance.
 				int lupi = Stored().lupi;
 				Tap("tap QuestTopPanel(Clone)/Footer/Item", "PropertyEntranceDialog(Clone)/Panel/Enhance");
-				Tap("tap PropertyEntranceDialog(Clone)/Panel/Enhance", "EnhanceListTitle");
+				Tap("tap PropertyEntranceDialog(Clone)/Panel/Enhance/Enabled", "EnhanceListTitle");
 				Tap("tap " + Item(List, 1), "EquipmentEnhanceDialog(Clone)/Panel/Enhance");
 				Tap("tap EquipmentEnhanceDialog(Clone)/Panel/Plus", "EquipmentEnhanceDialog");
 				Tap("tap EquipmentEnhanceDialog(Clone)/Panel/Enhance", "EquipmentEnhanceDialog");
@@ -155,7 +155,7 @@ namespace Game.Tests.Build
 				// Convert Iron Sword (6) to a rune for its rune lupi.
 				lupi = Stored().lupi;
 				Tap("tap QuestTopPanel(Clone)/Footer/Item", "PropertyEntranceDialog(Clone)/Panel/Rune");
-				Tap("tap PropertyEntranceDialog(Clone)/Panel/Rune", "RuneCreateButton");
+				Tap("tap PropertyEntranceDialog(Clone)/Panel/Rune/Enabled", "RuneCreateButton");
 				Tap("tap " + Item(Synth + "Scroll/List/", 6), "Price  \"100\"");
 				Tap("tap " + Synth + "Synthesize", "Result/Scroll/List/1  \"Power Rune\"");
 				Assert.DoesNotContain(Gear(), a => a.artifactId == 6);
@@ -172,7 +172,11 @@ namespace Game.Tests.Build
 				Tap("tap PropertyEntranceDialog(Clone)/Panel/List", "Tabs/RuneTab");
 				Tap("tap EquipmentEvolveListDialog(Clone)/Panel/Tabs/RuneTab", "RuneList/Scroll/List/List00000000000/Name  \"Power Rune\"");
 				Tap("tap EquipmentEvolveListDialog(Clone)/Panel/RuneList/Scroll/List/List00000000000", "RuneSellDialog(Clone)/Panel/Number/Sell");
-				Tap("tap RuneSellDialog(Clone)/Panel/Number/Sell", "Expansion/Num  \"" + (held - 1) + "/100\"");
+				// At 0 Sell is off: its tap finds nothing; back at 1 it sells one.
+				Tap("tap RuneSellDialog(Clone)/Panel/Number/Minus", "Number/Count  \"0\"");
+				Assert.False(global::Host.Player.Tap("tap RuneSellDialog(Clone)/Panel/Number/Sell/Enabled"));
+				Tap("tap RuneSellDialog(Clone)/Panel/Number/Plus", "Number/Count  \"1\"");
+				Tap("tap RuneSellDialog(Clone)/Panel/Number/Sell/Enabled", "Expansion/Num  \"" + (held - 1) + "/100\"");
 				Run(runes.RequestRuneList());
 				Assert.Equal(held - 1, runes.list.Sum(r => r.quantity));
 				Assert.Equal(lupi + 20, Stored().lupi);
@@ -336,19 +340,20 @@ namespace Game.Tests.Build
 			Tap("tap " + Item(Dialog + "Scroll/List/", artifactId), "EquipDetail(Clone)/Panel/Equip");
 			Tap("tap EquipDetail(Clone)/Panel/Equip", shows);
 			Closed("EquipDetail");
-			Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
+			Tap("tap " + Dialog + "Save/Enabled", "\"EquipConfirm\"");
 			Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
 		}
 
 		const string Stain = "StainDialog(Clone)/Panel/";
 
-		/// <summary>The adventure menu's dye shop, Red Dye for the main weapon's colour slot, then Done: the confirm list.</summary>
+		/// <summary>The adventure menu's dye shop (Done off while nothing is chosen: its tap finds nothing), Red Dye for the main weapon's colour slot, then Done: the confirm list.</summary>
 		static void PickRedForTheWeapon(string need)
 		{
 			Tap("tap QuestTopPanel(Clone)/Footer/Adventure", "AdventureEntranceDialog(Clone)/Panel/Stain");
-			Tap("tap AdventureEntranceDialog(Clone)/Panel/Stain", Stain + "MainWeapon/Scroll/List/List00000000001  \"Red Dye\"");
-			Tap("tap " + Stain + "MainWeapon/Scroll/List/List00000000001", Stain + "MainWeapon/Slots/Slot0/Text  \"*\"");
-			Tap("tap " + Stain + "Done", "Slots/Slot0/Text  \"" + need + "\"");
+			Tap("tap AdventureEntranceDialog(Clone)/Panel/Stain", Stain + "MainWeapon/Scroll/List/List00000000001/Name  \"Red Dye\"");
+			Assert.False(global::Host.Player.Tap("tap " + Stain + "Done/Enabled"));
+			Tap("tap " + Stain + "MainWeapon/Scroll/List/List00000000001/Enabled", Stain + "MainWeapon/Slots/Slot0/Text  \"*\"");
+			Tap("tap " + Stain + "Done/Enabled", "Slots/Slot0/Text  \"" + need + "\"");
 		}
 
 		[Fact]
@@ -363,8 +368,8 @@ namespace Game.Tests.Build
 				Assert.Equal(3, Stored().status.items.First(i => i.id == 5001).quantity);
 
 				// Back to the default colour: no dye is used.
-				Tap("tap " + Stain + "MainWeapon/Scroll/List/List00000000000", Stain + "MainWeapon/Slots/Slot0/Text  \"*\"");
-				Tap("tap " + Stain + "Done", "Slots/Slot0/Text  \"DefaultColor\"");
+				Tap("tap " + Stain + "MainWeapon/Scroll/List/List00000000000/Enabled", Stain + "MainWeapon/Slots/Slot0/Text  \"*\"");
+				Tap("tap " + Stain + "Done/Enabled", "Slots/Slot0/Text  \"DefaultColor\"");
 				Tap("tap ConfirmColorChangeDialog(Clone)/Panel/Confirm", "dialog StainDialog");
 				var stain = UnityEngine.Object.FindObjectOfType<App.Controller.Stain.StainDialogController>();
 				Until(() => Own.artifacts["mainweapon"].color[0] == "AA8844" && stain.closeDialogButton.buttonEnabled);
@@ -377,7 +382,7 @@ namespace Game.Tests.Build
 				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/mainweapon/Name  \"Bronze Sword\"");
 				PutOnFromItsDetail(4, "dialog EquipmentDialog");
 				Until(() => Own.CurrentJob.equipment.mainweapon.artifactId == 4);
-				Tap("tap EquipmentDialog(Clone)/Panel/Close", "panel QuestTopPanel");
+				Tap("tap EquipmentDialog(Clone)/Panel/Close/Enabled", "panel QuestTopPanel");
 				Closed("EquipmentDialog");
 				PickRedForTheWeapon("3/2");
 				Tap("tap ConfirmColorChangeDialog(Clone)/Panel/Confirm", Stain + "MainWeapon/Scroll/List/List00000000001/Num  \"1\"");
@@ -413,7 +418,7 @@ namespace Game.Tests.Build
 				Tap("tap QuestTopPanel(Clone)/Footer/Adventure", "AdventureEntranceDialog(Clone)/Panel/Salon");
 				Tap("tap AdventureEntranceDialog(Clone)/Panel/Salon", "tap " + Salon + "HairColor/Scroll/List/List00000000001");
 				Tap("tap " + Salon + "HairColor/Scroll/List/List00000000001", "dialog SalonDialog");
-				Tap("tap " + Salon + "Submit", "tap " + Salon + "Confirm/Orb");
+				Tap("tap " + Salon + "Submit/Enabled", "tap " + Salon + "Confirm/Orb");
 				Tap("tap " + Salon + "Confirm/Orb", "dialog SalonDialog");
 				var salon = UnityEngine.Object.FindObjectOfType<App.Controller.Salon.SalonDialogController>();
 				Until(() => Own.avatar.hair_color == 2 && salon.closeDialogButton.buttonEnabled);
@@ -436,7 +441,7 @@ namespace Game.Tests.Build
 				Until(() => Gear().First(a => a.artifactId == 3).isLock);
 				Tap("tap EquipDetail(Clone)/Panel/Equip", "subweapon/Name  \"Wooden Shield\"");
 				Closed("EquipDetail");
-				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
+				Tap("tap " + Dialog + "Save/Enabled", "\"EquipConfirm\"");
 				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
 				Until(() => Own.CurrentJob.equipment.subweapon?.artifactId == 3);
 				Assert.Equal(1, Stored().CurrentJob.equipment.mainweapon?.artifactId);
@@ -447,17 +452,17 @@ namespace Game.Tests.Build
 				Until(() => Own.CurrentJob.equipment.mainweapon.artifactId == 6);
 				Assert.Equal(3, Stored().CurrentJob.equipment.subweapon?.artifactId);
 
-				// After a restart both show; Save and Close with nothing changed ask nothing.
+				// After a restart both show; with nothing changed Save is off (its tap finds nothing) and Close asks nothing.
 				game.Restart();
 				Engine.RunUntil(() => false, 0.2f);
 				Tap("Go", "panel QuestTopPanel");
 				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/subweapon/Name  \"Wooden Shield\"");
 				Assert.Contains("Containers/mainweapon/Name  \"Iron Sword\"", global::Host.Player.Screen());
 				Engine.RunUntil(() => false, 1f);
-				Tap("tap " + Dialog + "Save", "dialog EquipmentDialog");
+				Assert.False(global::Host.Player.Tap("tap " + Dialog + "Save/Enabled"));
 				Engine.RunUntil(() => false, 0.5f);
 				Assert.DoesNotContain("EquipConfirm", global::Host.Player.Screen());
-				Assert.True(global::Host.Player.Tap("tap " + Dialog + "Close"));
+				Assert.True(global::Host.Player.Tap("tap " + Dialog + "Close/Enabled"));
 				Closed("EquipmentDialog");
 			}
 		}

@@ -44,7 +44,7 @@ namespace Game.Tests.Events
 				Engine.RunUntil(() => false, 2f);
 				Assert.True(Tap("tap Footer/Quest"));
 				Play.Shown("QuestEntranceDialog");
-				Assert.True(Tap("tap QuestEntranceDialog(Clone)/Panel/Labyrinth"));
+				Assert.True(Tap("tap QuestEntranceDialog(Clone)/Panel/Labyrinth/Enabled"));
 				Until(() => Screen().Contains("tap LabyrinthTopPanel(Clone)/Canvas/Floors/Content/LabyrinthFloor(Clone)/Open") && Screen().Contains("tap LabyrinthTopPanel(Clone)/Canvas/Area/Stages/Stage0"));
 				Assert.True(Tap("tap Canvas/Area/Stages/Stage0"));
 				Play.Shown("HelperListDialog");

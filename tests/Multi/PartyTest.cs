@@ -111,7 +111,7 @@ namespace Game.Tests.Multi
 				Until("QuestLobbyPanel(Clone)/UI/QuestTitle/Title  \"QuestLobbyLabelNotSelectedStage\"");
 				Assert.True(Tap("tap InviteMenu/Open"));
 				Engine.RunUntil(() => false, 1f);
-				Assert.True(Tap("tap InviteMenu/Window/InviteFriend"));
+				Assert.True(Tap("tap InviteMenu/Window/InviteFriend/Enabled"));
 				Until("dialog InvitePartyMemberDialog(Clone)");
 				Assert.True(Tap("tap " + Row("InvitePartyMemberDialog", "Player") + "/Select"));
 				Assert.True(Tap("tap InvitePartyMemberDialog(Clone)/Panel/Submit"));
@@ -137,7 +137,7 @@ namespace Game.Tests.Multi
 				Assert.False(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange/Enabled"));
 				Engine.RunUntil(() => false, 1f);
 				Assert.DoesNotContain("dialog LeaderChangeDialog", Screen());
-				b.Until("GotoBattle  \"QuestLobbyButtonLabelNotSelectedStage\"");
+				b.Until("GotoBattle/Departure  \"QuestLobbyButtonLabelNotSelectedStage\"");
 				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/LeaderChange/Enabled");
 				b.Until("LeaderChangeDialog(Clone)/Panel/Members/Grid/List00000000000/Name  \"Player 2\"");
 				b.Tap("tap LeaderChangeDialog(Clone)/Panel/Members/Grid/List00000000000/Select");
@@ -152,10 +152,10 @@ namespace Game.Tests.Multi
 				Engine.RunUntil(() => false, 1f);
 				Assert.True(Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go"));
 				b.Until("QuestTitle/Title  \"1-1 Slime Nest NORMAL\"");
-				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/GotoBattle");
+				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/GotoBattle/Enabled");
 				Until("Players/Player2/Button  \"ButtonLabelTextReadyToBattle\"");
 				int exp = Global.UserService.OwnUser.CurrentJob.exp;
-				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/GotoBattle"));
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/GotoBattle/Enabled"));
 				Until("QuestProcessPanel(Clone)/HUD/Players/Sub1/Status/Name  \"Player\"", 60f);
 				b.Until("QuestProcessPanel(Clone)/HUD/Players/Sub1/Status/Name  \"Player 2\"");
 				b.Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack");
@@ -169,8 +169,8 @@ namespace Game.Tests.Multi
 
 				// Each goes home from the lobby (/quest/retire takes it out of the room): A's next Party is a lobby of its own.
 				string room = Room.Instance.RoomID;
-				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage"));
-				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage");
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage/Enabled"));
+				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage/Enabled");
 				Until("tap QuestTopPanel(Clone)/Footer/MultiPlay", 60f);
 				Engine.RunUntil(() => false, 2f);
 				Assert.True(Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay"));
@@ -181,7 +181,7 @@ namespace Game.Tests.Multi
 				Assert.NotEqual(room, Room.Instance.RoomID);
 				Assert.Contains(Global.UserService.OwnUser.uid.ToString(), Room.Instance.Users.Keys);
 				// Home again, the two match by GPS near by into one lobby.
-				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage"));
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage/Enabled"));
 				Until("tap QuestTopPanel(Clone)/Footer/MultiPlay", 60f);
 				Engine.RunUntil(() => false, 2f);
 				b.Until("tap QuestTopPanel(Clone)/Footer/MultiPlay");

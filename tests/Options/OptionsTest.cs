@@ -18,7 +18,7 @@ namespace Game.Tests.Options
 			{
 				Play.Option("Profile");
 				Assert.True(Tap("type OptionProfileDialog(Clone)/Panel/Comment = Hi there"));
-				Assert.True(Tap("tap OptionProfileDialog(Clone)/Panel/Save"));
+				Assert.True(Tap("tap OptionProfileDialog(Clone)/Panel/Save/Enabled"));
 				Play.Closed("OptionProfileDialog");
 				Assert.Equal("Hi there", Global.UserService.OwnUser.status.comment);
 			}

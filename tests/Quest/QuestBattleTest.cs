@@ -150,7 +150,7 @@ namespace Game.Tests.Quest
 				EnterStageOne();
 				// The menu's give-up and its confirmation, before the monster has felled the party.
 				Assert.True(global::Host.Player.Tap("tap BattleMenu/Open"));
-				Assert.True(global::Host.Player.Tap("tap BattleMenu/Window/GiveUp"));
+				Assert.True(global::Host.Player.Tap("tap BattleMenu/Window/GiveUp/Enabled"));
 				Until(() => Global.SceneManager.DialogIsActive(SceneManager.Prefabs.ConfirmDialog));
 				Tap("tap ConfirmDialog(Clone)/Panel/Yes");
 				BackOnTheMainScreen();
@@ -168,9 +168,9 @@ namespace Game.Tests.Quest
 				int orbs = User.orb, continues = User.privacyData.quest_continue_num;
 				EnterStageOne();
 				// The party falls: the continue prompt offers a revive at the stage's orb cost.
-				Until(() => Shows("tap QuestProcessPanel(Clone)/HUD/Continue/Root/Continue"), 120f);
+				Until(() => Shows("tap QuestProcessPanel(Clone)/HUD/Continue/Root/Continue/Enabled"), 120f);
 				string cost = System.Text.RegularExpressions.Regex.Match(global::Host.Player.Screen(), "HUD/Continue/Root/Orb  \"(\\d+)\"").Groups[1].Value;
-				Tap("tap QuestProcessPanel(Clone)/HUD/Continue/Root/Continue");
+				Tap("tap QuestProcessPanel(Clone)/HUD/Continue/Root/Continue/Enabled");
 				// /quest/continue takes the orbs, then the battle server revives the party.
 				Until(() => Room.Instance.ContinueCount == 1);
 				Play.Run(Global.UserService.RequestOwnUser(true));

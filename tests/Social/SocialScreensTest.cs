@@ -255,7 +255,7 @@ namespace Game.Tests.Social
 			{
 				Tap("tap Footer/Guild", "dialog GuildEntranceDialog");
 				Tap("tap GuildEntranceDialog(Clone)/Panel/Organize", "dialog OrganizeGuildDialog");
-				Tap("tap Detail/Create", "dialog InitializeGuildInfoDialog");
+				Tap("tap Detail/Create/Enabled", "dialog InitializeGuildInfoDialog");
 				Tap("type InitializeGuildInfoDialog(Clone)/Panel/Name = Dawn", "\"Dawn\"");
 				Tap("type InitializeGuildInfoDialog(Clone)/Panel/Description = We explore", "\"We explore\"");
 				Tap("type InitializeGuildInfoDialog(Clone)/Panel/Slogan = Onward", "\"Onward\"");

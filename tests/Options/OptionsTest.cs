@@ -54,6 +54,10 @@ namespace Game.Tests.Options
 				Play.Closed("OptionTalkDialog");
 				Assert.Equal("Over here", Global.PhraseService.phrases[0].content);
 				Assert.Equal("Thanks!", Global.PhraseService.phrases[1].content);
+
+				// Opened again, the dialog shows its phrase tab (the saved phrase) and the tab's Save.
+				Play.Option("Talk");
+				Assert.True(Engine.RunUntil(() => Screen().Contains("type OptionTalkDialog(Clone)/Panel/PhrasesTab/Scroll/List/List00000000000/Input = Over here") && Screen().Contains("tap OptionTalkDialog(Clone)/Panel/PhrasesTab/Save"), 10f), Screen());
 			}
 		}
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using App.Util;
+using App.View.Common.Button;
+using UnityEngine;
 
 namespace App.Controller.Option
 {
@@ -11,6 +13,17 @@ namespace App.Controller.Option
     /// </summary>
     public class OptionTalkController : DialogController
     {
+        [SerializeField]
+        private TalkTabChangeButton phrasesTab;
+
+        /// <summary>
+        /// Each opening shows the phrases tab: closing the dialog unloads the tab it showed.
+        /// </summary>
+        public override IEnumerator OnLoad(ControllerRequest request)
+        {
+            yield return CoroutineWrapper.BeginCoroutine(phrasesTab.LoadTab(request), this);
+        }
+
         private TabOptionTalkController GetCurrentTab()
         {
             foreach (var tab in GetComponentsInChildren<TabOptionTalkController>())

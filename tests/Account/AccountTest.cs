@@ -66,7 +66,8 @@ namespace Game.Tests.Account
 			}
 		}
 
-		/// <summary>The title's support: its cache clear empties the asset cache and asks for the first download again.</summary>
+		/// <summary>The title's support: the agreement and the contact open in the web view dialog with no exception; its cache
+		/// clear empties the asset cache and asks for the first download again.</summary>
 		[Fact]
 		public void TheCacheIsClearedFromTheTitlesSupport()
 		{
@@ -76,6 +77,24 @@ namespace Game.Tests.Account
 				PreviewLabs.PlayerPrefs.SetBool("initialDownload", true);
 				Assert.True(Tap("tap TopPanel/Panel/Support"));
 				Play.Shown("SupportDialog");
+				var errors = new System.Collections.Generic.List<string>();
+				Application.LogCallback heard = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
+				Application.logMessageReceived += heard;
+				try
+				{
+					foreach (string page in new[] { "Agreement", "Contact" })
+					{
+						Assert.True(Tap("tap SupportDialog(Clone)/Panel/" + page));
+						Play.Shown("WebViewDialog");
+						Assert.True(Tap("tap WebViewDialog(Clone)/Panel/Close"));
+						Play.Closed("WebViewDialog");
+					}
+				}
+				finally
+				{
+					Application.logMessageReceived -= heard;
+				}
+				Assert.Empty(errors);
 				Assert.True(Tap("tap SupportDialog(Clone)/Panel/CacheClear"));
 				Play.Shown("CacheClearDialog");
 				Assert.True(Tap("tap CacheClearDialog(Clone)/Panel/Ok"));

@@ -66,8 +66,20 @@ namespace Game.Tests.Quest
 		[Fact]
 		public void AStoryStagePlaysItsScriptToItsEndAndItsFirstClearRewardGoesToThePlayer()
 		{
-			using (Play.MainScreen())
+			// The Fighter at its top level, the Mage its sub job at level 1 with 20 exp.
+			using (Play.MainScreen(d =>
 			{
+				var jobs = (JArray)d["player"]["status"]["jobs"];
+				var sub = (JObject)jobs[0].DeepClone();
+				jobs[0]["jl"] = 50;
+				sub["ji"] = 2;
+				sub["jx"] = 20;
+				jobs.Add(sub);
+				d["player"]["status"]["sub_job_id"] = 2;
+			}))
+			{
+				// The main screen shows the exp the sub job still needs: the masters' Mage level 2 at 50.
+				Assert.Equal("30", Play.Label("Header/SubNeedExp"));
 				OpenStageSelect();
 				var user = Global.UserService.OwnUser;
 				int orbs = int.Parse(Play.Label("Header/Orb")), exp = user.CurrentJob.exp;

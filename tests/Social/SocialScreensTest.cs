@@ -112,8 +112,12 @@ namespace Game.Tests.Social
 			{
 				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
 				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000000  \"Friend\"");
+				// The counts as server-data.json holds them: one friend of 50, one request to the player, none sent.
+				Assert.Contains("FriendsTab/Count  \"1/50\"", Screen());
+				Assert.Contains("Tabs/Pending/Unread  \"1\"\n  tap FriendDialog(Clone)/Panel/Tabs/Search\n  FriendDialog(Clone)/Panel/Tabs/Search/Unread  \"0\"", Screen());
 				TapGone("tap PendingTab/List/Grid/List00000000000/Accept", "PendingTab/List/Grid/List00000000000");
 				Tap("tap Tabs/Friends", "FriendsTab/List/Grid/List00000000001  \"Stranger\"");
+				Tap("tap Tabs/Friends", "FriendsTab/Count  \"2/50\"");
 				TapGone("tap FriendsTab/List/Grid/List00000000000/Remove", "FriendsTab/List/Grid/List00000000001");
 
 				Tap("tap Tabs/Search", "tap FriendDialog(Clone)/Panel/SearchTab/SnsShare");
@@ -121,6 +125,7 @@ namespace Game.Tests.Social
 				Tap("type SearchUid = 1005", "\"1005\"");
 				Tap("tap SearchTab/Search", "SearchTab/List/Grid/List00000000000  \"Newcomer\"");
 				Tap("tap SearchTab/List/Grid/List00000000000/Request", "tap FriendDialog(Clone)/Panel/SearchTab/List/Grid/List00000000000/Cancel");
+				Assert.True(Engine.RunUntil(() => Screen().Contains("Tabs/Search/Unread  \"1\""), 10f), Screen());
 				Tap("tap SearchTab/List/Grid/List00000000000/Cancel", "tap FriendDialog(Clone)/Panel/SearchTab/List/Grid/List00000000000/Request");
 				Tap("type SearchUid = Rook", "\"Rook\"");
 				Tap("tap SearchTab/Search", "SearchTab/List/Grid/List00000000000  \"Rookie\"");
@@ -195,8 +200,11 @@ namespace Game.Tests.Social
 				// Their name and level (Fighter level 3, 60 exp, in server-data.json), on their info and their status.
 				Tap("tap FriendsTab/List/Grid/List00000000000", "PlayerInfoDialog(Clone)/Panel/Name  \"Friend\"");
 				Assert.Contains("PlayerInfoDialog(Clone)/Panel/Level  \"3\"", Screen());
+				// Their HP: the masters' Fighter level 3.
+				Assert.Contains("PlayerInfoDialog(Clone)/Panel/Params/Hp  \"160\"", Screen());
 				Tap("tap PlayerInfoDialog(Clone)/Panel/Status", "StatusSummaryDialog(Clone)/Panel/Name  \"Friend\"");
 				Assert.Contains("StatusSummaryDialog(Clone)/Panel/Job  \"Fighter\"\n  StatusSummaryDialog(Clone)/Panel/Level  \"3\"\n  StatusSummaryDialog(Clone)/Panel/Exp  \"60\"", Screen());
+				Assert.Contains("StatusSummaryDialog(Clone)/Panel/Params/Hp  \"160\"", Screen());
 				Tap("tap View/Other/Report", "ReportUserDialog(Clone)/Panel/Title  \"ReportFriendDialogTitle\"");
 				Tap("type ReportUserDialog(Clone)/Panel/Text = Rude words", "\"Rude words\"");
 				Tap("tap ReportUserDialog(Clone)/Panel/Report", "\"FriendReported\"");
@@ -234,6 +242,8 @@ namespace Game.Tests.Social
 			using (new Play.Game())
 			{
 				Go("HelperReportDialog(Clone)/Panel/List/Grid/List00000000000  \"Stranger\"", "HelperReport");
+				// One helper and the exp it earned (server-data.json's footprint).
+				Assert.Contains("HelperReportDialog(Clone)/Panel/Count  \"1\"\n  HelperReportDialog(Clone)/Panel/Exp  \"20\"", Screen());
 				TapGone("tap HelperReportDialog(Clone)/Panel/Thanks", "HelperReportDialog");
 
 				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
@@ -285,6 +295,7 @@ namespace Game.Tests.Social
 				// Two players asked to join: both are let in, one is made sub-leader, the other dismissed, then the lead is handed on.
 				Tap("tap Mine/Members", "dialog GuildOwnMemberDialog");
 				Tap("tap Tabs/Pending", "PendingTab/List/Grid/List00000000001  \"Rookie\"");
+				Assert.Contains("Tabs/Pending/Unread  \"2\"", Screen());
 				TapGone("tap PendingTab/List/Grid/List00000000001/Accept", "PendingTab/List/Grid/List00000000001");
 				TapGone("tap PendingTab/List/Grid/List00000000000/Accept", "PendingTab/List/Grid/List00000000000");
 				Tap("tap Tabs/Members", "MembersTab/List/Grid/List00000000002");

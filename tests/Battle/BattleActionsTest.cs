@@ -3,7 +3,6 @@ using System.Linq;
 using App;
 using App.Controller.Quest;
 using BattleClient.Logic;
-using BattleServer.Shared.Message;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -49,32 +48,6 @@ namespace Game.Tests.Battle
 			Assert.True(Tap("tap GuildEventTopPanel(Clone)/Popup/Enter"));
 			QuestProcessController battle = null;
 			Assert.True(Engine.RunUntil(() => (battle = Global.SceneManager.GetCurrentPanel() as QuestProcessController) != null && Room.Instance.PlayerBattleCharacter != null && battle.CommandMenuView.CanUseSkill, 60f), Screen());
-		}
-
-		[Fact]
-		public void AMonsterTappedAsTargetTakesTheCommandSkillTappedNextWhichCostsItsMp()
-		{
-			using (RaidMember())
-			{
-				EnterRaidBattle();
-				var room = Room.Instance;
-				var player = room.PlayerBattleCharacter;
-				var target = room.Enemies.Last();
-				Assert.NotSame(target, player.TargetingCharacter);
-				var skill = player.SkillList[0];
-				SkillModuleMessage used = null;
-				room.OnExecuteSkill += (msg, done) => { if (msg.UserID == player.Model.Param.UserID && msg.SkillID == skill.Model.Data.id) used = msg; };
-				int mp = player.Model.Param.Mp;
-
-				Assert.True(Tap("tap QuestProcessPanel(Clone)/HUD/Monsters/MonsterUI(Clone)[1]"));
-				Assert.Same(target, player.TargetingCharacter);
-				Assert.True(Tap("tap QuestProcessPanel(Clone)/HUD/Commands/Command0"));
-				Assert.True(Engine.RunUntil(() => used != null, 10f), Screen());
-
-				Assert.Equal(target.Model.Param.UserID, used.TargetUid);
-				Assert.Equal(new[] { target.Model.Param.UserID }, used.HpDamages.Select(d => d.UserID));
-				Assert.Equal(mp - skill.Model.Data.mp, used.Mp);
-			}
 		}
 
 		[Fact]

@@ -244,7 +244,9 @@ namespace Game.Tests.Economy
 				{
 					int orb = User.orb;
 					Tap("tap Footer/WorldMap", () => Shows("Battle/Go"));
-					Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go", () => Shows("HelperListDialog(Clone)/Panel/Quest"));
+					Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go", () => Open(SceneManager.Prefabs.HelperListDialog) && Shows("tap HelperListDialog(Clone)/Panel/Helpers/Grid/List00000000002/Select"));
+					// Quest takes a tap once the three helper slots are filled.
+					for (int i = 0; i < 3; i++) Tap("tap HelperListDialog(Clone)/Panel/Helpers/Grid/List0000000000" + i + "/Select", () => true);
 					Tap("tap HelperListDialog(Clone)/Panel/Quest", () => Open(SceneManager.Prefabs.BuyOrbConfirmDialog));
 					int cost = int.Parse(Label("BuyOrbConfirmDialog(Clone)/Panel/Resolve"));
 					Assert.True(cost > 0);

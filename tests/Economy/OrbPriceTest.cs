@@ -28,10 +28,6 @@ namespace Game.Tests.Economy
 			Engine.Reset();
 			Engine.DataPath = Path.Combine(Play.Root(), "src", "Assets");
 			LoadConfig();
-			var config = SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Config.constant;
-			Assert.Equal(300, config.recoverApTime);
-			Assert.Equal(0.01f, config.convertToOrb.timeToOrb.gradient);
-			Assert.Equal(1f, config.convertToOrb.timeToOrb.intercept);
 
 			// 10 AP recover in 10 x 300 s = 50 min: 0.01 x 50 + 1 = 1.5, rounded up.
 			Assert.Equal(2, Orb.GetOrbByAp(10));

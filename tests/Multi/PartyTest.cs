@@ -91,15 +91,6 @@ namespace Game.Tests.Multi
 		}
 
 		[Fact]
-		public void TwoPlayersMatchingByGpsNearByMeetInOneLobby()
-		{
-			using (var two = new Two())
-			{
-				MeetByGps(two.B);
-			}
-		}
-
-		[Fact]
 		public void APartyInvitesAFriendWhoJoinsByTheNoticeTheLeadGoesToHimAndBackTheyFightTogetherAndMeetAgainByGpsFromHome()
 		{
 			using (var two = new Two())

@@ -44,7 +44,7 @@ namespace GameServer
 				return new JObject { ["npcs"] = data["npcs"].DeepClone(), ["helpers"] = helpers };
 			});
 			// Random matching pairs its callers as a matching server does: a caller waits (matching) until another asks for the
-			// same stage and mode; both are then handed one new room for the two. Alone for a minute, its matching has failed.
+			// same stage and mode; both are then handed one new room for the two. Alone for matching_seconds, its matching has failed.
 			Func<Request, JToken> match = request =>
 			{
 				Need(Section("stages"), "stage_id", request.Int("stage_id"), "stage");
@@ -63,7 +63,7 @@ namespace GameServer
 					matched[partner] = (JObject)answer.DeepClone();
 				}
 				else if (!waitingMatches.ContainsKey(cid) || waitingMatches[cid].Item1 != key) waitingMatches[cid] = Tuple.Create(key, DateTime.Now);
-				else if (DateTime.Now - waitingMatches[cid].Item2 > TimeSpan.FromMinutes(1))
+				else if (DateTime.Now - waitingMatches[cid].Item2 > TimeSpan.FromSeconds((int)data["matching_seconds"]))
 				{
 					waitingMatches.Remove(cid);
 					answer["completed"] = "failed";

@@ -66,8 +66,8 @@ namespace GameServer
 		void Leave(string name, int actor)
 		{
 			List<Actor> room;
-			if (!relayRooms.TryGetValue(name, out room)) return;
-			room.RemoveAll(a => a.Id == actor);
+			// A player already gone (taken out by its retire) is not announced again, as Photon announces a leave once.
+			if (!relayRooms.TryGetValue(name, out room) || room.RemoveAll(a => a.Id == actor) == 0) return;
 			foreach (var other in room) other.Inbox.Add(new JObject { ["event"] = "leave", ["actor"] = actor });
 			if (room.Count == 0) relayRooms.Remove(name);
 			if (room.Count == 0) gpsRooms.Remove(gpsRooms.FirstOrDefault(p => p.Value == name).Key ?? "");

@@ -20,6 +20,14 @@ namespace Game.Tests.Multi
 		{
 			public SecondPlayer B;
 			readonly Play.Game game;
+			/// <summary>The exceptions A throws from its main screen on (its logged errors aside: the art and audio that don't ship),
+			/// or since a test cleared them.</summary>
+			public readonly System.Collections.Generic.List<string> Thrown = new System.Collections.Generic.List<string>();
+
+			void Caught(string condition, string stackTrace, LogType type)
+			{
+				if (type == LogType.Exception && !condition.Contains("ErrorLogAsException")) Thrown.Add(condition + "\n" + stackTrace);
+			}
 
 			public Two()
 			{
@@ -29,6 +37,7 @@ namespace Game.Tests.Multi
 					d["player"]["status"]["jobs"][0]["jl"] = 8;
 					d["player"]["status"]["jobs"][0]["jx"] = 1400;
 					d["battle_information"]["port"] = port;
+					d["matching_seconds"] = 5;
 					// Stage 2, an open multiplayer stage, on the first world's stage list (second, after the story stage).
 					((JArray)d["worlds"][0]["area_groups"][0]["areas"][0]["stages"]).Add(new JObject { ["stage_id"] = 2, ["is_challenged"] = 0, ["status"] = "newly" });
 				}, port, () =>
@@ -39,10 +48,12 @@ namespace Game.Tests.Multi
 				});
 				// The main screen's own loading (its avatars) ends first; a tap meanwhile loses the lobby to it.
 				Engine.RunUntil(() => false, 2f);
+				Application.logMessageReceived += Caught;
 			}
 
 			public void Dispose()
 			{
+				Application.logMessageReceived -= Caught;
 				B?.Dispose();
 				// A leaves the relay's room, so PUN is disconnected for the next test.
 				Room.Instance.Dispose();
@@ -155,9 +166,11 @@ namespace Game.Tests.Multi
 				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/GotoBattle");
 				Until("Players/Player2/Button  \"ButtonLabelTextReadyToBattle\"");
 				int exp = Global.UserService.OwnUser.CurrentJob.exp;
+				two.Thrown.Clear();
 				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/GotoBattle"));
 				Until("QuestProcessPanel(Clone)/HUD/Players/Sub1/Status/Name  \"Player\"", 60f);
 				b.Until("QuestProcessPanel(Clone)/HUD/Players/Sub1/Status/Name  \"Player 2\"");
+				Assert.Empty(two.Thrown);
 				b.Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack");
 				Assert.True(Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack"));
 				Until("dialog Reward (QuestRewardDialogController)", 60f);
@@ -167,10 +180,16 @@ namespace Game.Tests.Multi
 				b.Until("QuestLobbyPanel(Clone)/UI/Players/Player1/Status/Name  \"Player\"", 60f, "/Panel/Next");
 				Assert.True(Global.UserService.OwnUser.CurrentJob.exp > exp);
 
-				// Each goes home from the lobby (/quest/retire takes it out of the room): A's next Party is a lobby of its own.
+				// Each goes home from the lobby (/quest/retire takes it out of the room): B first, and A's lobby lists A alone, no
+				// alert; then A, whose next Party is a lobby of its own.
 				string room = Room.Instance.RoomID;
-				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage"));
 				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage");
+				Assert.True(Engine.RunUntil(() => Room.Instance.Users.Count == 1, 20f), Screen());
+				Engine.RunUntil(() => false, 2f);
+				Until("QuestLobbyPanel(Clone)/UI/Players/Player1/Status/Name  \"Player 2\"");
+				Assert.DoesNotContain("QuestAlertError", Screen());
+				Assert.DoesNotContain("/Status/Name  \"Player\"", Screen());
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage"));
 				Until("tap QuestTopPanel(Clone)/Footer/MultiPlay", 60f);
 				Engine.RunUntil(() => false, 2f);
 				Assert.True(Tap("tap QuestTopPanel(Clone)/Footer/MultiPlay"));
@@ -190,22 +209,38 @@ namespace Game.Tests.Multi
 		}
 
 		[Fact]
-		public void TwoPlayersAskingForTheSameOpenStageAreMatchedIntoOneBattle()
+		public void AQuickMatchAloneFailsItsCancelGoesBackItsRetryMatchesTwoPlayersAskingForTheSameOpenStageIntoOneBattle()
 		{
 			using (var two = new Two())
 			{
 				var b = two.B;
 				b.Tap("tap QuestTopPanel(Clone)/Footer/WorldMap");
 				b.Until("Stages/Grid/List00000000001/Battle/Title  \"Slime Nest\"");
-				b.Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go");
-				Assert.True(Tap("tap QuestTopPanel(Clone)/Footer/WorldMap"));
-				Until("Stages/Grid/List00000000001/Battle/Title  \"Slime Nest\"");
+				// A asks alone, from the world's stages: its matching fails (the server's matching_seconds).
+				void FailsAlone(string opener)
+				{
+					Assert.True(Tap(opener));
+					Until("Stages/Grid/List00000000001/Battle/Title  \"Slime Nest\"");
+					Engine.RunUntil(() => false, 1f);
+					Assert.True(Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go"));
+					Until("dialog MatchingFailedDialog", 30f);
+					Play.Shown("MatchingFailedDialog");
+				}
+				// The failed dialog's cancel goes back to the world map; from there, failed again, its retry matches anew while B asks.
+				FailsAlone("tap QuestTopPanel(Clone)/Footer/WorldMap");
+				Assert.True(Tap("tap MatchingFailedDialog(Clone)/Panel/No"));
+				Play.Closed("MatchingFailedDialog");
+				Until("tap WorldMapDialog(Clone)/Map/WorldRoot/World1/Image");
 				Engine.RunUntil(() => false, 1f);
-				Assert.True(Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go"));
+				FailsAlone("tap WorldMapDialog(Clone)/Map/WorldRoot/World1/Image");
+				Assert.True(Tap("tap MatchingFailedDialog(Clone)/Panel/Yes"));
+				Play.Closed("MatchingFailedDialog");
+				b.Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go");
 				// The server pairs the two: both are in its battle, each with the other beside.
 				Until("QuestProcessPanel(Clone)/HUD/Players/Sub1/Status/Name  \"Player\"", 60f);
 				b.Until("QuestProcessPanel(Clone)/HUD/Players/Sub1/Status/Name  \"Player 2\"");
 				Assert.True(Room.Instance.IsInQuest);
+				Assert.Empty(two.Thrown);
 			}
 		}
 	}

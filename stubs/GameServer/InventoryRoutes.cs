@@ -66,6 +66,7 @@ namespace GameServer
 					Spend("lupi", (int)data["prices"]["evolve_synthesis_lupi"][(int)pair[0]["l"] - 1] + (int)data["prices"]["rarity_evolve_synthesis_lupi"][Rarity(to) - 1]);
 					RemoveArtifact((int)pair[1]["i"]);
 					pair[0]["a"] = to;
+					pair[0]["c"] = data["artifact_colors"][(string)to].DeepClone();
 					pair[0]["l"] = 1;
 					Reequip(pair[0]);
 					after.Add(pair[0]["i"]);
@@ -210,8 +211,10 @@ namespace GameServer
 			Route("/items/list", request => new JObject { ["items"] = Status["items"].DeepClone() });
 			Route("/items/sell", request =>
 			{
+				// The item's price (its master's lupi_sell), or a refusal before anything is taken.
+				var price = data["prices"]["item_sell_lupi"][request["item_id"]] ?? throw new Refusal(1, "item " + request["item_id"] + " has no price");
 				UseItem(request.Int("item_id"), request.Int("quantity"));
-				Add("lupi", request.Int("quantity") * (int)data["prices"]["item_sell_lupi"][request["item_id"]]);
+				Add("lupi", request.Int("quantity") * (int)price);
 				return null;
 			});
 			Route("/items/expand", request => Expand("max_item_num", request["type"], "item"));
@@ -387,8 +390,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Turns the artifact into the master its evolution row names, for the evolve lupi of each
-		/// rarity above its own up to the new one's (Artifact.GetEvolveLupi); returns its id.
+		/// Turns the artifact into the master its evolution row names, with that master's colours, for the
+		/// evolve lupi of each rarity above its own up to the new one's (Artifact.GetEvolveLupi); returns its id.
 		/// </summary>
 		int Evolve(JObject artifact)
 		{
@@ -400,6 +403,7 @@ namespace GameServer
 			}
 			Spend("lupi", lupi);
 			artifact["a"] = evolution["to"];
+			artifact["c"] = data["artifact_colors"][(string)evolution["to"]].DeepClone();
 			artifact["l"] = 1;
 			Reequip(artifact);
 			return (int)artifact["i"];

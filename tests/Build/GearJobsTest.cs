@@ -125,10 +125,33 @@ namespace Game.Tests.Build
 				lupi = Stored().lupi;
 				Tap("tap QuestTopPanel(Clone)/Footer/Item", "PropertyEntranceDialog(Clone)/Panel/Evolve");
 				Tap("tap PropertyEntranceDialog(Clone)/Panel/Evolve", "EvolveListTitle");
+				// Each evolvable piece's back light shows.
+				var evolvable = UnityEngine.Object.FindObjectsOfType<App.View.Status.EquipmentIconView>().Where(v => v.GetArtifact()?.Master.IsEvolve == true && v.transform.parent.name == "List");
+				Assert.NotEmpty(evolvable);
+				Assert.All(evolvable, v => Assert.True(v.transform.Find("BackLight").gameObject.activeSelf));
 				Tap("tap " + Item(List, 4), "MaterialTab/Evolve");
 				Tap("tap EquipmentEvolveDialog(Clone)/Panel/MaterialTab/Evolve", "MaterialTab/Result/Ok");
-				Assert.Equal(1002, Gear().First(a => a.artifactId == 4).artifactMasterId);
+				var evolved = Gear().First(a => a.artifactId == 4);
+				Assert.Equal(1002, evolved.artifactMasterId);
+				Assert.Equal(evolved.Master.color, evolved.color);
 				Assert.Equal(lupi - App.Model.Master.Artifact.GetEvolveLupi(2, 2), Stored().lupi);
+
+				// Put on, it opens the dye shop: it has no colour slot, so a dye picks none and Done stays off.
+				Tap("tap EquipmentEvolveDialog(Clone)/Panel/Close", "EvolveListTitle");
+				Tap("tap EquipmentEvolveListDialog(Clone)/Panel/Close", "panel QuestTopPanel");
+				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/mainweapon/Name  \"Bronze Sword\"");
+				PutOnFromItsDetail(4, "mainweapon/Name  \"Iron Sword\"");
+				Tap("tap EquipmentDialog(Clone)/Panel/Close", "panel QuestTopPanel");
+				Tap("tap QuestTopPanel(Clone)/Footer/Adventure", "AdventureEntranceDialog(Clone)/Panel/Stain");
+				Tap("tap AdventureEntranceDialog(Clone)/Panel/Stain", Stain + "MainWeapon/Scroll/List/List00000000001  \"Red Dye\"");
+				var thrown = new System.Collections.Generic.List<string>();
+				Application.LogCallback heard = (line, stack, type) => { if (type == LogType.Exception && !line.Contains("ErrorLogAsException")) thrown.Add(line); };
+				Application.logMessageReceived += heard;
+				Tap("tap " + Stain + "MainWeapon/Scroll/List/List00000000001", "dialog StainDialog");
+				Application.logMessageReceived -= heard;
+				Assert.Empty(thrown);
+				Assert.DoesNotContain("Slots/Slot0", global::Host.Player.Screen());
+				Assert.False(UnityEngine.Object.FindObjectOfType<App.Controller.Stain.StainDialogController>().transform.Find("Panel/Done").GetComponent<App.View.Common.Button.ButtonBase>().buttonEnabled);
 			}
 		}
 
@@ -147,6 +170,7 @@ namespace Game.Tests.Build
 				Tap("tap " + Synth + "Synthesize", "Result/Scroll/List/1  \"Iron Sword\"");
 				var gear = Gear();
 				Assert.Equal(1002, gear.First(a => a.artifactId == 4).artifactMasterId);
+				Assert.Equal(gear.First(a => a.artifactId == 4).Master.color, gear.First(a => a.artifactId == 4).color);
 				Assert.DoesNotContain(gear, a => a.artifactId == 5);
 				Assert.Equal(lupi - App.Model.Master.Artifact.GetEvolveSynthesizeLupi(1, 2), Stored().lupi);
 				Tap("tap Result/Close", Synth + "Close");
@@ -241,6 +265,19 @@ namespace Game.Tests.Build
 				var stored = Stored();
 				Assert.Equal(3, stored.status.items.First(i => i.id == 2001).quantity);
 				Assert.Equal(lupi + 20, stored.lupi);
+
+				// A Phoenix Feather and a Red Dye sell at their master's price, 0 lupi, with no alert.
+				foreach (int id in new[] { 1050, 5001 })
+				{
+					Closed("ItemSellDialog");
+					string row = Items + UnityEngine.Object.FindObjectsOfType<App.View.ItemList.ItemListChildView>().First(v => v.item.id == id).name;
+					int held = Stored().status.items.First(i => i.id == id).quantity;
+					Tap("tap " + row + "/Sell", "ItemSellDialog(Clone)/Panel/Price  \"0\"");
+					Tap("tap ItemSellDialog(Clone)/Panel/Sell", row + "/Quantity  \"x" + (held - 1) + "\"");
+					Assert.DoesNotContain("HttpStatus", global::Host.Player.Screen());
+					Assert.Equal(held - 1, Stored().status.items.First(i => i.id == id).quantity);
+				}
+				Assert.Equal(lupi + 20, Stored().lupi);
 			}
 		}
 

@@ -56,11 +56,13 @@ namespace App.Controller.Stain
         }
 
         /// <summary>
-        /// Applies the clicked dye to the selected slot and refreshes the preview avatar.
+        /// Applies the clicked dye to the selected slot and refreshes the preview avatar; a piece with
+        /// no colour slot (no selector shows) takes none.
         /// </summary>
         public void OnClickButton(StainItemView itemView)
         {
-            dialog.OnClickItemView(artifact, itemView, selectedSlotIndex);
+            if (selectedSlotIndex < artifact.color.Count)
+                dialog.OnClickItemView(artifact, itemView, selectedSlotIndex);
             UpdateSlotSelector();
             UpdateItemStatus();
             dialog.StartUpdateAvatar();

@@ -141,9 +141,10 @@ namespace Game.Tests.Build
 				Tap("tap EquipmentEvolveListDialog(Clone)/Panel/Close", "panel QuestTopPanel");
 				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/mainweapon/Name  \"Bronze Sword\"");
 				PutOnFromItsDetail(4, "mainweapon/Name  \"Iron Sword\"");
+				Until(() => Own.CurrentJob.equipment.mainweapon.artifactId == 4);
 				Tap("tap EquipmentDialog(Clone)/Panel/Close/Enabled", "panel QuestTopPanel");
 				Tap("tap QuestTopPanel(Clone)/Footer/Adventure", "AdventureEntranceDialog(Clone)/Panel/Stain");
-				Tap("tap AdventureEntranceDialog(Clone)/Panel/Stain", Stain + "MainWeapon/Scroll/List/List00000000001  \"Red Dye\"");
+				Tap("tap AdventureEntranceDialog(Clone)/Panel/Stain", Stain + "MainWeapon/Scroll/List/List00000000001/Name  \"Red Dye\"");
 				var thrown = new System.Collections.Generic.List<string>();
 				Application.LogCallback heard = (line, stack, type) => { if (type == LogType.Exception && !line.Contains("ErrorLogAsException")) thrown.Add(line); };
 				Application.logMessageReceived += heard;

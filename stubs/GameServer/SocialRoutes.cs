@@ -12,8 +12,8 @@ namespace GameServer
 		{
 			Route("/channel/list", request =>
 			{
-				// With each friend the player has a personal channel, named after the friend.
-				var channels = (JArray)data["channels"].DeepClone();
+				// With each friend the player has a personal channel, named after the friend; of the groups, those the player is in.
+				var channels = new JArray(Section("channels").Where(c => (string)c["type"] != "group" || ((JArray)c["cids"]).FirstOrNull((int)Status["cid"]) != null).Select(c => c.DeepClone()));
 				foreach (JObject friend in Section("others").Where(o => (string)o["friend_status"] == "friend"))
 				{
 					int me = (int)Status["cid"], cid = (int)friend["status"]["cid"];
@@ -30,7 +30,16 @@ namespace GameServer
 				}
 				return new JObject { ["channel_id"] = request.Int("open_id") };
 			});
-			Route("/channel/subscribe", request => new JObject { ["channel_id"] = request.Int("request_id") });
+			Route("/channel/subscribe", request =>
+			{
+				// The invitation names its group (a deleted one is gone): the player becomes one of its members, as /channel/unsubscribe undoes.
+				var cids = (JArray)Section("channels").FirstOrDefault(c => (string)c["id"] == request["request_id"])?["cids"];
+				if (cids != null && cids.FirstOrNull((int)Status["cid"]) == null)
+				{
+					cids.Add(Status["cid"]);
+				}
+				return new JObject { ["channel_id"] = request.Int("request_id") };
+			});
 			Route("/channel/unsubscribe", request =>
 			{
 				var channel = NeedChannel(request["channel_id"]);
@@ -280,6 +289,8 @@ namespace GameServer
 			Route("/guild/transfer", request =>
 			{
 				data["guild"]["leader_cid"] = request.Int("cid");
+				// The new leader is no longer a sub-leader.
+				((JArray)data["guild"]["sub_leader_cids"]).Remove(((JArray)data["guild"]["sub_leader_cids"]).FirstOrNull(request.Int("cid")));
 				return SavedGuild();
 			});
 			Route("/guild/subleader", request =>
@@ -389,6 +400,9 @@ namespace GameServer
 				if ((string)row["kind"] == kind && (int)row["guild_id"] == guildId && (int)row["cid"] == cid)
 				{
 					row.Remove();
+					// Its notice in that user's feed (an invite's, or the join request's) goes with it.
+					var user = cid == (int)Status["cid"] ? data : machines.Values.FirstOrDefault(m => (int)m["player"]["status"]["cid"] == cid);
+					user?["feed"]["notices"].Where(n => (string)n["type"] == (kind == "invite" ? "guild_invite" : "guild_requesting") && ((string)n["url"] ?? "").Split('?', '&').Contains("guild_id=" + guildId)).ToList().ForEach(n => n.Remove());
 					return new JObject { ["guild"] = data["guild"].DeepClone() };
 				}
 			}

@@ -21,7 +21,7 @@ namespace Game.Tests.Social
 		/// <summary>A tap line, then frames until the screen shows the text.</summary>
 		static void Tap(string line, string shows)
 		{
-			Engine.RunUntil(() => !Global.SceneManager.dialogLoading, 5f);
+			Engine.RunUntil(() => !Global.SceneManager.dialogLoading && !Global.SceneManager.tabLoading, 5f);
 			Assert.True(global::Host.Player.Tap(line), line);
 			Assert.True(Engine.RunUntil(() => Screen().Contains(shows), 20f), "after " + line + " no " + shows + " in\n" + Screen());
 		}
@@ -29,7 +29,7 @@ namespace Game.Tests.Social
 		/// <summary>A tap line, then frames until the screen no longer shows the text.</summary>
 		static void TapGone(string line, string gone)
 		{
-			Engine.RunUntil(() => !Global.SceneManager.dialogLoading, 5f);
+			Engine.RunUntil(() => !Global.SceneManager.dialogLoading && !Global.SceneManager.tabLoading, 5f);
 			Assert.True(global::Host.Player.Tap(line), line);
 			Assert.True(Engine.RunUntil(() => !Screen().Contains(gone), 20f), "after " + line + " still " + gone + " in\n" + Screen());
 		}
@@ -41,6 +41,13 @@ namespace Game.Tests.Social
 			Assert.True(global::Host.Player.Tap(line), line);
 			Engine.RunUntil(() => false, 0.5f);
 			Assert.DoesNotContain(none, Screen());
+		}
+
+		/// <summary>The buttons the screen shows on the row at that path (the ends of their tap lines).</summary>
+		static string[] Buttons(string row)
+		{
+			var taps = Array.ConvertAll(Screen().Split('\n'), l => l.Trim().Split("  ")[0]);
+			return Array.ConvertAll(Array.FindAll(taps, t => t.StartsWith("tap ") && t.Contains(row + "/")), t => t.Substring(t.LastIndexOf('/') + 1));
 		}
 
 		/// <summary>Go, closing the start's dialogs (all but the one named keep) until the screen shows the text.</summary>
@@ -72,10 +79,17 @@ namespace Game.Tests.Social
 		[Fact]
 		public void ChatSwitchesChannelByIdAndTheFeedNoticeIsAccepted()
 		{
-			using (Play.MainScreen(data =>
+			using (var game = Play.MainScreen(data =>
 			{
 				((JArray)data["channels"]).Add(JObject.Parse("{'id': '7', 'name': 'Party', 'type': 'group', 'owner': 1002, 'cids': [1001, 1002]}"));
 				((JArray)data["feed"]["notices"]).Add(JObject.Parse("{'id': 3, 'type': 'chat_invite', 'message': 'Come chat', 'url': 'chat?id=7', 'ins_date': '2026-01-01T00:00:00', 'sender': {'cid': 1002, 'name': 'Friend', 'job_id': 1, 'level': 2, 'is_gm': false}}"));
+				// A group the player is not in yet, the first guild's invitation and the player's join request to it.
+				((JArray)data["channels"]).Add(JObject.Parse("{'id': '8', 'name': 'Club', 'type': 'group', 'owner': 1002, 'cids': [1002]}"));
+				((JArray)data["feed"]["notices"]).Add(JObject.Parse("{'id': 4, 'type': 'chat_invite', 'message': 'Join my club', 'url': 'chat?id=8', 'ins_date': '2026-01-01T00:00:00', 'sender': {'cid': 1002, 'name': 'Friend', 'job_id': 1, 'level': 2, 'is_gm': false}}"));
+				((JArray)data["feed"]["notices"]).Insert(2, JObject.Parse("{'id': 5, 'type': 'guild_invite', 'message': 'Be first', 'url': 'guild?guild_id=1', 'ins_date': '2026-01-01T00:00:00', 'sender': {'cid': 1002, 'name': 'Friend', 'job_id': 1, 'level': 2, 'is_gm': false}}"));
+				((JArray)data["feed"]["notices"]).Insert(3, JObject.Parse("{'id': 6, 'type': 'guild_requesting', 'message': 'Asked the first', 'url': 'guild?guild_id=1', 'ins_date': '2026-01-01T00:00:00', 'sender': {'cid': 1002, 'name': 'Friend', 'job_id': 1, 'level': 2, 'is_gm': false}}"));
+				((JArray)data["guild_requests"]).Add(JObject.Parse("{'kind': 'invite', 'guild_id': 1, 'cid': 1001}"));
+				((JArray)data["guild_requests"]).Add(JObject.Parse("{'kind': 'join', 'guild_id': 1, 'cid': 1001}"));
 			}))
 			{
 				Tap("tap Footer/Chat", "dialog ChatDialog");
@@ -90,15 +104,35 @@ namespace Game.Tests.Social
 				Assert.True(Engine.RunUntil(() => App.Util.FriendManager.IsFriend(1003), 10f));
 				// The guild invitation left in the feed is accepted too: the player joins that guild.
 				TapGone("tap Feeds/Grid/List00000000000/Submit", "\"Join us\"");
+				// The first guild's invitation is rejected and the join request to it cancelled.
+				TapGone("tap Feeds/Grid/List00000000000/Ignore", "\"Be first\"");
+				TapGone("tap Feeds/Grid/List00000000000/Ignore", "\"Asked the first\"");
 				Assert.True(Engine.RunUntil(() => Global.UserService.OwnGuild.id == 2, 10f));
 				// The guild's channel comes with the channel list that the join reloads.
 				Assert.True(Engine.RunUntil(() => PhotonClient.ChatManager.Instance.ChatInChannelType[App.Model.Chat.ChannelType.guild].Count == 1, 10f));
 				Tap("tap Tabs/Guild", "GuildTab/Name  \"Second Guild\"");
-				// The group chat the player is already in: its notice's alert closes on its button and the group's tab opens.
+				// The feed reopened keeps none of the three.
 				Tap("tap Tabs/Feed", "\"Come chat\"");
+				Assert.True(Engine.RunUntil(() => !Global.SceneManager.tabLoading, 10f));
+				Assert.DoesNotContain("\"Join us\"", Screen());
+				Assert.DoesNotContain("\"Be first\"", Screen());
+				Assert.DoesNotContain("\"Asked the first\"", Screen());
+				// The group chat the player is already in: its notice's alert closes on its button and the group's tab opens.
 				Tap("tap Feeds/Grid/List00000000000/Submit", "\"AlreadyJoinMessage\"");
 				TapGone("tap MiniAlertDialog(Clone)/Panel/Yes", "MiniAlertDialog");
 				Assert.Contains("GroupTab/Name  \"Party\"", Screen());
+				// A group the player is not in: joined, its chat opens with both members, no alert.
+				Tap("tap Tabs/Feed", "\"Join my club\"");
+				Tap("tap Feeds/Grid/List00000000000/Submit", "GroupTab/Name  \"Club\"");
+				Assert.DoesNotContain("MiniAlertDialog", Screen());
+				Assert.Equal(new[] { 1002, 1001 }, Array.Find(Global.ChatService.channels, c => c.id == "8").cids);
+				// Nor after a restart: the feed is empty.
+				game.Restart();
+				Go("tap QuestTopPanel", "Ticker");
+				Tap("tap Footer/Chat", "dialog ChatDialog");
+				Tap("tap Tabs/Feed", "dialog ChatDialog");
+				Engine.RunUntil(() => false, 1f);
+				Assert.DoesNotContain("Feeds/Grid/List0", Screen());
 				Tap("tap ChatDialog(Clone)/Panel/Close", "tap QuestTopPanel");
 				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
 				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000001  \"Stranger\"");
@@ -108,10 +142,16 @@ namespace Game.Tests.Social
 		[Fact]
 		public void FriendsAreSearchedRequestedAcceptedAndRemoved()
 		{
-			using (Play.MainScreen())
+			// Wanderer asked too, and Rookie is blocked.
+			using (Play.MainScreen(d => { d["others"][2]["friend_status"] = "waiting"; d["others"][4]["friend_status"] = "blacklistmine"; }))
 			{
 				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
 				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000000  \"Friend\"");
+				// Each tab's rows offer that tab's buttons only: a friend's Remove, a request's Accept and Reject.
+				Assert.Equal(new[] { "Remove" }, Buttons("FriendsTab/List/Grid/List00000000000"));
+				Tap("tap Tabs/Pending", "PendingTab/List/Grid/List00000000001  \"Wanderer\"");
+				Assert.Equal(new[] { "Accept", "Reject" }, Buttons("PendingTab/List/Grid/List00000000001"));
+				TapGone("tap PendingTab/List/Grid/List00000000001/Reject", "PendingTab/List/Grid/List00000000001");
 				TapGone("tap PendingTab/List/Grid/List00000000000/Accept", "PendingTab/List/Grid/List00000000000");
 				Tap("tap Tabs/Friends", "FriendsTab/List/Grid/List00000000001  \"Stranger\"");
 				TapGone("tap FriendsTab/List/Grid/List00000000000/Remove", "FriendsTab/List/Grid/List00000000001");
@@ -122,8 +162,13 @@ namespace Game.Tests.Social
 				Tap("tap SearchTab/Search", "SearchTab/List/Grid/List00000000000  \"Newcomer\"");
 				Tap("tap SearchTab/List/Grid/List00000000000/Request", "tap FriendDialog(Clone)/Panel/SearchTab/List/Grid/List00000000000/Cancel");
 				Tap("tap SearchTab/List/Grid/List00000000000/Cancel", "tap FriendDialog(Clone)/Panel/SearchTab/List/Grid/List00000000000/Request");
+				Assert.Equal(new[] { "Request" }, Buttons("SearchTab/List/Grid/List00000000000"));
 				Tap("type SearchUid = Rook", "\"Rook\"");
 				Tap("tap SearchTab/Search", "SearchTab/List/Grid/List00000000000  \"Rookie\"");
+				Assert.Equal(new[] { "Unblock" }, Buttons("SearchTab/List/Grid/List00000000000"));
+				// Unblocked, they are offered the request at the next search.
+				TapShowsNo("tap SearchTab/List/Grid/List00000000000/Unblock", "MiniAlertDialog");
+				Tap("tap SearchTab/Search", "tap FriendDialog(Clone)/Panel/SearchTab/List/Grid/List00000000000/Request");
 				Tap("type SearchUid = Nobody", "\"Nobody\"");
 				TapGone("tap SearchTab/Search", "SearchTab/List/Grid/List0");
 			}
@@ -239,6 +284,10 @@ namespace Game.Tests.Social
 				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
 				Tap("tap FriendEntranceDialog(Clone)/Panel/FootPrint", "HelpTab/List/Grid/List00000000000  \"Friend\"");
 				Assert.Contains("HelpedTab/List/Grid/List00000000000  \"Stranger\"", Screen());
+				// A friend's row offers nothing, a request's its Accept, which makes them a friend.
+				Assert.Empty(Buttons("HelpTab/List/Grid/List00000000000"));
+				Assert.Equal(new[] { "Accept" }, Buttons("HelpedTab/List/Grid/List00000000000"));
+				TapGone("tap HelpedTab/List/Grid/List00000000000/Accept", "HelpedTab/List/Grid/List00000000000/Accept");
 				TapGone("tap FootPrintDialog(Clone)/Panel/Close", "FootPrintDialog");
 
 				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
@@ -302,6 +351,7 @@ namespace Game.Tests.Social
 				Tap("tap GuildTransferDialog(Clone)/Panel/List/Grid/List00000000000/ChangeLeader", "GuildChangeLeaderMessage");
 				Tap("tap MiniDangerConfirmDialog(Clone)/Panel/Yes", "GuildChangeLeaderDoneMessage");
 				Assert.Equal(1005, Global.UserService.OwnGuild.leader_cid);
+				Assert.Empty(Global.UserService.OwnGuild.sub_leader_cids);
 				Assert.Equal(new[] { Global.UserService.OwnUser.cid, 1005 }, Global.UserService.OwnGuild.member_cids);
 			}
 		}

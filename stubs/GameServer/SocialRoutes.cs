@@ -32,7 +32,7 @@ namespace GameServer
 			});
 			Route("/channel/subscribe", request =>
 			{
-				// The invitation names its group (a deleted one is gone): the player becomes one of its members, as /channel/unsubscribe undoes.
+				// The invitation names its group: the player becomes one of its members, as /channel/unsubscribe undoes (a deleted group's is answered as is).
 				var cids = (JArray)Section("channels").FirstOrDefault(c => (string)c["id"] == request["request_id"])?["cids"];
 				if (cids != null && cids.FirstOrNull((int)Status["cid"]) == null)
 				{

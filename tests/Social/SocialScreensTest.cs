@@ -102,9 +102,10 @@ namespace Game.Tests.Social
 				Tap("tap Tabs/Feed", "\"Stranger wants to be friends\"");
 				TapGone("tap Feeds/Grid/List00000000000/Submit", "\"Stranger wants to be friends\"");
 				Assert.True(Engine.RunUntil(() => App.Util.FriendManager.IsFriend(1003), 10f));
-				// The guild invitation left in the feed is accepted too: the player joins that guild.
+				// The feed reopened (the same notices, its rows made anew): the guild invitation is accepted, the player joins that guild;
+				// the first guild's invitation is rejected and the join request to it cancelled.
+				Tap("tap Tabs/Feed", "\"Join us\"");
 				TapGone("tap Feeds/Grid/List00000000000/Submit", "\"Join us\"");
-				// The first guild's invitation is rejected and the join request to it cancelled.
 				TapGone("tap Feeds/Grid/List00000000000/Ignore", "\"Be first\"");
 				TapGone("tap Feeds/Grid/List00000000000/Ignore", "\"Asked the first\"");
 				Assert.True(Engine.RunUntil(() => Global.UserService.OwnGuild.id == 2, 10f));

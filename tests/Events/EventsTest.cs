@@ -17,6 +17,33 @@ namespace Game.Tests.Events
 			Assert.True(Engine.RunUntil(done, seconds), Screen());
 		}
 
+		/// <summary>Three helpers chosen on the open helper list, then its Quest: the battle screen, in the quest.</summary>
+		static void HelpersAndQuest()
+		{
+			Play.Shown("HelperListDialog");
+			for (int i = 0; i < 3; i++) Assert.True(Tap("tap HelperListDialog(Clone)/Panel/Helpers/Grid/List0000000000" + i + "/Select"));
+			Assert.True(Tap("tap HelperListDialog(Clone)/Panel/Quest"));
+			InBattle();
+		}
+
+		static void InBattle()
+		{
+			Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestProcessController && Room.Instance.IsInQuest, 60f);
+		}
+
+		/// <summary>The battle's auto attack once its first wave has begun, then each result dialog's Next as it shows, until done.</summary>
+		static void WinUntil(System.Func<bool> done)
+		{
+			Until(() => Screen().Contains("QuestProcessPanel(Clone)/HUD/BattleStart(Clone)/Count  \"1/2\""), 30f);
+			Assert.True(Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack"));
+			Until(() =>
+			{
+				string next = Screen().Split('\n').Select(l => l.Trim().Split("  ")[0]).FirstOrDefault(l => l.StartsWith("tap ") && l.EndsWith("/Panel/Next"));
+				if (next != null) Tap(next);
+				return done();
+			}, 60f);
+		}
+
 		[Fact]
 		public void TheHeadersEventIconOpensTheEventWhoseRewardAndFriendMaxStepsLeadToItsPage()
 		{
@@ -47,28 +74,18 @@ namespace Game.Tests.Events
 				Assert.True(Tap("tap QuestEntranceDialog(Clone)/Panel/Labyrinth"));
 				Until(() => Screen().Contains("tap LabyrinthTopPanel(Clone)/Canvas/Floors/Content/LabyrinthFloor(Clone)/Open") && Screen().Contains("tap LabyrinthTopPanel(Clone)/Canvas/Area/Stages/Stage0"));
 				Assert.True(Tap("tap Canvas/Area/Stages/Stage0"));
-				Play.Shown("HelperListDialog");
-				for (int i = 0; i < 3; i++) Assert.True(Tap("tap HelperListDialog(Clone)/Panel/Helpers/Grid/List0000000000" + i + "/Select"));
-				Assert.True(Tap("tap HelperListDialog(Clone)/Panel/Quest"));
-				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestProcessController && Room.Instance.IsInQuest, 60f);
+				HelpersAndQuest();
 				Assert.Equal(5000001, Room.Instance.StageId);
 				// The floor's battle fought to its win, the result's dialogs tapped through: back on the labyrinth, the
 				// floor's stage cleared and with it the floor.
-				Until(() => Screen().Contains("QuestProcessPanel(Clone)/HUD/BattleStart(Clone)/Count  \"1/2\""), 30f);
-				Assert.True(Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack"));
-				Until(() =>
-				{
-					string next = Screen().Split('\n').Select(l => l.Trim().Split("  ")[0]).FirstOrDefault(l => l.StartsWith("tap ") && l.EndsWith("/Panel/Next"));
-					if (next != null) Tap(next);
-					return Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.LabyrinthTopPanelController && Screen().Contains("tap LabyrinthTopPanel(Clone)/Canvas/Area/Stages/Stage0");
-				}, 60f);
+				WinUntil(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.LabyrinthTopPanelController && Screen().Contains("tap LabyrinthTopPanel(Clone)/Canvas/Area/Stages/Stage0"));
 				Assert.Equal(App.Model.Quest.LabyrinthStage.Status.cleared, Global.QuestService.labyrinth.areas[0].stages[0].status);
 				Assert.Equal(App.Model.Quest.LabyrinthArea.Status.clear, Global.QuestService.labyrinth.areas[0].status);
 			}
 		}
 
 		[Fact]
-		public void AGuildMemberEntersTheGuildRaidFromTheWorldMapAndAnAreasBattleStarts()
+		public void AGuildMemberEntersTheGuildRaidFromTheWorldMapWinsAnAreasBattleAndFromItsLobbyGoesHomeWhereTheNextQuestEnters()
 		{
 			using (var game = Play.MainScreen(d =>
 			{
@@ -91,8 +108,24 @@ namespace Game.Tests.Events
 				Assert.True(Tap("tap GuildEventTopPanel(Clone)/Areas/Area(Clone)/Button"));
 				Assert.Contains("tap GuildEventTopPanel(Clone)/Popup/Enter", Screen());
 				Assert.True(Tap("tap GuildEventTopPanel(Clone)/Popup/Enter"));
-				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestProcessController && Room.Instance.IsInQuest, 60f);
+				InBattle();
 				Assert.Equal(4000001, Room.Instance.StageId);
+				// The battle won, its result's dialogs tapped through: back in the raid's lobby, whose BackToMyPage goes home.
+				WinUntil(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestLobbyPanelController lobby && lobby.InLoadingProgress);
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage"));
+				// The main screen loads as after the start, its offerwall closed.
+				Until(() =>
+				{
+					if (!Global.SceneManager.dialogLoading) Tap("tap OfferwallDialog(Clone)/Panel/Close");
+					return Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestTopPanelController top && top.InLoadingProgress;
+				}, 30f);
+				// The next single quest, stage 1 with three helpers, enters at its first Quest tap.
+				Assert.True(Tap("tap Footer/WorldMap"));
+				Until(() => Screen().Contains("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go"));
+				Engine.RunUntil(() => false, 1f);
+				Assert.True(Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go"));
+				HelpersAndQuest();
+				Assert.Equal(1, Room.Instance.StageId);
 			}
 		}
 	}

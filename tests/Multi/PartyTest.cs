@@ -177,7 +177,7 @@ namespace Game.Tests.Multi
 				Play.Shown("MultiPlayEntranceDialog");
 				Assert.True(Tap("tap MultiPlayEntranceDialog(Clone)/Panel/Party"));
 				Until("QuestLobbyPanel(Clone)/UI/QuestTitle/Title  \"QuestLobbyLabelNotSelectedStage\"");
-				Assert.True(Engine.RunUntil(() => Room.Instance.Users.Count == 1, 10f), Screen());
+				Assert.True(Engine.RunUntil(() => Room.Instance.Users != null && Room.Instance.Users.Count == 1, 10f), Screen());
 				Assert.NotEqual(room, Room.Instance.RoomID);
 				Assert.Contains(Global.UserService.OwnUser.uid.ToString(), Room.Instance.Users.Keys);
 				// Home again, the two match by GPS near by into one lobby.

@@ -63,7 +63,7 @@ namespace Game.Tests.Quest
 		public void ABattleWonByTapsShowsItsRewardAndLevelUpAndGoesBackToTheMainScreenWhereTheNextQuestsEnterAtOnce()
 		{
 			// The first wave's two slimes are big ones, which the helpers don't fell before the player's commands open.
-			using (Play.MainScreen(d => { foreach (var monster in d["stages"][0]["waves"][0]["monsters"]) monster["monster_level_id"] = 102; }))
+			using (Play.MainScreen(BigFirstWave))
 			{
 				int exp = User.CurrentJob.exp, level = User.CurrentJob.level;
 				// The header shows the lupi and AP held.
@@ -125,6 +125,12 @@ namespace Game.Tests.Quest
 			}
 		}
 
+		/// <summary>Stage 1's first wave is two big slimes (the masters' monster level 102).</summary>
+		static void BigFirstWave(Newtonsoft.Json.Linq.JObject data)
+		{
+			foreach (var monster in data["stages"][0]["waves"][0]["monsters"]) monster["monster_level_id"] = 102;
+		}
+
 		/// <summary>Stage 1's first wave is a level 99 big slime (the masters' monster level 103), which the party cannot stand against.</summary>
 		static void StrongFirstWave(Newtonsoft.Json.Linq.JObject data)
 		{
@@ -135,12 +141,13 @@ namespace Game.Tests.Quest
 		}
 
 		[Fact]
-		public void GivingUpFromTheBattleMenuEndsTheQuestWithoutItsRewardAndGoesBackToTheMainScreen()
+		public void GivingUpFromTheBattleMenuEndsTheQuestWithoutItsRewardAndGoesBackToTheMainScreenWhereTheNextQuestEntersAndIsWon()
 		{
-			// Ten points stored a little over one recovery ago: client and server count eleven.
+			// Ten points stored a little over one recovery ago: client and server count eleven. The first wave's slimes
+			// are big ones, which stand until the give-up.
 			using (Play.MainScreen(d =>
 			{
-				StrongFirstWave(d);
+				BigFirstWave(d);
 				d["player"]["privacy"]["ap"] = 10;
 				d["player"]["privacy"]["last_ap_date"] = DateTime.Now.AddSeconds(-(int)d["orb_price"]["recover_ap_seconds"] - 10).ToString("yyyy-MM-ddTHH:mm:ss");
 			}))
@@ -157,6 +164,16 @@ namespace Game.Tests.Quest
 				Assert.Equal(exp, User.CurrentJob.exp);
 				// Entering spent the stage's AP from the recovered count.
 				Assert.Equal(11 - 5, User.GetCurrentAp(App.Service.HttpClient.ServerTimeNow));
+				// The next quest enters at the first Quest tap and is won.
+				EnterStageOne();
+				Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack");
+				foreach (var dialog in new[] { "Reward", "Level", "Friend" })
+				{
+					Until(() => Shows("dialog " + dialog + " "), 60f);
+					Tap("tap " + dialog + "/Panel/Next");
+				}
+				BackOnTheMainScreen();
+				Assert.True(App.Model.Quest.World.IsCleard(1));
 			}
 		}
 

@@ -1317,6 +1317,8 @@ namespace App.Controller.Quest
 				SyAudio.PlaySystemSE("sys_lobby_out_c");
 			}
 			yield return new WaitForSeconds(CameraMask.WaitFadeTime());
+			yield return CoroutineWrapper.BeginCoroutine(Room.Disconnect());
+			Room.Dispose();
 			yield return CoroutineWrapper.BeginCoroutine(Global.QuestService.RetireMatch());
 			yield return CoroutineWrapper.BeginCoroutine(AvatarCache.Instance.FreeAllAvatar());
 			// Collecting before and after unloading assets frees the avatar objects that were just

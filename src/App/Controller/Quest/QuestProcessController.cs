@@ -2377,6 +2377,7 @@ namespace App.Controller.Quest
 			}
 			else
 			{
+				BattleClient.Logic.Room.Instance.Dispose();
 				CoroutineWrapper.BeginCoroutine(base.BackHome(req));
 			}
 

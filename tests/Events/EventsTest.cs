@@ -112,7 +112,7 @@ namespace Game.Tests.Events
 				Assert.Equal(4000001, Room.Instance.StageId);
 				// The battle won, its result's dialogs tapped through: back in the raid's lobby, whose BackToMyPage goes home.
 				WinUntil(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestLobbyPanelController lobby && lobby.InLoadingProgress);
-				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage"));
+				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage/Enabled"));
 				// The main screen loads as after the start, its offerwall closed.
 				Until(() =>
 				{

@@ -171,7 +171,7 @@ namespace Game.Tests.Multi
 				b.Until("QuestLobbyPanel(Clone)/UI/Players/Player1/Status/Name  \"Player\"", 60f, "/Panel/Next");
 				Assert.True(Global.UserService.OwnUser.CurrentJob.exp > exp);
 
-				// Each goes home from the lobby (/quest/retire takes it out of the room): B first, and A's lobby lists A alone, no
+				// Each goes home from the lobby (it leaves the room, then /quest/retire): B first, and A's lobby lists A alone, no
 				// alert; then A, whose next Party is a lobby of its own.
 				string room = Room.Instance.RoomID;
 				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage/Enabled");

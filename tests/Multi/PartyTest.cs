@@ -171,7 +171,7 @@ namespace Game.Tests.Multi
 				b.Until("QuestLobbyPanel(Clone)/UI/Players/Player1/Status/Name  \"Player\"", 60f, "/Panel/Next");
 				Assert.True(Global.UserService.OwnUser.CurrentJob.exp > exp);
 
-				// Each goes home from the lobby (/quest/retire takes it out of the room): B first, and A's lobby lists A alone, no
+				// Each goes home from the lobby (it leaves the room, then /quest/retire): B first, and A's lobby lists A alone, no
 				// alert; then A, whose next Party is a lobby of its own.
 				string room = Room.Instance.RoomID;
 				b.Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage/Enabled");
@@ -187,7 +187,7 @@ namespace Game.Tests.Multi
 				Play.Shown("MultiPlayEntranceDialog");
 				Assert.True(Tap("tap MultiPlayEntranceDialog(Clone)/Panel/Party"));
 				Until("QuestLobbyPanel(Clone)/UI/QuestTitle/Title  \"QuestLobbyLabelNotSelectedStage\"");
-				Assert.True(Engine.RunUntil(() => Room.Instance.Users.Count == 1, 10f), Screen());
+				Assert.True(Engine.RunUntil(() => Room.Instance.Users != null && Room.Instance.Users.Count == 1, 10f), Screen());
 				Assert.NotEqual(room, Room.Instance.RoomID);
 				Assert.Contains(Global.UserService.OwnUser.uid.ToString(), Room.Instance.Users.Keys);
 				// Home again, the two match by GPS near by into one lobby.

@@ -74,11 +74,15 @@ namespace Game.Tests.Build
 				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/mainweapon/Name  \"Bronze Sword\"");
 				// Wooden Shield (3) to the shield slot beside the Bronze Sword (1) worn: both are saved.
 				const string Dialog = "EquipmentDialog(Clone)/Panel/";
+				// The dialog counts the pieces held and shows the cost allowed.
+				Assert.Equal(Gear().Length + "/" + Own.privacyData.max_af_num, Label(Dialog + "ArtifactNum"));
+				Assert.Equal(Own.privacyData.cost.ToString(), Label(Dialog + "MaxCost"));
 				Tap("drag " + Item(Dialog + "Scroll/List/", 3) + " > " + Dialog + "Containers/subweapon", "subweapon/Name  \"Wooden Shield\"");
 				Tap("tap " + Dialog + "Save", "\"EquipConfirm\"");
 				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
 				Until(() => Own.CurrentJob.equipment.subweapon?.artifactId == 3);
 				Assert.Equal(1, Stored().CurrentJob.equipment.mainweapon?.artifactId);
+				Assert.Equal(Gear().Where(a => a.artifactId == 1 || a.artifactId == 3).Sum(a => a.Master.cost).ToString(), Label(Dialog + "UsedCost"));
 
 				// Iron Sword (2) to the main weapon.
 				Tap("drag " + Item(Dialog + "Scroll/List/", 2) + " > " + Dialog + "Containers/mainweapon", "mainweapon/Name  \"Iron Sword\"");
@@ -113,7 +117,11 @@ namespace Game.Tests.Build
 				Tap("tap QuestTopPanel(Clone)/Footer/Item", "PropertyEntranceDialog(Clone)/Panel/Enhance");
 				Tap("tap PropertyEntranceDialog(Clone)/Panel/Enhance", "EnhanceListTitle");
 				Tap("tap " + Item(List, 1), "EquipmentEnhanceDialog(Clone)/Panel/Enhance");
-				Tap("tap EquipmentEnhanceDialog(Clone)/Panel/Plus", "EquipmentEnhanceDialog");
+				Tap("tap EquipmentEnhanceDialog(Clone)/Panel/Plus", "(+2)");
+				// Its name and level with the levels to add, their cost and the lupi held.
+				Assert.Equal("Bronze Sword　Lv.1 [FFFF00](+2)[-]", Label("EquipmentEnhanceDialog(Clone)/Panel/Name"));
+				Assert.Equal(App.Model.Master.Artifact.GetEnhanceLupi(2, 3).ToString(), Label("EquipmentEnhanceDialog(Clone)/Panel/NeedLupi"));
+				Assert.Equal(lupi.ToString(), Label("EquipmentEnhanceDialog(Clone)/Panel/Lupi"));
 				Tap("tap EquipmentEnhanceDialog(Clone)/Panel/Enhance", "EquipmentEnhanceDialog");
 				Until(() => Own.lupi == lupi - App.Model.Master.Artifact.GetEnhanceLupi(2, 3));
 				Assert.Equal(3, Gear().First(a => a.artifactId == 1).level);
@@ -126,6 +134,9 @@ namespace Game.Tests.Build
 				Tap("tap QuestTopPanel(Clone)/Footer/Item", "PropertyEntranceDialog(Clone)/Panel/Evolve");
 				Tap("tap PropertyEntranceDialog(Clone)/Panel/Evolve", "EvolveListTitle");
 				Tap("tap " + Item(List, 4), "MaterialTab/Evolve");
+				// The material tab names the piece and what it becomes, with their levels.
+				Assert.Equal("Bronze Sword Lv.1/10", Label("MaterialTab/Name") + " " + Label("MaterialTab/Level"));
+				Assert.Equal("Iron Sword Lv.1/[ffff00]10[-]", Label("MaterialTab/To/Name") + " " + Label("MaterialTab/To/Level"));
 				Tap("tap EquipmentEvolveDialog(Clone)/Panel/MaterialTab/Evolve", "MaterialTab/Result/Ok");
 				Assert.Equal(1002, Gear().First(a => a.artifactId == 4).artifactMasterId);
 				Assert.Equal(lupi - App.Model.Master.Artifact.GetEvolveLupi(2, 2), Stored().lupi);
@@ -182,6 +193,9 @@ namespace Game.Tests.Build
 				var tier = next.FindFromID(next.FindFromMax(App.Model.Master.ExpansionCostType.rune, 100).next_id);
 				lupi = Stored().lupi;
 				Tap("tap EquipmentEvolveListDialog(Clone)/Panel/Expansion/Button", "ExpansionDialog(Clone)/Panel/Lupi");
+				// The runes held of the storage, and the tier's step, lupi and orbs.
+				Assert.Equal(held - 1 + "/100 " + tier.step, Label("ExpansionDialog(Clone)/Panel/Now") + " " + Label("ExpansionDialog(Clone)/Panel/Step"));
+				Assert.Equal(tier.lupi + " " + tier.orb, Label("ExpansionDialog(Clone)/Panel/Lupi") + " " + Label("ExpansionDialog(Clone)/Panel/Orb"));
 				Tap("tap ExpansionDialog(Clone)/Panel/Lupi", "\"ExpansionMaxUpMessage\"");
 				var stored = Stored();
 				Assert.Equal(100 + tier.step, stored.privacyData.max_rune_num);

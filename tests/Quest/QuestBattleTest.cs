@@ -90,8 +90,8 @@ namespace Game.Tests.Quest
 				// The waves fall; the reward (/quest/reward) shows, then the level reached, then the helpers to befriend.
 				Until(() => Shows("dialog Reward (QuestRewardDialogController)"), 60f);
 				// Its rows: the waves' bonuses (lupi, an artifact) and the first clear's item.
-				Assert.Equal("Lupi", Play.Label("Reward/WaveReward/Items/List00/Name"));
-				Assert.NotEqual("", Play.Label("Reward/ClearReward/Items/List00/Name"));
+				Assert.Equal("Lupi", Play.Label("Reward/WaveReward/Items/List/List00000000000/Name"));
+				Assert.NotEqual("", Play.Label("Reward/ClearReward/Items/List/List00000000000/Name"));
 				int wonExp = int.Parse(Play.Label("Reward/WaveReward/Exp")) + int.Parse(Play.Label("Reward/ClearReward/Exp"));
 				int wonLupi = int.Parse(Play.Label("Reward/WaveReward/Lupi")) + int.Parse(Play.Label("Reward/ClearReward/Lupi"));
 				Tap("tap Reward/Panel/Next");

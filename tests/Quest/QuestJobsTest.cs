@@ -79,6 +79,10 @@ namespace Game.Tests.Quest
 				TapUntil("tap ScnarioView(Clone)", () => !Global.ScenarioManager.IsRunning);
 				Until(() => Global.SceneManager.DialogIsActive(SceneManager.Prefabs.FirstClearRewardDialog));
 				var data = Data()["stages"].First(st => (int)st["stage_id"] == 3);
+				// The dialog shows the exp, lupi and treasure won.
+				Assert.Equal((string)data["exp"], Play.Label("FirstClearRewardDialog(Clone)/Panel/Exp"));
+				Assert.Equal((string)data["lupi"], Play.Label("FirstClearRewardDialog(Clone)/Panel/Lupi"));
+				Assert.Equal("Orb", Play.Label("FirstClearRewardDialog(Clone)/Panel/Items/List/List00000000000/Name"));
 				// The header under it shows the orbs won.
 				Assert.Equal((orbs + (int)data["first_clear_reward"][0]["content"]["quantity"]).ToString(), Play.Label("Header/Orb"));
 				Assert.Equal(exp + (int)data["exp"], Global.UserService.OwnUser.CurrentJob.exp);
@@ -154,7 +158,7 @@ namespace Game.Tests.Quest
 				}
 				Until(() => Shows("dialog Reward (QuestRewardDialogController)"));
 				Assert.False(App.Util.TutorialManager.Instance.BattleTutorialEnabled);
-				Assert.Equal("Orb", Play.Label("Reward/ClearReward/Items/List00/Name"));
+				Assert.Equal("Orb", Play.Label("Reward/ClearReward/Items/List/List00000000000/Name"));
 				TapUntil("tap Reward/Panel/Next", () => !Shows("dialog Reward "));
 				Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestTopPanelController, 60f);
 				// Back on the main screen, the header shows them.

@@ -83,8 +83,11 @@ namespace App.Controller.Quest
 		/// </summary>
 		public override IEnumerator OnLoad(ControllerRequest request)
 		{
-			dispatcher.Set("reward", request.Get<object>("reward"));
-			dispatcher.Notify();
+			if (request.Has("reward"))
+			{
+				dispatcher.Set("reward", request.Get<object>("reward"));
+				dispatcher.Notify();
+			}
 			yield return CoroutineWrapper.BeginCoroutine(base.OnLoad(request), this);
 			chests = request.Get<TreasureChestListView>("chests");
 			isEndAnimation = false;

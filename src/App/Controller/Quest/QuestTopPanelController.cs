@@ -1206,6 +1206,9 @@ namespace App.Controller.Quest
                 "backgroundEnabled", true,
                 "isStory", true);
             yield return CoroutineWrapper.BeginCoroutine(Global.SceneManager.ShowDialog(SceneManager.Prefabs.FirstClearRewardDialog, req, true));
+            // The dialog (a plain DialogController) shows the request's rewards through its Bind views.
+            Global.SceneManager.FindDialog(SceneManager.Prefabs.FirstClearRewardDialog).Dispatcher.Set("rewards", rewards);
+            Global.SceneManager.FindDialog(SceneManager.Prefabs.FirstClearRewardDialog).Dispatcher.Notify();
             // Touch is forced on so the reward dialog can be closed while the rest of the screen
             // is still locked.
             CameraMask.touchForceEnabled();

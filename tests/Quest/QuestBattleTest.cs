@@ -34,6 +34,17 @@ namespace Game.Tests.Quest
 			return global::Host.Player.Screen().Contains(text);
 		}
 
+		/// <summary>A result dialog's Next: on the reward a first tap in its pop-in only skips it, and a second goes on.</summary>
+		static void Next(string dialog)
+		{
+			Tap("tap " + dialog + "/Panel/Next");
+			Engine.RunUntil(() => false, 1f);
+			if (dialog == "Reward" && Shows("dialog Reward "))
+			{
+				Tap("tap Reward/Panel/Next");
+			}
+		}
+
 		/// <summary>The world map's stage 1 (row is its place on the stage list, newest first), its three helpers, and the
 		/// quest button: the battle screen.</summary>
 		static void EnterStageOne(string row = "List00000000001")
@@ -94,7 +105,7 @@ namespace Game.Tests.Quest
 				Assert.NotEqual("", Play.Label("Reward/ClearReward/Items/List/List00000000000/Name"));
 				int wonExp = int.Parse(Play.Label("Reward/WaveReward/Exp")) + int.Parse(Play.Label("Reward/ClearReward/Exp"));
 				int wonLupi = int.Parse(Play.Label("Reward/WaveReward/Lupi")) + int.Parse(Play.Label("Reward/ClearReward/Lupi"));
-				Tap("tap Reward/Panel/Next");
+				Next("Reward");
 				Until(() => Shows("dialog Level (CharacterLevelDialogController)"));
 				Assert.True(User.CurrentJob.level > level);
 				Assert.Contains("Level/TitleBar/Level  \"" + User.CurrentJob.level + "\"", global::Host.Player.Screen());
@@ -118,7 +129,7 @@ namespace Game.Tests.Quest
 					foreach (var dialog in new[] { "Reward", "Friend" })
 					{
 						Until(() => Shows("dialog " + dialog + " "), 60f);
-						Tap("tap " + dialog + "/Panel/Next");
+						Next(dialog);
 					}
 					BackOnTheMainScreen();
 				}
@@ -170,7 +181,7 @@ namespace Game.Tests.Quest
 				foreach (var dialog in new[] { "Reward", "Level", "Friend" })
 				{
 					Until(() => Shows("dialog " + dialog + " "), 60f);
-					Tap("tap " + dialog + "/Panel/Next");
+					Next(dialog);
 				}
 				BackOnTheMainScreen();
 				Assert.True(App.Model.Quest.World.IsCleard(1));

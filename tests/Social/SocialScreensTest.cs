@@ -148,9 +148,9 @@ namespace Game.Tests.Social
 			{
 				Tap("tap Footer/Friend", "dialog FriendEntranceDialog");
 				Tap("tap FriendEntranceDialog(Clone)/Panel/Friend", "FriendsTab/List/Grid/List00000000000  \"Friend\"");
-				// The counts as server-data.json holds them: one friend of 50, one request to the player, none sent.
+				// The counts as the server holds them: one friend of 50, two requests to the player, none sent.
 				Assert.Contains("FriendsTab/Count  \"1/50\"", Screen());
-				Assert.Contains("Tabs/Pending/Unread  \"1\"\n  tap FriendDialog(Clone)/Panel/Tabs/Search\n  FriendDialog(Clone)/Panel/Tabs/Search/Unread  \"0\"", Screen());
+				Assert.Contains("Tabs/Pending/Unread  \"2\"\n  tap FriendDialog(Clone)/Panel/Tabs/Search\n  FriendDialog(Clone)/Panel/Tabs/Search/Unread  \"0\"", Screen());
 				// Each tab's rows offer that tab's buttons only: a friend's Remove, a request's Accept and Reject.
 				Assert.Equal(new[] { "Remove" }, Buttons("FriendsTab/List/Grid/List00000000000"));
 				Tap("tap Tabs/Pending", "PendingTab/List/Grid/List00000000001  \"Wanderer\"");

@@ -12,7 +12,7 @@ namespace Game.Tests.Options
 	public class OptionsTest
 	{
 		[Fact]
-		public void TheProfileCommentIsChanged()
+		public void TheProfileCommentAndInviteSwitchAreChanged()
 		{
 			using (Play.MainScreen())
 			{
@@ -21,6 +21,17 @@ namespace Game.Tests.Options
 				Assert.True(Tap("tap OptionProfileDialog(Clone)/Panel/Save/Enabled"));
 				Play.Closed("OptionProfileDialog");
 				Assert.Equal("Hi there", Global.UserService.OwnUser.status.comment);
+
+				// The invite switch alone turns Save on; the server keeps it off, then on again.
+				foreach (bool invite in new[] { false, true })
+				{
+					Play.Option("Profile");
+					Assert.DoesNotContain("OptionProfileDialog(Clone)/Panel/Save/Enabled", Screen());
+					Assert.True(Tap("tap OptionProfileDialog(Clone)/Panel/EnableInvite"));
+					Assert.True(Tap("tap OptionProfileDialog(Clone)/Panel/Save/Enabled"));
+					Play.Closed("OptionProfileDialog");
+					Assert.Equal(invite, Global.UserService.OwnUser.status.enable_invite);
+				}
 			}
 		}
 

@@ -165,7 +165,7 @@ namespace Host
 			return Enumerable.Range(0, t.parent.childCount).Select(t.parent.GetChild);
 		}
 
-		/// <summary>The open scene, then each panel and dialog (and the scene's other objects) with its active labels,
+		/// <summary>The open scene, then each panel and dialog (and the scene's other objects) with its active labels (UILabel, UI Text),
 		/// buttons, inputs and drag items, each with the shortest path that finds it.</summary>
 		public static string Screen()
 		{
@@ -197,9 +197,9 @@ namespace Host
 				if (!screenRoot) label = t.GetComponentsInChildren<UILabel>().FirstOrDefault(l => !Above(l.transform, t).Any(Tappable));
 				line = "tap " + PathOf(t, from);
 			}
-			bool hasText = label != null && !string.IsNullOrEmpty(label.text) && shown.Add(label);
-			if (line != null || hasText)
-				text.Append("  ").Append(line ?? PathOf(t, from)).Append(hasText ? "  \"" + label.text + "\"" : "").Append('\n');
+			string said = label != null && !string.IsNullOrEmpty(label.text) && shown.Add(label) ? label.text : t.GetComponent<UnityEngine.UI.Text>()?.text;
+			if (line != null || !string.IsNullOrEmpty(said))
+				text.Append("  ").Append(line ?? PathOf(t, from)).Append(!string.IsNullOrEmpty(said) ? "  \"" + said + "\"" : "").Append('\n');
 			for (int i = 0; i < t.childCount; i++)
 				if (t.GetChild(i).gameObject.activeInHierarchy) Show(t.GetChild(i), from, text, shown);
 		}

@@ -133,10 +133,14 @@ namespace Game.Tests.Economy
 				// The header under the bonus dialogs shows the lupi and orbs held.
 				Assert.Equal(((int)privacy["lupi"] + 100 + 100).ToString(), Label("Header/Lupi"));
 				Assert.Equal(((int)privacy["orb"] + 1).ToString(), Label("Header/Orb"));
+				// The day (the card's first) and its reward, the last stamp's day and reward; the chosen stamp's, the VIP card's.
+				Assert.Equal(new[] { "1", "Lupi", "×100", "7", "×5" }, new[] { Label("LoginBonusDialog(Clone)/Sequence"), Label("Reward(Clone)/Name"), Label("Reward(Clone)/Quantity"), Label("Stamp(Clone)[6]/Day"), Label("Stamp(Clone)[6]/Quantity") });
 				Tap("tap LoginBonusResultDialog(Clone)/Close", () => !Open(SceneManager.Prefabs.LoginBonusResultDialog));
 				Tap("tap LoginBonusDialog(Clone)/Stamps/Stamp(Clone)[6]", () => Open(SceneManager.Prefabs.LoginBonusConfirmDialog));
+				Assert.Equal(new[] { "7", "Orb", "×5" }, new[] { Label("LoginBonusConfirmDialog(Clone)/Sequence"), Label("Reward(Clone)/Name"), Label("Reward(Clone)/Quantity") });
 				Tap("tap LoginBonusConfirmDialog(Clone)/Close", () => !Open(SceneManager.Prefabs.LoginBonusConfirmDialog));
 				Tap("tap LoginBonusDialog(Clone)/Close", () => Open(SceneManager.Prefabs.VIPBonusDialog) && Open(SceneManager.Prefabs.LoginBonusResultDialog));
+				Assert.Equal(new[] { "VIP bonus", "1", "Orb", "×1" }, new[] { Label("VIPBonusDialog(Clone)/Title"), Label("Stamp(Clone)[0]/Day"), Label("LoginBonusResultDialog(Clone)/Rewards/Reward(Clone)/Name"), Label("LoginBonusResultDialog(Clone)/Rewards/Reward(Clone)/Quantity") });
 				Tap("tap LoginBonusResultDialog(Clone)/Close", () => !Open(SceneManager.Prefabs.LoginBonusResultDialog));
 				Tap("tap VIPBonusDialog(Clone)/Close", () => Open(SceneManager.Prefabs.OfferwallDialog));
 			}

@@ -64,9 +64,12 @@ namespace Game.Tests.Economy
 			using (Quiet())
 			{
 				int orb = User.orb, lupi = User.lupi;
+				// The main screen's buttons count what waits: presents, notices (Chat), letters (Mission) and maps.
+				Assert.Equal(new[] { "5", "2", "1", "1" }, new[] { "PresentBox", "Chat", "Mission", "AdventureMap" }.Select(b => Label("Footer/" + b)));
 				// The first tab's badge and the box's count: three presents here (five in all), then two, then none.
 				Tap("tap Footer/PresentBox", () => Shows("\"Welcome\"") && Label("Tabs/Tab0/Badge") == "3" && Label("Panel/PresentsNum") == "5");
-				Tap("tap PresentBoxDialog(Clone)/Panel/List/Scroll/Grid/List00000000000/Receive", () => Open(SceneManager.Prefabs.MiniAlertDialog) && Label("Tabs/Tab0/Badge") == "2" && Label("Panel/PresentsNum") == "4");
+				Tap("tap PresentBoxDialog(Clone)/Panel/List/Scroll/Grid/List00000000000/Receive", () => Open(SceneManager.Prefabs.MiniAlertDialog) && Label("Tabs/Tab0/Badge") == "2" && Label("Panel/PresentsNum") == "4" && Label("Footer/PresentBox") == "4");
+				Assert.Equal(4, User.arrival_counts.presents);
 				Assert.Equal(orb + 10, User.orb);
 				Tap("tap MiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.MiniAlertDialog));
 				Tap("tap PresentBoxDialog(Clone)/Panel/ReceiveAll", () => Open(SceneManager.Prefabs.MiniAlertDialog) && !Shows("PresentBoxDialog(Clone)/Panel/List/Scroll/Grid/List0") && Label("Panel/PresentsNum") == "2");

@@ -36,13 +36,14 @@ namespace Game.Tests
 		}
 	
 		/// <summary>The host (Host.Player.Start, PlayerPrefs in a temp folder) against a stand-in server started in-process
-		/// (on server-data.json, or a copy that data edits); Dispose stops both and leaves the engine fresh for the next test.</summary>
+		/// (on server-data.json, or a copy that data edits), on the title or the debug scene named; Dispose stops both and leaves
+		/// the engine fresh for the next test.</summary>
 		public sealed class Game : IDisposable
 		{
 			public readonly GameServer.Server Server;
 			string run = Path.Combine(Path.GetTempPath(), "play-" + Guid.NewGuid().ToString("N"));
 
-			public Game(Action<JObject> data = null, int port = 0)
+			public Game(Action<JObject> data = null, int port = 0, string scene = "Top")
 			{
 				Engine.Reset();
 				// The battle server objects are built once a process; the reset destroyed those a test outside Game built.
@@ -63,7 +64,7 @@ namespace Game.Tests
 				// The config file sdkpellarel.GetText fetches comes from the stand-in server, read afresh as a new process reads it.
 				Engine.Hosts["testcdn.config-host.example"] = "127.0.0.1:" + Server.Port;
 				sdkpellarel.Appconfig.Clear();
-				global::Host.Player.Start(Path.Combine(Root(), "src", "Assets"), run);
+				global::Host.Player.Start(Path.Combine(Root(), "src", "Assets"), run, scene);
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + Server.Port);
 				SyPlayerPrefs.SetString("DomainAsset", "127.0.0.1:" + Server.TlsPort);
 				Sollevik.SdkConfig.Config.Domain = "127.0.0.1:" + Server.Port;

@@ -67,9 +67,9 @@ namespace Game.Tests.Build
 		}
 
 		[Fact]
-		public void EquipTwoDraggedPiecesSaveAndKeepThemAsANamedSet()
+		public void EquipTwoDraggedPiecesKeepThemAsANamedSetAndPutItOnAfterARestart()
 		{
-			using (Start())
+			using (var game = Start())
 			{
 				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/mainweapon/Name  \"Bronze Sword\"");
 				// Wooden Shield (3) to the shield slot beside the Bronze Sword (1) worn: both are saved.
@@ -97,6 +97,9 @@ namespace Game.Tests.Build
 				// The equipment kept as a named set.
 				const string Set = "EquipmentSet(Clone)/Panel/";
 				var sets = new ArtifactService();
+				var thrown = new System.Collections.Generic.List<string>();
+				Application.LogCallback heard = (line, stack, type) => { if (type == LogType.Exception && !line.Contains("ErrorLogAsException")) thrown.Add(line); };
+				Application.logMessageReceived += heard;
 				Tap("tap " + Dialog + "Set", "ComboBox/Title  \"Set 1\"");
 				Tap("type " + Set + "Name = Main gear", "Name = Main gear");
 				Tap("tap " + Set + "Save", "\"EquipmentSetDone\"");
@@ -104,6 +107,35 @@ namespace Game.Tests.Build
 				Assert.Equal("Main gear", sets.artifactsets[0].name);
 				Assert.Equal(2, sets.artifactsets[0].equips.mainweapon.artifactId);
 				Assert.Equal(3, sets.artifactsets[0].equips.subweapon.artifactId);
+				// Its list: a row per slot, the 12 empty ones as the status summary's list shows them.
+				string[] Rows() { return System.Text.RegularExpressions.Regex.Matches(global::Host.Player.Screen(), System.Text.RegularExpressions.Regex.Escape(Set) + "Equipment/List/List\\d+/Name  \"(.*)\"").Select(m => m.Groups[1].Value).ToArray(); }
+				var rows = new[] { "Iron Sword", "Wooden Shield" }.Concat(Enumerable.Repeat("NoArtifact", 12));
+				Assert.Equal(rows, Rows());
+				Tap("tap MiniAlertDialog(Clone)/Panel/Yes", "dialog EquipmentSet");
+				Tap("tap " + Set + "Close", "dialog EquipmentDialog");
+				Closed("EquipmentSet");
+
+				// A Bronze Sword (4) on instead; after a restart the set opens under its name and its Equip puts the Iron Sword on again.
+				Tap("drag " + Item(Dialog + "Scroll/List/", 4) + " > " + Dialog + "Containers/mainweapon", "mainweapon/Name  \"Bronze Sword\"");
+				Tap("tap " + Dialog + "Save/Enabled", "\"EquipConfirm\"");
+				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
+				Until(() => Own.CurrentJob.equipment.mainweapon.artifactId == 4);
+				game.Restart();
+				Engine.RunUntil(() => false, 0.2f);
+				Tap("Go", "panel QuestTopPanel");
+				Until(() => Global.LoginBonusService.response != null && !Global.SceneManager.dialogLoading);
+				Tap("tap QuestTopPanel(Clone)/Footer/Equipment", "Containers/mainweapon/Name  \"Bronze Sword\"");
+				Tap("tap " + Dialog + "Set", "ComboBox/Title  \"Main gear\"");
+				Assert.Equal("Main gear", Label(Set + "Name = "));
+				Assert.Equal(rows, Rows());
+				Tap("tap " + Set + "Equip", "tap " + Dialog + "Save/Enabled");
+				Assert.Contains("mainweapon/Name  \"Iron Sword\"", global::Host.Player.Screen());
+				Application.logMessageReceived -= heard;
+				Assert.Empty(thrown);
+				Tap("tap " + Dialog + "Save/Enabled", "\"EquipConfirm\"");
+				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");
+				Until(() => Own.CurrentJob.equipment.mainweapon.artifactId == 2);
+				Assert.Equal(2, Stored().CurrentJob.equipment.mainweapon.artifactId);
 			}
 		}
 

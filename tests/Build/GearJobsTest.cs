@@ -524,6 +524,8 @@ namespace Game.Tests.Build
 				Tap("tap EquipDetail(Clone)/Panel/Lock", "dialog EquipDetail");
 				Until(() => Gear().First(a => a.artifactId == 3).isLock);
 				Tap("tap EquipDetail(Clone)/Panel/Equip", "subweapon/Name  \"Wooden Shield\"");
+				// The cost shown is at once the worn pieces': the Bronze Sword's 5 and the shield's 10.
+				Assert.Equal("15", Label(Dialog + "UsedCost"));
 				Closed("EquipDetail");
 				Tap("tap " + Dialog + "Save/Enabled", "\"EquipConfirm\"");
 				Tap("tap MiniConfirmDialog(Clone)/Panel/Yes", "dialog EquipmentDialog");

@@ -1519,6 +1519,7 @@ namespace App.Controller.Status
 				listView.GetComponent<UIGrid> ().Reposition ();
 			
 			CoroutineWrapper.BeginCoroutine (UpdateEquip (), this);
+			dispatcher.Notify();
 		}
 
 		#region SortDialog

@@ -93,6 +93,7 @@ namespace Game.Tests
 				SyPlayerPrefs.SetString("DomainAsset", null);
 				Server.Stop();
 				Engine.Reset();
+				BattleServer.Shared.Util.Random.SetMock(null);
 				// The battle server objects live across scenes and are built once a process; Reset destroyed them.
 				NewBattleServerObjects();
 				AppInitialize.InitializeFields();

@@ -11,7 +11,8 @@ namespace Game.Tests.Quest
 {
 	/// <summary>
 	/// A battle played from the main screen by the host's tap lines: stage 1 with three helpers, fought on the
-	/// local battle server, to its result screens and back, given up from the battle menu, or continued for orbs.
+	/// local battle server, to its result screens and back, given up from the battle menu, or continued for orbs after
+	/// the menu's revive item has brought back a fallen helper.
 	/// </summary>
 	[Collection("Engine")]
 	public class QuestBattleTest
@@ -194,7 +195,23 @@ namespace Game.Tests.Quest
 			using (Play.MainScreen(StrongFirstWave))
 			{
 				int orbs = User.orb, continues = User.privacyData.quest_continue_num;
+				int feathers = User.status.items.First(i => i.id == 1050).quantity;
+				// The battle's random picks the last of a list, so the monsters strike the party's last, a helper, first (its
+				// other draws stay random).
+				var draws = new System.Random();
+				BattleServer.Shared.Util.Random.SetMock(new BattleServer.Shared.Util.MockRandom { NextDoubleFunc = draws.NextDouble, NextFunc = (min, max) => max - 1 });
 				EnterStageOne();
+				BattleServer.Shared.Message.SkillModuleMessage revive = null;
+				Room.Instance.OnExecuteSkill += (msg, done) => { if (msg.SkillID == 10050) revive = msg; };
+				// A helper has fallen and the player stands: the menu's revive item, no ally picked, is cast on the fallen helper
+				// (the revive skill's AutoTarget rule) and brings it back (the big slime may strike it down again at once).
+				Until(() => System.Text.RegularExpressions.Regex.IsMatch(global::Host.Player.Screen(), "Sub\\d/Status/HpNumber/Label  \"0\""), 60f);
+				Assert.NotEqual("0", Play.Label("HUD/Players/Main/Status/HpNumber/Label"));
+				Assert.True(global::Host.Player.Tap("tap BattleMenu/Open"));
+				Tap("tap BattleMenu/Window/ReviveItem/Enabled");
+				Until(() => revive != null, 10f);
+				Assert.NotSame(Room.Instance.PlayerBattleCharacter, Room.Instance.FindFromUserID(revive.TargetUid));
+				Assert.True(revive.HpHeals.Single().IsRivive && revive.HpHeals.Single().HP > 0);
 				// The party falls: the continue prompt offers a revive at the stage's orb cost.
 				Until(() => Shows("tap QuestProcessPanel(Clone)/HUD/Continue/Root/Continue/Enabled"), 120f);
 				string cost = System.Text.RegularExpressions.Regex.Match(global::Host.Player.Screen(), "HUD/Continue/Root/Orb  \"(\\d+)\"").Groups[1].Value;
@@ -209,6 +226,9 @@ namespace Game.Tests.Quest
 				Tap("tap QuestProcessPanel(Clone)/HUD/Continue/Root/GiveUp");
 				BackOnTheMainScreen();
 				Assert.False(App.Model.Quest.World.IsCleard(1));
+				// The quest's result took the one revive item from the server's count.
+				Play.Run(Global.UserService.RequestOwnUser(true));
+				Assert.Equal(feathers - 1, User.status.items.First(i => i.id == 1050).quantity);
 			}
 		}
 	}

@@ -335,6 +335,8 @@ namespace GameServer
 				if (item != null)
 				{
 					item["q"] = Math.Max(0, (int)item["q"] - (int)pair.Value);
+					// The player's revive count (revive_skill_cnt) is the revive items held.
+					if (pair.Key == (string)data["revive_item"]) Status["revive_skill_cnt"] = item["q"];
 				}
 			}
 		}

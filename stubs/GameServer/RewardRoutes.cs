@@ -285,6 +285,7 @@ namespace GameServer
 				{
 					item["q"] = (int)item["q"] + quantity;
 				}
+				if (id == (int)data["revive_item"]) Status["revive_skill_cnt"] = Find((JArray)Status["items"], "i", id)["q"];
 				break;
 			case "artifact":
 				for (int i = 0; i < quantity; i++)

@@ -226,9 +226,10 @@ namespace Game.Tests.Quest
 				Tap("tap QuestProcessPanel(Clone)/HUD/Continue/Root/GiveUp");
 				BackOnTheMainScreen();
 				Assert.False(App.Model.Quest.World.IsCleard(1));
-				// The quest's result took the one revive item from the server's count.
+				// The quest's result took the one revive item from the server's count, and the revive count with it.
 				Play.Run(Global.UserService.RequestOwnUser(true));
 				Assert.Equal(feathers - 1, User.status.items.First(i => i.id == 1050).quantity);
+				Assert.Equal(feathers - 1, User.status.reviveSkillCount);
 			}
 		}
 	}

@@ -31,10 +31,15 @@ namespace Game.Tests.Events
 			Until(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestProcessController && Room.Instance.IsInQuest, 60f);
 		}
 
+		static void FirstWave()
+		{
+			Until(() => Screen().Contains("QuestProcessPanel(Clone)/HUD/BattleStart(Clone)/Count  \"1/2\""), 30f);
+		}
+
 		/// <summary>The battle's auto attack once its first wave has begun, then each result dialog's Next as it shows, until done.</summary>
 		static void WinUntil(System.Func<bool> done)
 		{
-			Until(() => Screen().Contains("QuestProcessPanel(Clone)/HUD/BattleStart(Clone)/Count  \"1/2\""), 30f);
+			FirstWave();
 			Assert.True(Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack"));
 			Until(() =>
 			{
@@ -84,8 +89,46 @@ namespace Game.Tests.Events
 			}
 		}
 
+		/// <summary>The world map's guild event button, the raid's area and its Enter: the area's battle, on the local battle server.</summary>
+		static void EnterTheRaid()
+		{
+			Assert.True(Tap("tap Footer/WorldMap"));
+			Play.Shown("StageSelectDialog");
+			// The map takes taps once its own loading has ended.
+			Engine.RunUntil(() => false, 1f);
+			Assert.True(Tap("tap WorldMapDialog(Clone)/Left/GuildEvent"));
+			Until(() => Screen().Contains("tap GuildEventTopPanel(Clone)/Areas/Area(Clone)/Button"));
+			Assert.Equal("Raid Cave", Object.FindObjectOfType<GuildEventAreaController>().area_info.name);
+			Assert.True(Tap("tap GuildEventTopPanel(Clone)/Areas/Area(Clone)/Button"));
+			Assert.Contains("tap GuildEventTopPanel(Clone)/Popup/Enter", Screen());
+			Assert.True(Tap("tap GuildEventTopPanel(Clone)/Popup/Enter"));
+			InBattle();
+			Assert.Equal(4000001, Room.Instance.StageId);
+		}
+
+		/// <summary>The main screen loaded as after the start, its offerwall closed.</summary>
+		static void Home()
+		{
+			Until(() =>
+			{
+				if (!Global.SceneManager.dialogLoading) Tap("tap OfferwallDialog(Clone)/Panel/Close");
+				return Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestTopPanelController top && top.InLoadingProgress;
+			}, 30f);
+		}
+
+		/// <summary>Stage 1 (row is its place on the stage list) with three helpers: the battle screen, in the quest.</summary>
+		static void EnterStageOne(string row)
+		{
+			Assert.True(Tap("tap Footer/WorldMap"));
+			Until(() => Screen().Contains("tap StageSelectDialog(Clone)/Panel/Stages/Grid/" + row + "/Battle/Go"));
+			Engine.RunUntil(() => false, 1f);
+			Assert.True(Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/" + row + "/Battle/Go"));
+			HelpersAndQuest();
+			Assert.Equal(1, Room.Instance.StageId);
+		}
+
 		[Fact]
-		public void AGuildMemberEntersTheGuildRaidFromTheWorldMapWinsAnAreasBattleAndFromItsLobbyGoesHomeWhereTheNextQuestEnters()
+		public void AGuildMemberGivesUpTheGuildRaidsBattleThenWinsTheNextQuestThenWinsTheRaidsBattleAndFromItsLobbyGoesHomeWhereTheNextQuestEnters()
 		{
 			using (var game = Play.MainScreen(d =>
 			{
@@ -98,34 +141,25 @@ namespace Game.Tests.Events
 			}))
 			{
 				Engine.RunUntil(() => false, 2f);
-				Assert.True(Tap("tap Footer/WorldMap"));
-				Play.Shown("StageSelectDialog");
-				// The map takes taps once its own loading has ended.
-				Engine.RunUntil(() => false, 1f);
-				Assert.True(Tap("tap WorldMapDialog(Clone)/Left/GuildEvent"));
-				Until(() => Screen().Contains("tap GuildEventTopPanel(Clone)/Areas/Area(Clone)/Button"));
-				Assert.Equal("Raid Cave", Object.FindObjectOfType<GuildEventAreaController>().area_info.name);
-				Assert.True(Tap("tap GuildEventTopPanel(Clone)/Areas/Area(Clone)/Button"));
-				Assert.Contains("tap GuildEventTopPanel(Clone)/Popup/Enter", Screen());
-				Assert.True(Tap("tap GuildEventTopPanel(Clone)/Popup/Enter"));
-				InBattle();
-				Assert.Equal(4000001, Room.Instance.StageId);
-				// The battle won, its result's dialogs tapped through: back in the raid's lobby, whose BackToMyPage goes home.
+				EnterTheRaid();
+				// Once the first wave has begun, the battle menu's give-up and its confirmation go home, the room disposed.
+				FirstWave();
+				Assert.True(Tap("tap BattleMenu/Open"));
+				Assert.True(Tap("tap BattleMenu/Window/GiveUp/Enabled"));
+				Play.Shown("ConfirmDialog");
+				Assert.True(Tap("tap ConfirmDialog(Clone)/Panel/Yes"));
+				Home();
+				// The next single quest, stage 1 with three helpers, enters at its first Quest tap and is won.
+				EnterStageOne("List00000000001");
+				WinUntil(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestTopPanelController top && top.InLoadingProgress);
+				Assert.True(App.Model.Quest.World.IsCleard(1));
+				// The raid again: the battle won, its result's dialogs tapped through: back in the raid's lobby, whose BackToMyPage goes home.
+				EnterTheRaid();
 				WinUntil(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestLobbyPanelController lobby && lobby.InLoadingProgress);
 				Assert.True(Tap("tap QuestLobbyPanel(Clone)/UI/Buttons/BackToMyPage/Enabled"));
-				// The main screen loads as after the start, its offerwall closed.
-				Until(() =>
-				{
-					if (!Global.SceneManager.dialogLoading) Tap("tap OfferwallDialog(Clone)/Panel/Close");
-					return Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestTopPanelController top && top.InLoadingProgress;
-				}, 30f);
-				// The next single quest, stage 1 with three helpers, enters at its first Quest tap.
-				Assert.True(Tap("tap Footer/WorldMap"));
-				Until(() => Screen().Contains("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go"));
-				Engine.RunUntil(() => false, 1f);
-				Assert.True(Tap("tap StageSelectDialog(Clone)/Panel/Stages/Grid/List00000000001/Battle/Go"));
-				HelpersAndQuest();
-				Assert.Equal(1, Room.Instance.StageId);
+				Home();
+				// The next single quest, stage 1 (cleared, now the list's second row), enters at its first Quest tap.
+				EnterStageOne("List00000000002");
 			}
 		}
 	}

@@ -2345,6 +2345,7 @@ namespace App.Controller.Quest
 			this.FinalizeConnectionSetting();
 
 			yield return CoroutineWrapper.BeginCoroutine(this.ClearAssets(false), this);
+			BattleClient.Logic.Room.Instance.Dispose();
 			CoroutineWrapper.BeginCoroutine(base.BackHome());
 
 			// Waits half a second after starting the scene change before freeing avatars.

@@ -153,6 +153,9 @@ namespace Game.Tests.Events
 				EnterStageOne("List00000000001");
 				WinUntil(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestTopPanelController top && top.InLoadingProgress);
 				Assert.True(App.Model.Quest.World.IsCleard(1));
+				// The server counts it, and the raid's give-up not, as /user/get reads back.
+				Play.Run(Global.UserService.RequestOwnUser(true));
+				Assert.Equal(1, Global.UserService.OwnUser.privacyData.quest_clear_num);
 				// The raid again: the battle won, its result's dialogs tapped through: back in the raid's lobby, whose BackToMyPage goes home.
 				EnterTheRaid();
 				WinUntil(() => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestLobbyPanelController lobby && lobby.InLoadingProgress);

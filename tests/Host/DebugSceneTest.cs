@@ -28,5 +28,13 @@ namespace Game.Tests.Host
 				Assert.Contains(Global.ChatService.channels, c => c.type == ChannelType.group && c.name == "test");
 			}
 		}
+
+		[Fact]
+		public void DynamicFontTestLogsItsFontsAtlasSizeAfterTenLabels()
+		{
+			// The eleventh label comes only after the first ten's atlas size is logged (the shipped font's blank texture).
+			using (new Play.Game(scene: "DynamicFontTest"))
+				Assert.True(Engine.RunUntil(() => GameObject.Find("Label00000011") != null, 30f, 0.5f));
+		}
 	}
 }

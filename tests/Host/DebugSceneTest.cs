@@ -7,12 +7,13 @@ using static Host.Player;
 
 namespace Game.Tests.Host
 {
-	/// <summary>A dialog preview as host/ starts it (its scene prefab under Resources/DebugScenes holds the shipped dialog).</summary>
+	/// <summary>A dialog preview as host/ starts it (its scene prefab under Resources/DebugScenes holds the shipped dialog): SelectGroupChatDialogTest's
+	/// Load opens the dialog on the group its start made; QuestResultTest's show fills its reward rows from the masters.</summary>
 	[Collection("Engine")]
 	public class DebugSceneTest
 	{
 		[Fact]
-		public void SelectGroupChatDialogTestsLoadOpensTheDialogOnTheGroupItsStartMade()
+		public void DialogPreviewsOpenTheirDialogsFilled()
 		{
 			using (new Play.Game(scene: "SelectGroupChatDialogTest"))
 			{
@@ -26,6 +27,15 @@ namespace Game.Tests.Host
 
 				Play.Run(Global.ChatService.RequestChatList(true));
 				Assert.Contains(Global.ChatService.channels, c => c.type == ChannelType.group && c.name == "test");
+			}
+			using (new Play.Game(scene: "QuestResultTest"))
+			{
+				// Its show lists six artifact rewards (Master/ArtifactAsset 100010) and a first-clear item (Master/ItemAsset 1001).
+				Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<App.Controller.SceneController>().InLoadingProgress, 60f));
+				Assert.True(Tap("gui show"));
+				Assert.True(Engine.RunUntil(() => Screen().Contains("dialog Reward (") && !Global.SceneManager.dialogLoading, 10f));
+				Assert.Equal("Short Sword", Play.Label("Reward/WaveReward/Items/List/List00000000005/Name"));
+				Assert.Equal("Iron Ore", Play.Label("Reward/ClearReward/Items/List/List00000000000/Name"));
 			}
 		}
 	}

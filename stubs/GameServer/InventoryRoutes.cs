@@ -422,6 +422,7 @@ namespace GameServer
 				throw new Refusal(2, "not enough of item " + itemId);
 			}
 			item["q"] = (int)item["q"] - quantity;
+			if (itemId == (int)data["revive_item"]) Status["revive_skill_cnt"] = item["q"];
 		}
 
 		/// <summary>

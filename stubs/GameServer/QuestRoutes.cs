@@ -320,11 +320,12 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Items used in battle (item_results: item id to count) leave the player's items.
+		/// Items used in battle (item_results: item id to count, in the player's part of /battle/quest/exit's result, keyed by
+		/// cid, or in the leaving player's own result of /battle/quest/leaveroom) leave the player's items.
 		/// </summary>
 		void UseItems(JObject result)
 		{
-			var own = result[((int)Status["cid"]).ToString()] as JObject;
+			var own = result[((int)Status["cid"]).ToString()] as JObject ?? result;
 			if (own == null || !(own["item_results"] is JObject))
 			{
 				return;

@@ -328,6 +328,8 @@ namespace Game.Tests.Build
 					Assert.DoesNotContain("HttpStatus", global::Host.Player.Screen());
 					Assert.Equal(held - 1, Stored().status.items.First(i => i.id == id).quantity);
 				}
+				// The revive count follows the feathers held: four after the exchange, three after the sale.
+				Assert.Equal(3, Stored().status.reviveSkillCount);
 				Assert.Equal(lupi + 20, Stored().lupi);
 			}
 		}

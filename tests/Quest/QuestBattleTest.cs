@@ -230,6 +230,22 @@ namespace Game.Tests.Quest
 				Play.Run(Global.UserService.RequestOwnUser(true));
 				Assert.Equal(feathers - 1, User.status.items.First(i => i.id == 1050).quantity);
 				Assert.Equal(feathers - 1, User.status.reviveSkillCount);
+				// The next quest: a revive item again, then the menu's give-up (/battle/quest/leaveroom with the player's own
+				// result) takes it too.
+				EnterStageOne();
+				revive = null;
+				Room.Instance.OnExecuteSkill += (msg, done) => { if (msg.SkillID == 10050) revive = msg; };
+				Until(() => System.Text.RegularExpressions.Regex.IsMatch(global::Host.Player.Screen(), "Sub\\d/Status/HpNumber/Label  \"0\""), 60f);
+				Assert.True(global::Host.Player.Tap("tap BattleMenu/Open"));
+				Tap("tap BattleMenu/Window/ReviveItem/Enabled");
+				Until(() => revive != null, 10f);
+				Assert.True(global::Host.Player.Tap("tap BattleMenu/Window/GiveUp/Enabled"));
+				Until(() => Global.SceneManager.DialogIsActive(SceneManager.Prefabs.ConfirmDialog));
+				Tap("tap ConfirmDialog(Clone)/Panel/Yes");
+				BackOnTheMainScreen();
+				Play.Run(Global.UserService.RequestOwnUser(true));
+				Assert.Equal(feathers - 2, User.status.items.First(i => i.id == 1050).quantity);
+				Assert.Equal(feathers - 2, User.status.reviveSkillCount);
 			}
 		}
 	}

@@ -110,6 +110,7 @@ namespace GameServer
 					Grant(content);
 				}
 				RemoveMission(mission);
+				Player["arrival_counts"]["letters"] = ((JArray)data["missions"]["letter"]).Count;
 				return Missions();
 			});
 			Route("/mission/delete", request =>

@@ -400,9 +400,10 @@ namespace GameServer
 				if ((string)row["kind"] == kind && (int)row["guild_id"] == guildId && (int)row["cid"] == cid)
 				{
 					row.Remove();
-					// Its notice in that user's feed (an invite's, or the join request's) goes with it.
+					// Its notice in that user's feed (an invite's, or the join request's) goes with it, and from the notices counted.
 					var user = cid == (int)Status["cid"] ? data : machines.Values.FirstOrDefault(m => (int)m["player"]["status"]["cid"] == cid);
 					user?["feed"]["notices"].Where(n => (string)n["type"] == (kind == "invite" ? "guild_invite" : "guild_requesting") && ((string)n["url"] ?? "").Split('?', '&').Contains("guild_id=" + guildId)).ToList().ForEach(n => n.Remove());
+					if (user != null) user["player"]["arrival_counts"]["notices"] = user["feed"]["notices"].Count();
 					return new JObject { ["guild"] = data["guild"].DeepClone() };
 				}
 			}

@@ -110,7 +110,7 @@ namespace GameServer
 			Stored("/feed/list", "feed");
 			Route("/feed/read", request =>
 			{
-				// Read feeds are dropped: those named by ids, or every feed of the list named by type.
+				// Read feeds are dropped: those named by ids, or every feed of the list named by type; the notices left are counted.
 				var ids = request.Ints("ids");
 				foreach (var list in new[] { "notices", "news" })
 				{
@@ -123,6 +123,7 @@ namespace GameServer
 						}
 					}
 				}
+				Player["arrival_counts"]["notices"] = data["feed"]["notices"].Count();
 				return null;
 			});
 			// Footprints are kept as the users' cids: who helped the player, whom the player helped, who played along.

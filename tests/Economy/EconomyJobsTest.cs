@@ -117,12 +117,16 @@ namespace Game.Tests.Economy
 		[Fact]
 		public void AClearedMissionsRewardIsTaken()
 		{
-			using (Quiet())
+			using (var game = Quiet())
 			{
 				int lupi = User.lupi;
 				Tap("tap Footer/Mission", () => Shows("\"First clear\""));
-				Tap("tap MissionLetterDialog(Clone)/Panel/Detail/Reward", () => Open(SceneManager.Prefabs.MiniAlertDialog));
+				// The Mission button counts the letters left: none, also at the next start.
+				Tap("tap MissionLetterDialog(Clone)/Panel/Detail/Reward", () => Open(SceneManager.Prefabs.MiniAlertDialog) && Label("Footer/Mission") == "0");
 				Assert.Equal(lupi + 100, User.lupi);
+				game.Restart();
+				Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is App.Controller.TopPanelController, 20f);
+				Tap("Go", () => Shows("Banner/AnimationTarget/ScrollPanel/Grid/List0") && Label("Footer/Mission") == "0");
 			}
 		}
 	

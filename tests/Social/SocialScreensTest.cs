@@ -102,6 +102,8 @@ namespace Game.Tests.Social
 				Tap("tap Tabs/Feed", "\"Stranger wants to be friends\"");
 				TapGone("tap Feeds/Grid/List00000000000/Submit", "\"Stranger wants to be friends\"");
 				Assert.True(Engine.RunUntil(() => App.Util.FriendManager.IsFriend(1003), 10f));
+				// The main screen's Chat button, the user read again, counts the notices still waiting: five of the six.
+				Assert.True(Engine.RunUntil(() => Play.Label("Footer/Chat") == "5", 10f), Screen());
 				// The feed reopened (the same notices, its rows made anew): the guild invitation is accepted, the player joins that guild;
 				// the first guild's invitation is rejected and the join request to it cancelled.
 				Tap("tap Tabs/Feed", "\"Join us\"");
@@ -109,6 +111,9 @@ namespace Game.Tests.Social
 				TapGone("tap Feeds/Grid/List00000000000/Ignore", "\"Be first\"");
 				TapGone("tap Feeds/Grid/List00000000000/Ignore", "\"Asked the first\"");
 				Assert.True(Engine.RunUntil(() => Global.UserService.OwnGuild.id == 2, 10f));
+				// The server counts the two notices left, the guild's three answered, as /user/get reads back.
+				Play.Run(Global.UserService.RequestOwnUser(false));
+				Assert.Equal(2, Global.UserService.OwnUser.arrival_counts.notices);
 				// The guild's channel comes with the channel list that the join reloads.
 				Assert.True(Engine.RunUntil(() => PhotonClient.ChatManager.Instance.ChatInChannelType[App.Model.Chat.ChannelType.guild].Count == 1, 10f));
 				Tap("tap Tabs/Guild", "GuildTab/Name  \"Second Guild\"");
@@ -127,9 +132,10 @@ namespace Game.Tests.Social
 				Tap("tap Feeds/Grid/List00000000000/Submit", "GroupTab/Name  \"Club\"");
 				Assert.DoesNotContain("MiniAlertDialog", Screen());
 				Assert.Equal(new[] { 1002, 1001 }, Array.Find(Global.ChatService.channels, c => c.id == "8").cids);
-				// Nor after a restart: the feed is empty.
+				// Nor after a restart: the feed is empty, the Chat button counts none.
 				game.Restart();
 				Go("tap QuestTopPanel", "Ticker");
+				Assert.True(Engine.RunUntil(() => Play.Label("Footer/Chat") == "0", 10f), Screen());
 				Tap("tap Footer/Chat", "dialog ChatDialog");
 				Tap("tap Tabs/Feed", "dialog ChatDialog");
 				Engine.RunUntil(() => false, 1f);

@@ -147,6 +147,7 @@ namespace GameServer
 						["sender"] = new JObject { ["cid"] = Status["cid"], ["name"] = Status["nickname"], ["job_id"] = Status["job_id"], ["level"] = CurrentJob()["jl"], ["is_gm"] = Status["is_gm"] },
 					};
 					((JArray)invited["feed"]["notices"]).Add(notice);
+					invited["player"]["arrival_counts"]["notices"] = invited["feed"]["notices"].Count();
 				}
 				return null;
 			});

@@ -7,13 +7,12 @@ using static Host.Player;
 
 namespace Game.Tests.Host
 {
-	/// <summary>A dialog preview as host/ starts it (its scene prefab under Resources/DebugScenes holds the shipped dialog): SelectGroupChatDialogTest's
-	/// Load opens the dialog on the group its start made; QuestResultTest's show fills its reward rows from the masters.</summary>
+	/// <summary>A dialog preview as host/ starts it (its scene prefab under Resources/DebugScenes holds the shipped dialog).</summary>
 	[Collection("Engine")]
 	public class DebugSceneTest
 	{
 		[Fact]
-		public void DialogPreviewsOpenTheirDialogsFilled()
+		public void SelectGroupChatDialogTestsLoadOpensTheDialogOnTheGroupItsStartMade()
 		{
 			using (new Play.Game(scene: "SelectGroupChatDialogTest"))
 			{
@@ -28,6 +27,11 @@ namespace Game.Tests.Host
 				Play.Run(Global.ChatService.RequestChatList(true));
 				Assert.Contains(Global.ChatService.channels, c => c.type == ChannelType.group && c.name == "test");
 			}
+		}
+
+		[Fact]
+		public void QuestResultTestsShowFillsItsRewardRowsFromTheMasters()
+		{
 			using (new Play.Game(scene: "QuestResultTest"))
 			{
 				// Its show lists six artifact rewards (Master/ArtifactAsset 100010) and a first-clear item (Master/ItemAsset 1001).
@@ -36,6 +40,14 @@ namespace Game.Tests.Host
 				Assert.True(Engine.RunUntil(() => Screen().Contains("dialog Reward (") && !Global.SceneManager.dialogLoading, 10f));
 				Assert.Equal("Short Sword", Play.Label("Reward/WaveReward/Items/List/List00000000005/Name"));
 				Assert.Equal("Iron Ore", Play.Label("Reward/ClearReward/Items/List/List00000000000/Name"));
+				// After the rewards pop in, Next goes on to the level dialog, whose second Next opens the friend dialog the scene holds.
+				Engine.RunUntil(() => false, 3f);
+				Assert.True(Tap("tap Reward/Panel/Next"));
+				Assert.True(Engine.RunUntil(() => Screen().Contains("dialog Level (") && !Global.SceneManager.dialogLoading, 10f));
+				Assert.True(Tap("tap Level/Panel/Next"));
+				Engine.RunUntil(() => false, 1f);
+				Assert.True(Tap("tap Level/Panel/Next"));
+				Assert.True(Engine.RunUntil(() => Screen().Contains("dialog Friend (") && !Global.SceneManager.dialogLoading, 10f), Screen());
 			}
 		}
 

@@ -30,7 +30,7 @@ namespace Game.Tests.Host
 		}
 
 		[Fact]
-		public void QuestResultTestsShowFillsItsRewardRowsFromTheMasters()
+		public void QuestResultTestsShowFillsItsRewardRowsFromTheMastersAndItsFriendRowWithThePlayer()
 		{
 			using (new Play.Game(scene: "QuestResultTest"))
 			{
@@ -40,7 +40,8 @@ namespace Game.Tests.Host
 				Assert.True(Engine.RunUntil(() => Screen().Contains("dialog Reward (") && !Global.SceneManager.dialogLoading, 10f));
 				Assert.Equal("Short Sword", Play.Label("Reward/WaveReward/Items/List/List00000000005/Name"));
 				Assert.Equal("Iron Ore", Play.Label("Reward/ClearReward/Items/List/List00000000000/Name"));
-				// After the rewards pop in, Next goes on to the level dialog, whose second Next opens the friend dialog the scene holds.
+				// After the rewards pop in, Next goes on to the level dialog, whose second Next opens the friend dialog the scene holds,
+				// its one row the player the scene passes.
 				Engine.RunUntil(() => false, 3f);
 				Assert.True(Tap("tap Reward/Panel/Next"));
 				Assert.True(Engine.RunUntil(() => Screen().Contains("dialog Level (") && !Global.SceneManager.dialogLoading, 10f));
@@ -48,6 +49,8 @@ namespace Game.Tests.Host
 				Engine.RunUntil(() => false, 1f);
 				Assert.True(Tap("tap Level/Panel/Next"));
 				Assert.True(Engine.RunUntil(() => Screen().Contains("dialog Friend (") && !Global.SceneManager.dialogLoading, 10f), Screen());
+				Assert.Equal(Global.UserService.OwnUser.status.nickname, Play.Label("Friend/Panel/User1/Name"));
+				Assert.DoesNotContain("Friend/Panel/User2/", Screen());
 			}
 		}
 

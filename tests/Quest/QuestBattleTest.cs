@@ -35,9 +35,14 @@ namespace Game.Tests.Quest
 			return global::Host.Player.Screen().Contains(text);
 		}
 
-		/// <summary>A result dialog's Next: on the reward a first tap in its pop-in only skips it, and a second goes on.</summary>
+		/// <summary>A result dialog's Next: on the reward a first tap in its pop-in only skips it, and a second goes on; the
+		/// friend dialog takes it once its Next has faded in.</summary>
 		static void Next(string dialog)
 		{
+			if (dialog == "Friend")
+			{
+				Engine.RunUntil(() => false, 0.5f);
+			}
 			Tap("tap " + dialog + "/Panel/Next");
 			Engine.RunUntil(() => false, 1f);
 			if (dialog == "Reward" && Shows("dialog Reward "))
@@ -72,7 +77,7 @@ namespace Game.Tests.Quest
 		}
 
 		[Fact]
-		public void ABattleWonByTapsShowsItsRewardAndLevelUpAndGoesBackToTheMainScreenWhereTheNextQuestsEnterAtOnce()
+		public void ABattleWonByTapsShowsItsRewardAndLevelUpAndTheHelpersToBefriendAndGoesBackToTheMainScreenWhereTheNextQuestsEnterAtOnceAndOfferOnlyTheHelpersNotRequested()
 		{
 			// The first wave's two slimes are big ones, which the helpers don't fell before the player's commands open.
 			using (Play.MainScreen(BigFirstWave))
@@ -113,8 +118,22 @@ namespace Game.Tests.Quest
 				Assert.Equal(level.ToString(), Play.Label("Level/nextLevel/From"));
 				Assert.Equal(User.CurrentJob.level.ToString(), Play.Label("Level/nextLevel/To"));
 				Tap("tap Level/Panel/Next");
-				Until(() => Shows("dialog Friend (BattleFriendDialogController)"));
-				Tap("tap Friend/Panel/Next");
+				Until(() => Shows("dialog Friend (BattleFriendDialogController)") && !Global.SceneManager.dialogLoading);
+				// A row per helper to befriend: Friend, a friend already, is not offered, and the row left over is hidden.
+				Assert.Equal("Stranger", Play.Label("Friend/Panel/User1/Name"));
+				Assert.Equal("Fighter Lv.2", Play.Label("Friend/Panel/User1/Job"));
+				Assert.Equal("Wanderer", Play.Label("Friend/Panel/User2/Name"));
+				Assert.Equal("Fighter Lv.2", Play.Label("Friend/Panel/User2/Job"));
+				Assert.False(Shows("Friend/Panel/User3/"));
+				// Wanderer's request (/friend/request): its row shows requested, and the push permission is asked (once a day).
+				Tap("tap Friend/Panel/User2/Request/Enabled");
+				Play.Shown("ConfirmDialog");
+				Tap("tap ConfirmDialog(Clone)/Panel/No");
+				Assert.False(Shows("tap Friend/Panel/User2/Request/Enabled"));
+				Assert.True(Shows("tap Friend/Panel/User1/Request/Enabled"));
+				Play.Run(Global.FriendService.RequestFriendAllList(false));
+				Assert.Equal(new[] { "Wanderer" }, Global.FriendService.responseFriendAllList.requesting.Select(p => p.name));
+				Next("Friend");
 				BackOnTheMainScreen();
 				Assert.Equal(exp + wonExp, User.CurrentJob.exp);
 				// The header shows the lupi won (the reward's, and the bonus row's lupi) and the stage's AP spent.
@@ -122,18 +141,31 @@ namespace Game.Tests.Quest
 				wonLupi += data["stages"][0]["waves"].SelectMany(w => w["monsters"]).Select(m => m["bonus"]).Where(b => b.HasValues && (string)b["content"]["type"] == "lupi").Sum(b => (int)b["content"]["quantity"]);
 				Until(() => Play.Label("Header/Lupi") == (lupi + wonLupi).ToString() && Play.Label("Header/Ap") == (ap - BattleServer.Shared.Logic.StageCacher.Instance().FindFromID(1).ap).ToString());
 				// The local battle server's room ended with its quest: the next quests enter at the first Quest tap (stage 2 is
-				// listed first now).
+				// listed first now). The second offers Stranger alone; its request leaves no row unrequested, so the dialog
+				// goes on by itself. The third offers nobody: no friend dialog opens.
 				for (int quest = 2; quest <= 3; quest++)
 				{
 					EnterStageOne("List00000000002");
 					Tap("tap QuestProcessPanel(Clone)/HUD/Commands/AutoAttack");
-					foreach (var dialog in new[] { "Reward", "Friend" })
+					Until(() => Shows("dialog Reward "), 60f);
+					Next("Reward");
+					bool offered = false;
+					Until(() =>
 					{
-						Until(() => Shows("dialog " + dialog + " "), 60f);
-						Next(dialog);
+						offered = Shows("dialog Friend ") && !Global.SceneManager.dialogLoading;
+						return offered || Global.SceneManager.GetCurrentPanel() is QuestTopPanelController top && top.InLoadingProgress;
+					}, 60f);
+					Assert.Equal(quest == 2, offered);
+					if (offered)
+					{
+						Assert.Equal("Stranger", Play.Label("Friend/Panel/User1/Name"));
+						Assert.False(Shows("Friend/Panel/User2/"));
+						Tap("tap Friend/Panel/User1/Request/Enabled");
 					}
 					BackOnTheMainScreen();
 				}
+				Play.Run(Global.FriendService.RequestFriendAllList(false));
+				Assert.Equal(new[] { "Stranger", "Wanderer" }, Global.FriendService.responseFriendAllList.requesting.Select(p => p.name));
 			}
 		}
 

@@ -36,6 +36,24 @@ namespace App.Controller.Friend
         private float waitNext = 0f;
         private float timeToNext = 0f;
 
+        /// <summary>
+        /// One row per player handed on, the rows left over hidden; Next is taken once its button fades in.
+        /// </summary>
+        public override IEnumerator OnLoad(ControllerRequest request)
+        {
+            yield return CoroutineWrapper.BeginCoroutine(base.OnLoad(request), this);
+            UserStatus[] users = request.Get<UserStatus[]>("users");
+            views = GetComponentsInChildren<BattleFriendListChildView>(true);
+            for (int i = 0; i < views.Length; i++)
+            {
+                views[i].gameObject.SetActive(i < users.Length);
+                if (i < users.Length) views[i].UpdateWidget(users[i]);
+            }
+            waitNext = 0.4f;
+            timeToNext = 0f;
+            StartCoroutine("PlayAnimation");
+        }
+
         void Update()
         {
             if (Global.SceneManager.dialogLoading) return;

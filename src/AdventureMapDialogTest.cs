@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Linq;
 using BattleServer.Shared.Logic;
 using BattleServer.Shared.UnityWrap;
@@ -17,11 +18,14 @@ public class AdventureMapDialogTest : SceneController {
 
     void OnGUI() {
         if (GUILayout.Button("Load")) {
-            CoroutineWrapper.BeginCoroutine(App.Global.FeatureService.RequestFeatureList(false), null);
-            // The cache is filled right after starting the request, so it holds whatever
-            // featureList contains at that moment.
-            MasterCacher<FeatureCacher, App.Model.Master.Feature>.Instance().Reset(App.Global.FeatureService.featureList.ToDictionary(f => f.id));
-            App.Global.SceneManager.LoadDialog(dialog, null, true);
+            CoroutineWrapper.BeginCoroutine(LoadRoutine(), null);
         }
+    }
+
+    private IEnumerator LoadRoutine() {
+        yield return App.Global.FeatureService.RequestFeatureList(false);
+        // The cache is filled once the request has finished, so it holds the loaded featureList.
+        MasterCacher<FeatureCacher, App.Model.Master.Feature>.Instance().Reset(App.Global.FeatureService.featureList.ToDictionary(f => f.id));
+        App.Global.SceneManager.LoadDialog(dialog, null, true);
     }
 }

@@ -40,7 +40,7 @@ public class ApRemainTime : App.View.ViewBase
 		var ap = App.Global.UserService.OwnUser.GetCurrentAp(dateTimeNow);
 		if (txtAp != null)
 		{
-			// txtAp may be unset, yet SetApColor below uses it without a check.
+			// txtAp may be unset; SetApColor below checks it as well.
 			txtAp.text = ap.ToString(); 
 		}
 		SetApColor(ap, App.Global.UserService.OwnUser.ap_max);
@@ -77,6 +77,10 @@ public class ApRemainTime : App.View.ViewBase
 	private void SetApColor(int before_value, int after_value)
 	{
 		// Above max uses rowColor, at max equalColor, below max highColor.
+		if (txtAp == null)
+		{
+			return;
+		}
 		if (before_value > after_value)
 		{
 			txtAp.SetTextColor(rowColor);

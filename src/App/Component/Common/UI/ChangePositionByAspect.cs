@@ -21,8 +21,9 @@ namespace App.Component.Common.UI{
 		void Awake(){
 			aspect_ = getAspectRatio();
 			if(RunOnOnce){
-				// With RunOnOnce the component removes itself in Awake, so Update never applies
-				// the position.
+				// With RunOnOnce the position is applied once here and the component removes
+				// itself in Awake.
+				Update();
 				Destroy(this);
 			}
 		}

@@ -18,7 +18,7 @@ namespace App.Controller
 
       // チャットのログDBを削除
 			AndroidJavaClass clsSQLite = new AndroidJavaClass("android.database.sqlite.SQLiteDatabase");
-			AndroidJavaObject objDBPath = new AndroidJavaObject ("java.io.File", "enishsdk_chatlog_database");
+			AndroidJavaObject objDBPath = new AndroidJavaClass ("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject> ("currentActivity").Call<AndroidJavaObject> ("getDatabasePath", "enishsdk_chatlog_database");
 
 			clsSQLite.CallStatic<bool> ("deleteDatabase", objDBPath);
 			

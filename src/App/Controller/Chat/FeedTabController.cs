@@ -191,6 +191,7 @@ namespace App.Controller.Chat
                 // 削除済みだった場合
                 var alreadyJoin = SySingleton<ChatManager>.Instance.ChatInChannelType[ChannelType.group].Any(a => a.Key.id == Global.ChatService.channelId.ToString());
                 yield return CoroutineWrapper.BeginCoroutine(SySingleton<ConfirmDialogManager>.Instance.ShowDialog(Localization.Get(alreadyJoin ? "AlreadyJoinMessage" : "DeletedGroupMessage"), "OK", null, true, true));
+                if (!alreadyJoin) yield break;
             }
 
             // 変更通知

@@ -108,6 +108,7 @@ namespace App.Controller.Chat {
             // means none has been stored yet, so the range starts from the player's own value down
             // to the type's minimum.
             if (lastSelectedMaxLevel == 0) {
+                selectedLimitType = lastSelectedLimitType;
                 lastSelectedMaxLevel = GetSelectedLimitTypeOwnStatus();
                 lastSelectedMinLevel = GetSelectedLimitTypeMinStatus();
             }

@@ -134,6 +134,9 @@ namespace App.Controller.Chat
                 });
             }
             channelScrollView.UpdateView(modelList);
+            if (currentChannel == null) {
+                yield break;
+            }
 
             // The channel id is expected as "prefix_number", such as "open_3"; the part after the
             // first underscore is the channel number.

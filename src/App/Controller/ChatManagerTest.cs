@@ -199,6 +199,9 @@ namespace App.Controller
 		{
 			yield return CoroutineWrapper.BeginCoroutine(Global.UpdateChannelList (true));
 			channelIds = GetChannelIds(SySingleton<PhotonClient.ChatManager>.Instance.ChatInChannelType, channelType);
+			if (selectedChannelIdIndex >= channelIds.Length) {
+				selectedChannelIdIndex = Math.Max (0, channelIds.Length - 1);
+			}
 		}
 
 		/// <summary>

@@ -21,6 +21,8 @@ namespace App.Controller.Option
 	/// </summary>
 	public class OptionAutoTalkController : TabOptionTalkController
 	{
+		private bool saveCancelled;
+
 		public override IEnumerator OnLoad(ControllerRequest request)
 		{
 			resetTitle = "AutoTalkResetTitle";
@@ -32,6 +34,7 @@ namespace App.Controller.Option
 		{
 			var views = scrollView.GetViews();
 			List<AutoTalk> autoTalks = new List<AutoTalk>();
+			saveCancelled = false;
 			for(int i = 0; i < views.Length; i++)
 			{
 				var view = (OptionAutoTalkChildView)views[i];
@@ -40,6 +43,7 @@ namespace App.Controller.Option
 				if(view.text.Length > 20)
 				{
 					CoroutineWrapper.BeginCoroutine(SySingleton<N>.Instance.ShowDialog(string.Format(Localization.Get("TalkLengthError"), 20), "Close", null));
+					saveCancelled = true;
 					yield break;
 				}
 				// The id is taken by position, so the rows must match autoTalks in order and
@@ -61,6 +65,11 @@ namespace App.Controller.Option
 			parentDialogController.closeDialogButton.buttonEnabled = false;
 
 			yield return CoroutineWrapper.BeginCoroutine(ToSave(), this);
+			if (saveCancelled)
+			{
+				parentDialogController.closeDialogButton.buttonEnabled = true;
+				yield break;
+			}
 			(GetParentController () as DialogController).Close(true);
 		}
 

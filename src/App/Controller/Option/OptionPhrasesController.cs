@@ -56,9 +56,14 @@ namespace App.Controller.Option
 			if (!parentDialogController.closeDialogButton.buttonEnabled)
 				yield break;
 
-			// The button is not re-enabled here because the parent dialog closes after saving.
+			// The button stays disabled after a successful save because the parent dialog closes.
 			parentDialogController.closeDialogButton.buttonEnabled = false;
 			yield return Util.CoroutineWrapper.BeginCoroutine(ToSave(), this);
+			if (scrollView.GetViews().Any(v => ((OptionTalkChildView)v).text.Length > 20))
+			{
+				parentDialogController.closeDialogButton.buttonEnabled = true;
+				yield break;
+			}
 			(base.GetParentController() as DialogController).Close(true);
 		}
 

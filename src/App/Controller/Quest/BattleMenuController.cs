@@ -132,7 +132,7 @@ namespace App.Controller.Quest
 			if (item != null)
 			{
 				reviveItemSprite.atlas = item.GetAtlas();
-				reviveItemSprite.name = item.GetResourceFileName();
+				reviveItemSprite.spriteName = item.GetResourceFileName();
 			}
 			isOpened = false;
 			yield return 0;
@@ -190,7 +190,7 @@ namespace App.Controller.Quest
 		public void ExecContinue()
 		{
 			// Never lets credits go below zero; further continues at zero do nothing.
-			if (creditCount == 0)
+			if (creditCount == 0 || creditCount == CreditNoLimit)
 			{
 				return;
 			}

@@ -144,9 +144,11 @@ namespace App.Controller.Quest
         
         public void OnClickInviteFriend()
         {
-            // Toggling first closes the side menu before the dialog opens, and also returns early
-            // when Users is null, though the loop below then still reads Users.
+            // Toggling first closes the side menu before the dialog opens; with no lobby user
+            // list there is nothing to invite into, so nothing further happens.
             Trigger();
+            if (Room.Instance.Users == null)
+                return;
             // Character ids already in the room, passed on so the dialog can leave those players
             // out of its lists.
             List<int> cids = new List<int>();

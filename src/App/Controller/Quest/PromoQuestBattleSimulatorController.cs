@@ -117,10 +117,13 @@ namespace App.Controller.Quest {
                 // The cast callback is attached only to a newly added server skill.
                 serverSkill.OnCast += (sk) => { serverCharacter.SkillCastCallback(sk); };
             }
+            else
+            {
+                serverSkill = serverCharacter.SkillList.Find(a => a.Model.Data.id == skillId);
+            }
             // Critical hits are turned off before the skill is used.
             ForceCritical = false;
-            // The new server skill instance is used even when an entry with the same id was
-            // already present.
+            // The server skill entry in the list, new or already present, is used.
             UseSkill(serverCharacter, serverSkill);
         }
 

@@ -405,6 +405,7 @@ namespace App.Controller.Quest
 		public void ClearMonster()
 		{
 			this.serverRoom.questProcess.battleManager.Characters.RemoveAll(a => !a.Model.Param.IsPlayer);
+			this.monsterStandId = 0;
 			this.serverRoom.SendWaveUpdate(null);
 			this.SyncQuestStateView();
 			this.ShowMonsterStatus();

@@ -113,6 +113,8 @@ namespace App.Controller.Quest
 
 		private bool clickedDepartures;
 
+		private bool wasLeader;
+
 		private const string DefaultBackgroundId = "lobbybg00";
 		
 		public QuestLobbyPanelController()
@@ -338,6 +340,7 @@ namespace App.Controller.Quest
 		public override IEnumerator OnLoad(ControllerRequest request)
 		{
 			canInviteJoin = true;
+			wasLeader = Room.IsLeader;
 			StageSelectButton.buttonEnabled = false;
 			LeaderChangeButton.buttonEnabled = false;
 			GotoBattleButton.buttonEnabled = false;
@@ -632,7 +635,7 @@ namespace App.Controller.Quest
 		/// Recomputes the uid-to-slot map so each player keeps the slot they already had. The own
 		/// user is pinned to slot 0, new uids take the lowest free slot, and uids absent from
 		/// userIds are dropped. Example: {own:0, 7:1}, userIds [own, 9] gives {own:0, 9:1}, because
-		/// 9 takes a free slot before 7 is removed.
+		/// 7 is removed before 9 takes the lowest free slot.
 		/// </summary>
 		private static Dictionary<int, int> SetUpIndexes(Dictionary<int, int> dict, int[] userIds, int ownUserId, bool returnFeature)
 		{
@@ -644,17 +647,6 @@ namespace App.Controller.Quest
 				if (Global.SceneManager.CurrentPanelIs<QuestLobbyPanelController>() && !returnFeature)
 				{
 					(Global.SceneManager.GetCurrentPanel() as QuestLobbyPanelController).PublishInstantMessage(string.Format(Localization.Get("JoinMemberMarkyMessage"), Global.UserService.OwnUser.nickname));
-				}
-			}
-			int[] array = userIds;
-			// New uids are added before departed ones are removed, so a fifth distinct uid throws
-			// from GetEmptyIndex while all four slots are still held.
-			foreach (int num in array)
-			{
-				if (!result.ContainsKey(num))
-				{
-					int emptyIndex = GetEmptyIndex(result);
-					result.Add(num, emptyIndex);
 				}
 			}
 			// Keys are collected first and removed afterwards, because removing from a Dictionary
@@ -670,6 +662,16 @@ namespace App.Controller.Quest
 			foreach (int item in list)
 			{
 				result.Remove(item);
+			}
+			int[] array = userIds;
+			// Departed uids are removed before new ones are added, so their slots are free again.
+			foreach (int num in array)
+			{
+				if (!result.ContainsKey(num))
+				{
+					int emptyIndex = GetEmptyIndex(result);
+					result.Add(num, emptyIndex);
+				}
 			}
 			return result;
 		}
@@ -805,13 +807,13 @@ namespace App.Controller.Quest
 			UpdatePlayerShadow();
 			UpdateButtonStatus();
 			UpdateUserStatusSummry(users);
-			// The leader button was disabled before UpdateButtonStatus ran and is enabled only
-			// when this client became leader. Reading it before the update is what detects a
-			// leadership handover, so the announcement is sent once.
-			if (!LeaderChangeButton.buttonEnabled && CanChangeLeader)
+			// Leadership as of the last update, so a handover to this client with others in the
+			// room is announced once.
+			if (!wasLeader && CanChangeLeader)
 			{
 				PublishInstantMessage(string.Format(Localization.Get("ChangeLeaderMarkyMessage"), Global.UserService.OwnUser.nickname));
 			}
+			wasLeader = Room.IsLeader;
 		}
 
 		private IEnumerator UpdateAvatar(QuestLobbyUserStatus user, GameObject objAvatar)

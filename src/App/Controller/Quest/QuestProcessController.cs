@@ -751,10 +751,11 @@ namespace App.Controller.Quest
 			List<int> monsterIds = new List<int>();
 
 			Model.Master.Monster monster = BattleServer.Shared.Logic.MasterCacher<BattleServer.Shared.Logic.MonsterCacher, App.Model.Master.MonsterBase>.Instance().FindFromLevelId(monsterLevelId);
-			var modules = monster.skill_ids.SelectMany((skillId) =>
+			if (monster == null || monster.skill_ids == null) { return; }
+			var modules = monster.skill_ids.Select((skillId) =>
 			{
-				return BattleServer.Shared.Logic.MasterCacher<BattleServer.Shared.Logic.SkillCacher, App.Model.Master.Skill>.Instance().FindMasterFromID(skillId).module;
-			});
+				return BattleServer.Shared.Logic.MasterCacher<BattleServer.Shared.Logic.SkillCacher, App.Model.Master.Skill>.Instance().FindMasterFromID(skillId);
+			}).Where((skill) => skill != null && skill.module != null).SelectMany((skill) => skill.module);
 			foreach (var module in modules)
 			{
 				if (module.MonsterLevelIds == null) { continue; }
@@ -1363,7 +1364,7 @@ namespace App.Controller.Quest
 				toUI.AddActionMessage(Localization.Get("PlasmaPassedChat" + from.Model.MyPlasma.Type.ToString()), 2f, View.Battle.BalloonSourceType.System, 3);
 			}
 			// SPチャージを自分に渡された場合は、入力中のスキルをキャンセルして再チャージする
-			if (from.Model.MyPlasma.Type == BattleServer.Shared.Model.PlasmaType.SpCharge && to.Model.Param.UserID == player.Model.Param.UserID)
+			if (from.Model.MyPlasma != null && from.Model.MyPlasma.Type == BattleServer.Shared.Model.PlasmaType.SpCharge && to.Model.Param.UserID == player.Model.Param.UserID)
 			{
 				foreach (var value in values)
 				{

@@ -212,7 +212,7 @@ namespace App.Controller.Quest
             string urlscheme = Global.FetchUrlScheme();
             if (!string.IsNullOrEmpty(urlscheme))
             {
-                if (!Global.InvitationService.urlschemeEnd)
+                if (!Global.InvitationService.urlschemeEnd && urlscheme.IndexOf("?") >= 0)
                 {
                     yield return CoroutineWrapper.BeginCoroutine(FriendInvitation(urlscheme.Substring(urlscheme.IndexOf("?"))));
                 }

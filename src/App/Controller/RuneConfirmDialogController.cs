@@ -19,8 +19,8 @@ namespace App.Controller
         const string successEffect = "ui_rune_equip_success";
         const string failedEffect = "ui_rune_equip_failure";
         const string unexpectedEffect = "ui_rune_equip_failure";
-        const string successSE = "sys_runefailure";
-        const string failedSE = "sys_runesuccess";
+        const string successSE = "sys_runesuccess";
+        const string failedSE = "sys_runefailure";
         const string unexpectedSE = "sys_rune_runaway";
 
         public App.View.Equip.RuneIconView icon;

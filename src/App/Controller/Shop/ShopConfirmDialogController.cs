@@ -110,6 +110,7 @@ namespace App.Controller.Shop
 			// 購入
 			if(Global.UserService.OwnUser.orb < int.Parse(orb.text)) {
 				yield return CoroutineWrapper.BeginCoroutine(ShowShop());
+				closeDialogButton.buttonEnabled = true;
 				yield break;
 			}
 
@@ -143,7 +144,7 @@ namespace App.Controller.Shop
 			closeDialogButton.buttonEnabled = false;
 
 			// 購入
-			if (Global.UserService.OwnUser.orb >= int.Parse(orb.text)) {
+			if (Global.UserService.OwnUser.orb >= Orb.GetOrbByAp(Global.UserService.OwnUser.ap_max - Global.UserService.OwnUser.GetCurrentAp(Service.HttpClient.ServerTimeNow))) {
 				var servise = new Service.ShopService();
 				// Passing 0 to RestoreAp is the call used for a full restore.
 				yield return CoroutineWrapper.BeginCoroutine(servise.RestoreAp(0), this);

@@ -45,6 +45,7 @@ namespace App.Controller
 		Dictionary<int, GameObject> cachedSkillIconObjects = new Dictionary<int, GameObject>();
 
 		bool isCheckedActive = false;
+		bool isResetRequested = false;
 
 		public override IEnumerator OnLoad(ControllerRequest request)
 		{
@@ -478,12 +479,15 @@ namespace App.Controller
 		
 		public void ResetComplete()
 		{
+			isResetRequested = true;
 			CoroutineWrapper.BeginCoroutine(ResetSkillTree(), this);
 			resetButton.buttonEnabledStatus = false;
 		}
 		
 		public IEnumerator ResetSkillTree()
 		{
+			var isReset = isResetRequested;
+			isResetRequested = false;
 			// Skills are fetched again before being cleared so the tree shows the state after
 			// reset.
 			yield return CoroutineWrapper.BeginCoroutine(skillService.RequestSkillList(true), this);
@@ -492,7 +496,7 @@ namespace App.Controller
 			skills.AddRange(skillService.passiveSkills);
 			
 			// Clears the seen flags, so after a reset learnable nodes show their badge again.
-			SySkill.ClearConfig();
+			if (isReset) SySkill.ClearConfig();
 			
 			var job = Array.Find(Global.UserService.OwnUser.status.jobs, (a)=>a.job_id == Int32.Parse(comboBox.value));
 			comboBox.UpdateItem(comboBox.value, new View.Common.ComboBoxItem(comboBox.value, string.Format(Localization.Get("skill_learn_job_sp"), job.Master.shortName, job.skill_point)));
@@ -504,7 +508,7 @@ namespace App.Controller
 				CoroutineWrapper.BeginCoroutine(InitIcon(skillTreeType), this);
 			}
 
-			if (onSkillReset != null) onSkillReset();
+			if (isReset && onSkillReset != null) onSkillReset();
 		}
 		
 		void UnlockAnimation(Transform icon)

@@ -1339,6 +1339,7 @@ namespace App.Controller.Status
 			bool update = false;
 			foreach (var artifactId in artifactIds)
 			{
+				update = false;
 				// 装着している場合、それも外す
 				foreach (var key in equipmentStatus.artifacts.Keys.Where(key => equipmentStatus.artifacts[key].artifactId == artifactId))
 				{
@@ -1372,8 +1373,8 @@ namespace App.Controller.Status
 					update = true;
 				}
 
-				// update is never reset inside the loop, so once one id triggers it, every later
-				// id also rebuilds through UpdateEquip and skips the list removal.
+				// update is reset for each id, so only an equipped id rebuilds through
+				// UpdateEquip, and the others are removed from the list.
 				if (update)
 				{
 					yield return CoroutineWrapper.BeginCoroutine(UpdateEquip());

@@ -182,6 +182,7 @@ namespace App.Controller.Status
 			if(icon.CanEquip == false || artifact.Master.IsEvolve == false) {
 				// 進化できないアイテム
 				icon.GetComponent <NGUIUIDragDropItem>().BackToParent (listView.transform, container);
+				icon = null;
 				return;
 			}
 			

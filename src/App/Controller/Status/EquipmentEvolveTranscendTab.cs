@@ -365,6 +365,7 @@ namespace App.Controller.Status
             if (!icon.CanEquip || artifact.transcendLevel == artifact.Master.transcendenceIds.Length)
             {
                 icon.GetComponent<NGUIUIDragDropItem>().BackToParent(listView.transform, container);
+                icon = null;
                 return;
             }
 

@@ -334,7 +334,7 @@ namespace App.Controller.Status
 				// Only artifacts whose cached stealth differs from the set are written into
 				// equip.stealth.
 				var artifact = artifacts.Find((a) => a.artifactId.ToString() == kvp.Key);
-				if (artifact.stealth != kvp.Value) {
+				if (artifact != null && artifact.stealth != kvp.Value) {
 					equip.stealth[artifact.artifactId] = kvp.Value;
 				}
 			}

@@ -85,18 +85,19 @@ namespace App.Controller.Status
 
             int cid = request.Get<int>("cid");
 
-            // A cid of zero or less means the own profile, which needs no server request.
+            // A cid of zero or less means the own profile, which needs only its guild fetched.
             if (cid > 0)
             {
                 UserService service = new UserService();
                 yield return CoroutineWrapper.BeginCoroutine(service.RequestOtherUser(cid));
                 // Fetched here so OtherGuild below holds this player's guild. On the own profile
-                // it keeps whatever it held before.
+                // it is fetched by the own cid.
                 yield return CoroutineWrapper.BeginCoroutine(Global.GuildService.RequestGuildProfile(cid));
                 this.user = service.OtherUser;
             }
             else
             {
+                yield return CoroutineWrapper.BeginCoroutine(Global.GuildService.RequestGuildProfile(Global.UserService.OwnUser.cid));
                 this.user = Global.UserService.OwnUser;
             }
 

@@ -428,7 +428,7 @@ namespace App.Controller.Status
             //アイテム
             int canSetItemCount = 0;
 
-            foreach (var item in status.items)
+            foreach (var item in user.status.items)
             {
                 // Counts usable quest items whose skill is not already set; for example 3 such
                 // items with 1 skill set gives 2.

@@ -251,7 +251,7 @@ namespace App.Controller.Test
 
 					// The region starts 80 pixels left of centre and 60 above it, and pixels are
 					// copied into the 160x160 texture from 0,0.
-					screenShotTexture.ReadPixels( new Rect( SafeScreen.width / 2 - 80, SafeScreen.height / 2 + 60, SafeScreen.width / 2 + 80, SafeScreen.height / 2 ), 0, 0 );
+					screenShotTexture.ReadPixels( new Rect( SafeScreen.width / 2 - 80, SafeScreen.height / 2 + 60, 160, 160 ), 0, 0 );
 					screenShotTexture.Apply();
 
 					byte[]	imageBytes = screenShotTexture.EncodeToPNG( );

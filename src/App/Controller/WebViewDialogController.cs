@@ -45,6 +45,10 @@ namespace App.Controller
             {
                 close.gameObject.SetActive(false);
             }
+            else
+            {
+                close.gameObject.SetActive(true);
+            }
 
 			panel.Update();
             CoroutineWrapper.BeginCoroutine(this.WindowsWebviewCoreActive(url));

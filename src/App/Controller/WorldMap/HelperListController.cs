@@ -219,7 +219,10 @@ namespace App.Controller.WorldMap
 
 			var selectHelperIndex = int.Parse(strIndex) - stageMaster.npcNum;
 			// The top-ranked helper that is not yet selected goes into the requested slot.
-			OnSelectHelper(sorting[0].gameObject, selectHelperIndex);
+			if (sorting.Length > 0)
+			{
+				OnSelectHelper(sorting[0].gameObject, selectHelperIndex);
+			}
 
 			UpdatePartyList();
 			CheckQuestButton();

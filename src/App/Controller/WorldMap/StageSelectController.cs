@@ -440,6 +440,10 @@ namespace App.Controller.WorldMap
         {
             yield return CoroutineWrapper.BeginCoroutine(this.RefleshAreas(), this);
             StageSelectAreaListItemView firstViewAreaItem = this.GetAreaItem(firstViewAreaId);
+            if (firstViewAreaItem == null)
+            {
+                yield break;
+            }
             yield return CoroutineWrapper.BeginCoroutine(this.SelectArea(firstViewAreaItem), this);
             yield return 0;
             int i = 0;

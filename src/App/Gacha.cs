@@ -83,7 +83,7 @@ namespace App
                     timeZoneLots.Add(lot.timeZone);
                 }
             }
-            return timeZoneLots[new System.Random().Next(timeZoneLots.Count - 1)];
+            return timeZoneLots[new System.Random().Next(timeZoneLots.Count)];
         }
 
         public static bool GetLens(int rarity)
@@ -113,7 +113,7 @@ namespace App
                     karasuLots.Add(lot.karasu);
                 }
             }
-            return karasuLots[new System.Random().Next(karasuLots.Count - 1)];
+            return karasuLots[new System.Random().Next(karasuLots.Count)];
 
         }
 
@@ -129,7 +129,7 @@ namespace App
                     shootingstarLots.Add(lot.shootingStar);
                 }
             }
-            return shootingstarLots[new System.Random().Next(shootingstarLots.Count - 1)];
+            return shootingstarLots[new System.Random().Next(shootingstarLots.Count)];
         }
 
         public static cEffectorGachaAccessaryController.StarKira GetStarLight(int rarity)
@@ -143,7 +143,7 @@ namespace App
                     starKiraLots.Add(lot.starLight);
                 }
             }
-            return starKiraLots[new System.Random().Next(starKiraLots.Count - 1)];
+            return starKiraLots[new System.Random().Next(starKiraLots.Count)];
         }
 
         public static cEffectorGachaAccessaryController.Moon GetMoon(int rarity)
@@ -157,7 +157,7 @@ namespace App
                     moonKiraLots.Add(lot.moon);
                 }
             }
-            return moonKiraLots[new System.Random().Next(moonKiraLots.Count - 1)];
+            return moonKiraLots[new System.Random().Next(moonKiraLots.Count)];
         }
     }
 

@@ -177,8 +177,8 @@ namespace App.Model.Artifact
                     // only protects the no-user path.
                     if (!skill.CanPassiveSkill(user.artifacts, user.job_id)) continue;
                 }
-                // A skill without a multi block is dropped entirely, including its add block.
-                if(skill == null || skill.passive_content == null || skill.passive_content.multi == null) continue;
+                // A skill without passive content is skipped; multi and add blocks are applied independently.
+                if(skill == null || skill.passive_content == null) continue;
                 if(skill.passive_content.multi != null)
                 {
                     passiveStatus += skill.passive_content.multi.basic_status;
@@ -486,7 +486,7 @@ namespace App.Model.Artifact
             for(int level=0;level<this.transcendLevel;level++)
             {
                 var skill = MasterCacher<SkillCacher,Skill>.Instance().FindFromID(this.Master.transcendenceIds[level]);
-                if(skill.isTypeActive)
+                if(skill != null && skill.isTypeActive)
                 {
                     ret.Add(skill);
                 }

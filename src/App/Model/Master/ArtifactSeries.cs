@@ -46,7 +46,7 @@ namespace App.Model.Master
 			// the bonus is complete. artifacts must not be null.
 			for( int i = 0, len = this.artifacts.Count; i < len; ++i )
 			{
-				if( artifact.artifactId == this.artifacts[i] )
+				if( artifact.artifactMasterId == this.artifacts[i] )
 				{
 					return true;
 				}

@@ -48,9 +48,9 @@ namespace App.Model.Master
 		/// </summary>
 		public string GetLobbyBgName()
 		{
-			// Joins lobby_bg_id with the join of lobby_bg_id and "_cp", which gives a folder and a
+			// Joins lobby_bg_id with lobby_bg_id suffixed by "_cp", which gives a folder and a
 			// texture name derived from the same ID.
-			return BattleServer.Shared.Util.Util.PathCombine( lobby_bg_id, BattleServer.Shared.Util.Util.PathCombine( lobby_bg_id, "_cp"));
+			return BattleServer.Shared.Util.Util.PathCombine( lobby_bg_id, lobby_bg_id + "_cp");
 		}
 	}
 }

@@ -80,9 +80,9 @@ namespace App.Model.Master
 
 		public static Dictionary<int, bool> GetTodayArea(DateTime now)
 		{
-			// "ddd" uses the current culture's abbreviated day name, so the weeks entries must
+			// "ddd" uses the invariant culture's abbreviated day name, so the weeks entries must
 			// match it, such as "Sun".
-			string dayOfWeek = now.ToString("ddd");
+			string dayOfWeek = now.ToString("ddd", System.Globalization.CultureInfo.InvariantCulture);
 
 			Dictionary<int, bool> retDictionary = new Dictionary<int, bool>();
 

@@ -30,19 +30,22 @@ namespace App.Model
         }
 
         /// <summary>
-        /// Each later Sort replaces the previous order, and List.Sort is unstable, so the result is
-        /// really ordered by id alone. The list is sorted in place and also returned.
+        /// Orders by item flag, then MP, then id in a single comparison. The list is sorted in
+        /// place and also returned.
         /// </summary>
         public static List<Master.Skill> SortBy(List<Master.Skill> ss, SortType sort)
         {
             switch (sort)
             {
                 case SortType.Command:
-                    ss.Sort((a, b) => (a.isItem ? 1 : 0) - (b.isItem ? 1 : 0));
-
-                    ss.Sort((a, b) => a.mp - b.mp);
-
-                    ss.Sort((a, b) => a.id - b.id);
+                    ss.Sort((a, b) =>
+                    {
+                        int c = (a.isItem ? 1 : 0) - (b.isItem ? 1 : 0);
+                        if (c != 0) return c;
+                        c = a.mp - b.mp;
+                        if (c != 0) return c;
+                        return a.id - b.id;
+                    });
                     break;
             }
             return ss;

@@ -21,11 +21,9 @@ namespace App.NGUI
                 float hx = (clip.z == 0f) ? UnityEngine.SafeScreen.width : clip.z * 0.5f;
                 float hy = (clip.w == 0f) ? UnityEngine.SafeScreen.height : clip.w * 0.5f;
 
-                if (canMoveHorizontally)
+                if (canMoveHorizontally && shouldMoveHorizontally)
                 {
-                    // On a horizontal-capable view, a failed horizontal check returns false before
-                    // the vertical check runs.
-                    if (!shouldMoveHorizontally) return false;
+                    // A failed horizontal check falls through to the vertical check.
                     if (b.min.x < clip.x - hx) return true;
                     if (b.max.x > clip.x + hx) return true;
                 }

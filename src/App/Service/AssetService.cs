@@ -622,6 +622,7 @@ namespace App.Service
 			{
 				if (IsRequestCancelAllDownload)
 				{
+					_downloadTableList.Clear();
 					break;
 				}
 				yield return _downloadTableList[i].LoadCore(false).BeginCoroutine();

@@ -28,9 +28,9 @@ namespace App.Service
 		public GuildAchievement[] achievements;
 		
 		/// <summary>
-		/// Execute is called with useCache left at its default of true. Cached results are keyed by
-		/// path alone and post data plays no part, so an unexpired cached /guild/search result is
-		/// returned whatever filters are passed.
+		/// Execute is called with useCache set to false. Cached results are keyed by path alone and
+		/// post data plays no part, so a cached /guild/search result would be returned whatever
+		/// filters are passed.
 		/// </summary>
 		public IEnumerator RequestGuildSearch(GuildInformation info)
 		{
@@ -50,7 +50,7 @@ namespace App.Service
 			postData.Add("members", string.Join(",", info.members));
 
 			HttpClient<ResponseGuildSearchList> client = new HttpClient<ResponseGuildSearchList>(url);
-			yield return client.Execute(postData);
+			yield return client.Execute(postData, false);
 			ResponseGuildSearchList result = client.GetResult();
 			
 			// A search, a keyword search and a recommendation all overwrite this same field, so it
@@ -67,7 +67,7 @@ namespace App.Service
 			postData.Add("keyword", name);
 
 			HttpClient<ResponseGuildSearchList> client = new HttpClient<ResponseGuildSearchList>(url);
-			yield return client.Execute(postData);
+			yield return client.Execute(postData, false);
 			ResponseGuildSearchList result = client.GetResult();
 			
 			responseGuildSearchList = result.list;

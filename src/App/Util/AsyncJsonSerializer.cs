@@ -37,17 +37,25 @@ namespace App.Util
 
 			// Only the item at the head of the queue starts work. Later items wait until the one
 			// before them finishes.
-			if (queue.Count == 0 || message != queue.Peek().message || bytes != queue.Peek().bytes) return;
+			if (queue.Count == 0 || (!inQueue && queue.Count > 1)) return;
 
 			Task.Run (() => {
+				IMessage copy = null;
+				bool unpacked = false;
+				try {
                 if(message != null && bytes == null) {
                     // A duplicate is made by packing and then unpacking, so the result shares no
                     // references with the source.
                     bytes = PackerManager.Pack(message);
                 }
-				var copy = PackerManager.Unpack(bytes);
+				copy = PackerManager.Unpack(bytes);
+				unpacked = true;
+				} catch (Exception) {
+				}
 				Task.RunInMainThread(() => {
-					callback(copy);
+					if (unpacked) {
+						callback(copy);
+					}
 					// The item is dequeued only after its callback, so a call made inside the
 					// callback joins the queue instead of starting early.
 					queue.Dequeue();

@@ -89,13 +89,13 @@ namespace App.Util
 
         public int Compare(Artifact artifactA, Artifact artifactB)
         {
-            // An artifact with an artifactSynthesisGroupId above zero sorts after the other one. A
-            // is checked before B.
-            if (artifactA.Master.artifactSynthesisGroupId > 0)
+            // An artifact with an artifactSynthesisGroupId above zero sorts after the other one. If
+            // both have one, the order below applies.
+            if (artifactA.Master.artifactSynthesisGroupId > 0 && artifactB.Master.artifactSynthesisGroupId <= 0)
             {
                 return 1;
             }
-            if (artifactB.Master.artifactSynthesisGroupId > 0)
+            if (artifactB.Master.artifactSynthesisGroupId > 0 && artifactA.Master.artifactSynthesisGroupId <= 0)
             {
                 return -1;
             }

@@ -79,7 +79,7 @@ namespace App.Util
             foreach (Renderer renderer in renderers)
             {
                 // Renderers whose parent is named "shadow" keep their material.
-                if (renderer.transform.parent.name == "shadow")
+                if (renderer.transform.parent != null && renderer.transform.parent.name == "shadow")
                 {
                     continue;
                 }

@@ -26,7 +26,7 @@ namespace App.Util.Scenario
     public System.Collections.IEnumerator PlayDelayVoice(float delay,string name)
 		{
 			yield return new WaitForSeconds(delay);
-			SyAudio.PlaySE(name);
+			SyAudio.PlayCV(name);
 		}
 	}
 }

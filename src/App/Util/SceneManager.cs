@@ -749,6 +749,7 @@ namespace App.Util
                 yield return oldScene.Unload();
                 oldScene.gameObject.SetActive(false);
             }
+            backgroundDepthStack.Clear();
             DialogBackground.SetActive(false);
             // The old panel's dialogs are forgotten, not closed. Their backgrounds were hidden on
             // the line above.

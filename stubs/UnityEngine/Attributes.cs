@@ -7,6 +7,12 @@ namespace UnityEngine
 {
 	public sealed class SerializeField : Attribute { }
 
+	public interface ISerializationCallbackReceiver
+	{
+		void OnBeforeSerialize();
+		void OnAfterDeserialize();
+	}
+
 	public sealed class HideInInspector : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Class)]

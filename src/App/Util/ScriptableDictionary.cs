@@ -11,7 +11,7 @@ namespace App.Util
     /// into a real Dictionary on first access.
     /// </summary>
     [Serializable]
-    public class ScriptableDictionary<Key, Value> : IDictionary, ICollection, IEnumerable, IDictionary<Key, Value>, ICollection<System.Collections.Generic.KeyValuePair<Key, Value>>, IEnumerable<System.Collections.Generic.KeyValuePair<Key, Value>>
+    public class ScriptableDictionary<Key, Value> : IDictionary, ICollection, IEnumerable, IDictionary<Key, Value>, ICollection<System.Collections.Generic.KeyValuePair<Key, Value>>, IEnumerable<System.Collections.Generic.KeyValuePair<Key, Value>>, ISerializationCallbackReceiver
     {
         private Dictionary<Key, Value> innerDictionary;
         [SerializeField]
@@ -63,14 +63,27 @@ namespace App.Util
                         {
                             this.innerDictionary[this.initialKeys[i]] = this.initialValues[i];
                         }
-                        // Clearing the lists means later edits live only in innerDictionary and
-                        // are not written back to the serialized fields.
+                        // Later edits live in innerDictionary and are written back to the
+                        // serialized fields before serialization.
                         this.initialKeys = null;
                         this.initialValues = null;
                     }
                 }
                 return this.innerDictionary;
             }
+        }
+
+        public void OnBeforeSerialize()
+        {
+            if (this.innerDictionary != null)
+            {
+                this.initialKeys = new List<Key>(this.innerDictionary.Keys);
+                this.initialValues = new List<Value>(this.innerDictionary.Values);
+            }
+        }
+
+        public void OnAfterDeserialize()
+        {
         }
 
         /// <summary>

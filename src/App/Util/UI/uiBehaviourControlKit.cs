@@ -399,9 +399,9 @@ namespace App.Util.UI
             if (moveIn.enabled)
             {
                 var name = GetName(moveName);
-                // In and Out of one channel share this id, so pausing it halts the
+                // In and Out of one channel share this id, so killing it removes the
                 // opposite-direction tween before the new one starts.
-                HOTween.Pause(name);
+                HOTween.Kill(name);
                 // initValueNow resumes from the channel's last recorded value instead of the fixed
                 // start, so an interrupted Out can turn into an In midway.
                 var from = (moveIn.initValueNow) ? moveValue : startValue;
@@ -413,7 +413,7 @@ namespace App.Util.UI
             if (sizeIn.enabled)
             {
                 var name = GetName(sizeName);
-                HOTween.Pause(name);
+                HOTween.Kill(name);
                 var from = (sizeIn.initValueNow) ? sizeValue : startValue;
                 if (sizeIn.initFromNow) { sizeIn.from = rectTransformSize; }
                 ValueTo(name, sizeIn, from, endValue, "SizeInUpdate");
@@ -421,7 +421,7 @@ namespace App.Util.UI
             if (rotationIn.enabled)
             {
                 var name = GetName(rotationName);
-                HOTween.Pause(name);
+                HOTween.Kill(name);
                 var from = (rotationIn.initValueNow) ? rotationValue : startValue;
                 if (rotationIn.initFromNow) { rotationIn.from = rectTransform.localRotation.eulerAngles; }
                 ValueTo(name, rotationIn, from, endValue, "RotationInUpdate");
@@ -429,7 +429,7 @@ namespace App.Util.UI
             if (scaleIn.enabled)
             {
                 var name = GetName(scaleName);
-                HOTween.Pause(name);
+                HOTween.Kill(name);
                 var from = (scaleIn.initValueNow) ? scaleValue : startValue;
                 if (scaleIn.initFromNow) { scaleIn.from = rectTransform.localScale; }
                 ValueTo(name, scaleIn, from, endValue, "ScaleInUpdate");
@@ -437,7 +437,7 @@ namespace App.Util.UI
             if (colorIn.enabled)
             {
                 var name = GetName(colorName);
-                HOTween.Pause(name);
+                HOTween.Kill(name);
                 var from = (colorIn.initValueNow) ? colorValue : startValue;
                 // Alpha is dropped here because alpha belongs to the Fade channel.
                 if (colorIn.initFromNow) { colorIn.from = new Color(color.r, color.g, color.b); }
@@ -446,7 +446,7 @@ namespace App.Util.UI
             if (fadeIn.enabled)
             {
                 var name = GetName(fadeName);
-                HOTween.Pause(name);
+                HOTween.Kill(name);
                 var from = (fadeIn.initValueNow) ? fadeValue : startValue;
                 if (fadeIn.initFromNow) { fadeIn.from = color.a; }
                 ValueTo(name, fadeIn, from, endValue, "FadeInUpdate");
@@ -465,7 +465,7 @@ namespace App.Util.UI
             if (moveOut.enabled)
             {
                 var name = GetName(moveName);
-                HOTween.Pause(name);
+                HOTween.Kill(name);
                 var from = (moveOut.initValueNow) ? moveValue : endValue;
                 if (moveOut.initFromNow) { moveOut.from = rectTransform.anchoredPosition; }
                 ValueTo(name, moveOut, from, startValue, "MoveOutUpdate");
@@ -473,7 +473,7 @@ namespace App.Util.UI
             if (sizeOut.enabled)
             {
                 var name = GetName(sizeName);
-                HOTween.Pause(name);
+                HOTween.Kill(name);
                 var from = (sizeOut.initValueNow) ? sizeValue : endValue;
                 if (sizeOut.initFromNow) { sizeOut.from = rectTransformSize; }
                 ValueTo(name, sizeOut, from, startValue, "SizeOutUpdate");
@@ -481,7 +481,7 @@ namespace App.Util.UI
             if (rotationOut.enabled)
             {
                 var name = GetName(rotationName);
-                HOTween.Pause(name);
+                HOTween.Kill(name);
                 var from = (rotationOut.initValueNow) ? rotationValue : endValue;
                 if (rotationOut.initFromNow) { rotationOut.from = rectTransform.localRotation.eulerAngles; }
                 ValueTo(name, rotationOut, from, startValue, "RotationOutUpdate");
@@ -489,7 +489,7 @@ namespace App.Util.UI
             if (scaleOut.enabled)
             {
                 var name = GetName(scaleName);
-                HOTween.Pause(name);
+                HOTween.Kill(name);
                 var from = (scaleOut.initValueNow) ? scaleValue : endValue;
                 if (scaleOut.initFromNow) { scaleOut.from = rectTransform.localScale; }
                 ValueTo(name, scaleOut, from, startValue, "ScaleOutUpdate");
@@ -497,7 +497,7 @@ namespace App.Util.UI
             if (colorOut.enabled)
             {
                 var name = GetName(colorName);
-                HOTween.Pause(name);
+                HOTween.Kill(name);
                 var from = (colorOut.initValueNow) ? colorValue : endValue;
                 if (colorOut.initFromNow) { colorOut.from = new Color(color.r, color.g, color.b); }
                 ValueTo(name, colorOut, from, startValue, "ColorOutUpdate");
@@ -505,7 +505,7 @@ namespace App.Util.UI
             if (fadeOut.enabled)
             {
                 var name = GetName(fadeName);
-                HOTween.Pause(name);
+                HOTween.Kill(name);
                 var from = (fadeOut.initValueNow) ? fadeValue : endValue;
                 if (fadeOut.initFromNow) { fadeOut.from = color.a; }
                 ValueTo(name, fadeOut, from, startValue, "FadeOutUpdate");
@@ -556,7 +556,7 @@ namespace App.Util.UI
             // again.
             activeSelf = false;
             SetOutTo();
-            HOTween.Pause(gameObject);
+            HOTween.Kill(this);
         }
         /// <summary>
         /// One id per object per channel, so channels on the same object tween independently.
@@ -574,14 +574,17 @@ namespace App.Util.UI
             // The strings "prop" and the *Update method names are resolved by name at run time.
             // Renaming the field or any handler breaks the animation without a compile error, and
             // DontRequireReceiver hides a missing handler.
+            var propFrom = startValue;
             HOTween.To(this, settingTime, new TweenParms().Id(name).Prop("prop", endValue).OnUpdate((TweenEvent p_callbackData) => {
-                // The flag is fixed when the tween is created. If from equals startValue the
-                // handler receives prop rising toward 1; any other from gives 1 - prop, so a tween
-                // that starts at endValue reports a value falling from 1 to 0.
-                var value = ((bool)((object[])(p_callbackData.parms))[0]) ? prop : endValue - prop;
+                // Channels share prop, so each tween measures its own progress from the value prop
+                // had when it started and maps it onto from..to. A tween from endValue to
+                // startValue reports a value falling from 1 to 0.
+                var rate = (propFrom != endValue) ? (prop - propFrom) / (endValue - propFrom) : endValue;
+                var value = Mathf.LerpUnclamped(from, to, rate);
                 SendMessage(onupdate, value, SendMessageOptions.DontRequireReceiver);
             }, new object[]{from == startValue}).Ease(setting.ease).Delay(setting.delay)
             .OnStart(() => {
+                propFrom = prop;
                 if (setting.onStartEvent != null) { setting.onStartEvent.Invoke(); }
             }).OnComplete(()=>{
                 if (setting.onCompleteEvent != null) { setting.onCompleteEvent.Invoke(); }

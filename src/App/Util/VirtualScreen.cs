@@ -69,7 +69,7 @@ namespace App.Util {
 		// 光線を飛ばして当たった座標つまりカメラから引き伸ばした先の座標となる
 		public Vector3 Real2WorldPos(Vector3 pos) {
 			Vector3 result = Vector3.zero;
-			float scl = Mathf.Sin(Mathf.Deg2Rad * (targetCamera.fieldOfView / 2));
+			float scl = Mathf.Tan(Mathf.Deg2Rad * (targetCamera.fieldOfView / 2));
 			result.x = pos.x * REAL2CAMERA * pos.z * scl;
 			result.y = pos.y * REAL2CAMERA * pos.z * scl;
 			result.z = pos.z;

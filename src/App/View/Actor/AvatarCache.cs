@@ -148,11 +148,12 @@ namespace App.View.Actor
 					}
 
 					// If the placeholder created for this soul has been destroyed before the load
-					// finished, the model is parented under whatever avatar is now registered for
-					// the uid instead.
+					// finished, the model is discarded.
 					if (go == null)
 					{
-						go = GetAvatar(user.uid);
+						Destroy(avatar);
+						isLoading = false;
+						return;
 					}
 					avatar.transform.parent = go.transform;
 					avatar.transform.localPosition = Vector3.zero;
@@ -168,6 +169,10 @@ namespace App.View.Actor
 					// Only one flag covers every pending soul load; WaitForBuilding waits until it
 					// is cleared.
 					isLoading = false;
+					if (onComp != null)
+					{
+						onComp();
+					}
 				});
 			}
 			else
@@ -196,12 +201,6 @@ namespace App.View.Actor
 				// キャッシュを利用
 				return GetAvatar(userId);
 			}
-			// A zero timestamp is not stored, so the next call for this user finds no timestamp
-			// and rebuilds.
-			if (timestamp.Ticks != 0)
-			{
-				timestampList[userId] = timestamp;
-			}
 			string path = monster.GetResourcePath();
 			string fileName = monster.GetResourceFileName();
 			SySingleton<SyResourcesSlot>.Instance.MonsterModel.Request(path);
@@ -223,6 +222,12 @@ namespace App.View.Actor
 			// No monster is passed, so freeing this entry does not release the monster model or
 			// motion slots.
 			AddAvatarObject(userId, go);
+			// A zero timestamp is not stored, so the next call for this user finds no timestamp
+			// and rebuilds.
+			if (timestamp.Ticks != 0)
+			{
+				timestampList[userId] = timestamp;
+			}
 			return go;
 		}
 
@@ -653,8 +658,8 @@ namespace App.View.Actor
 			}
 			SyResources.LoadRequest(directoryName, false, (h) =>
 			{
-				// This checks the cache's own object, not the avatar passed in.
-				if (gameObject == null)
+				// This checks the avatar passed in.
+				if (go == null)
 				{
 					// Scene切替等で既にアバター自体破棄されてる場合なにもしない。
 					return;

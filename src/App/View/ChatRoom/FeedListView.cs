@@ -59,6 +59,7 @@ namespace App.View.ChatRoom
             this.buttonText.text = this.feed.GetButtonText();
             this.ignoreText.text = this.feed.GetIgnoreButtonText();
             this.submitButton.normalSprite = SPRITE_SUBMIT;
+            submitButton.GetComponent<App.View.Common.Button.ButtonBase>().buttonEnabled = true;
             // Only guild invites have a detail button. It reads guild_id from the feed URL.
             detailButton.gameObject.SetActive(this.feed.type == FeedType.guild_invite);
 
@@ -69,8 +70,8 @@ namespace App.View.ChatRoom
                 if (Global.SceneManager.CurrentPanelIs<Controller.Quest.QuestLobbyPanelController>() ||
                     Global.SceneManager.GetCurrentPanel() is Controller.Quest.QuestProcessController)
                 {
-                    // This only disables the button. Nothing here turns it back on, so a reused
-                    // row stays disabled.
+                    // This only disables the button. It is turned back on at the start of each
+                    // update, so a reused row starts enabled.
                     submitButton.GetComponent<App.View.Common.Button.ButtonBase>().buttonEnabled = false;
                 }
                 else if (Global.SceneManager.GetCurrentPanel() is GuildEventTopPanelController && Room.Instance.IsConnected)

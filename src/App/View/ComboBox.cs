@@ -217,12 +217,19 @@ namespace App.View
         public void UpdateItem(string value, ComboBoxItem item)
         {
             ComboBoxItem prevItem = this.items.Find(a => a.value == value);
+            if (prevItem != null)
+            {
+                this.items[this.items.IndexOf(prevItem)] = item;
+            }
 
             var comboBoxChildViewList = uiGrid.GetComponentsInChildren<ComboBoxChildView>(true);
             // Matches on the value each child view currently shows. If no child view matches,
-            // comboBoxChildView is null and the next line throws.
+            // comboBoxChildView is null and no row view is refreshed.
             var comboBoxChildView = Array.Find(comboBoxChildViewList, a => a.item.value == value);
-            comboBoxChildView.UpdateWidget(item);
+            if (comboBoxChildView != null)
+            {
+                comboBoxChildView.UpdateWidget(item);
+            }
 
             /* さらに、値も更新する */
             if (this.value == value)

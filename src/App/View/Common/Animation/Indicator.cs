@@ -67,7 +67,7 @@ namespace App.View.Common.Animation
 		public static bool IsShow(Type type)
 		{
 			var path = loadingPaths[type];
-			return loadingAnimations.ContainsKey(path) && loadingAnimations[path].gameObject.activeSelf;
+			return loadingAnimations.ContainsKey(path) && loadingAnimations[path] != null && loadingAnimations[path].gameObject.activeSelf;
 		}
 
 		public static IndicatorAnimation GetLoadingAnimation(Type type)

@@ -42,6 +42,9 @@ namespace App.View.Common
 		private SkinnedMeshRenderer baseSkinMesh;
 		// 結合後のskinnedMeshRenderer
 		private SkinnedMeshRenderer combineSkinMesh;
+		// 前回結合で生成したMeshとMaterial
+		private Mesh combinedMesh;
+		private Material combinedMaterial;
 
 		private List<CombineInstance> combineInstances = new List<CombineInstance>();
 		private List<BoneWeight> boneWeights = new List<BoneWeight>();
@@ -383,10 +386,25 @@ namespace App.View.Common
 			mesh.boneWeights = boneWeights.ToArray();
 			mesh.RecalculateBounds();
 			combineSkinMesh.sharedMesh = mesh;
+			if (combinedMesh != null)
+			{
+				Destroy(combinedMesh);
+			}
+			combinedMesh = mesh;
 			combineSkinMesh.gameObject.name = COMBINE_OBJECT_NAME;
 			combineSkinMesh.updateWhenOffscreen = true;
 
 			ApplyCombinedSkin(combineSkinMesh, meshIndexList, textures, uvTextureNames.ToArray());
+			if (combinedMaterial != null)
+			{
+				Texture previousAtlas = combinedMaterial.GetTexture(MAIN_TEXTURE_NAME);
+				if (previousAtlas != null)
+				{
+					Destroy(previousAtlas);
+				}
+				Destroy(combinedMaterial);
+			}
+			combinedMaterial = combineSkinMesh.sharedMaterial;
 
 			// Both the dyed and the copied textures are destroyed once the atlas has been built.
 			// This assumes AvatarAtlasMaker.Combine keeps no reference to them.

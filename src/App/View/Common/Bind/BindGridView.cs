@@ -33,8 +33,8 @@ namespace App.View.Common.Bind
 
             // bindedObject が何かの IList であることを期待する。
             var models = this.GetByPath(this.BindPath) as System.Collections.IList;
-            // A null or non-IList value from the path makes models null, and this line throws.
-            for(int i=0; i<models.Count; i++) {
+            // A null or non-IList value from the path makes models null, and no children are added.
+            for(int i=0; models != null && i<models.Count; i++) {
                 GameObject child = UnityUtil.AddChild(this.gameObject, this.listObject);
                 // Children are named List00, List01 and so on, so names sort in grid order up to
                 // 100 entries.

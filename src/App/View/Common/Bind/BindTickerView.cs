@@ -16,7 +16,7 @@ namespace App.View.Common.Bind
         public Vector3 moveTo;
         
         /// <summary>
-        /// isPlay stays true once the coroutine starts, so later updates never start a second loop.
+        /// isPlay stays true while the coroutine runs, so later updates never start a second loop.
         /// </summary>
         protected bool isPlay;
 
@@ -60,6 +60,7 @@ namespace App.View.Common.Bind
 
             // A null models throws here.
             this.count = models.Count;
+            this.index = 0;
             this.tickerList = new List<GameObject>();
             for(var i=0; i<count; i++) {
                 GameObject child = UnityUtil.AddChild(this.gameObject, this.tickerPrefab);
@@ -85,8 +86,9 @@ namespace App.View.Common.Bind
         protected IEnumerator TickerRoutine () 
         {
             this.isPlay = true;
-            // An empty list ends the routine, but isPlay stays true, so no later bind restarts it.
+            // An empty list ends the routine and clears isPlay, so a later bind restarts it.
             if(this.count <= 0) {
+                this.isPlay = false;
                 yield break;
             }
             var current_complete = true;
@@ -105,8 +107,11 @@ namespace App.View.Common.Bind
                 // Each item stays at center for wait seconds before it moves out.
                 yield return new WaitForSeconds(this.wait);
 
-                // If a rebind shortened tickerList, an index from the old count could go out of
-                // range here.
+                // A rebind resets index to 0, so it stays within the new tickerList.
+                if(this.count <= 0) {
+                    this.isPlay = false;
+                    yield break;
+                }
                 var current = this.tickerList[this.index];
                 var parms = new TweenParms().
                     Prop("localPosition", this.moveTo).

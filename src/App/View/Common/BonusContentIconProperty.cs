@@ -55,10 +55,10 @@ namespace App.View.Common
 
             case BonusContentType.artifact:
                 var artifactMaster = MasterCacher<ArtifactCacher, Artifact>.Instance().FindFromID(content.id);
-                // The error is logged but execution continues, so a missing artifact throws on the
-                // next line.
+                // A missing master entry is logged and leaves iconName, name and atlas as null.
                 if (artifactMaster == null) {
                     DebugWrap.LogError("artifactMaster not found. id=" + content.id);
+                    break;
                 }
                 // Artifacts take their icon and name from the gender value.
                 iconProperty.iconName = artifactMaster.GetIconName(gender);

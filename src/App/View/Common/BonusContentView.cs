@@ -47,6 +47,11 @@ namespace App.View.Common
         private EquipmentIconView equipmentIcon;
 
         /// <summary>
+        /// Icon scale as first seen, restored before each sprite icon is drawn.
+        /// </summary>
+        private Vector3? iconScale;
+
+        /// <summary>
         /// Display name for the last reward set; bonusContentName reads it.
         /// </summary>
         private string name;
@@ -172,8 +177,8 @@ namespace App.View.Common
 
             case BonusContentType.ap:
                 UpdateIcon(property);
-                // The AP sprite is scaled unevenly, to 0.6 by 0.8; other types never reset this
-                // scale.
+                // The AP sprite is scaled unevenly, to 0.6 by 0.8; UpdateIcon restores the
+                // original scale for other types.
                 icon.transform.localScale = new Vector3(0.6f, 0.8f);
                 break;
 
@@ -195,6 +200,10 @@ namespace App.View.Common
 
         private void UpdateIcon(BonusContentIconProperty property)
         {
+            if (iconScale == null) {
+                iconScale = icon.transform.localScale;
+            }
+            icon.transform.localScale = iconScale.Value;
             icon.atlas = property.atlas;
             // The atlas is set before the sprite name so the name is resolved in the right atlas.
             icon.spriteName = property.iconName;

@@ -16,7 +16,7 @@ namespace App.View.Common.Button {
 		{
 			// Clicking the tab already shown does nothing; tabController must be a Mission
 			// TabIndexController or this cast throws.
-			if (((Controller.Mission.TabIndexController)tabController).tabIndex == tabIndex) return; 
+			if (tabController != null && ((Controller.Mission.TabIndexController)tabController).tabIndex == tabIndex) return; 
 
 			// The request carries key/value pairs: the tab index and whether this is the guild
 			// tab.

@@ -33,6 +33,7 @@ namespace App.View.Common{
 				return indicator.texture.color;
 			}
 			set {
+				Initialize();
 				indicator.texture.color = value;
 			}
 		}
@@ -225,6 +226,7 @@ namespace App.View.Common{
 		}
 		
 		public static void AddFocusObject( string key , GameObject obj , int depth ){
+			Initialize();
 			obj.transform.parent = touchCollider.transform.parent;
 			obj.transform.localRotation = Quaternion.identity;
 			obj.transform.localScale = Vector3.one;

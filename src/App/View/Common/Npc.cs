@@ -40,12 +40,15 @@ namespace App.View.Common
 		/// </summary>
 		public IEnumerator Build(AvatarNpc npc, System.Action onComplete = null, bool isLoadVoice = true)
 		{
+			var previousNpc = this.npc;
 			if (!NeedUpdate(npc))
 			{
 				yield break;
 			}
 
+			this.npc = previousNpc;
 			ClearModel();
+			this.npc = npc;
 
 			avatar = npc.avatar;
 

@@ -15,6 +15,7 @@ namespace App.View.Common
         protected UIWidget widget;
 
         private Material[] defaultMaterials;
+        private Material[] createdMaterials;
         /// <summary>
         /// Starts at a value no draw call uses, forcing materials to be rebuilt on the first valid
         /// frame.
@@ -24,6 +25,28 @@ namespace App.View.Common
         private void Awake()
         {
             defaultMaterials = GetComponent<Renderer>().sharedMaterials;
+        }
+
+        private void OnDestroy()
+        {
+            DestroyMaterials(createdMaterials);
+            createdMaterials = null;
+        }
+
+        private static void DestroyMaterials(Material[] mats)
+        {
+            if (mats == null)
+            {
+                return;
+            }
+
+            for (int i = 0; i < mats.Length; ++i)
+            {
+                if (mats[i] != null)
+                {
+                    Destroy(mats[i]);
+                }
+            }
         }
 
         private void Update()
@@ -69,6 +92,8 @@ namespace App.View.Common
                 }
 
                 GetComponent<Renderer>().materials = materials;
+                DestroyMaterials(createdMaterials);
+                createdMaterials = materials;
             }
         }
 

@@ -57,6 +57,9 @@ namespace App.View.Gacha
 
             this.image.SetWebTexture (url, (int)this.image.width, (int)this.image.height);
 
+            HOTween.Kill(this.image);
+            HOTween.Kill(this.swapImage);
+
             // バナーを切り替える
             if (gacha.banners.Length > 1)
             {

@@ -95,14 +95,14 @@ namespace App.View.Gacha
                 // Stops at whichever is shorter: the item slots or the results.
                 if (i >= bonusContents.Length)
                 {
-                    yield break;
+                    break;
                 }
 
                 // Items are revealed one at a time; each waits for the previous one to finish.
                 yield return CoroutineWrapper.BeginCoroutine(this.CreateArtifact(i, bonusContents[i], cameraAnimator, i == bonusContents.Length - 1), this);
             }
 
-            // 2 is GachaPluralProgress.waitClick. It is not reached when the loop exits early.
+            // 2 is GachaPluralProgress.waitClick. It is not reached when the result dialog is open.
             cameraAnimator.SetInteger("ProgressFlag", 2);
         }
 
@@ -145,7 +145,7 @@ namespace App.View.Gacha
             // Uses the real master rarity, so index 0 can still get sparkle effects.
             if (artifactMaster.rarity >= 3)
             {
-                SySingleton<GameObjectCacher>.Instance.GetObject(obj, this.rarityKiraPlurals[artifactMaster.rarity - 3]);
+                SySingleton<GameObjectCacher>.Instance.GetObject(obj, this.rarityKiraPlurals[Mathf.Min(artifactMaster.rarity, 4) - 3]);
                 animator.Play("GetItem_" + (index + 1) + "_" + (rarity - 1));
             }
 

@@ -77,6 +77,10 @@ namespace App.View.Quest
             if (stage.area.world.IsLabyrinthWorld)
             {
                 yield return CoroutineWrapper.BeginCoroutine(Global.QuestService.RequestLabyrinthStage(stage.id), this);
+                if (this.stage != stage)
+                {
+                    yield break;
+                }
                 num = Global.QuestService.labyrinthStage.useAP;
             }
             else

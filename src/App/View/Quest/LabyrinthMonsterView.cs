@@ -45,6 +45,7 @@ namespace App.View.Quest
 			while (isWaiting) {
 				yield return 0;
 			}
+			isWaiting = true;
 
 			yield return CoroutineWrapper.BeginCoroutine (
 				FreeMonsterModels ()
@@ -52,6 +53,7 @@ namespace App.View.Quest
 			currentAreaId = area_id;
 
 			if (monster_ids.Length == 0) {
+				isWaiting = false;
 				yield break;
 			}
 
@@ -93,17 +95,16 @@ namespace App.View.Quest
 		private IEnumerator SetupMonsterModels (IEnumerable<Monster> monsters)
 		{
 			foreach (Monster monster in monsters) {
-				// Local flag that shadows the field; it is cleared by whichever reserve callback
-				// fires first, not by both.
-				bool isWaiting = true;
+				// Local count of pending reserve callbacks; the wait ends only after both have fired.
+				int pending = 2;
 				Action<Sy.Util.SyResources.Handle> onLoadAvatarMotion = (handle) => {
 					GameObject avatar = SySingleton<AvatarCache>.Instance.Create (monster, monster.id, DateTime.Now);
 					avatar.SetActive (false);
-					isWaiting = false;
+					pending--;
 				};
 
 				Action<Sy.Util.SyResources.Handle> onLoadAvatar = (handle) => {
-					isWaiting = false;
+					pending--;
 				};
 
 				SySingleton<SyResourcesSlot>.Instance.MonsterMotion.Reserve (
@@ -120,7 +121,7 @@ namespace App.View.Quest
 					onLoadAvatar
 				);
 
-				while (isWaiting) {
+				while (pending > 0) {
 					yield return 0;
 				}
 			}

@@ -53,6 +53,7 @@ namespace App.View.Quest
 				gameObject.SetActive (false);
 				return;
 			}
+			gameObject.SetActive (true);
 			this.UpdateWidget (bonuses [0]);
 
 			if (bonuses.Length > 1) {

@@ -124,15 +124,17 @@ namespace App.View.Quest
 				lights [i].color = Color.black;
 			}
 
-			// An empty filtered list makes arr[arr.Length - 1] throw here.
-			bannerFeature.Insert (
-				0,
-				arr [arr.Length - 1]
-			);
+			// The copies are only added when the filtered list has at least one banner.
+			if (arr.Length > 0) {
+				bannerFeature.Insert (
+					0,
+					arr [arr.Length - 1]
+				);
 
-			bannerFeature.Add (
-				arr [0]
-			);
+				bannerFeature.Add (
+					arr [0]
+				);
+			}
 
 			isStop = true;
 			table.Reposition ();

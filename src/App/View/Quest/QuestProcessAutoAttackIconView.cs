@@ -131,6 +131,7 @@ namespace App.View.Quest
 				}
 				else
 				{
+					UpdateIndicator(normlizeChargeTime);
 					if (normlizeChargeTime == 0 && animator != null)
 					{
 						if (!animator.GetCurrentAnimatorStateInfo(2).IsName("CanUse"))

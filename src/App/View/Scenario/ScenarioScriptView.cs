@@ -169,7 +169,7 @@ namespace App.View.Scenario
       {
         SySingleton<AvatarCache>.Instance.CreateAndPut(Global.UserService.OwnUser.status, baseAvatarParent, new DateTime(0));
       }
-      else
+      else if (scenarioScript != null)
       {
         var playerAvatar = scenarioScript.GetObject(PlayerAvatarKey);
         var avatarAbstract = playerAvatar.GetComponentInChildren<AvatarAbstract>(true);
@@ -193,7 +193,10 @@ namespace App.View.Scenario
         UnityUtil.ChangeLayersRecursively(playerAvatar.transform, baseAvatarParent.gameObject.layer);
       }
 
-      scenarioScript.Dispose();
+      if (scenarioScript != null)
+      {
+        scenarioScript.Dispose();
+      }
       scenarioScript = null;
 
       WindowClear();

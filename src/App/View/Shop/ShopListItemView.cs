@@ -41,6 +41,11 @@ namespace App.View.Shop
         this.gameObject.GetComponent<UIButtonAnimation>().enabled = false;
         this.disable.gameObject.SetActive(true);
       }
+      else
+      {
+        this.gameObject.GetComponent<UIButtonAnimation>().enabled = true;
+        this.disable.gameObject.SetActive(false);
+      }
       this.item.SetIcon(this.icon);
       this.iconBack.color = this.item.GetBackColor();
       this.open.text = this.item.OpenText;

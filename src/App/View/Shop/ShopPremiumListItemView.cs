@@ -178,8 +178,8 @@ namespace App.View.Shop
 			{
 				// Counts whole refresh periods since opening and aims at the next boundary, e.g.
 				// open 50 hours with a 24 hour term gives 2, so the target is open plus 72 hours.
-				// Convert.ToInt32 rounds, so a period can be counted early near its end.
-				int itr = Convert.ToInt32 ((HttpClient.ServerTimeNow - this.item.open_date).TotalHours) / this.item.refresh_term;
+				// Hours are floored, so a period is counted only once it has fully passed.
+				int itr = (int)Math.Floor ((HttpClient.ServerTimeNow - this.item.open_date).TotalHours) / this.item.refresh_term;
 				DateTime nextRefreshTime = this.item.open_date.AddHours (Convert.ToDouble ((itr + 1) * this.item.refresh_term));
 				ts = nextRefreshTime - HttpClient.ServerTimeNow;
 			}

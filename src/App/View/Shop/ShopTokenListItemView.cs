@@ -174,7 +174,7 @@ namespace App.View.Shop
 			{
 				// Next restock is open_date plus (periods passed + 1) times refresh_term hours,
 				// e.g. 10 hours in with a 6 hour term targets hour 12.
-				int itr = Convert.ToInt32 ((HttpClient.ServerTimeNow - this.item.open_date).TotalHours) / this.item.refresh_term;
+				int itr = (int)((HttpClient.ServerTimeNow - this.item.open_date).TotalHours) / this.item.refresh_term;
 				DateTime nextRefreshTime = this.item.open_date.AddHours (Convert.ToDouble ((itr + 1) * this.item.refresh_term));
 				ts = nextRefreshTime - HttpClient.ServerTimeNow;
 			}

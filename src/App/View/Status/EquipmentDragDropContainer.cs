@@ -190,7 +190,7 @@ namespace App.View.Status
                 {
                     if (currentArtifact.artifactId != artifact.artifactId)
                     {
-                        if (backToParent == true)
+                        if (backToParent == true && this.currentDressIcon != null)
                         {
                             BackToParent(this.currentDressIcon);
                         }

@@ -229,9 +229,9 @@ namespace App.View.Status
                 var colorItem = BattleServer.Shared.Logic.MasterCacher<BattleServer.Shared.Logic.ItemCacher, App.Model.Master.Item>.Instance().FindFromType(App.Model.Master.Item.Type.colorant).Find(a => a.color_code == this.artifact.color[i]);
                 if (colorItem != null)
                 {
-                    // Only the last colour slot with a known colorant decides the result, so an
-                    // earlier mismatch can be overwritten.
-                    showNoticeIcon = colorItem.color_code == this.artifact.Master.color[i] ? false : true;
+                    // Any colour slot with a known colorant that differs from the default shows
+                    // the icon.
+                    showNoticeIcon = showNoticeIcon || colorItem.color_code != this.artifact.Master.color[i];
                 }
             }
             staindNoticeIcon.gameObject.SetActive(showNoticeIcon);

@@ -49,6 +49,8 @@ namespace App.View.Status
             // スキルが無い場合表示を変える
             if (this.synthesizeSkill.skill == null)
             {
+                this.content.SetTextColor(App.View.Common.TextViewSetting.FontColor.White);
+                this.skillIcon.gameObject.SetActive(false);
                 this.content.text = string.Format(Localization.Get("SynthesizeSkillNone"), this.synthesizeSkill.index + 1);
             }
             else

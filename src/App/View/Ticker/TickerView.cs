@@ -107,6 +107,14 @@ namespace App.View.Ticker
 			this.button1Label = this.button1.GetComponentInChildren<UILabel>();
 			this.button2Label = this.button2.GetComponentInChildren<UILabel>();
 		}
+
+		void OnEnable() {
+			// 非表示中に止まった表示を再開
+			if (listBalloonObject.Count > 0)
+			{
+				Setup();
+			}
+		}
 		#endregion
 		/// <summary>
 		/// 発言者、セリフ、背景色

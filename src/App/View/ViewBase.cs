@@ -102,6 +102,7 @@ namespace App.View
             }
             this.controller = controller;
             this.controller.Dispatcher.Regist(this);
+            this.registered = true;
         }
 
         /// <summary>

@@ -93,22 +93,26 @@ public class AvatarIconTest : App.Controller.ControllerBase
 	}
 
 	/// <summary>
-	/// Indexes map to ids through the current lists; an index left over from a longer list would
-	/// throw once that list shrinks.
+	/// Indexes map to ids through the lists reloaded for the chosen gender; a part index past the
+	/// end of its reloaded list goes back to 0.
 	/// </summary>
 	private IEnumerator ApplyCoroutine()
 	{
 		avatar.gender = genderList[selectedGenderIndex];
+
+		// Runs before the ids are copied so the lists are reloaded for the gender just chosen; the
+		// selected indexes are kept unless they fall outside the reloaded part lists.
+		this.ChangeGender();
+		if (selectedEyeIndex >= eyeList.Length) selectedEyeIndex = 0;
+		if (selectedMouthIndex >= mouthList.Length) selectedMouthIndex = 0;
+		if (selectedHairIndex >= hairList.Length) selectedHairIndex = 0;
+
 		avatar.eye = eyeList[selectedEyeIndex];
 		avatar.eye_color = eyeColorList[selectedEyeColorIndex];
 		avatar.mouth = mouthList[selectedMouthIndex];
 		avatar.skin_color = skinColorList[selectedSkinColorIndex];
 		avatar.hair = hairList[selectedHairIndex];
 		avatar.hair_color = hairColorList[selectedHairColorIndex];
-
-		// Runs after the ids are copied so the lists are reloaded for the gender just chosen; the
-		// selected indexes are kept, not reset.
-		this.ChangeGender();
 
 		dispatcher.Set("avatar", avatar);
 		dispatcher.Set("flipped", flipped);

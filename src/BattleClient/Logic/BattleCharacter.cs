@@ -164,9 +164,9 @@ namespace BattleClient.Logic {
                         if (skillMaster.isItem) {
                             App.Model.Master.Item item_master = ItemCacher.Instance().FindFromSkillID(skillMaster.id);
                             // Array.Find returns null for a class element when nothing matches.
-                            // The item's owned quantity is read from the result without a null
-                            // check.
-                            targetItemCount = Array.Find(chara.items, (App.Model.Item a) => a.id == item_master.id).quantity;
+                            // With no owned item the count stays 0.
+                            App.Model.Item ownedItem = Array.Find(chara.items, (App.Model.Item a) => a.id == item_master.id);
+                            targetItemCount = ownedItem != null ? ownedItem.quantity : 0;
                         }
                         skill = new BattleSkill(skillMaster, skillSlotID, targetItemCount);
                     }

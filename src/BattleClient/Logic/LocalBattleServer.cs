@@ -89,10 +89,10 @@ namespace BattleClient.Logic
 					ServerRoom.PauseBattleEnabled = PauseBattleEnabled;
 					ServerRoom.AutoAttackEnabled = AutoAttackEnabled;
 					
-					ServerRoom.OnJoin(property);
-					// Subscribed after OnJoin, so messages the room sends during OnJoin do not
+					// Subscribed before OnJoin, so messages the room sends during OnJoin
 					// reach the client.
 					ServerRoom.OnSend += SendServerToClient;
+					ServerRoom.OnJoin(property);
 					// LocalサーバのメッセージにないFlag
 					ServerRoom.IsEnableSkillLog = Sy.SyPlayerPrefs.GetBool("SkillCheck", false);
 				};

@@ -446,6 +446,7 @@ namespace BattleClient.Logic {
         }
 
         public IEnumerator Reconnect(){
+            ConnectionFailMessage = null;
             var join = Join();
             while (join.MoveNext())
             {

@@ -314,7 +314,9 @@ namespace BattleClient.Logic
 
             if (characterView == null)
             {
+                SkillExecuteHandles.Remove(handle);
                 ExecuteDirect(smm);
+                callback();
                 yield break;
             }
 
@@ -322,7 +324,9 @@ namespace BattleClient.Logic
 
             if (actor == null)
             {
+                SkillExecuteHandles.Remove(handle);
                 ExecuteDirect(smm);
+                callback();
                 yield break;
             }
 
@@ -597,7 +601,10 @@ namespace BattleClient.Logic
             foreach (var refrectionModule in smm.Reflections)
             {
                 var target = Room.Instance.FindFromUserID(refrectionModule.UserID);
-                target.SendEvent(null, CharacterEvent.OnReflection);
+                if (target != null)
+                {
+                    target.SendEvent(null, CharacterEvent.OnReflection);
+                }
 
                 int beforeHp = skillUser.Model.Param.Hp;
                 skillUser.ChangeHP(refrectionModule.HP, smm.DateTimeTicks, 0);

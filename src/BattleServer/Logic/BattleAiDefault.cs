@@ -143,7 +143,7 @@ namespace BattleServer.Logic {
         /// does not advance ThinkCount.
         /// </summary>
         public override BattleCharacter SelectTarget(BattleSkill skill, BattleServer.Shared.Model.TargetType targetType, SkillAi.AiType aiType) {
-            if (skill == null) {
+            if ((skill == null) || (skill.Model.Data.ai == null)) {
                 return null;
             }
             foreach (SkillAi ai in skill.Model.Data.ai) {

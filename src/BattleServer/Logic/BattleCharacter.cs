@@ -137,9 +137,10 @@ namespace BattleServer.Logic
 					if (item.isItem)
 					{
 						Item item_master = MasterCacher<ItemCacher, Item>.Instance().FindFromSkillID(item.id);
-						// Array.Find returns null when the player holds none of the item, which
-						// makes reading .quantity fail.
-						num2 = Array.Find(playerParam.items, (App.Model.Item a) => a.id == item_master.id).quantity;
+						// Array.Find returns null when the player holds none of the item, in which
+						// case the count is 0.
+						App.Model.Item held_item = Array.Find(playerParam.items, (App.Model.Item a) => a.id == item_master.id);
+						num2 = (held_item != null) ? held_item.quantity : 0;
 					}
 					BattleSkill battleSkill = new BattleSkill(item, num, num2);
 					battleSkill.Model.PassiveCastTimeSavingRate = playerParam.CalcPassiveCastTimeSavingRate(item);

@@ -116,8 +116,8 @@ namespace BattleServer.Logic
 				return false;
 			}
 
-			// Always returns false; the cast is signalled only through OnCast.
-			return false;
+			// Returns true when the cast fired; it is also signalled through OnCast.
+			return true;
 		}
 
 	}

@@ -715,7 +715,9 @@ namespace BattleServer.Logic
 			// A continue queued while the battle could not accept it is applied on the first
 			// update where it can, and only once.
 			if (continueProcess != null && battleManager.CanContinue) {
-				battleManager.Continue(continueProcess.uid);
+				if (battleManager.Continue(continueProcess.uid)) {
+					Phase = QuestStatePhase.Wave;
+				}
 				continueProcess = null;
 			}
 			if (!IsTutorial)
@@ -793,7 +795,7 @@ namespace BattleServer.Logic
 
 				foreach (var user in QuestInfo.users) {
 					// ゴーストユーザならログは省略
-					if (QuestInfo.ghost_cids.Contains(user.cid)) {
+					if (QuestInfo.ghost_cids != null && QuestInfo.ghost_cids.Contains(user.cid)) {
 						continue;
 					}
 
@@ -973,7 +975,7 @@ namespace BattleServer.Logic
 			var from = FindCharacterFromUserId(fromUserId);
 			var to = FindCharacterFromUserId(toUserId);
 
-			if (from == null || to == null) return;
+			if (from == null || to == null || battleManager == null) return;
 
 			battleManager.MultiLinkPass(from, to, false);
 		}

@@ -741,7 +741,7 @@ namespace BattleServer.Logic
             var users = this.dictUserStatus.ToDictionary(a => a.Key.ToString(), a => a.Value);
             foreach(var user in users)
             {
-                user.Value.isOnline = System.Array.Exists(uids, a => a.ToString() == user.Key);
+                user.Value.isOnline = this.listJoinedUserId.Exists(a => a.ToString() == user.Key);
             }
 
             var msg = new DepartMessage

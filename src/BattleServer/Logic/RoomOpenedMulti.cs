@@ -56,12 +56,12 @@ namespace BattleServer.Logic
             var elapsed = DateTime.Now - minTimestamp;
             if(matchingTimeout < elapsed.TotalSeconds)
             {
-                // The first session in enumeration order becomes the leader, not the status entry
-                // flagged is_leader.
+                // The session whose status entry is flagged is_leader becomes the leader; the first
+                // session in enumeration order is used only when none is flagged.
                 var first = dictUserSession.First();
                 var mapId = dictUserStatus.MapId;
                 var cids = Array.ConvertAll(dictUserSession.Values.ToArray(), a => a.cid);
-                var leaderCid = first.Value.cid;
+                var leaderCid = dictUserSession.Where(s => dictUserStatus.Any(a => a.Value.is_leader && Equals(a.Key, s.Key))).Select(s => s.Value.cid).DefaultIfEmpty(first.Value.cid).First();
                 EnterQuest(QuestMode.opened, StageId, mapId, leaderCid, cids, null);
             }
         }
@@ -83,8 +83,8 @@ namespace BattleServer.Logic
             // anyone beyond the maximum.
             if(dictUserSession.Count == maxUserCountInRoom)
             {
-                // As with the timeout path, the first session leads the quest.
-                var leaderCid = dictUserSession.First().Value.cid;
+                // As with the timeout path, the session flagged is_leader leads the quest.
+                var leaderCid = dictUserSession.Where(s => dictUserStatus.Any(a => a.Value.is_leader && Equals(a.Key, s.Key))).Select(s => s.Value.cid).DefaultIfEmpty(dictUserSession.First().Value.cid).First();
                 var cids = Array.ConvertAll(dictUserSession.Values.ToArray(), a => a.cid);
                 var mapId = dictUserStatus.MapId;
                 EnterQuest(QuestMode.opened, StageId, mapId, leaderCid, cids, null);

@@ -48,10 +48,10 @@ namespace BattleServer.Shared.Logic
 		
 		public Monster FindFromLevelId(int monsterLevelId)
 		{
-			// When no row has this level id, mi is null and mi.id throws before the null check
-			// below.
+			// When no row has this level id, mi is null and monsterBase is left null for the
+			// null check below.
 			var mi = monsterLevels.FirstOrDefault(ml => ml.monster_level_id == monsterLevelId);
-			var monsterBase = FindFromID(mi.id);
+			var monsterBase = mi == null ? null : FindFromID(mi.id);
 			
 			if (monsterBase == null)
 			{

@@ -175,9 +175,15 @@ namespace BattleServer.Shared.Model{
             Speed = param.Speed;
             // Clones the array so the copy and the source do not share resistance edits.
             StatusResist = (float[]) param.StatusResist.Clone();
+            StatusResistNeutral = (float[]) param.StatusResistNeutral.Clone();
             Race = param.Race;
             Role = param.Role;
             VoiceId = param.VoiceId;
+            FirstAtk = param.FirstAtk;
+            FirstMAtk = param.FirstMAtk;
+            SecondAtk = param.SecondAtk;
+            SecondMAtk = param.SecondMAtk;
+            DeadType = param.DeadType;
         }
 
         // 経験値追加

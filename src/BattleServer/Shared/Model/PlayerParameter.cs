@@ -329,7 +329,7 @@ namespace BattleServer.Shared.Model
 
             // メイン武器と各武器タイプを設定
             string mainWeaponKey = Master.Artifact.Position.mainweapon.ToString();
-            var mainArtifact = status.artifacts[mainWeaponKey];
+            var mainArtifact = status.artifacts.ContainsKey(mainWeaponKey) ? status.artifacts[mainWeaponKey] : null;
             if (mainArtifact == null)
             {
                 return;

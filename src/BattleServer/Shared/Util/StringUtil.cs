@@ -15,9 +15,8 @@ namespace BattleServer.Shared.Util
                 return defaultValue;
             }
 
-            // The byte counter wraps at 256, so a list longer than 255 items with no match never
-            // ends.
-            for (byte i = 0; i < str_list.Length; i++)
+            // The int counter covers lists of any length, so the scan always ends.
+            for (int i = 0; i < str_list.Length; i++)
             {
                 if (str.CompareTo(str_list[i]) == 0)
                 {

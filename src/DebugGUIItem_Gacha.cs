@@ -148,9 +148,9 @@ public class DebugGUIItem_Gacha : DebugGUIItem
 		{
 			artifactPrevButton.y+=buttonSize.y+buttonSpace;
 			var artifact=artifactList[artifactIndex-1];
-			// Prev always plays the female version; this assumes both gender keys exist, unlike
-			// the list which skips such entries.
-			if (GUI.Button(artifactPrevButton, string.Format("Show Prev({0})({1})", artifact.id, (artifact.model.Count==0||artifact.model[((int)App.Model.Master.Artifact.GenderString.male).ToString()]==artifact.model[((int)App.Model.Master.Artifact.GenderString.female).ToString()]?"All":Localization.Get("Female"))),DebugGUIItem.styleButton))
+			// Prev always plays the female version; an entry lacking either gender key is
+			// labelled "All".
+			if (GUI.Button(artifactPrevButton, string.Format("Show Prev({0})({1})", artifact.id, (artifact.model.Count==0||!artifact.model.ContainsKey(((int)App.Model.Master.Artifact.GenderString.male).ToString())||!artifact.model.ContainsKey(((int)App.Model.Master.Artifact.GenderString.female).ToString())||artifact.model[((int)App.Model.Master.Artifact.GenderString.male).ToString()]==artifact.model[((int)App.Model.Master.Artifact.GenderString.female).ToString()]?"All":Localization.Get("Female"))),DebugGUIItem.styleButton))
 			{
 				artifactIndex--;
 				GachaPlay(artifact,App.Model.Master.Artifact.GenderString.female);
@@ -158,7 +158,7 @@ public class DebugGUIItem_Gacha : DebugGUIItem
 			}
 		}
 		
-		if(nowArtifact.model.Count>0)
+		if(nowArtifact.model.Count>0&&nowArtifact.model.ContainsKey(((int)App.Model.Master.Artifact.GenderString.male).ToString())&&nowArtifact.model.ContainsKey(((int)App.Model.Master.Artifact.GenderString.female).ToString()))
 		{
 			if(nowArtifact.model[((int)App.Model.Master.Artifact.GenderString.male).ToString()]!=nowArtifact.model[((int)App.Model.Master.Artifact.GenderString.female).ToString()])
 			{
@@ -182,7 +182,7 @@ public class DebugGUIItem_Gacha : DebugGUIItem
 			var artifact =artifactList[artifactIndex+1];
 			// Next always plays the male version, so stepping forward shows male and stepping back
 			// shows female.
-			if (GUI.Button(artifactPrevButton, string.Format("Show Next({0})({1})", artifact.id, (artifact.model.Count==0||artifact.model[((int)App.Model.Master.Artifact.GenderString.male).ToString()]==artifact.model[((int)App.Model.Master.Artifact.GenderString.female).ToString()]?"All":Localization.Get("Male"))),DebugGUIItem.styleButton))
+			if (GUI.Button(artifactPrevButton, string.Format("Show Next({0})({1})", artifact.id, (artifact.model.Count==0||!artifact.model.ContainsKey(((int)App.Model.Master.Artifact.GenderString.male).ToString())||!artifact.model.ContainsKey(((int)App.Model.Master.Artifact.GenderString.female).ToString())||artifact.model[((int)App.Model.Master.Artifact.GenderString.male).ToString()]==artifact.model[((int)App.Model.Master.Artifact.GenderString.female).ToString()]?"All":Localization.Get("Male"))),DebugGUIItem.styleButton))
 			{
 				artifactIndex++;
 				GachaPlay(artifact,App.Model.Master.Artifact.GenderString.male);

@@ -133,10 +133,11 @@ namespace Effect
 
         /// <summary>
         /// This also runs before Start on the first enable, so the trail coroutines are started
-        /// both here and in Start.
+        /// here only on later enables and by Start on the first.
         /// </summary>
         private void OnEnable()
         {
+            if (!startFlg) return;
             App.Util.CoroutineWrapper.BeginCoroutine(XTrailStop(), this);
             App.Util.CoroutineWrapper.BeginCoroutine(Loop(), this);
         }

@@ -139,7 +139,7 @@ namespace Effect
             else
             {
                 //create new gameObject
-                originalScale = Vector3.one;
+                originalScale = this.gameObject.transform.localScale;
                 // When this object carries an Xffect itself, a new parent takes the scale so the
                 // Xffect's own transform is left alone.
                 var obj = new GameObject(this.gameObject.name + "_scaleTemp");
@@ -152,7 +152,7 @@ namespace Effect
 
                 trans.parent = tempObjTransform;
 
-                tempObjTransform.localScale = new Vector3(scale, scale, scale);
+                tempObjTransform.localScale = originalScale * scale;
             }
 
             for (int i = 0; i < xfxCompo.Length; ++i)

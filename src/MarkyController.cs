@@ -66,6 +66,7 @@ public class MarkyController : MonoBehaviour
 	public void Initialize()
 	{
 		addedCount = 0;
+		actionList.Clear();
 		sprite = GetComponent<UISprite>();
 		foreach (var marky in markyObject)
 		{
@@ -185,7 +186,8 @@ public class MarkyController : MonoBehaviour
 		Dictionary<int, MarkyContent> list = new Dictionary<int, MarkyContent>();
 		foreach (var marky in markyObject)
 		{
-			if (marky.Index < 0)
+			// Hidden items keep the index they last had, so only shown ones take a slot.
+			if (marky.Index < 0 || !marky.gameObject.activeSelf)
 			{
 				continue;
 			}

@@ -250,7 +250,7 @@ public class MonsterTest : SceneController
     foreach (var pair in dictMonsterNameToFilepath)
     {
       // Each pass removes the previous actor before building the next one.
-      if (actorMonster != null)
+      if (actorMonster != null && selectedMonsterName != pair.Key)
       {
         Destroy(actorMonster.gameObject);
         actorMonster = null;
@@ -334,6 +334,8 @@ public class MonsterTest : SceneController
             InstantiateMonster(selectedMonsterName);
             // The loop ends as soon as a monster is picked, because the selection switches to the
             // action screen.
+            UnityEngine.GUILayout.EndVertical();
+            i = 0;
             break;
           }
 
@@ -346,6 +348,10 @@ public class MonsterTest : SceneController
       }
     }
 
+    if (i % COLUMN_CELL_NUM != 0)
+    {
+      UnityEngine.GUILayout.EndVertical();
+    }
     UnityEngine.GUILayout.EndHorizontal();
   }
 

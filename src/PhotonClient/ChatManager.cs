@@ -42,8 +42,8 @@ namespace PhotonClient
 		private Dictionary<ChannelMessageCommand, Action<ChannelMessage>> privateMessageEventDictionary;
 
 		/// <summary>
-		/// Publish and PublishPersonalMessage both overwrite this field. Pending retry callbacks
-		/// read whatever value it holds when they run.
+		/// Publish and PublishPersonalMessage both overwrite this field. Publish retries keep their
+		/// own reference; pending PublishPersonalMessage retry callbacks read whatever value it holds when they run.
 		/// </summary>
 		private System.Collections.Hashtable hash;
 
@@ -438,6 +438,7 @@ namespace PhotonClient
 			// names. That is the form sendMessage takes.
 			hash = JsonSerializer.Deserialize<Hashtable>(JsonWriter.Serialize(message));
 			RemoveNullValue();
+			var sendHash = hash;
 
 			IChatService chat = ChatFactory.GetService();
 			// When text is empty, nothing is sent at all. The key is reset to "text" right after
@@ -446,7 +447,7 @@ namespace PhotonClient
 			Action<string> sendMessage = null;
 			var loopLimit = 0;
 			sendMessage = (str1) => {
-				chat.sendMessage(channelId, hash, (m) => {
+				chat.sendMessage(channelId, sendHash, (m) => {
 					OnSend(m);
 					SendMessageToServer(message, isQuestInvite);
 				}, (e) => {
@@ -468,8 +469,8 @@ namespace PhotonClient
 							str1 = str1.Replace(ng, new string('*', ng.Length));
 						}
 						loopLimit++;
-						hash.Remove("text");
-						hash.Add("text", str1);
+						sendHash.Remove("text");
+						sendHash.Add("text", str1);
 						// On a second retry, ng receives the already partly masked text, not the
 						// text the user typed.
 						message.ng = message.text;
@@ -620,7 +621,7 @@ namespace PhotonClient
 			if (one.sender != null && another.sender != null && one.sender.cid == another.sender.cid && another.ut - one.ut < 3 && one.text == another.text) {
 				return true;
 			}
-			else if (one.sender == null && another.sender == null && one.ut - another.ut < 3 && one.text == another.text) {
+			else if (one.sender == null && another.sender == null && another.ut - one.ut < 3 && one.text == another.text) {
 				return true;
 			}
 			return false;

@@ -74,6 +74,7 @@ public class PlasmaView : MonoBehaviour {
 
   Plasma selectedPlasma;
   GameObject auraEffect;
+  int auraLoadId;
   Plasma selfPlasma;
 
   /// <summary>
@@ -293,6 +294,7 @@ public class PlasmaView : MonoBehaviour {
       Destroy(this.auraEffect);
       this.auraEffect = null;
     }
+    int loadId = ++this.auraLoadId;
 
     if (this.plasmaList.Count <= 0) return;
 
@@ -306,9 +308,9 @@ public class PlasmaView : MonoBehaviour {
     {
       var effect = handle.GetObject<GameObject>(string.Empty);
       // The load is asynchronous and the view may be destroyed by then; the Unity null check on
-      // gameObject covers that. Two loads in flight can both finish, and only the last one is
-      // stored in auraEffect.
-      if (effect != null && this.gameObject != null)
+      // gameObject covers that. Only the latest request may instantiate, so an earlier load that
+      // finishes late adds no aura.
+      if (effect != null && this.gameObject != null && loadId == this.auraLoadId)
       {
         this.auraEffect = GameObject.Instantiate(effect);
         this.auraEffect.transform.parent = this.gameObject.transform;
@@ -696,7 +698,7 @@ public class PlasmaView : MonoBehaviour {
       pos.y += Mathf.Sin(this.floatingRot * Mathf.Deg2Rad) * floatingHeight;
 
       Vector3 move = (pos - this.Effect.transform.position) * followRate;
-      this.Effect.transform.Translate(move);
+      this.Effect.transform.Translate(move, Space.World);
     }
   }
 }

@@ -138,8 +138,9 @@ public class SkillTokenView : MonoBehaviour
 			Vector3 diff = (targetPosLocal - this.CurrentPos) * followRate;
 			this.CurrentPos += diff;
 
-			// Uses MainEffect without a null check, so calling this before the loop effect loads
-			// throws.
+			// Scale and effect position are applied only once the loop effect has loaded.
+			if(this.MainEffect == null)
+				return;
 			float scale = this.MainEffect.transform.localScale.x + (this.TargetScale - this.MainEffect.transform.localScale.x) * followRate;
 
 			this.MainEffect.transform.localScale = new Vector3(scale, scale, scale);
@@ -213,8 +214,9 @@ public class SkillTokenView : MonoBehaviour
 			visible = value;
 			foreach(var sk in skillTokenList)
 			{
-				// Throws if a token's loop effect has not loaded yet.
-				sk.Value.MainEffect.SetActive(visible);
+				// Tokens whose loop effect has not loaded yet are skipped.
+				if(sk.Value.MainEffect != null)
+					sk.Value.MainEffect.SetActive(visible);
 			}
 		}
 	}

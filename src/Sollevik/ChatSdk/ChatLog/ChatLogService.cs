@@ -180,6 +180,7 @@ namespace Sollevik.ChatSdk.ChatLog
 				tokenClient.AssumeRoleWithWebIdentityAsync(assumeRoleWithWebIdentityRequest, responseObject => {
 					if (responseObject.Exception == null){
 						Credentials = responseObject.Response.Credentials;
+						this._kinesisClient = null;
 						this._initialized = true;
 						onSuccess.Invoke();
 					} else{

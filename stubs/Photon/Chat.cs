@@ -67,6 +67,11 @@ namespace ExitGames.Client.Photon.Chat
 			this.listener = listener;
 		}
 
+		public ChatState State
+		{
+			get { return state; }
+		}
+
 		bool CanChat
 		{
 			get { return state == ChatState.ConnectedToFrontEnd; }
@@ -95,8 +100,8 @@ namespace ExitGames.Client.Photon.Chat
 			if (!clients.Remove(this)) return;
 			SetState(ChatState.Disconnecting);
 			channels.Clear();
-			SetState(ChatState.Disconnected);
-			incoming.Enqueue(listener.OnDisconnected);
+			// The client is Disconnected only once Service hands the disconnect to the listener.
+			incoming.Enqueue(() => { state = ChatState.Disconnected; listener.OnChatStateChange(state); listener.OnDisconnected(); });
 		}
 
 		public bool Subscribe(string[] channels, int messagesFromHistory)

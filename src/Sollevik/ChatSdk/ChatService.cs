@@ -128,9 +128,10 @@ namespace Sollevik.ChatSdk {
 
 		void Update () {
 			if (this.client != null) {
-				// Both flags are cleared by disconnect, so Update stops calling Service as soon as
-				// disconnect runs.
-				if (this.isConnected || this.isConnecting) {
+				// Both flags are cleared by disconnect, so Service keeps being called from the
+				// client state until the disconnect has been handled.
+				if (this.isConnected || this.isConnecting
+					|| (this.client.State != ChatState.Disconnected && this.client.State != ChatState.Uninitialized)) {
 					if (this.isService)
 						this.client.Service ();
 				}

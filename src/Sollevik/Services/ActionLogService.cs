@@ -299,9 +299,10 @@ namespace Sollevik.Services
 				commonParams.pf = "sollevik";
 			}
 
-			// Assigns the live list, not a copy, so the serialized batch is whatever the buffer
-			// holds at this moment.
-			commonParams.logs = data;
+			// Assigns a copy of the buffer, so the serialized batch is what the buffer holds at
+			// this moment.
+			commonParams.logs = new List<LogType> (data);
+			List<LogType> sent = commonParams.logs;
 
 			// Without a client the first send fetches credentials instead; refleshToken calls
 			// SendRecord again on success.
@@ -318,9 +319,9 @@ namespace Sollevik.Services
 				Client.PutRecordAsync(new PutRecordRequest{Data = stream, PartitionKey = platform.GetGuid(), StreamName = StreamName}, (responseObject) => {
 					if (responseObject.Exception == null)
 					{
-						// Clearing also drops events added after serialization but before the
-						// callback ran.
-						data.Clear();
+						// Removes only the events in the sent batch; events added after
+						// serialization stay queued.
+						data.RemoveAll (entry => sent.Contains (entry));
 					}
 					else
 					{

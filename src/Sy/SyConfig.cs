@@ -197,9 +197,9 @@ namespace Sy
 		
 		public static int RmsServerPort
 		{
-			// Parsed as a 16-bit value, so a port above 32767 overflows; a missing key gives null,
+			// Parsed as a 32-bit value; a missing key gives null,
 			// which converts to 0.
-			get { return System.Convert.ToInt16(Get("RmsServerPort")); }
+			get { return System.Convert.ToInt32(Get("RmsServerPort")); }
 		}
 		
 		public static bool ShowConnectionFail

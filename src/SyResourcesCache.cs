@@ -142,6 +142,10 @@ public class SyResourcesCache
             _lists.Add(entity);
             entity.LoadRequest(onbuild, ResolveList);
         }
+        else
+        {
+            _lists.First(s => s.Name == name).Needs = true;
+        }
     }
 
     public void Destroy(string name)

@@ -27,11 +27,12 @@ public class TreasureChestOpenView : MonoBehaviour
 	{
 		set
 		{
-			// Only none and rare change the texture; any other rarity leaves both parts showing
+			// Only none, normal and rare change the texture; any other rarity leaves both parts showing
 			// whatever texture they already had.
 			switch(value)
 			{
 			case RarityType.none:
+			case RarityType.normal:
 				// Assigning through .material gives each renderer its own material instance, so
 				// the change does not spread to other chests that share the asset.
 				lower.GetComponent<Renderer>().material.mainTexture = this.NormalChest;

@@ -80,6 +80,9 @@ public class TweenPageCtrl : MonoBehaviour {
 
 	public void gotoNextPage() {
 		int newPage = pageIndex + 1;
+		if(pageMax == 0) {
+			pageMax = gameObject.GetComponentsInChildren<TweenDragScrollView>(true).Length - 1;
+		}
 		if(newPage > pageMax) {
 			newPage = 0;
 		}

@@ -21,7 +21,7 @@ public class UIList : UIGrid
 			}
 			// With more children than maxPerLine, only one line's width counts. Three children at
 			// cellWidth 50 give a width of 100.
-			num = Mathf.Min(num, maxPerLine);
+			if (maxPerLine > 0) num = Mathf.Min(num, maxPerLine);
 			return (num-1) * cellWidth;
 		}
 	}

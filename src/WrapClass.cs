@@ -15,10 +15,12 @@ public class WrapClass {
 		if (typeName.Contains(".")) {
 			// For "A.B.C" the assembly tried is "A".
 			var assemblyName = typeName.Substring(0, typeName.IndexOf('.'));
-			var assembly = Assembly.Load(assemblyName);
-			if (assembly == null) return null;
-			type = assembly.GetType(typeName);
-			if (type != null) return type;
+			Assembly assembly = null;
+			try { assembly = Assembly.Load(assemblyName); } catch (System.IO.IOException) { }
+			if (assembly != null) {
+				type = assembly.GetType(typeName);
+				if (type != null) return type;
+			}
 		}
 
 		var currentAssembly = Assembly.GetExecutingAssembly();

@@ -180,6 +180,10 @@ namespace App.Controller.Quest
 				// hooked twice for the same id.
 				sskill.OnCast += sk => user.SkillCastCallback(sk);
 			}
+			else
+			{
+				sskill = user.SkillList.Find(a => a.Model.Data.id == skillId);
+			}
 
 			// ForceCritical stays set after this call and also affects any later skill messages
 			// until the next UseSkill.

@@ -60,6 +60,13 @@ namespace Game.Tests.Options
 			using (Play.MainScreen())
 			{
 				Play.Option("Talk");
+				// A phrase over twenty characters is refused; the dialog stays open with it.
+				Assert.True(Tap("type PhrasesTab/Scroll/List/List00000000000/Input = See you at the north gate"));
+				Assert.True(Tap("tap OptionTalkDialog(Clone)/Panel/PhrasesTab/Save"));
+				Play.Shown("MiniAlertDialog");
+				Assert.True(Tap("tap MiniAlertDialog(Clone)/Panel/Yes"));
+				Play.Closed("MiniAlertDialog");
+				Assert.Contains("PhrasesTab/Scroll/List/List00000000000/Input = See you at the north gate", Screen());
 				Assert.True(Tap("type PhrasesTab/Scroll/List/List00000000000/Input = Over here"));
 				Assert.True(Tap("tap OptionTalkDialog(Clone)/Panel/PhrasesTab/Save"));
 				Play.Closed("OptionTalkDialog");

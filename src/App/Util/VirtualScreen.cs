@@ -87,7 +87,7 @@ namespace App.Util {
 		// 仮想スクリーン座標はスクリーン中央座標を原点とした比率座標を想定
 		public Vector3 Virtual2WorldPos(Vector3 pos) {
 			Vector3 result = Vector3.zero;
-			float scl = Mathf.Sin(Mathf.Deg2Rad * (targetCamera.fieldOfView / 2));
+			float scl = Mathf.Tan(Mathf.Deg2Rad * (targetCamera.fieldOfView / 2));
 			result.x = pos.x * VIRTUAL2CAMERA * pos.z * scl;
 			result.y = pos.y * VIRTUAL2CAMERA * pos.z * scl;
 			result.z = pos.z;

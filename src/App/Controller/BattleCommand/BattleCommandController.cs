@@ -469,8 +469,8 @@ namespace App.Controller.BattleCommand
                 {
                     var item = ItemCacher.Instance().FindFromSkillID(index.id);
                     // The quantity comes from the user's stock of the item linked to the skill.
-                    skill.quantity = Array.Find(Global.UserService.OwnUser.status.items, a => a.id == item.id)
-                                          .quantity;
+                    var ownedItem = Array.Find(Global.UserService.OwnUser.status.items, a => a.id == item.id);
+                    skill.quantity = ownedItem != null ? ownedItem.quantity : 0;
                 }
                 commandSkills.Add(skill);
                 commandSkillIds.Add(skill.id);

@@ -188,10 +188,12 @@ namespace Game.Tests.Quest
 		public void GivingUpFromTheBattleMenuEndsTheQuestWithoutItsRewardAndGoesBackToTheMainScreenWhereTheNextQuestEntersAndIsWon()
 		{
 			// Ten points stored a little over one recovery ago: client and server count eleven. The first wave's slimes
-			// are big ones, which stand until the give-up.
+			// are big ones, which stand until the give-up. The job holds the potion's skill, and no potion is held.
 			using (Play.MainScreen(d =>
 			{
 				BigFirstWave(d);
+				((Newtonsoft.Json.Linq.JArray)d["player"]["status"]["jobs"][0]["sl"]).Add(new Newtonsoft.Json.Linq.JObject { ["id"] = 300 });
+				d["player"]["status"]["items"].First(i => (int)i["i"] == 2001).Remove();
 				d["player"]["privacy"]["ap"] = 10;
 				d["player"]["privacy"]["last_ap_date"] = DateTime.Now.AddSeconds(-(int)d["orb_price"]["recover_ap_seconds"] - 10).ToString("yyyy-MM-ddTHH:mm:ss");
 			}))

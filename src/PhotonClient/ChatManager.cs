@@ -42,8 +42,8 @@ namespace PhotonClient
 		private Dictionary<ChannelMessageCommand, Action<ChannelMessage>> privateMessageEventDictionary;
 
 		/// <summary>
-		/// Publish and PublishPersonalMessage both overwrite this field. Publish retries keep their
-		/// own reference; pending PublishPersonalMessage retry callbacks read whatever value it holds when they run.
+		/// Publish and PublishPersonalMessage both overwrite this field. Their retries keep their
+		/// own reference.
 		/// </summary>
 		private System.Collections.Hashtable hash;
 
@@ -527,12 +527,13 @@ namespace PhotonClient
 			}
 
 			service.keyForNgword = "text";
+			var sendHash = hash;
 
 			Action<string> sendMessage = null;
 			var loopLimit = 0;
 			var isSended = false;
 			sendMessage = (str1) => {
-				service.sendPrivate(guid, hash, (m) => {
+				service.sendPrivate(guid, sendHash, (m) => {
 					OnSend(m);
 					isSended = true;
 				}, (e) => {
@@ -546,8 +547,8 @@ namespace PhotonClient
 							str1 = str1.Replace(ng, new string('*', ng.Length));
 						}
 						loopLimit++;
-						hash.Remove("text");
-						hash.Add("text", str1);
+						sendHash.Remove("text");
+						sendHash.Add("text", str1);
 						message.ng = message.text;
 						message.text = str1;
 						sendMessage(str1);

@@ -217,7 +217,7 @@ namespace App.Model.Artifact
                 {
                     if (!skill.CanPassiveSkill(user.artifacts, user.job_id)) continue;
                 }
-                if(skill == null || skill.passive_content == null || skill.passive_content.multi == null) continue;
+                if(skill == null || skill.passive_content == null) continue;
                 if(skill.passive_content.multi != null)
                 {
                     passiveStatus += skill.passive_content.multi.resistance;

@@ -37,7 +37,7 @@ namespace App.View.WorldMap
         {
             var currentTime = App.Service.HttpClient.ServerTimeNow;
             // The weekday is compared as its abbreviated name against the master's weeks strings.
-            var dayOfWeek = currentTime.ToString("ddd");
+            var dayOfWeek = currentTime.ToString("ddd", System.Globalization.CultureInfo.InvariantCulture);
 
             var weeklyQuest = Array.Find(Global.MasterService.weekly, (WeeklyQuest m) => {
                 if(!m.isOpen(App.Service.HttpClient.ServerTimeNow)) return false;
@@ -53,7 +53,7 @@ namespace App.View.WorldMap
             {
                 currentTime = currentTime.AddDays(1);
                 var weekCount = 0;
-                while(Array.Exists(weeklyQuest.weeks, week => week == currentTime.ToString("ddd"))) {
+                while(Array.Exists(weeklyQuest.weeks, week => week == currentTime.ToString("ddd", System.Globalization.CultureInfo.InvariantCulture))) {
                     currentTime = currentTime.AddDays(1);
                     closeTime = closeTime.AddDays(1);
                     // Open every day of the week means there is no close. MaxValue hides the

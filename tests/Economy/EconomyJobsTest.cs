@@ -249,7 +249,7 @@ namespace Game.Tests.Economy
 		public void ShortApIsRestoredWithOrbsAndTheQuestStarts()
 		{
 			string now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
-			using (MainScreen(data => { data["login"]["stamp"] = new Newtonsoft.Json.Linq.JArray(); data["offerwall"]["offerwall_list"] = new Newtonsoft.Json.Linq.JArray(); data["player"]["privacy"]["ap"] = 0; data["player"]["privacy"]["last_ap_date"] = now; }))
+			using (MainScreen(data => { data["login"]["stamp"] = new Newtonsoft.Json.Linq.JArray(); data["offerwall"]["offerwall_list"] = new Newtonsoft.Json.Linq.JArray(); data["player"]["privacy"]["ap"] = 0; data["player"]["privacy"]["last_ap_date"] = now; data["player"]["privacy"]["orb"] = 3; }))
 			{
 				try
 				{
@@ -261,6 +261,12 @@ namespace Game.Tests.Economy
 					Tap("tap HelperListDialog(Clone)/Panel/Quest", () => Open(SceneManager.Prefabs.BuyOrbConfirmDialog));
 					int cost = int.Parse(Label("BuyOrbConfirmDialog(Clone)/Panel/Resolve"));
 					Assert.True(cost > 0);
+					// 3 orbs pay for the stage's AP but not for a full restore: All asks for orbs and restores nothing.
+					Assert.True(orb < int.Parse(Label("BuyOrbConfirmDialog(Clone)/Panel/All")));
+					Tap("tap BuyOrbConfirmDialog(Clone)/Panel/All", () => Open(SceneManager.Prefabs.ConfirmDialog) && Shows("\"ShopDialogFailedTitle\""));
+					Tap("tap ConfirmDialog(Clone)/Panel/No", () => !Open(SceneManager.Prefabs.BuyOrbConfirmDialog));
+					Assert.Equal(orb, User.orb);
+					Tap("tap HelperListDialog(Clone)/Panel/Quest", () => Open(SceneManager.Prefabs.BuyOrbConfirmDialog));
 					Tap("tap BuyOrbConfirmDialog(Clone)/Panel/Resolve", () => Global.SceneManager.GetCurrentPanel() is App.Controller.Quest.QuestProcessController);
 					Assert.Equal(orb - cost, User.orb);
 				}

@@ -369,7 +369,7 @@ namespace Game.Tests.Build
 		[Fact]
 		public void LearnASkillAndResetTheTree()
 		{
-			using (Start())
+			using (Start(data => data["player"]["arrival_counts"]["skills"] = 1))
 			{
 				const string Learn = "SkillLearnDialog(Clone)/Panel/";
 				var tree = BattleServer.Shared.Logic.ArrayMasterCacher<BattleServer.Shared.Logic.SkillTreeCacher, App.Model.Master.SkillTree>.Instance().Find(2, Own.job_id);
@@ -378,6 +378,14 @@ namespace Game.Tests.Build
 				var skills = new SkillService();
 				Tap("tap QuestTopPanel(Clone)/Footer/Status", "StatusSummaryDialog(Clone)/Panel/View/Own/Skill");
 				Tap("tap StatusSummaryDialog(Clone)/Panel/View/Own/Skill", Learn + "Tree/Skills/2  \"SP " + tree.point + "\"");
+
+				// A tap on node 2, the one skill to learn, marks it seen, and it stays seen when the dialog is opened again.
+				Tap("tap " + Learn + "Tree/Skills/2", "tap Confirm/Learn");
+				Tap("tap " + Learn + "Confirm/Close", "dialog SkillLearnDialog");
+				Tap("tap " + Learn + "Close", "StatusSummaryDialog(Clone)/Panel/View/Own/Skill");
+				Closed("SkillLearnDialog");
+				Tap("tap StatusSummaryDialog(Clone)/Panel/View/Own/Skill", Learn + "Tree/Skills/2  \"SP " + tree.point + "\"");
+				Assert.True(global::Sy.Util.SySkill.GetIsRead(Own.job_id, 2));
 
 				// Node 2 of the job's tree: its confirm, then learn for its skill points.
 				Tap("tap " + Learn + "Tree/Skills/2", "tap Confirm/Learn");

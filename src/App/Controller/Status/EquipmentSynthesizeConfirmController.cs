@@ -21,10 +21,7 @@ namespace App.Controller.Status
     {
         // エフェクトとSEにつけられた名前
         const string successEffect = "ui_accessary_enhancement"; // 成功(合成ボタンを押した)エフェクト
-        /// <summary>
-        /// The success sound shares this name with the effect pairing; change both together.
-        /// </summary>
-        const string successSE = "sys_runefailure"; // 成功(合成ボタンを押した)SE
+        const string successSE = "sys_runesuccess"; // 成功(合成ボタンを押した)SE
 
         // エフェクトローダー
         [SerializeField]

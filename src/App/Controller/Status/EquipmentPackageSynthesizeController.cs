@@ -103,7 +103,7 @@ namespace App.Controller.Status
 						if (itemColorant != null)
 						{
 							// 染料が適用されているか
-							isCorrection = itemColorant.color_code != artifact.Master.color[i];	
+							isCorrection = isCorrection || itemColorant.color_code != artifact.Master.color[i];	
 						}
 					}
 

@@ -95,6 +95,7 @@ namespace App.View.Mission
 			}
 			else
 			{
+				base.gameObject.SetActive(true);
 				this.UpdateWidget(bonuses[0]);
 				if (bonuses.Length > 1)
 				{

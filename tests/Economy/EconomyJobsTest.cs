@@ -365,6 +365,13 @@ namespace Game.Tests.Economy
 				data["guild"] = data["guilds"][0].DeepClone();
 				data["player"]["privacy"]["guild_coin"] = 5;
 				data["player"]["privacy"]["token_coin"] = 5;
+				// The token and premium pieces restock every 6 hours and opened 5.6 hours ago: their countdowns run to the restock 24 minutes away.
+				foreach (var piece in new[] { data["shop"]["token"][0], data["shop"]["premium"][0] })
+				{
+					piece["refresh_term"] = 6;
+					piece["open_date"] = DateTime.Now.AddHours(-5.6).ToString("s");
+					piece["close_date"] = "2030-01-01T00:00:00";
+				}
 			}))
 			{
 				int orb = User.orb, lupi = User.lupi;
@@ -372,6 +379,7 @@ namespace Game.Tests.Economy
 				foreach (string tab in new[] { "Guild", "Token", "Premium" })
 				{
 					Tap("tap ShopDialog(Clone)/Panel/Tabs/" + tab, () => Shows(tab + "Tab/Scroll/Grid/List00000000000  \"" + tab.ToLower() + "1\"") && !Global.SceneManager.dialogLoading);
+					if (tab != "Guild") Assert.Matches("^2[34]:[0-5][0-9]$", Label("ShopDialog(Clone)/Panel/" + tab + "Tab/Scroll/Grid/List00000000000/Row/Limit/Time"));
 					Tap("tap " + tab + "Tab/Scroll/Grid/List00000000000", () => Shows("PremiumBuyDialog/Name  \"" + tab.ToLower() + "1\""));
 					Tap("tap PremiumBuyDialog/Buy", () => Open(SceneManager.Prefabs.ShopMiniAlertDialog));
 					Tap("tap ShopMiniAlertDialog(Clone)/Panel/Yes", () => !Open(SceneManager.Prefabs.ShopMiniAlertDialog) && !Global.SceneManager.dialogLoading);

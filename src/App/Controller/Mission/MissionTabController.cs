@@ -14,7 +14,7 @@ using App.View.Common;
 using App.View.Common.Button;
 using App.View.Mission;
 
-using N = App.Util.ConfirmDialogManager;
+using ConfirmDialogManager = App.Util.ConfirmDialogManager;
 using App.NGUI;
 
 namespace App.Controller.Mission

@@ -10,7 +10,7 @@ using App.View.Common;
 using App.View.Common.Button;
 using App.Service;
 using App.View.Option;
-using N = App.Util.ConfirmDialogManager;
+using ConfirmDialogManager = App.Util.ConfirmDialogManager;
 using App.Util;
 
 namespace App.Controller.Option
@@ -42,7 +42,7 @@ namespace App.Controller.Option
 				// anything is sent.
 				if(view.text.Length > 20)
 				{
-					CoroutineWrapper.BeginCoroutine(SySingleton<N>.Instance.ShowDialog(string.Format(Localization.Get("TalkLengthError"), 20), "Close", null));
+					CoroutineWrapper.BeginCoroutine(SySingleton<ConfirmDialogManager>.Instance.ShowDialog(string.Format(Localization.Get("TalkLengthError"), 20), "Close", null));
 					saveCancelled = true;
 					yield break;
 				}

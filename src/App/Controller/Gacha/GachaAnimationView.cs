@@ -90,8 +90,7 @@ namespace App.Controller.Gacha
 
 		private void CleanPanel(UIPanel panel)
 		{
-			bool flag = panel == null;
-			if (!flag)
+			if (panel != null)
 			{
 				foreach (Transform item in panel.transform)
 				{
@@ -113,9 +112,9 @@ namespace App.Controller.Gacha
 			System.Random random = new System.Random();
 			// Next(1, 100) returns 1 to 99. So rarity 4 is special in 70 of 99 rolls, rarity 5 in
 			// 90 of 99, and rarities 0 to 3 never.
-			int num = random.Next(1, 100);
-			int num2 = GachaAnimationView.RarityToPercent[rarity];
-			return num <= num2;
+			int roll = random.Next(1, 100);
+			int percent = GachaAnimationView.RarityToPercent[rarity];
+			return roll <= percent;
 		}
 
 		private System.Collections.IEnumerator PlayCoroutine(App.Model.Master.Artifact artifact, App.Model.Master.Rune[] runes, int gender, System.Action callback)
@@ -125,8 +124,7 @@ namespace App.Controller.Gacha
 			// The model is built and then kept inactive so it does not appear before the animation
 			// shows it.
 			GameObject modelObject = new GameObject();
-			bool flag = artifact.type == App.Model.Master.Artifact.Type.anima;
-			if (flag)
+			if (artifact.type == App.Model.Master.Artifact.Type.anima)
 			{
 				NpcModelView npcView = modelObject.AddComponent<NpcModelView>();
 				yield return CoroutineWrapper.BeginCoroutine(npcView.Build(artifact, gender), null);
@@ -140,21 +138,18 @@ namespace App.Controller.Gacha
 			}
 			this.gachaAnimation.animatorName = artifact.AnimationStateName;
 			modelObject.SetActive(false);
-			bool flag2 = GachaAnimationView.IsSpecial(artifact.rarity);
-			if (flag2)
+			if (GachaAnimationView.IsSpecial(artifact.rarity))
 			{
 				this.SetSpecialAnimation();
 			}
 			else
 			{
-				bool flag3 = artifact.rarity >= 4;
-				if (flag3)
+				if (artifact.rarity >= 4)
 				{
 					this.gachaAnimation.timeZone = cEffectorAnimationGacha.TimeZone.Day;
 					// For rarity 4 and above in the day scene, a pigeon replaces the crows about
 					// 35% of the time.
-					bool flag4 = UnityEngine.Random.Range(0f, 1f) < 0.35f;
-					if (flag4)
+					if (UnityEngine.Random.Range(0f, 1f) < 0.35f)
 					{
 						this.gachaAccessory.PigeonPos = true;
 						this.gachaAccessory.karasu = cEffectorGachaAccessaryController.Karasu.Nothing;
@@ -182,13 +177,11 @@ namespace App.Controller.Gacha
 			this.onDisableAction = callback;
 			base.gameObject.SetActive(true);
 			this.gachaAnimation.gameObject.SetActive(true);
-			bool flag5 = this.gachaAnimation.artifactModel != null;
-			if (flag5)
+			if (this.gachaAnimation.artifactModel != null)
 			{
 				this.gachaAnimation.artifactModel.SetActive(false);
 			}
-			bool flag6 = this.gachaAnimation.npcModel != null;
-			if (flag6)
+			if (this.gachaAnimation.npcModel != null)
 			{
 				this.gachaAnimation.npcModel.SetActive(false);
 			}
@@ -217,31 +210,26 @@ namespace App.Controller.Gacha
 		private void SetSpecialAnimation()
 		{
 			this.gachaAnimation.timeZone = cEffectorAnimationGacha.TimeZone.Night;
-			// The moon is red half the time. Otherwise the roll at 617 gives no moon below 0.25, a
+			// The moon is red half the time. Otherwise a second roll gives no moon below 0.25, a
 			// half moon below 0.5, and a yellow moon for the rest.
-			bool flag = UnityEngine.Random.Range(0f, 1f) > 0.5f;
-			if (flag)
+			if (UnityEngine.Random.Range(0f, 1f) > 0.5f)
 			{
 				this.gachaAccessory.PigeonPos = true;
 			}
-			bool flag2 = UnityEngine.Random.Range(0f, 1f) > 0.5f;
-			if (flag2)
+			if (UnityEngine.Random.Range(0f, 1f) > 0.5f)
 			{
 				this.gachaAccessory.moon = cEffectorGachaAccessaryController.Moon.BigMoonRed;
 			}
-			bool flag3 = this.gachaAccessory.moon != cEffectorGachaAccessaryController.Moon.BigMoonRed;
-			if (flag3)
+			if (this.gachaAccessory.moon != cEffectorGachaAccessaryController.Moon.BigMoonRed)
 			{
-				float num = UnityEngine.Random.Range(0f, 1f);
-				bool flag4 = num < 0.25f;
-				if (flag4)
+				float moonRoll = UnityEngine.Random.Range(0f, 1f);
+				if (moonRoll < 0.25f)
 				{
 					this.gachaAccessory.moon = cEffectorGachaAccessaryController.Moon.Nothing;
 				}
 				else
 				{
-					bool flag5 = num < 0.5f;
-					if (flag5)
+					if (moonRoll < 0.5f)
 					{
 						this.gachaAccessory.moon = cEffectorGachaAccessaryController.Moon.HalfMoon;
 					}
@@ -251,27 +239,23 @@ namespace App.Controller.Gacha
 					}
 				}
 			}
-			bool flag6 = !this.gachaAccessory.PigeonPos;
-			if (flag6)
+			if (!this.gachaAccessory.PigeonPos)
 			{
 				// Crows are drawn only without the pigeon: 20% none, 20% one, 30% few, 30% many.
-				float num = UnityEngine.Random.Range(0f, 1f);
-				bool flag7 = num < 0.2f;
-				if (flag7)
+				float crowRoll = UnityEngine.Random.Range(0f, 1f);
+				if (crowRoll < 0.2f)
 				{
 					this.gachaAccessory.karasu = cEffectorGachaAccessaryController.Karasu.Nothing;
 				}
 				else
 				{
-					bool flag8 = num < 0.4f;
-					if (flag8)
+					if (crowRoll < 0.4f)
 					{
 						this.gachaAccessory.karasu = cEffectorGachaAccessaryController.Karasu.KarasuOne;
 					}
 					else
 					{
-						bool flag9 = num < 0.7f;
-						if (flag9)
+						if (crowRoll < 0.7f)
 						{
 							this.gachaAccessory.karasu = cEffectorGachaAccessaryController.Karasu.KarasuFew;
 						}
@@ -287,23 +271,20 @@ namespace App.Controller.Gacha
 				this.gachaAccessory.karasu = cEffectorGachaAccessaryController.Karasu.Nothing;
 			}
 			// Shooting stars use the same 20/20/30/30 split as the crows.
-			float num2 = UnityEngine.Random.Range(0f, 1f);
-			bool flag10 = num2 < 0.2f;
-			if (flag10)
+			float starRoll = UnityEngine.Random.Range(0f, 1f);
+			if (starRoll < 0.2f)
 			{
 				this.gachaAccessory.shootingStar = cEffectorGachaAccessaryController.ShootingStar.Nothing;
 			}
 			else
 			{
-				bool flag11 = num2 < 0.4f;
-				if (flag11)
+				if (starRoll < 0.4f)
 				{
 					this.gachaAccessory.shootingStar = cEffectorGachaAccessaryController.ShootingStar.ShootingStarOne;
 				}
 				else
 				{
-					bool flag12 = num2 < 0.7f;
-					if (flag12)
+					if (starRoll < 0.7f)
 					{
 						this.gachaAccessory.shootingStar = cEffectorGachaAccessaryController.ShootingStar.ShootingStarFew;
 					}
@@ -314,23 +295,20 @@ namespace App.Controller.Gacha
 				}
 			}
 			// A fresh roll for the star glitter: 20% none, 30% white, 40% red, 10% rainbow.
-			num2 = UnityEngine.Random.Range(0f, 1f);
-			bool flag13 = num2 < 0.2f;
-			if (flag13)
+			starRoll = UnityEngine.Random.Range(0f, 1f);
+			if (starRoll < 0.2f)
 			{
 				this.gachaAccessory.starKira = cEffectorGachaAccessaryController.StarKira.Nothing;
 			}
 			else
 			{
-				bool flag14 = num2 < 0.5f;
-				if (flag14)
+				if (starRoll < 0.5f)
 				{
 					this.gachaAccessory.starKira = cEffectorGachaAccessaryController.StarKira.StarKiraWhite;
 				}
 				else
 				{
-					bool flag15 = num2 < 0.9f;
-					if (flag15)
+					if (starRoll < 0.9f)
 					{
 						this.gachaAccessory.starKira = cEffectorGachaAccessaryController.StarKira.StarKiraRed;
 					}
@@ -353,8 +331,7 @@ namespace App.Controller.Gacha
 
 		public void OnDisable()
 		{
-			bool flag = this.onDisableAction != null;
-			if (flag)
+			if (this.onDisableAction != null)
 			{
 				this.onDisableAction();
 			}
@@ -367,9 +344,8 @@ namespace App.Controller.Gacha
 			int gender = this.gender;
 			// When the current panel has bonusContents, the dialog gets those instead of the
 			// artifact and runes, and the event objects are cleared first.
-			BonusContent[] array = Global.SceneManager.GetCurrentPanel().Dispatcher.Get<BonusContent[]>("bonusContents");
-			bool flag = array == null;
-			if (flag)
+			BonusContent[] bonusContents = Global.SceneManager.GetCurrentPanel().Dispatcher.Get<BonusContent[]>("bonusContents");
+			if (bonusContents == null)
 			{
 				controllerRequest.Set("artifact", this.artifact);
 				controllerRequest.Set("runes", this.runes);
@@ -378,7 +354,7 @@ namespace App.Controller.Gacha
 			{
 				UnityUtil.ClearChild(this.gachaAnimation.payGachaEvents.gameObject);
 				this.gachaAnimation.payGachaEvents.gameObject.SetActive(false);
-				controllerRequest.Set("bonusContents", array);
+				controllerRequest.Set("bonusContents", bonusContents);
 			}
 			controllerRequest.Set("gender", gender);
 			CoroutineWrapper.BeginCoroutine(this.ShowResultDialog(controllerRequest), null);
@@ -387,15 +363,13 @@ namespace App.Controller.Gacha
 		public Animator GetCameraAnimator()
 		{
 			cEffectorAnimationEvents pluralCameraEvents = this.gachaAnimation.GetPluralCameraEvents();
-			Animator component = pluralCameraEvents.GetComponent<Animator>();
-			return component;
+			return pluralCameraEvents.GetComponent<Animator>();
 		}
 
 		private System.Collections.IEnumerator ShowResultDialog(ControllerRequest request)
 		{
 			// Repeated skip taps are ignored while a dialog is loading or already open.
-			bool flag = this.loadingResult || Global.SceneManager.DialogIsActive(App.Util.SceneManager.Prefabs.GachaResultDialog);
-			if (flag)
+			if (this.loadingResult || Global.SceneManager.DialogIsActive(App.Util.SceneManager.Prefabs.GachaResultDialog))
 			{
 				yield break;
 			}
@@ -413,8 +387,7 @@ namespace App.Controller.Gacha
 			cEffectorAnimationEvents cameraEvents = this.gachaAnimation.GetPluralCameraEvents();
 			Animator cameraAnimator = cameraEvents.GetComponent<Animator>();
 			GachaCameraStateMachineBehaviourPlural behaviourPlural = cameraAnimator.GetBehaviour<GachaCameraStateMachineBehaviourPlural>();
-			bool flag2 = behaviourPlural != null;
-			if (flag2)
+			if (behaviourPlural != null)
 			{
 				cameraAnimator.SetInteger("ProgressFlag", 3);
 			}
@@ -429,15 +402,13 @@ namespace App.Controller.Gacha
 			this.loadingResult = false;
 			yield return new WaitForSeconds(0.2f);
 			Indicator.Hide(Indicator.Type.Transition, true, null);
-			bool flag3 = this.gachaAnimation.artifactModel != null;
-			if (flag3)
+			if (this.gachaAnimation.artifactModel != null)
 			{
 				// The models are destroyed only after the dialog is up and the indicator is
 				// hidden.
 				UnityEngine.Object.Destroy(this.gachaAnimation.artifactModel);
 			}
-			bool flag4 = this.gachaAnimation.npcModel != null;
-			if (flag4)
+			if (this.gachaAnimation.npcModel != null)
 			{
 				UnityEngine.Object.Destroy(this.gachaAnimation.npcModel);
 			}

@@ -37,8 +37,7 @@ namespace App.Controller.Friend
 		{
 			// Only the search tab shows the share button and starts with an empty query and no "no
 			// users" message.
-			bool flag = this.status == FriendTabController.TabStatus.search;
-			if (flag)
+			if (this.status == FriendTabController.TabStatus.search)
 			{
 				this.snsShareBtn.SetActive(true);
 				this.snsShareLabel.SetActive(true);
@@ -86,8 +85,7 @@ namespace App.Controller.Friend
 			FriendService service = Global.FriendService;
 			yield return App.Util.CoroutineWrapper.BeginCoroutine(service.RequestFriendAccept(profile.cid), null);
 			string errorMessage = App.Util.FriendManager.GetFriendRequestError();
-			bool flag = !string.IsNullOrEmpty(errorMessage);
-			if (flag)
+			if (!string.IsNullOrEmpty(errorMessage))
 			{
 				// The error dialog is started without waiting for it. This coroutine ends at once
 				// and the list is not refreshed.
@@ -112,15 +110,13 @@ namespace App.Controller.Friend
 			Profile profile = button.transform.parent.GetComponent<FriendListChildView>().GetProfile();
 			// The local entry is removed before the request is sent, so it stays removed even when
 			// the request reports an error.
-			bool flag = Global.FriendService.photonFriendList.ContainsKey(profile.muid);
-			if (flag)
+			if (Global.FriendService.photonFriendList.ContainsKey(profile.muid))
 			{
 				Global.FriendService.photonFriendList.Remove(profile.muid);
 			}
 			yield return App.Util.CoroutineWrapper.BeginCoroutine(Global.FriendService.RequestFriendRemove(profile.cid), null);
 			string errorMessage = App.Util.FriendManager.GetFriendRequestError();
-			bool flag2 = !string.IsNullOrEmpty(errorMessage);
-			if (flag2)
+			if (!string.IsNullOrEmpty(errorMessage))
 			{
 				App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog(errorMessage, "OK", (Func<System.Collections.IEnumerator>)null, true, false), null);
 				yield break;
@@ -157,8 +153,7 @@ namespace App.Controller.Friend
 			FriendService service = Global.FriendService;
 			yield return App.Util.CoroutineWrapper.BeginCoroutine(service.RequestFriendCancel(profile.cid), null);
 			string errorMessage = App.Util.FriendManager.GetFriendRequestError();
-			bool flag = !string.IsNullOrEmpty(errorMessage);
-			if (flag)
+			if (!string.IsNullOrEmpty(errorMessage))
 			{
 				App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog(errorMessage, "OK", (Func<System.Collections.IEnumerator>)null, true, false), null);
 				yield break;
@@ -182,22 +177,19 @@ namespace App.Controller.Friend
 			Profile profile = child.GetProfile();
 			FriendService service = Global.FriendService;
 			// A request is only allowed when there is no existing relationship.
-			bool flag = profile.friendStatus != FriendStatusType.none;
-			if (flag)
+			if (profile.friendStatus != FriendStatusType.none)
 			{
 				yield return App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog("FriendCanNotRequestMessage", "Close", (Func<System.Collections.IEnumerator>)null, true, false), null);
 				yield break;
 			}
 			// When CheckRequesting returns false, this returns without showing anything here.
-			bool flag2 = !App.Util.FriendManager.CheckRequesting();
-			if (flag2)
+			if (!App.Util.FriendManager.CheckRequesting())
 			{
 				yield break;
 			}
 			yield return App.Util.CoroutineWrapper.BeginCoroutine(service.RequestFriendRequest(profile.cid), null);
 			string errorMessage = App.Util.FriendManager.GetFriendRequestError();
-			bool flag3 = !string.IsNullOrEmpty(errorMessage);
-			if (flag3)
+			if (!string.IsNullOrEmpty(errorMessage))
 			{
 				App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog(Localization.Get("FriendReqeuestedMessage"), "OK", (Func<System.Collections.IEnumerator>)null, true, false), null);
 			}
@@ -220,8 +212,7 @@ namespace App.Controller.Friend
 			FriendService service = Global.FriendService;
 			yield return App.Util.CoroutineWrapper.BeginCoroutine(service.RequestFriendUnBlock(profile.cid), null);
 			string errorMessage = App.Util.FriendManager.GetFriendRequestError();
-			bool flag = !string.IsNullOrEmpty(errorMessage);
-			if (flag)
+			if (!string.IsNullOrEmpty(errorMessage))
 			{
 				App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog(errorMessage, "OK", (Func<System.Collections.IEnumerator>)null, true, false), null);
 				yield break;
@@ -235,8 +226,7 @@ namespace App.Controller.Friend
 			// An empty set of arrays stands in for a missing response, so the Length reads in
 			// ListUpdate never hit null.
 			this.friendAllList = Global.FriendService.responseFriendAllList;
-			bool flag = this.friendAllList == null;
-			if (flag)
+			if (this.friendAllList == null)
 			{
 				this.friendAllList = new App.Service.FriendService.ResponseFriendAllList
 				{
@@ -250,13 +240,11 @@ namespace App.Controller.Friend
 
 		private System.Collections.IEnumerator ListUpdate(bool forceUpdate = true)
 		{
-			bool flag = this.status == FriendTabController.TabStatus.friends;
-			if (flag)
+			if (this.status == FriendTabController.TabStatus.friends)
 			{
 				// A full rebuild happens on the first call or when forced. Otherwise only the
 				// differences against the previous snapshot are applied to the view.
-				bool flag2 = this.friendAllList == null || forceUpdate;
-				if (flag2)
+				if (this.friendAllList == null || forceUpdate)
 				{
 					this.UpdateFriendAllList();
 					this.listView.UpdateView(this.friendAllList.friends, false, 0);
@@ -284,14 +272,12 @@ namespace App.Controller.Friend
 						// last match wins.
 						foreach (Profile model in models)
 						{
-							bool flag3 = model.cid == deletedProfile.cid;
-							if (flag3)
+							if (model.cid == deletedProfile.cid)
 							{
 								target = model;
 							}
 						}
-						bool flag4 = target != null;
-						if (flag4)
+						if (target != null)
 						{
 							this.listView.Remove(target);
 							this.listView.Rotate(true, null);
@@ -306,36 +292,31 @@ namespace App.Controller.Friend
 			else
 			{
 				this.UpdateFriendAllList();
-				bool flag5 = this.status == FriendTabController.TabStatus.pending;
-				if (flag5)
+				if (this.status == FriendTabController.TabStatus.pending)
 				{
 					this.listView.UpdateView(this.friendAllList.pending, false, 0);
 					this.Dispatcher.Set("noUserList", this.friendAllList.pending.Length == 0);
 				}
 				else
 				{
-					bool flag6 = this.status == FriendTabController.TabStatus.requesting;
-					if (flag6)
+					if (this.status == FriendTabController.TabStatus.requesting)
 					{
 						this.listView.UpdateView(this.friendAllList.requesting, false, 0);
 						this.Dispatcher.Set("noUserList", this.friendAllList.requesting.Length == 0);
 					}
 					else
 					{
-						bool flag7 = this.status == FriendTabController.TabStatus.backlist;
-						if (flag7)
+						if (this.status == FriendTabController.TabStatus.backlist)
 						{
 							this.listView.UpdateView(this.friendAllList.blacklist, false, 0);
 							this.Dispatcher.Set("noUserList", this.friendAllList.blacklist.Length == 0);
 						}
 						else
 						{
-							bool flag8 = this.status == FriendTabController.TabStatus.search;
-							if (flag8)
+							if (this.status == FriendTabController.TabStatus.search)
 							{
 								this.Dispatcher.Set("user", Global.UserService.OwnUser.status);
-								bool flag9 = this.searchUid > 0;
-								if (flag9)
+								if (this.searchUid > 0)
 								{
 									yield return App.Util.CoroutineWrapper.BeginCoroutine(this.FriendSearch(this.searchUid), null);
 								}
@@ -374,8 +355,7 @@ namespace App.Controller.Friend
 			this.snsShareLabel.SetActive(false);
 			bool isUid = true;
 			// Text that is not an integer switches to a name search.
-			bool flag = uid == 0 && !int.TryParse(this.txtSearchUid.text, out uid);
-			if (flag)
+			if (uid == 0 && !int.TryParse(this.txtSearchUid.text, out uid))
 			{
 				isUid = false;
 			}
@@ -387,8 +367,7 @@ namespace App.Controller.Friend
 			else
 			{
 				string searchName = this.txtSearchUid.text.Trim();
-				bool flag2 = string.IsNullOrEmpty(searchName);
-				if (flag2)
+				if (string.IsNullOrEmpty(searchName))
 				{
 					// A blank name ends the search. The share button stays hidden and the list is
 					// left as it was.
@@ -399,13 +378,11 @@ namespace App.Controller.Friend
 			List<Profile> friends = new List<Profile>();
 			// Searching for the own cid always gives an empty list. Otherwise the own user is
 			// filtered out of the results.
-			bool flag3 = uid != Global.UserService.OwnUser.cid;
-			if (flag3)
+			if (uid != Global.UserService.OwnUser.cid)
 			{
 				foreach (FriendService.ResponseFriendSearch responseFriendSearch in service.responseFriendSearchList)
 				{
-					bool flag4 = responseFriendSearch.user.cid == Global.UserService.OwnUser.cid;
-					if (flag4)
+					if (responseFriendSearch.user.cid == Global.UserService.OwnUser.cid)
 					{
 						continue;
 					}

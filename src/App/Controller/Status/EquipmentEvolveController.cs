@@ -64,11 +64,11 @@ namespace App.Controller.Status
 		/// </summary>
 		public void SetTabBadge(Artifact artifact)
 		{
-			Artifact[] array = Array.FindAll(Global.ArtifactService.artifacts, (Artifact a) => a.artifactMasterId == artifact.artifactMasterId && a.artifactId != artifact.artifactId);
+			Artifact[] sameMasterArtifacts = Array.FindAll(Global.ArtifactService.artifacts, (Artifact a) => a.artifactMasterId == artifact.artifactMasterId && a.artifactId != artifact.artifactId);
 			if (artifact.Master.IsEvolve)
 			{
-				int num = artifact.GetEvolveAlmighty(Global.ArtifactService.artifacts).Length;
-				Dispatcher.Set("SynthesizeOK", array.Length + num > 0);
+				int almightyCount = artifact.GetEvolveAlmighty(Global.ArtifactService.artifacts).Length;
+				Dispatcher.Set("SynthesizeOK", sameMasterArtifacts.Length + almightyCount > 0);
 				Evolve evolve = new Evolve();
 				evolve.BaseArtifact = artifact;
 				Dispatcher.Set("MaterialOK", evolve.CanEvolve);
@@ -78,9 +78,8 @@ namespace App.Controller.Status
 				Dispatcher.Set("SynthesizeOK", false);
 				Dispatcher.Set("MaterialOK", false);
 			}
-			int num2 = array.Length + artifact.GetEvolveAlmighty(Global.ArtifactService.artifacts).Length;
-			bool flag = artifact.Master.transcendenceIds.Length > 0 && num2 > 0;
-			Dispatcher.Set("TranscendenceOK", flag);
+			int materialCount = sameMasterArtifacts.Length + artifact.GetEvolveAlmighty(Global.ArtifactService.artifacts).Length;
+			Dispatcher.Set("TranscendenceOK", artifact.Master.transcendenceIds.Length > 0 && materialCount > 0);
 			Dispatcher.Notify();
 		}
 	}

@@ -217,18 +217,18 @@ namespace App.Controller.Status
 				parent.sellButton.enabled = true;
 				return;
 			}
-			bool flag = false;
+			bool needsConfirm = false;
 			foreach (Artifact sell in sellList)
 			{
 				// Important, equipped in the current job or in job 0, or rarity 3 and above: any
 				// one of these needs confirmation before selling.
 				if (sell.Master.IsImportant || sell.isUsed(Global.UserService.OwnUser.status.jobs, Global.UserService.OwnUser.job_id) || sell.isUsed(Global.UserService.OwnUser.status.jobs, 0) || sell.Master.rarity >= 3)
 				{
-					flag = true;
+					needsConfirm = true;
 					break;
 				}
 			}
-			if (flag)
+			if (needsConfirm)
 			{
 				CoroutineWrapper.BeginCoroutine(SySingleton<ConfirmDialogManager>.Instance.ShowDialog("EquipSellConfirmTitle", "EquipPackageSellConfirmText", "ok", "Cancel", Execute), null);
 				parent.sellButton.enabled = true;

@@ -49,11 +49,11 @@ namespace App.View.Salon
             AvatarPartsCacher instance = ArrayMasterCacher<AvatarPartsCacher, AvatarParts>.Instance();
             int gender = Global.UserService.OwnUser.avatar.gender;
             // Any model that is not AvatarParts is treated as AvatarColor.
-            bool flag = model is AvatarParts;
+            bool isParts = model is AvatarParts;
             AvatarParts avatarParts = null;
             AvatarColor avatarColor = null;
             string id = string.Empty;
-            if (flag)
+            if (isParts)
             {
                 avatarParts = (model as AvatarParts);
                 id = string.Format(SALON_ITEM_CHECKED, "Parts", avatarParts.parts, avatarParts.id);
@@ -65,7 +65,7 @@ namespace App.View.Salon
             }
             SalonDialogController salonDialogController = Global.SceneManager.FindDialog(SceneManager.Prefabs.SalonDialog) as SalonDialogController;
             iconView.UpdateWidget(salonDialogController.CurrentAvatar);
-            if (flag)
+            if (isParts)
             {
                 switch (avatarParts.parts)
                 {

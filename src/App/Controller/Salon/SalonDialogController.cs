@@ -290,11 +290,9 @@ namespace App.Controller.Salon
 
         public void OnClickSubmitButton()
         {
-            SalonTabButton[] array = tabButton;
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < tabButton.Length; i++)
             {
-                SalonTabButton salonTabButton = array[i];
-                salonTabButton.IsEnabled = false;
+                tabButton[i].IsEnabled = false;
             }
             closeDialogButtonCollider.enabled = false;
             // Opens the confirm popup and raises the render texture above the mask so the preview
@@ -421,11 +419,9 @@ namespace App.Controller.Salon
 
         public void OnClickCloseConfirmDialogButton()
         {
-            SalonTabButton[] array = tabButton;
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < tabButton.Length; i++)
             {
-                SalonTabButton salonTabButton = array[i];
-                salonTabButton.IsEnabled = true;
+                tabButton[i].IsEnabled = true;
             }
             closeDialogButtonCollider.enabled = true;
             HOTween.To(confirmDialog.transform, 0.1f, new TweenParms().Prop("localScale", Vector3.zero).Ease(EaseType.EaseOutCubic));

@@ -71,15 +71,15 @@ namespace App.Controller.Quest
                     i++;
                 }
             }
-            int num;
+            int campaignIndex;
             // A campaign counts as active only when server time lies within sessionFrom..to, both
             // ends inclusive. FindIndex returns -1 when there is none.
-            num = Array.FindIndex<App.Model.Master.Feature>(Global.FeatureService.featureList, child =>
+            campaignIndex = Array.FindIndex<App.Model.Master.Feature>(Global.FeatureService.featureList, child =>
                 child.type == "campaign"
                 && child.sub_type == "invitation"
                 && !(App.Service.HttpClient.ServerTimeNow < child.sessionFrom)
                 && !(App.Service.HttpClient.ServerTimeNow > child.to));
-            this.dispatcher.Set("is_campaign", num >= 0);
+            this.dispatcher.Set("is_campaign", campaignIndex >= 0);
             this.dispatcher.Notify();
             // Reports is_campaign to the view bindings, e.g. to show a campaign mark on the invite
             // button.

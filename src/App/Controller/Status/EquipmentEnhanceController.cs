@@ -298,8 +298,8 @@ namespace App.Controller.Status
 			// master and no possible evolution is added to the offerwall list.
 			if (artifact.Master.IsEvolve && artifact.Master.rarity == 4 && artifact.level >= artifact.Master.level_max)
 			{
-				Model.Artifact.Artifact[] array = Array.FindAll(Global.ArtifactService.artifacts, (Model.Artifact.Artifact a) => a.artifactMasterId == artifact.artifactMasterId && a.artifactId != artifact.artifactId);
-				if (array.Length <= 0)
+				Model.Artifact.Artifact[] sameMasterArtifacts = Array.FindAll(Global.ArtifactService.artifacts, (Model.Artifact.Artifact a) => a.artifactMasterId == artifact.artifactMasterId && a.artifactId != artifact.artifactId);
+				if (sameMasterArtifacts.Length <= 0)
 				{
 					Evolve evolve = new Evolve();
 					evolve.BaseArtifact = artifact;

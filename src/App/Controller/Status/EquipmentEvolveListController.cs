@@ -101,20 +101,20 @@ namespace App.Controller.Status
 			equipmentIconView.ShowLevel = true;
 			equipmentIconView.clickEnabled = true;
 			Artifact artifact = equipmentIconView.GetArtifact();
-			NGUIUIDragDropItem component = equipmentIconView.GetComponent<NGUIUIDragDropItem>();
-			if (component != null)
+			NGUIUIDragDropItem dragDropItem = equipmentIconView.GetComponent<NGUIUIDragDropItem>();
+			if (dragDropItem != null)
 			{
 				// Dragging is removed so icons in this list only respond to taps.
-				UnityEngine.Object.Destroy(component);
+				UnityEngine.Object.Destroy(dragDropItem);
 			}
 			if (parent.isSell)
 			{
-				List<Artifact> list = new List<Artifact>();
-				list.AddRange(Global.UserService.OwnUser.CurrentJob.equipment.artifacts.Values);
-				list.AddRange(Global.UserService.OwnUser.CurrentJob.dress.artifacts.Values);
+				List<Artifact> wornArtifacts = new List<Artifact>();
+				wornArtifacts.AddRange(Global.UserService.OwnUser.CurrentJob.equipment.artifacts.Values);
+				wornArtifacts.AddRange(Global.UserService.OwnUser.CurrentJob.dress.artifacts.Values);
 				// Marks items worn by the current job as equipment or dress; OnClickIcon reads
 				// this mark to refuse selling them.
-				equipmentIconView.equipTexture.gameObject.SetActive(list.Exists((Artifact a) => a.artifactId == artifact.artifactId));
+				equipmentIconView.equipTexture.gameObject.SetActive(wornArtifacts.Exists((Artifact a) => a.artifactId == artifact.artifactId));
 				equipmentIconView.checkTexture.gameObject.SetActive(sellList.Contains(artifact));
 			}
 			if (!enableTab && !isEnhance)
@@ -124,9 +124,9 @@ namespace App.Controller.Status
 				if (artifact.Master.transcendenceIds.Length > artifact.transcendLevel)
 				{
 					equipmentIconView.CanEquip = true;
-					Artifact[] array = Array.FindAll(Global.ArtifactService.artifacts, (Artifact a) => a.artifactMasterId == artifact.artifactMasterId && a.artifactId != artifact.artifactId);
+					Artifact[] sameMasterArtifacts = Array.FindAll(Global.ArtifactService.artifacts, (Artifact a) => a.artifactMasterId == artifact.artifactMasterId && a.artifactId != artifact.artifactId);
 					Artifact[] evolveAlmighty = artifact.GetEvolveAlmighty(Global.ArtifactService.artifacts);
-					if (array.Length > 0 || evolveAlmighty.Length > 0)
+					if (sameMasterArtifacts.Length > 0 || evolveAlmighty.Length > 0)
 					{
 						equipmentIconView.checkTexture.transform.localPosition = new Vector3(20f, 20f);
 						equipmentIconView.checkTexture.gameObject.SetActive(true);
@@ -141,9 +141,9 @@ namespace App.Controller.Status
 				else
 				{
 					equipmentIconView.CanEquip = true;
-					UISprite component2 = equipmentIconView.transform.Find("BackLight").GetComponent<UISprite>();
-					component2.gameObject.SetActive(true);
-					component2.color = UnityUtil.ConvertToColor(artifact.evolveColor);
+					UISprite backLight = equipmentIconView.transform.Find("BackLight").GetComponent<UISprite>();
+					backLight.gameObject.SetActive(true);
+					backLight.color = UnityUtil.ConvertToColor(artifact.evolveColor);
 					if (artifact.canEvolve || artifact.GetEvolveAlmighty(Global.ArtifactService.artifacts).Length > 0)
 					{
 						equipmentIconView.checkTexture.transform.localPosition = new Vector3(20f, 20f);
@@ -170,11 +170,11 @@ namespace App.Controller.Status
 					return;
 				}
 				evolveIcon.checkTexture.gameObject.SetActive(!evolveIcon.checkTexture.gameObject.activeSelf);
-				int num = evolveIcon.checkTexture.gameObject.activeSelf ? 1 : -1;
+				int sign = evolveIcon.checkTexture.gameObject.activeSelf ? 1 : -1;
 				// The running total is kept in the price label: adding an item adds its price,
 				// removing it subtracts it.
-				int num2 = int.Parse(parent.price.text) + evolveIcon.GetArtifact().price * num;
-				parent.price.text = num2.ToString();
+				int total = int.Parse(parent.price.text) + evolveIcon.GetArtifact().price * sign;
+				parent.price.text = total.ToString();
 				if (evolveIcon.checkTexture.gameObject.activeSelf)
 				{
 					sellList.Add(evolveIcon.GetArtifact());

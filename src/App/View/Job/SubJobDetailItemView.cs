@@ -98,14 +98,14 @@ namespace App.View.Job
 				JobModel model = Array.Find<JobModel>(Global.UserService.OwnUser.status.jobs, a => a.job_id == this.jobModel.id);
 				if (this.jobModel.CanChange(Global.UserService.OwnUser.status.jobs))
 				{
-					int num = (model != null) ? model.job_level : 1;
+					int level = (model != null) ? model.job_level : 1;
 					// Example: level_max 50 and job_level 50 gives "Lv.Max"; job_level 12 gives
 					// "Lv.12".
-					this.jobLevel.text = "Lv." + ((this.jobModel.level_max != num) ? num.ToString() : "Max");
+					this.jobLevel.text = "Lv." + ((this.jobModel.level_max != level) ? level.ToString() : "Max");
 					JobModel mainJob = this.jobChangeDialogController.MainJob;
 					// Selectable only while this job is below its cap, a main job exists, it is a
 					// different job, and that main job is at max level.
-					this.radioButton.SetActive((this.jobModel.level_max > num) && ((mainJob != null) && ((mainJob.job_id != this.jobModel.id) && mainJob.isMaxLevel)));
+					this.radioButton.SetActive((this.jobModel.level_max > level) && ((mainJob != null) && ((mainJob.job_id != this.jobModel.id) && mainJob.isMaxLevel)));
 				}
 				else
 				{

@@ -138,10 +138,10 @@ namespace App.View.Mission
 
 		private string FormatProgressText(LetterMission item)
 		{
-			string str = App.Util.UnityUtil.ConvertToColorCode(TextViewSetting.GetFontColor(TextViewSetting.FontColor.GaugeOrange1));
-			string str2 = App.Util.UnityUtil.ConvertToColorCode(TextViewSetting.GetFontColor(TextViewSetting.FontColor.DimGray));
+			string currentColor = App.Util.UnityUtil.ConvertToColorCode(TextViewSetting.GetFontColor(TextViewSetting.FontColor.GaugeOrange1));
+			string arrivalColor = App.Util.UnityUtil.ConvertToColorCode(TextViewSetting.GetFontColor(TextViewSetting.FontColor.DimGray));
 			// Example: current 3 of 10 gives "[orange]3[-][gray]/10[-]".
-			return string.Format("[{0}]{1}[-][{2}]/{3}[-]", new object[] { str, item.current_quantity, str2, item.arrival_quantity });
+			return string.Format("[{0}]{1}[-][{2}]/{3}[-]", new object[] { currentColor, item.current_quantity, arrivalColor, item.arrival_quantity });
 		}
 	}
 }

@@ -41,11 +41,11 @@ namespace App.View.Quest.SelectHelper
 
         public void RemoveMember()
         {
-            bool flag;
+            bool accepted;
             // The dialog controller decides whether the change is accepted; the button only
             // toggles if it returns true.
-            flag = (this.GetController() as InvitePartyMemberDialogController).RemoveMember(this.profile.cid);
-            if (flag)
+            accepted = (this.GetController() as InvitePartyMemberDialogController).RemoveMember(this.profile.cid);
+            if (accepted)
             {
                 this.SetButtonStatus(false);
             }
@@ -53,9 +53,9 @@ namespace App.View.Quest.SelectHelper
 
         public void SelectMember()
         {
-            bool flag;
-            flag = (this.GetController() as InvitePartyMemberDialogController).SelectMember(this.profile.cid);
-            if (flag)
+            bool accepted;
+            accepted = (this.GetController() as InvitePartyMemberDialogController).SelectMember(this.profile.cid);
+            if (accepted)
             {
                 this.SetButtonStatus(true);
             }

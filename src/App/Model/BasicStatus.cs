@@ -83,8 +83,7 @@ namespace App.Model
         /// </summary>
         private SkillLabelInfo CreateLabel(string format, string key, float value)
         {
-            var skillLabelInfo = new SkillLabelInfo(format, key, value.ToString());
-            return skillLabelInfo;
+            return new SkillLabelInfo(format, key, value.ToString());
         }
 
         /// <summary>

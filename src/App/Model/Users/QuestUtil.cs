@@ -155,8 +155,7 @@ namespace App.Model.Users
             }
 
             //マップ
-            var area = Array.FindLast(group.areas, a => FindNewestStage(a.stages, modes, canClose) != null);
-            return area;
+            return Array.FindLast(group.areas, a => FindNewestStage(a.stages, modes, canClose) != null);
         }
 
         /// <summary>

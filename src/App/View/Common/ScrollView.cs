@@ -572,8 +572,7 @@ namespace App.View.Common
             }
 
             ModelBase beginModel = beginView.model;
-            var index = models.IndexOf(beginModel);
-            return index;
+            return models.IndexOf(beginModel);
         }
 
         public int GetFirstIndexOfCurrentModels()
@@ -586,8 +585,7 @@ namespace App.View.Common
             }
 
             ModelBase beginModel = beginView.model;
-            var index = models.IndexOf(beginModel);
-            return index;
+            return models.IndexOf(beginModel);
         }
 
         protected void OnPulldownEvent(NGUIUIScrollView.PulldownType pulldownType)

@@ -48,8 +48,7 @@ namespace App.View.Common
 			// Rounded minutes since date, clamped to 0..10; anything older shows as ">10", a
 			// future date as ">0".
 			var minutes = MathUtil.Clamp(System.Convert.ToInt32(span.TotalMinutes),0,10);
-			string view = ">"+minutes+Localization.Get("MinutesBefore");
-			return view;
+			return ">"+minutes+Localization.Get("MinutesBefore");
 			
 		}
 	}

@@ -25,9 +25,9 @@ namespace App.View.Common
         {
             // Uses server time, not device time, so the label matches the server's deadline.
             var span = term - App.Service.HttpClient.ServerTimeNow;
-            var days = (int)(span.Days);
-            var hours = (int)(span.Hours);
-            var min = (int)(span.Minutes);
+            var days = span.Days;
+            var hours = span.Hours;
+            var min = span.Minutes;
             string remainingTime = string.Empty;
 
             // 色コード取得
@@ -61,9 +61,9 @@ namespace App.View.Common
         public void SetExpireTime(DateTime term)
         {
             var span = term - App.Service.HttpClient.ServerTimeNow;
-            var days = (int)(span.Days);
-            var hours = (int)(span.Hours);
-            var min = (int)(span.Minutes);
+            var days = span.Days;
+            var hours = span.Hours;
+            var min = span.Minutes;
 
             string remainingTime = string.Empty;
 

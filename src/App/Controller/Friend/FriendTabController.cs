@@ -89,7 +89,7 @@ namespace App.Controller.Friend
 			{
 				// The error dialog is started without waiting for it. This coroutine ends at once
 				// and the list is not refreshed.
-				App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog(errorMessage, "OK", (Func<System.Collections.IEnumerator>)null, true, false), null);
+				App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog(errorMessage, "OK", null, true, false), null);
 				yield break;
 			}
 			yield return App.Util.CoroutineWrapper.BeginCoroutine(Global.UpdateFriendList(false), null);
@@ -118,7 +118,7 @@ namespace App.Controller.Friend
 			string errorMessage = App.Util.FriendManager.GetFriendRequestError();
 			if (!string.IsNullOrEmpty(errorMessage))
 			{
-				App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog(errorMessage, "OK", (Func<System.Collections.IEnumerator>)null, true, false), null);
+				App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog(errorMessage, "OK", null, true, false), null);
 				yield break;
 			}
 			yield return App.Util.CoroutineWrapper.BeginCoroutine(Global.UpdateFriendList(false), null);
@@ -155,7 +155,7 @@ namespace App.Controller.Friend
 			string errorMessage = App.Util.FriendManager.GetFriendRequestError();
 			if (!string.IsNullOrEmpty(errorMessage))
 			{
-				App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog(errorMessage, "OK", (Func<System.Collections.IEnumerator>)null, true, false), null);
+				App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog(errorMessage, "OK", null, true, false), null);
 				yield break;
 			}
 			// The row is updated before the refetch, so it shows the new state while the list
@@ -179,7 +179,7 @@ namespace App.Controller.Friend
 			// A request is only allowed when there is no existing relationship.
 			if (profile.friendStatus != FriendStatusType.none)
 			{
-				yield return App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog("FriendCanNotRequestMessage", "Close", (Func<System.Collections.IEnumerator>)null, true, false), null);
+				yield return App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog("FriendCanNotRequestMessage", "Close", null, true, false), null);
 				yield break;
 			}
 			// When CheckRequesting returns false, this returns without showing anything here.
@@ -191,7 +191,7 @@ namespace App.Controller.Friend
 			string errorMessage = App.Util.FriendManager.GetFriendRequestError();
 			if (!string.IsNullOrEmpty(errorMessage))
 			{
-				App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog(Localization.Get("FriendReqeuestedMessage"), "OK", (Func<System.Collections.IEnumerator>)null, true, false), null);
+				App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog(Localization.Get("FriendReqeuestedMessage"), "OK", null, true, false), null);
 			}
 			// The row is set to waitfor even when the request returned error text.
 			profile.friendStatus = FriendStatusType.waitfor;
@@ -214,7 +214,7 @@ namespace App.Controller.Friend
 			string errorMessage = App.Util.FriendManager.GetFriendRequestError();
 			if (!string.IsNullOrEmpty(errorMessage))
 			{
-				App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog(errorMessage, "OK", (Func<System.Collections.IEnumerator>)null, true, false), null);
+				App.Util.CoroutineWrapper.BeginCoroutine(SySingleton<App.Util.ConfirmDialogManager>.Instance.ShowDialog(errorMessage, "OK", null, true, false), null);
 				yield break;
 			}
 			yield return App.Util.CoroutineWrapper.BeginCoroutine(Global.UpdateFriendList(false), null);

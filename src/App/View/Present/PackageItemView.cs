@@ -40,20 +40,20 @@ namespace App.View.Present
       {
         // Coins put the amount into the name, e.g. 500 gives "500" followed by the localized
         // currency word.
-        this.name.text = string.Format("{0}{1}", (object) bonusContent.quantity, (object) Localization.Get("Lupi"));
+        this.name.text = string.Format("{0}{1}", bonusContent.quantity, Localization.Get("Lupi"));
         this.txtQuantity.text = string.Empty;
       }
       else
       {
         this.name.text = this.bonusContentView.bonusContentName;
         if (bonusContent.type == BonusContentType.exp)
-          this.txtQuantity.text = string.Format("Exp{0}", (object) bonusContent.quantity);
+          this.txtQuantity.text = string.Format("Exp{0}", bonusContent.quantity);
         else if (bonusContent.type == BonusContentType.orb)
           this.txtQuantity.text = string.Empty;
         else if (bonusContent.type == BonusContentType.orb_additional)
           this.txtQuantity.text = Localization.Get("Addition");
         else
-          this.txtQuantity.text = string.Format("x{0}", (object) bonusContent.quantity);
+          this.txtQuantity.text = string.Format("x{0}", bonusContent.quantity);
       }
     }
   }

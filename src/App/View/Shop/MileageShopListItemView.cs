@@ -54,9 +54,9 @@ namespace App.View.Shop
         this.limited.text = this.exchangeArtifact.limited;
       }
       // The icon gets its own copy of the master artifact.
-      this.iconView.UpdateWidget((ModelBase) App.Model.Artifact.Artifact.CopyArtifact(this.artifact));
+      this.iconView.UpdateWidget(App.Model.Artifact.Artifact.CopyArtifact(this.artifact));
       // Owned count is every user artifact built from this master id; 0 when none is owned.
-      this.amount.text = UserArtifactCacher.Instance().GetAll().Count<App.Model.Artifact.Artifact>((System.Func<App.Model.Artifact.Artifact, bool>) (a => a.artifactMasterId == this.artifact.id)).ToString();
+      this.amount.text = UserArtifactCacher.Instance().GetAll().Count<App.Model.Artifact.Artifact>(a => a.artifactMasterId == this.artifact.id).ToString();
     }
 
     public void OnClickDetail()
@@ -64,10 +64,10 @@ namespace App.View.Shop
       MileageShopDialogController shopDialog = Global.SceneManager.FindDialog(SceneManager.Prefabs.MileageShopDialog) as MileageShopDialogController;
       // The shop id is the first exchange series that lists this artifact; First throws if no
       // series holds it.
-      ControllerRequest request = ControllerRequest.Create((object) "shopId", (object) Global.GachaService.responseExchangeSeries.First<GachaExchangeSeries>((System.Func<GachaExchangeSeries, bool>) (a => a.artifacts.Any<GachaExchangeArtifact>((System.Func<GachaExchangeArtifact, bool>) (artifact => artifact.id == this.exchangeArtifact.id)))).id, (object) "exchangeArtifact", (object) this.exchangeArtifact);
+      ControllerRequest request = ControllerRequest.Create("shopId", Global.GachaService.responseExchangeSeries.First<GachaExchangeSeries>(a => a.artifacts.Any<GachaExchangeArtifact>(artifact => artifact.id == this.exchangeArtifact.id)).id, "exchangeArtifact", this.exchangeArtifact);
       // When the exchange dialog starts closing, the current tab is clicked again so the list
       // redraws with the new owned counts and points.
-      shopDialog.exchangeDialogController.onCloseStart = (DialogController.OnCloseStart) (() => (Global.SceneManager.FindDialog(SceneManager.Prefabs.MileageShopDialog) as MileageShopDialogController).CurrentTab.OnClick());
+      shopDialog.exchangeDialogController.onCloseStart = () => (Global.SceneManager.FindDialog(SceneManager.Prefabs.MileageShopDialog) as MileageShopDialogController).CurrentTab.OnClick();
       Global.SceneManager.LoadDialog(shopDialog.exchangeDialogController, request, true);
     }
   }

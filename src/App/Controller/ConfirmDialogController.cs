@@ -219,7 +219,7 @@ namespace App.Controller
       if ( timeToNext > SingleMasterCacher<ConfigCacher,Model.Master.ClientConfig>.Instance().Config.autoPlaySpeed.result) {
         SendMessage("Ok");
         // Setting -10 delays the next automatic Ok by 10 seconds beyond autoPlaySpeed.
-        timeToNext = (float)-10;
+        timeToNext = -10;
       }
     }
 

@@ -64,7 +64,7 @@ namespace App.Controller.Guild
                     {
                         // New rows go at the end of the current models, so the access-date order
                         // is not kept here.
-                        listView.Insert(addedProfile, ((System.Collections.ICollection)listView.GetModels()).Count, false, false, 0f);
+                        listView.Insert(addedProfile, listView.GetModels().Count, false, false, 0f);
                         listView.Rotate(true, null);
                     }
                     var models = listView.GetModels();

@@ -179,7 +179,7 @@ namespace App.Controller.Job
 				row.ToSelectedJob(row.JobId == jobId);
 			}
 
-			if ( (subScrollView.GetModels() as ICollection).Count == 0) {
+			if ( subScrollView.GetModels().Count == 0) {
 				return;
 			}
 

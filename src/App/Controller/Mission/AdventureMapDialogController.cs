@@ -81,7 +81,7 @@ namespace App.Controller.Mission
 		/// </summary>
 		public void ShowDetailed(App.View.Mission.AdventureMapListItem map)
 		{
-			dispatcher.Set("missionitem", map == null ? (ExploreMission)null : map.item);
+			dispatcher.Set("missionitem", map == null ? null : map.item);
 			dispatcher.Notify();
 		}
 

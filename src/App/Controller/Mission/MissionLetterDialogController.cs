@@ -129,7 +129,7 @@ namespace App.Controller.Mission
 		public void ShowDetailed(App.View.Mission.LetterListItem letter = null)
 		{
 			message.text = Localization.Get(GetMessageKey());
-			dispatcher.Set("letterItem", letter == null ? (LetterMission)null : letter.item);
+			dispatcher.Set("letterItem", letter == null ? null : letter.item);
 			dispatcher.Notify();
 		}
 

@@ -52,7 +52,7 @@ namespace App.Controller.Present
 				var timeSpan = chestModel.endDate - (HttpClient.ServerTimeNow > chestModel.startDate ? HttpClient.ServerTimeNow : chestModel.startDate);
 				// The orb cost comes from the remaining minutes and is cut toward zero by the int
 				// cast.
-				cost = (int)Orb.GetOrbByTime((float)timeSpan.TotalMinutes);
+				cost = Orb.GetOrbByTime((float)timeSpan.TotalMinutes);
 				costOrb.text = cost.ToString();
 			}
 			yield break;

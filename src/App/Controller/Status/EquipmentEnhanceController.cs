@@ -150,17 +150,17 @@ namespace App.Controller.Status
 		public void SetStatusParams(Model.Artifact.Artifact artifactFrom, Model.Artifact.Artifact artifactTo)
 		{
 			statusParams.Clear();
-			SetStatusParam(Localization.Get("h"), (float)artifactFrom.basicStatus.hp, (float)artifactTo.basicStatus.hp);
-			SetStatusParam(Localization.Get("m"), (float)artifactFrom.basicStatus.mp, (float)artifactTo.basicStatus.mp);
-			SetStatusParam(Localization.Get("StatusTypeAtkPhyUp"), (float)artifactFrom.basicStatus.attack_physical, (float)artifactTo.basicStatus.attack_physical);
-			SetStatusParam(Localization.Get("StatusTypeAtkMagUp"), (float)artifactFrom.basicStatus.attack_magic, (float)artifactTo.basicStatus.attack_magic);
-			SetStatusParam(Localization.Get("StatusTypeHealUp"), (float)artifactFrom.basicStatus.heal_magic, (float)artifactTo.basicStatus.heal_magic);
-			SetStatusParam(Localization.Get("StatusTypeDefPhyUp"), (float)artifactFrom.basicStatus.defance_physical, (float)artifactTo.basicStatus.defance_physical);
-			SetStatusParam(Localization.Get("StatusTypeDefMagUp"), (float)artifactFrom.basicStatus.defance_magic, (float)artifactTo.basicStatus.defance_magic);
-			SetStatusParam(Localization.Get("StatusTypeSpdUp"), (float)artifactFrom.basicStatus.speed, (float)artifactTo.basicStatus.speed);
-			SetStatusParam(Localization.Get("StatusTypeAccuUp"), (float)artifactFrom.basicStatus.accuracy, (float)artifactTo.basicStatus.accuracy);
-			SetStatusParam(Localization.Get("StatusTypeDodgeUp"), (float)artifactFrom.basicStatus.dodge, (float)artifactTo.basicStatus.dodge);
-			SetStatusParam(Localization.Get("StatusTypeCritUp"), (float)artifactFrom.basicStatus.critical, (float)artifactTo.basicStatus.critical);
+			SetStatusParam(Localization.Get("h"), artifactFrom.basicStatus.hp, artifactTo.basicStatus.hp);
+			SetStatusParam(Localization.Get("m"), artifactFrom.basicStatus.mp, artifactTo.basicStatus.mp);
+			SetStatusParam(Localization.Get("StatusTypeAtkPhyUp"), artifactFrom.basicStatus.attack_physical, artifactTo.basicStatus.attack_physical);
+			SetStatusParam(Localization.Get("StatusTypeAtkMagUp"), artifactFrom.basicStatus.attack_magic, artifactTo.basicStatus.attack_magic);
+			SetStatusParam(Localization.Get("StatusTypeHealUp"), artifactFrom.basicStatus.heal_magic, artifactTo.basicStatus.heal_magic);
+			SetStatusParam(Localization.Get("StatusTypeDefPhyUp"), artifactFrom.basicStatus.defance_physical, artifactTo.basicStatus.defance_physical);
+			SetStatusParam(Localization.Get("StatusTypeDefMagUp"), artifactFrom.basicStatus.defance_magic, artifactTo.basicStatus.defance_magic);
+			SetStatusParam(Localization.Get("StatusTypeSpdUp"), artifactFrom.basicStatus.speed, artifactTo.basicStatus.speed);
+			SetStatusParam(Localization.Get("StatusTypeAccuUp"), artifactFrom.basicStatus.accuracy, artifactTo.basicStatus.accuracy);
+			SetStatusParam(Localization.Get("StatusTypeDodgeUp"), artifactFrom.basicStatus.dodge, artifactTo.basicStatus.dodge);
+			SetStatusParam(Localization.Get("StatusTypeCritUp"), artifactFrom.basicStatus.critical, artifactTo.basicStatus.critical);
 			SetStatusParam(Localization.Get("StatusTypeResDeath"), artifactFrom.resistance.resistanceDeathPercent, artifactTo.resistance.resistanceDeathPercent);
 			SetStatusParam(Localization.Get("StatusTypeResStone"), artifactFrom.resistance.resistancePetrificationPercent, artifactTo.resistance.resistancePetrificationPercent);
 			SetStatusParam(Localization.Get("StatusTypeResSleep"), artifactFrom.resistance.resistanceSleepPercent, artifactTo.resistance.resistanceSleepPercent);

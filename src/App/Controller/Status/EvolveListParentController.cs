@@ -84,7 +84,7 @@ namespace App.Controller.Status
 			this.tabManager.ResetTabButtons();
 			
 			GameObject sort_filter_object = Global.SceneManager.InstantiatePrefab(SceneManager.Prefabs.SortFilterDialog);
-			sortFilter = sort_filter_object.GetComponent<SortFilterDialogController>()as SortFilterDialogController;
+			sortFilter = sort_filter_object.GetComponent<SortFilterDialogController>();
 			// In sell or non-evolve mode the tab is opened through a simulated click without
 			// sound; otherwise the evolve tab is loaded and waited for.
 			if (this.isSell || isNotEvolve) {

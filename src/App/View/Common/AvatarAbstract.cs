@@ -807,7 +807,7 @@ namespace App.View.Common
             // Only the first texture in the list is used as the main texture. One material is
             // built per call and passed to every renderer, inactive ones included.
             Material mat = new Material(baseShaderCache);
-            mat.SetTexture(MAIN_TEXTURE_NAME, textures[0] as Texture);
+            mat.SetTexture(MAIN_TEXTURE_NAME, textures[0]);
             Renderer[] rends = instance.GetComponentsInChildren<Renderer>(true);
 
             var dictEffectTarget = textureListObj.GetDictEffectObjectPathToMaterial(ArtifactResources.GetTextureWeaponEffect());

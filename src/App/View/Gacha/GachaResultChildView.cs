@@ -67,7 +67,7 @@ namespace App.View.Gacha
         {
             // The cast assumes this item sits under a GachaResultDialogController.
             GachaResultDialogController controller = GetController () as GachaResultDialogController;
-            var master = MasterCacher<ArtifactCacher, App.Model.Master.Artifact>.Instance().FindFromID( this.content.id ) as App.Model.Master.Artifact;
+            var master = MasterCacher<ArtifactCacher, App.Model.Master.Artifact>.Instance().FindFromID( this.content.id );
             var request = App.Controller.ControllerRequest.Create (new object[]{ "artifact", master, "gender", Global.UserService.OwnUser.avatar.gender });
             controller.GachaResultConfirm (request);
         }

@@ -56,7 +56,7 @@ namespace App.View.Gacha
 
             SySingleton<AvatarCache>.Instance.CacheMonsterResources(master, (handle) =>
             {
-                go = SySingleton<AvatarCache>.Instance.Create((Monster)master, this.npcId, System.DateTime.Now);
+                go = SySingleton<AvatarCache>.Instance.Create(master, this.npcId, System.DateTime.Now);
                 var ActorMonster = go.GetComponent<ActorMonster>();
                 ActorMonster.SetInitialActionType(ActorCommon.ActionType.Idle);
 

@@ -73,7 +73,7 @@ namespace App.View.Guild
             {
                 lastLogin.text = UnityUtil.GetLastLoginLabel(profile.lastAccessDate);
             }
-            avatarIcon.UpdateWidget(((Friend.Profile)profile).avatar);
+            avatarIcon.UpdateWidget(profile.avatar);
             
             // Every action button is hidden first so a recycled row never keeps buttons from the
             // type it showed before.

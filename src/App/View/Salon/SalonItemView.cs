@@ -133,7 +133,7 @@ namespace App.View.Salon
             }
             else
             {
-                highlight.alpha = (float)(isShow ? 1 : 0);
+                highlight.alpha = isShow ? 1 : 0;
             }
         }
 

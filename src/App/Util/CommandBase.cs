@@ -53,15 +53,15 @@ namespace App.Util
 		protected App.View.Quest.QuestProcessViewBase FindUIFromCharacter( string arg )
 		{
 			// int.Parse throws on a non-numeric argument; there is no fallback.
-			int num = int.Parse( arg );
+			int uid = int.Parse( arg );
 
 			// Zero stands for the local player, so a script need not know the player's uid.
-			if( num == 0 )
+			if( uid == 0 )
 			{
-				num = Global.UserService.OwnUser.uid;
+				uid = Global.UserService.OwnUser.uid;
 			}
 
-			return App.Controller.Quest.QuestProcessWrap.FindUIFromCharacter( num );
+			return App.Controller.Quest.QuestProcessWrap.FindUIFromCharacter( uid );
 		}
 	}
 }

@@ -9,7 +9,6 @@ using App.View.Common;
 using Guild = App.Model.Guild;
 using BattleServer.Shared.Logic;
 
-using Avatar = App.View.Common.AvatarIconView;
 using Button = App.View.Common.Button;
 using UnityUtil = App.Util.UnityUtil;
 using SceneManager = App.Util.SceneManager;
@@ -23,7 +22,7 @@ namespace App.View.Guild
     /// </summary>
     public class GuildMemberListChildView : ListViewBase
     {
-        [SerializeField] private Avatar avatarIcon;
+        [SerializeField] private AvatarIconView avatarIcon;
         [SerializeField] private UISprite sprMood;
         [SerializeField] private UISprite guildIcon;
         [SerializeField] private TextView txtPlayerName;

@@ -83,9 +83,9 @@ namespace App.View.Job
 			{
 				this.jobNone.SetActive(true);
 				this.radioButton.SetActive(true);
-				foreach (GameObject obj2 in this.jobObjs)
+				foreach (GameObject jobObj in this.jobObjs)
 				{
-					obj2.SetActive(false);
+					jobObj.SetActive(false);
 				}
 			}
 			else

@@ -63,11 +63,11 @@ namespace App.View.Mission
 				// Active marks are packed left into the slots of statusMarkPositions in order, so
 				// that array needs at least as many entries as there can be active marks.
 				int index = 0;
-				foreach (GameObject obj2 in this.statusMarks)
+				foreach (GameObject mark in this.statusMarks)
 				{
-					if (obj2.activeSelf)
+					if (mark.activeSelf)
 					{
-						obj2.transform.localPosition = new Vector3(this.statusMarkPositions[index++], 0f, 0f);
+						mark.transform.localPosition = new Vector3(this.statusMarkPositions[index++], 0f, 0f);
 					}
 				}
 				this.challengeButton.buttonEnabledStatus = true;

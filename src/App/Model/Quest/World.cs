@@ -60,25 +60,25 @@ namespace App.Model.Quest
 		/// </summary>
 		public bool IsEventWorld {
 			get {
-				return world_id == 1001;
+				return world_id == Master.World.EVENT_WORLD_ID_1;
 			}
 		}
 
 		public bool IsAdventureMap {
 			get {
-				return world_id == 2001;
+				return world_id == Master.World.ADVENTURE_MAP_WORLD_ID_1;
 			}
 		}
 
 		public bool IsWeekWorld {
 			get {
-				return world_id == 3001;
+				return world_id == Master.World.WEEK_MAP_WORLD_ID_1;
 			}
 		}
 
 		public bool IsLabyrinthWorld {
 			get {
-				return world_id == 5001;
+				return world_id == Master.World.LABYRINTH_WORLD_ID_1;
 			}
 		}
 	}

@@ -34,12 +34,12 @@ namespace App.Controller.Quest
 			// Weekly and labyrinth need their own world to be open and also pass the progress
 			// lock; random match checks only its world.
 			randomMatchingButton.buttonEnabledStatus = CanGoWorld(1001);
-			weekButton.buttonEnabledStatus = CanGoWorld(3001) && CanOpenWeeklyTab();
+			weekButton.buttonEnabledStatus = CanGoWorld(Model.Master.World.WEEK_MAP_WORLD_ID_1) && CanOpenWeeklyTab();
 			eventButton.gameObject.SetActive(Global.FeatureService.IsInCollabo());
 
 			if (effect.gameObject.GetActive()) effect.Create(UnityEngine.Vector3.zero);
 
-			labyrinthButton.buttonEnabledStatus = CanGoWorld(5001) && CanOpenLabyrinthTab();
+			labyrinthButton.buttonEnabledStatus = CanGoWorld(Model.Master.World.LABYRINTH_WORLD_ID_1) && CanOpenLabyrinthTab();
 
 			mapButton.buttonEnabledStatus = CanOpenMapTab();
 
@@ -56,7 +56,7 @@ namespace App.Controller.Quest
 
 			// Every quest button goes through the current panel cast to QuestTopPanelController,
 			// so the current panel must be that type when these handlers run.
-			questTopPanelController.ShowWorldMapDialogByStageId(9000001, false, false);
+			questTopPanelController.ShowWorldMapDialogByStageId(Stage.RANDOMMATCH_STAGE_ID, false, false);
 		}
 
 		public void WeekButtonClick()
@@ -70,7 +70,7 @@ namespace App.Controller.Quest
 			// current time. Unlike CanGoWorld, nothing here checks for null.
 			World weekWorld = Array.Find(
 				Global.QuestService.worlds, 
-				(World a) => a.world_id == 3001);
+				(World a) => a.world_id == Model.Master.World.WEEK_MAP_WORLD_ID_1);
 
 			Area[] areas = weekWorld.area_groups[0].areas;
 			areas = WeeklyQuest.FindTodaysArea(areas, HttpClient.ServerTimeNow);

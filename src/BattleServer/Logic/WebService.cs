@@ -48,7 +48,7 @@ namespace BattleServer.Logic
 			// The explicit null header dictionary selects the HttpGet overload that takes headers.
 			// This request sends no session or user agent, because config is fetched before any
 			// user is known.
-			HttpGet(url, null, null, (Dictionary<string, string>)null, responseBody =>
+			HttpGet(url, null, null, null, responseBody =>
 			{
 				var response = BattleServer.Shared.Util.JsonSerializer.Deserialize<ResponseConfig>(responseBody);
 				succeed(response.config);
@@ -57,7 +57,7 @@ namespace BattleServer.Logic
 				// Only the URL and the response body are supplied here; the header and the numeric
 				// and timing fields are left null or zero. Every failure handler in this class
 				// builds the response the same way.
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -75,7 +75,7 @@ namespace BattleServer.Logic
 				succeed(response.user, response.quest_id);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -92,7 +92,7 @@ namespace BattleServer.Logic
 				succeed(response.user);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -109,7 +109,7 @@ namespace BattleServer.Logic
 				succeed(response.users);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -128,7 +128,7 @@ namespace BattleServer.Logic
 				succeed();
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -146,7 +146,7 @@ namespace BattleServer.Logic
 				succeed(response.monsters);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -159,7 +159,7 @@ namespace BattleServer.Logic
 				succeed(response.levels);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -172,7 +172,7 @@ namespace BattleServer.Logic
 				succeed(response.npcs);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -185,7 +185,7 @@ namespace BattleServer.Logic
 				succeed(response.levels);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -198,7 +198,7 @@ namespace BattleServer.Logic
 				succeed(response.skills);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -214,7 +214,7 @@ namespace BattleServer.Logic
 				succeed(response.jobs, response.job_levels);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -231,7 +231,7 @@ namespace BattleServer.Logic
 				succeed(response.artifacts, response.artifact_series, response.artifact_anima);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -244,7 +244,7 @@ namespace BattleServer.Logic
 				succeed(response.stages);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -257,7 +257,7 @@ namespace BattleServer.Logic
 				succeed(response.explore);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -270,7 +270,7 @@ namespace BattleServer.Logic
 				succeed(response.areas);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -283,7 +283,7 @@ namespace BattleServer.Logic
 				succeed(response.weekly_areas);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -296,7 +296,7 @@ namespace BattleServer.Logic
 				succeed(response.worlds);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -309,7 +309,7 @@ namespace BattleServer.Logic
 				succeed(response.items, response.item_bundles);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -322,7 +322,7 @@ namespace BattleServer.Logic
 				succeed(response.runes);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -333,24 +333,24 @@ namespace BattleServer.Logic
 		public void RequestResetUser(string sessionId, string userAgent, Action succeed, Action<int, string> failed)
 		{
 			string url = DependencyResolver.GetResetUserURL();
-			HttpPost(url, sessionId, userAgent, (Dictionary<string, string>)null, responseBody =>
+			HttpPost(url, sessionId, userAgent, null, responseBody =>
 			{
 				succeed();
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
 		public void RequestChangeHealer(string sessionId, string userAgent, Action succeed, Action<int, string> failed)
 		{
 			string url = DependencyResolver.GetChangeHealerURL();
-			HttpPost(url, sessionId, userAgent, (Dictionary<string, string>)null, responseBody =>
+			HttpPost(url, sessionId, userAgent, null, responseBody =>
 			{
 				succeed();
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -373,7 +373,7 @@ namespace BattleServer.Logic
 				succeed();
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -393,7 +393,7 @@ namespace BattleServer.Logic
 				succeed();
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -408,7 +408,7 @@ namespace BattleServer.Logic
 				succeed(response);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -432,19 +432,19 @@ namespace BattleServer.Logic
 				succeed(response);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
 		public void RequestCancelMatch(string sessionId, string userAgent, Action succeed, Action<int, string> failed)
 		{
 			string url = DependencyResolver.GetCancelMatchURL();
-			HttpPost(url, sessionId, userAgent, (Dictionary<string, string>)null, responseBody =>
+			HttpPost(url, sessionId, userAgent, null, responseBody =>
 			{
 				succeed();
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -466,7 +466,7 @@ namespace BattleServer.Logic
 				succeed(response.room_id, response.stage_id);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -499,7 +499,7 @@ namespace BattleServer.Logic
 				succeed();
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -552,7 +552,7 @@ namespace BattleServer.Logic
 				succeed(response.completed, response.quest, response.message);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -565,7 +565,7 @@ namespace BattleServer.Logic
 				succeed(response.tutorials);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -586,7 +586,7 @@ namespace BattleServer.Logic
 				succeed(true, response.quest, null);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -599,13 +599,13 @@ namespace BattleServer.Logic
 			};
 			// This uses the HttpPost overload that takes an extra dictionary argument, passed as
 			// null here, unlike the other POSTs in this class.
-			HttpPost(url, sessionId, userAgent, parameter, (Dictionary<string, string>)null, responseBody =>
+			HttpPost(url, sessionId, userAgent, parameter, null, responseBody =>
 			{
 				var response = BattleServer.Shared.Util.JsonSerializer.Deserialize<ResponseQuestReward>(responseBody);
 				succeed(response.rewards);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -618,7 +618,7 @@ namespace BattleServer.Logic
 				succeed(response.world);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -635,7 +635,7 @@ namespace BattleServer.Logic
 				succeed(response.helpers, response.npcs);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -661,7 +661,7 @@ namespace BattleServer.Logic
 				succeed();
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -682,7 +682,7 @@ namespace BattleServer.Logic
 				succeed(response.cleared, response.rewards);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -696,7 +696,7 @@ namespace BattleServer.Logic
 				succeed(response.cleared);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -719,7 +719,7 @@ namespace BattleServer.Logic
 				succeed(response.result);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -735,7 +735,7 @@ namespace BattleServer.Logic
 				succeed(response.continue_count);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -758,7 +758,7 @@ namespace BattleServer.Logic
 				succeed(response.completed, response.message);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -774,19 +774,19 @@ namespace BattleServer.Logic
 				succeed();
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
 		public void RequestLoginBonus(string sessionId, string userAgent, Action succeed, Action<int, string> failed)
 		{
 			string url = DependencyResolver.GetLoginBonusURL();
-			HttpPost(url, sessionId, userAgent, (Dictionary<string, string>)null, responseBody =>
+			HttpPost(url, sessionId, userAgent, null, responseBody =>
 			{
 				succeed();
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -806,7 +806,7 @@ namespace BattleServer.Logic
 				succeed();
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -823,7 +823,7 @@ namespace BattleServer.Logic
 				succeed();
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		
@@ -845,7 +845,7 @@ namespace BattleServer.Logic
 				succeed(response.channel);
 			}, responseBody =>
 			{
-				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, (BattleServer.Shared.Logic.HttpResponseHeader)null, responseBody, null, 0f, 0, null), failed);
+				HandleError(new BattleServer.Shared.Logic.HttpResponse(url, null, responseBody, null, 0f, 0, null), failed);
 			});
 		}
 		

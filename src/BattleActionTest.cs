@@ -70,8 +70,8 @@ public class BattleActionTest : MonoBehaviour
 			// passed as raw counts.
 			dropObjecManager.Spawn(new Vector3(0f, 0f, 30f),
 				this.treasureType,
-				SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Config.dropConfig.GetLupiIndex((int)this.coinAmount),
-				SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Config.dropConfig.GetExpIndex((int)this.expAmount),
+				SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Config.dropConfig.GetLupiIndex(this.coinAmount),
+				SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Config.dropConfig.GetExpIndex(this.expAmount),
 				0,
 				this.monster.gameObject);
 		}

@@ -44,13 +44,13 @@ public class CalcArtifactLupiTest : SceneController
         // Rows are 20 pixels apart, so labels sit at y = 0, 20 and 40.
         GUI.Label(new Rect(labelLeftPos, yStartPos, 200, topPos), "強化コスト");
         GUI.Label(new Rect(valueLeftPos, yStartPos, 200, topPos), enhance.ToString());
-        yStartPos += (int)topPos;
+        yStartPos += topPos;
         GUI.Label(new Rect(labelLeftPos, yStartPos, 200, topPos), "進化コスト");
         GUI.Label(new Rect(valueLeftPos, yStartPos, 200, topPos), evolve.ToString());
-        yStartPos += (int)topPos;
+        yStartPos += topPos;
         GUI.Label(new Rect(labelLeftPos, yStartPos, 200, topPos), "売却額");
         GUI.Label(new Rect(valueLeftPos, yStartPos, 200, topPos), sell.ToString());
-        yStartPos += (int)topPos;
+        yStartPos += topPos;
     }
 
 }

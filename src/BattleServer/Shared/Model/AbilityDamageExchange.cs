@@ -156,7 +156,7 @@ namespace BattleServer.Shared.Model
 			{
 				// life_per is a percentage; for example life_per 30 with MaxHp 1000 ends the
 				// status at 300 total damage.
-				if (((float)totalDamage / (float)character.Model.Param.MaxHp) >= (float)life_per * (float)0.01f)
+				if (((float)totalDamage / (float)character.Model.Param.MaxHp) >= (float)life_per * 0.01f)
 				{
 					remove = true;
 				}

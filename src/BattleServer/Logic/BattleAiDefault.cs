@@ -48,7 +48,7 @@ namespace BattleServer.Logic {
             }
             // Ascending priority, so a lower Priority value is tried first. Subtraction is used as
             // the comparer and assumes priorities stay small enough not to overflow.
-            list.Sort((Comparison<AiCondition>) ((a, b) => (a.Ai.Priority - b.Ai.Priority)));
+            list.Sort((a, b) => (a.Ai.Priority - b.Ai.Priority));
             return list.ToArray();
         }
 

@@ -175,8 +175,7 @@ public static class Localization
         // "Assets/Data/InBuild/Resources/InBuild/Languages/Japanese", the folder that Load reads
         // from. For AssetBundle it gives "Assets/Data/Languages/Japanese".
         var item1 = Path.Combine(directory, GetLanguagesDirectoryPath(location));
-        var result = Path.Combine(item1, language);
-        return result;
+        return Path.Combine(item1, language);
     }
 
     public static string GetImportPath(string language, AssetLocation location)

@@ -22,9 +22,7 @@ namespace Sy
 		{
 			DebugWrap.Log("SyICloudManager GetUiid");
 			
-			string uiid = null;
-			
-			return uiid;
+			return null;
 		}
 
 		public static void RemoveUiid()

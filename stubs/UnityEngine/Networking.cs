@@ -193,8 +193,7 @@ namespace UnityEngine
 				if (files.Count == 0)
 				{
 					string body = string.Join("&", fields.Select(f => Http.EscapeURL(f.Key, Encoding.UTF8) + "=" + EscapeBytes(f.Value)));
-					byte[] b = Encoding.ASCII.GetBytes(body);
-					return b;
+					return Encoding.ASCII.GetBytes(body);
 				}
 				void Write(string s) { byte[] b = Encoding.UTF8.GetBytes(s); ms.Write(b, 0, b.Length); }
 				foreach (var f in fields)

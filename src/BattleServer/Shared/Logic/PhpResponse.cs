@@ -149,8 +149,7 @@ namespace BattleServer.Shared.Logic
 
 			// Builds a body with a message in meta, so the constructor marks it as an error.
 			string text = JsonFx.JsonWriter.Serialize(new Dictionary<string, object>{{"meta", meta}});
-			HttpResponse res = new HttpResponse(inUrl, HttpResponseHeader.Timeout, text);
-			return res;
+			return new HttpResponse(inUrl, HttpResponseHeader.Timeout, text);
 		}
 
 		public override string ToString()

@@ -57,19 +57,19 @@ namespace BattleServer.Logic {
         }
 
         /// <summary>
-        /// Returns a random head start of 0 to 85% of thinkInterval. The loop averages num2 draws;
-        /// with num2 at 1 it is a single uniform draw. Example: draw 0.5 and interval 2.0 give
+        /// Returns a random head start of 0 to 85% of thinkInterval. The loop averages drawCount draws;
+        /// with drawCount at 1 it is a single uniform draw. Example: draw 0.5 and interval 2.0 give
         /// 0.85.
         /// </summary>
         private float CalcThinkTimeCounter() {
-            float num = 0f;
-            int num2 = 1;
-            float num3 = 0.85f;
-            for (int i = 0; i < num2; i++) {
-                num += BattleServer.Shared.Util.Random.Value;
+            float draw = 0f;
+            int drawCount = 1;
+            float maxRate = 0.85f;
+            for (int i = 0; i < drawCount; i++) {
+                draw += BattleServer.Shared.Util.Random.Value;
             }
-            num /= (float) num2;
-            return (num * (this.thinkInterval * num3));
+            draw /= (float) drawCount;
+            return (draw * (this.thinkInterval * maxRate));
         }
 
         /// <summary>
@@ -206,37 +206,37 @@ namespace BattleServer.Logic {
                 // the first condition's operator only combines it with false. A target is kept
                 // only if the fold ends true.
                 targets.RemoveAll(bc => {
-                    bool flag = false;
+                    bool matches = false;
                     foreach (Shared.Ai.StatusCondition condition in ai.TargetStatusConditions) {
-                        bool flag2 = false;
+                        bool conditionMatches = false;
                         if (condition.Status != StatusType.Custom) {
                             Ability ability = bc.Model.AbilityList.GetAbility(condition.Status);
                             // For a standard status, Value 0 means the status is absent; a nonzero
                             // value requires the status to be present with exactly that Value.
                             if (condition.Value == 0) {
                                 if (ability == null) {
-                                    flag2 = true;
+                                    conditionMatches = true;
                                 }
                             } else if (condition.Value > 0) {
                                 if ((ability != null) && (ability.Value == condition.Value)) {
-                                    flag2 = true;
+                                    conditionMatches = true;
                                 }
                             } else if ((ability != null) && (ability.Value == condition.Value)) {
-                                flag2 = true;
+                                conditionMatches = true;
                             }
                         } else {
                             // Custom statuses are matched by group id only: a nonzero Value means
                             // present, 0 means absent.
                             Ability abilityFromGroupId = bc.Model.AbilityList.GetAbilityFromGroupId(condition.GroupId);
                             if (condition.Value != 0) {
-                                flag2 = abilityFromGroupId != null;
+                                conditionMatches = abilityFromGroupId != null;
                             } else {
-                                flag2 = abilityFromGroupId == null;
+                                conditionMatches = abilityFromGroupId == null;
                             }
                         }
-                        flag = this.LogicalOperation(flag, condition.LogicalOperator, flag2);
+                        matches = this.LogicalOperation(matches, condition.LogicalOperator, conditionMatches);
                     }
-                    return !flag;
+                    return !matches;
                 });
             }
             // Each parameter condition narrows the result of the previous one. Min and Max keep
@@ -496,33 +496,33 @@ namespace BattleServer.Logic {
         private List<BattleCharacter> FilterBattleCharactersFromOperator(FilterOperatorType operatorType, int operandValue, List<BattleCharacter> targets, Func<BattleCharacter, int> getOperandValue) {
             // The seed is the worst possible value, so the first target always wins. Min and Max
             // ignore operandValue and keep every tied target.
-            int num = (operatorType != FilterOperatorType.Min) ? int.MinValue : int.MaxValue;
+            int bestValue = (operatorType != FilterOperatorType.Min) ? int.MinValue : int.MaxValue;
             List<BattleCharacter> list = new List<BattleCharacter>();
             foreach (BattleCharacter character in targets) {
-                int num2 = getOperandValue(character);
+                int characterValue = getOperandValue(character);
                 switch (operatorType) {
                     case FilterOperatorType.Min:
-                        if (num2 < num) {
+                        if (characterValue < bestValue) {
                             list.Clear();
                             list.Add(character);
-                            num = num2;
-                        } else if (num2 == num) {
+                            bestValue = characterValue;
+                        } else if (characterValue == bestValue) {
                             list.Add(character);
                         }
                         break;
 
                     case FilterOperatorType.Max:
-                        if (num2 > num) {
+                        if (characterValue > bestValue) {
                             list.Clear();
                             list.Add(character);
-                            num = num2;
-                        } else if (num2 == num) {
+                            bestValue = characterValue;
+                        } else if (characterValue == bestValue) {
                             list.Add(character);
                         }
                         break;
 
                     default:
-                        if (FilterOperatorFunction(num2, operatorType, operandValue)) {
+                        if (FilterOperatorFunction(characterValue, operatorType, operandValue)) {
                             list.Add(character);
                         }
                         break;

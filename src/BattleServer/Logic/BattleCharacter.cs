@@ -271,13 +271,13 @@ namespace BattleServer.Logic
 
 		public void PaySkillMp(BattleSkill skill, SkillModuleMessage smm)
 		{
-			int num = skill.Model.Data.mp;
-			num = AbilityCollection.OnPaySkillMp(num, Model, skill.Model);
-			if (Logger != null && num > 0)
+			int mpCost = skill.Model.Data.mp;
+			mpCost = AbilityCollection.OnPaySkillMp(mpCost, Model, skill.Model);
+			if (Logger != null && mpCost > 0)
 			{
-				Logger.AddMpChange(this, Model.Param.Mp, Model.Param.Mp - num);
+				Logger.AddMpChange(this, Model.Param.Mp, Model.Param.Mp - mpCost);
 			}
-			Model.Param.Mp -= num;
+			Model.Param.Mp -= mpCost;
 		}
 
 		public void PaySkillToken(BattleSkill skill, SkillModuleMessage smm)
@@ -285,7 +285,7 @@ namespace BattleServer.Logic
 			// Tokens are paid in order of nearest time limit first. The loop stops early if tokens
 			// run out, so the payment can be partial. Only indexes that were actually removed are
 			// recorded on the message.
-			for (int num = skill.Model.Data.skill_token_cost; num > 0 && Model.SkillTokens.Count > 0; num--)
+			for (int tokensToPay = skill.Model.Data.skill_token_cost; tokensToPay > 0 && Model.SkillTokens.Count > 0; tokensToPay--)
 			{
 				int leastTimeLimitTokenIndex = Model.SkillTokens.GetLeastTimeLimitTokenIndex();
 				if (Model.SkillTokens.Remove(leastTimeLimitTokenIndex) != null)
@@ -312,9 +312,9 @@ namespace BattleServer.Logic
 				return 0;
 			}
 			bool isCritical = false;
-			int num = ExecDamage(value, ref isCritical);
-			OnUpdateHp(sourceCharacter, this, num, Model.Param.Hp);
-			return num;
+			int damage = ExecDamage(value, ref isCritical);
+			OnUpdateHp(sourceCharacter, this, damage, Model.Param.Hp);
+			return damage;
 		}
 
 		public int ExecDamage(int value, bool isCritical = false, float criticalProbability = 0f)
@@ -380,9 +380,9 @@ namespace BattleServer.Logic
 			{
 				return 0;
 			}
-			int num = ExecDamageMP(value);
-			OnUpdateMp(sourceCharacter, this, num, Model.Param.Mp);
-			return num;
+			int damage = ExecDamageMP(value);
+			OnUpdateMp(sourceCharacter, this, damage, Model.Param.Mp);
+			return damage;
 		}
 
 		public int ExecDamageMP(int value)
@@ -404,14 +404,14 @@ namespace BattleServer.Logic
 			{
 				return 0;
 			}
-			int num = ExecHeal(value);
-			if (num > 0)
+			int healed = ExecHeal(value);
+			if (healed > 0)
 			{
 				// Healing is reported as a negative amount, so receivers can treat it as negative
 				// damage.
-				OnUpdateHp(sourceCharacter, this, -num, Model.Param.Hp);
+				OnUpdateHp(sourceCharacter, this, -healed, Model.Param.Hp);
 			}
-			return num;
+			return healed;
 		}
 
 		public int ExecHeal(int value, bool isCritical = false, float criticalProbability = 0f)
@@ -438,12 +438,12 @@ namespace BattleServer.Logic
 			{
 				return 0;
 			}
-			int num = ExecHealMP(value);
-			if (num > 0)
+			int healed = ExecHealMP(value);
+			if (healed > 0)
 			{
-				OnUpdateMp(sourceCharacter, this, -num, Model.Param.Mp);
+				OnUpdateMp(sourceCharacter, this, -healed, Model.Param.Mp);
 			}
-			return num;
+			return healed;
 		}
 
 		public int ExecHealMP(int value)
@@ -737,14 +737,14 @@ namespace BattleServer.Logic
 			{
 				if (hate.Key == target)
 				{
-					float num = hateList[hate.Key];
+					float oldHate = hateList[hate.Key];
 					// An existing entry never drops below the target's BaseHate. A first entry is
 					// stored as given, with no floor applied.
-					float num2 = Math.Max(hate.Value + value, hate.Key.Model.Param.BaseHate);
-					hateList[hate.Key] = num2;
+					float newHate = Math.Max(hate.Value + value, hate.Key.Model.Param.BaseHate);
+					hateList[hate.Key] = newHate;
 					if (Logger != null)
 					{
-						Logger.AddHateChange(this, target, num, num2);
+						Logger.AddHateChange(this, target, oldHate, newHate);
 					}
 					return;
 				}
@@ -758,14 +758,14 @@ namespace BattleServer.Logic
 		{
 			if (target.Model.GroupID != Model.GroupID && hateList.ContainsKey(target))
 			{
-				float num = hateList[target];
+				float oldHate = hateList[target];
 				// The multiply comes before the add: 10 with mul 0.5 and add 3 gives 8. No floor
 				// is applied, so the result can fall below BaseHate.
-				float num2 = num * mul + add;
-				hateList[target] = num2;
+				float newHate = oldHate * mul + add;
+				hateList[target] = newHate;
 				if (Logger != null)
 				{
-					Logger.AddHateChange(this, target, num, num2);
+					Logger.AddHateChange(this, target, oldHate, newHate);
 				}
 			}
 		}
@@ -777,27 +777,27 @@ namespace BattleServer.Logic
 
 		public BattleCharacter GetHateTarget(bool isDeadInclude)
 		{
-			float num = 0f;
+			float totalHate = 0f;
 			foreach (KeyValuePair<BattleCharacter, float> hate in hateList)
 			{
 				if (Model.IsEnemy(hate.Key.Model) && (isDeadInclude || !hate.Key.Model.IsDead()))
 				{
-					num += hate.Value;
+					totalHate += hate.Value;
 				}
 			}
 			// Threat-weighted random pick. Each living enemy's chance equals its threat divided by
 			// the total. With threats 10 and 30 and a roll of 25, the first entry leaves 15 and
 			// the second leaves -15, so the second is chosen. Returns null when no entry
 			// qualifies.
-			float num2 = Random.Range(0f, num);
-			foreach (KeyValuePair<BattleCharacter, float> hate2 in hateList)
+			float roll = Random.Range(0f, totalHate);
+			foreach (KeyValuePair<BattleCharacter, float> hate in hateList)
 			{
-				if (Model.IsEnemy(hate2.Key.Model) && (isDeadInclude || !hate2.Key.Model.IsDead()))
+				if (Model.IsEnemy(hate.Key.Model) && (isDeadInclude || !hate.Key.Model.IsDead()))
 				{
-					num2 -= hate2.Value;
-					if (num2 <= 0f)
+					roll -= hate.Value;
+					if (roll <= 0f)
 					{
-						return hate2.Key;
+						return hate.Key;
 					}
 				}
 			}
@@ -829,7 +829,7 @@ namespace BattleServer.Logic
 			{
 				return false;
 			}
-			bool flag = skill == AttackSkill;
+			bool isAttackSkill = skill == AttackSkill;
 			if (!AbilityCollection.CanUseSkill())
 			{
 				return false;
@@ -838,7 +838,7 @@ namespace BattleServer.Logic
 			{
 				return false;
 			}
-			if (flag)
+			if (isAttackSkill)
 			{
 				if (Model.AutoAttackCounter < Model.AutoAttackInterval)
 				{
@@ -874,9 +874,9 @@ namespace BattleServer.Logic
 				}
 				break;
 			}
-			if (Model.IsFreeSkill(skill.Model) && skill.Trigger(target, flag, isAutoAttack))
+			if (Model.IsFreeSkill(skill.Model) && skill.Trigger(target, isAttackSkill, isAutoAttack))
 			{
-				if (!flag)
+				if (!isAttackSkill)
 				{
 					// Every skill except the attack skill uses one command stock.
 					Model.CommandStock--;
@@ -1042,16 +1042,16 @@ namespace BattleServer.Logic
 
 		public float CalcInitialAutoAttackCounter(float maxSpeed)
 		{
-			float num = 0.7f;
-			float num2 = 1.3f;
-			float num3 = 0.8f;
-			float num4 = 0.25f;
-			float num5 = Random.Range((float)Model.Param.Speed * num, (float)Model.Param.Speed * num2);
+			float minSpeedRate = 0.7f;
+			float maxSpeedRate = 1.3f;
+			float maxFactor = 0.8f;
+			float minFactor = 0.25f;
+			float speed = Random.Range((float)Model.Param.Speed * minSpeedRate, (float)Model.Param.Speed * maxSpeedRate);
 			// The interval is scaled by a factor from 0.25 to 0.8, driven by speed randomised to
 			// 70–130% and divided by maxSpeed. With speed equal to maxSpeed and an exact roll, an
 			// interval of 2 gives 2 * (0.25 + 0.55) = 1.6. A higher random speed can push the
 			// factor above 0.8.
-			return Model.AutoAttackInterval * (num4 + (num3 - num4) * num5 / maxSpeed);
+			return Model.AutoAttackInterval * (minFactor + (maxFactor - minFactor) * speed / maxSpeed);
 		}
 
 		private void PlasmaPassAi(float deltaTime)

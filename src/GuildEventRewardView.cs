@@ -95,49 +95,49 @@ public class GuildEventRewardView : ControllerBase
 		}
 
 		this.iconNew.SetActive(area.isNew);
-		int num = 0;
+		int firstRewardCount = 0;
 		for (int i = 0; i < this.first_rewards.Length; i++)
 		{
-			bool flag = area.firstRewards != null && area.firstRewards.Length > i;
-			this.first_rewards[i].gameObject.SetActive(flag);
-			if (flag)
+			bool hasFirstReward = area.firstRewards != null && area.firstRewards.Length > i;
+			this.first_rewards[i].gameObject.SetActive(hasFirstReward);
+			if (hasFirstReward)
 			{
 				this.first_rewards[i].UpdateWidget(area.firstRewards[i]);
-				num++;
+				firstRewardCount++;
 			}
 		}
 
 		// The first-clear heading is shown only when at least one first reward is shown.
-		this.firstClaerText.SetActive(num > 0);
-		int num2 = 0;
-		int num3 = this.boss_rewards.Length;
-		for (int j = 0; j < num3; j++)
+		this.firstClaerText.SetActive(firstRewardCount > 0);
+		int usedSlots = 0;
+		int slotCount = this.boss_rewards.Length;
+		for (int j = 0; j < slotCount; j++)
 		{
-			bool flag2 = area.bossRewards != null && area.bossRewards.Length > j;
-			this.boss_rewards[j].gameObject.SetActive(flag2);
-			if (flag2)
+			bool hasBossReward = area.bossRewards != null && area.bossRewards.Length > j;
+			this.boss_rewards[j].gameObject.SetActive(hasBossReward);
+			if (hasBossReward)
 			{
 				this.boss_rewards[j].UpdateWidget(area.bossRewards[j]);
-				num2++;
+				usedSlots++;
 			}
 		}
 
 		// Bonus rewards fill the slots left after the boss rewards. For example, with 5 slots and
 		// 2 boss rewards, up to 3 bonus rewards go in slots 2 to 4, and any slot without one is
 		// hidden.
-		for (int k = 0; k < num3; k++)
+		for (int k = 0; k < slotCount; k++)
 		{
-			if (num2 < num3)
+			if (usedSlots < slotCount)
 			{
-				bool flag3 = area.bossBonusRewards != null && area.bossBonusRewards.Length > k;
-				this.boss_rewards[num2].gameObject.SetActive(flag3);
-				if (flag3)
+				bool hasBonusReward = area.bossBonusRewards != null && area.bossBonusRewards.Length > k;
+				this.boss_rewards[usedSlots].gameObject.SetActive(hasBonusReward);
+				if (hasBonusReward)
 				{
-					this.boss_rewards[num2].UpdateWidget(area.bossBonusRewards[k]);
-					this.boss_rewards[num2].IsBonus = true;
+					this.boss_rewards[usedSlots].UpdateWidget(area.bossBonusRewards[k]);
+					this.boss_rewards[usedSlots].IsBonus = true;
 				}
 
-				num2++;
+				usedSlots++;
 			}
 		}
 

@@ -61,14 +61,13 @@ public class DebugGUIItem_StainAvatar : DebugGUIItem
 	{
 		GUILayout.BeginArea(new Rect(SafeScreen.width / 2 - 500, SafeScreen.height / 2 - 300, 1000f, 600f));
 		GUILayout.BeginHorizontal();
-		int num = 0;
-		Avatar[] array = this.avatars;
-		foreach (Avatar av in array)
+		int index = 0;
+		foreach (Avatar av in this.avatars)
 		{
 			GUILayout.BeginVertical();
-			this.ShowEquipArtifacts(av, num);
+			this.ShowEquipArtifacts(av, index);
 			GUILayout.EndVertical();
-			num++;
+			index++;
 		}
 		GUILayout.EndHorizontal();
 		GUILayout.EndArea();

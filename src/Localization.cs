@@ -174,8 +174,8 @@ public static class Localization
         // For InBuild and Japanese this gives
         // "Assets/Data/InBuild/Resources/InBuild/Languages/Japanese", the folder that Load reads
         // from. For AssetBundle it gives "Assets/Data/Languages/Japanese".
-        var item1 = Path.Combine(directory, GetLanguagesDirectoryPath(location));
-        return Path.Combine(item1, language);
+        var languagesDirectory = Path.Combine(directory, GetLanguagesDirectoryPath(location));
+        return Path.Combine(languagesDirectory, language);
     }
 
     public static string GetImportPath(string language, AssetLocation location)
@@ -189,10 +189,8 @@ public static class Localization
     {
         // Relative to a Resources folder and without an extension, as Resources.Load expects. For
         // Japanese this is "InBuild/Languages/Japanese/Language".
-        var item = Path.Combine(GetLanguagesDirectoryPath(location), language);
-        var path = Path.Combine(item, languageFileName);
-
-        return path;
+        var languageDirectory = Path.Combine(GetLanguagesDirectoryPath(location), language);
+        return Path.Combine(languageDirectory, languageFileName);
     }
 
     //InBuildの言語ファイルを読み込む

@@ -8,7 +8,7 @@ using App.Model.Master;
 using App.View.Actor;
 using App.Controller;
 using UnityUtil = App.Util.UnityUtil;
-using SyUtil = Sy.Util.SyResources;
+using SyResources = Sy.Util.SyResources;
 
 public class MonsterTest : SceneController
 {
@@ -86,7 +86,7 @@ public class MonsterTest : SceneController
       // the object inside it.
       var DirectoryName = System.IO.Path.GetDirectoryName(Attach.path);
       var fileName = System.IO.Path.GetFileName(Attach.path);
-      SyUtil.LoadRequest(DirectoryName, handle =>
+      SyResources.LoadRequest(DirectoryName, handle =>
       {
         if (handle.GetObject(fileName) != null)
         {
@@ -265,7 +265,7 @@ public class MonsterTest : SceneController
       }
 
       // Waits for the load that creates the model before capturing.
-      yield return StartCoroutine(SyUtil.WaitForLoadEnd());
+      yield return StartCoroutine(SyResources.WaitForLoadEnd());
 
       if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(filepath)))
       {
@@ -428,7 +428,7 @@ public class MonsterTest : SceneController
 
     // The model loads asynchronously; actorMonster and the bone list are set only once the
     // callback runs.
-    SyUtil.LoadRequest(resourcePath,
+    SyResources.LoadRequest(resourcePath,
       h => {
         var go = Instantiate(h.GetObject<GameObject>(modelName, true)) as GameObject;
         actorMonster = go.AddComponent<ActorMonster>();

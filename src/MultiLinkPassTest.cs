@@ -3,7 +3,7 @@ using UnityEngine;
 using App.View.Battle;
 using App.Model.Master;
 using App.Model;
-using SyUtil = Sy.Util.SyResources;
+using SyResources = Sy.Util.SyResources;
 
 /// <summary>
 /// Both avatars are built from the player's own data so two linked players can be shown with one

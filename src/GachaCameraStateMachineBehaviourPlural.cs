@@ -82,8 +82,8 @@ public class GachaCameraStateMachineBehaviourPlural : StateMachineBehaviour
             return;
         }
 
-        var flag = string.Format ("GachaCameraIdle_{0}", animator.GetInteger ("IdleIndex"));
-        if (!stateInfo.IsName(flag))
+        var stateName = string.Format ("GachaCameraIdle_{0}", animator.GetInteger ("IdleIndex"));
+        if (!stateInfo.IsName(stateName))
         {
             return;
         }

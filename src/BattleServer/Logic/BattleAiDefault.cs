@@ -104,10 +104,10 @@ namespace BattleServer.Logic {
                         }
                     }
                 } else {
-                    BattleCharacter character3 = this.GetRandomTargetEnemy(this.self, BattleServer.Shared.Model.TargetType.ALL_CHARACTER);
-                    if (character3 != null) {
-                        this.self.SetTargetingCharacter(character3);
-                        this.self.UseSkill(this.self.AttackSkill, false, character3);
+                    BattleCharacter randomTarget = this.GetRandomTargetEnemy(this.self, BattleServer.Shared.Model.TargetType.ALL_CHARACTER);
+                    if (randomTarget != null) {
+                        this.self.SetTargetingCharacter(randomTarget);
+                        this.self.UseSkill(this.self.AttackSkill, false, randomTarget);
                     }
                 }
                 this.thinkTimeCounter = 0f;
@@ -242,8 +242,8 @@ namespace BattleServer.Logic {
             // Each parameter condition narrows the result of the previous one. Min and Max keep
             // all ties.
             if (ai.TargetParameterConditions != null) {
-                foreach (ParameterCondition condition2 in ai.TargetParameterConditions) {
-                    targets = this.FilterParameterCondition(condition2, targets);
+                foreach (ParameterCondition condition in ai.TargetParameterConditions) {
+                    targets = this.FilterParameterCondition(condition, targets);
                 }
             }
             BattleCharacter character = null;
@@ -282,9 +282,9 @@ namespace BattleServer.Logic {
                     return this.allCharacters.FindAll(a => !a.Model.IsDead());
 
                 case TotalParameterTargetType.Self: {
-                        List<BattleCharacter> list2 = new List<BattleCharacter>();
-                        list2.Add(this.self);
-                        return list2;
+                        List<BattleCharacter> targets = new List<BattleCharacter>();
+                        targets.Add(this.self);
+                        return targets;
                     }
             }
             return this.allCharacters;

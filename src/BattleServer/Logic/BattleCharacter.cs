@@ -104,10 +104,10 @@ namespace BattleServer.Logic
 		{
 			get
 			{
-				List<BattleSkill> list = SkillList.FindAll((BattleSkill skill) => skill != null && skill.Model != null && skill.Model.Data != null);
-				List<BattleSkill> list2 = list.FindAll((BattleSkill skill) => skill.Model.Data.isItem && skill.Model.UseCount > 0);
+				List<BattleSkill> validSkills = SkillList.FindAll((BattleSkill skill) => skill != null && skill.Model != null && skill.Model.Data != null);
+				List<BattleSkill> usedItemSkills = validSkills.FindAll((BattleSkill skill) => skill.Model.Data.isItem && skill.Model.UseCount > 0);
 				// ToDictionary throws an exception if two item skills map to the same item id.
-				Dictionary<int, int> dictionary = list2.ToDictionary((BattleSkill skill) => MasterCacher<ItemCacher, Item>.Instance().FindFromSkillID(skill.Model.Data.id).id, (BattleSkill skill) => skill.Model.UseCount);
+				Dictionary<int, int> dictionary = usedItemSkills.ToDictionary((BattleSkill skill) => MasterCacher<ItemCacher, Item>.Instance().FindFromSkillID(skill.Model.Data.id).id, (BattleSkill skill) => skill.Model.UseCount);
 				if (Model.Param.ReviveSkillUseCount > 0)
 				{
 					// Revive use is added under the configured revive item id, and overwrites any
@@ -1098,26 +1098,26 @@ namespace BattleServer.Logic
 				{
 					continue;
 				}
-				IEnumerable<SkillModule.SkillReleaseModule> enumerable = from s in skill.module.Where((SkillModule s) => s.SkillRelease != null)
+				IEnumerable<SkillModule.SkillReleaseModule> releaseModules = from s in skill.module.Where((SkillModule s) => s.SkillRelease != null)
 					select s.SkillRelease;
 				// Only skills that release this skill id are used. All of their release and custom
 				// statuses are then removed.
-				if (!enumerable.Any((SkillModule.SkillReleaseModule sr) => sr.targetSkillId == skillId))
+				if (!releaseModules.Any((SkillModule.SkillReleaseModule sr) => sr.targetSkillId == skillId))
 				{
 					continue;
 				}
-				foreach (SkillModule.SkillReleaseModule item in enumerable)
+				foreach (SkillModule.SkillReleaseModule releaseModule in releaseModules)
 				{
-					RemoveStatusSend(StatusType.SkillRelease, item.targetSkillId);
+					RemoveStatusSend(StatusType.SkillRelease, releaseModule.targetSkillId);
 				}
-				IEnumerable<CustomAbility> enumerable2 = from s in skill.module.Where((SkillModule s) => s.CustomBuff != null)
+				IEnumerable<CustomAbility> customBuffs = from s in skill.module.Where((SkillModule s) => s.CustomBuff != null)
 					select s.CustomBuff;
-				foreach (CustomAbility item2 in enumerable2)
+				foreach (CustomAbility customBuff in customBuffs)
 				{
 					// Custom buffs with a group id of 0 or less are not removed by group.
-					if (item2.GroupId > 0)
+					if (customBuff.GroupId > 0)
 					{
-						RemoveStatusSend(StatusType.Custom, item2.GroupId);
+						RemoveStatusSend(StatusType.Custom, customBuff.GroupId);
 					}
 				}
 			}

@@ -173,16 +173,16 @@ namespace BattleServer.Logic
 					Skill skill = MasterCacher<SkillCacher, Skill>.Instance().FindMasterFromID(skill_id);
 					if (skill != null)
 					{
-						PassiveSkill passiveSkill2 = new PassiveSkill();
-						passiveSkill2.Probability = passiveSkill.passive_content.skill.probability;
-						passiveSkill2.boostType = passiveSkill.passive_content.skill.type;
-						passiveSkill2.ai = passiveSkill.ai;
-						passiveSkill2.battleSkill = new BattleSkill(skill, -1, 0);
-						passiveSkill2.battleSkill.OnCast += delegate(BattleSkill sk)
+						PassiveSkill passive = new PassiveSkill();
+						passive.Probability = passiveSkill.passive_content.skill.probability;
+						passive.boostType = passiveSkill.passive_content.skill.type;
+						passive.ai = passiveSkill.ai;
+						passive.battleSkill = new BattleSkill(skill, -1, 0);
+						passive.battleSkill.OnCast += delegate(BattleSkill sk)
 						{
 							SkillCastCallback(sk);
 						};
-						PassiveSkillList.Add(passiveSkill2);
+						PassiveSkillList.Add(passive);
 					}
 				}
 			}

@@ -271,7 +271,7 @@ public class PlasmaView : MonoBehaviour {
   /// </summary>
   IEnumerator DelayUpdateAura(Plasma plasma)
   {
-    yield return new WaitForSeconds(0.5f);
+    yield return new WaitForSeconds(Plasma.passTimeLength);
     switch (plasma.Type)
     {
       case PlasmaType.SpCharge:

@@ -1059,7 +1059,7 @@ namespace BattleServer.Logic
 			if (!Model.Param.IsOnline && Ai != null && Model.MyPlasma != null && Model.MyPlasma.TimeLimit >= Model.MyPlasma.LifeTime)
 			{
 				plasmaAiTimeCounter += deltaTime;
-				if (!(plasmaAiTimeCounter < 3f))
+				if (!(plasmaAiTimeCounter < plasmaAiInterval))
 				{
 					plasmaAiTimeCounter = 0f;
 					BattleCharacterModel plasmaPassTarget = Model.GetPlasmaPassTarget(Ai.allCharacters.ConvertAll((BattleCharacter a) => a.Model));

@@ -93,7 +93,7 @@ namespace BattleClient.Logic {
                 // GroupID 1 marks enemies, matching the group passed when monsters are built in
                 // UpdateWave. A new list is built on every read, so the count properties below
                 // re-filter each time.
-                return AllBattleMembers.FindAll(member => member.Model.GroupID == 1);
+                return AllBattleMembers.FindAll(member => member.Model.GroupID == BattleServer.Shared.Logic.Const.MonsterGroupID);
             }
         }
         public BattleCharacter PlayerBattleCharacter { get; protected set; }
@@ -1268,7 +1268,7 @@ namespace BattleClient.Logic {
             foreach (var monster in msg.EnemyMonsters )
             {
                 // Group 1 is what the Enemies filter selects.
-                var monsterCharacter = new BattleCharacter(monster, 1, groupCharacterIndex, null);
+                var monsterCharacter = new BattleCharacter(monster, BattleServer.Shared.Logic.Const.MonsterGroupID, groupCharacterIndex, null);
                 if (msg.Statuses != null) {
                     var status = msg.Statuses.Find(a => a.userId == monster.UserID);
                     if (status != null) {
@@ -1290,7 +1290,7 @@ namespace BattleClient.Logic {
                 // 前回のキャラクター情報が作ってある
                 var restoreChara = PartyBattleCharacters.Find( a => a.Model.Param.UserID == parameter.UserID );
                 // 今回はPartyBattleCharactersに格納するのは上と仕様が逆(前と後ろが逆になる)
-                var character = new BattleCharacter( parameter , 0 , sequenceId , restoreChara, UseSkill);
+                var character = new BattleCharacter( parameter , BattleServer.Shared.Logic.Const.PlayerGroupID , sequenceId , restoreChara, UseSkill);
                 sequenceId++;
                 if (statuses != null)
                 {
@@ -1316,7 +1316,7 @@ namespace BattleClient.Logic {
             foreach (var parameter in parameters)
             {
                 var restoreChara = PartyBattleCharacters.Find( a => a.Model.Param.UserID == parameter.UserID );
-                var character = new BattleCharacter( parameter, 0, sequenceId, restoreChara);
+                var character = new BattleCharacter( parameter, BattleServer.Shared.Logic.Const.PlayerGroupID, sequenceId, restoreChara);
                 sequenceId++;
                 // NPC entries get abilities only when new, and their auto-attack counter is not
                 // set from the status.

@@ -88,11 +88,11 @@ namespace BattleClient.Logic
                 case SkillLogTarget.OwnParty:
                     // Group 0 is treated as the local party and group 1 as monsters. An unknown
                     // stored target value falls through and shows everything.
-                    if (user.Model.GroupID != 0)
+                    if (user.Model.GroupID != Const.PlayerGroupID)
                         return false;
                     break;
                 case SkillLogTarget.Monsters:
-                    if (user.Model.GroupID != 1)
+                    if (user.Model.GroupID != Const.MonsterGroupID)
                         return false;
                     break;
             }

@@ -35,7 +35,7 @@ namespace BattleServer.Logic {
             List<AiCondition> list = new List<AiCondition>();
             foreach (BattleSkill skill in battleCharacter.SkillList) {
                 if ((skill != null) && (skill.Model.Data.ai != null)) {
-                    if ((battleCharacter.Model.GroupID == 0) && (skill.Model.Data.id == battleCharacter.AttackSkill.Model.Data.id)) {
+                    if ((battleCharacter.Model.GroupID == BattleCharacter.GROUP_PLAYER) && (skill.Model.Data.id == battleCharacter.AttackSkill.Model.Data.id)) {
                         continue;
                     }
                     foreach (SkillAi ai in skill.Model.Data.ai) {

@@ -209,7 +209,7 @@ namespace BattleServer.Logic
 			Model.AbilityList = new Abilities();
 			AbilityCollection = new AbilityCollection(Model.AbilityList);
 			// Only group 0 auto-attacks by default. Monsters in other groups rely on their AI.
-			AutoAttackEnabled = (group == 0);
+			AutoAttackEnabled = (group == GROUP_PLAYER);
 			UpdateParam();
 			Model.Param.Hp = Model.Param.MaxHp;
 			Model.Param.Mp = Model.Param.MaxMp;
@@ -1004,7 +1004,7 @@ namespace BattleServer.Logic
 					Model.AutoAttackCounter += deltaTime;
 					// Only group 0 fighters auto-attack from this timer. Offline fighters with an
 					// AI let the AI pick the target.
-					if (Model.AutoAttackCounter >= Model.AutoAttackInterval && AutoAttackEnabled && Model.GroupID == 0)
+					if (Model.AutoAttackCounter >= Model.AutoAttackInterval && AutoAttackEnabled && Model.GroupID == GROUP_PLAYER)
 					{
 						BattleCharacter target = TargetingCharacter;
 						if (Ai != null && !Model.Param.IsOnline)
@@ -1075,7 +1075,7 @@ namespace BattleServer.Logic
 		public int GetMonsterLevelId()
 		{
 			// Only group 1 holds monster parameters. The cast below relies on this.
-			if (Model.GroupID != 1)
+			if (Model.GroupID != GROUP_ENEMY)
 			{
 				return 0;
 			}

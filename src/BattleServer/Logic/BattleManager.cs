@@ -180,7 +180,7 @@ namespace BattleServer.Logic
 		{
 			// Group 1 is the monster side throughout this class; group 0 is the player side. The
 			// list is rebuilt on every read, so callers get a fresh copy.
-			get { return Characters.FindAll(character => character.Model.GroupID == 1); }
+			get { return Characters.FindAll(character => character.Model.GroupID == BattleCharacter.GROUP_ENEMY); }
 		}
 
 
@@ -206,7 +206,7 @@ namespace BattleServer.Logic
 		public int[] GetAliveUserIds()
 		{
 			return Characters.FindAll(
-				character => character.Model.GroupID != 1
+				character => character.Model.GroupID != BattleCharacter.GROUP_ENEMY
 							 && !character.Model.IsDead()
 							 && character.Model.Param.IsOnline
 			).ConvertAll(character => character.Model.Param.UserID).ToArray();
@@ -222,7 +222,7 @@ namespace BattleServer.Logic
 			var maxSpeed = float.MinValue;
 			foreach (BattleCharacter character in Characters)
 			{
-				if (character.Model.GroupID == 0 && character.Model.Param.IsPlayer && character.Model.Param.Speed > maxSpeed)
+				if (character.Model.GroupID == BattleCharacter.GROUP_PLAYER && character.Model.Param.IsPlayer && character.Model.Param.Speed > maxSpeed)
 				{
 					maxSpeed = character.Model.Param.Speed;
 				}
@@ -296,11 +296,11 @@ namespace BattleServer.Logic
 			get
 			{
 				//１PTでも戦闘可能なキャラクターがいればコンテニュー不可
-				if (Characters.FindAll(a => a.Model.GroupID == 0 && a.Model.IsDead()).Count == 0)
+				if (Characters.FindAll(a => a.Model.GroupID == BattleCharacter.GROUP_PLAYER && a.Model.IsDead()).Count == 0)
 				{
 					// Continue is refused only when no group 0 member is dead and at least one can
 					// still fight; any dead member allows it.
-					if (Characters.FindAll(a => a.Model.GroupID == 0 && a.Model.CanBattle()).Count > 0)
+					if (Characters.FindAll(a => a.Model.GroupID == BattleCharacter.GROUP_PLAYER && a.Model.CanBattle()).Count > 0)
 						return false;
 				}
 
@@ -452,7 +452,7 @@ namespace BattleServer.Logic
 				// stoned loses.
 				if (!character.Model.IsDead() && character.AbilityCollection.GetAbility(StatusType.Stone) == null)
 				{
-					if (character.Model.GroupID == 1)
+					if (character.Model.GroupID == BattleCharacter.GROUP_ENEMY)
 					{
 						isTrueLose = false;
 					}
@@ -614,7 +614,7 @@ namespace BattleServer.Logic
 
 				foreach (var playerCharacter in Characters)
 				{
-					if (playerCharacter.Model.GroupID != 0) continue;
+					if (playerCharacter.Model.GroupID != BattleCharacter.GROUP_PLAYER) continue;
 
 					UpdateHateMessage.HateStatus hate = new UpdateHateMessage.HateStatus();
 

@@ -105,7 +105,7 @@ namespace BattleServer.Logic
                 {
                     questProcess.battleParty.ForEach(a =>
                     {
-                        if (a.Model.GroupID == 0)
+                        if (a.Model.GroupID == BattleCharacter.GROUP_PLAYER)
                         {
                             a.DevNoDamage = cmd.GetBool();
                         }
@@ -124,7 +124,7 @@ namespace BattleServer.Logic
                 {
                     questProcess.battleParty.ForEach(a =>
                     {
-                        if (a.Model.GroupID == 0)
+                        if (a.Model.GroupID == BattleCharacter.GROUP_PLAYER)
                         {
                             a.ExecDamageSend(a, a.Model.Param.Hp);
                         }
@@ -192,7 +192,7 @@ namespace BattleServer.Logic
                 {
                     questProcess.battleParty.ForEach(a =>
                     {
-                        if (a.Model.GroupID == 0 && !a.Model.IsDead())
+                        if (a.Model.GroupID == BattleCharacter.GROUP_PLAYER && !a.Model.IsDead())
                         {
                             a.AbilityCollection.AddAbility(StatusType.Sleep, null, 1);
                             a.OnSendAbility(a, StatusType.Sleep, AbilityKind.sleep, 1);

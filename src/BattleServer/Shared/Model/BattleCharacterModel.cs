@@ -558,7 +558,7 @@ namespace BattleServer.Shared.Model
         private float CalculateCommandInterval(float autoAttackInterval)
         {
             // Group 0 uses the cmd multiplier; every other group uses the ai multiplier.
-            if (GroupID == 0)
+            if (GroupID == Const.PlayerGroupID)
             {
                 return autoAttackInterval * SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Config.commandInterval.cmd;
             }

@@ -84,7 +84,7 @@ namespace BattleServer.Shared.Util
 
             // Only group-1 characters log hate toward each enemy, scaled by 1000, e.g. 0.25
             // becomes 250.
-            if (user.Model.GroupID == 1)
+            if (user.Model.GroupID == BattleCharacter.GROUP_ENEMY)
             {
                 characters.ForEach((bc) =>
                 {

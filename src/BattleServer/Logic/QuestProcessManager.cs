@@ -618,10 +618,10 @@ namespace BattleServer.Logic
 						}
 					}
 
-					battleStartWait = Math.Max(battleStartWait, 5f);
+					battleStartWait = Math.Max(battleStartWait, BattleServer.Shared.Logic.Const.BattleStartWaitSec);
 				}
 				else {
-					battleStartWait = 5f;
+					battleStartWait = BattleServer.Shared.Logic.Const.BattleStartWaitSec;
 				}
 				WaveStart();
 			}

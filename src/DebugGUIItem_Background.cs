@@ -90,7 +90,7 @@ public class DebugGUIItem_Background : DebugGUIItem {
 			System.Array.Find<App.Model.Master.Area>(ms.areas, (App.Model.Master.Area _area) => { return _area.id == stage.area_id; });
 		// World 2001 stages require an explore map for the stage before they can be entered, so
 		// one is added on the server and the explore list is fetched again to find its id.
-		if (areaMaster.world_id == 2001) {
+		if (areaMaster.world_id == App.Model.Master.World.ADVENTURE_MAP_WORLD_ID_1) {
 			// アトラスチャレンジのステージは、マイソロを追加しないと先に進めない
 			// @@ MEMO : 本来であれば存在しないマップだが管理ツールであることを加味して追加させる
 			yield return StartCoroutine( (new App.Service.DebugService()).RequestAddMap(stageId) );

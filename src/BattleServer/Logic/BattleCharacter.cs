@@ -1065,8 +1065,8 @@ namespace BattleServer.Logic
 					BattleCharacterModel plasmaPassTarget = Model.GetPlasmaPassTarget(Ai.allCharacters.ConvertAll((BattleCharacter a) => a.Model));
 					if (plasmaPassTarget != null && OnPassPlasma != null)
 					{
-						BattleCharacter arg = Ai.allCharacters.Find((BattleCharacter a) => a.Model == plasmaPassTarget);
-						OnPassPlasma(this, arg);
+						BattleCharacter passTarget = Ai.allCharacters.Find((BattleCharacter a) => a.Model == plasmaPassTarget);
+						OnPassPlasma(this, passTarget);
 					}
 				}
 			}

@@ -50,7 +50,7 @@ namespace App
 		private static bool _initializeSollevikSDK = false;
 
 		/// <summary>
-		/// Resets static state for a fresh start. Setting stays marked as done, but the session,
+		/// Resets static state for a fresh start. Setting is marked as not done, and the session,
 		/// certificate and progress are cleared.
 		/// </summary>
 		public static void InitializeFields()
@@ -87,7 +87,7 @@ namespace App
 		}
 
 		/// <summary>
-		/// Runs once per process. Later calls return immediately, even after InitializeFields.
+		/// Runs once per start. Later calls return immediately until InitializeFields.
 		/// </summary>
 		public static IEnumerator Setting()
 		{

@@ -129,8 +129,8 @@ namespace App.Model.Users
         {
             get
             {
-                // Matches JobModel.id against job_id, while CurrentJob matches JobModel.job_id, so
-                // the two lookups use different fields.
+                // Matches JobModel.id against job_id, while CurrentJob matches JobModel.job_id, which
+                // returns id, so the two lookups find the same job.
                 var job = Array.Find(jobs, a => a.id == job_id);
                 if (job == null)
                 {

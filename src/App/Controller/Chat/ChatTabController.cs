@@ -45,8 +45,8 @@ namespace App.Controller.Chat
             openTime = Time.realtimeSinceStartup;
             scrollView.MarkAsDirty();
             ChatDictionary chat = GetChatDictionary(type);
-            // Tabs whose channel type has no dictionary stop here, so the scroll, tween and invite
-            // button update never run for them.
+            // GetChatDictionary never returns null (a channel type with no dictionary throws there),
+            // so no tab stops here.
             if (chat == null) yield break;
             currentChannel = GetDefaultChannel(type, request);
 
@@ -83,7 +83,7 @@ namespace App.Controller.Chat
 
         protected ChatDictionary GetChatDictionary(ChannelType type)
         {
-            // The indexer throws if the type has no entry, so callers other than OnLoad rely on
+            // The indexer throws if the type has no entry, so every caller relies on
             // the type already being registered.
             return SySingleton<ChatManager>.Instance.ChatInChannelType[type];
         }

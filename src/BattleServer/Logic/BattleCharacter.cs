@@ -125,7 +125,7 @@ namespace BattleServer.Logic
 			AbilityCollection = new AbilityCollection(Model.AbilityList);
 			AutoAttackEnabled = true;
 			UpdateParam();
-			int num = 0;
+			int slotID = 0;
 			SkillList = new List<BattleSkill>();
 			List<Skill> list = new List<Skill>(playerParam.SkillList);
 			list.AddRange(playerParam.SpecialSkillList);
@@ -133,16 +133,16 @@ namespace BattleServer.Logic
 			{
 				if (item != null)
 				{
-					int num2 = 0;
+					int quantity = 0;
 					if (item.isItem)
 					{
 						Item item_master = MasterCacher<ItemCacher, Item>.Instance().FindFromSkillID(item.id);
 						// Array.Find returns null when the player holds none of the item, in which
 						// case the count is 0.
 						App.Model.Item held_item = Array.Find(playerParam.items, (App.Model.Item a) => a.id == item_master.id);
-						num2 = (held_item != null) ? held_item.quantity : 0;
+						quantity = (held_item != null) ? held_item.quantity : 0;
 					}
-					BattleSkill battleSkill = new BattleSkill(item, num, num2);
+					BattleSkill battleSkill = new BattleSkill(item, slotID, quantity);
 					battleSkill.Model.PassiveCastTimeSavingRate = playerParam.CalcPassiveCastTimeSavingRate(item);
 					battleSkill.OnCast += delegate(BattleSkill sk)
 					{
@@ -158,7 +158,7 @@ namespace BattleServer.Logic
 					SkillList.Add(null);
 					Model.SkillList.Add(null);
 				}
-				num++;
+				slotID++;
 			}
 			PassiveSkillList = new List<PassiveSkill>();
 			foreach (Skill passiveSkill in playerParam.PassiveSkills)

@@ -446,7 +446,7 @@ namespace PhotonClient
 			chat.keyForNgword = string.IsNullOrEmpty(message.text) ? string.Empty : "text";
 			Action<string> sendMessage = null;
 			var loopLimit = 0;
-			sendMessage = (str1) => {
+			sendMessage = (text) => {
 				chat.sendMessage(channelId, sendHash, (m) => {
 					OnSend(m);
 					SendMessageToServer(message, isQuestInvite);
@@ -466,16 +466,16 @@ namespace PhotonClient
 							// Longest words are masked first, so a short banned word inside a
 							// longer one cannot break up the longer match. With "ab" and "abc",
 							// masking "ab" first would leave "**c".
-							str1 = str1.Replace(ng, new string('*', ng.Length));
+							text = text.Replace(ng, new string('*', ng.Length));
 						}
 						loopLimit++;
 						sendHash.Remove("text");
-						sendHash.Add("text", str1);
+						sendHash.Add("text", text);
 						// On a second retry, ng receives the already partly masked text, not the
 						// text the user typed.
 						message.ng = message.text;
-						message.text = str1;
-						sendMessage(str1);
+						message.text = text;
+						sendMessage(text);
 					}
 				});
 			};
@@ -532,7 +532,7 @@ namespace PhotonClient
 			Action<string> sendMessage = null;
 			var loopLimit = 0;
 			var isSended = false;
-			sendMessage = (str1) => {
+			sendMessage = (text) => {
 				service.sendPrivate(guid, sendHash, (m) => {
 					OnSend(m);
 					isSended = true;
@@ -544,14 +544,14 @@ namespace PhotonClient
 					if (e.Code == 30003) {
 						string[] strings = (string[])e.Payload["ng_words"];
 						foreach (var ng in strings.OrderByDescending(ng => ng.Length)) {
-							str1 = str1.Replace(ng, new string('*', ng.Length));
+							text = text.Replace(ng, new string('*', ng.Length));
 						}
 						loopLimit++;
 						sendHash.Remove("text");
-						sendHash.Add("text", str1);
+						sendHash.Add("text", text);
 						message.ng = message.text;
-						message.text = str1;
-						sendMessage(str1);
+						message.text = text;
+						sendMessage(text);
 					}
 					isSended = true;
 				});

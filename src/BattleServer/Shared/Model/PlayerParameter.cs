@@ -252,8 +252,7 @@ namespace BattleServer.Shared.Model
                     {
                         return null;
                     }
-                    Master.Skill master = MasterCacher<SkillCacher, Master.Skill>.Instance().FindMasterFromID(skill.id);
-                    return master;
+                    return MasterCacher<SkillCacher, Master.Skill>.Instance().FindMasterFromID(skill.id);
                 }).ToList();
             SpecialSkillList = status.CurrentJob.SpecialSkills.Select(skill =>
                 {
@@ -261,8 +260,7 @@ namespace BattleServer.Shared.Model
                     {
                         return null;
                     }
-                    Master.Skill master = MasterCacher<SkillCacher, Master.Skill>.Instance().FindMasterFromID(skill.id);
-                    return master;
+                    return MasterCacher<SkillCacher, Master.Skill>.Instance().FindMasterFromID(skill.id);
                 }).ToList();
 
             if (status.soul_id != 0 && status.artifacts.ContainsKey(Master.Artifact.Position.anima_1.ToString()))

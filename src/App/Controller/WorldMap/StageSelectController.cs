@@ -185,24 +185,24 @@ namespace App.Controller.WorldMap
             // The remembered grade and area are used only for event worlds or explicit stage
             // requests, and only after an area has been selected at least once. That requires
             // beforeAreaId to be nonzero and beforeGrade to be non-null.
-            bool flag = (this.currentWorld.IsEventWorld || isSetStage) && ((this.beforeGrade != null) && (this.beforeAreaId != 0));
+            bool useRememberedArea = (this.currentWorld.IsEventWorld || isSetStage) && ((this.beforeGrade != null) && (this.beforeAreaId != 0));
             this.InitWorld();
-            int num;
-            int num2;
-            this.InitGradeCandidate(out num, out num2);
-            int num3 = 1;
-            // TryGetValue sets num3 to 0 on a miss, which overrides the initial 1. Math.Max then
-            // raises it to the lowest offered grade.
-            Global.UserService.SelectedGrade.TryGetValue(this.currentWorld.world_id, out num3);
+            int gradeMin;
+            int gradeMax;
+            this.InitGradeCandidate(out gradeMin, out gradeMax);
+            int selectedGrade = 1;
+            // TryGetValue sets selectedGrade to 0 on a miss, which overrides the initial 1. Math.Max
+            // then raises it to the lowest offered grade.
+            Global.UserService.SelectedGrade.TryGetValue(this.currentWorld.world_id, out selectedGrade);
             // A stored grade below the minimum is clamped up. For example, a saved grade of 1
             // inside the quest lobby, where the minimum is 2, becomes 2.
-            num3 = Math.Max(num, num3);
-            this.gradeComboBox.value = num3.ToString();
+            selectedGrade = Math.Max(gradeMin, selectedGrade);
+            this.gradeComboBox.value = selectedGrade.ToString();
             if (SyPlayerPrefs.GetBool("IsSmokeTest", false))
             {
-                this.gradeComboBox.value = flag ? grade : this.GetGrade(stageId);
+                this.gradeComboBox.value = useRememberedArea ? grade : this.GetGrade(stageId);
             }
-            IEnumerator coroutine = flag ? this.SetupFirstViewAreaByAreaId(areaId) : this.SetupFirstViewArea(stageId);
+            IEnumerator coroutine = useRememberedArea ? this.SetupFirstViewAreaByAreaId(areaId) : this.SetupFirstViewArea(stageId);
             CoroutineWrapper.BeginCoroutine(coroutine, this);
             // The change handler is attached only after the initial value is set. This appears
             // intended to keep the setup above from triggering OnChangeComboBox.
@@ -312,7 +312,7 @@ namespace App.Controller.WorldMap
                 Array.Sort<App.Model.Quest.Stage>(area3.stages, (a, b) => (b.stage_id - a.stage_id));
             }
             yield return 0;
-            List<App.Model.Quest.Area> list2 = new List<App.Model.Quest.Area>(areas).Where<App.Model.Quest.Area>(delegate (App.Model.Quest.Area a) {
+            List<App.Model.Quest.Area> shownAreas = new List<App.Model.Quest.Area>(areas).Where<App.Model.Quest.Area>(delegate (App.Model.Quest.Area a) {
                 App.Model.Master.Area area = MasterCacher<AreaCacher, App.Model.Master.Area>.Instance().FindFromID(a.area_id);
                 if (area == null)
                 {
@@ -328,7 +328,7 @@ namespace App.Controller.WorldMap
                 // server time. Areas with no master entry are always dropped.
                 return (DateTime.Parse(area.start_date) < HttpClient.ServerTimeNow) && (DateTime.Parse(area.end_date) > HttpClient.ServerTimeNow);
             }).ToList<App.Model.Quest.Area>();
-            this.areaScrollView.UpdateView(list2, false, 0);
+            this.areaScrollView.UpdateView(shownAreas, false, 0);
             yield return 0;
         }
 
@@ -377,8 +377,8 @@ namespace App.Controller.WorldMap
 
         private App.Model.Quest.Area[] GetCurrentGradeAreas()
         {
-            int num = this.GetCurrentGrade();
-            return this.currentWorld.area_groups[num - 1].areas;
+            int grade = this.GetCurrentGrade();
+            return this.currentWorld.area_groups[grade - 1].areas;
         }
 
         private int GetCurrentGrade()

@@ -374,7 +374,7 @@ namespace App.Controller.Quest
 					return;
                 }
 
-				if (isOpen && Room.Users.Count < 4)
+				if (isOpen && Room.Users.Count < PlayerCountClosedMatch)
 				{
 					inviteMemberPopup.SetActive(true);
 				}
@@ -552,7 +552,7 @@ namespace App.Controller.Quest
 			}
 			int user_id = Global.UserService.OwnUser.uid;
 			int cid = Global.UserService.OwnUser.cid;
-			IEnumerator coroutine = Room.Connect(user_id, cid, roomId, QuestMode.closed, stageId, 4, 0, null, joinMotivation);
+			IEnumerator coroutine = Room.Connect(user_id, cid, roomId, QuestMode.closed, stageId, PlayerCountClosedMatch, 0, null, joinMotivation);
 			yield return CoroutineWrapper.BeginCoroutine(coroutine, this);
 			if (isGPS)
 			{
@@ -702,7 +702,7 @@ namespace App.Controller.Quest
 
 		private void UpdateInvitePopup(Dictionary<string, QuestLobbyUserStatus> users)
 		{
-			if (users.Count == 4)
+			if (users.Count == PlayerCountClosedMatch)
 			{
 				inviteMemberPopup.SetActive(false);
 				inviteMenuController.DisableInvite();
@@ -1463,7 +1463,7 @@ namespace App.Controller.Quest
 			}
 			else
 			{
-				if (Room.Users == null || Room.Users.Count < 4)
+				if (Room.Users == null || Room.Users.Count < PlayerCountClosedMatch)
 				{
 					return;
 				}

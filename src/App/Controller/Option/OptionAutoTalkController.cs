@@ -40,9 +40,9 @@ namespace App.Controller.Option
 				var view = (OptionAutoTalkChildView)views[i];
 				// The limit is 20 characters. One row over the limit cancels the whole save before
 				// anything is sent.
-				if(view.text.Length > 20)
+				if(view.text.Length > UnityUtil.TALK_MAX_LENGTH)
 				{
-					CoroutineWrapper.BeginCoroutine(SySingleton<ConfirmDialogManager>.Instance.ShowDialog(string.Format(Localization.Get("TalkLengthError"), 20), "Close", null));
+					CoroutineWrapper.BeginCoroutine(SySingleton<ConfirmDialogManager>.Instance.ShowDialog(string.Format(Localization.Get("TalkLengthError"), UnityUtil.TALK_MAX_LENGTH), "Close", null));
 					saveCancelled = true;
 					yield break;
 				}

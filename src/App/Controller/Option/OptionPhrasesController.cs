@@ -29,9 +29,9 @@ namespace App.Controller.Option
 			{
 				var view = (OptionTalkChildView)views[i];
 				// Any phrase over 20 characters aborts the whole save and nothing is sent.
-				if (view.text.Length > 20)
+				if (view.text.Length > Util.UnityUtil.TALK_MAX_LENGTH)
 				{
-					Util.CoroutineWrapper.BeginCoroutine(SySingleton<Util.ConfirmDialogManager>.Instance.ShowDialog(string.Format(Localization.Get("TalkLengthError"), 20), "Close"));
+					Util.CoroutineWrapper.BeginCoroutine(SySingleton<Util.ConfirmDialogManager>.Instance.ShowDialog(string.Format(Localization.Get("TalkLengthError"), Util.UnityUtil.TALK_MAX_LENGTH), "Close"));
 					yield break;
 				}
 
@@ -59,7 +59,7 @@ namespace App.Controller.Option
 			// The button stays disabled after a successful save because the parent dialog closes.
 			parentDialogController.closeDialogButton.buttonEnabled = false;
 			yield return Util.CoroutineWrapper.BeginCoroutine(ToSave(), this);
-			if (scrollView.GetViews().Any(v => ((OptionTalkChildView)v).text.Length > 20))
+			if (scrollView.GetViews().Any(v => ((OptionTalkChildView)v).text.Length > Util.UnityUtil.TALK_MAX_LENGTH))
 			{
 				parentDialogController.closeDialogButton.buttonEnabled = true;
 				yield break;

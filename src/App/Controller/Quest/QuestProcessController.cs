@@ -2161,7 +2161,7 @@ namespace App.Controller.Quest
 				var area = BattleServer.Shared.Logic.MasterCacher<BattleServer.Shared.Logic.AreaCacher, App.Model.Master.Area>.Instance().FindFromID(stage.area_id);
 				if (area != null)
 				{
-					if (area.world_id == 5001)
+					if (area.world_id == World.LABYRINTH_WORLD_ID_1)
 					{
 						return true;
 					}

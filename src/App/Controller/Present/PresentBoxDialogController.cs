@@ -127,9 +127,9 @@ namespace App.Controller.Present
 			// entry by id, so the claim uses the instance that the list shows.
 			if(presents.Length == 1) {
 				ListViewBase view = Array.Find (scrollView.GetViews (), a => {
-					PresentItemView view2 = a as PresentItemView;
-					PresentStatus model2 = view2.model as PresentStatus;
-					return model2.id == presents [0].id;
+					PresentItemView itemView = a as PresentItemView;
+					PresentStatus status = itemView.model as PresentStatus;
+					return status.id == presents [0].id;
 				});
 				items = new PresentStatus[]{ view.model as PresentStatus };
 			} else {

@@ -37,8 +37,9 @@ public class GachaLotButtonPanel : MonoBehaviour {
 			}
 		}
 
-		// Countdown starts hidden and is only shown for step draws that have a reset date.
-		if (nextTime != null) {
+		// Countdown starts hidden and is only shown for step draws that have a reset date; a
+		// paid-orb lot with no draws left keeps the reopen time InitializeContentToPayOrb shows.
+		if (nextTime != null && (info.type != PayType.pay_orb || info.remainCount > 0)) {
 			nextTime.transform.parent.gameObject.SetActive(false);
 		}
 		if (info.step > 0 && nextTime != null && info.nextDate != System.DateTime.MinValue) {

@@ -331,11 +331,15 @@ namespace Game.Tests.Economy
 				data["offerwall"]["offerwall_list"] = new Newtonsoft.Json.Linq.JArray();
 				data["player"]["privacy"]["orb"] = 3;
 				data["gachas"][0]["pay_infos"][0] = Newtonsoft.Json.Linq.JObject.Parse("{'count': 1, 'type': 'direct', 'price': 120, 'item': {'id': 'gacha_direct1', 'name': 'Direct draw', 'money': 120}}");
+				// A paid-orb lot with its draws used up, open again in 3 hours.
+				((Newtonsoft.Json.Linq.JArray)data["gachas"][0]["pay_infos"]).Add(Newtonsoft.Json.Linq.JObject.Parse("{'count': 1, 'type': 'pay_orb', 'need_amount': 5, 'remain_count': 0, 'step': 0, 'next_date': '" + DateTime.Now.AddHours(3.5).ToString("s") + "'}"));
 			}))
 			{
 				Run(Global.ArtifactService.RequestList(true));
 				int held = Global.ArtifactService.artifacts.Length;
 				Tap("tap Header/SideMenu/Table/Gacha", () => Global.SceneManager.GetCurrentPanel() is App.Controller.Gacha.GachaTopPanelController top && top.InLoadingProgress);
+				// The used-up paid-orb lot shows when it opens again.
+				Assert.Equal("PayOrbGachaOpenPeriodHour", Label("GachaTopPanel(Clone)/Stage/GachaTop/Panel/Lots/Limited/Next/Time"));
 				Tap("tap GachaTopPanel(Clone)/Stage/GachaTop/Panel/Lots/Direct/Lot", () => Open(SceneManager.Prefabs.AgeVerificationDialog));
 				Tap("tap AgeVerificationDialog(Clone)/Panel/Year/Title", () => Shows("Year/DropList/Scroll/Grid/List00000000020"));
 				Tap("tap AgeVerificationDialog(Clone)/Panel/Year/DropList/Scroll/Grid/List00000000020", () => Label("AgeVerificationDialog(Clone)/Panel/Year/Title") == (DateTime.Now.Year - 20).ToString());

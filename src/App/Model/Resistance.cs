@@ -133,6 +133,7 @@ namespace App.Model
         public double resistancePoisonPercent { get { return ToPercent(resistance_poison); } }
         public double resistanceConfusePercent { get { return ToPercent(resistance_confusion); } }
         public double resistanceParalysesPercent { get { return ToPercent(resistance_paralyses); } }
+        public double resistanceBlindPercent { get { return ToPercent(resistance_blind); } }
         public double resistanceSealPercent { get { return ToPercent(resistance_seal); } }
         public double resistanceStunPercent { get { return ToPercent(resistance_stun); } }
         public double resistanceDelusionPercent { get { return ToPercent(resistance_delusion); } }

@@ -167,7 +167,7 @@ namespace App.Controller.Status
 			SetStatusParam(Localization.Get("StatusTypeResPoison"), artifactFrom.resistance.resistancePoisonPercent, artifactTo.resistance.resistancePoisonPercent);
 			SetStatusParam(Localization.Get("StatusTypeResConfusion"), artifactFrom.resistance.resistanceConfusePercent, artifactTo.resistance.resistanceConfusePercent);
 			SetStatusParam(Localization.Get("StatusTypeResParalyze"), artifactFrom.resistance.resistanceParalysesPercent, artifactTo.resistance.resistanceParalysesPercent);
-			SetStatusParam(Localization.Get("StatusTypeResDarkness"), artifactFrom.resistance.resistanceElemDarkPercent, artifactTo.resistance.resistanceElemDarkPercent);
+			SetStatusParam(Localization.Get("StatusTypeResDarkness"), artifactFrom.resistance.resistanceBlindPercent, artifactTo.resistance.resistanceBlindPercent);
 			SetStatusParam(Localization.Get("StatusTypeResSeal"), artifactFrom.resistance.resistanceSealPercent, artifactTo.resistance.resistanceSealPercent);
 			SetStatusParam(Localization.Get("StatusTypeResStun"), artifactFrom.resistance.resistanceStunPercent, artifactTo.resistance.resistanceStunPercent);
 			SetStatusParam(Localization.Get("StatusTypeResDissiness"), artifactFrom.resistance.resistanceDelusionPercent, artifactTo.resistance.resistanceDelusionPercent);

@@ -156,16 +156,12 @@ namespace App.View.Animation
             {
                 InitBackgroundAlpha();
                 backgroundTarget.gameObject.SetActive(true);
-                // When the backdrop fades in, complete runs again when the fade ends, in addition
-                // to the dialog tween's own call.
+                // When the backdrop fades in, the fade's end only clears startAnimationing;
+                // complete runs once, from the dialog tween's own call.
                 HOTween.To(this.backgroundTarget, 0.4f,
                            new TweenParms().Prop("alpha", 1)
                            .OnComplete(() =>
                            {
-                               if (complete != null)
-                               {
-                                   complete();
-                               }
                                startAnimationing = false;
                            }));
             }

@@ -236,8 +236,10 @@ namespace Effect
 						ThisTime  -= StartTime;
 						StartTime  = 0;
 					}
-					// Wraps the remaining time, e.g. 2.3 with AnimeTime 2 becomes 0.3.
-					ThisTime   = ThisTime % AnimeTime;
+					// Wraps the remaining time by one cycle, StartTime (0 once cleared above) plus
+					// AnimeTime: e.g. 2.3 with AnimeTime 2 becomes 0.3, and with STLoop and StartTime 1,
+					// 3.3 becomes 0.3, so the next cycle waits the delay again.
+					ThisTime   = ThisTime % (StartTime + AnimeTime);
 					break;
 			}
 		}

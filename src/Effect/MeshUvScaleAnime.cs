@@ -105,11 +105,16 @@ namespace Effect
 
 				case Mode.Kill: 
 					// Deactivation runs OnDisable, which clears stopFlg, so stopFlg is set again
-					// afterwards.
+					// afterwards; OnEnable clears it when the reuse manager enables the object again.
 					this.gameObject.SetActive(false);
 					stopFlg = true;
 					break;
 			}
+		}
+
+		void OnEnable()
+		{
+			stopFlg = false;
 		}
 
 		void OnDisable()

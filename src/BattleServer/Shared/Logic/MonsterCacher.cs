@@ -38,9 +38,9 @@ namespace BattleServer.Shared.Logic
 			if (monsterBase == null)
 			{
 				DebugWrap.LogError("MonsterCacher.FindFromIDAndLevel(" + id + ", " + level + "); error. monster is null.");
-				// When the id is missing, falls back to this[0] with no level data rather than
-				// returning null.
-				return Monster.Create(this[0], null);
+				// When the id is missing, falls back to the first cached monster with no level data
+				// rather than returning null.
+				return Monster.Create(this.First(), null);
 			}
 
 			return Monster.Create(monsterBase, mi);
@@ -56,7 +56,7 @@ namespace BattleServer.Shared.Logic
 			if (monsterBase == null)
 			{
 				DebugWrap.LogError("MonsterCacher.FindFromLevelId(" + monsterLevelId+ "); error. monster is null.");
-				return Monster.Create(this[0], null);
+				return Monster.Create(this.First(), null);
 			}
 
 			return Monster.Create(monsterBase, mi);

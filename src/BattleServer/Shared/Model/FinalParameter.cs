@@ -938,7 +938,7 @@ namespace BattleServer.Shared.Model
 					case StatusType.ResDark:
 					case StatusType.ResPhy:
 					case StatusType.ResMag:
-						resist = (1f - defParam.StatusResist[(int)resistType]) * (1f - defParam.StatusResistNeutral[(int)resistType]) - 1f;
+						resist = 1f - (1f - defParam.StatusResist[(int)resistType]) * (1f - defParam.StatusResistNeutral[(int)resistType]);
 						break;
 				}
 

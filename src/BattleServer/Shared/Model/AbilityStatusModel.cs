@@ -416,7 +416,7 @@ namespace BattleServer.Shared.Model
 		
 		protected override ChangeStateConfig config
 		{
-			get { return SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Config.battleStatus.healMagic; }
+			get { return SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Config.battleStatus.critical; }
 		}
 		
 		public override string IconName

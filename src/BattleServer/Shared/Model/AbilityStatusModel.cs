@@ -457,7 +457,7 @@ namespace BattleServer.Shared.Model
 		
 		protected override ChangeStateConfig config
 		{
-			get { return SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Config.battleStatus.healMagic_neutral; }
+			get { return SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Config.battleStatus.critical_neutral; }
 		}
 	}
 	

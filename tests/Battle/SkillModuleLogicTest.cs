@@ -40,6 +40,9 @@ namespace Game.Tests.Battle
 		const string Revive = "{\"id\":1004,\"name\":\"revive\",\"module\":[{\"target_type\":5,\"hp_heal\":{\"add\":0,\"revive\":true}}]}";
 		const string FireHit = "{\"id\":1006,\"name\":\"fire\",\"module\":[{\"target_type\":4,\"element\":1,\"hp_damage\":{\"count\":1}}]}";
 		const string Smash = "{\"id\":1005,\"name\":\"smash\",\"module\":[{\"target_type\":4,\"hp_damage\":{\"count\":1,\"ignore_def\":true,\"mul\":5}}]}";
+		// Critical up (28) and its neutral twin (102) a step each; fire resistance (45) down a step, hit rate 0.7.
+		const string Focus = "{\"id\":1007,\"name\":\"focus\",\"module\":[{\"target_type\":5,\"status\":{\"types\":[28,102],\"value\":1}}]}";
+		const string Scorch = "{\"id\":1008,\"name\":\"scorch\",\"module\":[{\"target_type\":4,\"status\":{\"types\":[45],\"value\":-1,\"a\":0,\"b\":700}}]}";
 
 		BattleCharacter attacker;
 		BattleCharacter ally;
@@ -59,10 +62,11 @@ namespace Game.Tests.Battle
 			// Every hit lands unless the dodge rate ("dr") says otherwise.
 			var config = JsonReader.Deserialize<ClientConfig>("{\"wait\":{\"time\":1000,\"sub\":1,\"speed\":0},\"cm\":{\"cmd\":1,\"ai\":1},"
 				+ "\"cv\":{\"def\":1,\"crt\":2,\"heal\":1,\"dmg\":{\"player\":1,\"enemy\":1},\"element\":{\"player\":{\"min\":-2,\"max\":0.5},\"monster\":{\"min\":-2,\"max\":0.5}}},"
-				+ "\"ar\":{\"a\":0,\"n\":1,\"b\":1000},\"dr\":{\"a\":0,\"n\":1,\"b\":" + (dodge * 1000f) + "}}");
+				+ "\"ar\":{\"a\":0,\"n\":1,\"b\":1000},\"dr\":{\"a\":0,\"n\":1,\"b\":" + (dodge * 1000f) + "},"
+				+ "\"bs\":{\"hm\":{\"pow\":[1,1,1.25,1.5]},\"hm_n\":{\"pow\":[1,1,1.25,1.5]},\"c\":{\"pow\":[1,1,2,3]},\"c_n\":{\"pow\":[1,1,3,3]}},\"re\":{\"fr\":{}}}");
 			SingleMasterCacher<ConfigCacher, ClientConfig>.Instance().Reset(config);
 
-			var skills = new[] { Attack, IgnoreDefense, Heal, Revive, Smash, FireHit }.Select(s => JsonReader.Deserialize<Skill>(s)).ToDictionary(s => s.id);
+			var skills = new[] { Attack, IgnoreDefense, Heal, Revive, Smash, FireHit, Focus, Scorch }.Select(s => JsonReader.Deserialize<Skill>(s)).ToDictionary(s => s.id);
 			MasterCacher<SkillCacher, Skill>.Instance().Reset(skills);
 			var bases = new[] { JsonReader.Deserialize<MonsterBase>(AttackerBase), JsonReader.Deserialize<MonsterBase>(DefenderBase(defenderResistance)) };
 			var levels = new[]
@@ -186,6 +190,41 @@ namespace Game.Tests.Battle
 			Assert.True(revive.IsRivive);
 			Assert.Equal(30, revive.HP);
 			Assert.False(ally.Model.IsDead());
+		}
+
+		[Fact]
+		public void CriticalUpScalesCritByTheCriticalConfigs()
+		{
+			Setup();
+			Rolls(0.99);
+			Cast(attacker, 1007, ally);
+			ally.UpdateParam();
+			// Crit 10000, times 2 ("c") and 3 ("c_n"); the heal-magic ones would give 15625.
+			Assert.Equal(60000f, ally.Model.Param.Crit);
+		}
+
+		[Fact]
+		public void ElementResistanceLowersAStatusHitRate()
+		{
+			Setup();
+			Rolls(0.5, 0.5);
+			Cast(attacker, 1008, defender);
+			Assert.NotNull(defender.AbilityCollection.GetAbility(StatusType.ResFire));
+
+			// Fire resistance 0.5 takes the 0.7 down to 0.2, under the roll.
+			Setup("\"fr\":{\"min\":0.5,\"max\":0.5}");
+			Rolls(0.5, 0.5);
+			Cast(attacker, 1008, defender);
+			Assert.Null(defender.AbilityCollection.GetAbility(StatusType.ResFire));
+		}
+
+		[Fact]
+		public void AMissingMonsterFallsBackToTheFirstCachedOne()
+		{
+			Setup();
+			var monsters = MasterCacher<MonsterCacher, MonsterBase>.Instance();
+			Assert.Equal(1, monsters.FindFromIDAndLevel(99).id);
+			Assert.Equal(1, monsters.FindFromLevelId(999).id);
 		}
 	}
 }

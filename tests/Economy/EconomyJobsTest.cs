@@ -103,7 +103,9 @@ namespace Game.Tests.Economy
 				Tap("tap HomeBoxReleaseConfirmDialog(Clone)/Panel/Open/Shorten", () => Shows("\"100Lupi\""));
 				Assert.Equal(orb - cost, User.orb);
 				Assert.Equal(lupi + 100, User.lupi);
-				Tap("tap HomeBoxReleaseResultDialog(Clone)/Panel/Close", () => !Open(SceneManager.Prefabs.HomeBoxReleaseResultDialog));
+				// Closing the result fetches the box list again, after the shorten: the opened chest's slot shows no countdown.
+				var chests = Global.TreasureboxService.chestList;
+				Tap("tap HomeBoxReleaseResultDialog(Clone)/Panel/Close", () => !Open(SceneManager.Prefabs.HomeBoxReleaseResultDialog) && Global.TreasureboxService.chestList != chests && Label("HomeBoxDialog(Clone)/Panel/Chest0") == "");
 				// The due salary, then the next one counts down; the main screen loads again with no chest left.
 				Tap("tap HomeBoxDialog(Clone)/Panel/Salary", () => Open(SceneManager.Prefabs.HomeBoxReleaseResultDialog) && Shows("\"1Orb\""));
 				Tap("tap HomeBoxReleaseResultDialog(Clone)/Panel/Close", () => Shows("HomeBoxDialog(Clone)/Panel/Salary  \"23Hour"));

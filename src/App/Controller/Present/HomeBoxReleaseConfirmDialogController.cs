@@ -83,9 +83,9 @@ namespace App.Controller.Present
 			}
 			
 			//解放報酬リストダイアログを表示
-			onCloseStart = _closeEvent;
-			// No type is sent, which makes the result dialog run the shorten request.
-			var request = ControllerRequest.Create("id", chestView.chest.id);
+			// No type is sent, which makes the result dialog run the shorten request; the result
+			// dialog gets the close event, so the box list refreshes after the shorten.
+			var request = ControllerRequest.Create("id", chestView.chest.id, "closeEvent", _closeEvent);
 			CoroutineWrapper.BeginCoroutine(Global.SceneManager.ShowDialog(
 				SceneManager.Prefabs.HomeBoxReleaseResultDialog, request), null);
 			Close();

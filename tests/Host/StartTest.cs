@@ -1,6 +1,7 @@
 using System.IO;
 using App;
 using App.Controller.Quest;
+using BattleServer.Shared.UnityWrap;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -19,8 +20,14 @@ namespace Game.Tests.Host
 				Engine.RunUntil(() => false, 1f);
 				Assert.Null(Global.bridgeSession);
 
+				// The start's log lines go to the sink DebugWrap.Write sets (here one that hands them on to the default).
+				var heard = new System.Collections.Generic.List<string>();
+				var sink = (System.Action<LogLevel, object>)typeof(DebugWrap).GetField("write", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+				DebugWrap.Write = (level, message) => { heard.Add(level + " " + message); sink(level, message); };
 				Assert.True(global::Host.Player.Tap("Go"));
 				Assert.True(Engine.RunUntil(() => AppInitialize.Initialized, 60f));
+				DebugWrap.Write = sink;
+				Assert.Contains(heard, line => line.StartsWith("Debug SetClientMasterApiVersion:"));
 				Assert.NotNull(Global.bridgeSession);
 				var data = JObject.Parse(File.ReadAllText(Path.Combine(Play.Root(), "stubs", "GameServer", "server-data.json")));
 				Assert.Equal((string)data["player"]["status"]["nickname"], Global.UserService.OwnUser.nickname);

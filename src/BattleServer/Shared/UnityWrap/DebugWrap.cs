@@ -23,9 +23,11 @@ namespace BattleServer.Shared.UnityWrap
             EnableLogLevel = LogLevel.Warning;
             write = (logLevel, message) =>
             {
-                // Write can replace this sink; the default prints to Console only for levels at or
-                // above EnableLogLevel.
-                if (EnableLogLevel <= logLevel) Console.WriteLine($"[{DateTime.Now}][{logLevel}]{message}");
+                // Write can replace this sink; the default hands what the log calls let through
+                // (by EnableLogLevel, or forced) to Unity's log at its level.
+                if (logLevel >= LogLevel.Error) Debug.LogException((Exception)message);
+                else if (logLevel == LogLevel.Warning) Debug.LogWarning(message);
+                else Debug.Log(message);
             };
         }
 
@@ -92,7 +94,7 @@ namespace BattleServer.Shared.UnityWrap
         {
             // Shown only when forced or when the level is Debug or lower.
             if (enableConsoleDisp || EnableLogLevel <= LogLevel.Debug)
-                Debug.Log(message);
+                write(LogLevel.Debug, message);
         }
 
         /// <summary>
@@ -103,14 +105,14 @@ namespace BattleServer.Shared.UnityWrap
         public static void LogInfo(object message, bool enableConsoleDisp = false)
         {
             if (enableConsoleDisp || EnableLogLevel <= LogLevel.Info)
-                Debug.Log(message);
+                write(LogLevel.Info, message);
         }
 
 
         public static void LogError(object message)
         {
-            // Errors are wrapped as an exception so they appear through Unity's exception log with
-            // a stack trace, regardless of EnableLogLevel.
+            // Errors are wrapped as an exception so the default sink shows them through Unity's
+            // exception log with a stack trace, regardless of EnableLogLevel.
             LogException(new ErrorLogAsException(message));
         }
 
@@ -121,12 +123,12 @@ namespace BattleServer.Shared.UnityWrap
         public static void LogWarning(object message)
         {
             if (EnableLogLevel <= LogLevel.Warning)
-                Debug.LogWarning(message);
+                write(LogLevel.Warning, message);
         }
 
         public static void LogException(Exception err)
         {
-            Debug.LogException(err);
+            write(LogLevel.Error, err);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Reflection;
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using BattleServer.Shared.UnityWrap;
 
@@ -19,6 +20,11 @@ namespace Sy
 		protected string onFail;
 		
 		public Action<string> OnEvaluateJs;
+		
+		/// <summary>
+		/// JSから呼び出してよい "クラス名.メソッド名" (使う側が登録する。ここに無いものは呼ばない)
+		/// </summary>
+		public readonly HashSet<string> AllowedMethods = new HashSet<string>();
 		
 		/// <summary>
 		/// エディタからのJS呼出などで受け取った文字列をminiJSONとして解析
@@ -51,6 +57,11 @@ namespace Sy
 		public virtual void Execute()
 		{
 			DebugWrap.Log("Class:" + className + " Method:" + methodName + " Args:" + SyMiniJSON.JsonEncode(arguments));
+			
+			if (!AllowedMethods.Contains(className + "." + methodName)) {
+				Debug.LogError ("method:" + className + "." + methodName + " is not allowed.");
+				return;
+			}
 			
 			var assembly = Assembly.GetExecutingAssembly();
 			// class名からClassタイプ(Type)を取得する。*ここらへんはC#の仕様

@@ -68,6 +68,8 @@ namespace Game.Tests
 				SyPlayerPrefs.SetString("DomainApp", "127.0.0.1:" + Server.Port);
 				SyPlayerPrefs.SetString("DomainAsset", "127.0.0.1:" + Server.TlsPort);
 				Sollevik.SdkConfig.Config.Domain = "127.0.0.1:" + Server.Port;
+				// This machine's player agreed to the terms at an earlier start (a first start asks: tests/Host StartTest).
+				Sollevik.Service.GetService<Sollevik.ITermsService>().Agree(terms => { }, error => { });
 			}
 
 			/// <summary>The host closed and started again on the same server: on this machine's PlayerPrefs, or on a fresh

@@ -401,14 +401,24 @@ namespace App
 
 			if (!term.agree)
 			{
-				var confirming = false;
+				var confirming = true;
 
 				Screen.sleepTimeout = SleepTimeout.SystemSetting;
 
+				// The terms dialog stays open while the policy page is read (No), and until the agreement is taken (Yes).
+				yield return CoroutineWrapper.BeginCoroutine(Global.SceneManager.ShowDialog(SceneManager.Prefabs.ConfirmDialog, Controller.ControllerRequest.Create(
+					"TitleText", "TermsTitle",
+					"ConfirmText", "TermsBody",
+					"YesButtonText", "TermsAgreeButton",
+					"NoButtonText", "TermsPolicyButton",
+					"onOk", (Func<IEnumerator>)(() => OnClickTermAgree(term, () => confirming = !term.agree)),
+					"onCancel", (Func<IEnumerator>)ShowWebviewPolicy,
+					"CloseDialog", false)));
 				while (confirming)
 				{
 					yield return null;
 				}
+				Global.SceneManager.FindDialog(SceneManager.Prefabs.ConfirmDialog).Close();
 
 				Screen.sleepTimeout = SleepTimeout.NeverSleep;
 			}

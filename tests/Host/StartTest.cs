@@ -27,5 +27,33 @@ namespace Game.Tests.Host
 				Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is QuestTopPanelController, 30f));
 			}
 		}
+
+		/// <summary>A machine whose player has not agreed to the terms: Go asks for them and the start waits, past the policy
+		/// page (No), until Yes agrees; the next start on that machine asks no more.</summary>
+		[Fact]
+		public void AFirstStartWaitsForTheTermsAgreement()
+		{
+			using (var game = new Play.Game())
+			{
+				PlayerPrefs.DeleteKey("Sollevik.TermsAgreed");
+				Engine.RunUntil(() => false, 1f);
+				Assert.True(global::Host.Player.Tap("Go"));
+				Assert.True(Engine.RunUntil(() => global::Host.Player.Screen().Contains("ConfirmDialog(Clone)/Panel/Message  \"" + Localization.Get("TermsBody") + "\"") && !Global.SceneManager.dialogLoading, 30f));
+				Assert.True(global::Host.Player.Tap("tap ConfirmDialog(Clone)/Panel/No"));
+				Play.Shown("WebViewDialog");
+				Assert.True(global::Host.Player.Tap("tap WebViewDialog(Clone)/Panel/Close"));
+				Play.Closed("WebViewDialog");
+				Engine.RunUntil(() => false, 1f);
+				Assert.False(AppInitialize.Initialized);
+				Assert.True(global::Host.Player.Tap("tap ConfirmDialog(Clone)/Panel/Yes"));
+				Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is QuestTopPanelController, 60f));
+
+				game.Restart();
+				Engine.RunUntil(() => false, 1f);
+				Assert.True(global::Host.Player.Tap("Go"));
+				Assert.True(Engine.RunUntil(() => Global.SceneManager.GetCurrentPanel() is QuestTopPanelController, 60f));
+				Assert.DoesNotContain("ConfirmDialog", global::Host.Player.Screen());
+			}
+		}
 	}
 }

@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests.Multi
 {
 	/// <summary>Player B: a host process of its own (`dotnet Host.dll --run DIR --server ... --location ...`, PlayerPrefs that
-	/// take rooms to the relay) against the test's server, fed tap lines on its standard input. While the test waits on it,
+	/// take rooms to the relay and hold the terms agreed at an earlier start) against the test's server, fed tap lines on its standard input. While the test waits on it,
 	/// player A's frames (this process) run.</summary>
 	sealed class SecondPlayer : IDisposable
 	{
@@ -20,7 +20,7 @@ namespace Game.Tests.Multi
 		public SecondPlayer(int port)
 		{
 			Directory.CreateDirectory(run);
-			File.WriteAllText(Path.Combine(run, "PlayerPrefs.json"), "{\"SyPlayerPrefs\":\"{\\\"BattleServer\\\":\\\"relay\\\"}\"}");
+			File.WriteAllText(Path.Combine(run, "PlayerPrefs.json"), "{\"SyPlayerPrefs\":\"{\\\"BattleServer\\\":\\\"relay\\\"}\",\"Sollevik.TermsAgreed\":1}");
 			var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
 			foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--run", run, "--server", "127.0.0.1:" + port, "--location", "35.6,139.7" })
 				start.ArgumentList.Add(arg);
